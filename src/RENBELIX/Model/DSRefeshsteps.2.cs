@@ -1,0 +1,28 @@
+namespace EvveRo.RENBELIX.Model
+{
+    /// <summary>
+    /// Plain data holder. Strings default to empty rather than null. DeviceKey starts at -1, while
+    /// the other numbers start at 0.
+    /// </summary>
+    public class DSRefeshsteps
+    {
+        public int ObjectID { get; set; }
+        public string ObjectName { get; set; } = string.Empty;
+        public int ObjectType { get; set; }
+        public bool Obj_Checkd { get; set; }
+        public int Return { get; set; }
+        public int SenseMarker { get; set; }
+        public int ObjectStats_Key { get; set; }
+        public string Obj_Parameter { get; set; } = string.Empty;
+        public int LineID { get; set; }
+        public string Obj_LoadType { get; set; } = string.Empty;
+
+        public string Device { get; set; } = string.Empty;
+        public int DeviceKey { get; set; } = -1;
+
+        public string Ret_MSNError { get; set; } = string.Empty;
+
+        public int timeout { get; set; }
+
+    }
+}
