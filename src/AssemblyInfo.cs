@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using static EvveRo.RENBELIX.Rendering.tableStructureAnalysis;
 
 // As informações gerais relativas a um assembly são controladas através do seguinte 
 // conjunto de atributos. Altere estes valores de atributo para modificar as informações
