@@ -2,7 +2,6 @@ using EvveRo.CustomControls;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.Model;
-using EvveRo.Properties;
 using ds.tools.lib;
 using Microsoft.Data.SqlClient;
 using System;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.Data.SqlClient;
 using ds.tools.lib;
-using EvveRo.Properties;
 using EvveRo.RENBELIX;
 using EvveRo.CustomControls;
 using EvveRo.RENBELIX.Model;

@@ -7,13 +7,10 @@ using System.Data;
 using Npgsql;
 using MySql.Data.MySqlClient;
 using ds.tools.lib;
-using EvveRo.ext;
 using EvveRo.RENBELIX.Model;
-using static EvveRo.RENBELIX.DSConstantTableColumnsNames.Entity;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-using EvveRo.RENBELIX.Model.SQLConceptual;
 
 namespace EvveRo
 {

@@ -7,7 +7,6 @@ using Microsoft.Data.SqlClient;
 using EvveRo.CustomControls;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.Properties;
 
 namespace EvveRo
 {

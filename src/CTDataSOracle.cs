@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-using EvveRo.RENBELIX.DatabaseObjects.MetaData.Metadata;
 using EvveRo.RENBELIX.Model;
 using Microsoft.Data.SqlClient;
 using ds.tools.lib;

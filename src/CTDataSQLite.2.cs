@@ -4,7 +4,6 @@ using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
 using EvveRo.RENBELIX.Model;
-using EvveRo.Properties;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Data;

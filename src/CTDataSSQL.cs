@@ -1,7 +1,6 @@
 using ds.tools.lib;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.Model;
-using EvveRo.Properties;
 using System;
 using System.Data;
 using System.Windows.Forms;

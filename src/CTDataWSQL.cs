@@ -7,7 +7,6 @@ using Microsoft.Data.SqlClient;
 using System;
 using System.Data;
 using System.Windows.Forms;
-using ds.tools.lib;
 
 #endregion [SkyNet]
 

@@ -7,15 +7,9 @@ using Microsoft.Data.SqlClient;
 
 using ds.tools.lib;
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.Property;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Control;
-using EvveRo.RENBELIX.Tools;
-using EvveRo.RENBELIX.DatabaseObjects.DSMainConstant;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.DatabaseObjects.Transformation;
-using EvveRo.RENBELIX.DSToolkit;
 
 namespace EvveRo
 {

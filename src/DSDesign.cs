@@ -11,7 +11,6 @@ using EvveRo.CustomControls;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.Model;
-using EvveRo.Properties;
 using System.Collections.Generic;
 using System.Data.Odbc;
 using System.Runtime.Remoting.Contexts;

@@ -6,7 +6,6 @@ using System.Timers;
 using System.Windows.Forms;
 using ds.tools.lib;
 using EvveRo.RENBELIX;
-using EvveRo.Properties;
 using Microsoft.Data.SqlClient;
 
 namespace EvveRo

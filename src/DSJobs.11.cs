@@ -7,13 +7,9 @@ using System.Data;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Drawing;
-using EvveRo.Properties;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using ds.tools.lib;
 using Microsoft.Identity.Client;
-using EvveRo.RemoteLog;
-using EvveRo.Jobs.Core;
-using Google.Apis.Sheets.v4.Data;
 using EvveRo.RENBELIX;
 using Newtonsoft.Json;
 

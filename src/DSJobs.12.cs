@@ -10,16 +10,12 @@ using System.Management;
 
 
 using EvveRo.CustomControls;
-using EvveRo.DIOperations;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using System.ComponentModel;
 using System.Collections.Generic;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-using EvveRo.RENBELIX.DatabaseObjects.SrcJobAPIDefinition;
-using EAI;
-using EvveRo.RENBELIX.JobRefresh.Schedule;
 using System.IO;
 
 namespace EvveRo

@@ -1,12 +1,9 @@
 using EvveRo.RENBELIX;
-using ds.tools.lib;
 using System;
 using System.Data;
 using System.Threading.Tasks;
 using System.Timers;
 using System.Windows.Forms;
-using EvveRo.TranslationEngine;
-using DataTable = EvveRo.RENBELIX.DataTable;
 
 namespace EvveRo
 {

@@ -1,5 +1,4 @@
 using EvveRo.RENBELIX;
-using EvveRo.DS;
 using ds.tools.lib;
 using System;
 using System.Collections;

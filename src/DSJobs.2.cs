@@ -1,9 +1,7 @@
-using EvveRo.BI;
 using EvveRo.CustomControls;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EntityFramework.MetaDataEmbeddedSQLDB.MetaDataLayer;
 using Npgsql;
 using System;
 using System.Collections.Generic;

@@ -5,13 +5,9 @@ using System.Drawing;
 using System.Windows.Forms;
 using ds.tools.lib;
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.DAO;
 using System.Linq;
 using System.Management;
-using Encoder = EvveRo.RENBELIX.DSObjectEncoder;
 using EvveRo.RENBELIX.DatabaseObjects;
-using static EvveRo.GALVAZA.GALVAZAControllerPlugIn;
-using EvveRo.RENBELIX.Executable;
 
 namespace EvveRo
 {

@@ -9,12 +9,9 @@ using EvveRo.RENBELIX.Model;
 using ds.tools.lib;
 using System.Collections;
 using System.Data.SqlClient;
-using ds.tools.lib.Util.Constants;
 using Microsoft.Win32;
-using IWshRuntimeLibrary;
 using System.ServiceProcess;
 using File = System.IO.File;
-using FmTransBatchRecipes = EvveRo.Forms.WorkFlow.FmTransBatchRecipes;
 
 namespace EvveRo
 {

@@ -3,16 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using EvveRo.Connector;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using ds.tools.lib;
 
 using EvveRo.CustomControls;
-using EvveRo.RENBELIX.Flow.Etl;
 using Microsoft.Data.SqlClient;
-using EvveRo.RENBELIX.BaseControl;
-using EvveRo.RENBELIX.Flow.Etl.Menu;
 using System.Diagnostics;
 using EvveRo.RENBELIX.DatabaseObjects;
 

@@ -12,11 +12,9 @@ using System.Windows.Forms;
 using Microsoft.Data.SqlClient;
 using System.Data.OleDb;
 using ds.tools.lib;
-using EvveRo.WinSys;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX;
 using EvveRo.CustomControls;
-using EvveRo.RENBELIX.Logs;
 
 namespace EvveRo
 { 

@@ -24,48 +24,17 @@ using System.Xml.Linq;
 using static ds.tools.lib.DSLog;
 
 using EvveRo.RENBELIX;
-using EvveRo.DSM.Handlers;
-using EvveRo.DSM.Helpers;
 
 using static EvveRo.RENBELIX.DSConstantArea;
 using static EvveRo.RENBELIX.DSDataWarehouse;
-using static EvveRo.RENBELIX.DSRelationalDB;
 
 using static EvveRo.RENBELIX.DSToolkitBase;
-using static EvveRo.RENBELIX.DSToolkitConnection;
-using static EvveRo.RENBELIX.DSToolkitLibrary;
-using static EvveRo.RENBELIX.DatabaseObjects.AgentBroadcastControl.BCPClient;
-using static EvveRo.RENBELIX.DatabaseObjects.AgentBroadcastControl.SyncControl;
-using static EvveRo.RENBELIX.DatabaseObjects.AgentControl.AgentDeviceExecution;
-using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.BasicLoadControl;
-using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.LDLog;
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshControl;
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshUIDisplay;
 using static EvveRo.RENBELIX.DatabaseObjects;
-using static EvveRo.RENBELIX.DatabaseObjects.DefinitionControl.DSCStatementTemplate;
 using static EvveRo.RENBELIX.DSTimers;
-using static EvveRo.RENBELIX.DatabaseObjects.ExecutionControl.UDIS;
-using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.BasicLoadControl.ExecuteBOpsMode;
-using static EvveRo.RENBELIX.DatabaseObjects.PreviewControl.Refresher.Columnslist;
-using static EvveRo.RENBELIX.DatabaseObjects.ExecutionControl.SyncServerExecution;
-using static EvveRo.RENBELIX.FileIO.TextFileConstant;
-using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.AsyncExecLog.AsyncExecLogInsertLoadControlCheck;
-using EvveRo.RENBELIX.FileIO;
-using static ds.tools.lib.DSUtilSLogConst;
-using static EvveRo.RENBELIX.DatabaseObjects.AgentBroadcastControl.MessageAck;
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using static EvveRo.RENBELIX.DatabaseObjects.ExecutionControl;
-using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshUIDisplay.RUDLprgLabel;
-using static EvveRo.RENBELIX.DatabaseObjects.AgentBroadcastControl.MessageAck.MessageAckLog;
-using static EvveRo.RENBELIX.LogState;
-using EvveRo.DSM;
-using static EvveRo.RENBELIX.DSTimers.TimerStart;
-using static EvveRo.RENBELIX.DSObjects.TableObject;
-using static EvveRo.RENBELIX.DSObjects;
 using System.Net.Http;
-using static EvveRo.RENBELIX.DatabaseObjects.ExecutionControl.UDIS.ProcessBodyExecution.SOpsConstant;
-using EvveRo.RENBELIX.DSObjects.DatabaseObject;
-using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.AsyncExecLog.AsyncExecLogConst;
 using System.Text.Json;
 using System.ComponentModel.Design;
 using Google.Protobuf.WellKnownTypes;
@@ -75,9 +44,6 @@ using Google.Apis.Logging;
 using System.Data.Sql;
 
 using System.Web.Script.Serialization;
-using EvveRo.RENBELIX.LayoutInformation;
-using EvveRo.RENBELIX.DSObjects.ColumnObject;
-using EvveRo.RENBELIX.DSObjects.DatabaseObject.DBDataTypes;
 
 namespace EvveRo
 {

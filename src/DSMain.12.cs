@@ -12,7 +12,6 @@ using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.Properties;
 using static EvveRo.RENBELIX.DSToolkitBase;
 using static EvveRo.RENBELIX.DSConstantArea;
 using static EvveRo.RENBELIX.DSDataWarehouse;

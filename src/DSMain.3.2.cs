@@ -8,25 +8,14 @@ using System.Windows.Forms;
 using Formatting = Newtonsoft.Json.Formatting;
 using Microsoft.Data.SqlClient;
 using ds.tools.lib;
-using EvveRo.forms;
 using Newtonsoft.Json;
-using EvveRo.business;
-using EvveRo.cmd;
-using EvveRo.parser;
 using EvveRo.CustomControls;
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.Dialog;
-using EvveRo.RENBELIX.DialogObject;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.OutPut;
-using ArgCl;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using Dapper;
-using EvveRo.RENBELIX.CustomControls.Tickertape;
 using System.Text.Json;
-using static ds.tools.lib.ReturnErrorObject;
 namespace EvveRo
 {
     public partial class DSMain : Form

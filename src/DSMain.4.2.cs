@@ -1,10 +1,6 @@
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.DataAccess;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.DSSqlParser;
-using EvveRo.RENBELIX.DSTScript;
-using EvveRo.RENBELIX.GSheets;
 using EvveRo.RENBELIX.Model;
 using static EvveRo.DSDesign;
 

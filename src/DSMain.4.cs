@@ -6,14 +6,12 @@ using System.Security.Cryptography.X509Certificates;
 using ds.tools.lib;
 using EvveRo.RENBELIX.Model;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.SqlMetadata;
 using EvveRo.RENBELIX;
 using System.Data;
 using System.Data.Common;
 using Microsoft.Data.SqlClient;
 using Microsoft.ApplicationInsights;
 using EvveRo.CustomControls;
-using EvveRo.Context;
 using System.Security.Principal;
 
 namespace EvveRo

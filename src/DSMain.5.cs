@@ -45,8 +45,6 @@ namespace EvveRo {
     using System.Drawing;
     using System.Diagnostics;
     using System.Windows.Forms;
-    using EvveRo.Properties;
-    using ds.tools.lib.SysCmd;
     using System.Collections.Concurrent;
     using System.ServiceProcess;
     using System.Management;
@@ -61,27 +59,11 @@ namespace EvveRo {
 
     using Microsoft.Win32;
     using System.Security.Principal;
-    using Com.Ds.Dot.Net.Core.Analytic.TelemetryObjects;
 
     using ds.tools.lib;
 
     using EvveRo.RENBELIX;
-    using EvveRo.RENBELIX.Core.Enum;
-    using EvveRo.RENBELIX.Core.Enum.State;
-    using EvveRo.RENBELIX.DatabaseObjects.ConnectorManager;
-    using EvveRo.RENBELIX.Core.Enum.Executor;
-    using EvveRo.Bnd;
-    using EvveRo.RENBELIX.Core.Enum.MetaData.MetaTypes;
-    using MsSql.LineageAndMetadata;
-    using MsSql.Metadata;
-    using DynamicSql.Kernel;
-    using EvveRo.RENBELIX.MetadataObjects.Controllers;
-    using ds.tools.lib.Controller;
-    using EvveRo.RENBELIX.MetadataObjects.Models.DSToolkit;
     using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-    using EvveRo.RENBELIX.MetadataObjects.Controllers.SetParameters;
-    using DSException;
-    using ds.dotnet.core.secure.Security;
 
     public partial class DSMain : Form {
         private void rLTAPP_CheckedChanged(System.Object sender, System.EventArgs e) {

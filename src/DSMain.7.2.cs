@@ -15,23 +15,12 @@ using System.Timers;
 using System.Windows.Forms;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.DatabaseObjects.DSCMapping.Loader;
 using ds.tools.lib;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-using EvveRo.RENBELIX.DatabaseObjects.Structs;
-using EvveRo.RENBELIX.Loader.Args;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Network;
-using ds.tools.lib.Telemetry;
 using DSSocket = EvveRo.RENBELIX.DSSocket;
-using EvveRo.RENBELIX.ETL;
-using EvveRo.RENBELIX.Loader;
-using EvveRo.Properties;
-using EvveRo.Resources;
-using InsertEngineCore = EvveRo.RENBELIX.Loader.InsertEngine.InsertEngineCore;
 using DSTimers = EvveRo.RENBELIX.DSTimers;
-using TelemetryClient = ds.tools.lib.Telemetry.TelemetryClient;
 
 #endregion
 

@@ -9,19 +9,12 @@ namespace EvveRo
 	using System.Web;
 	using System.Windows.Forms;
 	using Microsoft.Data.SqlClient;
-	using ds.tools.pump;
-	using DsDataServerExtractLoad;
 	using EvveRo;
 	using EvveRo.RENBELIX;
 	using EvveRo.RENBELIX.DatabaseObjects;
 	using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-	using EvveRo.RENBELIX.DatabaseObjects.Transformation.Comparer;
-	using EvveRo.RENBELIX.DatabaseObjects.Transformation.Compiler;
-	using EvveRo.RENBELIX.DatabaseObjects.Transformation.Targeter;
 	using Microsoft.Win32;
-	using EvveRo.Helpers;
 	using System.Linq;
-	using ds.tools.editumask;
 	using CsvHelper;
 	using ds.tools.lib;
 	

@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.FileObjects;
 
 namespace EvveRo
 {

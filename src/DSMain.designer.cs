@@ -2,7 +2,6 @@ using EvveRo.CustomControls;
 
 namespace EvveRo
 {
-    using EvveRo.Models;
     using ds.tools.lib;
     using Microsoft.ApplicationInsights;
     using Microsoft.ApplicationInsights.Extensibility;
@@ -17,11 +16,8 @@ namespace EvveRo
     using System.Runtime.CompilerServices;
     using EvveRo.RENBELIX;
     using EvveRo.RENBELIX.Model;
-    using EvveRo.RENBELIX.Model.DBInformation;
-    using EvveRo.RENBELIX.Model.DSInstanceControl;
     using EvveRo.RENBELIX.DatabaseObjects;
     using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-    using ds.tools.lib.Json;
 
     public partial class DSMain : System.Windows.Forms.Form
     {

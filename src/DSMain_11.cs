@@ -1,12 +1,7 @@
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.DatabaseObjects.MainLogRepository;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-using EvveRo.RENBELIX.DatabaseObjects.MetaData.Dts;
-using EvveRo.RENBELIX.DatabaseObjects.MetaData.DtsFieldType;
-using EvveRo.RENBELIX.DatabaseObjects.MetaData.DtsOpenJson;
-using EvveRo.RENBELIX.DatabaseObjects.Tools;
 using EvveRo.RENBELIX.Model;
 using ds.tools.lib;
 using Microsoft.CSharp.RuntimeBinder;

@@ -9,8 +9,6 @@ using ds.tools.lib;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.Extensions.Constants;
-using EvveRo.RENBELIX.Extensions.Constants.ENum;
 using EvveRo.RENBELIX.Model;
 
 namespace EvveRo

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Threading;
 using System.Windows.Forms;
-using DataTable = EvveRo.RENBELIX.DataTable;
 
 namespace EvveRo
 {

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using ds.tools.lib;
 using EvveRo.CustomControls;
 using EvveRo.RENBELIX;
-using EvveRo.Properties;
 
 namespace EvveRo
 {

@@ -1,4 +1,3 @@
-using Google.Apis.Sheets.v4.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;

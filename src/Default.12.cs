@@ -1,20 +1,14 @@
-using DataHandler;
 using ds.tools.lib;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.Model;
-using EvveRo.RENBELIX.DataControl.LOG;
-using EvveRo.RENBELIX.DialogPanel.Model;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Token;
-using EvveRo.Object;
 using Google.Apis.Http;
 using Microsoft.SqlServer.Server;
 using MySql.Data.MySqlClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Npgsql;
-using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -28,11 +22,8 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using EvveRo.RENBELIX.DialogPanel.View;
 using WinFormsTask = System.Threading.Tasks.Task;
 using System.Web;
-using EvveRo.RENBELIX.DataControl.Infraestructure.Http;
-using ds.tools.lib.HttpHandler;
 namespace EvveRo
 {
     public static partial class Default

@@ -1,11 +1,8 @@
-using EvveRo.DS;
-using EvveRo.DS.Enum;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
 using ds.tools.lib;
-using ds.tools.lib.Trk;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ namespace EvveRo
     using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
     using EvveRo.RENBELIX.DatabaseObjects.MetaData;
     using EvveRo.RENBELIX.Model;
-    using EvveRo.Properties;
     using Microsoft.Data.SqlClient;
     using System.Diagnostics;
     using System.Windows.Forms;

@@ -8,13 +8,8 @@ using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Util;
-using EvveRo.Extensions.SqlTools.Extension;
-using EvveRo.Window.ADM.Control.Webv2.Code.Datasave.MetaData.User;
 using static EvveRo.RENBELIX.DSSecurity;
 using static EvveRo.RENBELIX.DSConstantArea;
-using static EvveRo.RENBELIX.Util.DSConvert;
-using static EvveRo.RENBELIX.DBQuery;
 
 namespace EvveRo
 {

@@ -14,7 +14,6 @@ using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.Model;
 using static EvveRo.RENBELIX.DSAgentServiceControl;
 using ds.tools.lib;
-using static EvveRo.RENBELIX.DSLocalStore;
 using System.Net.Security;
 using System.Runtime.InteropServices;
 using System.Net.Http;

@@ -1,6 +1,5 @@
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Util.Store;
-using Google.Apis.Sheets.v4;
 using IWshRuntimeLibrary;
 using System;
 using System.Collections;

@@ -1,16 +1,5 @@
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.Class;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.DatabaseObjects.DataSources;
-using EvveRo.RENBELIX.DatabaseObjects.DataSources.AzureResources;
-using EvveRo.RENBELIX.DatabaseObjects.DataSources.DataSourceModels;
-using EvveRo.RENBELIX.DatabaseObjects.Destinations;
-using EvveRo.RENBELIX.DatabaseObjects.Destinations.VirtualForm;
-using EvveRo.RENBELIX.DatabaseObjects.Execution;
-using EvveRo.RENBELIX.DatabaseObjects.Execution.ExecutionModels;
-using EvveRo.RENBELIX.DatabaseObjects.Movement;
-using EvveRo.RENBELIX.WebService;
-using DsTools;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using System;
 using System.Collections.Generic;

@@ -6,21 +6,10 @@ using ds.tools.lib;
 using System.Windows.Forms;
 
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Transit_Action.Log;
-using EvveRo.RENBELIX.DbConnector;
 using Microsoft.Data.SqlClient;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.DbConnector.Postgres.VersionControl;
-using EvveRo.RENBELIX.DbConnector.Postgres;
-using EvveRo.RENBELIX.DatabaseObjects.Dw;
-using EvveRo.RENBELIX.DatabaseObjects.Mss;
-using EvveRo.RENBELIX.DatabaseObjects.Mss.VersionControl;
-using EvveRo.RENBELIX.DbConnector.oracle;
-using EvveRo.RENBELIX.DbConnector.SQLite;
-using EvveRo.RENBELIX.NcrAlert;
-using EvveRo.RENBELIX.Transit_Transl;
 using DatabaseObjects = EvveRo.RENBELIX.DatabaseObjects;
 
 namespace EvveRo

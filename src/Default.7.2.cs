@@ -1,9 +1,7 @@
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.Managers;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Parsers;
 using ds.tools.lib;
 using System;
 using System.Collections.Generic;
@@ -19,14 +17,10 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
-using Oracle.ManagedDataAccess.Client;
 using MySql.Data.MySqlClient;
 using Npgsql;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
-using EvveRo.RENBELIX.Exports.File;
 using Google.Apis.Auth.OAuth2;
-using Google.Apis.Sheets.v4;
-using Google.Apis.Sheets.v4.Data;
 using Google.Apis.Services;
 
 namespace EvveRo

@@ -17,8 +17,6 @@ using EvveRo.RENBELIX.DatabaseObjects;
 using System.Linq;
 using System.Security.Principal;
 using System.Runtime.InteropServices;
-using Google.Apis.Sheets.v4;
-using Google.Apis.Sheets.v4.Data;
 
 namespace EvveRo
 {

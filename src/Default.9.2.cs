@@ -10,7 +10,6 @@ using System.Windows.Forms;
 
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.DatabaseObjects.Connector;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.Model;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using ds.tools.Config.Common.Extension;
 using Microsoft.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
@@ -10,7 +9,6 @@ using Newtonsoft.Json;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using ds.tools.lib;
-using Element = ds.tools.Config.NodeElement.Interface.Element;
 
 namespace EvveRo
 {

@@ -2,7 +2,6 @@ using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.Model;
 using ds.tools.lib;
-using Google.Apis.Sheets.v4;
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.Data.SqlClient;
 using Microsoft.SqlServer.TransactSql.ScriptDom;

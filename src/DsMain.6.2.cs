@@ -4,7 +4,6 @@ namespace EvveRo
     using EvveRo.RENBELIX;
     using EvveRo.RENBELIX.DatabaseObjects;
     using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-    using EvveRo.RENBELIX.DatabaseObjects.MainBase.MetaData;
     using EvveRo.RENBELIX.DatabaseObjects.MetaData;
     using EvveRo.RENBELIX.Model;
     using ds.tools.lib;

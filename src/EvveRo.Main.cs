@@ -17,14 +17,9 @@ using Microsoft.Data.SqlClient;
 using ds.tools.lib;
 
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.ApplicationLog;
-using EvveRo.RENBELIX.Instance;
-using EvveRo.RENBELIX.Network;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.DatabaseObjects.Comands;
-using EvveRo.RENBELIX.Structure;
 using EvveRo.CustomControls;
 using System.Xml.Linq;
 

@@ -11,8 +11,6 @@ namespace EvveRo {
 	using System.Net.Mail;
 
 	using EvveRo.RENBELIX;
-	using EvveRo.RENBELIX.DataSource;
-	using EvveRo.RENBELIX.DataSource.TableFiller;
 	using System.Net.Http;
 	using System.Net.Http.Headers;
 	using System.Globalization;
@@ -26,7 +24,6 @@ namespace EvveRo {
 		
 	using Google.Protobuf;
 	using System.Drawing.Drawing2D;
-	using IWshRuntimeLibrary;
 	using File = System.IO.File;
 	using DataTable = System.Data.DataTable;
 

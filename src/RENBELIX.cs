@@ -2,10 +2,7 @@ namespace EvveRo {
     using EvveRo.CustomControls;
     using EvveRo.RENBELIX.DatabaseObjects;
     using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-    using EvveRo.RENBELIX.DatabaseObjects.TsqlLanguageElements;
     using EvveRo.RENBELIX.Model;
-    using EvveRo.Properties;
-    using ds.tools.lib;
     using Microsoft.Data.SqlClient;
     using Newtonsoft.Json;
     using System;

@@ -1,17 +1,12 @@
 using CsvHelper;
-using ds.tools.lib;
 using EvveRo.CustomControls;
-using EvveRo.Properties;
 using Google.Apis.Auth.OAuth2;
-using Google.Apis.Sheets.v4;
-using Google.Apis.Sheets.v4.Data;
 using Google.Apis.Util.Store;
 using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.DataContracts;
 using Microsoft.Data.SqlClient;
 using MySql.Data.MySqlClient;
 using Npgsql;
-using Oracle.ManagedDataAccess.Client;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -32,7 +27,6 @@ using System.Windows.Forms;
 using Path = System.IO.Path;
 using Timer = System.Windows.Forms.Timer;
 using Task = System.Threading.Tasks.Task;
-using EvveRo.Couriers.Kernel;
 using System.Management;
 
 namespace EvveRo

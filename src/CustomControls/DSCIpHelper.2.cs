@@ -1,4 +1,3 @@
-using EvveRoPingers;
 using System;
 using System.Net.NetworkInformation;
 using System.Runtime.Serialization;

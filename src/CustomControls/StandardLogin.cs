@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using EvveRo.RENBELIX;
-using EvveRo.Properties;
 
 namespace EvveRo.CustomControls
 {

@@ -1,5 +1,4 @@
 using System;
-using EvveRo.Properties;
 
 namespace EvveRo.CustomControls
 {

@@ -7,7 +7,6 @@ using EvveRo.RENBELIX;
 using ds.tools.lib;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-using EvveRo.Properties;
 using Microsoft.Data.SqlClient;
 
 namespace EvveRo.CustomControls

@@ -1,5 +1,4 @@
 using EvveRo.CustomControls;
-using EvveRo.Properties;
 using EvveRo.RENBELIX;
 using ds.tools.lib;
 using System;

@@ -1,7 +1,6 @@
 using EvveRo.RENBELIX;
 using System;
 using System.Windows.Forms;
-using static ds.tools.lib.DSTrace;
 
 
 namespace EvveRo.CustomControls

@@ -1,9 +1,7 @@
-using EvveRo.Commands;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
 using Microsoft.Data.SqlClient;
 using ds.tools.lib;
-using EvveRo.Entities;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -11,13 +11,10 @@ using System.Linq;
 using static EvveRo.RENBELIX.DSTimers;
 using EvveRo.RENBELIX.Model;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.SqlManager;
-using EvveRo.RENBELIX.CloudTools;
 using EvveRo.RENBELIX;
 using ds.tools.lib;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.Model.Metadata;
 using static EvveRo.RENBELIX.DSConstantArea;
 using static EvveRo.RENBELIX.DSToolkitBase;
 

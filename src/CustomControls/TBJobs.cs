@@ -12,7 +12,6 @@ using EvveRo.RENBELIX;
 
 using ds.tools.lib;
 
-using static ds.tools.lib.DSTrace;
 
 
 namespace EvveRo.CustomControls

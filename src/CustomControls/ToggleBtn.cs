@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using EvveRo.CustomControls;
-using static ds.tools.lib.DSTrace;
 
 namespace EvveRo.CustomControls
 {

@@ -11,7 +11,6 @@ using static ds.tools.lib.DSLog;
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshUIDisplay;
 using System.Data;
 using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
-using static EvveRo.RENBELIX.DatabaseObjects.DSCPostgresLoad;
 
 namespace EvveRo.RENBELIX
 {

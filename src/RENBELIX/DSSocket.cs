@@ -9,7 +9,6 @@ using ds.tools.lib;
 using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.ControlUI;
 using System.Configuration;
 namespace EvveRo.RENBELIX
 {

@@ -1,7 +1,6 @@
 using ds.tools.lib;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.DatabaseObjects.Mapping;
 using EvveRo.RENBELIX.Model;
 using Microsoft.Data.SqlClient;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using EvveRo.Properties;
 using System.Configuration;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Management;
 
-using Google.Apis.Sheets.v4;
 
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 
@@ -17,11 +15,8 @@ using MySql.Data.MySqlClient;
 
 using Npgsql;
 
-using Oracle.ManagedDataAccess.Client;
 
 using ds.tools.lib;
-using static EvveRo.RENBELIX.DatabaseObjects.MondeModeDataBase;
-using static EvveRo.RENBELIX.DatabaseObjects.SQLModeDataBase;
 
 using System.Web.Script.Serialization;
 using Microsoft.Data.SqlClient;

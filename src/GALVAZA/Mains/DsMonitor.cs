@@ -1,7 +1,5 @@
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.GALVAZA.Controls;
-using EvveRo.Properties;
 using Microsoft.Data.SqlClient;
 using Microsoft.Data.SqlClient.DataClassification;
 using System;

@@ -16,7 +16,6 @@ using ds.tools.lib;
 using System.Threading.Tasks;
 using System.Net.Http;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.DatabaseObjects.Rules;
 using Newtonsoft.Json;
 
 namespace EvveRo.RENBELIX.DatabaseObjects

@@ -11,7 +11,6 @@ using ds.tools.lib;
 
 using System.Net.Http;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.DatabaseObjects.Rules;
 using Newtonsoft.Json;
 
 namespace EvveRo.RENBELIX.DatabaseObjects

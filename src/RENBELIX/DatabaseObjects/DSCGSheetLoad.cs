@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
-using EvveRo.RENBELIX.AmbienteManager;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.Model;
 using Microsoft.Data.SqlClient;

@@ -1,12 +1,7 @@
 #region Using directives
-using DSC.DatabaseObjects.Model;
 using ds.tools.lib;
-using EvveRo.RENBELIX.DatabaseObjects.LoadStatement;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
-using EvveRo.RENBELIX.DatabaseObjects.SourceStatement;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Properties;
-using EvveRo.RENBELIX.Support;
 using System;
 using System.Collections.Generic;
 using System.Linq;

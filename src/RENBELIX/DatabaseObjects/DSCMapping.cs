@@ -5,8 +5,6 @@ using System.Linq;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.Model;
 using System.Collections;
-using EvveRo.RENBELIX.Models;
-using EvveRo.RENBELIX.Exceptions;
 using System.Runtime.CompilerServices;
 using ds.tools.lib;
 

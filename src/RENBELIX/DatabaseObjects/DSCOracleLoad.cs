@@ -8,8 +8,6 @@ using EvveRo.RENBELIX.Model;
 using System.Security.Permissions;
 using Microsoft.Data.SqlClient;
 using System.Data.Common;
-using EvveRo.RENBELIX.Model.DSCExtension;
-using EvveRo.RENBELIX.Model.DSCTables;
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshControl;
 using static EvveRo.RENBELIX.Model.DSToolkitBase;
 using static EvveRo.RENBELIX.Model.DSConstantArea;

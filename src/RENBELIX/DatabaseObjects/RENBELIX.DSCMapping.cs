@@ -1,7 +1,6 @@
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Schema;
 using ds.tools.lib;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using System;

@@ -8,7 +8,6 @@ using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Web.UI.WebControls;
 using EvveRo.RENBELIX.DatabaseObjects.Clickup.Model;
-using EvveRo.RENBELIX.SupportingFiles;
 
 namespace EvveRo.RENBELIX.DatabaseObjects;
 

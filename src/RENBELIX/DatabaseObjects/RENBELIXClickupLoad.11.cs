@@ -1,10 +1,6 @@
-using ds.tools.lib;
-using ds.tools.lib.Constants;
 using EvveRo.RENBELIX.DatabaseObjects.Clickup.Model;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Requests;
-using Google.Apis.Sheets.v4;
-using Google.Apis.Sheets.v4.Data;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -1,8 +1,5 @@
 using EvveRo.RENBELIX.DatabaseObjects.Clickup;
 using EvveRo.RENBELIX.DatabaseObjects.Clickup.Model;
-using EvveRo.RENBELIX.DatabaseObjects.Manager;
-using Google.Apis.Sheets.v4.Data;
-using com.pelvotor.CamoHttpClient;
 using Microsoft.Data.SqlClient;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -7,7 +7,6 @@ using EvveRo.RENBELIX.DatabaseObjects.Clickup.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using ds.tools.lib;
 using System.Windows.Forms;
 
 namespace EvveRo.RENBELIX.DatabaseObjects

@@ -1,7 +1,4 @@
-using EvveRo.RENBELIX.DatabaseObjects.Clickup.ClickUpApi;
-using EvveRo.RENBELIX.DatabaseObjects.Clickup.Controller;
 using EvveRo.RENBELIX.DatabaseObjects.Clickup.Model;
-using EvveRo.RENBELIX.ModelObjects;
 using Newtonsoft.Json.Linq;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,28 +1,18 @@
-using Google.Apis.Sheets.v4;
 using System.Collections.Generic;
 using static System.Net.WebRequestMethods;
 using System.Security.Cryptography;
 using System.Net;
 using Newtonsoft.Json;
-using Google.Apis.Sheets.v4.Data;
 using System.Threading.Tasks;
-using EvveRo.Database.SqlServer.DbClasses._Generic._Load;
-using EvveRo.Database.SqlServer.DbClasses.SqlServer.Connection;
 using EvveRo.RENBELIX.DatabaseObjects.Clickup.Model;
-using EvveRo.Database.SqlServer.TableMethods._Generic;
-using EvveRo.Database.SqlServer.TableMethods._Generic.Connection;
-using EvveRo.Database.SqlServer.DataClasses._Generic;
 using System.Data.Common;
 using Newtonsoft.Json.Serialization;
 using Microsoft.ApplicationInsights.DataContracts;
-using EvveRo.CustomFunctions;
 using EvveRo.RENBELIX.DatabaseObjects.Clickup;
 using CsvHelper.Configuration.Attributes;
 using Task = System.Threading.Tasks.Task;
-using EvveRo.Properties;
 using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
-using EvveRo.DatabaseConnectors.logREF;
 
 namespace EvveRo.RENBELIX.DatabaseObjects
 

@@ -1,12 +1,9 @@
 using EvveRo.RENBELIX.DatabaseObjects.Clickup;
 using EvveRo.RENBELIX.DatabaseObjects.Clickup.Model;
-using EvveRo.RENBELIX.DatabaseObjects.General;
-using EvveRo.RENBELIX.General;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Text.Json;
 using System.Threading.Tasks;
-using static EvveRo.RENBELIX.DatabaseObjects.Clickup.Model.EvenNewerFieldManagment;
 
 namespace EvveRo.RENBELIX.DatabaseObjects
 {

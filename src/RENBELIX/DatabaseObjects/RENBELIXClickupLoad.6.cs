@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using ds = PelvoTor.Globals.ds;
-using fe = PelvoTor.Globals.frameworkElements;
-using fm = PelvoTor.Globals.functionsMain;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;

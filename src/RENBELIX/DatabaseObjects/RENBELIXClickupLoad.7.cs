@@ -1,18 +1,13 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using ds.tools;
 using Newtonsoft.Json;
-using EvveRo.D3Point0;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using EvveRo.RENBELIX.Utilities.ToolExtensions;
 using EvveRo.RENBELIX.DatabaseObjects.Clickup.Model;
 using Newtonsoft.Json.Linq;
 using System.Windows.Forms;
 using System.Linq.Expressions;
 using Tag = EvveRo.RENBELIX.DatabaseObjects.Clickup.Model.Tag;
-using EvveRo.RENBELIX.DatabaseObjects.Clickup.Utilities;
-using IWshRuntimeLibrary;
 using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.Configuration.Attributes;

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static EvveRo.RENBELIX.DatabaseObjects.Default;
 using static ds.tools.lib.DSLog;
 
 namespace EvveRo.RENBELIX.DatabaseObjects

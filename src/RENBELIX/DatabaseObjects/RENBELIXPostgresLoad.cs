@@ -10,7 +10,6 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using static EvveRo.RENBELIX.Model.DSStatement;
-using static ds.tools.lib.DSFunctions;
 using static EvveRo.RENBELIX.Model.DSStatementColumns;
 using Npgsql;
 

@@ -1,4 +1,3 @@
-using ds.tools.lib;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.Model;
 

@@ -1,9 +1,6 @@
 using System.Web.Script.Serialization;
-using DSTools;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-using EvveRo.RENBELIX.RENBELIXAdmToolKit;
-using ds.tools.lib;
 
 namespace EvveRo.RENBELIX.Model
 {

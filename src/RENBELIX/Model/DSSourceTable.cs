@@ -5,7 +5,6 @@ using EvveRo.RENBELIX.DatabaseObjects.MetaData;
 
 using Microsoft.Data.SqlClient;
 using System.Data.SqlClient;
-using ds.tools.lib;
 
 
 namespace EvveRo.RENBELIX.Model {

@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using DSTools;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.DatabaseObjects.LogControl;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-using EvveRo.RENBELIX.RENBELIXAdmToolKit;
 using ds.tools.lib;
 
 namespace EvveRo.RENBELIX.Model

@@ -12,7 +12,6 @@ using Connector = EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using static ds.tools.lib.DSLog;
 using static ds.tools.lib.DSUtil;
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshControl;
-using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.BulkCopy;
 using static EvveRo.RENBELIX.DSSocket;
 
 

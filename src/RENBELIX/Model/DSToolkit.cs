@@ -8,15 +8,10 @@ using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Newtonsoft.Json;
 using System.IO;
 using System.Text.RegularExpressions;
-using SqlPersist.Class;
-using EvveRo.RENBELIX.DatabaseObjects.SystemCore;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.DSLoadControl;
 using static EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData;
-using static EvveRo.RENBELIX.DatabaseObjects.DataWarehouse.DSDataWarehouse;
-using static EvveRo.RENBELIX.DatabaseObjects.RENBELIXMsAccess;
 using static ds.tools.lib.DSUtil;
 using static ds.tools.lib.DSLog;
 

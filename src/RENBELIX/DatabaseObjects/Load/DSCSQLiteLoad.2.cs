@@ -10,8 +10,6 @@ using System.Linq;
 
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshControl;
 using static ds.tools.lib.DSToolkitBase;
-using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RENBELIXMapping;
-using static EvveRo.RENBELIX.Default;
 using static EvveRo.RENBELIX.DSConstantArea;
 
 

@@ -9,31 +9,9 @@ using System.ServiceProcess;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using Newtonsoft.Json;
-using EvveRo.RENBELIX.DatabaseObjects.ColumnMap;
-using EvveRo.RENBELIX.DatabaseObjects.ConfigurationManagement;
-using EvveRo.RENBELIX.DatabaseObjects.Connector.FileXLSV2.WruntimeV2;
-using EvveRo.RENBELIX.DatabaseObjects.Control;
-using EvveRo.RENBELIX.DatabaseObjects.ETLForm.ProcessSchedule;
-using EvveRo.RENBELIX.DatabaseObjects.ETLForm.RefreshOnDemand;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-using EvveRo.RENBELIX.DatabaseObjects.Security;
-using EvveRo.RENBELIX.DatabaseObjects.Shared;
-using EvveRo.RENBELIX.DatabaseObjects.Telemetry;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.DatabaseObjects.Models;
-using DSC.DatabaseObjects.FileExport;
-using DSC.DatabaseObjects.Legacy;
-using DSC.DatabaseObjects.Master;
-using DSC.DatabaseObjects.SSO.CloudProvider;
-using DSC.DatabaseObjects.SSO.CredentialProvider;
-using DSC.DatabaseObjects.CloudMigration;
-using EvveRo.RENBELIX.DatabaseObjects.Security.License;
-using EvveRo.RENBELIX.Infrastructure.Resilience;
-using EvveRo.RENBELIX.Infrastructure.Network;
-using EvveRo.RENBELIX.Infrastructure.Cryptography;
-using EvveRo.RENBELIX.Infrastructure.Logging;
-using EvveRo.RENBELIX.Infrastructure.Models;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.Model;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Model.EntityBlock;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using System.Threading;
 

@@ -1,9 +1,6 @@
-using Ds.Tools.Lib;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Support;
-using EvveRo.RENBELIX.Support.Model;
 using System;
 using System.Linq;
 

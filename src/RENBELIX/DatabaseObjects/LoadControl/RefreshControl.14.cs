@@ -9,10 +9,8 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using static ds.tools.lib.DSTimers;
 using static EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData;
 using Microsoft.Data.SqlClient.DataClassification;
-using static EvveRo.RENBELIX.DatabaseObjects.MainConnector.RefreshUIDisplay;
 using static System.Windows.Forms.LinkLabel;
 using Npgsql;
 

@@ -8,11 +8,8 @@ using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.Model;
 using EvveRo.RENBELIX.DatabaseObjects;
 
-using EvveRo.RENBELIX.DatabaseObjects.Analytic;
-using EvveRo.RENBELIX.DatabaseObjects.ETLUtility;
 
 using ds.tools.lib;
-using EvveRo.RENBELIX.DataSourceFactory;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {

@@ -9,7 +9,6 @@ using Microsoft.Data.SqlClient;
 using ds.tools.lib;
 using EvveRo;
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.DevicesAgents;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.Model;

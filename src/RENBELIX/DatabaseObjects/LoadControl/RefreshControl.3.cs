@@ -9,7 +9,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Data.SqlClient;
 using ds.tools.lib;
-using EvveRo.RENBELIX.DatabaseObjects.FileServices;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.Model;
 

@@ -1,23 +1,15 @@
 #region References
 
-using EvveRo.RENBELIX.Code.Controllers;
-using EvveRo.RENBELIX.Code.Models;
 using ds.tools.lib;
 using EvveRo.RENBELIX;
-using EvveRo.RENBELIX.Connection.SqlClient.DataWarehouse;
-using EvveRo.RENBELIX.Connection.SqlClient.MetaData;
-using EvveRo.RENBELIX.Connection.SqlClient;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
-using EvveRo.RENBELIX.DSModel;
 using EvveRo.RENBELIX.Model;
 using System;
 using System.Linq;
 using System.Data;
 using System.Windows.Forms;
 using System.ServiceProcess;
-using EvveRo.RENBELIX.DatabaseObjects.LoadEvents;
-using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.DSSocket;
 #endregion
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl

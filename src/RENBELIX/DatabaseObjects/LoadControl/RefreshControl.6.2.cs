@@ -5,13 +5,10 @@ using System.Linq;
 using System.Security.Policy;
 using System.Threading;
 using ds.tools.lib;
-using DSTools.Features.Notifications;
 using EvveRo.RENBELIX.Model;
 using Microsoft.Data.SqlClient;
-using Oracle.ManagedDataAccess.Client;
 
 using static System.Collections.Specialized.BitVector32;
-using static EvveRo.RENBELIX.DatabaseObjects.Load.ODataQueryMinifier;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {

@@ -1,7 +1,5 @@
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
-using EvveRo.RENBELIX.Enumerations;
 using EvveRo.RENBELIX.Model;
-using DS.DataIntegration.Lib.Connector.Enumerations;
 using System;
 using static EvveRo.RENBELIX.DSConstantArea;
 using static DS.DataIntegration.Lib.DSToolkit.Toolkit.DSToolkitBase;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.Model;
-using static EvveRo.RENBELIX.DatabaseObjects.RefreshUIDisplay;
 using ds.tools.lib;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl

@@ -6,10 +6,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 using ds.tools.lib;
-using EvveRo.Core.Helpers;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.DatabaseObjects.Conector.DbConnector;
-using EvveRo.RENBELIX.DatabaseObjects.Connections;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.Model;
 

@@ -7,15 +7,10 @@ using Microsoft.Data.SqlClient;
 using ds.tools.lib;
 using EvveRo.RENBELIX.Model;
 using EvveRo.RENBELIX.DatabaseObjects;
-using EvveRo.RENBELIX.DatabaseObjects.Scripts;
-using EvveRo.RENBELIX.Contracts;
-using EvveRo.RENBELIX.DatabaseObjects.Management;
 using Microsoft.ApplicationInsights;
 using Npgsql;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
-using EvveRo.RENBELIX.Helpers.Core;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.Helpers.Mobile;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {

@@ -7,13 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ds.tools.lib;
-using EvveRo.RENBELIX.Constants;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
-using EvveRo.RENBELIX.Executors.DataWarehouse;
-using EvveRo.RENBELIX.Executors.Endpoints;
-using EvveRo.RENBELIX.Executors.Services;
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Properties;
 using Microsoft.Data.SqlClient;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl

@@ -9,13 +9,11 @@ using System.Windows.Forms;
 
 using EvveRo.RENBELIX.Model;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.Integrations.OData;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.DatabaseObjects.Load;
 using System.Xml.Schema;
 using System.Threading;
 using ds.tools.lib;
-using EvveRo.RENBELIX.Data.Helpers;
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {
     public static partial class RefreshControl

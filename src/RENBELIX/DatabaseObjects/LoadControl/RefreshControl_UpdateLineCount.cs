@@ -1,9 +1,5 @@
 using System;
 using Microsoft.Data.SqlClient;
-using EvveRo.RENBELIX.InterProcessIO;
-using EvveRo.RENBELIX.Events;
-using EvveRo.RENBELIX.BaseTypes;
-using EvveRo.RENBELIX.DatabaseObjects.MainConnector.StagingControl;
 using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl

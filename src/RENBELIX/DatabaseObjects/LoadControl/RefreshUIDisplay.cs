@@ -5,12 +5,9 @@ using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 
 
-using Google.Apis.Sheets.v4;
 using Google.Apis.Util.Store;
 using CsvHelper;
 
-using ds.tools.lib;
-using ds.tools.lib.database;
 
 using Microsoft.ApplicationInsights;
 using Microsoft.Data.SqlClient;
@@ -19,16 +16,11 @@ using Microsoft.SqlServer.TransactSql.ScriptDom;
 
 using Npgsql;
 
-using Oracle.ManagedDataAccess.Client;
 
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;
-using DSC.DatabaseObjects.DBService;
 using EvveRo.RENBELIX.Model;
 
-using PEInterface2;
-using EvveRo.Resources;
-using EvveRo.RENBELIX.DataSourceFactory;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {

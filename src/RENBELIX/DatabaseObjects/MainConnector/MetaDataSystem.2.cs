@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Data.Common;
 using ds.tools.lib;
-using EvveRo.RENBELIX.DatabaseObjects.I_O;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
 {

@@ -4,7 +4,6 @@ using ds.tools.lib;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Data;
-using static Deployer.DSE_DynamicFunctions;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 {

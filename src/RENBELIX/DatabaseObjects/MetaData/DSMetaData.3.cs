@@ -1,5 +1,4 @@
 using ds.tools.lib;
-using ds.tools.lib.Interface;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.Model;
 using Microsoft.Data.SqlClient;

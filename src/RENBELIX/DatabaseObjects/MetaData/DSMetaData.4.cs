@@ -3,12 +3,7 @@ using System.Linq;
 using ds.tools.lib;
 using EvveRo.RENBELIX.Model;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
-using EvveRo.RENBELIX.DatabaseObjects.Connector;
 using Microsoft.Data.SqlClient;
-using EvveRo.RENBELIX.DatabaseObjects.Connector.Mapping;
-using EvveRo.RENBELIX.DatabaseObjects.MainProcess.Load;
-using EvveRo.RENBELIX.DatabaseObjects.MainProcess.Load.TargetTable;
-using EvveRo.RENBELIX.DatabaseObjects.MainProcess.Start;
 using System.Collections.Generic;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.MetaData

@@ -4,12 +4,10 @@ using System.Data;
 using System.Linq;
 using System.Data.SqlClient;
 using System.Web.Script.Serialization;
-using EvveRo.RENBELIX.DatabaseObjects.Intern;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.Model;
 using Microsoft.Data.SqlClient;
-using PowerEx.Utils;
 using ds.tools.lib;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.MetaData

@@ -1,5 +1,4 @@
 using ds.tools.lib;
-using EvveRo.RENBELIX.DatabaseObjects.MainObject;
 using System;
 using System.Data;
 using EvveRo.RENBELIX.DatabaseObjects;

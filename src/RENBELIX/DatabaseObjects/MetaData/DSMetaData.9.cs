@@ -1,12 +1,10 @@
 using EvveRo.RENBELIX.Model;
-using EvveRo.RENBELIX.Tools;
 using System;
 using System.Data.SqlClient;
 using System.Reflection.Emit;
 using System.Web.UI.WebControls;
 using System.Windows.Forms;
 using Action = System.Action;
-using ColumnHeader = EvveRo.RENBELIX.Model.ColumnHeader;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 {

@@ -4,11 +4,9 @@ using ds.tools.lib;
 using Microsoft.Data.SqlClient;
 using EvveRo.RENBELIX.DatabaseObjects.MetaData;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
-using EvveRo.RENBELIX.Objects.ProcessWork;
 using EvveRo.RENBELIX.DatabaseObjects.Load;
 using EvveRo.RENBELIX.Model;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
-using EvveRo.RENBELIX.Utilities.Queries;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.Model
 {
