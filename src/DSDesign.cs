@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using ds.tools.lib;
-using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.CustomControls;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects;

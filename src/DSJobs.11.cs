@@ -214,10 +214,10 @@ namespace EvveRo
 
             // The previous selection is restored only for indexes above 0. Row 0 keeps the grid's
             // default selection.
-            if (this.CurrentRow_Index > 0)
+            if (CurrentRow_Index > 0)
             {
-                this.BatchList.Rows[this.CurrentRow_Index].Selected = true;
-                this.BatchList.CurrentCell = this.BatchList[0, this.CurrentRow_Index];
+                this.BatchList.Rows[CurrentRow_Index].Selected = true;
+                this.BatchList.CurrentCell = this.BatchList[0, CurrentRow_Index];
             }
             _suppressBatchListSelectionChanged = false;
             SetStatusSelectionChanged();

@@ -1806,7 +1806,7 @@ namespace EvveRo
             nRepeat_task.Size = new Size(40, 20);
             nRepeat_task.TabIndex = 132;
             nRepeat_task.Value = new decimal(new int[] { 1, 0, 0, 0 });
-            nRepeat_task.ValueChanged += nRepeat_task_ValueChanged;
+            nRepeat_task.ValueChanged += numericUpDown3_ValueChanged;
             // 
             // dtpStart
             // 
@@ -1894,7 +1894,7 @@ namespace EvveRo
             nForduration.Size = new Size(40, 20);
             nForduration.TabIndex = 181;
             nForduration.Value = new decimal(new int[] { 1, 0, 0, 0 });
-            nForduration.ValueChanged += nForduration_ValueChanged;
+            nForduration.ValueChanged += numericUpDown4_ValueChanged;
             // 
             // label22
             // 

@@ -221,7 +221,7 @@ namespace EvveRo
 
 
                                     TreeNode TbNode = new TreeNode() { Text = stJobStep_Name_Item[iaux], Tag = stJobStep_KeyItem[iaux] };
-                                    int tbIconIndex = this.GetStepIcon((DSObjectType)this.ObjectKeytoType(stJobStep_Type[iaux]), TbNode.Tag.ToString());
+                                    int tbIconIndex = this.GetStepIcon((DSObjectType)ObjectKeytoType(stJobStep_Type[iaux]), TbNode.Tag.ToString());
                                     TbNode.ImageIndex = tbIconIndex;
                                     TbNode.SelectedImageIndex = TbNode.ImageIndex;
                                     CtrlTVNodes.Nodes.Add(TbNode);
@@ -1052,7 +1052,7 @@ namespace EvveRo
         /// Has no await, so it runs synchronously and Cancel has already happened when Close runs.
         /// A null source does nothing, and any exception from Cancel is swallowed.
         /// </summary>
-        private async Task _cts_Cancel() { if (killswitchTokenSource != null) { try { killswitchTokenSource.Cancel(); } catch { } } }
+        private async Task _cts_Cancel() { if (_cts != null) { try { _cts.Cancel(); } catch { } } }
 
     }
 }

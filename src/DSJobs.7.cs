@@ -19,21 +19,6 @@ namespace EvveRo
     {
 
 
-        private DataGridView BatchList;
-        private TreeViewFast CtrlTVNodes;
-        private ToolStripMenuItem Tableau;
-        private ToolStripMenuItem Script;
-        private ToolStripMenuItem CommandLine;
-        private ToolStripMenuItem PowerBI;
-        private DataGridViewImageColumn Add;
-        /// <summary>
-        /// lJobStep_Parameters and lJobStep_TimeOut hold one string[] per BatchList row.
-        /// lreferencetems maps a tree node index to a position inside that row's array, so all
-        /// three must stay aligned with the grid and the tree.
-        /// </summary>
-        private ArrayList lreferencetems;
-        private ArrayList lJobStep_Parameters;
-        private ArrayList lJobStep_TimeOut;
 
         /// <summary>
         /// Runs the single job step picked in the tree on its own. The step is built from the row

@@ -647,6 +647,336 @@ namespace EvveRo
             Save_pending();
         }
 
+        /// <summary>
+        /// Saves the step typed in the script panel. A new step is appended to the step lists of
+        /// every job, checked only in the current one; an edited step keeps its key and takes the
+        /// new name, parameters and timeout. Parameters keep the comma layout CtrlBtCopy_Click
+        /// reads back.
+        /// </summary>
+        private void bAddConfirm_Click(object sender, EventArgs e)
+        {
+            if (BatchList.CurrentRow == null) return;
+
+            // Python steps are edited in ETL+Web; the panel only shows them.
+            if (CtrlBtAddType == 9)
+            {
+                button2_Click(sender, e);
+                return;
+            }
+
+            // Download to CSV takes key and name of the statement chosen in the drop-down.
+            if (CtrlBtAddType == 5 && cTablename.SelectedIndex >= 0)
+            {
+                tTableauDS.Text = dftJobStep_KeyItem[cTablename.SelectedIndex];
+                tProject_Name.Text = dftJobStep_Name_Item[cTablename.SelectedIndex];
+            }
+
+            string stepName;
+            string stepParameters;
+            switch (CtrlBtAddType)
+            {
+                case 3: // Cloud Script
+                    stepName = tProject_Name.Text.Trim();
+                    stepParameters = tProject_Name.Text.Trim();
+                    break;
+                case 5: // Download to CSV
+                    stepName = tProject_Name.Text.Trim();
+                    stepParameters = $"{tTableauDS.Text.Trim()},{tProject_Name.Text.Trim()},,";
+                    break;
+                case 6: // Power BI
+                    stepName = tProject_Name.Text.Trim();
+                    stepParameters = $"{tProject_Name.Text.Trim()},{tProjectParent.Text.Trim()}";
+                    break;
+                default: // Tableau, Command Line, Label
+                    stepName = tTableauDS.Text.Trim();
+                    stepParameters = $"{tTableauDS.Text.Trim()},{tProject_Name.Text.Trim()},{tProjectParent.Text.Trim()},{tProjectStart.Text.Trim()}";
+                    break;
+            }
+
+            if (string.IsNullOrEmpty(stepName))
+            {
+                MessageBox.Show("Please fill in the step name.", Text.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+                return;
+            }
+
+            // ';' separates the list entries, so it is escaped as in the step names.
+            stepName = stepName.Replace(";", "&#59");
+            stepParameters = stepParameters.Replace(";", "&#59");
+            string timeout = chkWaitCompletion.Checked && !string.IsNullOrEmpty(tTimeout.Text.Trim()) ? tTimeout.Text.Trim() : "0";
+            string stepType = FunctionObjectType(CtrlBtAddType.ToString());
+
+            try
+            {
+                if (iScriptType == 2 && CtrlTVNodes.SelectedNode != null && TagObjectKeytoType(CtrlTVNodes.SelectedNode.Tag.ToString()) == stepType)
+                {
+                    // Edit: every job lists the step under the same key.
+                    string tag = CtrlTVNodes.SelectedNode.Tag.ToString();
+                    for (int job = 0; job < lJobStep_KeyItem.Count; job++)
+                    {
+                        int slot = Array.IndexOf((string[])lJobStep_KeyItem[job], tag);
+                        if (slot < 0) continue;
+                        ((string[])lJobStep_Name_Item[job])[slot] = stepName;
+                        ((string[])lJobStep_Parameters[job])[slot] = stepParameters;
+                        ((string[])lJobStep_TimeOut[job])[slot] = timeout;
+                    }
+                    int dft = Array.IndexOf(dftJobStep_KeyItem, tag);
+                    if (dft >= 0)
+                    {
+                        dftJobStep_Name_Item[dft] = stepName;
+                        dftJobStep_Parameters[dft] = stepParameters;
+                        dftJobStep_TimeOut[dft] = timeout;
+                    }
+                }
+                else
+                {
+                    // New: the key is one above the highest key of this type.
+                    int newKey = 1;
+                    foreach (string key in dftJobStep_KeyItem)
+                    {
+                        if (!string.IsNullOrEmpty(key) && TagObjectKeytoType(key) == stepType && int.TryParse(TagObjectKeytoID(key), out int id) && id >= newKey)
+                            newKey = id + 1;
+                    }
+                    string tag = stepType + newKey;
+
+                    string[] Append(string[] list, string value)
+                    {
+                        var items = new List<string>(list) { value };
+                        return items.ToArray();
+                    }
+
+                    dftJobStep_Name_Item = Append(dftJobStep_Name_Item, stepName);
+                    dftJobStep_KeyItem = Append(dftJobStep_KeyItem, tag);
+                    dftJobStep_Type = Append(dftJobStep_Type, stepType);
+                    dftJobStep_Parameters = Append(dftJobStep_Parameters, stepParameters);
+                    dftJobStep_Line = Append(dftJobStep_Line, (dftJobStep_Line.Length + 1).ToString());
+                    dftJobStep_Checkd = Append(dftJobStep_Checkd, "0");
+                    dftJobStep_FCheckd = Append(dftJobStep_FCheckd, "0");
+                    dftJobStep_TimeOut = Append(dftJobStep_TimeOut, timeout);
+                    dftRefreshScheduleTable_LoadType = Append(dftRefreshScheduleTable_LoadType, "");
+                    dftRefreshScheduleTable_DefaultRefresh = Append(dftRefreshScheduleTable_DefaultRefresh, "");
+
+                    for (int job = 0; job < lJobStep_KeyItem.Count; job++)
+                    {
+                        string[] lines = (string[])lJobStep_Line[job];
+                        lJobStep_Line[job] = Append(lines, (lines.Length + 1).ToString());
+                        lJobStep_Name_Item[job] = Append((string[])lJobStep_Name_Item[job], stepName);
+                        lJobStep_KeyItem[job] = Append((string[])lJobStep_KeyItem[job], tag);
+                        lJobStep_Type[job] = Append((string[])lJobStep_Type[job], stepType);
+                        lJobStep_Parameters[job] = Append((string[])lJobStep_Parameters[job], stepParameters);
+                        lJobStep_TimeOut[job] = Append((string[])lJobStep_TimeOut[job], timeout);
+                        lJobStep_Checkd[job] = Append((string[])lJobStep_Checkd[job], job == BatchList.CurrentRow.Index ? "1" : "0");
+                        if (job < lRefreshScheduleTable_LoadType.Count)
+                            lRefreshScheduleTable_LoadType[job] = Append((string[])lRefreshScheduleTable_LoadType[job], "");
+                        if (job < vRefreshSchedule_DefaultRefresh.Count)
+                            vRefreshSchedule_DefaultRefresh[job] = Append((string[])vRefreshSchedule_DefaultRefresh[job], "");
+                    }
+                }
+
+                Save_pending();
+                // The step tree of the current job is rebuilt from the lists.
+                BtchCurrentRow = -1;
+                BatchList_changer(sender, e);
+                button2_Click(sender, e);
+            }
+            catch (Exception ex) { EvveRo.Default.DSUtilLog("Fail when trying to save the job step [DS ERROR 005] - " + ex.Message, Default.GetExceptionInformation(ex), DSC.DSConstantArea.ETLExecutableName, 1, false, ds.tools.lib.DSLog.bDebug_on, DSC.DSConstantArea.ComandLineAtive, true); }
+        }
+
+        /// <summary>
+        /// Creates the Windows shortcut of the current job in the working folder. The shortcut is
+        /// built from the saved job, so pending edits are saved first.
+        /// </summary>
+        private void bCreatShot_Click(object sender, EventArgs e)
+        {
+            if (BatchList.CurrentRow == null) return;
+            if (StatementStatus > 0) Save_Job(sender, e);
+
+            Default.DSCreateMShortcut(false, true, tWinUser.Text.Trim(), tWinPass.Text.Trim(), Default.vRefreshSchedule_Job_Key[BatchList.CurrentRow.Index].ToString());
+            MessageBox.Show("Shortcut created in " + Default.PathDirectoryWork, Text.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
+        }
+
+        /// <summary>
+        /// Opens the job name cell for editing; BatchList_CellEndEdit keeps the new name.
+        /// </summary>
+        private void b_Rename_Click(object sender, EventArgs e)
+        {
+            if (BatchList.CurrentRow == null) return;
+            BatchList.CurrentCell = BatchList["Batch_Name", BatchList.CurrentRow.Index];
+            BatchList.BeginEdit(true);
+        }
+
+        private void BatchList_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+        {
+            // BatchList_changer copies a renamed job name back into the job list.
+            BatchList_changer(sender, e);
+        }
+
+        private void BatchList_MouseMove(object sender, MouseEventArgs e)
+        {
+            int row = BatchList.HitTest(e.X, e.Y).RowIndex;
+            if (row < 0 || row >= Default.vRefreshSchedule_Job_Key.Count || !dicJobTooltip.TryGetValue(Int32.Parse(Default.vRefreshSchedule_Job_Key[row].ToString()), out string tip))
+            {
+                toolTipJobStatus.Hide(this);
+                return;
+            }
+            // The tooltip is shown again only when the pointer reaches another row.
+            if (toolTipJobStatus.Tag as int? == row) return;
+            toolTipJobStatus.Tag = row;
+            Point point = PointToClient(Cursor.Position);
+            toolTipJobStatus.Show(tip, this, point.X + 15, point.Y + 15);
+        }
+
+        private void BatchList_MouseLeave(object sender, EventArgs e)
+        {
+            toolTipJobStatus.Tag = null;
+            toolTipJobStatus.Hide(this);
+        }
+
+        /// <summary>
+        /// Tooltip of a job row: status, schedule, last and next run and the executing device.
+        /// </summary>
+        private string MountToolTip(int index)
+        {
+            try
+            {
+                return "Status: " + vRefreshSchedule_StatusRunning[index].ToString().Trim() + DSConstantArea.gAppCstLineSkip +
+                       vRefreshSchedule_StartAt[index].ToString().Trim() + DSConstantArea.gAppCstLineSkip +
+                       "Last Run: " + vRefreshSchedule_LastRun[index].ToString().Trim() + DSConstantArea.gAppCstLineSkip +
+                       "Next Run: " + vRefreshSchedule_NextRun[index].ToString().Trim() + DSConstantArea.gAppCstLineSkip +
+                       "Device: " + vRefreshSchedule_DeviceName[index].ToString().Trim();
+            }
+            catch { return string.Empty; }
+        }
+
+        /// <summary>
+        /// A step's tooltip lists its comma-separated parameters, one per line.
+        /// </summary>
+        private void GetToolTipTreeNode(TreeNode node, string parameters)
+        {
+            if (string.IsNullOrEmpty(parameters)) return;
+            node.ToolTipText = string.Join(DSConstantArea.gAppCstLineSkip, Array.FindAll(parameters.Replace("&#59", ";").Split(','), p => !string.IsNullOrEmpty(p.Trim())));
+        }
+
+        private void CtrlTVNodes_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
+        {
+            // A right click selects the node, so the step menu acts on it.
+            if (e.Button == MouseButtons.Right)
+                CtrlTVNodes.SelectedNode = e.Node;
+        }
+
+        private void bToTop_Click(object sender, EventArgs e)
+        {
+            if (CtrlTVNodes.SelectedNode == null || CtrlTVNodes.SelectedNode.Index == 0) return;
+            TreeNode movedNode = CtrlTVNodes.SelectedNode.Clone() as TreeNode;
+            int index = CtrlTVNodes.SelectedNode.Index;
+            CtrlTVNodes.BeginUpdate();
+            CtrlTVNodes.Nodes.Insert(0, movedNode);
+            CtrlTVNodes.Nodes.RemoveAt(index + 1);
+            CtrlTVNodes.EndUpdate();
+            CtrlTVNodes.SelectedNode = movedNode;
+            CtrlTVNodes.Select();
+            RefreshStepsAfterMove();
+            Save_pending();
+        }
+
+        private void bToDown_Click(object sender, EventArgs e)
+        {
+            if (CtrlTVNodes.SelectedNode == null || CtrlTVNodes.SelectedNode.Index == CtrlTVNodes.Nodes.Count - 1) return;
+            TreeNode movedNode = CtrlTVNodes.SelectedNode.Clone() as TreeNode;
+            int index = CtrlTVNodes.SelectedNode.Index;
+            CtrlTVNodes.BeginUpdate();
+            CtrlTVNodes.Nodes.Add(movedNode);
+            CtrlTVNodes.Nodes.RemoveAt(index);
+            CtrlTVNodes.EndUpdate();
+            CtrlTVNodes.SelectedNode = movedNode;
+            CtrlTVNodes.Select();
+            RefreshStepsAfterMove();
+            Save_pending();
+        }
+
+        private void CtrlBtDeployTableau_Click(object sender, EventArgs e)
+        {
+            if (StatementStatus > 0) Save_Job(sender, e);
+            RefreshControl.DeployScript();
+        }
+
+        private void bSearch_Click(object sender, EventArgs e)
+        {
+            tSearch.Visible = !tSearch.Visible;
+            bSearch.Image = tSearch.Visible ? Properties.Resources.source_delete : Properties.Resources.misc_search;
+            tSearch.Text = string.Empty;
+            if (tSearch.Visible) tSearch.Focus();
+        }
+
+        private void tSearch_TextChanged(object sender, EventArgs e)
+        {
+            foreach (TreeNode node in CtrlTVRoot.Nodes)
+                HighlightNode(CtrlTVRoot, node, tSearch.Text.Trim());
+            foreach (TreeNode node in CtrlTVNodes.Nodes)
+                HighlightNode(CtrlTVNodes, node, tSearch.Text.Trim());
+        }
+
+        private void bLog_Click(object sender, EventArgs e)
+        {
+            DSLogControl.ShowLogPreview();
+        }
+
+        private void bSettings_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                // Pending changes are saved before settings open; the jobs are reloaded after, as
+                // settings can move jobs to other devices.
+                if (StatementStatus > 0) Save_Job(sender, e);
+                this.Hide();
+                DSSettings form = new DSSettings();
+                form.ShowDialog();
+                this.Show();
+                DSTimers.AsyncUICntrlUserWatchDog_SetArea(4);
+                bRefresh_Click(sender, e);
+            }
+            catch (Exception oEx)
+            {
+                MessageBox.Show("Error when openning Settings Form: " + oEx.Message);
+                this.Visible = true;
+            }
+        }
+
+        private void bhelp_Click(object sender, EventArgs e)
+        {
+            Process oProcess = new Process();
+            oProcess.StartInfo = new ProcessStartInfo(@"https://docs.vendor.example/wiki/etl-user-guide");
+            oProcess.Start();
+        }
+
+        private void pAddItens_VisibleChanged(object sender, EventArgs e)
+        {
+            // The job list stays locked while a step is being edited.
+            BatchEnabled.Enabled = !pAddItens.Visible;
+        }
+
+        private void chkWaitCompletion_CheckedChanged(object sender, EventArgs e)
+        {
+            tTimeout.Enabled = chkWaitCompletion.Checked;
+            if (!chkWaitCompletion.Checked)
+                tTimeout.Text = "";
+        }
+
+        private void tTimeout_KeyPress(object sender, KeyPressEventArgs e)
+        {
+            // Minutes only: digits and control keys.
+            e.Handled = !char.IsControl(e.KeyChar) && !char.IsDigit(e.KeyChar);
+        }
+
+        private void panel4_MouseMove(object sender, MouseEventArgs e)
+        {
+            CtrlTVClear();
+        }
+
+        private void pback_MouseMove(object sender, MouseEventArgs e)
+        {
+            CtrlTVClear();
+        }
+
         #endregion
 
     }

@@ -8,7 +8,7 @@ using EvveRo.RENBELIX;
 using ds.tools.lib;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX.DatabaseObjects.Model;
-using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 
 namespace EvveRo
 {

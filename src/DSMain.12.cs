@@ -15,7 +15,7 @@ using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using static EvveRo.RENBELIX.DSToolkitBase;
 using static EvveRo.RENBELIX.DSConstantArea;
 using static EvveRo.RENBELIX.DSDataWarehouse;
-using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using static EvveRo.RENBELIX.DatabaseObjects.DSCMapping;
 using static EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData;
 using static ds.tools.lib.DSLog;
@@ -39,47 +39,11 @@ namespace EvveRo
 
         #region tool icon index
 
-        // image icon list index should be the same of the tree node table icon
-        public const int IconCode_DSDW = 11; // icon on main control area (center top)
 
-        public const int IconCode_append = 39;
-        public const int IconCode_allEdit = 40;
-        /// <summary>
-        /// Shown on a source node while its metadata is being refreshed.
-        /// </summary>
-        public const int IconCode_Refresh = 44;  // datasource refresh icon
 
-        public const int IconCode_allProgress = 51;
-        public const int IconCode_upsertProgress = 54;
         #endregion tool icon index
         #region Members
 
-        private System.Windows.Forms.Timer tNotificationandAccessControl;
-        private System.Windows.Forms.RichTextBox TQuery;
-        private System.Windows.Forms.Button b_Delete;
-        private System.Windows.Forms.ContextMenuStrip MenuTargetTable;
-        private System.Windows.Forms.ToolStripMenuItem Add;
-        private System.Windows.Forms.Panel Ptblprev;
-        private System.Windows.Forms.Button bOpenDSJob;
-        private System.Windows.Forms.Button b_Rename;
-        private CustomControls.TreeViewFast tvwSourceTables;
-        private CustomControls.TreeViewFast tvwDWTables;
-        private System.Windows.Forms.Button bDsProperties;
-        private System.Windows.Forms.Button bDsAddTable;
-        private System.Windows.Forms.ToolTip toolTipBtn;
-        private System.Windows.Forms.Label lSchemaname;
-        private System.Windows.Forms.ToolStripMenuItem Design;
-        private System.Windows.Forms.Button b_Design;
-        private System.Windows.Forms.Label tPK;
-        private System.Windows.Forms.RadioButton rLogSummary;
-        private System.Windows.Forms.TextBox tSearch;
-        private System.Windows.Forms.ToolStripMenuItem Collapse;
-        private System.Windows.Forms.ToolStripMenuItem Expand;
-        private System.Windows.Forms.Label lSetDebug;
-        private System.Windows.Forms.ComboBox Debugmode;
-        private System.Windows.Forms.Label PKRequired;
-        private System.Windows.Forms.Button bParse;
-        private int LlControl = 0;
         #endregion Members
         #region Others
         private void Form2_KeyDown(object sender, KeyEventArgs e)
@@ -201,8 +165,6 @@ namespace EvveRo
 
         #region Private events
 
-        private bool MenuMoreIcons = false;
-        private readonly System.Windows.Forms.Timer tQueryHighlight;
 
         private void bMoreIcons_Click(object sender, EventArgs e)
         {
@@ -449,7 +411,7 @@ namespace EvveRo
                 // The query text, stripped of comments, is published before the columns are
                 // expanded and recovered.
                 DSDesign.tQueryProp = RemoveSqlComments(TQuery.Text);
-                statementNode = ExpandTableColumnsDWTreeViewFast(statementNode);
+                statementNode = ExpandTableColumnsDWTreeViewFast(statementNode, false);
                 RecoverDwSourceColumn(int.Parse(statementNode.Name));
                 tvwDwExpand(statementNode);
             }
@@ -466,7 +428,7 @@ namespace EvveRo
                 {
                     foreach (TreeNode tabletree in ntree.Nodes)
                     {
-                        ExpandTableColumnsDWTreeViewFast(tabletree);
+                        ExpandTableColumnsDWTreeViewFast(tabletree, false);
                         if (tabletree.Level == 1)
                         {
                             RecoverDwSourceColumn(int.Parse(tabletree.Name));
@@ -595,7 +557,7 @@ namespace EvveRo
 
                 if (currentTreeNode.Level == 1)
                 {
-                    ExpandTableColumnsDWTreeViewFast(currentTreeNode);
+                    ExpandTableColumnsDWTreeViewFast(currentTreeNode, true);
                     d.tnColumns = currentTreeNode.Nodes;
                 }
                 else if (currentTreeNode.Level == 2)

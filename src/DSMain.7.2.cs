@@ -319,7 +319,7 @@ namespace EvveRo
 
             // A snapshot is taken because the save steps may change IsParse. The finally block
             // restores it.
-            bool IsParse = this.IsParse;
+            bool IsParse = DSMain.IsParse;
 
             // The user watchdog stays off during the save, and the finally block always turns it
             // back on.

@@ -134,7 +134,7 @@ namespace EvveRo
 				// bringJobs is read before EndExportTreeview disposes it.
 				bool bringCheched = bringJobs.Checked;
 				Boolean containAllObject = AllChkCheckedInTreeview(clonedTreeView);
-				string operStatement = DSExport.Export(JsonConvert.SerializeObject(entityStructure), bringCheched, containAllObject, false);
+				string operStatement = DSExport.Export(JsonConvert.SerializeObject(entityStructure), bringCheched, containAllObject);
 				MessageBox.Show("Structure exported to :" + operStatement, "Export Structure Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
 				// On failure this is skipped, so the export panel stays open and the error is only

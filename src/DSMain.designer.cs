@@ -21,19 +21,8 @@ namespace EvveRo
 
     public partial class DSMain : System.Windows.Forms.Form
     {
-        public const int IconCode_DSDW = 11;
 
-        private RichTextBox TQuery;
-        private ToolStripMenuItem Add;
-        private ToolStripMenuItem Rename;
-        private Button b_Rename;
-        private TreeViewFast tvwDWTables;
-        private Label lSchemaname;
 
-        private int Editmode { get; set; }
-        private int StatementStatus { get; set; }
-        private bool StatementModify { get; set; }
-        public bool _IsCreatingNewDWobject { get; set; }
 
         private void tvwDWTables_AfterLabelEdit(object sender, NodeLabelEditEventArgs e)
         {
@@ -148,7 +137,7 @@ namespace EvveRo
                                     SetEditedTableRedDot(true);
                                     _IsCreatingNewDWobject = vRename_in_the_DW_Now == DialogResult.Yes;
                                     string vMessage_Informative_FileLog =
-                                        $"{DSSecurity.User_UserName},{((this.IsCreated == string.Empty) ? "Table" : this.IsCreated)} renamed: {DSToolkitBase.DSUnBracket(vSchemaName.ToString(), false).Trim()}.{vOldObjectName} -> {DSToolkitBase.DSUnBracket(vSchemaName.ToString(), false).Trim()}.{e.Label.ToString().Trim()} ";
+                                        $"{DSSecurity.User_UserName},{((IsCreated == string.Empty) ? "Table" : IsCreated)} renamed: {DSToolkitBase.DSUnBracket(vSchemaName.ToString(), false).Trim()}.{vOldObjectName} -> {DSToolkitBase.DSUnBracket(vSchemaName.ToString(), false).Trim()}.{e.Label.ToString().Trim()} ";
                                     Default.DSUtilLog(
                                         vMessage_Informative_FileLog
                                         , ""
@@ -193,10 +182,10 @@ namespace EvveRo
                                 {
                                     dtsAux.TargetTableName = (dtsAux.vStatement_Name_Statement = e.Label);
                                 });
-                                if (!string.IsNullOrEmpty(this.IsCreated))
+                                if (!string.IsNullOrEmpty(IsCreated))
                                 {
                                     Default.DSUtilLog(IsCreated + " Created: " + DSToolkitBase.DSUnBracket(vSchemaName.ToString(), false).Trim() + "." + e.Label.ToString().Trim() + " ", "", DSConstantArea.ETLExecutableName, category: 1, toFileLog: true, bDebug_on: DSLog.bDebug_on, abDebug_on_File: DSConstantArea.ComandLineAtive);
-                                    this.IsCreated = string.Empty;
+                                    IsCreated = string.Empty;
                                 }
                             }
                             Edit_display();

@@ -28,99 +28,55 @@ namespace EvveRo;
 
 public partial class DSMain : Form
 {
-	public const int IconCode_replace = 37;
 
-	public const int IconCode_upsert = 38;
 
-	public const int IconCode_append = 39;
 
-	public const int IconCode_allEdit = 40;
 
-	public const int IconCode_upsertEdit = 43;
 
-	public const int Iconcode_DS_View = 50;
 
-	public const int IconCode_allProgress = 51;
 
-	public const int IconCode_appendProgress = 52;
 
-	public const int IconCode_replaceProgress = 53;
 
-	public const int IconCode_upsertProgress = 54;
 
-	private System.Windows.Forms.Timer tNotificationandAccessControl;
 
-	private RichTextBox TQuery;
 
-	private Button bSaveall;
 
-	private RadioButton rLTUPD;
 
-	private RadioButton rLTRWC;
 
-	private RadioButton rLTRPC;
 
-	private Button b_Delete;
 
-	private Button btnConfirm;
 
-	private TextBox teditname;
 
-	private RadioButton rLTAPP;
 
-	private Button b_Add;
 
-	private Button b_Duplicate;
 
-	private Button b_Rename;
 
-	private Panel pLtype;
 
-	private CustomControls.TreeViewFast tvwSourceTables;
 
-	private CustomControls.TreeViewFast tvwDWTables;
 
-	private Button bDsRefresh;
 
-	private Button bDsAddTable;
 
-	private Label lSchemaname;
 
-	private Button b_Design;
 
-	private ComboBox cUpdatedate;
 
-	private Label tPK;
 
-	private Label PKRequired;
 
-	private Button bParse;
 
-	private Label lNotification;
 
-	private int Editmode { get; set; }
 
-	private int StatementStatus { get; set; }
 
-	private bool StatementModify { get; set; }
 
-	private bool bFreeze { get; set; }
 
 	/// <summary>
 	/// -1 means no statement has been selected yet.
 	/// </summary>
 	private int LastSelectedID = -1;
 
-	private int LlControl;
 
 	private string sUICTUpsert = string.Empty;
 
 	private string sUICTReplace = string.Empty;
 
-	/// <summary>
-	/// Static, so the guard applies across all open forms.
-	/// </summary>
-	private static bool ignoreDlClick;
 
 	private void Edit_display()
 	{
@@ -362,7 +318,7 @@ public partial class DSMain : Form
 			node.SelectedImageIndex = imageIndex;
 			node.ImageIndex = imageIndex;
 			DSMetaData.RecoverStatementColumnsByStatementId(node.Name);
-			tvwDwExpand(node, exp: true);
+			tvwDwExpand(node, force: true);
 		}
 	}
 

@@ -695,31 +695,5 @@ namespace EvveRo
                     gAppCnstETLProdNam, 1, false, DSLog.bDebug_on, false, true);
             }
         }
-
-        /// <summary>
-        /// Set Data Warehouse Connection 
-        /// </summary>
-        public static void SetDataWarehouse(string DataWarehouse_Key)
-        {
-            try
-            {
-                // The key passes through DSSafeIdList, so only numeric text reaches the query.
-                // vEntity_Key is inlined as Entity_Key on every row.
-                GetDataWarehouse($@"
-                        SELECT Username, AuthenticationType, COALESCE(PasswordE, '') AS PasswordE, DBName, ServerName, [Schema], DataWarehouse_Key, MultiTenant, {vEntity_Key} as Entity_Key, COALESCE(DeviceFullName,'') as DeviceFullName, COALESCE(AgentDevice_Key,0) as AgentDevice_Key
-                            FROM DataWarehouse
-                                WHERE (DataWarehouse_Key = {DSSafeIdList(DataWarehouse_Key)})");
-            }
-            catch (Exception Ex)
-            {
-                DSUtilLog(
-                    $"[DS ERROR: 1460,{DSToolkitBase.LineNumber()}] - " + gAppCnstMessIPv4Metadata + DSConstantArea.gAppCstLineSkip +
-                    Ex.Message, GetExceptionInformation(Ex).ToString(), gAppCnstETLProdNam, 39, false,
-                    DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
-                // Marks the metadata connection as failed. RecoverStatementColumnsByStatementId
-                // then skips its MD10582 entry until a connection opens again.
-                MainConnector.MetaDataSystem.ConnectionFailure = true;
-            }
-        }
     }
 }

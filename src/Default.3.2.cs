@@ -242,14 +242,14 @@ namespace EvveRo
                         case DSInstanceControl.SelectControl.None:
                             return;
                         case DSInstanceControl.SelectControl.Duplicate:
-                            DSMetaData.BuildFunctionalEtlMetada(long.Parse(gAppCnstETLVersion.Replace(".", "").Replace("v", "")));
+                            DSMetaData.BuildFunctionalEtlMetada(long.Parse(gAppCnstETLVersion.Replace(".", "").Replace("v", "")), 0);
                             if (!DuplicateEntityOption())
                             {
                                 continue;
                             }
                             break;
                         case DSInstanceControl.SelectControl.NewEntity:
-                            DSMetaData.BuildFunctionalEtlMetada(long.Parse(gAppCnstETLVersion.Replace(".", "").Replace("v", "")));
+                            DSMetaData.BuildFunctionalEtlMetada(long.Parse(gAppCnstETLVersion.Replace(".", "").Replace("v", "")), 0);
                             if (!NewEntityOption())
                             {
                                 continue;
@@ -259,7 +259,7 @@ namespace EvveRo
                             ResetForEntitySwitchAggressive();
                             if (!string.IsNullOrEmpty(vEntity_Name_Entity))
                             {
-                                DSMetaData.Load(bEditIsActive: false);
+                                DSMetaData.Load(fillDataSource: false);
                             }
                             if (string.IsNullOrEmpty(vEntity_Name_Entity))
                             {
@@ -352,7 +352,7 @@ namespace EvveRo
                     switch (ConfigNavgate)
                     {
                         case 1:
-                            ConfigDTSource(DataSource_Type.Configuration);
+                            ConfigDTSource(DataSource_Type.Configuration, 1);
                             break;
                         case 12:
                             ConfigNavgate = 0;
@@ -410,7 +410,7 @@ namespace EvveRo
             vEditEntity_Name_Entity = vEntity_Name_Entity;
             gAppFlagSndReg = true;
             ETLEndPrapareForExeExit();
-            DSWinOperatingSystem.StartDsInstance();
+            DSWinOperatingSystem.StartDsInstance(string.Empty);
             ETLEndEnvironment();
             return true;
         }

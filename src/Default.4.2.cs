@@ -1,5 +1,6 @@
 using Microsoft.Data.SqlClient;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
@@ -433,6 +434,12 @@ WHERE Entity.Enabled = 1 AND Entity.Entity_Key = " + vEntity_Key);
 
 
         }
+
+        // carried from 1.00_-_DataServices.R2.Launcher.cs (left out of the build)
+		private static string SqlIntegerKey(string key)
+		{
+				return long.Parse(key.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
+		}
 
     }
 }

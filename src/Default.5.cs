@@ -709,5 +709,29 @@ namespace EvveRo
 
             DSUtilLog("End  [RL " + DSToolkitBase.LineNumber().ToString() + "]", "_", EvveRo.Default.gAppCnstETLProdNam, 39, false, DSLog.bDebug_on, false, false, 0, 0);
         }
+
+        // carried from Default.8.2.cs (left out of the build)
+        /// <summary>
+        /// This returns an empty string unless debug is on. It prefers the core library's file
+        /// version and falls back to Environment.Version when that attribute is absent.
+        /// </summary>
+        public static string GetRunningFrameworkVersion()
+        {
+            if (DSLog.bDebug_on)
+            {
+                string frameworkVersion = Environment.Version.ToString();
+                Assembly assembly = typeof(object).GetTypeInfo().Assembly;
+                if(assembly != null)
+                {
+                    AssemblyFileVersionAttribute version = assembly.GetCustomAttribute(typeof(AssemblyFileVersionAttribute)) as AssemblyFileVersionAttribute;
+                    if (version != null)
+                    {
+                        frameworkVersion = version.Version;
+                    }
+                }
+                return frameworkVersion;
+            }
+            return "";
+        }
     }
 }

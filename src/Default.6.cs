@@ -10,7 +10,6 @@ using Microsoft.Data.SqlClient;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.DatabaseObjects;
 using EvveRo.RENBELIX;
-using DatabaseObjects = EvveRo.RENBELIX.DatabaseObjects;
 
 namespace EvveRo
 {
@@ -372,50 +371,6 @@ namespace EvveRo
             return false;
         }
 
-        public static void ActivateDataWarehouse()
-        {
-            try
-            {
-                // Cleared first so that any exception below leaves it empty. The caller relies on
-                // that.
-                DSDataWarehouse.ConnectionStrings = String.Empty;
-                dicDataSource.Remove(1);
-
-                string outSchemaName = DSDataWarehouse.DSWhatIsMySchemaName(DSDataWarehouse.Schema_BaseName);
-                DSDataWarehouse.DefaultSchemaName_Out = outSchemaName;
-                DSConstantArea.EnvrmDSDWShm = outSchemaName;
-
-                if (String.IsNullOrEmpty(DSDataWarehouse.Key))
-                {
-                    if (String.IsNullOrEmpty(vUser_DataWarehouse_Key))
-                    {
-                        // With no warehouse key anywhere, key "1" is used.
-                        vUser_DataWarehouse_Key = "1";
-                    }
-                    DSDataWarehouse.Key = vUser_DataWarehouse_Key;
-                    SetDataWarehouse(DSDataWarehouse.Key);
-                }
-
-                // Trim throws if any of these fields is null. The catch then logs it and
-                // ConnectionStrings stays empty.
-                DSDataWarehouse.ConnectionStrings = SqlServerConnBuilder.GetConnectionSqlServer((SqlServerConnBuilder.SqlServerAutentication)DSDataWarehouse.AutenticationType, DSDataWarehouse.ServerName.Trim(), DSDataWarehouse.DBName.Trim(),
-                                                                      DSDataWarehouse.Username.Trim(),  DSDataWarehouse.Password.Trim());
-
-                // A string built without a server name is discarded.
-                if (String.IsNullOrEmpty(DSDataWarehouse.ServerName))
-                {
-                    DSDataWarehouse.ConnectionStrings = String.Empty;
-                }
-
-                DatabaseObjects.MainConnector.DataWarehouse.ConnectionStrings = DSDataWarehouse.ConnectionStrings;
-                AssignVirtualDw(false);
-            }
-            catch (Exception ex)
-            {
-                DSUtilLog("Activate DataWarehouse: " + ex.Message, "_", gAppCnstETLProdNam, 39, true, DSLog.bDebug_on);
-            }
-        }
-
         public static void SetAgentDevice(int dsKey)
         {
             try
@@ -552,6 +507,154 @@ namespace EvveRo
             catch
             {
                 DSUtilLog(String.Format(" [DS ERROR : {0}] GetAgentDevice - Critical Error.", DSToolkitBase.LineNumber()), "", gAppCnstETLProdNam, 1, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
+            }
+        }
+
+        // carried from Default.9.2.cs (left out of the build)
+        /// <summary>
+        /// Resolves the warehouse connection string and copies it to the main connector. Failures
+        /// are only logged. Because ConnectionStrings is cleared first, a failure always leaves it
+        /// empty for the caller to detect.
+        /// </summary>
+        public static void ActivateDataWarehouse()
+        {
+            try
+            {
+                DSDataWarehouse.ConnectionStrings = string.Empty;
+                dicDataSource.Remove(1);
+
+                var defaultSchemaName = DSDataWarehouse.DSWhatIsMySchemaName(DSDataWarehouse.Schema_BaseName);                
+                DSDataWarehouse.DefaultSchemaName_Out = defaultSchemaName;
+
+                DSConstantArea.EnvrmDSDWShm = defaultSchemaName;
+
+                // The key is set only when empty, so a warehouse already chosen is kept.
+                if (string.IsNullOrEmpty(DSDataWarehouse.Key))
+                {
+                    if (string.IsNullOrEmpty(vUser_DataWarehouse_Key)) 
+                        vUser_DataWarehouse_Key = "1"; // Data default
+
+                    DSDataWarehouse.Key = vUser_DataWarehouse_Key;
+
+                    SetDataWarehouse(DSDataWarehouse.Key);
+                }
+
+                // An explicit SqlConnString takes precedence over building one from server,
+                // database and credentials.
+                if (DSDataWarehouse.SqlConnString != null && DSDataWarehouse.SqlConnString.Trim() != string.Empty)
+                {
+                    DSDataWarehouse.ConnectionStrings = DSDataWarehouse.SqlConnString;
+                }
+                else
+                {
+                    // A null ServerName, DBName, Username or Password throws on Trim. The
+                    // exception is caught below and leaves ConnectionStrings empty.
+                    DSDataWarehouse.ConnectionStrings =
+                        SqlServerConnBuilder.GetConnectionSqlServer(
+                            (SqlServerConnBuilder.SqlServerAutentication)DSDataWarehouse.AutenticationType,
+                            DSDataWarehouse.ServerName.Trim(),
+                            DSDataWarehouse.DBName.Trim(),
+                            DSDataWarehouse.Username.Trim(),
+                            DSUnQuotMarks(DSDataWarehouse.Password.Trim()),
+                            DSDataWarehouse.SqlConnString);
+
+                    // A built string without a server is discarded so the caller's empty check
+                    // catches it.
+                    if (string.IsNullOrEmpty(DSDataWarehouse.ServerName))
+                        DSDataWarehouse.ConnectionStrings = string.Empty;
+                }
+
+                // Keeps the connector and DSDataWarehouse on the same string.
+                DatabaseObjects.MainConnector.DataWarehouse.ConnectionStrings = DSDataWarehouse.ConnectionStrings;
+                
+                AssignVirtualDw(false);
+            }
+            catch (Exception ex)
+            {
+                DSUtilLog("Activate DataWarehouse: " + ex.Message, "_", DSConstantArea.ETLExecutableName, 39, true, DSLog.bDebug_on);
+            }
+        }
+
+        /// <summary>
+        /// Fills the agent device list once per process and returns early when it already has
+        /// entries. Unlike GetAgentDevice, it also grants the entity user and normalizes the entity
+        /// agent. A failed device list hands over to ETLExit, and ServiceVersion always falls back
+        /// to ETLVersion.
+        /// </summary>
+        public static void ConfigureEnvironmentDevice()
+        {
+            try
+            {
+                if (ds.tools.lib.DSUtil.dicAgentDeviceList.Count > 0) return;
+
+                if (ds.tools.lib.DSLog.bDebug_on)
+                    DSUtilLog("ETL+ Determining the devices.", "", "Administrator login PelvoTor", 80, true, ds.tools.lib.DSLog.bDebug_on, ds.tools.lib.DSLog.bDebug_on);
+
+
+                var deviceFullName = ds.tools.lib.DSUtil.DSDeviceFullName();
+                // With no user key the device is handled under user key 0.
+                var deviceUserKey = !string.IsNullOrEmpty(vUser_Key) ? int.Parse(vUser_Key) : 0;
+
+                var currentDeviceAgentKey = 0;
+                bool shouldApplyDefaultConfig = true;
+
+                RecoverAgentKeyForCurrentDevice(deviceFullName, deviceUserKey, out currentDeviceAgentKey, out shouldApplyDefaultConfig);
+                
+                // An agent key of 0 means the device could not be recovered or registered.
+                if (currentDeviceAgentKey == 0)
+                    throw new Exception("Error when insert or update AgenteDevice");
+
+                GrantEntityUserExists(deviceUserKey);
+                NormalizeEntityAgent(currentDeviceAgentKey);
+
+
+                // Entity key 0 is passed when no entity is selected.
+                var dicAgentDevicesResult = ds.tools.lib.DSWindowsDevice.PopulateDeviceDictionary(string.IsNullOrEmpty(vEntity_Key) ? 0 : int.Parse(vEntity_Key), DatabaseObjects.MainConnector.MetaDataSystem.ConnectionStrings);
+
+                try
+                {
+                    if (IsDeviceDictionaryNullOrEmpty(dicAgentDevicesResult))
+                        throw new Exception("Error in dictionary Devices to " + deviceFullName);
+
+                    // Uses the service version recorded for this device when it is in the list.
+                    if (dicAgentDevicesResult.ContainsKey(currentDeviceAgentKey))
+                        DSConstantArea.ServiceVersion = dicAgentDevicesResult[currentDeviceAgentKey].ServiceVersion; // Version Target
+                    else
+                        DSConstantArea.ServiceVersion = DSConstantArea.ETLVersion;
+
+                    InsertDefaultMasterAgentInDictionaryDevice(deviceUserKey, dicAgentDevicesResult);
+                }
+                catch (Exception ex)
+                {
+                    DSUtilLog(ex.Message ?? "", GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 50, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, DSConstantArea.IsActiveInterface);
+
+                    ETLExit(0, 42);
+                }
+
+
+                ds.tools.lib.DSUtil.dicAgentDeviceList = dicAgentDevicesResult;
+                NormalizeEnvironmentDevice(deviceFullName, deviceUserKey, currentDeviceAgentKey, shouldApplyDefaultConfig);
+
+                // An empty list is logged. The process ends here only when no interface is active.
+                if (ds.tools.lib.DSUtil.dicAgentDeviceList.Count == 0)
+                {
+                    DSUtilLog(string.Format(" [DS ERROR : {0}] GetAgentDevice - No Agent Device found.", DSToolkitBase.LineNumber()), "", DSConstantArea.ETLExecutableName, 1, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
+
+                    if (!DSConstantArea.IsActiveInterface)
+                        ETLExit(0, 43);
+                }
+
+                // The master agent is chosen as local only when an interface is active and the
+                // entity runs locally.
+                ds.tools.lib.DSUtil.DSSetMasterAgentKeyAndName(DSConstantArea.IsActiveInterface && vEntity_LocalExecution);
+
+                // Warehouse writes are attributed to the master device.
+                DatabaseObjects.MainConnector.DataWarehouse.WritingDevicePK = ds.tools.lib.DSUtil.MasterDevicePK;
+                DatabaseObjects.MainConnector.DataWarehouse.WritingDeviceName = ds.tools.lib.DSUtil.MasterDeviceName;
+            }
+            catch (Exception ex)
+            {
+                DSUtilLog(string.Format(" [DS ERROR : {0}] GetAgentDevice - Critical Error.", DSToolkitBase.LineNumber()), GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 50, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
             }
         }
     }

@@ -163,65 +163,6 @@ namespace EvveRo
             }
         }
 
-     
-
-
-     
-
-
-        /// <summary>
-        /// Check whether another data source of the entity already uses the name
-        /// </summary>
-        /// <param name="tDNS"></param>
-        /// <param name="text"></param>
-        /// <param name="dsKey"></param>
-        public static bool SearchSameDsn(string tDNS, string text, int dsKey)
-        {
-            bool bRes = false;
-            //Search the same DNS using another source
-            using (SqlConnection oConn = new SqlConnection(MainConnector.MetaDataSystem.ConnectionStrings))
-            {
-                // Open and query errors are not caught here and reach the caller.
-                oConn.Open();
-                // DataSource_Key <> dsKey leaves out the source being edited, and only enabled
-                // sources count. The database compares UPPER(Name) with @Name as passed, so
-                // matching a name stored in mixed case needs tDNS in upper case.
-                SqlCommand cSqlCmd = new SqlCommand($@"SELECT DataSource_Key, Name FROM [DataSource] WITH (NOLOCK) WHERE Enabled = 1 AND 
-                                         Entity_Key = @Entity_Key AND DataSource_Key <> {dsKey} AND UPPER(Name) = @Name", oConn);
-                cSqlCmd.Parameters.AddWithValue("@Entity_Key", vEntity_Key ?? "");
-                cSqlCmd.Parameters.AddWithValue("@Name", tDNS ?? "");
-                using (SqlDataReader reader = cSqlCmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        // The loop ends at the first match, so one message is shown and true is
-                        // returned.
-                        MessageBox.Show($@"The name '{tDNS}' is already used in this Entity!", text,
-                          MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
-                        bRes = true;
-                        break;
-                    }
-                }
-            }
-            return bRes;
-        }
-
-  
-        /// <summary>
-        /// Check valid ascii charts and number
-        /// </summary>
-        /// <param name="text"></param>
-        /// <returns></returns>
-        public static bool ValidTextName(string text)
-        {
-            // Allows letters, digits, whitespace and the listed punctuation; characters such as ;
-            // : " < > [ ] fail. The + needs at least one character, so an empty string returns
-            // false, and a null text throws ArgumentNullException.
-            Regex re = new Regex("^[A-Za-z0-9*&!_^%$#!~@,=+\\-,./\\|}{)(~`'?\\s]+$",
-                RegexOptions.IgnoreCase);
-            return re.IsMatch(text);
-        }
-
 
 
         /// <summary>
@@ -241,27 +182,6 @@ namespace EvveRo
                 return 0;
             }
             return -1;
-        }
-
-        /// <summary>
-        /// Version Number followed by Build Number
-        /// </summary>
-        /// <param name="version"></param>
-        /// <returns></returns>
-        public static long GetCurrentVersion(string version)
-        {
-            if (!string.IsNullOrEmpty(version))
-            {
-                // Dots and a lowercase v are stripped and the digits are read as one number, so
-                // "v1.2.3" gives 123. Order is kept only while parts have the same width: "1.10.0"
-                // gives 1100 and "2.0.0" gives 200. Any other character, including an upper-case
-                // V, makes long.Parse throw.
-                return long.Parse(version.Replace(".", "").Replace("v", ""));
-            }
-            else
-            {
-                return 0;
-            }
         }
 
 
@@ -413,28 +333,6 @@ Opening...";
             catch { }
             // Start Timer
             DSTimers.LoadCntrlUpdLinesClock.Start();
-        }
-
-
-
-
-        /// <summary>
-        /// Release accessed job 
-        /// </summary>
-        public static void ReleaseAccess_Job()
-        {
-            try
-            {
-                // Nothing is released without both an entity and an active job. Errors, including
-                // a non-numeric job key, are swallowed.
-                if (!string.IsNullOrEmpty(vEntity_Key) && !string.IsNullOrEmpty(RefreshControl.Job_Key_Active))
-                {
-                    DSSocket.ClearAgentProtocol("", (int)ControlRelease.process, 0, 
-                                                 (string.IsNullOrEmpty(RefreshControl.Job_Key_Active)) ? -1 : int.Parse(RefreshControl.Job_Key_Active), 0, ""); 
-                }
-
-            }
-            catch { }
         }
 
         /// <summary>

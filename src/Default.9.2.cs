@@ -17,7 +17,6 @@ using ds.tools.lib;
 
 using Microsoft.Data.SqlClient;
 
-using DatabaseObjects = EvveRo.RENBELIX.DatabaseObjects;
 
 
 namespace EvveRo

@@ -1,4 +1,7 @@
 using System;
+using System.ComponentModel;
+using System.Threading;
+using ds.tools.lib;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
@@ -12,9 +15,9 @@ namespace EvveRo {
     /// Default variables for the application
     /// </summary>
     public static partial class Default {
-        public static string gAppCnstETLVersion = "MASTER";
-        public static string gAppCnstETLTopVrsn = "MASTER";
-        public static string gAppCnstETLVerFull = "MASTER, 64-bit";
+        public static string gAppCnstETLVersion = "v" + DSConstantArea.ETLVersion; // "v2026.08.046.0000", from AssemblyFileVersion
+        public static string gAppCnstETLTopVrsn = gAppCnstETLVersion;
+        public static string gAppCnstETLVerFull = DSConstantArea.ETLVersion + ", " + DSConstantArea.EnvrmPltfmBits + "-bit";
         public static bool isJobFormShow = false;
         /// <summary>
         /// Set when Default is first touched, not when the process starts. It is local time, so it
@@ -315,11 +318,11 @@ namespace EvveRo {
         /// <summary>
         /// Default files located into the PelvoTor URL
         /// </summary>
-        public static string PelvotorURLD { get; set; } = DSC.DSCCrypto.ReadSection("DSUrl");
+        public static string PelvotorURLD { get; set; } = DSCCrypto.ReadSection("DSUrl");
         /// <summary>
         /// Url download PelvoTor IP
         /// </summary>
-        public static string PelvotorURLW { get; set; } = DSC.DSCCrypto.ReadSection("DSUrl");
+        public static string PelvotorURLW { get; set; } = DSCCrypto.ReadSection("DSUrl");
 
         /// <summary>
         /// These three addresses are built once, at type initialization, from the value
@@ -405,6 +408,42 @@ namespace EvveRo {
         /// Variable Manage many queries to be run for the control system queue <queueSQlADMmanager> class
         /// </summary>
         public static String sADMQueryControl = String.Empty;
+
+        // carried from Default.12.cs (left out of the build)
+        public static List<bool> DebugOptionsList { get; set; } = new List<bool>();
+
+        /// <summary>
+        /// The log queue is a plain Queue&lt;T&gt;, which is not thread-safe, so every enqueue and
+        /// dequeue must hold _logQueueLock.
+        /// </summary>
+        private static BackgroundWorker bgwLogWriter = new BackgroundWorker();
+
+        private static readonly Queue<DSLogObject> _logQueue = new Queue<DSLogObject>();
+
+        private static readonly object _logQueueLock = new object();
+
+        /// <summary>
+        /// AutoResetEvent starts unsignaled and releases one waiter per Set. Several enqueues
+        /// before the waiter runs collapse into one wake, so a consumer has to drain the whole
+        /// queue each time it wakes.
+        /// </summary>
+        private static readonly AutoResetEvent _logSignal = new AutoResetEvent(false);
+
+        public static DSCParameters storedParameter = new DSCParameters();
+
+        public static Dictionary<string, ViewObject> dicDW = new Dictionary<string, ViewObject>();
+
+        public static Dictionary<string, ViewObject> dicETL = new Dictionary<string, ViewObject>();
+
+        public static Dictionary<string, ViewObject> dicMergeDW = new Dictionary<string, ViewObject>();
+
+        public static Dictionary<string, ViewObject> dicMergeETL = new Dictionary<string, ViewObject>();
+
+        public static bool vEntity_LocalExecutionTemp { get; set; } = false;
+
+        public static Dictionary<int, DSScript> dicScript { get; set; } = new Dictionary<int, DSScript>();
+
+        public static bool DSWinServiceInstalled { get; set; } = false;
         /// @END @Definition USER AREA  
     }
 }

@@ -35,7 +35,7 @@ namespace EvveRo {
                         return false;
                     }
 
-                    string EncryptedPassword = new DSC.DSCCrypto().Encrypt($"{RLSTSiteUserP.ToString().Trim()}");
+                    string EncryptedPassword = new DSCCrypto().Encrypt($"{RLSTSiteUserP.ToString().Trim()}");
 
                     string sql = @"
                       --Declare @UserType int = 0

@@ -26,7 +26,6 @@ namespace EvveRo
 
     public partial class DSMain : Form
     {
-        private bool bFreeze { get; set; }
         private CheckBox bringJobs { get; set; }
         public bool tvwDWTablesSelectRun {get; set;} = true;
 
@@ -35,14 +34,11 @@ namespace EvveRo
         public bool _IsCreatingNewDWobject { get; set; }
         private int SelectedStatementID { get; set; } = -1;
 
-        private int LastSelectedID = -1;
 
         private int LlControl = 1;
 
         private bool MenuMoreIcons = true;
 
-        private string sUICTUpsert = String.Empty;
-        private string sUICTReplace = String.Empty;
 
         private string sWTitle = String.Empty;
 
@@ -841,7 +837,7 @@ namespace EvveRo
             }
             else
             {
-                ActDataSourceTree(tvwSourceTables.SelectedNode, true);
+                ActDataSourceTree(tvwSourceTables.SelectedNode, true, false);
             }
         }
     }

@@ -422,46 +422,6 @@ namespace EvveRo
 
         }
 
-        /// <summary>
-        /// This applies the same host and policy rules as SelfSignedForServerHost but does not
-        /// compare the public key.
-        /// </summary>
-        public static bool SelfSignedForServerHostEasy(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
-        {
-            if (certificate == null || chain == null)
-            {
-                return false;
-            }
-            if (sslPolicyErrors != SslPolicyErrors.None)
-            {
-                return false;
-            }
-
-            HttpWebRequest sendReq = sender as HttpWebRequest;
-            return sendReq != null && sendReq.RequestUri.Host == DSCCrypto.ReadSection("DSHostUrl") && certificate is X509Certificate2;
-        }
-
-        static public void UpdatePublicKey()
-        {
-            DSWindowsServiceControl.GetPubKeyInDB("");
-
-            // The loop iterates a snapshot, so the dictionary can change while the keys are
-            // refreshed.
-            foreach (KeyValuePair<string, DSPublicKey> al in dicPubKey.ToList())
-            {
-                // The download name is the last "/" segment of the stored URL.
-                string[] _linP = al.Value.URL.Split('/');
-                DSWindowsServiceControl.Download_SomeFile(_linP[_linP.Length - 1], al.Value.Alias);
-
-                if (!string.IsNullOrEmpty(pubkeyToUpdate))
-                {
-                    //Update certificados
-                    al.Value.PublicKey = pubkeyToUpdate;
-                    DSWindowsServiceControl.UpdatePubKeyInDB(al.Value);
-                }
-            }
-        }
-
         static public void SRV_Update_Agent()
         {
             try

@@ -2678,5 +2678,28 @@ namespace EvveRo
             this.MenuPath.ResumeLayout(false);
             this.ResumeLayout(false);
         }
+
+        #region Dispose
+        protected override void Dispose(bool disposing)
+        {
+            try
+            {
+                if (disposing)
+                {
+                    // dispose managed resources
+                    if (components != null)
+                    {
+                        components.Dispose();
+                    }
+                }
+                // Exceptions raised while disposing are swallowed so closing the form never fails.
+                base.Dispose(disposing);
+            }
+            catch (System.Exception)
+            {
+                // ignored
+            }
+        }
+        #endregion
     }
 }

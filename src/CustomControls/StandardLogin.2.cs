@@ -137,7 +137,7 @@ namespace EvveRo.CustomControls
 
         public string EncryptPassword()
         {
-            DSC.DSCCrypto dscCrypto = new DSC.DSCCrypto();
+            DSCCrypto dscCrypto = new DSCCrypto();
             return dscCrypto.PSencrypt(this.Password, this.LockEnabled);
         }
 

@@ -88,7 +88,7 @@ namespace EvveRo.CustomControls
                             // ID>  -  Only - Tenant".
                             var product_ = dr["DataWarehouse_key"] + "  -  " + dr["ServerName"] + "  -  " + dr["DBName"] + "  -  " + (dr["Schema"].ToString() == string.Empty ? "<Entity ID>" : dr["Schema"].ToString()) + "  -  " + (dr["MultiTenant"].ToString() == "1" ? "Multi - Tenant" : "Only - Tenant");
                             var success_ = true;
-                            string SPwd = new DSC.DSCCrypto().PSDecrypt(dr["PasswordE"].ToString().Trim(), ref success_);
+                            string SPwd = new DSCCrypto().PSDecrypt(dr["PasswordE"].ToString().Trim(), ref success_);
                             // If two rows produce the same ID, only the first is kept, both in
                             // DWlist and in the grid.
                             if (!this.DWlist.ContainsKey(product_))

@@ -1286,7 +1286,7 @@ namespace EvveRo.CustomControls
                     {
                         if (Default.IsDeviceHere(DSConstantArea.EnvrmDeviceKey, Default.vEntity_LocalExecution))
                         {
-                            DSWinOperatingSystem.StartDsInstance("-k", "", "");
+                            DSWinOperatingSystem.StartDsInstance("-u", "", "");
                         }
                         else
                         {

@@ -158,7 +158,7 @@ namespace EvveRo.CustomControls
                 var newRow = dt2.NewRow();
                 newRow.ItemArray = new object[] { "Command Line", 0 };
 
-                foreach (KeyValuePair<int, ds.tools.lib.DSAgentDevice> ag in DSUtil.dicAgentDeviceList)
+                foreach (KeyValuePair<int, DSAgentDevice> ag in DSUtil.dicAgentDeviceList)
                 {
                     // Only devices with a non-positive key are offered, matching the keys the
                     // query above can return.

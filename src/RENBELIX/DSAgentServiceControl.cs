@@ -31,7 +31,7 @@ namespace EvveRo.RENBELIX
             return Default.DSThisRunningApplication(Default.AppServiceAgentNameArray);
         }
 
-        public static void StartWindowsService()
+        public static void StartWindowsService(bool bRequested = false)
         {
           try
             {
@@ -63,7 +63,7 @@ namespace EvveRo.RENBELIX
             }
         }
 
-        public static void UpdateAgent()
+        public static bool UpdateAgent()
         {
           try
           {
@@ -80,13 +80,33 @@ namespace EvveRo.RENBELIX
                   StartWindowsService();
               }
             }
-
+            return true;
           }
           catch
           {
              Default.DSUtilLog("      " + "Error verifying to Update DsAgent Service.", "_", Default.gAppCnstETLProdNam, (int)DatabaseObjects.RegisterEvent.Evento.AgentService, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on, false, true, 0, 0);
+            return false;
           }
 
+        }
+
+        /// <summary>
+        /// Stops the agent service and starts it again, so it reads the saved settings.
+        /// </summary>
+        public static void RestartAgent()
+        {
+            StopWindowsService();
+            StartWindowsService(true);
+        }
+
+        /// <summary>
+        /// Update for an agent service that could not be stopped: its file is in use, so the new
+        /// one is only downloaded into the work folder. True when the file is there.
+        /// </summary>
+        public static bool UpdateAgentAlternative()
+        {
+            Download_SomeFile("PelvoTorAgentService.exe", "pelvotoragentservice");
+            return File.Exists(Default.PathDirectoryWork + "PelvoTorAgentService.exe");
         }
 
         public static string FileDownAgent = RENBELIXCrypto.ReadSection("DSUrl") + "PelvoTorAgentService.exe";

@@ -768,7 +768,7 @@ namespace EvveRo.RENBELIX
                 List<int> removeColumnIndex = new List<int>();
 
 
-                List<string> columnsOrderedByStatement = EvveRo.RENBELIX.DatabaseObjects.RENBELIXMapping.GetColumnList(stmCurr.vStatement_SQLStatement, stmCurr).Split(',').ToList();
+                List<string> columnsOrderedByStatement = EvveRo.RENBELIX.DatabaseObjects.DSCMapping.GetColumnList(stmCurr.vStatement_SQLStatement, stmCurr).Split(',').ToList();
 
                 RowData currentheader = datafromsheet.RowData[0];
 

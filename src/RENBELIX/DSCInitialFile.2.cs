@@ -27,7 +27,7 @@ namespace EvveRo.RENBELIX
             string txtSerializer = txtResult;
             if (isEncrypted)
             {
-                txtSerializer = new DSCCrypto().Decrypt(txtResult);
+                txtSerializer = new RENBELIXCrypto().Decrypt(txtResult);
             }
             return serializer.DeserializeObject(txtSerializer);
         }
@@ -45,7 +45,7 @@ namespace EvveRo.RENBELIX
             {
                 string txtSerializer = sr.ReadToEnd();
                 // The stored content is encrypted
-                txtResult = new DSCCrypto().Decrypt(txtSerializer);
+                txtResult = new RENBELIXCrypto().Decrypt(txtSerializer);
             }
             finally
             {
@@ -92,7 +92,7 @@ namespace EvveRo.RENBELIX
 
                     // WriteAllText replaces any existing file of that name.
                     File.WriteAllText(cadDA.ApplicationFolderPath + @"\" + filename, 
-                        new DSCCrypto().Encrypt(content));
+                        new RENBELIXCrypto().Encrypt(content));
 
                 }
                 else
@@ -138,7 +138,7 @@ namespace EvveRo.RENBELIX
             string txtResult = serializer.Serialize(login);
             File.WriteAllText(
                 _UserDataFilePath,
-                new DSCCrypto().Encrypt(txtResult));
+                new RENBELIXCrypto().Encrypt(txtResult));
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace EvveRo.RENBELIX
                 System.Web.Script.Serialization.JavaScriptSerializer
                     serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
 
-                txtResult = new DSCCrypto().Decrypt(
+                txtResult = new RENBELIXCrypto().Decrypt(
                             txtResult);
 
                 return serializer.Deserialize<DatabaseObjects.Model.LoginModel>(txtResult);

@@ -10,7 +10,7 @@ using static EvveRo.RENBELIX.DSSocket;
 using ds.tools.lib;
 using static ds.tools.lib.DSLog;
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshUIDisplay;
-using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 
 namespace EvveRo.RENBELIX
 {

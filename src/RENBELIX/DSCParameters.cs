@@ -304,5 +304,136 @@ namespace EvveRo.RENBELIX
             };
             return p8;
         }
+        // carried over from FDSC_Params.cs
+        /// <summary>
+        /// conf is never left null. Any read or parse failure yields a default instance, so the
+        /// following code can read its properties directly.
+        /// </summary>
+        public static void GetProgramDataParams(DSCCommonApplicationData cad, ref DSCParameters conf)
+        {
+            try
+            {
+                conf = DSCParameters.GetProgramDataContent(cad);
+
+                if (conf == null)
+                {
+                    conf = new DSCParameters();
+                }
+
+
+
+            }
+            catch (Exception ex)
+            {
+                conf = new DSCParameters();
+                Default.DSUtilLog(
+                    "GetProgramDataParams  failed! " +
+                    DSConstantArea.gAppCstLineSkip + " " + ex.Message, "", "Administrator login PelvoTor",
+                    1, false, DSLog.bDebug_on, false, false, 0, 0);
+            }
+
+            try
+            {
+                if (!string.IsNullOrEmpty(conf.DSCP_AlternativeMetadata))
+                {
+                    Default.DSUtilLog(" Alternative Metadata " + conf.DSCP_AlternativeMetadata +
+                          "\r\n                        " +
+                        conf.DSCP_IsAlternativeMetadata, "", "Administrator login PelvoTor",
+                        1, false, DSLog.bDebug_on, false, false, 0, 0);
+                }
+
+                // This branch and the else branch differ only in that this one also restores the
+                // login wait time and login count.
+                if (string.IsNullOrEmpty(conf.DSCP_Select_Entity_Entity_PK))
+                {
+                    Default.DSUtilLog("Entity PK1: '" + conf.DSCP_Select_Entity_Entity_PK + "'", "", "Administrator login PelvoTor",
+                        1, false, DSLog.bDebug_on, false, false, 0, 0);
+                    DSSecurity.User_Select_Entity_Key = conf.DSCP_Select_Entity_Entity_PK;
+                    // For a different user, all three credentials come from the file, even empty
+                    // ones. For the same user, the current token and password are replaced only
+                    // when the file holds non-empty values.
+                    if (DSSecurity.User_UserName != conf.DSCP_User_UserName)
+                    {
+                        DSSecurity.User_UserName = conf.DSCP_User_UserName;
+                        DSSecurity.User_UserPassword = conf.DSCP_User_UserPassword;
+                        DSSecurity.User_UserToken = conf.DSCP_User_UserToken;
+                    }
+                    else
+                    {
+                        if (!string.IsNullOrEmpty(conf.DSCP_User_UserToken))
+                            DSSecurity.User_UserToken = conf.DSCP_User_UserToken;
+                        if (!string.IsNullOrEmpty(conf.DSCP_User_UserPassword))
+                            DSSecurity.User_UserPassword = conf.DSCP_User_UserPassword;
+                    }
+                    DSSecurity.WTS_User = conf.DSCP_WTS_User;
+                    DSSecurity.WTS_Password = conf.DSCP_WTS_Password;
+
+                    // The format must match the one PrepareEntityParameter writes. The invariant
+                    // culture keeps parsing independent of the machine's locale. A null or
+                    // mismatched value throws. The catch below then resets conf, but values
+                    // already assigned to DSSecurity stay set.
+                    DSSecurity.savepLogin_WaitTime = DateTime.ParseExact(
+                        (string)conf.DSCP_Login_WaitTime,
+                        "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+                    // int.Parse throws on null or non-numeric text, and that also ends in the
+                    // catch below.
+                    DSSecurity.iLogin_Count = int.Parse(conf.DSCP_Login_Count);
+                    DSSecurity.iOnDemand_StartP = int.Parse(conf.DSCP_OnDemand_StartP);
+                    DSSecurity.iRefresh_Type = int.Parse(conf.DSCP_iRefresh_Type);
+                    DSSecurity.sAlternativeMetadata = conf.DSCP_AlternativeMetadata;
+                    DSSecurity.SqlConnectionString = conf.DSCP_SqlConnString;
+                    Default.PathDirectoryWork = conf.DSCP_PathDirectoryWork;
+                }
+                else
+                {
+                    Default.DSUtilLog("Entity PK2: '" + conf.DSCP_Select_Entity_Entity_PK + "'", "", "Administrator login PelvoTor",
+                        1, false, DSLog.bDebug_on, false, false, 0, 0);
+                    DSSecurity.User_Select_Entity_Key = conf.DSCP_Select_Entity_Entity_PK;
+                    if (DSSecurity.User_UserName != conf.DSCP_User_UserName)
+                    {
+                        DSSecurity.User_UserName = conf.DSCP_User_UserName;
+                        DSSecurity.User_UserPassword = conf.DSCP_User_UserPassword;
+                        DSSecurity.User_UserToken = conf.DSCP_User_UserToken;
+                    }
+                    else
+                    {
+                        if (!string.IsNullOrEmpty(conf.DSCP_User_UserToken))
+                            DSSecurity.User_UserToken = conf.DSCP_User_UserToken;
+                        if (!string.IsNullOrEmpty(conf.DSCP_User_UserPassword))
+                            DSSecurity.User_UserPassword = conf.DSCP_User_UserPassword;
+                    }
+                    DSSecurity.WTS_User = conf.DSCP_WTS_User;
+                    DSSecurity.WTS_Password = conf.DSCP_WTS_Password;
+
+                    DSSecurity.iOnDemand_StartP = int.Parse(conf.DSCP_OnDemand_StartP);
+                    DSSecurity.iRefresh_Type = int.Parse(conf.DSCP_iRefresh_Type);
+                    DSSecurity.sAlternativeMetadata = conf.DSCP_AlternativeMetadata;
+                    DSSecurity.SqlConnectionString = conf.DSCP_SqlConnString;
+                    Default.PathDirectoryWork = conf.DSCP_PathDirectoryWork;
+                }
+                // Falls back to the first listed entity when neither the session nor the file has
+                // one. conf is updated too, and because it is passed by ref, the caller sees the
+                // choice. A null saved key does not equal "", so it skips this fallback.
+                if (Default.vEntity_Key == "" & conf.DSCP_Select_Entity_Entity_PK == ""
+                    && Default.vCtlLstADM_EKey.Count > 0)
+                {
+                    Default.vEntity_Key = Default.vCtlLstADM_EKey[0].ToString();
+                    // Assumes the name list holds a name for each key, in the same order.
+                    Default.vEditEntity_Name_Entity = Default.vCtlLstADM_EName[0].ToString();
+                    DSSecurity.User_Select_Entity_Key = Default.vEntity_Key;
+                    conf.DSCP_Select_Entity_Entity_PK = Default.vEntity_Key;
+                    conf.DSCP_Select_Entity_Name_Entity = Default.vEditEntity_Name_Entity;
+                }
+
+                Default.DSUtilLog("Load Config in " + cad.ApplicationFolderPath + @"\" + Default.fileConf + " ",
+                    "", "Administrator login PelvoTor", 1, false, DSLog.bDebug_on, false, false, 0, 0);
+            }
+            catch (Exception ex)
+            {
+                conf = new DSCParameters();
+                Default.DSUtilLog("GetProgramDataParams  failed! " + DSConstantArea.gAppCstLineSkip + " " + ex.Message,
+                    "", "Administrator login PelvoTor", 1, false, DSLog.bDebug_on, false, false, 0, 0);
+            }
+        }
     }
 }

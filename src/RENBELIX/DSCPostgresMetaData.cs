@@ -10,7 +10,7 @@ using ds.tools.lib;
 using static ds.tools.lib.DSLog;
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshUIDisplay;
 using System.Data;
-using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 
 namespace EvveRo.RENBELIX
 {

@@ -299,7 +299,7 @@ namespace EvveRo.RENBELIX
                                                 {
                                                     void act()
                                                     {
-                                                        root = DSCOdbcMetaData.GetOdbcMetaData(root, tableName);
+                                                        root = RENBELIXOdbcMetaData.GetOdbcMetaData(root, tableName);
                                                     }
 
                                                     if (stmCurr != null)
@@ -696,7 +696,7 @@ namespace EvveRo.RENBELIX
                                                 {
                                                     void act()
                                                     {
-                                                        root = DSCExtractAPILoad.GetAPIMetaData(root, tableName);
+                                                        root = RENBELIXExtractAPILoad.GetAPIMetaData(root, tableName);
                                                     }
 
                                                     if (stmCurr != null)
@@ -1254,5 +1254,7 @@ namespace EvveRo.RENBELIX
             }
         }
         #endregion
+        // carried over from DSControlMetaData.cs
+        internal delegate void BuildRootTablesMetadata();
     }
 }

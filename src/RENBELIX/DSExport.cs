@@ -637,7 +637,7 @@ namespace EvveRo.RENBELIX
                             }
                             // Statement steps take the current @StpStatementID and lower it by
                             // one. Every other step type does the same with @StpScriptKey.
-                            if (jobStep.Type == (int)DSJobStep.JobStepType.Statement)
+                            if (jobStep.Type == (int)DatabaseObjects.Model.DSJobStep.JobStepType.Statement)
                             {
                                 sectionBuilderScriptAndJobs.AppendLine(@$"
 											INSERT INTO [JobStep]

@@ -349,5 +349,180 @@ namespace EvveRo.RENBELIX
         public static bool ActiveMonitor = true;
         public static int Object_TimerInterval = 5000;
         public static int Object_TimeMXIntervl = 45000;
+        // carried over from DSDataWarehouse.cs
+        public static string CTL_UI_WDogActive = string.Empty;
+
+        public static string CTL_UI_WDogNotify = string.Empty;
+
+        public static string CTL_UI_WDogMkBlock = string.Empty;
+
+        public static bool CTL_UI_WDogEnabled { get; set; } = false;
+
+        public static bool CTL_UI_Refresh_On = false;
+
+        public static int CTL_UI_TimerInterval = 2000;
+
+        public static int CTL_UI_TimeMXIntervl = 45000;
+
+        public static string NewInstance()
+        {
+            // An empty or "0" forced run id means none is set. When only a forced process id is
+            // known, the run id is recovered from a zLog_ETL row with that ProcessRunID and
+            // adopted as both the forced and the current id.
+            if (RunIDInstance_Force == string.Empty || RunIDInstance_Force.Trim() == "0")
+            {
+                // By Redefining the Control
+                if (DSProcessRunID_Force > 0)
+                {
+                    // check if Control Setup was not Secured
+                    if (string.IsNullOrEmpty(RunIDInstance_Force) || RunIDInstance_Force.Trim() == "0")
+                    {
+                        // load last instance based on latest RunID
+                        string qryRes = MainConnector.MetaDataSystem.ExecuteScalar_String(string.Format(@"SELECT TOP 1 [RefreshRunID] 
+								FROM [zLog_ETL] WITH (NOLOCK) 
+							Where [ProcessRunID] = {0} 
+							Order by ProcessRunID Desc;", DSProcessRunID_Force),true,null);
+                        RunIDInstance_Force = qryRes;
+                        RunIDInstance_Old = qryRes;
+                    }
+                }
+            }
+
+            string instanceID = "";
+            instanceID = GetInstance();
+
+            string oldInstID = RunIDInstance_Old;
+            // Set when RunIDInstance_Old is overwritten only for the calls below and has to be
+            // restored afterwards.
+            bool clearInstID = false;
+
+            // Only an empty forced id takes this branch; a forced id still equal to "0" here takes
+            // the else branch and comes back as "0" padded to 50 characters.
+            if (RunIDInstance_Force == string.Empty)
+            {
+                if (string.IsNullOrEmpty(RunIDInstance_Old))
+                {
+                    RunIDInstance_Old = instanceID;
+                    clearInstID = true;
+                }
+                else if (DSProcessRunID == 0)
+                {
+                    RunIDInstance_Old = instanceID;
+                    clearInstID = true;
+                }
+
+                // The control-table scripts run once per ControlTableCreate request. zPelvoTor is
+                // replaced with dbo, so they create dbo.zLog_ETL and dbo.zLog_TableStats plus the
+                // tables of Statement_EntityAttribute. Clearing the flag stops later calls from
+                // running them again.
+                if (MainConnector.MetaDataSystem.ControlTableCreate)
+                {
+                    RunIDInstance_Old = instanceID;
+                    MainConnector.MetaDataSystem.ExecuteNonQuery((@"
+                        " + DSDataWarehouse.Statement_TableStats + @"
+                        " + DSDataWarehouse.Statement_Log_ETL + @"
+                        " + DSDataWarehouse.Statement_EntityAttribute).Replace("zPelvoTor", "dbo"),DSConstantArea.DefaultCommandTimeout,false,true,null,false); 
+                    MainConnector.MetaDataSystem.ControlTableCreate = false;
+                }
+
+                if (DSTimers.LoadCntrlPingTableClock.Enabled)
+                { Default.ReleaseAccess_Allowed(0, RunIDInstance_Old); }
+
+                // A second id is drawn and released, and this is the value returned, so this
+                // branch calls GetInstance twice per call.
+                instanceID = GetInstance();
+                Default.ReleaseAccess_Allowed(0, instanceID);
+
+                // Restores the run id held before the call, or the returned id when there was
+                // none.
+                if (clearInstID)
+                {
+                    if (!string.IsNullOrEmpty(oldInstID))
+                    { RunIDInstance_Old = oldInstID; }
+                    else
+                    { RunIDInstance_Old = instanceID; }
+                }
+            }
+            else
+            {
+                SqlParameter[] parametersNew = new SqlParameter[]
+                { new SqlParameter("@ForceRunID", SqlDbType.VarChar) { Value = RunIDInstance_Force }, };
+                // The forced id is round-tripped through a parameterised SELECT and normalised to
+                // exactly 50 characters, left-padded with spaces or cut to its first 50.
+                instanceID = MainConnector.MetaDataSystem.ExecuteScalar_String(@" Select @ForceRunID AS current_identity_value;",false,parametersNew).ToString().PadLeft(50, ' ').Substring(0, 50);
+            }
+            return instanceID;
+        }
+
+        public static void ResetInstance()
+        {
+            DSProcessRunID_Force = 0;
+        }
+
+        public static long CreateInstance()
+        {
+            long res = 0;
+            // A forced run id without a forced process id is mapped to the highest ProcessRunID
+            // logged under that run id. No row gives 0, and a query or parse failure resets to 0;
+            // both fall through to allocating a new id.
+            if (DSProcessRunID_Force == 0 && !string.IsNullOrEmpty(RunIDInstance_Force))
+            {
+                try
+                {
+                    SqlParameter[] parametersNew = new SqlParameter[]
+                    { new SqlParameter("@ForceRunID", SqlDbType.VarChar) { Value = RunIDInstance_Force }, };
+                    // Trim is applied on both sides because issued run ids are left-padded with
+                    // spaces to 50 characters, while a forced id may be set without padding.
+                    string temp = MainConnector.MetaDataSystem.ExecuteScalar_String(@"
+								SELECT TOP 1 [ProcessRunID] FROM [zLog_ETL] WITH (NOLOCK) 
+										where Trim(RefreshRunID) = Trim(@ForceRunID)
+									order by ProcessRunID Desc;",true,parametersNew);
+                    DSProcessRunID_Force = long.Parse(string.IsNullOrEmpty(temp) ? "0": temp);
+                }
+                catch { ResetInstance(); }
+            }
+
+            if (DSProcessRunID_Force == 0)
+            {
+                if (MainConnector.MetaDataSystem.ControlTableCreate && DSProcessRunID == 0)
+                {
+                    DSProcessRunID = res;
+                    MainConnector.MetaDataSystem.ExecuteNonQuery((@"
+                        " + DSDataWarehouse.Statement_TableStats + @"
+                        " + DSDataWarehouse.Statement_Log_ETL + @"
+                        " + DSDataWarehouse.Statement_EntityAttribute).Replace("zPelvoTor", "dbo"), DSConstantArea.DefaultCommandTimeout, false, true, null, false);
+                    MainConnector.MetaDataSystem.ControlTableCreate = false;
+                }
+
+                if (DSTimers.LoadCntrlPingTableClock.Enabled)
+                { Default.ReleaseAccess_Allowed(0, RunIDInstance_Old); }
+
+                res = long.Parse(MainConnector.MetaDataSystem.ExecuteScalar_Obj(@"SELECT NEXT VALUE FOR UniqueProcessRunID AS Instance;",0,null).ToString());
+                if (res == 0)
+                {
+                    // Same insert-and-delete reservation on zProcessRunID, which
+                    // Statement_EntityAttribute creates, used when UniqueProcessRunID yields 0.
+                    // long.Parse is outside any try, so a non-numeric result throws to the caller.
+                    res = long.Parse(MainConnector.MetaDataSystem.ExecuteScalar_Obj(@" 
+                            Declare @MarkKey int = 0;
+							BEGIN TRANSACTION;
+								INSERT INTO [zProcessRunID] DEFAULT VALUES;
+								SET @MarkKey = SCOPE_IDENTITY(); 
+                                DELETE FROM [zProcessRunID] WITH (ROWLOCK) 
+										WHERE [ProcessRunID] = @MarkKey;
+                            COMMIT TRANSACTION;
+                            Select @MarkKey AS current_identity_value;",0,null).ToString());
+                }
+
+                Default.ReleaseAccess_Allowed(0, RunIDInstance_Old);
+            }
+            else
+            {
+                // A forced process id is reused as is, without touching the database.
+                res = DSProcessRunID_Force;
+            }
+
+            return res;
+        }
     }
 }

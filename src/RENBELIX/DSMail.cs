@@ -895,7 +895,7 @@ namespace EvveRo.RENBELIX
             {
                 // A failure is logged and shown in a modal message box, which holds this thread
                 // until it is dismissed. The alert is still sent, with an empty IP.
-                CurrentIPEntity = EvveRo.CustomControls.RENBELIXIpHelper.GetValidPublicIP();
+                CurrentIPEntity = EvveRo.CustomControls.DSCIpHelper.GetValidPublicIP();
             }
             catch(Exception e)
             {

@@ -206,7 +206,7 @@ namespace EvveRo.RENBELIX
 
         private static void SaveRegister()
         {
-            RENBELIXParameters.SaveParameters();
+            DSCParameters.SaveParameters();
             User_Select_Entity_Id = Default.vEntity_EntityID.ToString().Trim();
 
             Default.User_UnLock(Default.vEntity_Key);

@@ -2232,7 +2232,7 @@ DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
             try
             {
 
-                if (!DSWindowsServiceControl.CheckIfAgentServiceIsRunning() && (string.IsNullOrEmpty(DSConstantArea.ServiceVersion) || int.Parse(DSConstantArea.ServiceVersion.Replace(".", "")) < 202601043))
+                if (!DSAgentServiceControl.CheckIfAgentServiceIsRunning() && (string.IsNullOrEmpty(DSConstantArea.ServiceVersion) || int.Parse(DSConstantArea.ServiceVersion.Replace(".", "")) < 202601043))
                 {
                     return responseDS;
                 }
@@ -2641,5 +2641,881 @@ Arguments : {Instance},{processRunID},{ForceRunId},{iBehavior_Code},
             {
             }
         }// LineTracker
+        // carried over from DSSocket.cs
+        /// <summary>
+        /// Records one object's step in zLog_ObjectStats. When no row of the run is still open, it
+        /// closes the matching DealingRequest and DealingProtocol rows instead. It then pushes a
+        /// snapshot to the monitor. Finalization closes the websocket; any other step checks for
+        /// cancellation. Every exception is swallowed.
+        /// </summary>
+        public static void Update(string Entity_Key,
+                                  string Instance,
+                                  int Step,
+                                  int ReturnStatus,
+                                  string ObjectID,
+                                  string ObjectType,
+                                  string ObjectName,
+                                  int NInstance = 0,
+                                  int Agentkey = -1,
+                                  string ReturnError = ""
+                                  )
+        {
+             // Read once for @ProcessRunID. The SQL text below formats
+             // DSInstanceControl.DSProcessRunID again directly.
+             long iInstance = DSInstanceControl.DSProcessRunID;
+            try
+            {
+                // -1 means not supplied, and the writing device's key is used.
+                if (Agentkey == -1)
+                {
+                        // Passed to @AgentDevice_Key with value of @Executor_PID in procedure 'USP_SocketUpdDealing'
+                        Agentkey = MainConnector.DataWarehouse.WritingDevicePK;
+                }
+                // This list is passed to every statement below; each statement uses only the names
+                // it references. Entity_Key and ObjectID go through int.Parse, so non-numeric text
+                // throws and the whole update is skipped. When ObjectID is empty, ObjectType and
+                // ObjectName are replaced too (-1 and ""), whatever they hold.
+                List<SqlParameter> sqlParameters = new List<SqlParameter>
+                {
+                    new SqlParameter("@Entity_Key", SqlDbType.Int) { Value = string.IsNullOrEmpty(Entity_Key) ? -1 : int.Parse(Entity_Key) },
+                    new SqlParameter("@RefreshRunID", SqlDbType.NVarChar,200) { Value = Instance.Trim() },
+                    new SqlParameter("@FullRefreshRun_ID", SqlDbType.NVarChar,200) { Value = Instance },
+                    new SqlParameter("@ProcessRunID", SqlDbType.BigInt) { Value = iInstance },
+                    new SqlParameter("@ObjectID", SqlDbType.Int) { Value = string.IsNullOrEmpty(ObjectID) ?  -1 : int.Parse(ObjectID) },
+                    new SqlParameter("@ObjectType", SqlDbType.Int) { Value = string.IsNullOrEmpty(ObjectID) ?  -1 : int.Parse(ObjectType) },
+                    new SqlParameter("@ObjectName", SqlDbType.VarChar, 200) { Value = string.IsNullOrEmpty(ObjectID) ? "" : ObjectName },
+                    new SqlParameter("@Step", SqlDbType.Int) { Value = Step },
+                    new SqlParameter("@Status", SqlDbType.Int) { Value = ReturnStatus },
+                    new SqlParameter("@AgentDevice_Key", SqlDbType.Int) { Value = Agentkey },
+                    new SqlParameter("@Executor_PID", SqlDbType.Int) { Value = DSConstantArea.EnvrmProcessID },
+                    new SqlParameter("@RequestCommand", SqlDbType.NVarChar,600) { Value = "% " + Instance.Trim() + "%" },
+                    new SqlParameter("@Return", SqlDbType.NVarChar) { Value = DSToolkitBase.DSQuotMarks(ReturnError) }
+                };
+                string sWhxUpd = "";
+                try
+                {
+                    // Statement objects (ObjectType 1) below step 9 take table access when this
+                    // machine is the agent of the statement's data source. If any lookup throws
+                    // (for example a key missing from dicStatement or dicDataSource), the catch
+                    // retries the check without the device condition.
+                    if (DSConstantArea.EnvrmDeviceKey == Default.dicDataSource[Default.dicStatement[int.Parse(ObjectID.ToString())].vStatement_DataSource_Key].vDataSource_AgentDevice_Key &&
+                        Step < 9 && !string.IsNullOrEmpty(ObjectType) && int.Parse(ObjectType) == 1)
+                    {
+                        Default.CheckAllowed_access(Default.dicStatement[int.Parse(ObjectID.ToString())].vStatement_Key, ObjectName, Default.dicStatement[int.Parse(ObjectID.ToString())].TablesAssociates);
+                    }
+                }
+                catch (Exception)
+                {
+                    // A failure here propagates to the outer catch, which ends the whole update.
+                    if (Step < 9 && !string.IsNullOrEmpty(ObjectType) && int.Parse(ObjectType) == 1)
+                    {
+                        Default.CheckAllowed_access(Default.dicStatement[int.Parse(ObjectID.ToString())].vStatement_Key, ObjectName, Default.dicStatement[int.Parse(ObjectID.ToString())].TablesAssociates);
+                    }
+                }
+                // Default filter: one row by process run, object ID and type. An empty ObjectID
+                // targets -1/-1. The values are formatted into the SQL text.
+                string sWhereUpd = string.Format(@"ProcessRunID = {0}  And 
+                                            [ObjectID] = {1} And 
+                                            [ObjectType] = {2}",
+                                            DSInstanceControl.DSProcessRunID,
+                                            string.IsNullOrEmpty(ObjectID) ? "-1" : ObjectID,
+                                            string.IsNullOrEmpty(ObjectID) ? "-1" : ObjectType);
+                // The row is chosen by RefreshControl's current object, not by the ObjectID
+                // argument. When that statement has a positive ObjectStats_Key, the row is
+                // targeted by that key alone. A null ObjectId throws, and the outer catch abandons
+                // the update.
+                if (RefreshControl.ObjectType == 1 && Default.dicStatement[(int)RefreshControl.ObjectId].ObjectStats_Key > 0)
+                {
+                    sWhereUpd = string.Format(@"[zLog_ObjectStats_Key] = {0}",
+                        Default.dicStatement[(int)RefreshControl.ObjectId].ObjectStats_Key);
+                    if (ReturnStatus == -1) sWhxUpd = @", [RefreshCriteria] = CASE WHEN  COALESCE([RefreshCriteria],'') = ''  
+                                                          THEN  @Return   
+                                                          Else [RefreshCriteria] End ";
+                }
+                // Base SET for steps 1–5: Status becomes 1, and DTBegin is kept once set, so the
+                // first start time survives later calls. Steps 6–10 below replace this whole
+                // string instead of appending to it.
+                sWhxUpd = ", Status = " + (1) + ", [DTBegin] =  COALESCE([DTBegin], Getdate())";
+                // Maps each step to the timestamp column it stamps. A Step outside 1–10 keeps only
+                // the base SET.
+                switch (Step)
+                {
+                    case 1:
+                        sWhxUpd += ", [ObjectName] = @ObjectName";
+                        break;
+                    case 2:
+                        sWhxUpd += ", [DTSPrepare] = Getdate() ";
+                        break;
+                    case 3:
+                        sWhxUpd += ", [DTSLoad] = Getdate()";
+                        break;
+                    case 4:
+                        sWhxUpd += ", [DTSAdequacy] = Getdate()";
+                        break;
+                    case 5:
+                        sWhxUpd += ", [DTSTransformation] = Getdate()";
+                        break;
+                    case 6:
+                    case 7:
+                    case 8:
+                        // Steps 6–8 close the row. COALESCE keeps an existing DTSProcessed or
+                        // DTEnd, so repeated calls do not move the end time. Status comes from the
+                        // caller.
+                        sWhxUpd = ",[DTSProcessed] = COALESCE(DTSProcessed, Getdate()),[DTEnd] = COALESCE(DTEnd, Getdate()), Status = @Status";
+                        break;
+                    case 9:
+                        sWhxUpd = ",[ObjectName] = @ObjectName, [DTSProcessed] =  COALESCE(DTSProcessed,Getdate()),[DTEnd] = COALESCE(DTEnd, Getdate()),Status = @Status";
+                        break;
+                    case 10:
+                        // At step 10 Status is written only if still NULL, so an earlier final
+                        // status is kept. The filter first widens to every row of this process run
+                        // on the agent device.
+                        sWhxUpd = ",[DTEnd] = COALESCE(DTEnd, Getdate()), [DTSProcessed] = COALESCE(DTSProcessed, Getdate()), Status = COALESCE(Status,@Status)";
+				        sWhereUpd = string.Format(@"ProcessRunID = {0} and AgentDevice_Key = @AgentDevice_Key;",
+						    DSInstanceControl.DSProcessRunID);
+                        try
+                        {
+                            // With exactly one refresh step, the filter is that object or any row
+                            // of the run already at step 9. The loop reads only the first entry.
+                            if (RefreshControl.DicRefreshSteps.Count == 1)
+                            {
+                                foreach (var Steps in RefreshControl.DicRefreshSteps)
+                                {
+                                    int iform = sqlParameters.FindIndex(p => p.ParameterName == string.Format("@ObjectID{0}", Steps.Key));
+                                    // A parameter named with the step key is overwritten if it
+                                    // already exists, so the list never holds two parameters of
+                                    // the same name.
+                                    if (iform >= 0) sqlParameters[iform].Value = Steps.Value.ObjectID; else sqlParameters.Add(new SqlParameter(string.Format("@ObjectID{0}", Steps.Key), SqlDbType.Int) { Value = Steps.Value.ObjectID });
+                                    iform = sqlParameters.FindIndex(p => p.ParameterName == string.Format("@ObjectType{0}", Steps.Key));
+                                    if (iform >= 0) sqlParameters[iform].Value = Steps.Value.ObjectType; else sqlParameters.Add(new SqlParameter(string.Format("@ObjectType{0}", Steps.Key), SqlDbType.Int) { Value = Steps.Value.ObjectType });
+                                    sWhereUpd = string.Format(@"ProcessRunID = {0} And 
+                                            ([ObjectID] = @ObjectID{1} And [ObjectType] = @ObjectType{2} OR [Step] = {3})",
+                                                DSInstanceControl.DSProcessRunID,
+                                                Steps.Key,
+                                                Steps.Key,
+                                                9);
+                                    break;
+                                }
+                            }
+                            else
+                            {
+                                // Agentkey 0 selects every row of the process run, on any device.
+                                if (Agentkey == 0) sWhereUpd = String.Format(@"ProcessRunID = {0} ", DSInstanceControl.DSProcessRunID);
+                                else
+                                {
+                                    sWhereUpd = String.Format(@"ProcessRunID = {0} And AgentDevice_Key = @AgentDevice_Key  ", DSInstanceControl.DSProcessRunID);
+                                    // Only for the forced run instance: the filter is narrowed to
+                                    // the objects whose device is on this machine. The separators
+                                    // are joined into one OR group afterwards.
+                                    if (DSInstanceControl.RunIDInstance_Force == Instance && RefreshControl.DicRefreshSteps.Count > 0)
+                                    {
+                                        string sOr = " AND ( ";
+                                        foreach (var Steps in RefreshControl.DicRefreshSteps)
+                                        {
+                                            int iAgentKey = Steps.Value.DeviceKey;
+                                            if (iAgentKey == -1)
+                                                iAgentKey = DSUtil.DSGetAgentMasterKey(DSConstantArea.UIADM_on && Default.vEntity_LocalExecution);
+
+                                            if (Default.IsDeviceHere(iAgentKey, true))
+                                            {
+                                                int iform = sqlParameters.FindIndex(p => p.ParameterName == string.Format("@ObjectID{0}", Steps.Key));
+                                                if (iform >= 0) sqlParameters[iform].Value = Steps.Value.ObjectID; else sqlParameters.Add(new SqlParameter(string.Format("@ObjectID{0}", Steps.Key), SqlDbType.Int) { Value = Steps.Value.ObjectID });
+                                                iform = sqlParameters.FindIndex(p => p.ParameterName == string.Format("@ObjectType{0}", Steps.Key));
+                                                if (iform >= 0) sqlParameters[iform].Value = Steps.Value.ObjectType; else sqlParameters.Add(new SqlParameter(string.Format("@ObjectType{0}", Steps.Key), SqlDbType.Int) { Value = Steps.Value.ObjectType });
+                                                sWhereUpd += string.Format(@"{0}([ObjectID] = @ObjectID{1} And [ObjectType] = @ObjectType{2});", sOr, Steps.Key, Steps.Key);
+                                                sOr = "";
+                                            }
+                                        }
+                                    }
+                                    // Each local object adds "([ObjectID] = @ObjectIDk And
+                                    // [ObjectType] = @ObjectTypek);" to the filter, and only the
+                                    // first carries the " AND ( " opener. Trimming the last ';',
+                                    // turning the other ';' into OR and adding ')' closes the
+                                    // group. For keys 3 and 5 the result is "... AND (
+                                    // (..3..)OR(..5..))". When no object is local nothing was
+                                    // appended, and the filter is left as set above.
+                                    if (sWhereUpd.EndsWith(";")) sWhereUpd = sWhereUpd.Trim(';').Replace(";", "OR") + ")";
+                                }
+                            }
+                        }
+                        catch { }
+                        // At step 10, statement objects release the access taken at the earlier
+                        // steps (CheckAllowed_access).
+                        if(!string.IsNullOrEmpty(ObjectType) && int.Parse(ObjectType) == 1) Default.ReleaseAccess_Allowed(Default.dicStatement[int.Parse(ObjectID.ToString())].vStatement_Key, Instance, Default.dicStatement[int.Parse(ObjectID.ToString())].TablesAssociates);
+                        break;
+                }
+                // Only @RefreshRunID is referenced by the probe below.
+                SqlParameter[] SQLParms = {
+                         new SqlParameter("@RefreshRunID", SqlDbType.NVarChar){Value = Instance.Trim()},
+                         new SqlParameter("@Return", SqlDbType.NVarChar){Value = ReturnError},
+                         new SqlParameter("@FullRefreshRun_ID", SqlDbType.NVarChar,200) {Value = Instance},
+                         new SqlParameter("@ProcessRunID", SqlDbType.BigInt) { Value = iInstance }
+                };
+                
+                // Probe for any row of this run below step 10. NOLOCK lets it read uncommitted
+                // rows. A result of 0 (every row at step 10 or beyond, or no rows) closes the
+                // request and protocol rows instead of updating object stats.
+                var xKey = string.Format(@" -- DSSocket.Update Info
+                                SELECT top(1) 1 as control FROM [zLog_ObjectStats]
+                                        WITH (NOLOCK) 
+                                    Where COALESCE([Step],0) < 10  and Trim(RefreshRunID) = @RefreshRunID");
+                if (MainConnector.MetaDataSystem.ExecuteScalar(xKey, SQLParms) == 0)
+                {
+                    if (!String.IsNullOrEmpty(ReturnError))
+                    {
+                        // ReturnCode becomes 2 unless it is already negative. NULL and 1 give 2,
+                        // and -1 stays -1. Only protocol rows of this executor PID whose command
+                        // matches the run pattern are touched. Only DwProccess requests still in
+                        // processing state are touched.
+                        xKey = string.Format(@" -- DSSocket.Update Error 
+                            UPDATE [DealingProtocol] WITH (ROWLOCK, UPDLOCK)
+                                SET ReturnCode = CASE WHEN COALESCE(ReturnCode,0) > -1 
+                                                    THEN 2 
+                                                    else 
+                                                        COALESCE(ReturnCode,2)  
+                                                    end ,
+                                    RefreshRunID = @FullRefreshRun_ID ,
+                                    [Return] = @Return
+                            From [DealingProtocol]  WHERE PID = @Executor_PID And [RequestCommand] like @RequestCommand;
+
+                            Update [DealingRequest] WITH (ROWLOCK, UPDLOCK)  
+                                SET ReturnCode = CASE WHEN COALESCE(ReturnCode,0) > -1 
+                                                    THEN 2 
+                                                    else 
+                                                        COALESCE(ReturnCode,2)  
+                                                    end ,
+                                    Executor_PID = @Executor_PID,
+                                    [ReturnCommand]=NULL,
+                                    [Status]=@Status,
+                                    [UpdatedAt]=Getdate() 
+                            From [DealingRequest] WHERE ProcessRunID = {0} AND 
+                                RequestCode = {1} and 
+                                [Status] = {2}",
+                            DSInstanceControl.DSProcessRunID,
+                            (int)DSEnumDealingRequestCode.DwProccess,
+                            (int)DSEnumDealingRequestCodeStatus.Proccessing);
+                    }
+                    else
+                    {
+                        // Same closing as the error branch, except [Return] is left as it is.
+                        xKey = string.Format(@" -- DSSocket.Update Success
+                              UPDATE [DealingProtocol] WITH (ROWLOCK, UPDLOCK) 
+                                SET ReturnCode = CASE WHEN 
+                                    COALESCE(ReturnCode,0) > -1 
+                                    THEN 2 
+                                    else COALESCE(ReturnCode,2)  
+                                    end ,
+                                    RefreshRunID = @FullRefreshRun_ID
+                                From [DealingProtocol]  WHERE [RequestCommand] like @RequestCommand  and PID = @Executor_PID;
+
+                               Update [DealingRequest] WITH (ROWLOCK, UPDLOCK)
+                                        SET ReturnCode = CASE WHEN COALESCE(ReturnCode,0) > -1 
+                                                            THEN 2 
+                                                            else 
+                                                            COALESCE(ReturnCode,2)  
+                                                            end ,
+                                        Executor_PID = @Executor_PID,
+                                        [ReturnCommand]=NULL,
+                                        [Status]=@Status,
+                                        [UpdatedAt]=Getdate() 
+                                  From [DealingRequest]  WHERE ProcessRunID = {0} AND 
+                                    RequestCode = {1} and 
+                                    [Status] = {2};",
+                            DSInstanceControl.DSProcessRunID,
+                            (int)DSEnumDealingRequestCode.DwProccess,
+                            (int)DSEnumDealingRequestCodeStatus.Proccessing);
+                    }
+                    MainConnector.MetaDataSystem.ExecuteNonQuery(xKey, 
+                                                                 DSConstantArea.DefaultCommandTimeout, 
+                                                                 true, 
+                                                                 true, 
+                                                                 sqlParameters.ToArray());
+
+                }
+                else
+                {
+                    // [Step] only moves forward. The CASE keeps a stored step higher than the one
+                    // passed in. With step 7 stored and Step 3 passed, [Step] stays 7, but the
+                    // extra SET columns (here [DTSLoad]) are still written.
+                    xKey = string.Format(@" -- DSSocket.Update ObjectStats Step({0}) 
+                        UPDATE [zLog_ObjectStats] WITH (ROWLOCK, UPDLOCK)
+                                SET [Step] = CASE WHEN COALESCE([Step],0) > {1}
+                                                THEN COALESCE([Step],0) 
+                                                else 
+                                                {2}
+                                                end {3},[UpdatedAt] = Getdate() 
+                                From [zLog_ObjectStats]  Where {4}; ", Step, Step, Step, sWhxUpd, sWhereUpd);
+                    // Finalization also closes this run's requests owned by this executor or by
+                    // none. ReturnCode is set to 1 only where it is still NULL.
+                    if (Step == (int)DSEnumObjectsSteps.Finalization)
+                    {
+                        xKey += string.Format(@" -- DSSocket.Update Step(10) 
+                            Update [DealingRequest] WITH (ROWLOCK, UPDLOCK)
+                                    SET [ReturnCode] = COALESCE([ReturnCode],1),[Executor_PID]=@Executor_PID,[ReturnCommand]=NULL,[Status]=@Status,[UpdatedAt]=Getdate()
+                                From [DealingRequest] WHERE ProcessRunID = {0} and ([Executor_PID]=@Executor_PID or [Executor_PID] is null);",
+                              DSInstanceControl.DSProcessRunID);
+                    }
+                    // An error text marks every matching protocol row of this executor, or of no
+                    // PID, with the Error code.
+                    if (!string.IsNullOrEmpty(ReturnError))
+                    {
+                        xKey += string.Format(@" -- DSSocket.Update With Failure 
+                            Update [DealingProtocol] WITH (ROWLOCK, UPDLOCK)
+                                    SET ReturnCode = {0} , [Return] = @Return 
+                                From [DealingProtocol]
+                                WHERE [RequestCommand] like @RequestCommand and ([PID]=@Executor_PID or [PID] is null);",
+                            (int)DSEnumDealingRequestCodeStatus.Error);
+                    }
+                    MainConnector.MetaDataSystem.ExecuteNonQuery(xKey, 
+                                                                 DSConstantArea.DefaultCommandTimeout, 
+                                                                 true, 
+                                                                 true, 
+                                                                 sqlParameters.ToArray());
+                }
+                // Runs only when the monitor is active. This statement writes [Step] directly,
+                // without the forward-only CASE of the previous update. It reuses the same SET and
+                // WHERE fragments. A snapshot is pushed only if at least one row matched.
+                if (DSConstantArea.webSocketActive && MainConnector.MetaDataSystem.ExecuteScalar(
+                    string.Format(@" -- DSSocket.Update Step({0}) Count() 
+                                UPDATE [zLog_ObjectStats] WITH (ROWLOCK, UPDLOCK) 
+                                        Set [Step] = {1} {2},[UpdatedAt] = Getdate()
+                                    From [zLog_ObjectStats]  
+                                WHERE {3}; SELECT @@ROWCOUNT;",
+                    Step, Step, sWhxUpd, sWhereUpd), null) > 0)
+                {
+                    
+                    // The snapshot is built from the same filter text, so it covers exactly the
+                    // rows just written.
+                    dSJobProgressNews = new DSJobProgressNews(sWhereUpd,MainConnector.MetaDataSystem.ConnectionStrings);
+                    Default.SendToWebsocket(dSJobProgressNews);
+                }
+                // Finalization closes the shared connection. Every other step polls for
+                // cancellation, which may end the process when no UI is running.
+                if (Step == (int)DSEnumObjectsSteps.Finalization)
+                    DSWebSocket.GetInstance(ipConn).CloseConnection();
+                else
+                    CheckSocketProcessEnd(Entity_Key,
+                                          Instance,
+                                          iInstance);
+            }
+            catch
+            {
+                // After any failure the websocket client is disposed. Errors from disposing are
+                // ignored. Statements already executed stay applied.
+                try
+                {
+                    DSWebSocket.GetInstance(ipConn).clientWebSocket.Dispose();
+                }
+                catch { }
+            }
+        }
+
+        /// <summary>
+        /// Forces every row of the run below step 10 to Finalization, matching on the trimmed run
+        /// ID. No try: exceptions reach the caller.
+        /// </summary>
+        public static void CloseObjectControl(string RunIDInstance,
+                                              long Instance = 0)
+        {
+            SqlParameter[] SQLParms = {
+                         new SqlParameter("@RefreshRunID", SqlDbType.NVarChar,200){Value = RunIDInstance.Trim()},
+                         new SqlParameter("@ProcessRunID", SqlDbType.BigInt){Value = DSInstanceControl.DSProcessRunID }
+            };
+
+            MainConnector.MetaDataSystem.ExecuteNonQuery(string.Format(
+                 @"  -- CloseObjectControl()
+                    UPDATE [zLog_ObjectStats] WITH (ROWLOCK, UPDLOCK) SET [Step] = {0}
+                        From [zLog_ObjectStats]  
+                            Where COALESCE([Step], 0) < 10 and trim([RefreshRunID]) = @RefreshRunID", (int)DSEnumObjectsSteps.Finalization),
+                            DSConstantArea.DefaultCommandTimeout, true, true, SQLParms);
+        }
+
+        public static void InsertObjectDataSouce(string RunIDInstance,
+                                                 int Step,
+                                                 int ReturnStatus,
+                                                 string ObjectID,
+                                                 string ObjectType,
+                                                 string ObjectName,
+                                                 long Instance = 0,
+                                                 int AgentkeyU = -1
+                                                 )
+        {
+        }
+
+        /// <summary>
+        /// A null Instance becomes "". A null ID or type becomes DBNull, and "= NULL" matches no
+        /// row, so those lookups return false.
+        /// </summary>
+        private static SqlParameter[] ObjectStatsParms(string Instance,
+                                                       string ObjectID,
+                                                       string ObjectType)
+        {
+            return new SqlParameter[] {
+                         new SqlParameter("@RefreshRunID", SqlDbType.NVarChar,200){Value = Instance ?? ""},
+                         new SqlParameter("@ObjectID", SqlDbType.NVarChar,200){Value = (object)ObjectID ?? DBNull.Value},
+                         new SqlParameter("@ObjectType", SqlDbType.NVarChar,200){Value = (object)ObjectType ?? DBNull.Value}
+            };
+        }
+
+        /// <summary>
+        /// Frozen means the row never began and has status 0, or has status 1 in steps 1–8 with no
+        /// update for TimeOutLockedSeconds. With 300 s and UpdatedAt 10:00, it counts from
+        /// 10:05:01. A non-zero ObjectPK ignores the other arguments.
+        /// </summary>
+        public static bool IsObjctFrozen(string Instance,
+                                         long iInstance,
+                                         string ObjectID,
+                                         string ObjectType,
+                                         int ObjectPK = 0)
+        {
+            if(ObjectPK == 0)
+                return MainConnector.MetaDataSystem.ExecuteScalar(string.Format(@"
+                    Select 1 FROM [zLog_ObjectStats] WITH (NOLOCK) 
+                        WHERE (TRIM([RefreshRunID]) = @RefreshRunID AND ObjectID = @ObjectID  AND  ObjectType = @ObjectType) AND 
+                            ((DTBegin IS NULL AND Status = 0) OR 
+                            (Status = 1 and Step BETWEEN 1 AND 8 AND 
+                                DateAdd(ss, {0}, UpdatedAt) < getdate()));",
+                                            DSConstantArea.TimeOutLockedSeconds), ObjectStatsParms(Instance.Trim(), ObjectID, ObjectType)) == 1;
+            else
+                return MainConnector.MetaDataSystem.ExecuteScalar(string.Format(@"
+                    Select 1 FROM [zLog_ObjectStats] WITH (NOLOCK) 
+                        WHERE (zLog_ObjectStats_Key = {0}) AND 
+                            ((DTBegin IS NULL AND Status = 0) OR 
+                            (Status = 1 and Step BETWEEN 1 AND 8 AND 
+                                DateAdd(ss, {1}, UpdatedAt) < getdate()));", ObjectPK,
+                                            DSConstantArea.TimeOutLockedSeconds), null) == 1;
+        }
+
+        /// <summary>
+        /// Compares RefreshRunID untrimmed, unlike the frozen, completed and failed checks, which
+        /// trim both sides.
+        /// </summary>
+        public static bool IsObjctExist(string Instance,
+                                        long iInstance,
+                                        string ObjectID,
+                                        string ObjectType,
+                                        int ObjectPK = 0)
+        {
+            if (ObjectPK == 0)
+                return MainConnector.MetaDataSystem.ExecuteScalar("Select 1 FROM [zLog_ObjectStats] WITH (NOLOCK) WHERE [RefreshRunID] = @RefreshRunID AND ObjectID = @ObjectID  AND  ObjectType = @ObjectType", ObjectStatsParms(Instance, ObjectID, ObjectType)) == 1;
+            else
+                return MainConnector.MetaDataSystem.ExecuteScalar(string.Format("Select 1 FROM [zLog_ObjectStats] WITH (NOLOCK) WHERE zLog_ObjectStats_Key = {0}", ObjectPK), null) == 1;
+        }
+
+        /// <summary>
+        /// Complete when DTEnd is set or the row is at Finalization.
+        /// </summary>
+        public static bool IsObjctCompleted(string Instance,
+                                            long iInstance,
+                                            string ObjectID,
+                                            string ObjectType,
+                                            int ObjectPK = 0)
+        {
+            if(ObjectPK == 0)
+                return MainConnector.MetaDataSystem.ExecuteScalar(string.Format("Select 1 FROM [zLog_ObjectStats] WITH (NOLOCK) WHERE trim([RefreshRunID]) = @RefreshRunID AND ObjectID = @ObjectID  AND  ObjectType = @ObjectType AND (DTEnd IS NOT NULL OR Step = {0});",
+                    (int)DSEnumObjectsSteps.Finalization), ObjectStatsParms(Instance.Trim(), ObjectID, ObjectType)) == 1;
+            else
+                return MainConnector.MetaDataSystem.ExecuteScalar(string.Format("Select 1 FROM [zLog_ObjectStats] WITH (NOLOCK) WHERE zLog_ObjectStats_Key = {0} AND (DTEnd IS NOT NULL OR Step = {1});", ObjectPK, (int)DSEnumObjectsSteps.Finalization), null) == 1;
+        }
+
+        /// <summary>
+        /// A row at Finalization counts as failed whatever its Status, so this overlaps
+        /// IsObjctCompleted.
+        /// </summary>
+        public static bool IsObjctfailed(string Instance,
+                                         long iInstance,
+                                         string ObjectID,
+                                         string ObjectType,
+                                         int ObjectPK = 0)
+        {
+            if(ObjectPK == 0)
+                return MainConnector.MetaDataSystem.ExecuteScalar(string.Format("Select 1 FROM [zLog_ObjectStats] WITH (NOLOCK) WHERE trim([RefreshRunID]) = @RefreshRunID AND ObjectID = @ObjectID  AND  ObjectType = @ObjectType AND (Status = {0} OR Step = {1});",
+                    (int)DSEnumObjectsStatus.EndWithError, (int)DSEnumObjectsSteps.Finalization), ObjectStatsParms(Instance.Trim(), ObjectID, ObjectType)) == 1;
+            else
+                return MainConnector.MetaDataSystem.ExecuteScalar(string.Format("Select 1 FROM [zLog_ObjectStats] WITH (NOLOCK) WHERE zLog_ObjectStats_Key = {0} AND (Status = {1} OR Step = {2});", ObjectPK, (int)DSEnumObjectsStatus.EndWithError, (int)DSEnumObjectsSteps.Finalization), null) == 1;
+        }
+
+        /// <summary>
+        /// Waiting means no executor has claimed the request yet.
+        /// </summary>
+        public static bool IsProcessWaiting(string _Instance,
+                                            long iInstance)
+        {
+            string SQL =@"
+                ----- Socket process IsProcessWaiting
+                Select 1 FROM [DealingRequest] WITH(NOLOCK) WHERE TRIM([RequestRunID]) = @RequestRunID AND Executor_PID IS NULL;";
+            SqlParameter[] SQLParms = {
+                         new SqlParameter("@RequestRunID", SqlDbType.NVarChar,200){Value = _Instance.Trim() }};
+            return MainConnector.MetaDataSystem.ExecuteScalar(SQL, SQLParms) == 1;
+        }
+
+        /// <summary>
+        /// Cancelled when either end flag equals 1.
+        /// </summary>
+        public static bool IsProcessCanceled(string _Instance,
+                                           long iInstance)
+        {
+            SqlParameter[] SQLParms = {
+                         new SqlParameter("@RequestRunID", SqlDbType.NVarChar,200){Value = _Instance.Trim() }};
+            return MainConnector.MetaDataSystem.ExecuteScalar(
+                string.Format(@"
+                -- Default.cancelToken.IsCancellationRequested
+                Select 1 FROM [DealingRequest] WITH (NOLOCK) WHERE TRIM([RequestRunID]) = @RequestRunID AND (End_All_PID = 1 or End_This_PID = 1);"), SQLParms) == 1;
+        }
+
+        /// <summary>
+        /// Running means ReturnCode 0 or 1. A NULL code is neither running nor started.
+        /// </summary>
+        public static bool IsProcessRunning(string _Instance,
+                                            long iInstance)
+        {
+            SqlParameter[] SQLParms = {
+                         new SqlParameter("@RequestRunID", SqlDbType.NVarChar){Value = _Instance.Trim() }};
+            return MainConnector.MetaDataSystem.ExecuteScalar(string.Format(@"
+                ----- Socket process IsProcessRunning
+                Select 1 FROM [DealingRequest] WITH(NOLOCK) WHERE TRIM([RequestRunID]) = @RequestRunID And ReturnCode BETWEEN 0 AND 1; "), SQLParms) == 1;
+        }
+
+        /// <summary>
+        /// True once ReturnCode leaves 0–1 in either direction, negative or above 1.
+        /// </summary>
+        public static bool IsProcessStarted(string _Instance,
+                                            long iInstance)
+        {
+            SqlParameter[] SQLParms = {
+                         new SqlParameter("@RequestRunID", SqlDbType.NVarChar){Value = _Instance.Trim() }};
+            return MainConnector.MetaDataSystem.ExecuteScalar(string.Format(@"
+                ----- Socket process IsProcessStarted
+                Select 1 FROM [DealingRequest] WITH(NOLOCK) WHERE TRIM([RequestRunID]) = @RequestRunID And (ReturnCode < 0 or ReturnCode > 1);"), SQLParms) == 1;
+        }
+
+        /// <summary>
+        /// Phase one waits until the request leaves 0–1, is cancelled, or DefaultWaitingTimeMinutes
+        /// pass. Phase two runs only while status holds: it keeps checking the remote agent while
+        /// the request is running. Whatever the outcome, the request and protocol rows are closed
+        /// as success or failure.
+        /// </summary>
+        public static bool SocketProcessWaitatEnd(DateTime LocalTimeStart,
+                                                  string token,
+                                                  string _Instance,
+                                                  long iInstance,
+                                                  bool status)
+        {
+            System.Threading.Thread.Sleep(2 * DSConstantArea.DefaultTimeThreadSleep);
+            while (!IsProcessCanceled(_Instance, iInstance))
+            {
+                if (IsProcessStarted(_Instance, iInstance)) break;
+                System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleep);
+                CheckSocketProcessEnd(Default.vEntity_Key, _Instance, iInstance);
+                // Measured from the caller's LocalTimeStart, not from entry here. With 30 minutes
+                // and a start at 10:00, it gives up at the first check after 10:30.
+                if (DateTime.Now.Subtract(LocalTimeStart).TotalMinutes > DSConstantArea.DefaultWaitingTimeMinutes)
+                {
+                    status = false;
+                    string sMsgSuport = $"Remote server with no return ({DSConstantArea.DefaultWaitingTimeMinutes} minutes wait).";
+
+                    try
+                    {
+                        // Prefixes the current statement's name. A null ObjectId or missing key
+                        // leaves the message without it.
+                        sMsgSuport = DSToolkitBase.DSQuotMarks(Default.dicStatement[RefreshControl.ObjectId.Value].vStatement_Name_Statement.Trim()) + ", " + sMsgSuport;
+
+                    }
+                    catch { ; }
+                    RefreshControl.SetMessageResult(string.Format("[DS ERROR: DW404,{0}] {1}",
+                            DSToolkitBase.LineNumber(774), sMsgSuport), true);
+                    break;
+                }
+            }
+            if (status)
+            {
+
+                // Skipped when phase one ended on IsProcessStarted, because the request is then no
+                // longer in 0–1.
+                while (IsProcessRunning(_Instance, iInstance))
+                {
+                    if (IsProcessStarted(_Instance, iInstance)) break;
+                    System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleep);
+                    CheckSocketProcessEnd(Default.vEntity_Key, _Instance, iInstance);
+                    if (!SocketTalkProcessIsOn(_Instance, iInstance, LocalTimeStart))
+                    {
+                        RefreshControl.SetMessageResult("Socket Failed Service unavailable!", false);
+                        status = false;
+                        break;
+                    }
+
+                }
+
+                try
+                {
+                    // Reads only the newest DwProccess error for this token. Any failure,
+                    // including no value to convert, clears the result instead.
+                    string sSql = string.Format(@"SELECT top 1 [ReturnCommand]  FROM [DealingRequest] WHERE [WorkToken] = @token AND RequestCode = {0} And [Status] = {1} order by DealingRequest_Key desc;",
+                                   (int)DSEnumDealingRequestCode.DwProccess, (int)DSEnumDealingRequestCodeStatus.Error);
+                    SqlParameter[] SQLParms = {
+                                        new SqlParameter("@token", SqlDbType.VarChar){Value = token}
+                    };
+                    string sMsgSuport = MainConnector.MetaDataSystem.ExecuteScalar_Obj(sSql, 0, SQLParms).ToString();
+                    if (sMsgSuport != "")
+                        RefreshControl.SetMessageResult(sMsgSuport, false);
+                }
+                catch
+                {
+                    RefreshControl.ClearResult();
+                }
+            }
+
+            // Runs after success, cancellation and timeout alike.
+            SqlParameter[] SQLParm = {
+                         new SqlParameter("@RefreshRunID", SqlDbType.NVarChar,200){Value = _Instance.Trim()}
+                    };
+            string SQLf = string.Format(@"
+                            Declare @ProcessRunID BigInt = {0}, 
+                                    @RequestCode Int = {1},@Executor_PID Int = {2},
+                                    @RCodeError Int = {3}, @RCodeCompleted Int = {4},
+                                    @RCodeWait Int = {5},@RCodeProcessing Int = {6},
+                                    @SCodeCompleted Int = {7},@SCodeProcessing Int = {8};",
+                        iInstance,
+                        (int)DSEnumDealingRequestCode.DwProccess,
+                        DSConstantArea.EnvrmProcessID,
+                                        (int)DSEnumDealingRequestCodeStatus.Error, //RCodeError
+                        (int)DSEnumDealingRequestCodeStatus.Nottobemade, //RCodeCompleted
+                                        (int)DSEnumDealingRequestCodeStatus.Wait,  //RCodeWait
+                        (int)DSEnumDealingRequestCodeStatus.Proccessing, //RCodeProcessing
+                                        (int)DSEnumDealingRequestCodeStatus.Completed, //SCodeCompleted
+                                        (int)DSEnumDealingRequestCodeStatus.Proccessing  //SCodeProcessing
+                        );
+            if (status)
+            {
+                // Processing, Wait or NULL codes become @RCodeCompleted, which holds the
+                // Nottobemade code. Other codes are kept.
+                SQLf += @"
+                             ----- Socket process Completed Success!
+                                    Update [DealingProtocol] WITH (ROWLOCK, UPDLOCK) 
+                                            SET ReturnCode = CASE COALESCE(ReturnCode,@RCodeCompleted)  
+                                                                    WHEN  @RCodeProcessing  THEN @RCodeCompleted
+                                                                    WHEN  @RCodeWait  THEN @RCodeCompleted
+                                                                    Else COALESCE(ReturnCode,@RCodeCompleted)  
+                                                             End 
+                                        From [DealingProtocol] 
+                                            Where [RefreshRunID] = @RefreshRunID;
+                                    Update [DealingRequest] WITH (ROWLOCK, UPDLOCK) 
+                                            SET ReturnCode = CASE COALESCE(ReturnCode,@RCodeCompleted)  
+                                                                    WHEN  @RCodeProcessing  THEN @RCodeCompleted
+                                                                    WHEN  @RCodeWait  THEN @RCodeCompleted
+                                                                    Else COALESCE(ReturnCode,@RCodeCompleted)  
+                                                             End, 
+                                                Executor_PID = @Executor_PID,
+                                                [ReturnCommand] = NULL,
+                                                [Status] = @SCodeCompleted,
+                                                [UpdatedAt] = Getdate()
+                                        From [DealingRequest]  
+                                            Where TRIM([RequestRunID]) = @RefreshRunID AND 
+                                                    RequestCode = @RequestCode and 
+                                                    [Status] = @SCodeProcessing;";
+
+            }
+            else
+            {
+                // Every protocol row of the run gets Error. Requests still processing get Error
+                // and Completed status.
+                SQLf += @"
+                             ----- Socket process General failure!
+                                    Update [DealingProtocol] WITH (ROWLOCK, UPDLOCK) 
+                                            SET ReturnCode = @RCodeError 
+                                        From [DealingProtocol] 
+                                            Where [RefreshRunID] = @RefreshRunID;
+                                     Update [DealingRequest] WITH (ROWLOCK, UPDLOCK) 
+                                            SET ReturnCode = @RCodeError, 
+                                                Executor_PID = @Executor_PID,
+                                                [ReturnCommand] = NULL,
+                                                [Status] = @SCodeCompleted,
+                                                [UpdatedAt] = Getdate()
+                                        From [DealingRequest]
+                                            Where TRIM([RequestRunID]) = @RefreshRunID AND RequestCode = @RequestCode and [Status] = @SCodeProcessing;";
+
+            }
+            // No try: a failed write reaches the caller before the notify field is cleared.
+            MainConnector.MetaDataSystem.ExecuteNonQuery(SQLf, DSConstantArea.DefaultCommandTimeout, true, true, SQLParm);
+            DSInstanceControl.CTL_UI_WDogNotify = "";
+            return status;
+
+        }
+
+        /// <summary>
+        /// Checks the remote agent only after AgentRemoteTimeout minutes from LocalTimeStart and
+        /// while the request is still running. If the newest waiting or processing protocol belongs
+        /// to another device, a "talk" request is sent and awaited. A negative answer logs an
+        /// error, runs closure and returns false. Every other path returns true.
+        /// </summary>
+        public static bool SocketTalkProcessIsOn(string Instance,
+                                                long iInstance,
+                                                DateTime LocalTimeStart)
+        {
+            int iAdm = 0;
+            string sprotocol = "";
+            bool bCstatus = true;
+            DateTime ldCalcV = DateTime.Now;
+            if (ldCalcV.Subtract(LocalTimeStart).TotalMinutes
+                > DSConstantArea.AgentRemoteTimeout)
+            {
+                if (iAdm > 0 && Default.IsDeviceHere(iAdm, true))
+                    return bCstatus;
+                if (IsProcessRunning(Instance, iInstance))
+                {
+                    // Returns "agentKey|PID|protocolKey" from the newest waiting or processing
+                    // protocol row. ORDER BY 1 sorts on that text, so with TOP 1 the highest text
+                    // wins: agent 9 comes before agent 10.
+                    string sExecutor = MainConnector.MetaDataSystem.ExecuteScalar_String(string.Format(@"
+                            Declare @Return varchar(50) = '';
+                            SELECT top 1  @Return = CONCAT([AgentDevice_Key], '|', [PID] , '|', DealingProtocol_Key)  FROM [DealingProtocol]
+                              where [ProcessRunID] = {0} and 
+                                (Status = {1} or Status = {2})
+                              Order by 1 Desc
+                            Select @Return;", iInstance, (int)DSEnumDealingRequestCodeStatus.Wait, (int)DSEnumDealingRequestCodeStatus.Proccessing), true);
+                    if (string.IsNullOrEmpty(sExecutor)) return bCstatus;
+                    string[] Devices = sExecutor.Split('|');
+                    try
+                    {
+                        // Reading Devices[2] only checks that the third part exists. A malformed
+                        // or empty result returns true, and the agent is treated as alive.
+                        iAdm = int.Parse(Devices[0]);
+                        _ = Devices[2];
+                        sprotocol = Devices[1];
+                    }
+                    catch { return bCstatus; }
+
+                    if (Default.IsDeviceHere(iAdm, true))
+                        return bCstatus;
+                    long IDDP = -1;
+                    // AddProtocol first deletes earlier protocols whose command matches "%
+                    // <PID>%", then queues "-e <EntityID> -tk <PID>" for that agent.
+                    IDDP = AddProtocol(1, (int)DSEnumDealingRequestCode.desktoplnvoke, 0, 0, 0, iAdm,
+                        DSUtil.DSAgentFullName(iAdm),
+                        "talk" + sprotocol,
+                        "% " + sprotocol + "%",
+                        "-e " + Default.vEntity_EntityID +
+                        " -tk " + sprotocol);
+                    if (IDDP > 0)
+                    {
+                        // Polls with no time limit while the talk request's ReturnCode is 0 or 1.
+                        while (MainConnector.MetaDataSystem.ExecuteScalar(string.Format(@"
+                                Select 1 FROM [DealingRequest] WITH(NOLOCK) WHERE [DealingProtocol_Key] = {0} And ReturnCode BETWEEN 0 AND 1;", IDDP), null) == 1)
+                        {
+                            System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleep);
+                        }
+                        if (MainConnector.MetaDataSystem.ExecuteScalar(string.Format(@"
+                                Select 1 FROM [DealingRequest] WITH(NOLOCK) WHERE [DealingProtocol_Key] = {0} And ReturnCode < 0;", IDDP), null) == 1)
+                        {
+                            string sMsgSuportT = "Remote server with no return.";
+                            RefreshControl.SetMessageResult(string.Format("[DS ERROR: 06001,{0}] {1}",
+                                                    DSToolkitBase.LineNumber(952), sMsgSuportT), true);
+                            // Closure cancels the token and calls ETLExit.
+                            SocketReturnAbsenceClosure(Instance, iInstance);
+                            bCstatus = false;
+                        }
+                    }
+                    return bCstatus;
+                }
+            }
+            return bCstatus;
+        }
+
+        /// <summary>
+        /// Marks every request of the run as Error with the abort text, then cancels. If the write
+        /// throws, the token is not cancelled.
+        /// </summary>
+        public static void SocketProcessEnd(string Instance,
+                                            long iInstance)
+        {
+            try
+            {
+                SqlParameter[] SQLParms = {
+                         new SqlParameter("@RefreshRunID", SqlDbType.NVarChar,200){Value = Instance.Trim()}
+                    };
+
+                MainConnector.MetaDataSystem.ExecuteNonQuery(string.Format(@"
+                                    Declare @ProcessRunID BigInt = {0}, 
+                                        @RCodeError Int = {1}, 
+                                        @RCodeProcessing Int = {2};
+
+                                    ----- Socket Operation Aborted By User!
+                                    Update [DealingRequest] WITH (ROWLOCK, UPDLOCK)  
+                                            SET [ReturnCode] = @RCodeError,
+                                                [End_This_PID] = @RCodeProcessing, 
+                                                [ReturnCommand] = 'Operation Aborted By User (Socket)!' 
+                                         From [DealingRequest] WHERE TRIM([RequestRunID]) = @RefreshRunID;",
+                                                iInstance,
+                                                (int)DSEnumDealingRequestCodeStatus.Error,
+                                                (int)DSEnumDealingRequestCodeStatus.Proccessing), DSConstantArea.DefaultCommandTimeout, true, true, SQLParms);
+                Default.cancelToken.Cancel();
+            }
+            catch
+            {
+                ;
+            }
+        }
+
+		/// <summary>
+		/// End_This_PID takes PID, or Demandant_PID when PID is NULL. Cancel and exit follow only a
+		/// successful write.
+		/// </summary>
+		public static void SocketReturnAbsenceClosure(string Instance,
+                                                        long iInstance)
+        {
+            try
+            {
+                SqlParameter[] SQLParms = {
+                         new SqlParameter("@RefreshRunID", SqlDbType.NVarChar,200){ Value = Instance.Trim() }
+                    };
+
+                MainConnector.MetaDataSystem.ExecuteNonQuery(string.Format(@"
+                                    Declare @ProcessRunID BigInt = {0}, 
+                                        @RCodeError Int = {1};
+                                    ----- Socket Operation closing absence of communication with remote socket!
+                                    Update [DealingRequest] WITH (ROWLOCK, UPDLOCK)  
+                                            SET [ReturnCode] = @RCodeError,
+                                                [End_This_PID] = COALESCE([PID],[Demandant_PID]) , 
+                                                [ReturnCommand] = 'Operation closing absence of communication with remote socket!' 
+                                         From [DealingRequest] WHERE TRIM([RequestRunID]) = @RefreshRunID;",
+                                                iInstance,
+                                                (int)DSEnumDealingRequestCodeStatus.Error), DSConstantArea.DefaultCommandTimeout, true, true, SQLParms);
+                Default.cancelToken.Cancel();
+                Default.ETLExit();
+            }
+            catch
+            {
+                ;
+            }
+        }
+
+        /// <summary>
+        /// RecCount only grows: stored 500 with RCount 300 is unchanged, and NULL is set. The
+        /// snapshot is pushed and cancellation checked even when no row changed.
+        /// </summary>
+        public static void Updtline(int ObjectStats_Key,
+                                    int RCount)
+        {
+            try
+            {
+                MainConnector.MetaDataSystem.ExecuteNonQuery(string.Format(
+                                                @" 
+            -- Updtline ObjectStats [RecCount] = {0}
+            UPDATE [zLog_ObjectStats]  WITH (ROWLOCK, UPDLOCK) SET [RecCount] = {1},[UpdatedAt] = Getdate() 
+                    From [zLog_ObjectStats] 
+                            WHERE [zLog_ObjectStats_Key] = {2} and ([RecCount] is null OR [RecCount] < {3});",
+                                                RCount,RCount, ObjectStats_Key, RCount),
+                                                DSConstantArea.DefaultCommandTimeout, true, true);
+                dSJobProgressNews = new DSJobProgressNews(string.Format("[zLog_ObjectStats_Key] = {0}", ObjectStats_Key),MainConnector.MetaDataSystem.ConnectionStrings);
+                Default.SendToWebsocket(dSJobProgressNews);
+                CheckSocketProcessEnd(Default.vEntity_Key,
+                                      DSInstanceControl.RunIDInstance_Old,
+                                      DSInstanceControl.DSProcessRunID);
+            }
+            catch
+            {
+                ;
+            }
+        }
     }
 }

@@ -6,7 +6,7 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using System.Timers;
-using static ds.tools.lib.DSToolkitBase;
+using static EvveRo.RENBELIX.DSToolkitBase;
 
 
 namespace EvveRo.RENBELIX

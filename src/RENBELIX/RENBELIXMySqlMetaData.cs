@@ -161,7 +161,7 @@ namespace EvveRo.RENBELIX
                                     DsField field1 = new DsField
                                     {
                                         name = Default.DSValidColumn(_fname),
-                                        type = RENBELIXMySqlLoad.SetTypeToDW(ref _fsize, ref _fprecision, ref _fscale, out bool nvar, rdrCol["data_type"].ToString().Trim()),
+                                        type = DSCMySqlLoad.SetTypeToDW(ref _fsize, ref _fprecision, ref _fscale, out bool nvar, rdrCol["data_type"].ToString().Trim()),
 
                                         precision = _fprecision,
                                         scale = _fscale,
@@ -169,7 +169,7 @@ namespace EvveRo.RENBELIX
                                     };
                                     field1.size = field1.type.Contains('(') ? _fsize : "";
 
-                                    field1.sourceType = rdrCol["data_type"].ToString() + (_fsize != "" && !rdrCol["data_type"].ToString().Contains("(") && !RENBELIXMapping.GetTypeWithoutSize(rdrCol["data_type"].ToString()) ? "(" + _fsize + ")" : "");
+                                    field1.sourceType = rdrCol["data_type"].ToString() + (_fsize != "" && !rdrCol["data_type"].ToString().Contains("(") && !DSCMapping.GetTypeWithoutSize(rdrCol["data_type"].ToString()) ? "(" + _fsize + ")" : "");
 
                                     if (field1.isPk && tbl.fields.Exists(f => f.name.DSLowerUnBracket().Equals(field1.name.DSLowerUnBracket())))
                                         tbl.fields[tbl.fields.FindIndex(f => f.name.DSLowerUnBracket().Equals(field1.name.DSLowerUnBracket()))] = field1;

@@ -193,7 +193,7 @@ namespace EvveRo.RENBELIX
                                 while (dataReaderTb.Read())
                                 {
                                     ordinalPosition = dataReaderTb["column_name"].ToString();
-                                    RENBELIXMapping.GetTypeWithoutSize(dataReaderTb["data_type"].ToString());
+                                    DSCMapping.GetTypeWithoutSize(dataReaderTb["data_type"].ToString());
 
                                     // A null precision or scale reads as "0". This sends character
                                     // columns to the first branch, which takes DATA_LENGTH as
@@ -220,7 +220,7 @@ namespace EvveRo.RENBELIX
                                     var newColumn = new DsField
                                     {
                                         name = Default.DSValidColumn(ordinalPosition),
-                                        type = RENBELIXOracleLoad.SetOracleTypeToDW(ref columnMaxLen, ref columnPrecision, ref columnScale, out var isDefault,
+                                        type = DSCOracleLoad.SetOracleTypeToDW(ref columnMaxLen, ref columnPrecision, ref columnScale, out var isDefault,
                                             dataReaderTb["data_type"].ToString().Trim()),
                                         isDefault = isDefault,
                                         precision = columnPrecision,

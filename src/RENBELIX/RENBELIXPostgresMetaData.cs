@@ -232,7 +232,7 @@ namespace EvveRo.RENBELIX
                                         // The size is added in parentheses unless it is "-1" or
                                         // empty, or GetTypeWithoutSize reports the mapped type as
                                         // taking no size.
-                                        newColumn.sourceType = dataTypeNotFull + ((columnMaxLen != "-1" && columnMaxLen != "" && !RENBELIXMapping.GetTypeWithoutSize(newColumn.type)) ? "(" + columnMaxLen + ")" : "");
+                                        newColumn.sourceType = dataTypeNotFull + ((columnMaxLen != "-1" && columnMaxLen != "" && !DSCMapping.GetTypeWithoutSize(newColumn.type)) ? "(" + columnMaxLen + ")" : "");
                                         // A key column whose name already exists in the table
                                         // replaces that field instead of being added twice.
                                         if (newColumn.isPk && tableN.fields.Exists(f => (DSToolkitBase.DSLowerUnBracket(f.name)).Equals(DSToolkitBase.DSLowerUnBracket(newColumn.name))))

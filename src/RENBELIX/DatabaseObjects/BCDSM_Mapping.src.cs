@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace EvveRo.RENBELIX.DatabaseObjects
 {
-    public partial class RENBELIXMapping
+    public partial class DSCMapping
     {
         public static bool NMappingColumns(ref DSStatement stmCurr, int sMpgColumn_Lgth, int sMpgColumn_Prcs, int sMpgColumn_Scle)
         {
@@ -22,7 +22,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
             if (!string.IsNullOrEmpty(stmCurr.vStatement_SourceTargetColumns) && DSToolkitBase.DSLowerUnBracket(stmCurr.vStatement_SourceTargetColumns).Contains(DSToolkitBase.DSLowerUnBracket(Column_Source_Name) + "|"))
             {
-                RENBELIXMapping.ColumnConvert(stmCurr);
+                DSCMapping.ColumnConvert(stmCurr);
             }
             // The name is wrapped in ";" on both sides, so DS_ChangLstColumn must start and end
             // with ";" for its first and last entries to match. Only when this is true do the

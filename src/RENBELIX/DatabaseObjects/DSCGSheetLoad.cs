@@ -104,7 +104,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                 // Compares the sheet's column count with the statement's column
                                 // list. If the test itself throws, the columns are treated as
                                 // inconsistent.
-                                ColConsistencyTest = RENBELIXMapping.ColumnConsistencyTest(dt.Columns.Count, stmCurr.vStamentColumnsList.Count());
+                                ColConsistencyTest = DSCMapping.ColumnConsistencyTest(dt.Columns.Count, stmCurr.vStamentColumnsList.Count());
                             }
                             catch (Exception ex)
                             {
@@ -193,7 +193,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                         // which way an InvalidOperationException is handled.
                                         if (!ColConsistencyTest)
                                         {
-                                            RENBELIXMapping.Rebuild_Remapping(stmCurr);
+                                            DSCMapping.Rebuild_Remapping(stmCurr);
                                             // The rethrow skips the in-place retry and goes to the
                                             // outer catch, which logs the error and ends the loop.
                                             // The finally below still runs first.

@@ -33,7 +33,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 bool mapForignFieldKey = false;
                 string iconnectionstr = string.Empty;
                 int renbelixCountColumns = 0;
-                using (OleDbConnection Cnn2000 = new OleDbConnection(RENBELIXMapping.GetConnectionStrings(stmCurr.vStatement_DataSource_Key)))
+                using (OleDbConnection Cnn2000 = new OleDbConnection(DSCMapping.GetConnectionStrings(stmCurr.vStatement_DataSource_Key)))
                 {
                     try
                     {
@@ -93,7 +93,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     }
                     // A UNION statement is not mapped. The method returns here and the using block
                     // closes the connection.
-                    if (RENBELIXMapping.UnsupportedFunction(stmCurr.Work_StatementTemp, "UNION"))
+                    if (DSCMapping.UnsupportedFunction(stmCurr.Work_StatementTemp, "UNION"))
                         return;
 
                     // TOP is removed so that only the column list remains. "TOP 10 [A],[B] FROM T"
@@ -117,8 +117,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     stmCurr.Work_StatementTemp = stmCurr.Work_StatementTemp.Replace("] ,", "],").Replace(", [", ",[");
                     // TableNameSource must be taken before the next line overwrites
                     // Work_StatementTemp at FROM.
-                    LoadControl.RefreshControl.TableNameSource = RENBELIXMapping.TruncateAfterWord(stmCurr.Work_StatementTemp, "FROM");
-                    stmCurr.Work_StatementTemp = RENBELIXMapping.TruncateBeforeWord(stmCurr.Work_StatementTemp, "FROM");
+                    LoadControl.RefreshControl.TableNameSource = DSCMapping.TruncateAfterWord(stmCurr.Work_StatementTemp, "FROM");
+                    stmCurr.Work_StatementTemp = DSCMapping.TruncateBeforeWord(stmCurr.Work_StatementTemp, "FROM");
                     // The loop repeats only through the `continue` in the catch below. Each retry
                     // first rewrites the load statement to an explicitly bracketed column list,
                     // then to "*". Once the statement holds "*", another GETDESCRIPTION failure
@@ -141,7 +141,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                 {
                                     schemaTable = myReader.GetSchemaTable();
                                 }
-                                RENBELIXMapping.DisplayInfoStructure(0, "");
+                                DSCMapping.DisplayInfoStructure(0, "");
                                 if (schemaTable != null)
                                 {
                                     foreach (DataRow tMapping in schemaTable.Rows)
@@ -297,9 +297,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                 // The three values are parsed with int.Parse right
                                                 // after this call, so normalisation must leave each
                                                 // one as integer text.
-                                                RENBELIXMapping.NormalizeLengthPrecisionScale(ref mapForignFieldscale, ref mapForignFieldprecision, ref mapFieldsize);
+                                                DSCMapping.NormalizeLengthPrecisionScale(ref mapForignFieldscale, ref mapForignFieldprecision, ref mapFieldsize);
 
-                                                RENBELIXMapping.MappingColumns(ref stmCurr, renbelixCountColumns, mapFieldName, hexVarcharsldf
+                                                DSCMapping.MappingColumns(ref stmCurr, renbelixCountColumns, mapFieldName, hexVarcharsldf
                                                                             , mapFieldType, int.Parse(mapFieldsize), int.Parse(mapForignFieldprecision), int.Parse(mapForignFieldscale), mapForignFieldKey, 0);
                                             }
                                             else
@@ -309,7 +309,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     }
                                 }
                             }
-                            RENBELIXMapping.DisplayInfoStructure(2, "");
+                            DSCMapping.DisplayInfoStructure(2, "");
                             break;
                         }
                         catch (Exception ex)
@@ -330,7 +330,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     stmCurr.Work_LoadStatement = renbelixTempSQL.Replace(stmCurr.Work_StatementTemp, dscfinalQuoted);
                                 else
                                     stmCurr.Work_LoadStatement = renbelixTempSQL.Replace(dscfinalQuoted, "*");
-                                stmCurr.Work_LoadStatement = RENBELIXMapping.Light_Statement(stmCurr.Work_LoadStatement);
+                                stmCurr.Work_LoadStatement = DSCMapping.Light_Statement(stmCurr.Work_LoadStatement);
                                 continue;
                             }
                             // Work_StatementTemp is replaced by the full load statement so the
@@ -383,7 +383,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     {
                         Default.DSUtilLog("Build column mapping", "_", DSConstantArea.ETLExecutableName, 50, true, debugmode: DSLog.bDebug_on);
                         stmCurr.Work_Ctrl_Remapping = stmCurr.Work_Ctrl_RemapReset = true;
-                        RENBELIXMapping.MappingNativeTable(stmCurr, true);
+                        DSCMapping.MappingNativeTable(stmCurr, true);
                     }
                 }
                 catch
@@ -392,7 +392,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                 try
                 {
-                    string iconnectionstr = RENBELIXMapping.GetConnectionStrings(stmCurr.vStatement_DataSource_Key);
+                    string iconnectionstr = DSCMapping.GetConnectionStrings(stmCurr.vStatement_DataSource_Key);
                     DataTable dtCsvMetadata = new DataTable();
                     OleDbDataReader oleDbDataReader = null;
 
@@ -433,7 +433,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             // This flag decides how an InvalidOperationException from
                             // WriteToServer is handled further down. If the test itself throws,
                             // the flag is treated as failed, which leads to a remap and a rethrow.
-                            ColumnConsistencyOn = RENBELIXMapping.ColumnConsistencyTest(dtCsvMetadata.Columns.Count, stmCurr.vStamentColumnsList.Count());
+                            ColumnConsistencyOn = DSCMapping.ColumnConsistencyTest(dtCsvMetadata.Columns.Count, stmCurr.vStamentColumnsList.Count());
                         }
                         catch (Exception ex)
                         {
@@ -502,7 +502,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     {
                                         if (!ColumnConsistencyOn)
                                         {
-                                            RENBELIXMapping.Rebuild_Remapping(stmCurr);
+                                            DSCMapping.Rebuild_Remapping(stmCurr);
                                             throw;
                                         }
                                     }
@@ -619,7 +619,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     oleDbDataReader = cmd.ExecuteReader();
                                     try
                                     {
-                                        ColumnConsistencyOn = RENBELIXMapping.ColumnConsistencyTest(oleDbDataReader.FieldCount, stmCurr.vStamentColumnsList.Count());
+                                        ColumnConsistencyOn = DSCMapping.ColumnConsistencyTest(oleDbDataReader.FieldCount, stmCurr.vStamentColumnsList.Count());
                                     }
                                     catch (Exception ex)
                                     {
@@ -694,7 +694,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                     {
                                                         if (!ColumnConsistencyOn)
                                                         {
-                                                            RENBELIXMapping.Rebuild_Remapping(stmCurr);
+                                                            DSCMapping.Rebuild_Remapping(stmCurr);
                                                             throw;
                                                         }
                                                     }

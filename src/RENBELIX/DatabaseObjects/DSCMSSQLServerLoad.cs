@@ -4,7 +4,7 @@ using Microsoft.Data.SqlClient;
 using System.Collections.Generic;
 using System.Linq;
 using ds.tools.lib;
-using static ds.tools.lib.DSToolkitBase;
+using static EvveRo.RENBELIX.DSToolkitBase;
 using System.Collections;
 
 namespace EvveRo.RENBELIX.DatabaseObjects
@@ -20,7 +20,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         //===============================================
         // Mapping metadata
         //=============================================== 
-        public static void MappingNativeColumns(ref Model.DSStatement stmCurr)
+        public static void MappingNativeColumns(ref RENBELIX.Model.DSStatement stmCurr)
         {
             // Maps the result columns of the statement into stmCurr. Exceptions are caught and
             // logged, and the failure paths set Default.bDSMappedTable to false. The first
@@ -318,7 +318,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         // Bulk: Copy temp to Fact table
         // reference https://docs.microsoft.com/pt-br/dotnet/api/system.data.sqlclient.sqlbulkcopy?view=netframework-4.7.2
         //=============================================== 
-        public static void ExecuteBulkCopy(ref Model.DSStatement stmCurr
+        public static void ExecuteBulkCopy(ref RENBELIX.Model.DSStatement stmCurr
                                      , string LocalComandResult
                                      , ref int DSBulkCopyConfirm
                                      , string Load_Definition_ColumnCID
@@ -412,9 +412,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         {
                             // Source Connection
                             connSource.Open();
-                            if (Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_Status != Model.DataSourceStatus.Connected)
+                            if (Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_Status != DataSourceStatus.Connected)
                             {
-                                Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_Status = Model.DataSourceStatus.Connected;
+                                Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_Status = DataSourceStatus.Connected;
                             }
                         }
                         catch (Exception ex)

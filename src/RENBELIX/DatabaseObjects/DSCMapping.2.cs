@@ -565,7 +565,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         /// Reports unmatched [ ] and { } positions and keyword misuse. Any exception returns the
         /// findings collected so far.
         /// </summary>
-        public static List<(string Message, int Start, int Length, int LineNumber)> ParseSQLServerSyntax(string sql)
+        public static List<(string token, int Start, int Length, int line)> ParseSQLServerSyntax(string sql)
         {
             // Local function to calculate the line number at a position
             int CountLines(string str, int endPos)

@@ -32,7 +32,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         DSCMSECALoad.MappingNativeColumns(ref stmCurr);
                         break;
                     case DataSource_Type.POSTGRES:
-                        DSCPostgresLoad.MappingNativeColumns(ref stmCurr);
+                        RENBELIXPostgresLoad.MappingNativeColumns(ref stmCurr);
                         break;
                     case DataSource_Type.MYSQL:
                     case DataSource_Type.MARIADB:
@@ -42,7 +42,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         DSCOracleLoad.MappingNativeColumns(ref stmCurr);
                         break;
                     case DataSource_Type.CLICKUP:
-                        DSCClickupLoad.MappingNativeColumns(ref stmCurr);
+                        RENBELIXClickupLoad.MappingNativeColumns(ref stmCurr);
                         break;
                     case DataSource_Type.SQLITE:
                         DSCSQLiteLoad.MappingNativeColumns(ref stmCurr);

@@ -130,7 +130,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         /// Type 1 logs the given detail line and type 2 a line of 122 dashes. Any other value logs
         /// a header framed by dash lines. Every line is indented 16 spaces.
         /// </summary>
-        public static void DisplayInfoStructure(int Type, string sDetails)
+        public static void DisplayInfoStructure(int Type, string sDetails = "")
         {
             switch (Type)
             {

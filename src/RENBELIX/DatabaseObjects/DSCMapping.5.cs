@@ -344,7 +344,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                             ctTable = DSCOracleLoad.GetTableFromStatementOracle(stmCurr);
                                             break;
                                         case DataSource_Type.POSTGRES:
-                                            ctTable = DSCPostgresLoad.GetTableFromStatementPostgres(stmCurr);
+                                            ctTable = RENBELIXPostgresLoad.GetTableFromStatementPostgres(stmCurr);
                                             break;
                                         default:
                                             break;

@@ -51,7 +51,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                 string sMpgColumnTypeMirrored = string.Empty;
 
                 // Key variable assignment
-                string connectionString = RENBELIXMapping.GetConnectionStrings(stmCurr.vStatement_DataSource_Key);
+                string connectionString = DSCMapping.GetConnectionStrings(stmCurr.vStatement_DataSource_Key);
 
                 // Controlling the mapping of a table based on ODBC methods.
                 bool bIsOracleOrPostgres = false;
@@ -125,7 +125,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                             // For the driver whose name contains both "cdata" and "monday",
                             // brackets are changed to double quotes only when the column list is
                             // not "*". The flag is set either way.
-                            if (!RENBELIXMapping.IsAsteriskColumnList(stmCurr.Work_StatementTemp))
+                            if (!DSCMapping.IsAsteriskColumnList(stmCurr.Work_StatementTemp))
                             {
                                 stmCurr.Work_StatementTemp = stmCurr.Work_StatementTemp
                                                 .Replace("[", "\"")
@@ -194,7 +194,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                             }
 
                             // Header in the mirrored table mapping
-                            RENBELIXMapping.DisplayInfoStructure(0, "");
+                            DSCMapping.DisplayInfoStructure(0, "");
 
                             foreach (DataRow c in rs.Rows)
                             {
@@ -269,14 +269,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                         // mapped, so skipped columns leave no gaps.
                                         // nMpgColumnOrder is always passed as 0.
                                         nMpgColumnKeyOrder++;
-                                        RENBELIXMapping.NormalizeLengthPrecisionScale(ref sTag, ref sName, ref sMpgColumnType);
-                                        RENBELIXMapping.MappingColumns(ref stmCurr, nMpgColumnKeyOrder, DSColumnName, sClause, sMpgColumnSql, int.Parse(sMpgColumnType), int.Parse(sName), int.Parse(sTag), DSColumnIsKey, nMpgColumnOrder, false);
+                                        DSCMapping.NormalizeLengthPrecisionScale(ref sTag, ref sName, ref sMpgColumnType);
+                                        DSCMapping.MappingColumns(ref stmCurr, nMpgColumnKeyOrder, DSColumnName, sClause, sMpgColumnSql, int.Parse(sMpgColumnType), int.Parse(sName), int.Parse(sTag), DSColumnIsKey, nMpgColumnOrder, false);
 
                                     }
                                 }
                             }
                             // Rodape 
-                            RENBELIXMapping.DisplayInfoStructure(2, "");
+                            DSCMapping.DisplayInfoStructure(2, "");
                             break;
                         }
 
@@ -393,7 +393,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                     DSBulkCopyConfirm = 0;
                     try
                     {
-                        string connectionString = RENBELIXMapping.GetConnectionStrings(stmCurr.vStatement_DataSource_Key);
+                        string connectionString = DSCMapping.GetConnectionStrings(stmCurr.vStatement_DataSource_Key);
                         using (OdbcConnection cnOdbc = new OdbcConnection(connectionString))
                         {
                             OdbcDataReader drOdbc = null;
@@ -477,7 +477,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                 // IsQueryComplex rejects. The first attempt therefore always runs
                                 // without the CID prefix.
                                 if (RefreshControl.Work_JobType == 1 && iTry == 1 && !string.IsNullOrEmpty(Load_Definition_ColumnCID) && 
-                                        !RENBELIXMapping.IsQueryComplex(Data_Source_Statement, stmCurr))
+                                        !DSCMapping.IsQueryComplex(Data_Source_Statement, stmCurr))
                                 {
                                     bColumnMatch = true;
                                 }
@@ -1031,7 +1031,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                         {
                                             Default.DSUtilLog("Build column mapping", "_", DSConstantArea.ETLExecutableName, 39, true, DSLog.bDebug_on);
                                             stmCurr.Work_Ctrl_Remapping = stmCurr.Work_Ctrl_RemapReset = true;
-                                            RENBELIXMapping.MappingNativeTable(stmCurr, true);
+                                            DSCMapping.MappingNativeTable(stmCurr, true);
                                         }
                                     }
                                     catch
@@ -1042,7 +1042,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                     {
                                         // The column count comes from the buffered table when
                                         // there is one, otherwise from the live reader.
-                                        bool bConsistencyTest = RENBELIXMapping.ColumnConsistencyTest(dtOdbc != null ? dtOdbc.Columns.Count : drOdbc.FieldCount, stmCurr.vStamentColumnsList.Count());
+                                        bool bConsistencyTest = DSCMapping.ColumnConsistencyTest(dtOdbc != null ? dtOdbc.Columns.Count : drOdbc.FieldCount, stmCurr.vStamentColumnsList.Count());
                                         bColumnConsistency = bConsistencyTest;
                                     }
                                     catch (Exception)
@@ -1100,7 +1100,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                             }
                                             try
                                             {
-                                                bool bConsistencyTest = RENBELIXMapping.ColumnConsistencyTest(dtOdbc != null ? dtOdbc.Columns.Count : drOdbc.FieldCount, stmCurr.vStamentColumnsList.Count());
+                                                bool bConsistencyTest = DSCMapping.ColumnConsistencyTest(dtOdbc != null ? dtOdbc.Columns.Count : drOdbc.FieldCount, stmCurr.vStamentColumnsList.Count());
                                                 bColumnConsistency = bConsistencyTest;
                                             }
                                             catch (Exception)
@@ -1188,7 +1188,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                                         if (!bColumnConsistency)
                                                         {
                                                             iTry = 3; // ciclo termina
-                                                            RENBELIXMapping.Rebuild_Remapping(stmCurr);
+                                                            DSCMapping.Rebuild_Remapping(stmCurr);
                                                             throw;
                                                         }
                                                     }

@@ -17,7 +17,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
     public class DSCOdataLoad
     {
         private const int OdataRequestTimeoutMs = 600_000;
-        public static void ExecuteBulkCopy(ref Model.DSStatement stmCurr, string LocalComandResult, string Load_Name_, ref int DSBulkCopyConfirm, string Load_Definition_ColumnCID, string Load_Name_ColumnCID, string Load_Content_ColumnCID)
+        public static void ExecuteBulkCopy(ref RENBELIX.Model.DSStatement stmCurr, string LocalComandResult, string Load_Name_, ref int DSBulkCopyConfirm, string Load_Definition_ColumnCID, string Load_Name_ColumnCID, string Load_Content_ColumnCID)
         {
             int _DiscardedRecords = 0;
             bool _WithoutOrder = false;
@@ -33,7 +33,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 }
                 bool _Additions_In_Filter = false;
                 bool _Loading_Page_Failure = false;
-                Model.DSDatasource _DS = Default.dicDataSource[stmCurr.vStatement_DataSource_Key];
+                RENBELIX.Model.DSDatasource _DS = Default.dicDataSource[stmCurr.vStatement_DataSource_Key];
                 int _PageFailures = 0;
                 int _CountFalhas = 0;
                 int _Retrys = 0;
@@ -1894,7 +1894,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             DSDataWarehouse.Master_SqlCommand.CommandText = string.Empty;
             DS_RowCount();
         }
-        private static void CountTemps(Model.DSStatement stmCurr)
+        private static void CountTemps(RENBELIX.Model.DSStatement stmCurr)
         {
             string _BName = string.Empty;
             string _EName = string.Empty;
@@ -2022,7 +2022,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 LoadControl.RefreshControl.Odata_atExt = true;
             }
         }
-        public static void AjustControls(ref Model.DSStatement stmCurr, bool bDisplay = false, string QuerySupplementary = "")
+        public static void AjustControls(ref RENBELIX.Model.DSStatement stmCurr, bool bDisplay = false, string QuerySupplementary = "")
         {
             string _Options_Query = "";
             LoadControl.RefreshControl.Odata_Query_Option = string.Empty;
@@ -2236,7 +2236,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 Default.DSUtilLog(@"                    Query Option : " + LoadControl.RefreshControl.Odata_Query_Option.Replace(DSConstantArea.DeltaColumnCntrl, stmCurr.ActiveFilterColumnsName) + " ", "_", DSConstantArea.ETLExecutableName, 39, false, DSLog.bForceWriteLocalFile);
             }
         }
-        public static void MountControls(ref Model.DSStatement stmCurr)
+        public static void MountControls(ref RENBELIX.Model.DSStatement stmCurr)
         {
             bool _EndOldRows = false;
             LoadControl.RefreshControl.Odata_ActiveBlock_to_Review = _EndOldRows;
@@ -2342,7 +2342,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                    "SET XACT_ABORT OFF;\r\n" +
                    "SET NOCOUNT OFF;";
         }
-        private static string MergeDataCommand(Model.DSStatement stmCurr, string Command, string oDATA_Upsert_Conditional, string Load_Definition_ColumnCID, string Load_Name_ColumnCID, string Load_Content_ColumnCID)
+        private static string MergeDataCommand(RENBELIX.Model.DSStatement stmCurr, string Command, string oDATA_Upsert_Conditional, string Load_Definition_ColumnCID, string Load_Name_ColumnCID, string Load_Content_ColumnCID)
         {
             string oTable = LoadControl.RefreshControl.Output_TableName.Replace(DSDataWarehouse.TableName_Out, "T_" + DSDataWarehouse.TableName_Out + "_MERGING");
             string mCommand = LoadControl.RefreshControl.MergeTemporaryData("", "", oDATA_Upsert_Conditional, oTable, LoadControl.RefreshControl.Output_TableName, true, stmCurr);
@@ -2411,7 +2411,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             }
             return _TimeZone;
         }
-        public static void ParseTypeODataV4(string _type, ref Model.DsField field)
+        public static void ParseTypeODataV4(string _type, ref RENBELIX.Model.DsField field)
         {
             try
             {

@@ -9,9 +9,9 @@ using System.Security.Permissions;
 using Microsoft.Data.SqlClient;
 using System.Data.Common;
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshControl;
-using static EvveRo.RENBELIX.Model.DSToolkitBase;
-using static EvveRo.RENBELIX.Model.DSConstantArea;
-using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using static EvveRo.RENBELIX.DSToolkitBase;
+using static EvveRo.RENBELIX.DSConstantArea;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 
 namespace EvveRo.RENBELIX.DatabaseObjects
 {
@@ -195,7 +195,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     Default.DSUtilLog(statemnt.ToString(), "_", ETLExecutableName, 39, DSLog.gAppFlagDebugO_on);
                     // KeyInfo makes the schema table report IsKey, which the caller reads as the
                     // primary-key flag.
-                    OracleDataReader reader = cmd.ExecuteReader(CommandBehavior.KeyInfo);                    
+                    OracleDataReader reader = cmd.ExecuteReader(System.Data.CommandBehavior.KeyInfo);                    
                     dt = reader.GetSchemaTable();
                     reader.Dispose();        
                     cmd.Dispose();

@@ -138,7 +138,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     string sTableName = DSStatement.GetOriginalTableFromStatement(stmCurr);
                     if (ThisTableisinDicMetadataObj(sTableName, dsx.vDataSource_Key))
                     {
-                        DSControlMetaData.LoadGSheetMetadataObject(onlyInvalides: false, sFilter: sTableName, dsk: new int[] { stmCurr.vStatement_DataSource_Key });
+                        DSControlMetaData.LoadGSheetMetadataObject(false, sTableName, new int[] { stmCurr.vStatement_DataSource_Key });
                     }
                     // The same check runs again after the Google Sheets reload. If it still holds,
                     // mapping stops with MP7580. When ComandResult already holds a message, that

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace EvveRo.RENBELIX.DatabaseObjects
 {
-    public class RENBELIXClickupLoad
+    public partial class RENBELIXClickupLoad
     {
         private void ProcessTagDataAsync(List<Tag> data, dynamic tag, dynamic task)
         {

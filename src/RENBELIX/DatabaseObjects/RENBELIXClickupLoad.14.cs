@@ -10,7 +10,7 @@ using System.Runtime.CompilerServices;
 
 namespace EvveRo.RENBELIX.DatabaseObjects
 {
-    public class RENBELIXClickupLoad
+    public partial class RENBELIXClickupLoad
     {
         #region Task Extra Data
 

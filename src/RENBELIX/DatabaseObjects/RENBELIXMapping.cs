@@ -4,10 +4,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using static ds.tools.lib.DSLog;
+using static EvveRo.Default;
+using static EvveRo.RENBELIX.DSToolkitBase;
+using static EvveRo.RENBELIX.DSConstantArea;
 
 namespace EvveRo.RENBELIX.DatabaseObjects
 {
-    public partial class RENBELIXMapping
+    public partial class DSCMapping
     {
         /// <summary>
         /// Parses the source schema and table from Work_LoadStatement and writes them to the
@@ -20,7 +23,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             if (string.IsNullOrEmpty(stmCurr.Work_LoadStatement)) return;
 
             RENBELIX.DSSocket.LineTracker(
-                " SetTableName", RENBELIX.DSSocket.LineNumber(), false);
+                " SetTableName", DSToolkitBase.LineNumber(), false);
 
             bool isOdata = DatabaseObjects.LoadControl.RefreshControl.IsOdata(
                 (DataSource_Type)dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_TypeID);
@@ -521,11 +524,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 !(SQLStatement.StartsWith("[") && SQLStatement.StartsWith("]")))
                 RENBELIX.DSSocket.LineTracker(
                     "    Light_Statement " + SQLStatement,
-                    RENBELIX.DSSocket.LineNumber(), false);
+                    DSToolkitBase.LineNumber(), false);
             else
                 RENBELIX.DSSocket.LineTracker(
                     "      Light_Column " + SQLStatement,
-                    RENBELIX.DSSocket.LineNumber(), false);
+                    DSToolkitBase.LineNumber(), false);
 
             return SQLStatement;
         }
@@ -645,7 +648,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 GetColumnList_stack += "Q";
 
                 RENBELIX.DSSocket.LineTracker(
-                    "    GetColumnList", RENBELIX.DSSocket.LineNumber(), false);
+                    "    GetColumnList", DSToolkitBase.LineNumber(), false);
 
                 // The cached light statement is reset when it differs from the requested text, so
                 // Work_Statement rebuilds it from this statement.
@@ -766,7 +769,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             string ColumnList = string.Empty;
 
             RENBELIX.DSSocket.LineTracker(
-                "    GetColumnList_byStatement", RENBELIX.DSSocket.LineNumber(), false);
+                "    GetColumnList_byStatement", DSToolkitBase.LineNumber(), false);
 
             try
             {
@@ -913,7 +916,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 return ColumnList;
 
             RENBELIX.DSSocket.LineTracker(
-                "    GetColumnList_bySourceInfo", RENBELIX.DSSocket.LineNumber(), false);
+                "    GetColumnList_bySourceInfo", DSToolkitBase.LineNumber(), false);
 
             try
             {

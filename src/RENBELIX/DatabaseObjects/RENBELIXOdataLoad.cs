@@ -81,7 +81,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                 if (string.IsNullOrEmpty(instable + ""))
                 {
-                    RENBELIXMapping.SetTableName(stmCurr);
+                    DSCMapping.SetTableName(stmCurr);
                     instable = Default.InsTablename = stmCurr.vStatement_DsTableName;
                 }
                 string URL1 = Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_OURL.Trim();
@@ -96,18 +96,18 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     && RefreshControl.Work_JobType != DSConstantArea.DefaultJobTypeValueMerge
                     && stmCurr.Work_LoadStatement.ToLower().Contains("where"))
                 {
-                    odataQueryExpression = RENBELIXMapping.TruncateAfterWord(stmCurr.Work_LoadStatement, "WHERE").TrimStart();
-                    odataQueryExpression = RENBELIXMapping.TruncateBeforeWord(odataQueryExpression, "UNION");
-                    odataQueryExpression = RENBELIXMapping.TruncateBeforeWord(odataQueryExpression, "HAVING");
-                    odataQueryExpression = RENBELIXMapping.TruncateBeforeWord(odataQueryExpression, "GROUP BY");
-                    odataQueryExpression = RENBELIXMapping.TruncateBeforeWord(odataQueryExpression, "ORDER BY");
-                    odataQueryExpression = RENBELIXMapping.TruncateBeforeWord(odataQueryExpression, " JOIN");
+                    odataQueryExpression = DSCMapping.TruncateAfterWord(stmCurr.Work_LoadStatement, "WHERE").TrimStart();
+                    odataQueryExpression = DSCMapping.TruncateBeforeWord(odataQueryExpression, "UNION");
+                    odataQueryExpression = DSCMapping.TruncateBeforeWord(odataQueryExpression, "HAVING");
+                    odataQueryExpression = DSCMapping.TruncateBeforeWord(odataQueryExpression, "GROUP BY");
+                    odataQueryExpression = DSCMapping.TruncateBeforeWord(odataQueryExpression, "ORDER BY");
+                    odataQueryExpression = DSCMapping.TruncateBeforeWord(odataQueryExpression, " JOIN");
 
                     if (!string.IsNullOrEmpty(odataQueryExpression))
                     {
                         if (instable.ToLower().Contains(" where "))
                         {
-                            instable = RENBELIXMapping.TruncateBeforeWord(odataQueryExpression, "WHERE");
+                            instable = DSCMapping.TruncateBeforeWord(odataQueryExpression, "WHERE");
                         }
                         odataQueryExpression = "$filter=" + odataQueryExpression;
                     }
@@ -1932,7 +1932,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             Start_Valores_Temp = MainConnector.DataWarehouse.ExecuteScalar(@"
         									IF OBJECT_ID(N'[" + DSDataWarehouse.TableSchemaName_Out.ToString().Trim() + @"].[" + DSDataWarehouse.TableName_Out + @"_Temp2]', 'U') IS NOT NULL
 					                             SELECT count(*) FROM [" + DSDataWarehouse.TableSchemaName_Out.ToString().Trim() + "].[" + DSDataWarehouse.TableName_Out + @"_Temp2] WITH (NOLOCK)
-                                                WHERE " + Default.DSSplitColumnCommaWithBracket(stmCurr.Work_DeltaColumnCntrl) + @" " + RENBELIXMapping.LoadCondition(RefreshControl.Delta_DataType_Target.ToUpper(), DLstart) + @"
+                                                WHERE " + Default.DSSplitColumnCommaWithBracket(stmCurr.Work_DeltaColumnCntrl) + @" " + DSCMapping.LoadCondition(RefreshControl.Delta_DataType_Target.ToUpper(), DLstart) + @"
 	        										ELSE
 		        										SELECT 0", 500);
                         }
@@ -1964,7 +1964,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                 Start_Valores_Temp = 0;
                                 Start_Valores_Temp = MainConnector.DataWarehouse.ExecuteScalar(@"
                                         SELECT count(*) FROM [" + DSDataWarehouse.TableSchemaName_Out.ToString().Trim() + "].[" + DSDataWarehouse.TableName_Out + @"_Temp] WITH (NOLOCK)
-                                                    WHERE" + Default.DSSplitColumnCommaWithBracket(stmCurr.Work_DeltaColumnCntrl) + @" " + RENBELIXMapping.LoadCondition(RefreshControl.Delta_DataType_Target.ToUpper(), DLstart), 500);
+                                                    WHERE" + Default.DSSplitColumnCommaWithBracket(stmCurr.Work_DeltaColumnCntrl) + @" " + DSCMapping.LoadCondition(RefreshControl.Delta_DataType_Target.ToUpper(), DLstart), 500);
 
 
                                 if (File2Count == 0 || File2Count == Start_Valores_Temp)
@@ -1972,7 +1972,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     Start_Valores_Temp = 0;
                                     Start_Valores_Temp = MainConnector.DataWarehouse.ExecuteScalar(@"
                                             SELECT count(*) FROM [" + DSDataWarehouse.TableSchemaName_Out.ToString().Trim() + "].[" + DSDataWarehouse.TableName_Out + @"_Temp] WITH (NOLOCK)
-                                                        WHERE" + Default.DSSplitColumnCommaWithBracket(stmCurr.Work_DeltaColumnCntrl) + @" " + RENBELIXMapping.LoadCondition(RefreshControl.Delta_DataType_Target.ToUpper(), DLend), 500);
+                                                        WHERE" + Default.DSSplitColumnCommaWithBracket(stmCurr.Work_DeltaColumnCntrl) + @" " + DSCMapping.LoadCondition(RefreshControl.Delta_DataType_Target.ToUpper(), DLend), 500);
                                     if (File1Count == 0)
                                     {
                                         File1Count = File2Count;

@@ -33,7 +33,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             {
                 DsTable RawTable = GetTableFromStatementPostgres(stmCurr);
 
-                RENBELIXMapping.DisplayInfoStructure(0);
+                DSCMapping.DisplayInfoStructure(0);
 
                 foreach (DsField rfld in RawTable.fields)
                 {
@@ -53,9 +53,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                     // Whatever normalization leaves must be plain integers. Otherwise int.Parse
                     // throws, and the catch below abandons every remaining column of the table.
-                    RENBELIXMapping.NormalizeLengthPrecisionScale(ref sMpgColumn_Scle, ref sMpgColumn_Pcts, ref sMpgColumn_Lgth);
-                    RENBELIXMapping.MappingColumns(ref stmCurr, vMpgColumnOrder, sMpgColumn_Name, sMpgColumnSourceType, sMpgColumn_Type, int.Parse(sMpgColumn_Lgth), int.Parse(sMpgColumn_Pcts), int.Parse(sMpgColumn_Scle), vMpgColumn_isDefault, vMpgColumn_PkOrder);
-                    RENBELIXMapping.DisplayInfoStructure(2);
+                    DSCMapping.NormalizeLengthPrecisionScale(ref sMpgColumn_Scle, ref sMpgColumn_Pcts, ref sMpgColumn_Lgth);
+                    DSCMapping.MappingColumns(ref stmCurr, vMpgColumnOrder, sMpgColumn_Name, sMpgColumnSourceType, sMpgColumn_Type, int.Parse(sMpgColumn_Lgth), int.Parse(sMpgColumn_Pcts), int.Parse(sMpgColumn_Scle), vMpgColumn_isDefault, vMpgColumn_PkOrder);
+                    DSCMapping.DisplayInfoStructure(2);
                 }
             }
             catch (Exception e)
@@ -136,7 +136,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         // GetTypeWithoutSize excludes it, so "varchar" with "50" becomes
                         // "varchar(50)". A size of -1 from SetTypeToDW yields "(-1)", which the
                         // next line replaces with the warehouse type, such as "varchar(max)".
-                        ds.sourceType = vColumnSourceType + ((columnSize != "" && !vColumnSourceType.Contains("(") && !RENBELIXMapping.GetTypeWithoutSize(vColumnSourceType)) ? $"({columnSize})" : "");
+                        ds.sourceType = vColumnSourceType + ((columnSize != "" && !vColumnSourceType.Contains("(") && !DSCMapping.GetTypeWithoutSize(vColumnSourceType)) ? $"({columnSize})" : "");
                         if (ds.sourceType.Contains("(-1)"))
                             ds.sourceType = ds.type;
                         // Key columns overwrite an entry of the same name, compared lower-cased
@@ -172,7 +172,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             string ErrResult = string.Empty;
             try
             {
-                using (NpgsqlConnection cnt = new NpgsqlConnection(RENBELIXMapping.GetConnectionStrings(DataSource_Key)))
+                using (NpgsqlConnection cnt = new NpgsqlConnection(DSCMapping.GetConnectionStrings(DataSource_Key)))
                 {
                     try
                     {
@@ -217,7 +217,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             string ErrResult = string.Empty;
             try
             {
-                using (NpgsqlConnection cnt = new NpgsqlConnection(RENBELIXMapping.GetConnectionStrings(DataSource_Key)))
+                using (NpgsqlConnection cnt = new NpgsqlConnection(DSCMapping.GetConnectionStrings(DataSource_Key)))
                 {
                     try
                     {
@@ -270,7 +270,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                 {
                                     Default.DSUtilLog("Build column mapping", "_", DSConstantArea.ETLExecutableName, 50, false, DSLog.bDebug_on);
                                     stmCurr.Work_Ctrl_Remapping = stmCurr.Work_Ctrl_RemapReset = true;
-                                    RENBELIXMapping.MappingNativeTable(stmCurr, true);
+                                    DSCMapping.MappingNativeTable(stmCurr, true);
                                 }
                         }
                         catch { }
@@ -318,7 +318,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     // This is computed before the copy and decides below whether
                                     // an InvalidOperationException is rethrown. If the test itself
                                     // throws, the result counts as consistent (false).
-                                    vErrorMapping = RENBELIXMapping.ColumnConsistencyTest(myDWDataSet.Columns.Count, stmCurr.vStamentColumnsList.Count());
+                                    vErrorMapping = DSCMapping.ColumnConsistencyTest(myDWDataSet.Columns.Count, stmCurr.vStamentColumnsList.Count());
                                 }
                                 catch (Exception)
                                 {
@@ -375,7 +375,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                         // still runs.
                                         if (!vErrorMapping)
                                         {
-                                            RENBELIXMapping.Rebuild_Remapping(stmCurr);
+                                            DSCMapping.Rebuild_Remapping(stmCurr);
                                             throw;
                                         }
                                     }

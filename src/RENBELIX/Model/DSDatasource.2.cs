@@ -987,5 +987,346 @@ namespace EvveRo.RENBELIX.Model
         }
 
         #endregion
+        // carried over from DSDatasource.cs
+        /// <summary>
+        /// Update the dictionary of a table and refrest the dictionary json in DW
+        /// </summary>
+        public void UpdateDatasource()
+        {
+            string wsSql = "";
+            // Set on entry and not cleared here. UpdateDSetadataInfo and
+            // CallMappingDatasourceFullStatic reset it after their calls.
+            DSInstanceControl.CTL_UI_Refresh_On = true;
+            if (this.vDataSource_isDW)
+            {
+                //Set information about de DataWarehouse
+                if (!string.IsNullOrEmpty(vDataSource_DictionaryMetadada))
+                {
+                    // string.Format inserts 1 as ReturnCode and 7 as RequestCode. A literal brace
+                    // added to this SQL would break the Format call. MERGE on Entity_Key keeps one
+                    // dictionary row per entity: it updates the row if present and inserts it
+                    // otherwise.
+                    wsSql = string.Format(@"
+                    SET NOCOUNT ON;
+                    --Update the DealingProtocol
+                    Update [DealingProtocol] WITH (ROWLOCK, UPDLOCK)
+                        SET ReturnCode = {0}, [Return] = @Return
+                            From [DealingProtocol] WHERE[RequestCode] = {1} AND[RequestCommand] LIKE @RequestCommand;
+
+                    --Use MERGE to handle both update and insert for DataWarehouseDictionary
+                    MERGE INTO[DataWarehouseDictionary] AS target
+                        USING(SELECT @Entity_Key AS Entity_Key) AS source
+                            ON target.Entity_Key = source.Entity_Key
+                            WHEN MATCHED THEN
+                                UPDATE SET
+                                    [DataWarehouse_Key] = @DataWarehouse_Key,
+                                    [MetadataDictionary] = @MetadataDictionary,
+                                    [UpdatedAt] = GETDATE(),
+                                    [UpdateMDictionary] = GETDATE()
+                            WHEN NOT MATCHED THEN
+                                INSERT([DataWarehouse_Key], [Entity_Key], [MetadataDictionary], [UpdatedAt], [CreatedAt], [UpdateMDictionary])
+                                    VALUES(@DataWarehouse_Key, @Entity_Key, @MetadataDictionary, GETDATE(), GETDATE(), GETDATE());
+                    SET NOCOUNT OFF;", 1, 7);
+
+                    // For key 12 the command pattern is "%-rd 12%". An empty vEntity_Key is sent
+                    // as -1, and non-numeric text makes int.Parse throw FormatException.
+                    SqlParameter[] wrkParams = new[]
+                        {
+               new SqlParameter("@Return", SqlDbType.VarChar) { Value = this.vDataSource_DictionaryMetadada },
+                new SqlParameter("@RequestCommand", SqlDbType.VarChar) { Value = string.Format("%-rd {0}%", this.vDataSource_Key) },
+                 new SqlParameter("@Entity_Key", SqlDbType.Int) { Value = (string.IsNullOrEmpty(Default.vEntity_Key) ? -1 : int.Parse(Default.vEntity_Key)) },
+                new SqlParameter("@MetadataDictionary", SqlDbType.VarChar) { Value = this.vDataSource_DictionaryMetadada },
+                new SqlParameter("@DataWarehouse_Key", SqlDbType.Int) { Value = DSDataWarehouse.Key }
+            };                   
+                    MetaDataSystem.ExecuteNonQuery(wsSql, DSConstantArea.DefaultCommandTimeout, true, true, wrkParams);
+                }                
+
+                if (!string.IsNullOrEmpty(this.vDataSource_DictionaryMetadada))
+                {
+                    Default.DSUtilLog("              Saving information from the DataWarehouse.", "", Default.gAppCnstETLProdNam, 20, false, ds.tools.lib.DSLog.bDebug_on);
+                }
+                // The warehouse path ends here. It does not update the DataSource row or clear the
+                // agent protocol, and the status is left unchanged.
+                return;
+            }
+
+            if (!string.IsNullOrEmpty(this.vDataSource_DictionaryMetadada))
+            {
+                Default.DSUtilLog(string.Format("              Saving information from the {0} Key({1}) DataSource.", this.vDataSource_Name, this.vDataSource_Key), "", Default.gAppCnstETLProdNam, 20, false, DSLog.bDebug_on);
+            }
+
+            // -1 means the master device.
+            int devicePk = this.vDataSource_AgentDevice_Key;
+            if (devicePk == -1)
+            {
+                devicePk = DSUtil.MasterDevicePK;
+            }
+
+            // Only the process running on the agent device writes the DataSource row. Other
+            // machines only pass the text on through ClearAgentProtocol.
+            bool deviceIsHere = DSConstantArea.EnvrmDeviceKey == devicePk;
+            if (deviceIsHere && !string.IsNullOrEmpty(this.vDataSource_DictionaryMetadada))
+            {
+                // Style 126 gives "yyyy-MM-ddTHH:mm:ss.fff" and char(23) keeps those 23
+                // characters. The T is replaced by a space. The result becomes
+                // vDataSource_UpdateMDic, which VerifyOutdated later reads with DateTime.Parse.
+                wsSql = @"UPDATE [DataSource]  SET [MetadataDictionary] = @MetadataDictionary, 
+                                     [UpdateMDictionary] = GETDATE()  WHERE [DataSource_Key] = @DataSource_Key;
+                            SELECT Replace(convert(char(23), GETDATE(), 126), 'T', ' ')";
+                try
+                {
+                    // Text made only of whitespace is sent as DSConstantArea.valueNullable instead
+                    // of the text itself.
+                    object wsMetadata = DSConstantArea.valueNullable;
+                    if (vDataSource_DictionaryMetadada.Trim() != "")
+                    {
+                        wsMetadata = this.vDataSource_DictionaryMetadada;
+                    }
+                    SqlParameter[] wrkParams = {
+                            new SqlParameter("@MetadataDictionary", SqlDbType.VarChar) { Value = wsMetadata },
+                            new SqlParameter("@DataSource_Key", SqlDbType.Int) { Value = this.vDataSource_Key } };
+                    this.vDataSource_UpdateMDic = MetaDataSystem.ExecuteScalar_String(wsSql, true, wrkParams);
+                }
+                catch (Exception er)
+                {
+                    // On failure vDataSource_UpdateMDic keeps its old value and the agent protocol
+                    // is still cleared below.
+                    RefreshControl.SetMessageResult(string.Format("DS Error DSDatasource[0150,{0}]", DSToolkitBase.LineNumber()), false);
+                    Default.DSUtilLog(RefreshControl.ComandResult, Default.GetExceptionInformation(er).ToString() + wsSql, Default.gAppCnstETLProdNam, 1, true, DSLog.bDebug_on);
+                }
+            }            
+
+            try
+            {                
+                // This runs on every non-warehouse call, even when the DataSource row was not
+                // written. The status becomes Busy only if ClearAgentProtocol does not throw.
+                DSSocket.ClearAgentProtocol(string.Format("%-rd {0}%", this.vDataSource_Key), 7, 0, 0, 2, this.vDataSource_DictionaryMetadada);
+                this.vDataSource_Status = DataSourceStatus.Busy;
+            }
+            catch (Exception er)
+            {
+                Default.DSUtilLog("DS Error [380] - UpdateDatasource", Default.GetExceptionInformation(er).ToString() + wsSql, Default.gAppCnstETLProdNam, 1, true, DSLog.bDebug_on);
+            }
+        }
+
+        /// <summary>
+        /// Form the Full Dictonary about the table
+        /// </summary>
+        /// <param name="dataSourceKey">O Id do DataSource ao qual os metadados serao formatados (default = Todos os DataSources)</param>
+        private static void UpdateDSetadataInfo(int dataSourceKey = 0)
+        {
+            // Every exception is swallowed here.
+            try
+            {
+                DSDatasource ds = Default.dicDataSource.ContainsKey(dataSourceKey) ? Default.dicDataSource[(int)dataSourceKey] : null;
+
+                DSInstanceControl.CTL_UI_Refresh_On = true;
+                
+                if (dataSourceKey == 0 || ds != null || string.IsNullOrEmpty(ds.dictionaryMetadata))
+                {
+                    ds.UpdateDatasource();
+                }                
+
+                DSInstanceControl.CTL_UI_Refresh_On = false;
+            }
+            catch
+            {
+            }
+        }
+
+        public static void RefreshDataSourceFull(int dsKey) 
+        {
+            DSTimers.AsyncUICntrlUserWatchDog_Off();
+
+            // The forced run id is cleared before a new run id is created.
+            DSInstanceControl.RunIDInstance_Force = string.Empty;
+            string runID = DSInstanceControl.NewInstance();
+            string fullInstance = runID.Trim();
+            DSInstanceControl.ResetInstance();
+            // processKey ties together the protocol rows and the progress monitor for this run.
+            long processKey = DSInstanceControl.CreateInstance();
+            string logTitle = "Refresh Metadata in " + Default.dicDataSource[dsKey].vDataSource_Name;
+            // In debug mode the new run becomes current at once. Otherwise RunIDInstance_Old is
+            // only swapped around the title log.
+            if (DSConstantArea.DebugMapMActive)
+            {
+                DSInstanceControl.RunIDInstance_Old = runID;
+            }
+
+            // For example, with async on and a limit of 4 this gives "-fi <run> -async 4".
+            string commandParms = "-fi " + fullInstance + (DSConstantArea.bAsyncMode ? $" -async {DSConstantArea.DefaultAsyncThreadLimit}" : "");
+            string agentDeviceFullName = "";
+            /// init with MasterDeiceKey
+            int agentDevice = Default.dicDataSource[dsKey].vDataSource_AgentDevice_Key > 0 ?
+              Default.dicDataSource[dsKey].vDataSource_AgentDevice_Key : DSUtil.MasterDevicePK;
+            agentDeviceFullName = DSUtil.DSAgentFullName(agentDevice);
+
+
+
+            // This only logs when the stored key is 0 or below but not -1. A positive key equals
+            // agentDevice, and -1 is excluded.
+            if (agentDevice != Default.dicDataSource[dsKey].vDataSource_AgentDevice_Key && Default.dicDataSource[dsKey].vDataSource_AgentDevice_Key != -1)
+            {
+                Default.DSUtilLog("            Device exchange ('" + Default.dicDataSource[dsKey].vDataSource_DeviceFullName + "' to " + agentDeviceFullName + ")", "_", Default.gAppCnstETLProdNam, 39, true, true, true);
+            }
+            bool deviceIsHere = Default.IsDeviceHere(agentDevice, Default.vEntity_LocalExecution);
+            if (!deviceIsHere)
+            {
+                // A version mismatch is only logged. The request is still written.
+                if (!DSUtil.DSAgentVersion(agentDevice, DSConstantArea.version))
+                    Default.DSUtilLog($"[Warning :  {DSToolkitBase.LineNumber()} ] Remote process skip, Device({agentDeviceFullName}) not updated, check the version, there is a discrepancy between the applicant and the agent executing the process.", "", Default.gAppCnstETLProdNam, 39, false, false, false, true);
+            }
+
+            // Earlier rows for the same request code, entity and "-rd key" pattern are deleted
+            // before the insert, in the same batch. This leaves one row per source.
+            string wsSql = @"
+                    Delete [DealingProtocol] FROM [DealingProtocol] WITH (ROWLOCK) where [RequestCode] = @RequestCode and [Entity_Key] = @Entity_Key and [RequestCommand] like @RequestFind;
+					INSERT INTO [DealingProtocol]
+							 ([Entity_Key], [EntityID], DataSource_Key,[ReceivedAt_DT],[UpdatedAt],[CreatedAt], [RequestCode], [RequestCommand], [DeviceName],[AgentDevice_Key], [Status],[Demandant_PID],[Demandant_DeviceName],[RefreshRunID],ProcessRunID) values
+							 (@Entity_Key,@EntityID,@DataSource_Key,Getdate(),Getdate(),Getdate(),@RequestCode,@RequestCommand, @DeviceName,@AgentDevice_Key,@Status,@PID,@DDeviceName,@RefreshRunID,@ProcessRunID);";
+            if (!deviceIsHere)//se o device nao é o atual faz o direcionamento da execucao 
+            {
+                // The agent row is added only if none with status 0 exists for the same code,
+                // device and pattern. Format inserts that 0, which matches @Status.
+                wsSql += string.Format(@"
+                    IF NOT EXISTS(Select 1 FROM [AgentProtocol] WITH (NOLOCK) where [RequestCode] = @RequestCode and 
+                           [AgentDevice_Key] = @AgentDevice_Key and [RequestCommand] like @RequestFind and Status = {0}) 
+					INSERT INTO [AgentProtocol]
+							 ([Entity_Key],[EntityID],Job_Key,[LastRun_DT],[NextRun_DT],[RequestCode],[RequestCommand],[DeviceName],[AgentDevice_Key],[Status],[Enabled],RefreshRunID,ProcessRunID) values
+							 (@Entity_Key,@EntityID,0,Getdate(),Getdate(),@RequestCode,@RequestCommand,@DeviceName,@AgentDevice_Key,@Status,@Enabled,@RefreshRunID,@ProcessRunID);",
+                    0);
+            }
+
+            SqlParameter[] wrkParams = new[]
+           {
+                new SqlParameter("@Entity_Key", SqlDbType.Int) { Value = int.Parse(Default.vEntity_Key) },
+                new SqlParameter("@EntityID", SqlDbType.NVarChar, 200) { Value = Default.vEntity_EntityID },
+                new SqlParameter("@AgentDevice_Key", SqlDbType.Int) { Value =  agentDevice },
+                new SqlParameter("@DDeviceName", SqlDbType.NVarChar, 200) { Value = DSConstantArea.EnvrmFullNam },
+                new SqlParameter("@DeviceName", SqlDbType.NVarChar, 200) { Value = agentDeviceFullName },
+                new SqlParameter("@PID", SqlDbType.Int) { Value =  DSConstantArea.EnvrmProcessID  },
+                 new SqlParameter("@RefreshRunID", SqlDbType.NVarChar, 200) { Value = runID },
+                new SqlParameter("@ProcessRunID", SqlDbType.BigInt) { Value =  processKey  },
+                new SqlParameter("@DataSource_Key", SqlDbType.Int) { Value =  dsKey },
+                new SqlParameter("@RequestCode", SqlDbType.Int) { Value =  (int)ReqCode.ReqCodeDsRefresh },
+                new SqlParameter("@Enabled", SqlDbType.Int) { Value = 1 },
+                new SqlParameter("@Status", SqlDbType.Int) { Value = 0 },
+                new SqlParameter("@RequestFind", SqlDbType.NVarChar, 200) { Value = string.Format("%-rd {0}%", dsKey) },
+                new SqlParameter("@RequestCommand", SqlDbType.NVarChar) { Value = string.Format("-e {0}{1} -rd {2} {3}", Default.vEntity_EntityID, (DSLog.bWriteLocalTXT ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "") ,dsKey, commandParms) }
+            };
+            MetaDataSystem.ExecuteNonQuery(wsSql, DSConstantArea.DefaultCommandTimeout, true, true, wrkParams);
+
+            Default.DSUtilLog($"Transferring execution control Device {DSConstantArea.EnvrmFullNam}({DSConstantArea.EnvrmDeviceKey}) to {agentDeviceFullName}({agentDevice})", $"-e {Default.vEntity_EntityID}{(DSLog.bWriteLocalTXT ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "")} -rd {dsKey } {commandParms}", Default.gAppCnstETLProdNam, (int)ds.tools.lib.DSLog.DSLogType.Niche, true, ds.tools.lib.DSLog.bDebug_on);
+            // The run id is swapped so that the title log goes to the new run, then restored.
+            string OldRunID = DSInstanceControl.RunIDInstance_Old;
+            DSInstanceControl.RunIDInstance_Old = runID;
+            Default.DSUtilLog(logTitle, "", Default.gAppCnstETLProdNam, (int)ds.tools.lib.DSLog.DSLogType.Normal, true, ds.tools.lib.DSLog.bDebug_on);
+            DSInstanceControl.RunIDInstance_Old = OldRunID;
+            if (deviceIsHere)
+            {
+                // Here the -dk part depends on bDebug_on, while the stored RequestCommand depends
+                // on bWriteLocalTXT.
+                Default.StartDsInstance($"-e {Default.vEntity_EntityID}{(DSLog.bDebug_on ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "")} -rd {dsKey} {commandParms}");
+            }
+            Default.DSUtilLog($"Transferring execution control Device {DSConstantArea.EnvrmFullNam}({DSConstantArea.EnvrmDeviceKey}) to {agentDeviceFullName}({agentDevice })", $"-e {Default.vEntity_EntityID}{(DSLog.bWriteLocalTXT ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "")} -rd {dsKey } {commandParms}", Default.gAppCnstETLProdNam, (int)ds.tools.lib.DSLog.DSLogType.Niche, true, ds.tools.lib.DSLog.bDebug_on);
+            // Set after the request is written. Code waiting on the dictionary text then waits for
+            // the new result.
+            Default.dicDataSource[dsKey].vDataSource_Status = DataSourceStatus.Busy;
+            Default.dicDataSource[dsKey].vDataSource_DictionaryMetadada = string.Empty;
+
+            DSSocket.StartProgressMonitor(fullInstance, processKey, agentDevice, logTitle);
+            DSInstanceControl.CTL_UI_WDogEnabled = true;
+
+            DSTimers.AsyncUICntrlUserWatchDog_On();
+        }
+
+        /// <summary>
+        /// rotina de refresh do metadado agintando diretamente do agent device, é do tipo partial não verifica o protocolo 
+        /// e é somente roda a refresh e trata as coisas no module GenericColumns
+        /// </summary>
+        public static void RefreshDataSourcePartial(int dsKey)
+        {
+            DSTimers.AsyncUICntrlUserWatchDog_Off();
+
+            DSInstanceControl.RunIDInstance_Force = string.Empty;
+            string runID = DSInstanceControl.NewInstance();
+            string fullInstance = runID.Trim();
+            DSInstanceControl.ResetInstance();
+            long processKey = DSInstanceControl.CreateInstance();
+            string logTitle = "Refresh Metadata in " + Default.dicDataSource[dsKey].vDataSource_Name;
+            if (DSConstantArea.DebugMapMActive)
+            {
+                DSInstanceControl.RunIDInstance_Old = runID;
+            }
+
+
+            string commandParms = "-fi " + fullInstance + (DSConstantArea.bAsyncMode ? $" -async {DSConstantArea.DefaultAsyncThreadLimit}" : "");
+            string agentDeviceFullName = "";
+            /// init with MasterDeiceKey
+            int agentDevice = Default.dicDataSource[dsKey].vDataSource_AgentDevice_Key > 0 ?
+              Default.dicDataSource[dsKey].vDataSource_AgentDevice_Key : DSUtil.MasterDevicePK;
+            agentDeviceFullName = DSUtil.DSAgentFullName(agentDevice);
+
+
+
+            if (agentDevice != Default.dicDataSource[dsKey].vDataSource_AgentDevice_Key && Default.dicDataSource[dsKey].vDataSource_AgentDevice_Key != -1)
+            {
+                Default.DSUtilLog("            Device exchange ('" + Default.dicDataSource[dsKey].vDataSource_DeviceFullName + "' to " + agentDeviceFullName + ")", "_", Default.gAppCnstETLProdNam, 39, true, true, true);
+            }
+
+            bool deviceIsHere = Default.IsDeviceHere(agentDevice, Default.vEntity_LocalExecution);
+            if (!deviceIsHere)
+            {
+                if (!DSUtil.DSAgentVersion(agentDevice, DSConstantArea.version))
+                    Default.DSUtilLog($"[Warning :  {DSToolkitBase.LineNumber()} ] Remote process skip, Device({agentDeviceFullName}) not updated, check the version, there is a discrepancy between the applicant and the agent executing the process.", "", Default.gAppCnstETLProdNam, 39, false, false, false, true);
+            }
+
+            // Unlike the full refresh, earlier rows are not deleted and no AgentProtocol row is
+            // written, even for a remote device. Each call adds one DealingProtocol row.
+            string wsSql = @"
+					INSERT INTO [DealingProtocol]
+							 ([Entity_Key], [EntityID], DataSource_Key,[ReceivedAt_DT],[UpdatedAt],[CreatedAt], [RequestCode], [RequestCommand], [DeviceName],[AgentDevice_Key], [Status],[Demandant_PID],[Demandant_DeviceName],[RefreshRunID],ProcessRunID) values
+							 (@Entity_Key,@EntityID,@DataSource_Key,Getdate(),Getdate(),Getdate(),@RequestCode,@RequestCommand, @DeviceName,@AgentDevice_Key,@Status,@PID,@DDeviceName,@RefreshRunID,@ProcessRunID);";
+
+            SqlParameter[] wrkParams = new[]
+           {
+                new SqlParameter("@Entity_Key", SqlDbType.Int) { Value = int.Parse(Default.vEntity_Key) },
+                new SqlParameter("@EntityID", SqlDbType.NVarChar, 200) { Value = Default.vEntity_EntityID },
+                new SqlParameter("@AgentDevice_Key", SqlDbType.Int) { Value =  agentDevice },
+                new SqlParameter("@DDeviceName", SqlDbType.NVarChar, 200) { Value = DSConstantArea.EnvrmFullNam },
+                new SqlParameter("@DeviceName", SqlDbType.NVarChar, 200) { Value = agentDeviceFullName },
+                new SqlParameter("@PID", SqlDbType.Int) { Value =  DSConstantArea.EnvrmProcessID  },
+                 new SqlParameter("@RefreshRunID", SqlDbType.NVarChar, 200) { Value = runID },
+                new SqlParameter("@ProcessRunID", SqlDbType.BigInt) { Value =  processKey  },
+                new SqlParameter("@DataSource_Key", SqlDbType.Int) { Value =  dsKey },
+                new SqlParameter("@RequestCode", SqlDbType.Int) { Value =  (int)ReqCode.ReqCodeDsRefresh },
+                new SqlParameter("@Enabled", SqlDbType.Int) { Value = 1 },
+                new SqlParameter("@Status", SqlDbType.Int) { Value = 0 },
+                new SqlParameter("@RequestFind", SqlDbType.NVarChar, 200) { Value = string.Format("%-rd {0}%", dsKey) },
+                new SqlParameter("@RequestCommand", SqlDbType.NVarChar) { Value = string.Format("-e {0}{1} -rd {2} {3}", Default.vEntity_EntityID, (DSLog.bWriteLocalTXT ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "") ,dsKey, commandParms) }
+            };
+            MetaDataSystem.ExecuteNonQuery(wsSql, DSConstantArea.DefaultCommandTimeout, true, true, wrkParams);
+
+            //Adicionado para disparar o processo somente no momento do Rerfesh
+            Default.dicDataSource[dsKey].vDataSource_Status = DataSourceStatus.Busy;
+            // Busy and an empty dictionary are set after the insert, so that the refresh starts
+            // only from here.
+            Default.dicDataSource[dsKey].vDataSource_DictionaryMetadada = string.Empty;
+            DSInstanceControl.CTL_UI_WDogEnabled = true;
+            DSTimers.AsyncUICntrlUserWatchDog_On();
+
+        }
+
+        public static void Connect(int dsKey)
+        {
+            // Order matters. Old messages are cleared, then the dictionary is dropped and the
+            // device resolved, then the full refresh starts. The flags are set after that.
+            RefreshControl.ClearResult();
+            RenewDataSource(dsKey);
+            RefreshDataSourceFull(dsKey);
+            Default.ConfirmReturn = true;
+            Default.changeDataSource = -1;
+            DSVariableArea.HasDataSourceChange = true;
+        }
     }
 }

@@ -754,7 +754,7 @@ namespace EvveRo.RENBELIX.Model
                 }
                 // Polls at 30% of DefaultTimeThreadSleep, truncated to int. For example, 1000
                 // gives 300 ms.
-                Thread.Sleep((int)(ds.tools.lib.DSConstantArea.DefaultTimeThreadSleep * 0.3));
+                Thread.Sleep((int)(DSConstantArea.DefaultTimeThreadSleep * 0.3));
                 d2 = System.DateTime.Now;
             } while (string.IsNullOrEmpty(wds.vDataSource_DictionaryMetadada));
 
@@ -937,7 +937,7 @@ namespace EvveRo.RENBELIX.Model
             };
             MetaDataSystem.ExecuteNonQuery(wsSql, DSConstantArea.DefaultCommandTimeout, true, true, wrkParams);
 
-            Default.DSUtilLog($"Transferring execution control Device {ds.tools.lib.DSConstantArea.EnvrmFullNam}({ds.tools.lib.DSConstantArea.EnvrmDeviceKey}) to {agentDeviceFullName}({agentDevice})", $"-e {Default.vEntity_EntityID}{(DSLog.bWriteLocalTXT ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "")} -rd {dsKey } {commandParms}", Default.gAppCnstETLProdNam, (int)ds.tools.lib.DSLog.DSLogType.Niche, true, ds.tools.lib.DSLog.bDebug_on);
+            Default.DSUtilLog($"Transferring execution control Device {DSConstantArea.EnvrmFullNam}({DSConstantArea.EnvrmDeviceKey}) to {agentDeviceFullName}({agentDevice})", $"-e {Default.vEntity_EntityID}{(DSLog.bWriteLocalTXT ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "")} -rd {dsKey } {commandParms}", Default.gAppCnstETLProdNam, (int)ds.tools.lib.DSLog.DSLogType.Niche, true, ds.tools.lib.DSLog.bDebug_on);
             // The run id is swapped so that the title log goes to the new run, then restored.
             string OldRunID = DSInstanceControl.RunIDInstance_Old;
             DSInstanceControl.RunIDInstance_Old = runID;
@@ -949,7 +949,7 @@ namespace EvveRo.RENBELIX.Model
                 // on bWriteLocalTXT.
                 Default.StartDsInstance($"-e {Default.vEntity_EntityID}{(DSLog.bDebug_on ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "")} -rd {dsKey} {commandParms}");
             }
-            Default.DSUtilLog($"Transferring execution control Device {ds.tools.lib.DSConstantArea.EnvrmFullNam}({ds.tools.lib.DSConstantArea.EnvrmDeviceKey}) to {agentDeviceFullName}({agentDevice })", $"-e {Default.vEntity_EntityID}{(DSLog.bWriteLocalTXT ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "")} -rd {dsKey } {commandParms}", Default.gAppCnstETLProdNam, (int)ds.tools.lib.DSLog.DSLogType.Niche, true, ds.tools.lib.DSLog.bDebug_on);
+            Default.DSUtilLog($"Transferring execution control Device {DSConstantArea.EnvrmFullNam}({DSConstantArea.EnvrmDeviceKey}) to {agentDeviceFullName}({agentDevice })", $"-e {Default.vEntity_EntityID}{(DSLog.bWriteLocalTXT ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "")} -rd {dsKey } {commandParms}", Default.gAppCnstETLProdNam, (int)ds.tools.lib.DSLog.DSLogType.Niche, true, ds.tools.lib.DSLog.bDebug_on);
             // Set after the request is written. Code waiting on the dictionary text then waits for
             // the new result.
             Default.dicDataSource[dsKey].vDataSource_Status = DataSourceStatus.Busy;

@@ -192,19 +192,19 @@ namespace EvveRo.RENBELIX.Model
         {
             // PolishingName reads and also changes vStatement_DsSchemaName and
             // vStatement_DsTableName on the statement passed in.
-            string sqlLight = string.IsNullOrEmpty(stmCurr.vStatement_SQLStatement_Light) ? RENBELIXMapping.Light_Statement(stmCurr.vStatement_SQLStatement) : stmCurr.vStatement_SQLStatement_Light;
+            string sqlLight = string.IsNullOrEmpty(stmCurr.vStatement_SQLStatement_Light) ? DSCMapping.Light_Statement(stmCurr.vStatement_SQLStatement) : stmCurr.vStatement_SQLStatement_Light;
             var adjoin = RefreshControl.IsOdata((DataSource_Type)Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_TypeID);
 
             // The innermost call runs first. TruncateBeforeWord runs for UNION, WHERE, HAVING,
             // GROUP BY, ORDER BY and " JOIN", in that order, and then TruncateAfterWord at FROM.
             // OData sources pass true as the last argument.
-            string tableName = RENBELIXMapping.TruncateAfterWord(
-                RENBELIXMapping.TruncateBeforeWord(
-                    RENBELIXMapping.TruncateBeforeWord(
-                        RENBELIXMapping.TruncateBeforeWord(
-                            RENBELIXMapping.TruncateBeforeWord(
-                                RENBELIXMapping.TruncateBeforeWord(
-                                    RENBELIXMapping.TruncateBeforeWord(
+            string tableName = DSCMapping.TruncateAfterWord(
+                DSCMapping.TruncateBeforeWord(
+                    DSCMapping.TruncateBeforeWord(
+                        DSCMapping.TruncateBeforeWord(
+                            DSCMapping.TruncateBeforeWord(
+                                DSCMapping.TruncateBeforeWord(
+                                    DSCMapping.TruncateBeforeWord(
                                         sqlLight, "UNION"), "WHERE"), "HAVING"), "GROUP BY"), "ORDER BY"), " JOIN"), "FROM", adjoin);
 
             // A trailing bracketed alias is cut off: "[dbo].[Orders] [o]" has three '[' and a "
@@ -411,7 +411,7 @@ namespace EvveRo.RENBELIX.Model
                     // in lower-case bracketed form.
                     if (!stmCurr.Work_CtrlColumnSList.ToLower().Contains(DSToolkitBase.DSBracket(field.name.ToLower())))
                     {
-                        stmCurr.Work_CtrlColumnSList = RENBELIXMapping.GetColumnList_byStatement(stmCurr.vStatement_SQLStatement, stmCurr);
+                        stmCurr.Work_CtrlColumnSList = DSCMapping.GetColumnList_byStatement(stmCurr.vStatement_SQLStatement, stmCurr);
                     }
 
                     // Fields that already have a mapped column, compared ignoring case and
@@ -428,8 +428,8 @@ namespace EvveRo.RENBELIX.Model
                         if (stmCurr.Work_CtrlColumnSList.Contains(field.name))
                         {
 
-                            mirrorType = RENBELIXMapping.GetBasicFormat(field.type);
-                            bool withoutSize = RENBELIXMapping.GetTypeWithoutSize(field.type);
+                            mirrorType = DSCMapping.GetBasicFormat(field.type);
+                            bool withoutSize = DSCMapping.GetTypeWithoutSize(field.type);
                             // The size is appended unless it is blank, the type takes no size, or
                             // the type already has '('. "varchar" with size "50" gives
                             // "varchar(50)".
@@ -459,7 +459,7 @@ namespace EvveRo.RENBELIX.Model
                             // and ForceVMax. That transform replaces the one adjusted below.
                             bool isSpecialOrigin = (stmCurr.vStatement_StatementType != (int)StatementType.View && field.sourceType == "datetime");
 
-                            newColTransform = RENBELIXMapping.DsAjustTransformation(string.Join("", " ", DSToolkitBase.DSBracket(stmCurr.vStatement_Name_Statement), ".", field.name, "."), newColTransform);
+                            newColTransform = DSCMapping.DsAjustTransformation(string.Join("", " ", DSToolkitBase.DSBracket(stmCurr.vStatement_Name_Statement), ".", field.name, "."), newColTransform);
 
                             // Entity_Key is parsed from Default.vEntity_Key, so it must hold an
                             // integer.
@@ -506,5 +506,9 @@ namespace EvveRo.RENBELIX.Model
                 vStatement_LoadUKColumns = string.Join(",", sortPK.Values).TrimEnd(',');
             }
         }
+        // carried over from DSStatement.cs
+        public string vStatement_LoadPKColumns { get; set; }
+
+        public string Work_LoadPKColumns { get; set; } = string.Empty;
     }
 }

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using static EvveRo.RENBELIX.DatabaseObjects.DSCMapping;
-using static EvveRo.RENBELIX.Model.DSToolkitBase;
+using static EvveRo.RENBELIX.DSToolkitBase;
 using Connector = EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using static ds.tools.lib.DSLog;
 using static ds.tools.lib.DSUtil;
@@ -1044,6 +1044,224 @@ The connection failed. Please check the MS Excel File: {dtsObj.vDataSource_Excel
                 return name.Substring(dotIndex + 1).Trim();
 
             return name;
+        }
+        // carried over from DSToolkit.cs
+        /// <summary>
+        /// Reloads Default.dicDataSource from the DataSource table for the current entity, keeping
+        /// rows with Enabled = 1 and TagIn = 1, ordered by Name.
+        /// </summary>
+        public static void GetDataSourcesInDB()
+        {
+            string lstFilter = string.Empty;
+            //----------------------------------------------------
+            if (!string.IsNullOrEmpty(DSMetaData.LstDataSourceId))
+            {
+                // Semicolons become commas, then everything except digits and commas is dropped.
+                // For example "3; 7;x12" becomes "3,7,12".
+                lstFilter = " AND DataSource_Key  in (" + Regex.Replace(DSMetaData.LstDataSourceId.Replace(";", ","), @"[^0-9,]", "") + ") ";
+            }
+
+            // The statement filter applies only when no datasource list is given, so an explicit
+            // datasource list always wins. It keeps sources used by enabled, TagIn statements of
+            // this entity.
+            if (!string.IsNullOrEmpty(DSMetaData.LstStatementId) && string.IsNullOrEmpty(DSMetaData.LstDataSourceId))
+            {
+                lstFilter = @" AND DataSource_Key  in (SELECT Distinct stm.DataSource_Key
+                                FROM Statement stm WITH (NOLOCK)
+                                WHERE 
+                                stm.Entity_Key = " + Default.vEntity_Key +
+                                    @" AND 
+                                stm.Enabled = 1 AND
+                                stm.TagIn = 1 AND 
+                                stm.StatementID in (" + Regex.Replace(DSMetaData.LstStatementId.Replace(";", ","), @"[^0-9,]", "") + ")) ";
+            }
+            //----------------------------------------------------
+            try
+            {
+                // The dictionary is cleared inside the try. If the query fails, it keeps only the
+                // rows read before the failure.
+                Default.dicDataSource.Clear();
+                // The reader below reads by position, so the column order here is part of the
+                // contract. The COALESCE defaults let GetInt32 run without a null check.
+                // UpdateMDictionary is shifted by the entity time zone in minutes, then rendered
+                // with style 126 with the 'T' replaced, giving text like "2023-04-05
+                // 13:07:09.123".
+                string strSQL = string.Format(@"SELECT 
+                                [ServerName],  --0
+                                [DBName], --1 
+                                [Username], --2
+                                [Password], --3
+                                [TypeID],
+                                [DNS],
+                                [ExcelFilePath],
+                                COALESCE([ExcelFileVersion],0),
+                                [OURL],
+                                [OSchema],
+                                COALESCE([ORead],2000),
+                                COALESCE([OPause],2000),
+                                COALESCE([FileHeader],1),
+                                [CsvFilePath] ,
+                                COALESCE([CsvFileHeader],1),
+                                COALESCE([CsvFileType],0),
+                                COALESCE([CsvFileDelimiter],''),
+                                DataSource_Key, 
+                                Name,
+                                [Schema], 
+                                COALESCE(isDW,0),
+                                [AccessFilePath],
+								COALESCE([AccessFileVersion],0),
+                                COALESCE([DelimiterLeftChar],'['),
+                                COALESCE([DelimiterRightChar],']'),
+                                CAST(COALESCE([DelimiterTableName],1) AS INT),
+                                CAST(COALESCE([DelimiterColumnName],1) AS INT),
+                                GSpredsheetID,
+                                COALESCE([MetadataDictionary],''),
+                                COALESCE([PasswordE],''),
+                                COALESCE([AuthenticationType],0),
+                                Replace(CASE WHEN [UpdateMDictionary] IS NULL THEN '' ELSE Convert(char(23), DATEADD(MINUTE,{0},[UpdateMDictionary]), 126) END, 'T', ' ') as [UpdateMDictionary],
+                                COALESCE([DeviceFullName],''),
+								COALESCE([AgentDevice_Key],-1),
+                                [AllowUnsafeDownload],
+                                COALESCE([CsvFlatFile],0),
+                                COALESCE([Timeout],-1) as Timeout,
+                                COALESCE([ToolTip],'') as ToolTip
+                             FROM 
+                                [DataSource] WITH (NOLOCK)
+                             WHERE 
+                                   Entity_Key = {1}{2} AND Enabled = 1 AND TagIn = 1
+                             Order by Name", Default.vEntity_TimeZone, Default.vEntity_Key, lstFilter);
+
+                using (SqlConnection dr_sqlConn = new SqlConnection(MainConnector.MetaDataSystem.ConnectionStrings))
+                {
+                    dr_sqlConn.Open();
+                    // SequentialAccess means columns must be read in rising ordinal order. The
+                    // reads below go 0 to 35, then Timeout and ToolTip by name, which are columns
+                    // 36 and 37, so they keep that order. New columns belong at the end of the
+                    // SELECT and must be read last.
+                    SqlDataReader dr_sql = new SqlCommand(strSQL, dr_sqlConn) { CommandTimeout = 0 }.ExecuteReader(CommandBehavior.SequentialAccess);
+                    string sDefaultDeviceName = ds.tools.lib.DSUtil.MasterDeviceName;
+                    int iDefaultDevicePK = ds.tools.lib.DSUtil.MasterDevicePK;
+                    while (dr_sql.Read())
+                    {
+                        bool bLocked = false;
+                        DSDatasource vd_Datasource = new DSDatasource();
+                        vd_Datasource.vDataSource_ServerName = (dr_sql.IsDBNull(0) ? null : dr_sql.GetString(0))?.Trim() ?? string.Empty; /*[ServerName]*/
+                        vd_Datasource.vDataSource_DBName = (dr_sql.IsDBNull(1) ? null : dr_sql.GetString(1))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_Username = (dr_sql.IsDBNull(2) ? null : dr_sql.GetString(2))?.Trim() ?? string.Empty;
+                        // The [Password] column holds only a lock flag here, where "1" means
+                        // locked. The stored secret comes from PasswordE at column 29.
+                        vd_Datasource.vDataSource_PwdLocked = ((dr_sql.IsDBNull(3) ? null : dr_sql.GetString(3))?.Trim() ?? string.Empty) == "1";
+                        vd_Datasource.vDataSource_TypeID = dr_sql.GetInt32(4);
+                        vd_Datasource.vDataSource_ODBC_DNS = (dr_sql.IsDBNull(5) ? null : dr_sql.GetString(5))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_ExcelFilePath = (dr_sql.IsDBNull(6) ? null : dr_sql.GetString(6))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_ExcelFileVersion = dr_sql.GetInt32(7);
+                        vd_Datasource.vDataSource_OURL = (dr_sql.IsDBNull(8) ? null : dr_sql.GetString(8))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_OSchema = (dr_sql.IsDBNull(9) ? null : dr_sql.GetString(9))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_ORead = dr_sql.GetInt32(10);
+                        vd_Datasource.vDataSource_OPause = dr_sql.GetInt32(11);
+                        vd_Datasource.vDataSource_FileHeader = dr_sql.GetInt32(12);
+                        vd_Datasource.vDataSource_CsvFilePath = (dr_sql.IsDBNull(13) ? null : dr_sql.GetString(13))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_CsvFileHeader = dr_sql.GetInt32(14);
+                        vd_Datasource.vDataSource_CsvFileType = dr_sql.GetInt32(15);
+                        vd_Datasource.vDataSource_CsvFileDelimiter = (dr_sql.IsDBNull(16) ? null : dr_sql.GetString(16))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_Key = dr_sql.GetInt32(17);
+                        vd_Datasource.vDataSource_Name = (dr_sql.IsDBNull(18) ? null : dr_sql.GetString(18))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_Alias = vd_Datasource.vDataSource_Name;
+                        vd_Datasource.vDataSource_Schema = (dr_sql.IsDBNull(19) ? null : dr_sql.GetString(19))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_isDW = dr_sql.GetInt32(20) == 1;
+                        vd_Datasource.vDataSource_AccessFilePath = (dr_sql.IsDBNull(21) ? null : dr_sql.GetString(21))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_AccessFileVersion = dr_sql.GetInt32(22);
+                        vd_Datasource.vDataSource_DelimiterLeftChar = (dr_sql.IsDBNull(23) ? null : dr_sql.GetString(23))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_DelimiterRightChar = (dr_sql.IsDBNull(24) ? null : dr_sql.GetString(24))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_DelimiterTableName = dr_sql.GetInt32(25);
+                        vd_Datasource.vDataSource_DelimiterColumnName = dr_sql.GetInt32(26);
+                        vd_Datasource.vDataSource_GSpredsheetID = (dr_sql.IsDBNull(27) ? null : dr_sql.GetString(27))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_DictionaryMetadada = dr_sql.GetString(28).Trim();
+                        vd_Datasource.vDataSource_Password = (dr_sql.IsDBNull(29) ? null : dr_sql.GetString(29))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_AutenticationType = dr_sql.GetInt32(30);
+                        vd_Datasource.vDataSource_UpdateMDic = (dr_sql.IsDBNull(31) ? null : dr_sql.GetString(31))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_DeviceFullName = (dr_sql.IsDBNull(32) ? null : dr_sql.GetString(32))?.Trim() ?? string.Empty;
+                        vd_Datasource.vDataSource_AgentDevice_Key = dr_sql.GetInt32(33);
+                        vd_Datasource.vDataSource_AllowUnsafeDownload = dr_sql.GetBoolean(34);
+                        vd_Datasource.vDataSource_CsvFlatFile = dr_sql.GetInt32(35);
+                        string _timeOut = dr_sql["Timeout"].ToString();
+                        // An empty Timeout or the COALESCE value -1 means the DSDatasource.Timeout
+                        // default is used.
+                        vd_Datasource.vDataSource_Timeout = string.IsNullOrEmpty(_timeOut) || int.Parse(_timeOut) == -1 ? DSDatasource.Timeout : int.Parse(_timeOut);
+                        vd_Datasource.vDataSource_ToolTip = dr_sql["ToolTip"].ToString();
+                        bLocked = vd_Datasource.vDataSource_PwdLocked;
+                        // PSDecrypt can change the lock flag through the ref argument, so the flag
+                        // is written back after the call. A null or empty result becomes "".
+                        string strDenchrypt = new RENBELIXCrypto().PSDecrypt(vd_Datasource.vDataSource_Password, ref bLocked);
+                        vd_Datasource.vDataSource_PwdLocked = bLocked;
+                        strDenchrypt = string.IsNullOrEmpty(strDenchrypt) ? "" : strDenchrypt;
+                        vd_Datasource.vDataSource_Password = strDenchrypt;
+                        // The connection string is reset to empty on every reload. The EXCEL
+                        // branch of MountConnectionStrings reuses any non-empty value, so this
+                        // forces it to be rebuilt.
+                        string sConnectionStrings = string.Empty;
+                        vd_Datasource.vDataSource_ConnectionStrings = sConnectionStrings;
+                        // Device resolution. A known agent keeps its own full name, unless that
+                        // name is the command-line name. The command-line name and unknown agents
+                        // fall back to the master device name and key.
+                        string sAgentFullName = DSAgentFullName(vd_Datasource.vDataSource_AgentDevice_Key);
+                        if (DSAgentContains(sAgentFullName))
+                        {
+                            if (sAgentFullName != ds.tools.lib.DSUtil.CommandLine)
+                            {
+                                vd_Datasource.vDataSource_DeviceFullName = sAgentFullName;
+                            }
+                            else
+                            {
+                                vd_Datasource.vDataSource_DeviceFullName = sDefaultDeviceName;
+                                vd_Datasource.vDataSource_AgentDevice_Key = iDefaultDevicePK;
+                            }
+                        }
+                        else
+                        {
+                            vd_Datasource.vDataSource_DeviceFullName = sDefaultDeviceName;
+                            vd_Datasource.vDataSource_AgentDevice_Key = iDefaultDevicePK;
+                        }
+                        // These two steps make name and key agree on the master device. A master
+                        // name with another key (other than -1) takes the master key. The master
+                        // key always takes the master name.
+                        if (vd_Datasource.vDataSource_AgentDevice_Key != -1 && vd_Datasource.vDataSource_DeviceFullName == sDefaultDeviceName && vd_Datasource.vDataSource_AgentDevice_Key != iDefaultDevicePK)
+                        {
+                            vd_Datasource.vDataSource_AgentDevice_Key = iDefaultDevicePK;
+                        }
+                        if (vd_Datasource.vDataSource_AgentDevice_Key == iDefaultDevicePK && vd_Datasource.vDataSource_DeviceFullName != sDefaultDeviceName)
+                        {
+                            vd_Datasource.vDataSource_DeviceFullName = sDefaultDeviceName;
+                        }
+                        vd_Datasource.IsDeviceHere = Default.IsDeviceHere(vd_Datasource.vDataSource_AgentDevice_Key, true);
+                        // A schema stored as the literal text "null", in any case, counts as
+                        // empty.
+                        if (string.IsNullOrEmpty(vd_Datasource.vDataSource_Schema) || vd_Datasource.vDataSource_Schema.Trim().ToLower() == "null")
+                        {
+                            vd_Datasource.vDataSource_Schema = "";
+                        }
+                        /*Moved to Schema datasource, main alloc is metadata system, attribute MultiTenant.*/
+                        if (!MultiTenant)
+                        {
+                            vd_Datasource.vDataSource_Out_Schema = DSWhatIsMySchemaName(string.IsNullOrEmpty(vd_Datasource.vDataSource_Schema) ? DefaultSchemaName_Out : vd_Datasource.vDataSource_Schema.ToString()?.Trim() ?? string.Empty);
+                        }
+                        else
+                        {
+                            vd_Datasource.vDataSource_Out_Schema = DefaultSchemaName_Out;
+                        }
+                        // The indexer assignment makes a repeated key overwrite the earlier entry
+                        // instead of failing.
+                        Default.dicDataSource[vd_Datasource.vDataSource_Key] = vd_Datasource;
+                    }
+                    dr_sql.Close();
+                }
+            }
+            catch (Exception ex)
+            {
+                // Errors are logged and not rethrown, so callers continue with whatever the
+                // dictionary holds.
+                Default.DSUtilLog(string.Format("[DS ERROR: ERL 320 {0}] - {1}", DSToolkitBase.LineNumber(468), ex.Message), Default.GetExceptionInformation(ex), Default.gAppCnstETLProdNam, 39, false, bDebug_on, false, true, 0, 0);
+            }
         }
     }
 }

@@ -9,8 +9,10 @@ using ds.tools.lib;
 using System.Linq;
 
 using static EvveRo.RENBELIX.DatabaseObjects.LoadControl.RefreshControl;
-using static ds.tools.lib.DSToolkitBase;
+using static EvveRo.RENBELIX.DSToolkitBase;
 using static EvveRo.RENBELIX.DSConstantArea;
+using static EvveRo.Default;
+using static EvveRo.RENBELIX.DatabaseObjects.DSCMapping;
 
 
 
@@ -49,7 +51,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                 bool sMpgColumn_IsKey;
                 string sMpgColumnSource;
 
-                RENBELIXMapping.DisplayInfoStructure(0);
+                DSCMapping.DisplayInfoStructure(0);
 
                 foreach (var dsFiled in dsTb.fields)
                 {
@@ -81,7 +83,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                         Int32.Parse(sMpgColumn_Prcs), Int32.Parse(sMpgColumn_Scle), sMpgColumn_IsKey, PkOrder);
                 }
 
-                RENBELIXMapping.DisplayInfoStructure(2);
+                DSCMapping.DisplayInfoStructure(2);
 
                 #endregion Mapping Columns
 
@@ -204,7 +206,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
             string result = string.Empty;
             try
             {
-                using (SQLiteConnection myConnection = new SQLiteConnection(RENBELIXMapping.GetConnectionStrings(DataSource_Key)))
+                using (SQLiteConnection myConnection = new SQLiteConnection(DSCMapping.GetConnectionStrings(DataSource_Key)))
                 {
                     try
                     {
@@ -229,7 +231,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                     // KeyInfo asks the provider for key information, which fills the IsKey column
                     // that is read later as the primary-key flag. Only the schema is taken from
                     // this reader; no rows are read.
-                    SQLiteDataReader reader = cmd.ExecuteReader(CommandBehavior.KeyInfo);
+                    SQLiteDataReader reader = cmd.ExecuteReader(System.Data.CommandBehavior.KeyInfo);
                     // This replaces the caller's table through ref. If the connection fails to
                     // open, the method returns before this line and the caller keeps the table it
                     // passed in, so no fields are added.
@@ -258,7 +260,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
             string result = string.Empty;
             try
             {
-                using (SQLiteConnection myConnection = new SQLiteConnection(RENBELIXMapping.GetConnectionStrings(DataSource_Key)))
+                using (SQLiteConnection myConnection = new SQLiteConnection(DSCMapping.GetConnectionStrings(DataSource_Key)))
                 {
                     try
                     {
@@ -340,7 +342,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                                     ETLExecutableName, 50, false, DSLog.bDebug_on);
 
                         stmCurr.Work_Ctrl_Remapping = stmCurr.Work_Ctrl_RemapReset = true;
-                        RENBELIXMapping.MappingNativeTable(stmCurr, true);
+                        DSCMapping.MappingNativeTable(stmCurr, true);
                     }
                 }
                 catch { }
@@ -764,5 +766,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
 
 
         #endregion Mapping Matrix between SQLite and Datawarehouse Sqlserver 
+        // carried over from DSCSQLiteLoad.cs
+        public delegate void DoException(string message);
+
+        public delegate void DoPreview();
     }
 }

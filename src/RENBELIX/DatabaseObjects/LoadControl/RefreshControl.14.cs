@@ -438,7 +438,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                 DataWarehouse.ExecuteNonQuery(DataWarehouse.Direct_Command, DataWarehouse.SQLCommandTimeoutSeconds, DataWarehouse.LogOn, DataWarehouse.RetryCommand_On, DataWarehouse.ProcessWait_Off, null, true);
 
             DataWarehouse.Direct_Command = string.Empty;
-            RefreshUIDisplay.ClearResult();
+            RefreshControl.ClearResult();
             Default.DSinfo_Table_CMD = string.Empty;
 
             MetaDataSystem.ConnectionFailure = false;

@@ -2,7 +2,7 @@ using System;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {
-    public static class RefreshControl
+    public static partial class RefreshControl
     {
         public static DateTime StartTime;
         public static DateTime EndTime;

@@ -8,7 +8,7 @@ using Microsoft.Data.SqlClient;
 using EvveRo.RENBELIX.Model;
 
 using ds.tools.lib;
-using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using static EvveRo.RENBELIX.Model.DSToolkit;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl

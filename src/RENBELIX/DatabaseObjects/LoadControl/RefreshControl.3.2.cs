@@ -621,7 +621,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                     RefreshUIDisplay.DSTskTitleInf = DSStatement.vStatement_Name_Statement;
                     // Chained assignment: every field in the chain is set to the empty string.
                     Default.DTBSDateSTARP = DSDatasource.vDataSource_OdataLoadDSCharOffset = Default.DSOdt_DTCNT = DSConstantArea.gAppCstWannelist = Odata_Query_Option = string.Empty;
-                    RENBELIXMapping.ClearWork(DSStatement);
+                    DSCMapping.ClearWork(DSStatement);
                     // All these per-table flags start false, and Odata_atExt and Odata_IsEOF start
                     // true, before the first attempt.
                     DSStatement.Work_Ctrl_Remapping = DSStatement.Work_Ctrl_RemapReset = Odata_ActiveSkipMode = Odata_ActiveBlock_to_Review = Odata_ActiveBlockReading = Load_Initial = Load_ConstantAccuracy = false;
@@ -826,7 +826,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                     {
                                         var _msg = ComandResult;
                                         var _abt = ComandAbort;
-                                        RENBELIXMapping.MappingNativeTable(DSStatement, isRealTime: true);
+                                        DSCMapping.MappingNativeTable(DSStatement, isRealTime: true);
                                         SetMessageResult(_msg, _abt);
                                     }
                                 }

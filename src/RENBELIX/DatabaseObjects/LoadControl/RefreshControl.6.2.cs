@@ -1478,7 +1478,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                                     DSCMSECALoad.MountControls(ref leStatement);
                                                     break;
                                                 case DataSource_Type.POSTGRES:
-                                                    DSCPostgresLoad.MountControls(ref leStatement);
+                                                    RENBELIXPostgresLoad.MountControls(ref leStatement);
                                                     break;
                                                 case DataSource_Type.Extract_API:
                                                     DSCExtractAPILoad.MountControls(ref leStatement);
@@ -1491,7 +1491,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                                     DSCOracleLoad.MountControls(ref leStatement);
                                                     break;
                                                 case DataSource_Type.CLICKUP:
-                                                    DSCClickupLoad.MountControls();
+                                                    RENBELIXClickupLoad.MountControls();
                                                     break;
                                                 case DataSource_Type.SQLITE:
                                                     EvveRo.RENBELIX.DatabaseObjects.Load.DSCSQLiteLoad.MountControls(ref leStatement);
@@ -1666,7 +1666,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                                     DSCMSECALoad.ExecuteBulkCopy(ref leStatement, TMPErrorValida, Load_Name_, ref BulkCopyStatus, Load_Definition_Column_UnionIDC, Load_Name_Column_UnionIDC, Load_Content_Column_UnionIDC);
                                                     break;
                                                 case DataSource_Type.POSTGRES:
-                                                    DSCPostgresLoad.ExecuteBulkCopy(ref leStatement, TMPErrorValida, Load_Name_, ref BulkCopyStatus, Load_Definition_Column_UnionIDC, Load_Name_Column_UnionIDC, Load_Content_Column_UnionIDC);
+                                                    RENBELIXPostgresLoad.ExecuteBulkCopy(ref leStatement, TMPErrorValida, Load_Name_, ref BulkCopyStatus, Load_Definition_Column_UnionIDC, Load_Name_Column_UnionIDC, Load_Content_Column_UnionIDC);
                                                     break;
                                                 case DataSource_Type.GSHEET:
                                                     DSCGSheetLoad.ExecuteBulkCopy(ref leStatement, TMPErrorValida, Load_Name_, ref BulkCopyStatus, Load_Definition_Column_UnionIDC, Load_Name_Column_UnionIDC, Load_Content_Column_UnionIDC);
@@ -1683,7 +1683,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                                     DSCOracleLoad.ExecuteBulkCopy(ref leStatement, TMPErrorValida, ref BulkCopyStatus, Load_Definition_Column_UnionIDC, Load_Name_Column_UnionIDC, Load_Content_Column_UnionIDC);
                                                     break;
                                                 case DataSource_Type.CLICKUP:
-                                                    DSCClickupLoad.ExecuteBulkCopy(ref leStatement, TMPErrorValida, Load_Name_, ref BulkCopyStatus, Load_Definition_Column_UnionIDC, Load_Name_Column_UnionIDC, Load_Content_Column_UnionIDC);
+                                                    RENBELIXClickupLoad.ExecuteBulkCopy(ref leStatement, TMPErrorValida, Load_Name_, ref BulkCopyStatus, Load_Definition_Column_UnionIDC, Load_Name_Column_UnionIDC, Load_Content_Column_UnionIDC);
                                                     break;
                                                 case DataSource_Type.SQLITE:
                                                     EvveRo.RENBELIX.DatabaseObjects.Load.DSCSQLiteLoad.ExecuteBulkCopy(ref leStatement, TMPErrorValida, ref BulkCopyStatus, Load_Definition_Column_UnionIDC, Load_Name_Column_UnionIDC, Load_Content_Column_UnionIDC);

@@ -2,7 +2,7 @@ using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using EvveRo.RENBELIX.Model;
 using System;
 using static EvveRo.RENBELIX.DSConstantArea;
-using static DS.DataIntegration.Lib.DSToolkit.Toolkit.DSToolkitBase;
+using static EvveRo.RENBELIX.DSToolkitBase;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {

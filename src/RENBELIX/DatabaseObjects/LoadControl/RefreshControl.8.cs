@@ -11,6 +11,11 @@ using Microsoft.ApplicationInsights;
 using Npgsql;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.Windows.Forms;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {
@@ -685,5 +690,55 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             return ret;
         }
 
+        // carried over from RefreshControl.3.cs
+        /// <summary>
+        /// Kill remote job jobs
+        /// </summary>
+        /// <param name="iAgentProtKey"></param>
+        private static void KillJobRemote(int iAgentProtKey)
+        {
+            // The cancel UPDATE runs only for a positive agent protocol key. The log line below is
+            // written in every case.
+            if (iAgentProtKey > 0)
+            {
+                // Touches only the row for this process run and agent protocol key that has a PID.
+                // End_This_PID takes the current PID, End_All_PID is set to 1, and the row is
+                // disabled and marked cancelled.
+                MetaDataSystem.ExecuteNonQuery("\r\n                        UPDATE [AgentProtocol] WITH (ROWLOCK, UPDLOCK)  SET [End_This_PID] = [PID],End_All_PID = 1,  \r\n" +
+                                               "                            [Enabled] = " + (int)SchedulerControl.SchFilterOp.OutEnabled + ", Status = " + (int)AgentProtocolStatus.Canceled + "  , [Comment] = null,\r\n" +
+                                               "                            ReturnCode = " + (int)DSCode.Warning + ", LastRefreshBg = null , \r\n" +
+                                               "                            [NextRun_DT] = Getdate(),   [ReceivedAt_DT] = Getdate()\r\n" +
+                                               "                                From [AgentProtocol] \r\n" +
+                                               "                                    Where ProcessRunID = " + DSInstanceControl.DSProcessRunID + " and \r\n" +
+                                               "                                            [PID] is not null and AgentProtocol_Key = " + iAgentProtKey + ";", DSConstantArea.DefaultCommandTimeout, true, true, null, false);
+            }
+            // The logged SQL repeats the UPDATE text above, so the two must be changed together.
+            Default.DSUtilLog("Finalize remote execution of Sub Job " + Job_Key_Active + " on AgentKey " + iAgentProtKey, "" +
+                        "\r\n                        UPDATE [AgentProtocol] WITH (ROWLOCK, UPDLOCK) SET [End_This_PID] = [PID],End_All_PID = 1,  \r\n" +
+                        "                            [Enabled] = " + (int)SchedulerControl.SchFilterOp.OutEnabled + ", Status = " + (int)AgentProtocolStatus.Canceled + "  , [Comment] = null,\r\n" +
+                        "                            ReturnCode = " + (int)DSCode.Warning + ", LastRefreshBg = null , \r\n" +
+                        "                            [NextRun_DT] = Getdate(),   [ReceivedAt_DT] = Getdate()\r\n" +
+                        "                                From [AgentProtocol]  \r\n" +
+                        "                        Where ProcessRunID = " + DSInstanceControl.DSProcessRunID + " and [PID] is not null and AgentProtocol_Key = " + iAgentProtKey + ";", Default.gAppCnstETLProdNam, 80, true, DSLog.bDebug_on, false, false, 0, 0);
+            return;
+        }
+
+        private static string GetObjectTypeName(ObjectType objectType)
+        {
+            switch (objectType)
+            {
+                case ObjectType.Tableau:
+                    return "Tableau Cloud Refresh";
+
+                case ObjectType.PowerBI:
+                    return "Power BI";
+
+                default:
+
+                    // Other types return the literal text "{ObjectTypeName}", because the string
+                    // has no interpolation.
+                    return "{ObjectTypeName}";
+            };
+        }
     }
 }

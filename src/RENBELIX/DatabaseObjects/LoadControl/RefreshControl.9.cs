@@ -296,7 +296,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
         {
             if (Default.dicPubKey.Count == 0)
             {
-                DSWindowsServiceControl.GetPubKeyInDB("");
+                DSAgentServiceControl.GetPubKeyInDB("");
             }
 
             return Default.dicPubKey[identifier].URL;

@@ -1,6 +1,6 @@
 using System;
 using Microsoft.Data.SqlClient;
-using static EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {

@@ -1141,5 +1141,288 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                --UPDATE [aa_metadata_dw3].[dbo].[Entity] SET [MetadataETLVersion] = 'Transferred' WHERE PK = @DS_EtryOld_PK", paramCollection: new SqlParameter[] { new SqlParameter("@EtryOld_PK", (object)EtryOld_PK ?? DBNull.Value) });
         }
         #endregion
+        // carried over from MetaDataSystem.cs
+        public delegate void DoException(string message);
+
+        private static bool FastConnection = true;
+
+        /// <summary>
+        /// ReturnType 0 gives an int, 1 a string and any other value an object. Empty text returns
+        /// int 0 whatever ReturnType asks for. Calls must not overlap, because the connection and
+        /// command are shared static fields.
+        /// </summary>
+        public static object ExecuteScalar2(int ReturnType, string SqlComandText, int iTimeout = 0, bool logable = true, bool bIsRetryCommand = true, SqlParameter[] paramCollection = null)
+        {
+            // Initialize variables and clear exception message
+            ExceptionMessage = string.Empty;
+
+            // Check for empty or null SQL command text
+            if (SqlComandText.ToString().Trim() == "")
+            {
+                return 0;
+            }
+
+            // Ensure SQL date format is included in the SQL command
+            if (!SqlComandText.Contains("DATEFORMAT"))
+            {
+                SqlComandText = @"
+                    " + DSConstantArea.SQLDATEFORMAT + @"
+                    " + SqlComandText;
+            }
+
+            // Variables to hold results
+            int result_int = 0;
+            string result_str = "";
+            // The default is "" rather than null, so a failure with an object ReturnType returns
+            // "". A successful query with no row still returns null.
+            object result_obj = "";
+            string oComandText = SqlComandText;
+
+            // Debug logging if enabled
+            if (DSLog.gAppFlagDebugO_on)
+            {
+                if (!oComandText.ToLower().Contains("[zlog_etl]") || oComandText.ToLower().Contains("catch"))
+                {
+                    // Decode command with parameters if provided
+                    if (paramCollection != null)
+                    {
+                        oComandText = MetadataSystemBase.DecodeSqlCommand(oComandText, paramCollection);
+                    }
+
+                    // Log the SQL command
+                    Default.DSUtilLog(DSConstantArea.gAppCstLineSkip + DSConstantArea.SeparatorLine +
+                        DSConstantArea.gAppCstLineSkip + oComandText + DSConstantArea.gAppCstLineSkip +
+                        DSConstantArea.SeparatorLine, "_", Default.gAppCnstETLProdNam, 90,
+                        DSLog.gAppFlagDebugO_on, DSLog.gAppFlagDebugO_on, false, false, 0, 0);
+                }
+            }
+
+            // Retry logic for executing the command
+            for (int retry = 1; retry < 3; retry++)
+            {
+                try
+                {
+                    // Initialize connection if not already open
+                    if (Scalar_SqlConnection == null)
+                    {
+                        OpenConnectionScalar();
+                    }
+
+                    // Clear command parameters if any leftover
+                    if (Scalar_SqlCommand.Parameters.Count > 0)
+                    {
+                        CloseCommandScalar();
+                    }
+
+                    try
+                    {
+                        // Choose connection and command based on FastConnection flag
+                        if (retry == 1 && FastConnection)
+                        {
+                            // Use existing connection if available and FastConnection is enabled
+                            using (SqlCommand CommandSA = new SqlCommand(SqlComandText, Scalar_SqlConnection)
+                            { CommandTimeout = DSConstantArea.DefaultCommandTimeout })
+                            {
+                                // The field points at this using block's command, so after the
+                                // block it holds a disposed command. The finally block then
+                                // disposes it again.
+                                Scalar_SqlCommand = CommandSA;
+
+                                // Add parameters to command if provided
+                                if (paramCollection != null)
+                                {
+                                    SqlParameter[] parameters = EvveRo.RENBELIX.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
+                                    Scalar_SqlCommand.Parameters.AddRange(parameters);
+                                }
+
+                                // Execute command and get results based on return type
+                                switch (ReturnType)
+                                {
+                                    case 0: result_int = Convert.ToInt32(Scalar_SqlCommand.ExecuteScalar()); break;
+                                    // The cast accepts only a string or null. No row returns null,
+                                    // while a number or DBNull throws InvalidCastException and the
+                                    // result falls back to "".
+                                    case 1: result_str = (string)Scalar_SqlCommand.ExecuteScalar(); break;
+                                    default: result_obj = Scalar_SqlCommand.ExecuteScalar(); break;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            // Create new connection
+                            using (var SqlConnection = new SqlConnection(ConnectionStrings))
+                            {
+                                SqlConnection.Open();
+                                ConnectionFailure = false;
+
+                                using (SqlCommand CommandSA = new SqlCommand(SqlComandText, SqlConnection)
+                                {
+                                    CommandTimeout = DSConstantArea.DefaultCommandTimeout
+                                })
+                                {
+                                    Scalar_SqlCommand = CommandSA;
+
+                                    // Add parameters to command if provided
+                                    if (paramCollection != null)
+                                    {
+                                        SqlParameter[] parameters = EvveRo.RENBELIX.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
+                                        Scalar_SqlCommand.Parameters.AddRange(parameters);
+                                    }
+
+                                    // Execute command and get results based on return type
+                                    switch (ReturnType)
+                                    {
+                                        case 0: result_int = Convert.ToInt32(Scalar_SqlCommand.ExecuteScalar()); break;
+                                        case 1: result_str = (string)Scalar_SqlCommand.ExecuteScalar(); break;
+                                        default: result_obj = Scalar_SqlCommand.ExecuteScalar(); break;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    catch (Exception ee)
+                    {
+                        // Set default values on exception based on return type
+                        switch (ReturnType)
+                        {
+                            case 0: result_int = 0; break;
+                            case 1: result_str = ""; break;
+                            default: result_obj = ""; break;
+                        }
+
+                        // Get command with parameters if available
+                        if (paramCollection != null)
+                        {
+                            oComandText = MetadataSystemBase.DecodeSqlCommand(SqlComandText, paramCollection);
+                        }
+
+                        ExceptionMessage = ee.Message;
+
+                        // Log the exception with appropriate error code
+                        if (ee.Message.ToLower().Contains(" pool "))
+                        {
+                            Default.DSUtilLog("[DS ERROR: MD10608 - " + ee.Message,
+                                Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip +
+                                oComandText, Default.gAppCnstETLProdNam, 40, true);
+                        }
+                        else if (ee.Message.ToLower().Contains("timeout") || ee.Message.ToLower().Contains("deadlocked"))
+                        {
+                            // Handle timeout and deadlock errors with retry logic
+                            try
+                            {
+                                if (retry < 3)
+                                {
+                                    System.Threading.Thread.Sleep((retry + 1) * DSConstantArea.DefaultTimeThreadSleep);
+                                    continue;
+                                }
+                                else
+                                {
+                                    throw ee;
+                                }
+                            }
+                            catch
+                            {
+                                Default.DSUtilLog("[DS ERROR: MD10600 - " + SqlComandText,
+                                    Default.GetExceptionInformation(ee) +
+                                    DSConstantArea.gAppCstLineSkip + oComandText,
+                                    Default.gAppCnstETLProdNam, 60, true);
+                            }
+                        }
+                        else
+                        {
+                            // Log other exceptions
+                            Default.DSUtilLog("[DS ERROR: MD10601 - " + SqlComandText,
+                                Default.GetExceptionInformation(ee) +
+                                DSConstantArea.gAppCstLineSkip + oComandText,
+                                Default.gAppCnstETLProdNam, 40, true);
+                        }
+                    }
+                    // This is reached after success and after every failure except a timeout or
+                    // deadlock, so other errors get no second attempt.
+                    break; // Exit retry loop
+                }
+                catch (InvalidOperationException invEx)
+                {
+                    // Reopen the shared connection
+                    OpenConnectionScalar();
+                    break;
+                }
+                catch (Exception ee)
+                {
+                    // Handle other exceptions
+                    ExceptionMessage = ee.Message;
+
+                    // Set default values based on return type
+                    switch (ReturnType)
+                    {
+                        case 0: result_int = 0; break;
+                        case 1: result_str = ""; break;
+                        default: result_obj = ""; break;
+                    }
+
+                    // Log the exception
+                    Default.DSUtilLog("[DS ERROR: MD404]" + Default.gAppCnstMessIPv4Metadata +
+                        DSConstantArea.gAppCstLineSkip + ee.Message,
+                        Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip +
+                        oComandText, Default.gAppCnstETLProdNam, 40, true);
+
+                    if (!ConnectionFailure)
+                    {
+                        Default.DSUtilLog("[DS ERROR: MD404]" + Default.gAppCnstMessIPv4Metadata,
+                            Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip +
+                            oComandText, Default.gAppCnstETLProdNam, 1,
+                            DSLog.gAppFlagDebugO_on, DSLog.bDebug_on,
+                            DSConstantArea.ComandLineAtive, true);
+                        ConnectionFailure = true;
+                    }
+                    break; // Exit retry loop on failure
+                }
+                finally
+                {
+                    // Clean up command regardless of success or failure
+                    CloseCommandScalar();
+                }
+            }
+
+            // Additional debug logging
+            if (DSLog.gAppFlagDebugO_on)
+            {
+                if (!SqlComandText.ToLower().Contains("[zlog_etl]") || SqlComandText.ToLower().Contains("catch"))
+                {
+                    Default.DSUtilLog(DSConstantArea.gAppCstLineSkip + new string('+', 50),
+                        oComandText, Default.gAppCnstETLProdNam, 1000, false,
+                        DSLog.gAppFlagDebugO_on, DSLog.gAppFlagDebugO_on, false, 0, 0);
+                }
+            }
+
+            // Return result based on specified return type
+            switch (ReturnType)
+            {
+                case 0: return result_int; // Integer result
+                case 1: return result_str; // String result
+                default: return result_obj; // Object result
+            }
+        }
+
+        /// <summary>
+        /// The placeholder command has no timeout. ExecuteScalar2 swaps in its own command with
+        /// DefaultCommandTimeout before anything runs.
+        /// </summary>
+        private static void OpenConnectionScalar()
+        {
+            Scalar_SqlConnection = new SqlConnection(ConnectionStrings);
+            Scalar_SqlConnection.Open();
+            Scalar_SqlCommand = new SqlCommand("", Scalar_SqlConnection) { CommandTimeout = 0 };
+        }
+
+        /// <summary>
+        /// Each step has its own try, so a failure in one does not skip the others.
+        /// </summary>
+        private static void CloseCommandScalar()
+        {
+            try { if (Scalar_SqlCommand.Parameters.Count > 0) { Scalar_SqlCommand.Parameters.Clear(); } } catch { }
+            try { Scalar_SqlCommand.Dispose(); } catch { }
+            try { Scalar_SqlCommand.CommandText = ""; } catch { }
+        }
     }
 }

@@ -200,7 +200,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                         {
                                             if (paramCollection != null)
                                             {
-                                                SqlParameter[] parameters = EvveRo.RENBELIX.DatabaseObjects.MainConnector.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
+                                                SqlParameter[] parameters = EvveRo.RENBELIX.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
                                                 sqlCommand.Parameters.AddRange(parameters);
                                             }
 
@@ -402,7 +402,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                             {
                                 if (paramCollection != null)
                                 {
-                                    SqlParameter[] parameters = EvveRo.RENBELIX.DatabaseObjects.MainConnector.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
+                                    SqlParameter[] parameters = EvveRo.RENBELIX.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
                                     sqlCommand.Parameters.AddRange(parameters);
                                 }
 
@@ -491,7 +491,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                             {
                                 if (paramCollection != null)
                                 {
-                                    SqlParameter[] parameters = EvveRo.RENBELIX.DatabaseObjects.MainConnector.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
+                                    SqlParameter[] parameters = EvveRo.RENBELIX.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
                                     sqlCommand.Parameters.AddRange(parameters);
                                 }
                                 object result = sqlCommand.ExecuteScalar();
@@ -603,7 +603,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                         {
                             if (paramCollection != null)
                             {
-                                SqlParameter[] parameters = EvveRo.RENBELIX.DatabaseObjects.MainConnector.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
+                                SqlParameter[] parameters = EvveRo.RENBELIX.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
                                 sqlCommand.Parameters.AddRange(parameters);
                             }
 
@@ -823,7 +823,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                 // Add parameters to command if provided
                                 if (paramCollection != null)
                                 {
-                                    SqlParameter[] parameters = EvveRo.RENBELIX.DatabaseObjects.MainConnector.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
+                                    SqlParameter[] parameters = EvveRo.RENBELIX.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
                                     Scalar_SqlCommand.Parameters.AddRange(parameters);
                                 }
 
@@ -857,7 +857,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                     // Add parameters to command if provided
                                     if (paramCollection != null)
                                     {
-                                        SqlParameter[] parameters = EvveRo.RENBELIX.DatabaseObjects.MainConnector.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
+                                        SqlParameter[] parameters = EvveRo.RENBELIX.SqlParameterHelper.ConvertToSqlParameterArray(paramCollection);
                                         Scalar_SqlCommand.Parameters.AddRange(parameters);
                                     }
 

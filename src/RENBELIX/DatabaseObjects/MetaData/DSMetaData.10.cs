@@ -36,7 +36,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
         /// </summary>
         /// <param name="fillDataSource">Fill data source dictionary</param>
         /// <param name="type">0-> Load, 1-> Execute, 2-> not used</param>
-        public static void Load(bool fillDataSource, int type = 0, string version = "", bool VerifyUser = false)
+        public static void Load(bool fillDataSource = true, int type = 0, string version = "", bool VerifyUser = false)
         {
             // The start time feeds the elapsed milliseconds reported at the end.
             var startTime = DateTime.Now;

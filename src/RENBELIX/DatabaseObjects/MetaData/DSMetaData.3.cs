@@ -422,7 +422,7 @@ String.Format($@"
                                     {
                                         try
                                         {
-                                            if (dsStatement.vStatement_SQLStatement.ToLower().Contains(DSToolkitBase.DSUnBracket(liLoadPKColumns[i].ToLower(), false)) || RENBELIXMapping.IsAsteriskColumnList(dsStatement.vStatement_SQLStatement))
+                                            if (dsStatement.vStatement_SQLStatement.ToLower().Contains(DSToolkitBase.DSUnBracket(liLoadPKColumns[i].ToLower(), false)) || DSCMapping.IsAsteriskColumnList(dsStatement.vStatement_SQLStatement))
                                             {
                                                 dsStatement.vStatement_LoadUKColumns = dsStatement.vStatement_LoadUKColumns + (String.IsNullOrEmpty(dsStatement.vStatement_LoadUKColumns) ? "" : ",") + liLoadPKColumns[i];
                                             }

@@ -9,7 +9,7 @@ using System.Collections.Generic;
 namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 {
     // Estrutura dos mapeamentos
-    internal class DSMetaData
+    internal partial class DSMetaData
     {
         // Recuperar os Metadados da tabela 
         public static void RecoverStatementColumnsByStatementId(string lstStmIds)
@@ -206,7 +206,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                             }; // fim da estrutura 
 
                                             // Gravar o TransformSQL
-                                            coInsertModel.TransformSQL = RENBELIXMapping.DsAjustTransformation(" " + (DSToolkitBase.DSBracket(Default.dicDataSource[coDataSourceId].vDataSource_Schema)) + (DSToolkitBase.DSBracket(Default.dicStatement[liStatementID].vStatement_Name_Statement)) + ("." + coInsertModel.TargetColumnName + ".")
+                                            coInsertModel.TransformSQL = DSCMapping.DsAjustTransformation(" " + (DSToolkitBase.DSBracket(Default.dicDataSource[coDataSourceId].vDataSource_Schema)) + (DSToolkitBase.DSBracket(Default.dicStatement[liStatementID].vStatement_Name_Statement)) + ("." + coInsertModel.TargetColumnName + ".")
                                                 , coInsertModel.TransformSQL);
 
                                             // -----------------------------------------------

@@ -14,7 +14,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
     /// Reads job, statement and script metadata and turns it into the ordered refresh steps of one
     /// run.
     /// </summary>
-    class DSMetaData
+    partial class DSMetaData
     {
 		/// <summary>
 		/// Builds seven parallel ';'-separated lists, one entry per statement or script. It keeps

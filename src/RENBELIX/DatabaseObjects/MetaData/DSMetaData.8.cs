@@ -11,7 +11,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
     /// Holds the upgrade of the metadata database. All work goes through
     /// MainConnector.MetaDataSystem except the password pass, which opens its own SqlConnection.
     /// </summary>
-    class DSMetaData
+    partial class DSMetaData
     {
         /// <summary>
         /// Upgrades the metadata schema step by step. Most steps are guarded by a probe for an
