@@ -241,7 +241,7 @@ namespace EvveRo
             if (!string.IsNullOrEmpty(DSInstanceControl.WatchDog_MkBlock))
             {
                  Default.DSUtilLog("These changes cannot be saved because, " + DSInstanceControl.WatchDog_Notify, "", DSConstantArea.ETLExecutableName
-                , 39, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, bMessage: true, 0, 0);
+                , 39, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true, 0, 0);
                 return 0;
             }
 

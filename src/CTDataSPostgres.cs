@@ -320,7 +320,7 @@ namespace EvveRo
                     });
                 }
                 CTBase.SetUpdatedAt_byDSource();
-                DSMetaData.UpdateLastAssignDate(dsAgentKey, justSave: true);
+                DSMetaData.UpdateLastAssignDate(dsAgentKey, setDateNow: true);
                 return nSaveResult;
             }
             else

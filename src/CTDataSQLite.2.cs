@@ -127,10 +127,10 @@ namespace EvveRo
             // returning 0 leaves the database and the cache unchanged.
             if (!string.IsNullOrEmpty(DSInstanceControl.WatchDog_MkBlock))
             {
-                _ = Default.DSUtilLog("These changes cannot be saved because, " + DSInstanceControl.WatchDog_Notify, "", DSConstantArea.ETLExecutableName, 39, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true, 0, 0);
+                Default.DSUtilLog("These changes cannot be saved because, " + DSInstanceControl.WatchDog_Notify, "", DSConstantArea.ETLExecutableName, 39, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true, 0, 0);
                 return 0;
             }
-            _ = Default.DSUtilLog($"{DSSecurity.User_UserName},Source saved: {DWCommit_DsSourceName} - {DSTimers.GALVAZAActivateName}", "", DSConstantArea.ETLExecutableName, 100, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, false, 0, 0);
+            Default.DSUtilLog($"{DSSecurity.User_UserName},Source saved: {DWCommit_DsSourceName} - {DSTimers.GALVAZAActivateName}", "", DSConstantArea.ETLExecutableName, 100, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, false, 0, 0);
 
             // This is an upsert keyed on an enabled row. @DS_Key stays 0 when no enabled row has
             // @DataSource_Key, so a new row is inserted and its identity returned. Otherwise that

@@ -710,7 +710,7 @@ namespace EvveRo
                             if (Fields != null && Fields.Count > 0)
                             {
                                 DsField fld = Fields.Find(f => DSToolkitBase.DSUnBracket(f.name) == DSToolkitBase.DSUnBracket(keyField))
-                                    ?.Clone();
+                                    ?.Clone() as DsField;
                                 if (fld != null) isKeyIdx = fld.isPk;
                             }
                         }

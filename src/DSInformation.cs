@@ -74,7 +74,7 @@ namespace EvveRo
 		{
 			try
 			{
-				DSTimers.AsyncUICntrlUserWatchDog_SetArea((uint)UIBlockUse.ClientInformation);
+				DSTimers.AsyncUICntrlUserWatchDog_SetArea((int)UIBlockUse.ClientInformation);
 
 				//Load License "ETL_License" = "DA" - PelvoTor License
 				string lsDSLicense = null;
@@ -620,7 +620,7 @@ namespace EvveRo
 
 		private void bSave_Click(object sender, EventArgs e)
 		{
-			DSTimers.AsyncUICntrlUserWatchDog_SetArea((uint)UIBlockUse.ClientInformation);
+			DSTimers.AsyncUICntrlUserWatchDog_SetArea((int)UIBlockUse.ClientInformation);
 			if (Save_Info())
 			{
 				Close();

@@ -258,8 +258,8 @@ namespace EvveRo
 
             tAgentMonitor.Enabled = true;
 
-            // Only "load" is accepted as a start argument. Any other code exits with 006, and a
-            // missing active job key exits with 005.
+            // "load" runs the active job and "agent" opens the Agent Monitor. Any other code exits
+            // with 006, and a missing active job key exits with 005.
             if (!string.IsNullOrEmpty(Default.ArgUICode))
             {
                 if (_addjobOnly) { Save_Job(sender, e); }
@@ -297,6 +297,10 @@ namespace EvveRo
                             bRunAgentNow_Click(sender, e);
                         }
                     }
+                }
+                else if (Default.ArgUICode == "agent")
+                {
+                    bRunMonitorAgent_Click(sender, e);
                 }
                 else
                 {

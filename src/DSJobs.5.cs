@@ -221,7 +221,7 @@ namespace EvveRo
 
 
                                     TreeNode TbNode = new TreeNode() { Text = stJobStep_Name_Item[iaux], Tag = stJobStep_KeyItem[iaux] };
-                                    int tbIconIndex = this.GetStepIcon((DSObjectType)ObjectKeytoType(stJobStep_Type[iaux]), TbNode.Tag.ToString());
+                                    int tbIconIndex = GetStepIcon((DSObjectType)ObjectKeytoType(stJobStep_Type[iaux]), TbNode.Tag.ToString());
                                     TbNode.ImageIndex = tbIconIndex;
                                     TbNode.SelectedImageIndex = TbNode.ImageIndex;
                                     CtrlTVNodes.Nodes.Add(TbNode);

@@ -602,13 +602,13 @@ namespace EvveRo
                                                 : DefaultSchemaName_Out);
 
                     Default.DSUtilLog("Source columns or/and formats of the Schema.Table " + schema + "." + Default.dicStatement[stkey].vStatement_Name_Statement + " are currently not available."
-                        , "", Default.ETLExecutableName, ErrNumber: 1, PrintToConsole: false, false, false, true);
+                        , "", DSConstantArea.ETLExecutableName, 1, false, false, false, true);
                 }
             }
             catch (Exception ex)
             {
                 Default.DSUtilLog(string.Format("DS Error [ 1077,{0}] An unexpected behavior happened! Contact support@helpdesk.example for assistance."
-                    , LineNumber(5009)), Default.GetExceptionInformation(ex), Default.ETLExecutableName, ErrNumber: 1, PrintToConsole: false, bDebug_on, false, true);
+                    , LineNumber(5009)), Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, false, bDebug_on, false, true);
             }
             finally
             {
@@ -631,7 +631,7 @@ namespace EvveRo
 
                 if (MainConnector.MetaDataSystem.ConnectionFailure)
                 {
-                    Default.DSUtilLog(MainConnector.MetaDataSystem.Message_Unable_Connect, "", Default.ETLExecutableName, IconCode_append, PrintToConsole: false, false, false, true);
+                    Default.DSUtilLog(MainConnector.MetaDataSystem.Message_Unable_Connect, "", DSConstantArea.ETLExecutableName, IconCode_append, false, false, false, true);
                     return;
                 }
 
@@ -656,7 +656,7 @@ namespace EvveRo
             catch (Exception ex)
             {
                 Default.DSUtilLog(string.Format("DS Error [ 1078,{0}] An unexpected behavior happened! Contact support@helpdesk.example for assistance."
-                    , LineNumber(5044)), Default.GetExceptionInformation(ex), Default.ETLExecutableName, ErrNumber: 1, PrintToConsole: false, bDebug_on, false, true);
+                    , LineNumber(5044)), Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, false, bDebug_on, false, true);
             }
             finally
             {
@@ -672,7 +672,7 @@ namespace EvveRo
             {
                 if (MainConnector.MetaDataSystem.ConnectionFailure)
                 {
-                    Default.DSUtilLog(MainConnector.MetaDataSystem.Message_Unable_Connect, "", Default.ETLExecutableName, IconCode_append, PrintToConsole: false, false, false, true);
+                    Default.DSUtilLog(MainConnector.MetaDataSystem.Message_Unable_Connect, "", DSConstantArea.ETLExecutableName, IconCode_append, false, false, false, true);
                     return;
                 }
 
@@ -682,7 +682,7 @@ namespace EvveRo
             catch (Exception ex)
             {
                 Default.DSUtilLog(string.Format("DS Error [,{0}] - bDsProperties_Click.", LineNumber(5069))
-                    , Default.GetExceptionInformation(ex), Default.ETLExecutableName, ErrNumber: 1, PrintToConsole: false, bDebug_on, false, false);
+                    , Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, false, bDebug_on, false, false);
             }
         }
         /// <summary>
@@ -735,7 +735,7 @@ namespace EvveRo
             catch (Exception ex)
             {
                 Default.DSUtilLog(string.Format("DS Error [4483,{0}] - bDsRefresh_Click.", LineNumber(5106))
-                    , Default.GetExceptionInformation(ex), Default.ETLExecutableName, ErrNumber: 1, PrintToConsole: false
+                    , Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, false
                     , bDebug_on, false, false);
             }
             finally
@@ -812,7 +812,7 @@ namespace EvveRo
                             {
                                 MainConnector.MetaDataSystem.ConnectionFailure = true;
                                 RefreshControl.SetMessageResult("[DS ERROR: 0400E] -  " + MainConnector.MetaDataSystem.Message_Unable_Connect + ");\r\n\t\t\t\t\t\t\t" + ex2.Message, false, Default.GetExceptionInformation(ex2));
-                                Default.DSUtilLog(RefreshControl.ComandResult + " [ReprintDWNode#1]", Default.GetExceptionInformation(ex2), Default.ETLExecutableName, ErrNumber: IconCode_allEdit, PrintToConsole: false, bDebug_on, ComandLineAtive, true);
+                                Default.DSUtilLog(RefreshControl.ComandResult + " [ReprintDWNode#1]", Default.GetExceptionInformation(ex2), DSConstantArea.ETLExecutableName, IconCode_allEdit, false, bDebug_on, ComandLineAtive, true);
                                 Default.ETLExit(0, 12);
                             }
                         }
@@ -867,7 +867,7 @@ namespace EvveRo
             }
             catch (Exception ex)
             {
-                Default.DSUtilLog(string.Format("DS Error [04517,{0}] - ReprintDWNode - {1}", LineNumber(5220), ex.Message), Default.GetExceptionInformation(ex), Default.ETLExecutableName, ErrNumber: IconCode_allEdit, PrintToConsole: true, bDebug_on, false, false);
+                Default.DSUtilLog(string.Format("DS Error [04517,{0}] - ReprintDWNode - {1}", LineNumber(5220), ex.Message), Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, IconCode_allEdit, true, bDebug_on, false, false);
             }
         }
 

@@ -94,7 +94,7 @@ namespace EvveRo
                                 alias = dsDataSource.vDataSource_Name.Trim(),
                                 PK = dsDataSource.vDataSource_Key,
                                 Entity_Key = Int32.Parse(Default.vEntity_Key),
-	                            database = dsDataSource.GetDbNameValue(),
+	                            database = DSToolkit.GetDbNameValue(dsDataSource),
                                 isDW = dsDataSource.vDataSource_isDW
                             };
                         }
@@ -351,7 +351,7 @@ namespace EvveRo
                                 DSVariableArea.HasDataSourceChange = false;
                                 string sCard = ds.Value.vDataSource_isDW
                                     ? DSConstantArea.EnvrmDSDWNam
-                                    : ds.Value.GetDsCard(iQtdTables);
+                                    : DSToolkit.GetDsCard(ds.Value, iQtdTables);
 
                                 tvwSourceTables.SelectedNode.SelectedImageIndex = DataSourceIconcode;
                                 tvwSourceTables.SelectedNode.ImageIndex = DataSourceIconcode;

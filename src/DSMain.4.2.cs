@@ -212,7 +212,7 @@ namespace EvveRo
                 // statement's stored SQL, or when the list is null.
                 if (DSDesign.tQueryProp != statement.vStatement_SQLStatement || DSCMapping.isnull_Work_CtrlColumnName(statement))
                 {
-                    DSCMapping.BuildColumnList(DSDesign.tQueryProp, statement: statement, IsParse);
+                    DSCMapping.BuildColumnList(DSDesign.tQueryProp, stmCurr: statement, IsParse);
                 }
                 // A single "*" or empty entry triggers one more rebuild so the star form can be
                 // expanded.
@@ -221,7 +221,7 @@ namespace EvveRo
                     if (statement.Work_CtrlColumnName[0].Equals("*") || statement.Work_CtrlColumnName[0].Equals(""))
                     {
                         statement = Default.dicStatement[SelectedStatementID];
-                        DSCMapping.BuildColumnList(DSDesign.tQueryProp, statement: statement, IsParse); //display Star
+                        DSCMapping.BuildColumnList(DSDesign.tQueryProp, stmCurr: statement, IsParse); //display Star
                     }
 
                 }

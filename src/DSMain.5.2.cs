@@ -395,7 +395,7 @@ namespace EvveRo
                             // parameters.
                             string ssql = "\r\n                                    DELETE FROM [StatementColumn] WITH (ROWLOCK) WHERE Entity_Key = @Entity_Key and StatementID = @StatementID;\r\n" +
                               "                                    DELETE FROM [JobStep] WITH (ROWLOCK) WHERE Entity_Key = @Entity_Key and [Statement_Key] = @StatementID and type = 1 ;";
-                            int rt = DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(ssql, DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
+                            bool rt = DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(ssql, DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
                             DatabaseObjects.MainConnector.MetaDataSystem.LogOn, DatabaseObjects.MainConnector.MetaDataSystem.RetryCommand_On,
                             new SqlParameter[] { new SqlParameter("@Entity_Key", System.Data.SqlDbType.Int) { Value = int.Parse(Default.vEntity_Key) }, new SqlParameter("@StatementID", System.Data.SqlDbType.Int) { Value = id } });
                             if (!IsSync()) tvwDWTables.SelectedNode = tvwDWTables.Nodes[dskey.ToString()].Nodes[keyNodePosn];

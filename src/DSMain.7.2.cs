@@ -492,6 +492,41 @@ namespace EvveRo
             }
         }
 
+        /// <summary>
+        /// A statement needs a structural change in the warehouse when one of its columns has a
+        /// target type other than the type its table was built with.
+        /// </summary>
+        private bool IsStructuralModification(int stmId)
+        {
+            if (!Default.dicStatement.ContainsKey(stmId)) return false;
+            foreach (var column in Default.dicStatement[stmId].vStamentColumnsList)
+            {
+                if (!string.IsNullOrEmpty(column.TargetTypeConvertToAlterTBL) && !string.IsNullOrEmpty(column.TargetType) &&
+                    column.TargetType.Trim().ToLower() != column.TargetTypeConvertToAlterTBL.Trim().ToLower())
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Applies a statement's structural change now, through the structural inspector that a
+        /// "-vs" run uses.
+        /// </summary>
+        private void MakeStructuralModification(int stmId)
+        {
+            if (!Default.dicStatement.ContainsKey(stmId)) return;
+            bool structuralInspector = RefreshControl.StructuralInspector;
+            try
+            {
+                RefreshControl.StructuralInspector = true;
+                RefreshControl.RefreshTable(stmId, Default.dicStatement[stmId].vStatement_Name_Statement, Default.dicStatement[stmId].vStatement_LoadType.ToString());
+            }
+            finally
+            {
+                RefreshControl.StructuralInspector = structuralInspector;
+            }
+        }
+
         private void ReloadMetadataAfterSave()
         {
             DSMetaData.Load();
@@ -794,20 +829,10 @@ namespace EvveRo
 
                     // Data buttons depend on the statement: DropStruct2 only for object type 7,
                     // Data only for data source 1 and not type 10, Data2 only for type 10.
-                    SetDWTButtonsState(
-                           show_Select: true,
-                           show_AppendBuild: true,
-                           show_TruncBuild: true,
-                           show_UpdateBuild: true,
-                           show_Delete: true,
-                           show_Rename: true,
-                           show_DropStruct: true,
-                           enable_Delete: true,
-                           enable_Rename: true,
-                           show_DropStruct2: (Default.dicStatement[statementId].vStatement_ObjectType == 7),
-                           enable_Data: (Default.dicStatement[statementId].vStatement_DataSource_Key == 1) && (Default.dicStatement[statementId].vStatement_ObjectType!=10),
-                           enable_Data2: (Default.dicStatement[statementId].vStatement_ObjectType == 10)
-                       );
+                    SetDWTButtonsState(true, true, true, true, true, true, true, true, true,
+                           view: (Default.dicStatement[statementId].vStatement_ObjectType == 7),
+                           dw: (Default.dicStatement[statementId].vStatement_DataSource_Key == 1),
+                           dsObj: (Default.dicStatement[statementId].vStatement_ObjectType == 10));
 
                 }
                 else if (tQname.Text != "")

@@ -117,9 +117,9 @@ namespace EvveRo
                                                 $"Remote process Completed Success!({DSToolkitBase.LineNumber()})"
                                                 , ""
                                                 , DSConstantArea.ETLExecutableName
-                                                , category: 300
-                                                , toFileLog: DSLog.gAppFlagDebugO_on
-                                                , bDebug_on: DSLog.gAppFlagDebugO_on);
+                                                , 300
+                                                , DSLog.gAppFlagDebugO_on
+                                                , DSLog.gAppFlagDebugO_on);
                                         }
                                         else
                                         {
@@ -128,9 +128,9 @@ namespace EvveRo
                                                 $"Remote process General failure!({DSToolkitBase.LineNumber()})"
                                                 , RefreshControl.ComandResult
                                                 , DSConstantArea.ETLExecutableName
-                                                , category: 300
-                                                , toFileLog: DSLog.gAppFlagDebugO_on
-                                                , bDebug_on: DSLog.gAppFlagDebugO_on);
+                                                , 300
+                                                , DSLog.gAppFlagDebugO_on
+                                                , DSLog.gAppFlagDebugO_on);
                                         }
                                         DSInstanceControl.RunIDInstance_Force = vRunIDInstance_Force_Old;
                                     }
@@ -142,20 +142,20 @@ namespace EvveRo
                                         vMessage_Informative_FileLog
                                         , ""
                                         , DSConstantArea.ETLExecutableName
-                                        , category: 100
-                                        , toFileLog: true
-                                        , bDebug_on: DSLog.bDebug_on
-                                        , abDebug_on_File: DSConstantArea.ComandLineAtive
-                                        , PrintCallStack: false);
+                                        , 100
+                                        , true
+                                        , DSLog.bDebug_on
+                                        , DSConstantArea.ComandLineAtive
+                                        , false);
                                     Default.DSUtilLog(
                                         vMessage_Informative_FileLog.Replace(DSSecurity.User_UserName + ",", "")
                                         , ""
                                         , DSConstantArea.ETLExecutableName
-                                        , category: 1
-                                        , toFileLog: true
-                                        , bDebug_on: DSLog.bDebug_on
-                                        , abDebug_on_File: DSConstantArea.ComandLineAtive
-                                        , PrintCallStack: false);
+                                        , 1
+                                        , true
+                                        , DSLog.bDebug_on
+                                        , DSConstantArea.ComandLineAtive
+                                        , false);
                                 }
                                 if (!_IsCreatingNewDWobject)
                                 {
@@ -184,7 +184,7 @@ namespace EvveRo
                                 });
                                 if (!string.IsNullOrEmpty(IsCreated))
                                 {
-                                    Default.DSUtilLog(IsCreated + " Created: " + DSToolkitBase.DSUnBracket(vSchemaName.ToString(), false).Trim() + "." + e.Label.ToString().Trim() + " ", "", DSConstantArea.ETLExecutableName, category: 1, toFileLog: true, bDebug_on: DSLog.bDebug_on, abDebug_on_File: DSConstantArea.ComandLineAtive);
+                                    Default.DSUtilLog(IsCreated + " Created: " + DSToolkitBase.DSUnBracket(vSchemaName.ToString(), false).Trim() + "." + e.Label.ToString().Trim() + " ", "", DSConstantArea.ETLExecutableName, 1, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
                                     IsCreated = string.Empty;
                                 }
                             }

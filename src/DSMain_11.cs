@@ -223,7 +223,7 @@ public partial class DSMain : Form
 		}
 		catch (Exception ex)
 		{
-			Default.DSUtilLog($"[DS ERROR: ERL 1022] - bSave_Click - {ex.Message}", Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 39, notifyErrorOnlyOnceADay: false, DSLog.bDebug_on, asPopup: true);
+			Default.DSUtilLog($"[DS ERROR: ERL 1022] - bSave_Click - {ex.Message}", Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 39, false, DSLog.bDebug_on, DSUL_DisplayMessage: true);
 		}
 		SaveInMemory(int.Parse(parentNode.Name));
 		if (IsParse && StatementModify)
@@ -413,7 +413,7 @@ public partial class DSMain : Form
 		}
 		catch (Exception ex)
 		{
-			Default.DSUtilLog($"[DS ERROR: ERL 349] - {ex.Message}", Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 39, notifyErrorOnlyOnceADay: false, DSLog.bDebug_on);
+			Default.DSUtilLog($"[DS ERROR: ERL 349] - {ex.Message}", Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 39, false, DSLog.bDebug_on);
 		}
 		if (StatementModify)
 		{
@@ -442,7 +442,7 @@ public partial class DSMain : Form
 			}
 			catch (Exception ex2)
 			{
-				Default.DSUtilLog($"[DS ERROR: ERL 369] - {ex2.Message}", Default.GetExceptionInformation(ex2), DSConstantArea.ETLExecutableName, 39, notifyErrorOnlyOnceADay: false, DSLog.bDebug_on);
+				Default.DSUtilLog($"[DS ERROR: ERL 369] - {ex2.Message}", Default.GetExceptionInformation(ex2), DSConstantArea.ETLExecutableName, 39, false, DSLog.bDebug_on);
 			}
 		}
 		try
@@ -452,7 +452,7 @@ public partial class DSMain : Form
 		}
 		catch (Exception ex3)
 		{
-			Default.DSUtilLog($"[DS ERROR: ERL 389] - {ex3.Message}", Default.GetExceptionInformation(ex3), DSConstantArea.ETLExecutableName, 39, notifyErrorOnlyOnceADay: false, DSLog.bDebug_on);
+			Default.DSUtilLog($"[DS ERROR: ERL 389] - {ex3.Message}", Default.GetExceptionInformation(ex3), DSConstantArea.ETLExecutableName, 39, false, DSLog.bDebug_on);
 		}
 		try
 		{
@@ -497,7 +497,7 @@ public partial class DSMain : Form
 		}
 		catch (Exception ex4)
 		{
-			Default.DSUtilLog($"[DS ERROR: ERL 412] - {ex4.Message}", Default.GetExceptionInformation(ex4), DSConstantArea.ETLExecutableName, 39, notifyErrorOnlyOnceADay: false, DSLog.bDebug_on);
+			Default.DSUtilLog($"[DS ERROR: ERL 412] - {ex4.Message}", Default.GetExceptionInformation(ex4), DSConstantArea.ETLExecutableName, 39, false, DSLog.bDebug_on);
 		}
 		StatementModify = false;
 	}
@@ -520,12 +520,12 @@ public partial class DSMain : Form
 				{
 					return;
 				}
-				DSDatasource.MappingDatasource(NodeDSismade: false, selectedDSkey);
+				DSDatasource.MappingDatasource(keepRoot: false, selectedDSkey);
 				Default.DSPopulateColumnList(selectedDSkey);
 			}
 			catch (Exception ex)
 			{
-				Default.DSUtilLog("DS Error [819] - CallMappingDatasourceFull -" + ex.Message, Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, notifyErrorOnlyOnceADay: false, DSLog.bDebug_on, asPopup: true);
+				Default.DSUtilLog("DS Error [819] - CallMappingDatasourceFull -" + ex.Message, Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, false, DSLog.bDebug_on, DSUL_DisplayMessage: true);
 			}
 			// Selection events are off while the data source tree is rebuilt, so refilled nodes do
 			// not trigger the selection handler.
@@ -537,7 +537,7 @@ public partial class DSMain : Form
 			}
 			catch (Exception ex2)
 			{
-				Default.DSUtilLog("DS Error [841] - CallMappingDatasourceFull -" + ex2.Message, Default.GetExceptionInformation(ex2), DSConstantArea.ETLExecutableName, 1, notifyErrorOnlyOnceADay: false, DSLog.bDebug_on, asPopup: true);
+				Default.DSUtilLog("DS Error [841] - CallMappingDatasourceFull -" + ex2.Message, Default.GetExceptionInformation(ex2), DSConstantArea.ETLExecutableName, 1, false, DSLog.bDebug_on, DSUL_DisplayMessage: true);
 			}
 			EnableTwDWTablesSelectRun();
 		}
@@ -557,7 +557,7 @@ public partial class DSMain : Form
 		}
 		catch (Exception ex)
 		{
-			Default.DSUtilLog("DS Error [860] - RefreshDataSourceAsync -" + ex.Message, Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, notifyErrorOnlyOnceADay: false, DSLog.bDebug_on, asPopup: true);
+			Default.DSUtilLog("DS Error [860] - RefreshDataSourceAsync -" + ex.Message, Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, false, DSLog.bDebug_on, DSUL_DisplayMessage: true);
 		}
 		finally
 		{
@@ -612,7 +612,7 @@ public partial class DSMain : Form
 						ignoreDlClick = false;
 						return;
 					}
-					DSDatasource.MappingDatasource(NodeDSismade: false, dsKey);
+					DSDatasource.MappingDatasource(keepRoot: false, dsKey);
 					if (!RefreshControl.IsAbortProcess())
 					{
 						ExpandTablesInDataSource(dsKey, true);
@@ -727,7 +727,7 @@ public partial class DSMain : Form
 			}
 			catch (Exception ex)
 			{
-				Default.DSUtilLog("DS Error [ 8803," + DSToolkitBase.LineNumber(4350) + "]" + ex.Message, Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, notifyErrorOnlyOnceADay: false, DSLog.bDebug_on, asPopup: true);
+				Default.DSUtilLog("DS Error [ 8803," + DSToolkitBase.LineNumber(4350) + "]" + ex.Message, Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, false, DSLog.bDebug_on, DSUL_DisplayMessage: true);
 			}
 		}
 		finally
@@ -788,7 +788,7 @@ public partial class DSMain : Form
 		}
 		catch (Exception ex)
 		{
-			Default.DSUtilLog(string.Format("DS Error [ 8814,{0}]", DSToolkitBase.LineNumber(4398)) + ex.Message, Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, notifyErrorOnlyOnceADay: false, DSLog.bDebug_on);
+			Default.DSUtilLog(string.Format("DS Error [ 8814,{0}]", DSToolkitBase.LineNumber(4398)) + ex.Message, Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, false, DSLog.bDebug_on);
 		}
 	}
 }

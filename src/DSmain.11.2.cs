@@ -351,7 +351,10 @@ namespace EvveRo
                 Task.Run(
                     () =>
                     {
-                        SqlConnector.DSUpdateResult(sb.ToString());
+                        DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(sb.ToString(),
+                                    DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
+                                    DatabaseObjects.MainConnector.MetaDataSystem.LogOn,
+                                    DatabaseObjects.MainConnector.MetaDataSystem.RetryCommand_On, null, false);
                     }
                 );
 

@@ -147,7 +147,7 @@ namespace EvveRo
             }
         }
 
-        private static void ShowLogForm()
+        internal static void ShowLogForm()
         {
             if (DSLog.bDebug_on)
             {

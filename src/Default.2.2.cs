@@ -186,12 +186,13 @@ namespace EvveRo
 
                                     case "-ui":
                                         ArgUICode = entradaArgumento.Value.ToString().Trim();
-                                        // Only "load" and "log" are accepted. Any other value
-                                        // calls ETLExit with ArgumentInvalidExit and then sends an
+                                        // Only "load", "log" and "agent" (the Agent Monitor of the
+                                        // job manager) are accepted. Any other value calls ETLExit
+                                        // with ArgumentInvalidExit and then sends an
                                         // Invalid_Argument alert.
                                         switch (ArgUICode)
                                         {
-                                            case "load": case "log":
+                                            case "load": case "log": case "agent":
                                                 break;
                                             default:
                                                 ETLExit((int)DSProcessStatusRetun.Ok, (int)DSMessageReturn.ArgumentInvalidExit);

@@ -2,6 +2,7 @@ using Google.Apis.Auth.OAuth2;
 using Google.Apis.Util.Store;
 using IWshRuntimeLibrary;
 using System;
+using System.Reflection;
 using System.Collections;
 using System.ComponentModel;
 using System.Data;

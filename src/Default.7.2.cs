@@ -502,7 +502,7 @@ namespace EvveRo
             DSToolkit.DSDatasourceEdit(dsKey, new DSToolkit.DSDatasourceActionResult(intResult =>
             {
                 dicDataSource = new Dictionary<int, DSDatasource>();
-                dicDataSource = DSToolkit.DSDatasourceFill;
+                DSToolkit.GetDataSourcesInDB();
                 ds.tools.lib.DSEnvironment.BkoNathorization++;
 
                 Default.ConfirmReturn = true;
@@ -526,7 +526,7 @@ namespace EvveRo
 
                         // Alterar tudo com a ref do DS Key e trocar dentro dos statments ...
                         string strRenameSchemaTable = string.Empty;
-                        foreach (var dicDtStatement in dicStatement.Where(vars => vars.Value.DataSource_Key == dsKey))
+                        foreach (var dicDtStatement in dicStatement.Where(vars => vars.Value.vStatement_DataSource_Key == dsKey))
                         {
                             // Aqui atuliza o destino para fixar em desenho mudanças de +1 day_base
                             if (string.IsNullOrEmpty(dicDtStatement.Value.TargetTableName))

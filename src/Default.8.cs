@@ -207,7 +207,7 @@ namespace EvveRo
             catch { }
 
             // Stop Timer
-            DSTimers.LoadCntrlUpdLinesClock.Stop();
+            DSTimers.RefreshUpdatedLineCounter.Stop();
 
             int V1 = 0;
             try
@@ -332,7 +332,7 @@ Opening...";
             }
             catch { }
             // Start Timer
-            DSTimers.LoadCntrlUpdLinesClock.Start();
+            DSTimers.RefreshUpdatedLineCounter.Start();
         }
 
         /// <summary>

@@ -319,11 +319,13 @@ namespace EvveRo
             cOptionValue.Text = string.Empty;
             try
             {
-                // "load" and "log" open their views and "" runs the interactive start-up. Any
-                // other value, including null, ends the program through ETLExit.
+                // "load" and "agent" open the job manager, "log" the log view and "" runs the
+                // interactive start-up. Any other value, including null, ends the program through
+                // ETLExit.
                 switch (Default.ArgUICode)
                 {
                     case "load":
+                    case "agent":
                         // Load as clicking the button PLUS
                         bOpenDSJob_Click(sender, e);
                         break;

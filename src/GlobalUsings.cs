@@ -19,6 +19,8 @@ global using RENBELIXOracleLoad = EvveRo.RENBELIX.DatabaseObjects.DSCOracleLoad;
 global using RENBELIXParameters = EvveRo.RENBELIX.DSCParameters;
 global using DSWindowsServiceControl = EvveRo.RENBELIX.DSAgentServiceControl;
 
+// Members of Default (DSUtilLog, dicDataSource, ...) that other classes call unqualified.
+global using static EvveRo.Default;
+
 // Resources and Settings, which the forms name without Properties. (added by #4)
 global using EvveRo.Properties;
-global using static EvveRo.Default;

@@ -146,7 +146,7 @@ namespace EvveRo.RENBELIX
                     }
                 }
 
-                string writingMode = MainConnector.DataWarehouse.WritingDevicePK;
+                string writingMode = MainConnector.DataWarehouse.WritingDevicePK.ToString();
                 foreach (XmlNode node in xmlDoc.GetElementsByTagName("EntitySet"))
                 {
                     string currType = "";

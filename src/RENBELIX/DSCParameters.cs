@@ -1,4 +1,5 @@
 using System;
+using ds.tools.lib;
 using System.Security.Cryptography;
 using System.Security.AccessControl;
 using System.Security.Principal;

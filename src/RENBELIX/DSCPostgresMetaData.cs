@@ -198,7 +198,7 @@ namespace EvveRo.RENBELIX
                                         var field = new DsField
                                         {
                                             name = Default.DSValidColumn(result),
-                                            type = SetTypeToDW(ref clen, ref cPrecision, ref cScale, out var def, sourceType),
+                                            type = DatabaseObjects.RENBELIXPostgresLoad.SetTypeToDW(ref clen, ref cPrecision, ref cScale, out var def, sourceType),
                                             precision = cPrecision,
                                             scale = cScale,
                                             isPk = !string.IsNullOrEmpty(readerfields["primary_key"].ToString()) && (bool)readerfields["primary_key"]

@@ -58,7 +58,7 @@ namespace EvveRo.RENBELIX
         public static bool EnvrmDominio_on { get; set; } = false;
         public const string EnvrmDSDWNam = "DW"; // alias reserved for the data warehouse connection
         public static string EnvrmDSDWShm { get; set; } = string.Empty;
-        public static readonly string OwnerId = EnvrmFullNam + "/" + EnvrmUserNam; // owner of the lines this instance writes
+        public const string OwnerId = "HS-26092001"; // [LineOwnerID] (varchar 15) of the lines this program writes, as the metadata upgrade stamps them
 
         #endregion
 
@@ -150,7 +150,6 @@ namespace EvveRo.RENBELIX
         public static class pltfmBits
         {
             public const int x32bits = 32;
-            public const int x64bits = 64;
         }
 
         #endregion

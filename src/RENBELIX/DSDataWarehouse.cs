@@ -22,6 +22,7 @@ namespace EvveRo.RENBELIX
         public static string ServerName { get; set; } = string.Empty;
         public static string DBName { get; set; } = string.Empty; // database name Of defined connection
         public static string Schema_BaseName { get; set; } = "dbo"; // database schema name Of defined connection
+        public static string SqlConnString { get; set; } = string.Empty; // explicit connection string of the warehouse, used instead of building one
         public static string Username { get; set; } = string.Empty; // account name used on server connection
         public static string Password { get; set; } = string.Empty; // password used on server account connection
         public static bool MultiTenant { get; set; } = false; // indicates if job will run multi or single client

@@ -104,7 +104,7 @@ namespace EvveRo.RENBELIX
                                 FROM Runs
                                 ORDER BY [RefreshRunID] DESC;
                             ", DSProcessRunID_Force, DSProcessRunID_Force, DSProcessRunID_Force)
-                        , _UseTransaction: true);
+                        );
 
                     // A recovered identifier becomes both the forced and the previous run
                     // identifier, which sends the code below into the forced branch.
@@ -172,7 +172,7 @@ namespace EvveRo.RENBELIX
                 };
                 // The forced identifier is echoed back through the database, then shaped like a
                 // generated one: left-padded and cut to 50 characters.
-                _NowRunIDInstance = MetaDataSystem.ExecuteScalar_String(@" Select @ForceRunID AS current_identity_value;", _UseTransaction: false, _Parms: _ForceParms).ToString().PadLeft(50, ' ').Substring(0, 50);
+                _NowRunIDInstance = MetaDataSystem.ExecuteScalar_String(@" Select @ForceRunID AS current_identity_value;", paramCollection: _ForceParms).ToString().PadLeft(50, ' ').Substring(0, 50);
             }
 
             // The first identifier handed out is also kept as the previous one.
@@ -190,7 +190,7 @@ namespace EvveRo.RENBELIX
             
             try
             {
-                _NowRunIDInstance = MetaDataSystem.ExecuteScalar_String(@"SELECT NEXT VALUE FOR UniqueRunIDInstance AS Instance;", _UseTransaction: true).ToString();
+                _NowRunIDInstance = MetaDataSystem.ExecuteScalar_String(@"SELECT NEXT VALUE FOR UniqueRunIDInstance AS Instance;").ToString();
 
                 if (_NowRunIDInstance == "0")
                 {
@@ -201,14 +201,14 @@ namespace EvveRo.RENBELIX
                             (@" 
                             Declare @MarkKey int = 0;
 							BEGIN TRANSACTION;
-								INSERT INTO " + (RENBELIX.Default.vMetaDataSystem_zLog_ETLName) + @" DEFAULT VALUES;
+								INSERT INTO " + (Default.vMetaDataSystem_zLog_ETLName) + @" DEFAULT VALUES;
 								SET @MarkKey = SCOPE_IDENTITY();
-								DELETE FROM  " + (RENBELIX.Default.vMetaDataSystem_zLog_ETLName) + @" WITH (ROWLOCK) 
+								DELETE FROM  " + (Default.vMetaDataSystem_zLog_ETLName) + @" WITH (ROWLOCK) 
 									WHERE [zLog_ETL_Key] = @MarkKey;
 							COMMIT TRANSACTION;
                             Select @MarkKey AS current_identity_value;")
                             .Replace("zPelvoTor", "dbo")
-                        , _UseTransaction: false).ToString() + DateTime.Now.ToString("yyMMddHHmmssfffffff").Substring(15)).PadLeft(50, ' ').Substring(0, 50);
+                        ).ToString() + DateTime.Now.ToString("yyMMddHHmmssfffffff").Substring(15)).PadLeft(50, ' ').Substring(0, 50);
                 }
                 else
                 {
@@ -266,7 +266,7 @@ namespace EvveRo.RENBELIX
                         )
                         SELECT TOP 1 ProcessRunID
                         FROM Runs
-                        ORDER BY ProcessRunID DESC; ", _UseTransaction: true, _Parms: _Parms);
+                        ORDER BY ProcessRunID DESC; ", paramCollection: _Parms);
                         DSProcessRunID_Force = long.Parse(String.IsNullOrEmpty(_Ss) ? "0" : _Ss);
                     }
                     catch { DSProcessRunID_Force = 0; }

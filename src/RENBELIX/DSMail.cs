@@ -218,7 +218,7 @@ namespace EvveRo.RENBELIX
             string Message_SUC = string.Empty, Message_WAR = string.Empty;
             string Message_ERR = string.Empty;
 
-            int iLog_Char_Control = Default.String_Occurrence;
+            int iLog_Char_Control = Default.String_Occurrence.Count;
             if (string.IsNullOrEmpty(Subject))
             {
                 Subject = NotificationSubject;
@@ -335,7 +335,7 @@ namespace EvveRo.RENBELIX
                             mailMessage.To.Add(arrAddress[iCol].ToString().Trim());
                                 
                             #region //Append additional emails to send
-                            iLog_Char_Control = Default.String_Occurrence;
+                            iLog_Char_Control = Default.String_Occurrence.Count;
                             List<string> lstOthersEmails = SendEmailToSales.ToString().Trim().Replace(",", ";").Split(';').ToList();
                             foreach (string eMail in lstOthersEmails)
                             {
@@ -414,7 +414,7 @@ namespace EvveRo.RENBELIX
                 }
 
                 #region //Append additional emails to send
-                iLog_Char_Control = Default.String_Occurrence;
+                iLog_Char_Control = Default.String_Occurrence.Count;
                 List<string> lstOthersEmails2 = SendEmailToSales.ToString().Trim().Replace(",", ";").Split(';').ToList();
                 foreach (string eMail in lstOthersEmails2)
                 {
@@ -493,7 +493,7 @@ namespace EvveRo.RENBELIX
             string TotalRefreshTime = string.Empty;
             string StatusResult = "Succeeded";
 
-            int iLog_Char_Control = Default.String_Occurrence;
+            int iLog_Char_Control = Default.String_Occurrence.Count;
 
             RefreshControl.GetLogDetail();
 
@@ -674,7 +674,7 @@ namespace EvveRo.RENBELIX
                 // mail still goes ahead.
                 try
                 {
-                    iLog_Char_Control = Default.String_Occurrence;
+                    iLog_Char_Control = Default.String_Occurrence.Count;
                     List<string> lstSendEmails = Email_List_Notification.ToString().Trim().Replace(",", ";").Split(';').ToList();
                     foreach (string eMail in lstSendEmails)
                     {
@@ -688,7 +688,7 @@ namespace EvveRo.RENBELIX
                 {
                 }
 
-                iLog_Char_Control = Default.String_Occurrence;
+                iLog_Char_Control = Default.String_Occurrence.Count;
                 // This list has no local catch. A bad entry here lands in the outer catch and the
                 // report is not sent.
                 List<string> lstAlwaysSendEmails = AlwaysSendToEmail.ToString().Trim().Replace(",", ";").Split(';').ToList();
@@ -781,7 +781,7 @@ namespace EvveRo.RENBELIX
             //Load Configure EMail parameters
             string Message_SUC = string.Empty, Message_WAR = string.Empty;
             string Message_ERR = string.Empty;
-            int iLog_Char_Control = Default.String_Occurrence;
+            int iLog_Char_Control = Default.String_Occurrence.Count;
 
             //Load Email Address
             if (string.IsNullOrEmpty(Subject))
@@ -982,7 +982,7 @@ namespace EvveRo.RENBELIX
                     // Only the tech list receives the alert, including the monitor address that
                     // LoadCredentialMail adds.
                     mailMessage.To.Clear();
-                    iLog_Char_Control = Default.String_Occurrence;
+                    iLog_Char_Control = Default.String_Occurrence.Count;
                     List<string> lstSendEmails = SendEmailToTech.ToString().Trim().Replace(",", ";").Split(';').ToList();
                     foreach (string eMail in lstSendEmails)
                     {

@@ -2629,7 +2629,7 @@ Arguments : {Instance},{processRunID},{ForceRunId},{iBehavior_Code},
             {
                 if (Activete)
                 {
-                    Default.DSlogNow($"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")} {DSInstanceControl.DSProcessRunID}    {Message} Line({line})");
+                    Default.DSlogNow($"{DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")} {DSInstanceControl.DSProcessRunID}    {Message} Line({line})", true);
                 }
                 if (!string.IsNullOrEmpty(DatabaseObjects.LoadControl.RefreshControl.Job_ID_Step))
                 {

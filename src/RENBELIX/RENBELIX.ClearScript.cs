@@ -996,7 +996,7 @@ namespace EvveRo.RENBELIX
         /// unlisted value is returned as its decimal number, so 0xB4 gives "Windows Undetermined
         /// Version (180)".
         /// </summary>
-        static string OSGetProductInfo(System.Version version)
+        internal static string OSGetProductInfo(System.Version version)
         {
             try
             {

@@ -1,4 +1,5 @@
 using System;
+using ds.tools.lib;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Odbc;
@@ -407,8 +408,8 @@ namespace EvveRo.RENBELIX
 
                                             // Alternative decimal processing is off for Oracle,
                                             // Postgres and NetSuite drivers and on for all others.
-                                            fieldSchema.type = DatabaseObjects.DSCODBCLoad.SetOdbcTypeToDW(fieldSchema.name, ref _dataSize, ref _dataPrecision, ref _dataScale, ref dbTypeName, sourceType: fieldSchema.sourceType,
-                                                EnabledAltDecimalProc: !(FlgOracle || FlgNetSuite) ? true : false);
+                                            fieldSchema.type = DatabaseObjects.DSCODBCLoad.SetOdbcTypeToDW(fieldSchema.name, ref _dataSize, ref _dataPrecision, ref _dataScale, ref dbTypeName, fieldSchema.sourceType,
+                                                !(FlgOracle || FlgNetSuite) ? true : false);
 
                                             sTable.Value.fields.Add(fieldSchema);
                                         }
@@ -521,7 +522,7 @@ namespace EvveRo.RENBELIX
             {
                 Default.DSUtilLog($"[DS ERROR: ERL 316*] - {ex.Message}",
                     Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 39,
-                        Default.gAppFlagDebugO_on, Default.bDebug_on);
+                        DSLog.gAppFlagDebugO_on, DSLog.bDebug_on);
                 RefreshControl.SetMessageResult($"[DS ERROR: ODBC 0403,{DSToolkitBase.LineNumber()}] General failure when reading components from the data source (<Alias>):\r\n\r\n- {ex.Message}", true,
                     Default.GetExceptionInformation(ex));
             }
@@ -611,7 +612,7 @@ namespace EvveRo.RENBELIX
             string _driverName = conn.Driver?.ToLowerInvariant() ?? string.Empty;
             string _serverVersion = conn.ServerVersion?.ToLowerInvariant() ?? string.Empty;
             Default.DSUtilLog(conn.Driver.ToLower().Contains("ora") ? "             IsOracle" : " ", "Driver : " + _driverName + " ; Server Version: " + _serverVersion + "  ", DSConstantArea.ETLExecutableName, 
-                39, Default.gAppFlagDebugO_on, Default.bDebug_on);
+                39, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on);
             return conn.Driver.ToLower().Contains("ora");
         }
 
@@ -620,7 +621,7 @@ namespace EvveRo.RENBELIX
             string _driverName = conn.Driver?.ToLowerInvariant() ?? string.Empty;
             string _serverVersion = conn.ServerVersion?.ToLowerInvariant() ?? string.Empty;
             Default.DSUtilLog(conn.Driver.ToLower().Contains("postgres") ? "             IsPostgres" : " ", "Driver : " + _driverName + " ; Server Version: " + _serverVersion + "  ", DSConstantArea.ETLExecutableName, 
-                39, Default.gAppFlagDebugO_on, Default.bDebug_on);
+                39, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on);
             return conn.Driver.ToLower().Contains("postgres");
         }
 
@@ -630,7 +631,7 @@ namespace EvveRo.RENBELIX
             string _serverVersion = conn.ServerVersion?.ToLowerInvariant() ?? string.Empty;
             // The result depends only on the driver name containing "nqoa".
             Default.DSUtilLog(conn.Driver.ToLower().Contains("nqoa") ? "             IsNetSuite" : " ", "Driver : " + _driverName + " ; Server Version: " + _serverVersion + "  ", DSConstantArea.ETLExecutableName, 
-                39, Default.gAppFlagDebugO_on, Default.bDebug_on);
+                39, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on);
             return conn.Driver.ToLower().Contains("nqoa");
         }
 
@@ -641,7 +642,7 @@ namespace EvveRo.RENBELIX
             string _serverVersion = conn.ServerVersion?.ToLowerInvariant() ?? string.Empty;
             // Both "monday" and "cdata" must appear in the driver name.
             Default.DSUtilLog(conn.Driver.ToLower().Contains("monday") && conn.Driver.ToLower().Contains("cdata") ? "             IsCdataMonday" : " ", "Driver : " + _driverName + " ; Server Version: " + _serverVersion + "  ", DSConstantArea.ETLExecutableName,
-                39, Default.gAppFlagDebugO_on, Default.bDebug_on);
+                39, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on);
             return conn.Driver.ToLower().Contains("monday") && conn.Driver.ToLower().Contains("cdata");
         }
 
@@ -705,7 +706,7 @@ namespace EvveRo.RENBELIX
                 Flgmark = true;
             }
             Default.DSUtilLog(Flgmark ? "" : "             IsMongoDb", "Driver : " + _driverName + " ; Server Version: " + _serverVersion + "  ", DSConstantArea.ETLExecutableName,
-                39, Default.gAppFlagDebugO_on, Default.bDebug_on);
+                39, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on);
             return Flgmark;
         }
     }

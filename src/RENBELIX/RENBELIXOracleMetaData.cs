@@ -293,7 +293,7 @@ namespace EvveRo.RENBELIX
                 // Replacing from the last parameter back means a later name such as :p10 is
                 // replaced before an earlier :p1 that is its prefix, when the parameters were
                 // added in that order.
-                foreach (var param in paramCollection.Reverse())
+                foreach (var param in Enumerable.Reverse(paramCollection))
                 {
                     try
                     {

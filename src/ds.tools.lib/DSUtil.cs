@@ -31,7 +31,13 @@ namespace ds.tools.lib
             get { return MasterDevicePK <= 0 || !dicAgentDeviceList.ContainsKey(MasterDevicePK); }
         }
 
-        public enum LogMessageType { Information = 2, Critical = 1, Failed = 50 }
+        /// <summary>DSUtilLog types of the mapping messages.</summary>
+        public static class LogMessageType
+        {
+            public const int Critical = 1;
+            public const int Information = 2;
+            public const int Failed = 50;
+        }
         #endregion
 
         #region Lookups

@@ -2,14 +2,12 @@
 // Codes and states named by the program; the numbers are the order they are listed in.
 namespace ds.tools.lib
 {
-    public enum DSObjectType { Table=1, DSTable=1, View=7, DSView=7, TSQLScript=10, DSSQLScripts=10, Tableau=2, PowerBI=3, Python=4, Label=5, Script=6, CommandLine=8, Export2CSV=9, Job=11, DataSource=12 }
-    public enum DSReturnCode { WAIT, PROCESSING, COMPLETED, ERROR }
+    public enum DSObjectType { Table = 1, DSTable = 1, Tableau = 2, Script = 3, CommandLine = 4, Export2CSV = 5, PowerBI = 6, View = 7, DSView = 7, Label = 8, Python = 9, TSQLScript = 10, DSSQLScripts = 10, DataSource = 11, Job = 18 }
     public enum TreeLevel { DataSourceLevel, TableLevel, ColumnLevel }
     public enum DSEnumDealingRequestCodeStatus { Wait, Proccessing, Completed, Error, Nottobemade, EndAccept, End }
     public enum DataSourceType { LocalServerDB = 0, ODBC_Database = 1, ODATA_Database = 2, Excel_2007 = 3, CSV_File = 4, Access_Database = 5, Postgres_Database = 6, GSheets_API = 7, MY_Database = 8, Oracle_Database = 9, ClickUp_API = 10, SQlite_Database = 11, MariaDB_Database = 12, PelvotorStatus = 1 }
     public enum DQUERYC { allByObjId, CommandAPIReload }
     public enum RCode { Wait, Completed, Error }
-    public enum DSStatusCode { INACTIVE, ACTIVE }
     public enum DSMessageReturn { CommandLineParserError, ArgumentBlockedExit, ArgumentInvalidExit, ArgumentRequestEmptyExit, ArgumentRequestInvalidExit, ArgumentRequestKillExecutionExit, ArgumentMetadataVerificationExit, ArgumentAgentStatusDebugExit, ArgumentClenUpProcessExit }
     public enum LStatus { Idle, Completed, Aborted }
     public enum LoadUpdate_Type { Replace, ReplaceWithClear, Upsert, Append }
@@ -25,7 +23,6 @@ namespace ds.tools.lib
     public enum JobStatus { requested, ready, processing, failed }
     public enum RefreshProtocol { OpenLoadEntity, Agent_Acess, Command_Check_Status, Command_Ping_Protocol }
     public enum AlertType { Invalid_Argument, SQL_Injection }
-    public enum DSRequestCode { REQUEST, Kill, Load_Agent_Load_Term }
     public enum DealingRequestItem { Close }
     public enum EndStatus { Null = 0, Running = 1, End = 2, Skip = 3, Abort = 4 }
     public enum DataSourceTypes { MariaDB = 12 }
@@ -83,6 +80,20 @@ namespace ds.tools.lib
     public enum RefreshRequestKind { ETLUpgrade }
     public enum RequestSolicitation { Started }
     public enum DSWSocketIndex { DSClient, DSService }
+    public enum eDataSource { MS_SQL_Server = 0, ODBC = 1, OData = 2, MS_Excel = 3, CSV = 4, MS_Access = 5, Postgres = 6, GSheet = 7, MySQL = 8 }
+    public enum eDataSourceProcess { Read = 3, DriveRead = 4 }
+    public enum eDataSourceAuthenticationType { Windows_Authentication = 0 }
+    public enum eTimer { New, Load, Refresh, Remote, Execution, Data_Out, Data_Process, Data_Process_1 }
+    public enum eTaskStatus { None, New, Modify }
+    public enum eStatus { Stopped, Enabled }
+    public enum eHeaderInformation { No, Yes }
+    public enum eExcelOpenXMLType { Microsoft_Open_XML }
+    public enum eCsvFileType { Standard }
+    public enum pStatus { Processing }
+    public enum psEvents { RuningProcess, PleaseKillProcess }
+    public enum pfFunction { LoadDataSource, LoadJobCommand }
+    public enum DSOperationType { REFRESH }
+    public enum DSScope { SERVICE }
     public enum LoadCtrlStrategy { FullRefresh = 0, Delta = 1, Upsert = 2, FullKeyRefresh = 3, GrowingFullRefresh = 4 }
 
     public static class DSEnum
@@ -238,6 +249,38 @@ namespace ds.tools.lib
     public static class DSEnvironment
     {
         public static int BkoNathorization = 0;   // backoffice authorisation attempts
+    }
+
+    /// <summary>Object types of the job steps, as the step tags number them.</summary>
+    public static class eObjectType
+    {
+        public const int Extract = 1;
+        public const int QVDTableau = 2;
+        public const int Job = 18;
+    }
+
+    /// <summary>[ReturnCode] of the dealing protocol and request rows.</summary>
+    public static class DSReturnCode
+    {
+        public const int ERROR = -1;
+        public const int WAIT = 0;
+        public const int PROCESSING = 1;
+        public const int COMPLETED = 2;
+    }
+
+    /// <summary>[Status] of the dealing protocol and request rows (the same codes as DStatus).</summary>
+    public static class DSStatusCode
+    {
+        public const int ACTIVE = 1;
+        public const int INACTIVE = 2;
+    }
+
+    /// <summary>[RequestCode] of the dealing requests.</summary>
+    public static class DSRequestCode
+    {
+        public const int REQUEST = 1;
+        public const int Kill = 2;
+        public const int Load_Agent_Load_Term = 3;
     }
 
 }

@@ -61,13 +61,13 @@ partial class Session
 
     void Plain(string sql) { using var c = new NpgsqlCommand(sql, Pg); c.ExecuteNonQuery(); }
 
-    (bool bit, string name) Column(uint table, int attnum)
+    (bool bit, string name, bool identity) Column(uint table, int attnum)
     {
-        if (table == 0 || attnum <= 0) return (false, null);
+        if (table == 0 || attnum <= 0) return (false, null, false);
         if (colInfo.TryGetValue((table, attnum), out var v)) return v;
-        using (var c = new NpgsqlCommand("SELECT a.atttypid = 'public.tsql_bit'::regtype, col_description(a.attrelid, a.attnum) FROM pg_attribute a WHERE a.attrelid = " + table + " AND a.attnum = " + attnum, Pg))
+        using (var c = new NpgsqlCommand("SELECT a.atttypid = 'public.tsql_bit'::regtype, col_description(a.attrelid, a.attnum), a.attidentity <> '' FROM pg_attribute a WHERE a.attrelid = " + table + " AND a.attnum = " + attnum, Pg))
         using (var r = c.ExecuteReader())
-            v = r.Read() ? (r.GetBoolean(0), r.IsDBNull(1) ? null : r.GetString(1)) : (false, null);
+            v = r.Read() ? (r.GetBoolean(0), r.IsDBNull(1) ? null : r.GetString(1), r.GetBoolean(2)) : (false, null, false);
         return colInfo[(table, attnum)] = v;
     }
 
@@ -78,7 +78,7 @@ partial class Session
         for (int i = 0; i < s.Fields.Count; i++)
         {
             var f = s.Fields[i]; var info = Column(f.table, f.attnum);
-            var c = new OutColumn { Name = useItems ? items[i].Name : info.name ?? f.name, Kind = 's', Len = 8000 };
+            var c = new OutColumn { Name = useItems ? items[i].Name : info.name ?? f.name, Kind = 's', Len = fmtOnly ? 0xFFFF : 8000, Identity = info.identity };
             var t = f.type;
             if (t == typeof(int)) { c.Kind = 'i'; c.Len = 4; }
             else if (t == typeof(short)) { c.Kind = info.bit ? 'b' : 'i'; c.Len = 2; }
@@ -93,7 +93,7 @@ partial class Session
             else if (t == typeof(DateTime)) c.Kind = f.pgType == "date" ? 'D' : 'd';
             else if (t == typeof(DateTimeOffset)) c.Kind = 'd';
             else if (t == typeof(Guid)) c.Kind = 'g';
-            else if (t == typeof(byte[])) { c.Kind = 'x'; c.Len = s.Rows.Any(r => r[i] is byte[] b && b.Length > 8000) ? 0xFFFF : 8000; }
+            else if (t == typeof(byte[])) { c.Kind = 'x'; c.Len = fmtOnly || s.Rows.Any(r => r[i] is byte[] b && b.Length > 8000) ? 0xFFFF : 8000; }
             else if (s.Rows.Any(r => r[i] is not DBNull && (Text(r[i])?.Length ?? 0) > 4000)) c.Len = 0xFFFF;
             if (useItems && items[i].Kind == 'b' && c.Kind == 'i') c.Kind = 'b';
             cols.Add(c);

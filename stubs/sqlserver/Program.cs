@@ -44,21 +44,57 @@ static class Program
 
     static string PgName(string db) => string.IsNullOrEmpty(db) ? "master" : db.ToLowerInvariant();
 
-    // Creates the PostgreSQL database for a SQL Server database name when it is missing; true when it was created.
+    static readonly HashSet<string> current = new();
+
+    // Creates the PostgreSQL database for a SQL Server database name when it is missing (true then), and brings
+    // compat.sql up to date in it once per run.
     static bool EnsureDatabase(string db)
     {
         lock (dbLock)
         {
-            using var c = new NpgsqlConnection(pgBase + ";Database=postgres;Pooling=false"); c.Open();
-            using (var q = new NpgsqlCommand("SELECT 1 FROM pg_database WHERE datname = @n", c))
-            { q.Parameters.AddWithValue("n", PgName(db)); if (q.ExecuteScalar() != null) return false; }
-            new NpgsqlCommand("CREATE DATABASE \"" + PgName(db) + "\"", c).ExecuteNonQuery();
-            new NpgsqlCommand("ALTER DATABASE \"" + PgName(db) + "\" SET search_path = dbo, public", c).ExecuteNonQuery();
+            bool created = false;
+            if (current.Contains(PgName(db))) return false;
+            using (var c = new NpgsqlConnection(pgBase + ";Database=postgres;Pooling=false"))
+            {
+                c.Open();
+                using var q = new NpgsqlCommand("SELECT 1 FROM pg_database WHERE datname = @n", c);
+                q.Parameters.AddWithValue("n", PgName(db));
+                if (q.ExecuteScalar() == null)
+                {
+                    new NpgsqlCommand("CREATE DATABASE \"" + PgName(db) + "\"", c).ExecuteNonQuery();
+                    new NpgsqlCommand("ALTER DATABASE \"" + PgName(db) + "\" SET search_path = dbo, public", c).ExecuteNonQuery();
+                    Console.Error.WriteLine("created database " + PgName(db));
+                    created = true;
+                }
+            }
+            var text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "compat.sql"));
+            var hash = Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(text)));
             using var d = new NpgsqlConnection(pgBase + ";Database=" + PgName(db) + ";Pooling=false"); d.Open();
-            new NpgsqlCommand(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "compat.sql")), d).ExecuteNonQuery();
-            Console.Error.WriteLine("created database " + PgName(db));
-            return true;
+            if (new NpgsqlCommand("SELECT obj_description(oid, 'pg_namespace') FROM pg_namespace WHERE nspname = 'sys'", d).ExecuteScalar() as string != hash)
+            {
+                foreach (var st in Statements(text))
+                    try { new NpgsqlCommand(st, d).ExecuteNonQuery(); }
+                    catch (PostgresException e) when (e.SqlState is "42710" or "42P07" or "42723" or "42P06" or "42704") { }
+                    catch (PostgresException e) { Log("COMPAT " + e.SqlState, st, e.MessageText); }
+                new NpgsqlCommand("COMMENT ON SCHEMA sys IS '" + hash + "'", d).ExecuteNonQuery();
+            }
+            current.Add(PgName(db));
+            return created;
         }
+    }
+
+    // compat.sql split into statements: a ';' at the end of a line, outside $$ bodies.
+    static IEnumerable<string> Statements(string text)
+    {
+        var sb = new StringBuilder(); int dollars = 0;
+        foreach (var line in text.Split('\n'))
+        {
+            if (line.TrimStart().StartsWith("--") && sb.Length == 0) continue;
+            sb.Append(line).Append('\n');
+            int i = 0; while ((i = line.IndexOf("$$", i)) >= 0) { dollars++; i += 2; }
+            if (dollars % 2 == 0 && line.TrimEnd().EndsWith(";")) { yield return sb.ToString(); sb.Clear(); }
+        }
+        if (sb.ToString().Trim().Length > 0) yield return sb.ToString();
     }
 
     static NpgsqlConnection Open(string db)
@@ -109,7 +145,8 @@ static class Program
                             string Str(int off) { r.P = off; int ib = r.U16(), cch = r.U16(); return Encoding.Unicode.GetString(m.Data, ib, cch * 2); }
                             int packet = BitConverter.ToInt32(m.Data, 8);
                             string db = Str(68), user = Str(40);
-                            try { ses = new Session { Pg = Open(db), Out = w }; }
+                            var stream = client.GetStream();
+                            try { ses = new Session { Pg = Open(db), Out = w, Cancelled = () => stream.DataAvailable }; }
                             catch (Exception e)
                             {
                                 w.Message(true, 4060, 1, 11, "Cannot open database \"" + db + "\" requested by the login. The login failed. " + e.Message);

@@ -23,6 +23,7 @@ partial class Session
     public NpgsqlConnection Pg;
     public TdsWriter Out;
     public bool InProc;
+    public Func<bool> Cancelled = () => false;   // the client sent an attention (anything arriving mid-batch)
     NpgsqlTransaction tx;
     int tranCount, rowCount, fetchStatus = -1, lastError;
     long txId;
@@ -31,7 +32,7 @@ partial class Session
     readonly Dictionary<string, List<object[]>> cursors = new(StringComparer.OrdinalIgnoreCase);
     readonly Dictionary<string, SelectStatement> cursorQueries = new(StringComparer.OrdinalIgnoreCase);
     readonly HashSet<string> identityInsert = new(StringComparer.OrdinalIgnoreCase);
-    readonly Dictionary<(uint, int), (bool bit, string name)> colInfo = new();
+    readonly Dictionary<(uint, int), (bool bit, string name, bool identity)> colInfo = new();
 
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
     public static string Text(object v) => v switch
@@ -177,8 +178,9 @@ partial class Session
                 if (Cond(i.Predicate)) Exec(i.ThenStatement); else if (i.ElseStatement != null) Exec(i.ElseStatement);
                 return;
             case WhileStatement w:
-                for (int guard = 0; Cond(w.Predicate); guard++)
+                while (Cond(w.Predicate))
                 {
+                    if (Cancelled()) throw new ReturnSignal();
                     try { Exec(w.Statement); }
                     catch (BreakSignal) { break; }
                     catch (ContinueSignal) { }
@@ -210,7 +212,8 @@ partial class Session
             case WaitForStatement wf:
                 {
                     var s = Text(Eval(wf.Parameter));
-                    if (wf.WaitForOption == WaitForOption.Delay && TimeSpan.TryParse(s, Inv, out var ts)) Thread.Sleep(ts);
+                    if (wf.WaitForOption == WaitForOption.Delay && TimeSpan.TryParse(s, Inv, out var ts))
+                        for (var end = DateTime.UtcNow + ts; DateTime.UtcNow < end; Thread.Sleep(50)) if (Cancelled()) throw new ReturnSignal();
                     return;
                 }
             case BeginTransactionStatement: BeginTran(); return;
@@ -320,10 +323,12 @@ partial class Session
                 {
                     var from = Text(args[0].value).Replace("[", "").Replace("]", "").Split('.'); var to = Text(args[1].value);
                     var kind = args.Count > 2 ? Text(args[2].value)?.ToUpperInvariant() : "OBJECT";
+                    var table = string.Join(".", from.Take(from.Length - 1).Select(Translator.Q));
                     string pg = kind == "COLUMN"
-                        ? "ALTER TABLE " + string.Join(".", from.Take(from.Length - 1).Select(Translator.Q)) + " RENAME COLUMN " + Translator.Q(from[^1]) + " TO " + Translator.Q(to)
+                        ? "ALTER TABLE " + table + " RENAME COLUMN " + Translator.Q(from[^1]) + " TO " + Translator.Q(to) + "; COMMENT ON COLUMN " + table + "." + Translator.Q(to) + " IS " + Translator.Lit(to)
                         : kind == "INDEX" ? "ALTER INDEX IF EXISTS " + Translator.Q(from[^1]) + " RENAME TO " + Translator.Q(to)
-                        : "ALTER TABLE " + string.Join(".", from.Select(Translator.Q)) + " RENAME TO " + Translator.Q(to);
+                        : "ALTER TABLE " + string.Join(".", from.Select(Translator.Q)) + " RENAME TO " + Translator.Q(to) + "; COMMENT ON TABLE " + (from.Length > 1 ? table + "." : "") + Translator.Q(to) + " IS " + Translator.Lit(to);
+                    colInfo.Clear();
                     RunPg(pg, null, null); return;
                 }
             case "sp_tablecollations_100": BulkCollations(Text(args[0].value)); return;

@@ -148,7 +148,7 @@ class TdsReader
 class TdsType { public byte Code; public int Len; public byte Prec, Scale; }
 
 // A column of a result set as sent in COLMETADATA.
-class OutColumn { public string Name; public char Kind; public int Len; public byte Prec, Scale; }
+class OutColumn { public string Name; public char Kind; public int Len; public byte Prec, Scale; public bool Identity; }
 
 // Writes response tokens.
 class TdsWriter
@@ -190,7 +190,7 @@ class TdsWriter
         U8(0x81); U16(cols.Count);
         foreach (var c in cols)
         {
-            I32(0); U16(0x0009);
+            I32(0); U16(c.Identity ? 0x0019 : 0x0009);
             switch (c.Kind)
             {
                 case 'i': U8(0x26); U8(c.Len); break;

@@ -54,7 +54,7 @@ class Translator : TSqlFragmentVisitor
 
     static readonly HashSet<string> Bare = new(StringComparer.OrdinalIgnoreCase)
         { "matched", "rows", "only", "next", "first", "offset", "ties", "percent", "nulls", "last", "partition", "over",
-          "preceding", "following", "unbounded", "current", "row", "include", "target", "source", "cast", "nullif", "at", "zone", "within", "filter" };
+          "preceding", "following", "unbounded", "current", "row", "include", "target", "source", "cast", "nullif", "at", "zone", "within", "filter", "using" };
 
     string Tok(TSqlParserToken t)
     {
@@ -204,7 +204,7 @@ class Translator : TSqlFragmentVisitor
         foreach (var e in q.SelectElements)
             if (e is SelectScalarExpression se && se.ColumnName != null && se.ColumnName.FirstTokenIndex < se.Expression.FirstTokenIndex)
                 Edit(se, () => R(se.Expression) + " AS " + Q(se.ColumnName.Value));
-            else if (e is SelectScalarExpression se2 && se2.ColumnName != null && se2.ColumnName.ValueExpression == null)
+            else if (e is SelectScalarExpression se2 && se2.ColumnName != null)
                 Edit(se2.ColumnName, () => Q(se2.ColumnName.Value));
             else if (e is SelectSetVariable sv)
                 Edit(sv, () => R(sv.Expression));
@@ -288,7 +288,9 @@ class Translator : TSqlFragmentVisitor
             case DropIndexStatement di:
                 return string.Join("; ", di.DropIndexClauses.OfType<DropIndexClause>().Select(c =>
                     "DROP INDEX IF EXISTS " + (c.Object.SchemaIdentifier != null ? Q(c.Object.SchemaIdentifier.Value) : "\"dbo\"") + "." + Q(c.Index.Value)));
-            case CreateSchemaStatement cs: return "CREATE SCHEMA IF NOT EXISTS " + Q(cs.Name.Value);
+            case CreateSchemaStatement cs:
+                After.Add("COMMENT ON SCHEMA " + Q(cs.Name.Value) + " IS " + Lit(cs.Name.Value));
+                return "CREATE SCHEMA IF NOT EXISTS " + Q(cs.Name.Value);
             case CreateViewStatement cv: return "CREATE OR REPLACE VIEW " + Name(cv.SchemaObjectName) + " AS " + R(cv.SelectStatement);
             case AlterViewStatement av: return "CREATE OR REPLACE VIEW " + Name(av.SchemaObjectName) + " AS " + R(av.SelectStatement);
             case MergeStatement m:

@@ -11,9 +11,9 @@ if ! ls /usr/lib/postgresql/*/bin/postgres >/dev/null 2>&1; then
 fi
 ver=$(ls /usr/lib/postgresql | sort -V | tail -1)
 if ! pg_lsclusters -h | awk '{print $1" "$2}' | grep -qx "$ver evvero"; then
-  pg_createcluster "$ver" evvero -p "$pgport" -- --auth-local=trust --auth-host=trust >/dev/null
+  pg_createcluster "$ver" evvero -p "$pgport" -o max_connections=300 -- --auth-local=trust --auth-host=trust >/dev/null
 fi
-pg_ctlcluster "$ver" evvero start 2>/dev/null || pg_ctlcluster "$ver" evvero status >/dev/null
+pg_ctlcluster "$ver" evvero start >/dev/null 2>&1 || pg_ctlcluster "$ver" evvero status >/dev/null
 dotnet build -c Release -nologo -v q "$here/sqlserver.csproj" -o "$here/bin" >/dev/null
 if [ -f /tmp/evvero-sqlserver.pid ] && kill -0 "$(cat /tmp/evvero-sqlserver.pid)" 2>/dev/null; then
   kill "$(cat /tmp/evvero-sqlserver.pid)"; sleep 1

@@ -17,7 +17,7 @@ namespace EvveRo
             InitializeComponent();
             for (int i = 0; i < Default.vCtlLstADM_EKey.Count; i++)
             {
-                dgvEntities.Rows.Add(Default.vCtlLstADM_EID[i], Default.vCtlLstADM_EName[i], Default.vCtlLstADM_EVersion[i], Default.vCtlLstADM_ELock[i].ToString() == "1" ? "Yes" : "");
+                dgvEntities.Rows.Add(Default.vCtlLstADM_EID[i], Default.vCtlLstADM_EName[i], Default.vCtlLstADM_EVersion[i], Default.vCtlLstADM_ELock[i].ToString() is "1" or "True" ? "Yes" : "");
                 if (Default.vCtlLstADM_EName[i].ToString() == Default.vEditEntity_Name_Entity)
                 {
                     dgvEntities.CurrentCell = dgvEntities.Rows[i].Cells[0];

@@ -525,7 +525,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                               // catch. The finally below still runs first.
                               if (!trying)
                               {
-                                 var oxi = DSCMapping.Rebuild_Remapping(stmCurr);
+                                 DSCMapping.Rebuild_Remapping(stmCurr);
                                  throw e;
                               }
                            }

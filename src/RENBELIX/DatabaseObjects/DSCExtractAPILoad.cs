@@ -33,14 +33,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects
       {
          // With no active job key, the request is LoadDataSource for the statement ID. Otherwise
          // it is LoadJobCommand for the job key, and int.Parse throws if that key is not numeric.
-         long x_ds_socket_ProcessTable = DSSocket.StartProtocol(DSInstanceControl.DSProcessRunID, true, (int)psEvents.RuningProcess
-                                                                                              , protocolSource: (int)pStatus.Processing
-                                                                                              , protocolDestination: (int)psEvents.PleaseKillProcess
-                                                                                              , protocolType: string.IsNullOrEmpty(RefreshControl.Job_Key_Active) ? (int)pfFunction.LoadDataSource : (int)pfFunction.LoadJobCommand
-                                                                                              , protocolID: string.IsNullOrEmpty(RefreshControl.Job_Key_Active) ? stmCurr.vStatement_ID : int.Parse(RefreshControl.Job_Key_Active)
-                                                                                              , protocolAgent: AgentDevice_Key, protocolAgentHost: ""
-                                                                                              , protocolMessage: string.Format("-ls {0}", stmCurr.vStatement_ID)
-                                                                                              , protocolMemo: "-e " + Default.vEntity_EntityID);
+         long x_ds_socket_ProcessTable = DSSocket.StartProtocol(DSInstanceControl.DSProcessRunID, true, 1, 0, 8, 0
+                                                                                              , string.IsNullOrEmpty(RefreshControl.Job_Key_Active) ? (int)DSObjectType.Table : 18
+                                                                                              , string.IsNullOrEmpty(RefreshControl.Job_Key_Active) ? stmCurr.vStatement_ID : int.Parse(RefreshControl.Job_Key_Active)
+                                                                                              , AgentDevice_Key, ""
+                                                                                              , string.Format("-ls {0}", stmCurr.vStatement_ID)
+                                                                                              , "-e " + Default.vEntity_EntityID);
          // A return of zero or less means the request was not started, so the load is marked -1.
          if (x_ds_socket_ProcessTable > 0)
          {

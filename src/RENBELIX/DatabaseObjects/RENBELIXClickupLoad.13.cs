@@ -16,7 +16,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             // The @ lets the JSON key "public" be read despite being a C# keyword, and ?? false
             // makes an absent property load as false.
             list.PublicColumn = sharing.@public ?? false;
-            list.PublicShareExpiresOn = this.ConvertTimestampToDateTime(sharing.public_share_expires_on);
+            list.PublicShareExpiresOn = ConvertTimestampToDateTime(sharing.public_share_expires_on);
             list.Token = sharing.token;
             list.SeoOptimized = sharing.seo_optimized ?? false;
             data.Add(list);

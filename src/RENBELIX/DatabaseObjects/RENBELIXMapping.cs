@@ -34,10 +34,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
             if (!isNotRobust)
             {
-                int count1 = DSStringOccur(stmCurr.Work_LoadStatement.ToUpper(), "SELECT");
+                int count1 = Default.DSStringOccur(stmCurr.Work_LoadStatement.ToUpper(), "SELECT");
                 // A second SELECT or FROM means a subquery or join, and the cut after the last
                 // FROM would then name the wrong source, so parsing is skipped.
-                if (DSStringOccur(stmCurr.Work_LoadStatement.ToUpper(), "FROM") > 1 || count1 > 1)
+                if (Default.DSStringOccur(stmCurr.Work_LoadStatement.ToUpper(), "FROM") > 1 || count1 > 1)
                     isNotRobust = true;
             }
 
@@ -71,8 +71,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     int pos2 = TableName.IndexOf("]");
                     if (pos1 > pos2)
                     {
-                        int count1 = DSStringOccur(TableName.Substring(0, pos1), "]");
-                        int count2 = DSStringOccur(TableName.Substring(0, pos1), "[");
+                        int count1 = Default.DSStringOccur(TableName.Substring(0, pos1), "]");
+                        int count2 = Default.DSStringOccur(TableName.Substring(0, pos1), "[");
                         if (count1 == count2)
                         {
                             TableName = TableName.Substring(0, pos1).TrimEnd();
@@ -82,7 +82,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             if (count1 < count2)
                                 pos2 = TableName.IndexOf("]", pos2);
 
-                            count1 = DSStringOccur(TableName.Substring(0, pos2), "]");
+                            count1 = Default.DSStringOccur(TableName.Substring(0, pos2), "]");
                             if (count1 > 0 && count1 == count2)
                             {
                                 TableName = TableName.Substring(0, count1).TrimEnd();
@@ -107,7 +107,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                     // With more than one "]", the table part ends at the first one. Example:
                     // "[Orders] o JOIN [X]" gives "[Orders]".
-                    if (DSStringOccur(strTN[1], "]") > 1)
+                    if (Default.DSStringOccur(strTN[1], "]") > 1)
                         strTN[1] = strTN[1].Substring(0, strTN[1].IndexOf("]") + 1);
 
                     if (strTN[1].Contains("]") && !strTN[1].EndsWith("]"))
@@ -125,7 +125,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     // parse is not kept.
                     stmCurr.vStatement_DsSchemaName = "";
 
-                    if (DSStringOccur(TableName, "]") > 1)
+                    if (Default.DSStringOccur(TableName, "]") > 1)
                         TableName = TableName.Substring(0, TableName.IndexOf("]") + 1);
 
                     if (TableName.Contains("]") && !TableName.EndsWith("]"))
@@ -357,7 +357,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     // 2. On a mismatch the list is cleared and rebuilt.
                     if (!string.IsNullOrEmpty(stmCurr.Work_CtrlColumnSList) &&
                         stmCurr.vStamentColumnsList.Count > 1 &&
-                        DSStringOccur(stmCurr.Work_CtrlColumnSList, "],[") + 1 != stmCurr.vStamentColumnsList.Count)
+                        Default.DSStringOccur(stmCurr.Work_CtrlColumnSList, "],[") + 1 != stmCurr.vStamentColumnsList.Count)
                     {
                         stmCurr.Work_CtrlColumnSList = String.Empty;
                     }
@@ -879,8 +879,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 }
                 else
                 {
-                    int count1 = DSStringOccur(Statement, "SELECT");
-                    int count2 = DSStringOccur(Statement, "FROM");
+                    int count1 = Default.DSStringOccur(Statement, "SELECT");
+                    int count2 = Default.DSStringOccur(Statement, "FROM");
 
                     // Outside the FROM-subquery forms, a "*" counts only in a single SELECT ...
                     // FROM.

@@ -525,7 +525,7 @@ namespace EvveRo.RENBELIX.Model
                 // manage to rebuild its metadata.
                 if (!RefreshControl.IsAbortProcess() && Default.dicDataSource[dataSourceKey].vDataSource_Status == DataSourceStatus.Unavailable && !VerifyOutdated(dataSourceKey))
                 {
-                    RefreshControl.SetMessageResult($"[DS ERROR: 0404,{DSToolkitBase.LineNumber(456)}] There was an error communicating with the data source({Default.dicDataSource[dataSourceKey].vDataSource_Name}).Check your credentials and try again.If this error persists, contact your data base administrator.", truncMsg: true);
+                    RefreshControl.SetMessageResult($"[DS ERROR: 0404,{DSToolkitBase.LineNumber(456)}] There was an error communicating with the data source({Default.dicDataSource[dataSourceKey].vDataSource_Name}).Check your credentials and try again.If this error persists, contact your data base administrator.");
                 }
                 if (RefreshControl.IsAbortProcess()) return;
 

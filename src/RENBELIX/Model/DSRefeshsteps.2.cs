@@ -24,5 +24,19 @@ namespace EvveRo.RENBELIX.Model
 
         public int timeout { get; set; }
 
+        /// <summary>
+        /// Step kinds as RefreshControl names them when it announces a step, on the values of
+        /// ds.tools.lib.DSObjectType.
+        /// </summary>
+        public enum ObjectTypes
+        {
+            C22 = ds.tools.lib.DSObjectType.Table,
+            CBK = ds.tools.lib.DSObjectType.Tableau,
+            PAN = ds.tools.lib.DSObjectType.PowerBI,
+            C31 = ds.tools.lib.DSObjectType.Export2CSV,
+            DFM = ds.tools.lib.DSObjectType.CommandLine,
+            PYT = ds.tools.lib.DSObjectType.Python,
+            TSQ = ds.tools.lib.DSObjectType.TSQLScript
+        }
     }
 }

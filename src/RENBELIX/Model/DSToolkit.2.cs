@@ -1,5 +1,9 @@
 using Newtonsoft.Json.Linq;
 using System;
+using System.Data;
+using Microsoft.Data.SqlClient;
+using EvveRo.RENBELIX.DatabaseObjects.MetaData;
+using static EvveRo.RENBELIX.DSDataWarehouse;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

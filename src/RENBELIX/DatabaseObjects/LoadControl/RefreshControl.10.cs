@@ -7,7 +7,9 @@ using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Threading;
 using ds.tools.lib;
+using EvveRo.RENBELIX.Model;
 using System.Windows.Forms;
+using EvveRo.RENBELIX.Model;
 
 namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 {

@@ -172,7 +172,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 };
                                 MetaDataSystem.ExecuteNonQuery(tmpSql, MetaDataSystem.SQLCommandTimeoutSeconds, MetaDataSystem.LogOn, MetaDataSystem.RetryCommand_On, sqlParameter);
 
-                                int String_Occurrence = Default.String_Occurrence;
+                                int String_Occurrence = Default.String_Occurrence.Count;
                                 List<String> tmpStr = ArgStatementId.Split(';').ToList();
                                 foreach (string tmpPair in tmpStr)
                                 {
@@ -344,7 +344,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                                 };
                                 MetaDataSystem.ExecuteNonQuery(tmpSql, MetaDataSystem.SQLCommandTimeoutSeconds, MetaDataSystem.LogOn, MetaDataSystem.RetryCommand_On, sqlParameter);
-                                int String_Occurrence = Default.String_Occurrence;
+                                int String_Occurrence = Default.String_Occurrence.Count;
                                 List<String> tmpStr = ArgObjectId.Split(';').ToList();
                                 foreach (string tmpPair in tmpStr)
                                 {

@@ -283,7 +283,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
             //DELTA centering is aligned with the column
             if (IsOdata((DataSource_Type)dsd.vDataSource_TypeID))
-                DSC.DatabaseObjects.LoadControl.DSCOdataLoad.AjustControls(ref stmCurr);
+                DSC.DatabaseObjects.DSCOdataLoad.AjustControls(ref stmCurr);
         }
         #endregion Control parameters      
 

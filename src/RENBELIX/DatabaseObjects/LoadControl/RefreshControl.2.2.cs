@@ -468,7 +468,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                     new SqlParameter("@RequestCommand", SqlDbType.NVarChar) {Value = RequestCommand}
                                     };
 
-                                    MetaDataSystem.ExecuteNonQuery(string.Format(DeQueue, SQLBlockSize1K, DeviceKey), parms: dsparam);
+                                    MetaDataSystem.ExecuteNonQuery(string.Format(DeQueue, SQLBlockSize1K, DeviceKey), paramCollection: dsparam);
 
                                     // The marker is set before the instance starts, so the next
                                     // iteration, and any later call for this step, sees it as
@@ -564,7 +564,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         new SqlParameter("@Job_Key", SqlDbType.NVarChar) {Value = Job_Key_Active}
                     };
 
-                    MetaDataSystem.ExecuteNonQuery(query, parms: dsparam);
+                    MetaDataSystem.ExecuteNonQuery(query, paramCollection: dsparam);
                 }
 
                 if (!string.IsNullOrEmpty(RequestCommand))

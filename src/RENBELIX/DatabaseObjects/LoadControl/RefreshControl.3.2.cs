@@ -826,7 +826,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                     {
                                         var _msg = ComandResult;
                                         var _abt = ComandAbort;
-                                        DSCMapping.MappingNativeTable(DSStatement, isRealTime: true);
+                                        DSCMapping.MappingNativeTable(DSStatement, true);
                                         SetMessageResult(_msg, _abt);
                                     }
                                 }

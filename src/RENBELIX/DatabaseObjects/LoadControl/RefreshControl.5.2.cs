@@ -177,7 +177,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
             try
             {
-                int NumParameter = Default.String_Occurrence;
+                int NumParameter = Default.String_Occurrence.Count;
 
                 if (NumParameter == 1)
                 {
@@ -536,45 +536,6 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
         {
             return string.Join(",", Parameters.Split(',').Select(p =>
                 (p == "" || p == "NULL") ? "NULL" : "'" + p.Replace("'", "''") + "'"));
-        }
-
-        private static bool ToDoWebApi(ObjectType ObjectType, int ObjectID, string ObjectName, string Parameters) {
-            bool ret = false;
-            try
-            {                
-                if (ObjectName.ToString().Trim() == "" || Parameters.ToString().Trim() == "") return ret;
-
-                Parameters = Default.vEntity_EntityID + "," + CheckParameters(Parameters);
-
-                RefreshUIDisplay.DSTskEvCpLine = $"         {GetObjectTypeName(ObjectType)} Running - " + ObjectName;
-                RefreshUIDisplay.DSTskTitleInf = ObjectName;
-
-                var tmpURL = GetURL("webapi");
-                // Builds the URL as ".../entities/{entity key}/objects/{type}.{id}/run". For
-                // example, type 3 and id 42 give "objects/3.42/run".
-                var urlCommand = $"{tmpURL}/entities/{Default.vEntity_Key}/objects/{(int)ObjectType}.{ObjectID}/run";
-                // Running the request on the thread pool before blocking keeps its continuations
-                // off the Windows Forms synchronization context. Blocking on it directly from the
-                // UI thread could deadlock.
-                var result = Task.Run(async () => await DSHttpComunication.SendHttpRequest(urlCommand)).GetAwaiter();
-
-                // Only 202 (Accepted) counts as success. The run is queued, not finished, when
-                // this returns.
-                if (result.GetResult().ResponseCode != "202")
-                {
-                    SetMessageResult("Error requesting run operation to Web API " + result.GetResult().ResponseString);
-                    Default.DSUtilLog(ComandResult, "_", Default.gAppCnstETLProdNam, 1, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
-                    return ret;
-                }
-
-                ret = true;
-            }
-            catch (Exception exc)
-            {
-                SetMessageResult("Refresh Tableau Cloud - Process failed!");
-                Default.DSUtilLog(ComandResult + " [" + exc.Message + "]", "_", Default.gAppCnstETLProdNam, 1, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
-            }
-            return ret;
         }
     }
 

@@ -722,23 +722,5 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         "                        Where ProcessRunID = " + DSInstanceControl.DSProcessRunID + " and [PID] is not null and AgentProtocol_Key = " + iAgentProtKey + ";", Default.gAppCnstETLProdNam, 80, true, DSLog.bDebug_on, false, false, 0, 0);
             return;
         }
-
-        private static string GetObjectTypeName(ObjectType objectType)
-        {
-            switch (objectType)
-            {
-                case ObjectType.Tableau:
-                    return "Tableau Cloud Refresh";
-
-                case ObjectType.PowerBI:
-                    return "Power BI";
-
-                default:
-
-                    // Other types return the literal text "{ObjectTypeName}", because the string
-                    // has no interpolation.
-                    return "{ObjectTypeName}";
-            };
-        }
     }
 }

@@ -264,8 +264,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                                                          Statement_Key, SQLCmd);
 
                         MetaDataSystem.ExecuteNonQuery(SQLCmd,
-                                                       commandTimeout: MetaDataSystem.SQLCommandTimeoutShortSeconds,
-                                                       log: MetaDataSystem.LogOn);
+                                                       iTimeoutSeconds: MetaDataSystem.SQLCommandTimeoutShortSeconds,
+                                                       logable: MetaDataSystem.LogOn);
                     }
 					else
 					{
@@ -352,8 +352,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                                     DSConstantArea.ShortCommandTimeout)));
 
                         MetaDataSystem.ExecuteNonQuery(SQLCmd,
-                                                       commandTimeout: MetaDataSystem.SQLCommandTimeoutShortSeconds,
-                                                       log: MetaDataSystem.LogOn);
+                                                       iTimeoutSeconds: MetaDataSystem.SQLCommandTimeoutShortSeconds,
+                                                       logable: MetaDataSystem.LogOn);
                     }
                 }
                 catch
@@ -408,8 +408,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                                 ProcessRunID = null, AgentDevice_Key = null, Lock_PID = null 
                                                from [Statement]  WHERE Statement_key = " +
                                     readCmdReader["Statement_key"].ToString() + " ;",
-                                                                   commandTimeout: MetaDataSystem.SQLCommandTimeoutShortSeconds,
-                                                                   log: MetaDataSystem.LogOn);
+                                                                   iTimeoutSeconds: MetaDataSystem.SQLCommandTimeoutShortSeconds,
+                                                                   logable: MetaDataSystem.LogOn);
                                 }
                             }
                             sqlCon.Close();
@@ -428,8 +428,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                             DateAdd(ss, {1}, LastRefreshBg) < getdate();",
                                                            Default.vEntity_Key,
                                                            DSConstantArea.ShortCommandTimeout),
-                                           commandTimeout: MetaDataSystem.SQLCommandTimeoutShortSeconds,
-                                           log: MetaDataSystem.LogOn);
+                                           iTimeoutSeconds: MetaDataSystem.SQLCommandTimeoutShortSeconds,
+                                           logable: MetaDataSystem.LogOn);
                     }
                 }
                 catch
@@ -442,8 +442,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             LockStatement_Key = 0;
 
             // The ping clock is stopped only when it is running.
-            if (RefreshControl.DSTimers.LoadCntrlPingTableClock.Enabled)
-                RefreshControl.DSTimers.LoadCntrlPingTableClock.Stop();
+            if (DSTimers.LoadCntrlPingTableClock.Enabled)
+                DSTimers.LoadCntrlPingTableClock.Stop();
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using ds.tools.lib;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;

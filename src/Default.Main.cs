@@ -1,0 +1,105 @@
+using System;
+using System.Windows.Forms;
+using ds.tools.lib;
+using EvveRo.GALVAZA.Mains;
+using EvveRo.GALVAZA.Settings;
+using EvveRo.RENBELIX;
+using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
+
+namespace EvveRo
+{
+    public static partial class Default
+    {
+        /// <summary>
+        /// The start: saved parameters and work folder, the metadata connection, the switches, then the
+        /// window (Maintenance_Interface), an unattended run (RefreshControl.SRVCommand) or one of the
+        /// log, preview, view and monitor helpers; every way ends through ETLExit.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            string ArgEntity_ID = "", ArgStartC = "", ArgJobID = "", ArgRequest = "", ArgProcType = "", ArgDevicename = "", ArgExecutablename = "", ArgEntity_KEY = "",
+                ArgDatabaseId = "", ArgTableName = "", ArgString = "", ArgStatementId = "", ArgDataSourceId = "", ArgObjectId = "", ArgKeyProtocol = "", ArgForceInstance = "";
+
+            DSCParameters.GetProgramDataParams(new DSCCommonApplicationData(Companyfolder, Applicationfolder, true));
+            SetPathDirectoryWork();
+
+            MainConnector.MetaDataSystem.ConnectionStrings = DSSecurity.sAlternativeMetadata;
+            if (string.IsNullOrEmpty(MainConnector.MetaDataSystem.ConnectionStrings) && args.Length == 0)
+            {
+                Application.Run(new DSTokenMetaConn());
+                if (string.IsNullOrEmpty(MainConnector.MetaDataSystem.ConnectionStrings))
+                {
+                    ETLExit();
+                }
+            }
+
+            SetCommandLineService(args, ref ArgEntity_ID, ref ArgStartC, ref ArgJobID, ref ArgRequest, ref ArgProcType, ref ArgDevicename, ref ArgExecutablename, ref ArgEntity_KEY,
+                ref ArgDatabaseId, ref ArgTableName, ref ArgString, ref ArgStatementId, ref ArgDataSourceId, ref ArgObjectId, ref ArgKeyProtocol, ref ArgForceInstance);
+
+            bool bRunRequested = !string.IsNullOrEmpty(ArgJobID) || !string.IsNullOrEmpty(ArgStatementId) || !string.IsNullOrEmpty(ArgDataSourceId) || !string.IsNullOrEmpty(ArgObjectId);
+            switch (ArgProcType)
+            {
+                case "":
+                case "0":
+                case "2":
+                case "5":
+                case "6":
+                case "7":
+                case "8":
+                case "12":
+                    if (bRunRequested && (ArgProcType == "" || ArgProcType == "0"))
+                    {
+                        goto default;
+                    }
+                    DSLicenseandAgree();
+                    if (!gAppFlagInstall_Config_Mode && ArgProcType != "2")
+                    {
+                        DialogResult LoginResult;
+                        do
+                        {
+                            DSLoginId vDSLoginId = new DSLoginId();
+                            vDSLoginId.ShowDialog();
+                            LoginResult = vDSLoginId.OperationResult;
+                        } while (LoginResult == DialogResult.No);
+                        if (LoginResult != DialogResult.OK)
+                        {
+                            ETLExit();
+                        }
+                    }
+                    Maintenance_Interface(ArgProcType, ref ArgEntity_KEY, ref ArgEntity_ID);
+                    break;
+                case "14":
+                case "23":
+                    Application.Run(new DSMonitor());
+                    break;
+                case "16":
+                    ExecutePreviewService(ArgStatementId);
+                    break;
+                case "17":
+                    ShowPreviewForm();
+                    break;
+                case "25":
+                    ShowLogForm();
+                    break;
+                case "27":
+                    DSWinOperatingSystem.DSKillETL(ArgEntity_ID, string.Join(" ", args));
+                    break;
+                case "28":
+                    CreateView(ArgString);
+                    break;
+                case "29":
+                    GetDwViews(int.Parse(ArgEntity_KEY), DSInstanceControl.DSProcessRunID);
+                    break;
+                default:
+                    RefreshControl.Job_Key_Active = ArgJobID;
+                    RefreshControl.SRVCommand(int.TryParse(ArgProcType, out int RunType) ? RunType : 0, ArgEntity_ID, ArgEntity_KEY, ArgStatementId, ArgDataSourceId, ArgObjectId, false, -1);
+                    break;
+            }
+            ETLExit();
+        }
+    }
+}
