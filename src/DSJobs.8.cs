@@ -790,7 +790,7 @@ namespace EvveRo
             if (BatchList.CurrentRow == null) return;
             if (StatementStatus > 0) Save_Job(sender, e);
 
-            Default.DSCreateMShortcut(false, true, tWinUser.Text.Trim(), tWinPass.Text.Trim(), Default.vRefreshSchedule_Job_Key[BatchList.CurrentRow.Index].ToString());
+            Default.DSCreateMShortcut(false, true, string.Empty, string.Empty, Default.vRefreshSchedule_Job_Key[BatchList.CurrentRow.Index].ToString());
             MessageBox.Show("Shortcut created in " + Default.PathDirectoryWork, Text.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
         }
 

@@ -24,6 +24,8 @@ namespace EvveRo
     {
         private const string KeepDW = "Data Warehouse";
         private const string KeepETL = "ETL";
+        /// <summary>Outcome beside SyncAction.None and SyncAction.Merge: changes to apply without the dialog.</summary>
+        private const int SyncWithoutMerge = 2;
 
         public long ProtocolKey { get; set; }
 
@@ -40,7 +42,7 @@ namespace EvveRo
 
         /// <summary>
         /// Returns SyncAction.None when nothing differs, SyncAction.Merge when views changed in the
-        /// warehouse (the dialog decides them) and SyncAction.Sync otherwise.
+        /// warehouse (the dialog decides them) and SyncWithoutMerge otherwise.
         /// </summary>
         public async Task<int> StartSync()
         {
@@ -104,7 +106,7 @@ namespace EvveRo
                 return SyncAction.Merge;
             }
 
-            return Default.dicDW.Count + Default.dicETL.Count + Default.dicMergeETL.Count > 0 ? SyncAction.Sync : SyncAction.None;
+            return Default.dicDW.Count + Default.dicETL.Count + Default.dicMergeETL.Count > 0 ? SyncWithoutMerge : SyncAction.None;
         }
 
         /// <summary>

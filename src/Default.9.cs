@@ -190,6 +190,12 @@ namespace EvveRo {
         public static DSDatasource dataWareHouseSource = new DSDatasource();
 
         public static int _currentDataSourceKey = 0; /* Current active data source key to be used for filtering */
+        public static int CurrentDataSourceKeyDW { get => _currentDataSourceKey; set => _currentDataSourceKey = value; }
+        /// <summary>A data source waits while a metadata refresh of it runs (Connect marks it Busy).</summary>
+        public static bool VerifyIfDataSourceIsInAwait(int dataSourceKey) => dicDataSource.ContainsKey(dataSourceKey) && dicDataSource[dataSourceKey].vDataSource_Status == DataSourceStatus.Busy;
+        /// <summary>Actions of the UI's timed processes; "DsRefresh" is cleared when a source refresh ends.</summary>
+        public static Dictionary<string, TimerProcess> TimersProcesses = new Dictionary<string, TimerProcess> { ["DsRefresh"] = new TimerProcess() };
+        public class TimerProcess { public string Action { get; set; } = string.Empty; }
 
         public static string aliasToDownload { get; set; } = string.Empty;
         public static string pubkeyToUpdate { get; set; } = string.Empty;
@@ -411,6 +417,8 @@ namespace EvveRo {
 
         // carried from Default.12.cs (left out of the build)
         public static List<bool> DebugOptionsList { get; set; } = new List<bool>();
+        // [Entity].[DebugOptions] as DSMetaData reads it: one '1'/'0' per entry of DebugOptionsList. (added by #13)
+        public static string vEntity_DebugOptions { get; set; } = string.Empty;
 
         /// <summary>
         /// The log queue is a plain Queue&lt;T&gt;, which is not thread-safe, so every enqueue and

@@ -59,16 +59,11 @@ namespace ds.tools.lib
             return DSWSFullName(key);
         }
 
-        public static string DSWSAlias(int key)
+        public static string DSWSAlias(this int key)
         {
             var device = Device(key);
             if (device == null) return string.Empty;
             return string.IsNullOrEmpty(device.Alias) ? device.DeviceFullName : device.Alias;
-        }
-
-        public static string DSAgentAlias(int key)
-        {
-            return DSWSAlias(key);
         }
 
         public static int DSGetAgentKeybyName(string name)
@@ -84,11 +79,6 @@ namespace ds.tools.lib
         {
             var device = Device(key);
             return device != null && device.Enabled && device.IsOnLine;
-        }
-
-        public static bool DSAgentActive(int key)
-        {
-            return isDSWSActive(key);
         }
 
         /// <summary>True when the device runs the given version of the program.</summary>
@@ -167,7 +157,7 @@ namespace ds.tools.lib
         }
 
         /// <summary>Devices without an alias are shown by their name.</summary>
-        public static void DSAgentDefaultAlias()
+        public static void DSWSDefaultAlias()
         {
             if (dicAgentDeviceList == null) return;
             foreach (var device in dicAgentDeviceList.Values)
@@ -175,11 +165,6 @@ namespace ds.tools.lib
                 if (string.IsNullOrEmpty(device.Alias))
                     device.Alias = "Device " + device.DeviceFullName;
             }
-        }
-
-        public static void DSWSDefaultAlias()
-        {
-            DSAgentDefaultAlias();
         }
         #endregion
     }

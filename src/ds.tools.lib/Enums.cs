@@ -1,5 +1,5 @@
 // ds.tools.lib: the maker's own library (no registry serves it), written from its callers.
-// Codes and states named by the program; the numbers are the order they are listed in.
+// Codes and states named by the program; unless given, the numbers follow the order listed.
 namespace ds.tools.lib
 {
     public enum DSObjectType { Table = 1, DSTable = 1, Tableau = 2, Script = 3, CommandLine = 4, Export2CSV = 5, PowerBI = 6, View = 7, DSView = 7, Label = 8, Python = 9, TSQLScript = 10, DSSQLScripts = 10, DataSource = 11, Job = 18 }
@@ -21,16 +21,15 @@ namespace ds.tools.lib
     public enum DSEnumObjectsSteps { Finalization }
     public enum DSOperationalStatus { Queued, Waiting, Finishing, Failure }
     public enum JobStatus { requested, ready, processing, failed }
-    public enum RefreshProtocol { OpenLoadEntity, Agent_Acess, Command_Check_Status, Command_Ping_Protocol }
+    public enum RefreshProtocol { OpenLoadEntity = 1, Agent_Acess = 2, Command_Check_Status = 3, Command_Ping_Protocol = 4 }
     public enum AlertType { Invalid_Argument, SQL_Injection }
     public enum DealingRequestItem { Close }
-    public enum EndStatus { Null = 0, Running = 1, End = 2, Skip = 3, Abort = 4 }
+    public enum EndStatus { End = 0, Running = 1, Skip = 2, Abort = 3, Null = 4 }
     public enum DataSourceTypes { MariaDB = 12 }
     public enum GenericStatus { Waiting, Active }
     public enum SocketRequestCode { Job, Schedule }
     public enum SourceEngine { SQLServer }
     public enum CurrentLicense { BasicShare, AccessShare }
-    public enum DSEditMode { Refresh, Clear }
     public enum JobType { Full_Refresh, Differential, Tableau }
     public enum ReqCode { ReqCodeDsRefresh }
     public enum RequestType { Refresh }
@@ -44,7 +43,6 @@ namespace ds.tools.lib
     public enum AgentProtocolStatus { Canceled }
     public enum DSCode { Warning }
     public enum DSEnumObjectsStatus { EndWithError }
-    public enum DSExecutionObject { DSETableName }
     public enum DSStatementState { Viewing, SavingTheChanges }
     public enum DataSource_AutenticationType { UsernameAndPassword }
     public enum DortaVikStructureTable { ETLMetaDataSetup }
@@ -67,8 +65,6 @@ namespace ds.tools.lib
     public enum DSProcessStatus { Work }
     public enum DSProtocol { On }
     public enum DSRefreshStatus { Scheduled }
-    public enum DSRequestedAction { DsMetadata }
-    public enum DSStatus { Awaiting }
     public enum DSTreeNodeCategory { Section }
     public enum DataWarehouse_ObjectType { API }
     public enum DsClientRead { FINSECTION_READ }
@@ -89,20 +85,17 @@ namespace ds.tools.lib
     public enum eHeaderInformation { No, Yes }
     public enum eExcelOpenXMLType { Microsoft_Open_XML }
     public enum eCsvFileType { Standard }
-    public enum pStatus { Processing }
-    public enum psEvents { RuningProcess, PleaseKillProcess }
-    public enum pfFunction { LoadDataSource, LoadJobCommand }
     public enum DSOperationType { REFRESH }
     public enum DSScope { SERVICE }
     public enum LoadCtrlStrategy { FullRefresh = 0, Delta = 1, Upsert = 2, FullKeyRefresh = 3, GrowingFullRefresh = 4 }
 
     public static class DSEnum
     {
-        public enum LogStepStatus { Initialize, ProcessAvailable, ProcessLock }
+        public enum LogStepStatus { Initialize = 0, ProcessLock = 1, ProcessAvailable = 2 }
         public enum ETLStepStatus { StandBY, WAIT_ENQUEUE, RUNNING, RUN_DONE, RUN_NOTATION_END }
         public enum MsgBoxDS { MESSAGEBOX_EXCLAMATION=1 }
         public enum RequestStatus { RUN_ENQUEUE, RUN_IN_PROCESS, RUN_CONCLUDE, RUN_ERROR }
-        public enum DSProcessStatus { Progress, Complete }
+        public enum DSProcessStatus { Progress = 1, Complete = 2 }
         public enum LogFormat { Execution, CheckPoint, Error_Exception }
         public enum RequestCode { ETLRefresh, ETLHunt }
         public enum AllEnabled { DISABLED, ENABLED }
@@ -114,7 +107,7 @@ namespace ds.tools.lib
     {
         public enum ResultType { Normal, Progress, Critic }
         public enum RequestStatus { REQUEST_OPENED }
-        public enum Status { Running = 1 }
+        public enum Status { Running = 0 }
     }
 
     public static class DSCModelBase
@@ -234,6 +227,7 @@ namespace ds.tools.lib
         public const int Progress = 1;
     }
 
+    /// <summary>What the view synchronisation found: nothing, or changes to merge.</summary>
     public static class SyncAction
     {
         public const int None = 0;

@@ -24,18 +24,10 @@ namespace ds.tools.lib
         /// <summary>Text of the last error met here.</summary>
         public static string SourceError = string.Empty;
 
-        /// <summary>
-        /// Adds ";Max Pool Size=200;" unless the string already names TrustServerCertificate or
-        /// a pool size.
-        /// </summary>
+        /// <summary>Adds ";Max Pool Size=200;" unless a pool size is named (MetaDataSystem's own rule).</summary>
         public static string InsertTrustedConnection(string ConnectionStrings)
         {
-            if (string.IsNullOrEmpty(ConnectionStrings))
-                return ConnectionStrings;
-            string lower = ConnectionStrings.ToLower();
-            if (!lower.Contains("trustservercertificate") && !lower.Contains("max pool size"))
-                ConnectionStrings = ConnectionStrings.TrimEnd(';') + ";Max Pool Size=200;";
-            return ConnectionStrings;
+            return EvveRo.RENBELIX.DatabaseObjects.MainConnector.MetaDataSystem.InsertTrustedConnection(ConnectionStrings);
         }
 
         /// <summary>

@@ -22,19 +22,23 @@ namespace ds.tools.lib
         public string LastRun { get; set; }
 
         /// <summary>
-        /// The jobs of the entity with their run state, the online state of their agent and
-        /// their next and last run, shown with the time zone label.
+        /// The active jobs of the entity (Status 0), in the job list's order, with their run state
+        /// (from the agent protocol row of the job), the online state of their agent and their
+        /// next and last run, shown with the time zone label.
         /// </summary>
         public static List<DSJobStatus> GetJobsState(string connectionStrings, int entityKey, string timeZoneLabel, bool onlyEnabled)
         {
             string sql = @"SELECT J.Job_Key, J.Entity_Key, COALESCE(J.AgentDevice_Key, -1) as AgentDevice_Key,
-                    COALESCE(J.Enabled, 0) as Enabled, COALESCE(J.EnableSchedule, 1) as EnableSchedule, COALESCE(J.Status, 0) as Status,
-                    CASE WHEN J.AgentDevice_Key = 0 OR DATEADD(ss, @RefreshTime, COALESCE(AD.LastRun, GETDATE() - 1)) > GETDATE() THEN 1 ELSE 0 END as IsOnline,
+                    COALESCE(J.Enabled, 0) as Enabled, COALESCE(J.EnableSchedule, 1) as EnableSchedule,
+                    CASE WHEN COALESCE(AP.PID, 0) > 0 AND COALESCE(AP.ReturnCode, 0) = @Running THEN @Running ELSE 0 END as Status,
+                    CASE WHEN COALESCE(J.AgentDevice_Key, 0) <= 0 OR DATEADD(ss, @RefreshTime, COALESCE(AD.LastRun, GETDATE() - 1)) > GETDATE() THEN 1 ELSE 0 END as IsOnline,
                     COALESCE(FORMAT(J.NextDateTimeStart, 'MMM dd, hh:mm tt') + ' ' + @TimeZoneLabel, '-') as NextRun,
                     COALESCE(FORMAT(J.LatestDateTimeStart, 'MMM dd, hh:mm tt') + ' ' + @TimeZoneLabel, '-') as LastRun
-                FROM [Job] J WITH (NOLOCK) LEFT JOIN [AgentDevice] AD WITH (NOLOCK) ON AD.AgentDevice_Key = J.AgentDevice_Key
-                WHERE J.Entity_Key = @Entity_Key AND (@OnlyEnabled = 0 OR J.Enabled = 1)
-                ORDER BY J.Job_Key";
+                FROM [Job] J WITH (NOLOCK)
+                    LEFT JOIN [AgentProtocol] AP WITH (NOLOCK) ON AP.Entity_Key = J.Entity_Key AND AP.Job_Key = J.Job_Key AND AP.RequestCode = @RequestCode
+                    LEFT JOIN [AgentDevice] AD WITH (NOLOCK) ON AD.AgentDevice_Key = J.AgentDevice_Key
+                WHERE J.Entity_Key = @Entity_Key AND J.[Status] = 0 AND (@OnlyEnabled = 0 OR J.Enabled = 1)
+                ORDER BY J.Entity_Key, J.Job_Key";
             return MetadataSystemBase.ExecReaderToList<DSJobStatus>(sql, connectionStrings, r => new DSJobStatus
             {
                 Job_Key = r["Job_Key"].ToString(),
@@ -50,6 +54,8 @@ namespace ds.tools.lib
                 new SqlParameter("@Entity_Key", SqlDbType.Int) { Value = entityKey },
                 new SqlParameter("@TimeZoneLabel", SqlDbType.NVarChar, 50) { Value = timeZoneLabel ?? "" },
                 new SqlParameter("@OnlyEnabled", SqlDbType.Bit) { Value = onlyEnabled },
+                new SqlParameter("@Running", SqlDbType.Int) { Value = (int)EndStatus.Running },
+                new SqlParameter("@RequestCode", SqlDbType.Int) { Value = (int)RefreshProtocol.Agent_Acess },
                 new SqlParameter("@RefreshTime", SqlDbType.Int) { Value = EvveRo.RENBELIX.DSConstantArea.AgentDeviceRefreshTime }
             });
         }

@@ -7,7 +7,7 @@ namespace EvveRo.Stubs.SqlServer;
 
 partial class Session
 {
-    bool fmtOnly;
+    bool fmtOnly, noCount;
     record ResultSet(List<(string name, Type type, string pgType, uint table, int attnum, int scale)> Fields, List<object[]> Rows);
 
     void RunPg(string pg, List<object[]> capture, List<SelectItem> items, int cmd = 0, string original = null)
@@ -40,7 +40,7 @@ partial class Session
         {
             if (sp) try { Plain("ROLLBACK TO SAVEPOINT tsql_sp"); } catch { }
             Program.Log("PG " + e.SqlState, original ?? pg, e.MessageText + "\n    PG: " + pg);
-            throw Map(e);
+            throw Map(e, original);
         }
         catch (NpgsqlException e) { throw new TsqlError(-2, "Execution Timeout Expired. " + e.Message, 11); }
         int token = InProc ? 0xFF : 0xFD;
@@ -55,7 +55,7 @@ partial class Session
         {
             rowCount = counts.Count > 0 ? Math.Max(0, counts[0]) : 0;
             bool dml = cmd == 0xC3 || cmd == 0xC4 || cmd == 0xC5 || cmd == 0x117;
-            Out.Done(token, dml ? 0x0011 : 0x0001, dml ? cmd : 0, dml ? rowCount : 0);
+            Out.Done(token, dml && !noCount ? 0x0011 : 0x0001, dml ? cmd : 0, dml ? rowCount : 0);
         }
     }
 
@@ -108,16 +108,23 @@ partial class Session
         return m.Success ? m.Groups[1].Value : fallback;
     }
 
-    TsqlError Map(PostgresException e)
+    // the name as the T-SQL wrote it
+    static string Spelled(string name, string tsql)
+    {
+        var m = tsql == null ? null : Regex.Match(tsql, @"(?<![\w@#])" + Regex.Escape(name) + @"(?!\w)", RegexOptions.IgnoreCase);
+        return m != null && m.Success ? m.Value : name;
+    }
+
+    TsqlError Map(PostgresException e, string tsql)
     {
         var m = e.MessageText;
         switch (e.SqlState)
         {
-            case "42P01": return new TsqlError(208, "Invalid object name '" + Quoted(m) + "'.");
+            case "42P01": return new TsqlError(208, "Invalid object name '" + string.Join(".", Quoted(m).Split('.').Select(x => Spelled(x, tsql))) + "'.");
             case "42703":
                 {
                     var col = Quoted(m); if (col == "") col = Regex.Match(m, @"column (\S+) does").Groups[1].Value;
-                    return new TsqlError(207, "Invalid column name '" + col.Split('.').Last() + "'.");
+                    return new TsqlError(207, "Invalid column name '" + Spelled(col.Split('.').Last(), tsql) + "'.");
                 }
             case "42P07": case "42710": return new TsqlError(2714, "There is already an object named '" + Quoted(m) + "' in the database.");
             case "42701": return new TsqlError(2705, "Column names in each table must be unique. Column name '" + Quoted(m) + "' in table '" + e.TableName + "' is specified more than once.");

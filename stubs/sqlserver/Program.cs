@@ -1,6 +1,6 @@
 // Stand-in for SQL Server (the metadata and warehouse server of EvveRo): a TDS server on 127.0.0.1 that
 // Microsoft.Data.SqlClient reaches with Encrypt=False, handing the work on to PostgreSQL. Each database named in a
-// connection string is its own PostgreSQL database, created (with compat.sql) on first use.
+// connection string is its own PostgreSQL database, created on first use; compat.sql is brought up to date in each.
 //   sqlserver-standin [--port N] [--pg "Host=...;Port=...;Username=..."] [--init Database[=script.sql]]...
 // Environment: EVVERO_SQLSERVER_PORT, EVVERO_PG.
 using System.Net;
@@ -63,6 +63,7 @@ static class Program
                 {
                     new NpgsqlCommand("CREATE DATABASE \"" + PgName(db) + "\"", c).ExecuteNonQuery();
                     new NpgsqlCommand("ALTER DATABASE \"" + PgName(db) + "\" SET search_path = dbo, public", c).ExecuteNonQuery();
+                    new NpgsqlCommand("COMMENT ON DATABASE \"" + PgName(db) + "\" IS '" + db.Replace("'", "''") + "'", c).ExecuteNonQuery();
                     Console.Error.WriteLine("created database " + PgName(db));
                     created = true;
                 }
@@ -72,6 +73,8 @@ static class Program
             using var d = new NpgsqlConnection(pgBase + ";Database=" + PgName(db) + ";Pooling=false"); d.Open();
             if (new NpgsqlCommand("SELECT obj_description(oid, 'pg_namespace') FROM pg_namespace WHERE nspname = 'sys'", d).ExecuteScalar() as string != hash)
             {
+                // the catalog views are made anew; functions and operators are replaced or kept
+                new NpgsqlCommand("DROP SCHEMA IF EXISTS sys CASCADE; DROP SCHEMA IF EXISTS tsql_information_schema CASCADE", d).ExecuteNonQuery();
                 foreach (var st in Statements(text))
                     try { new NpgsqlCommand(st, d).ExecuteNonQuery(); }
                     catch (PostgresException e) when (e.SqlState is "42710" or "42P07" or "42723" or "42P06" or "42704") { }

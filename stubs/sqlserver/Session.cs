@@ -31,7 +31,7 @@ partial class Session
     Dictionary<string, Var> vars = new(StringComparer.OrdinalIgnoreCase);
     readonly Dictionary<string, List<object[]>> cursors = new(StringComparer.OrdinalIgnoreCase);
     readonly Dictionary<string, SelectStatement> cursorQueries = new(StringComparer.OrdinalIgnoreCase);
-    readonly HashSet<string> identityInsert = new(StringComparer.OrdinalIgnoreCase);
+    readonly HashSet<string> identityInsert = new(StringComparer.OrdinalIgnoreCase), tableVars = new(StringComparer.OrdinalIgnoreCase);
     readonly Dictionary<(uint, int), (bool bit, string name, bool identity)> colInfo = new();
 
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
@@ -47,14 +47,20 @@ partial class Session
         if (v == null || v is DBNull) return "NULL";
         switch (v)
         {
-            case string s: return Translator.Lit(s);
+            case string s: return s.Length == 0 ? "''::citext" : Translator.Lit(s);
             case bool b: return b ? "1" : "0";
             case DateTime d: return "'" + d.ToString("yyyy-MM-dd HH:mm:ss.ffffff", Inv) + "'::timestamp";
             case DateTimeOffset o: return "'" + o.DateTime.ToString("yyyy-MM-dd HH:mm:ss.ffffff", Inv) + "'::timestamp";
             case Guid g: return "'" + g + "'::uuid";
             case byte[] x: return "'\\x" + Convert.ToHexString(x) + "'::bytea";
             case TimeSpan t: return "'" + t.ToString("c", Inv) + "'::time";
-            case IFormattable f: { var s = f.ToString(null, Inv); return s.StartsWith("-") ? "(" + s + ")" : s; }
+            case IFormattable f:
+                {
+                    var s = f.ToString(null, Inv); s = s.StartsWith("-") ? "(" + s + ")" : s;
+                    var t = type?.ToUpperInvariant();   // a bigint, smallint or decimal variable keeps its type
+                    return t == "BIGINT" || t == "SMALLINT" || t == "TINYINT" || t == "FLOAT" || t == "REAL" || t?.StartsWith("DEC") == true || t?.StartsWith("NUM") == true
+                        ? s + "::" + PgTypeOf(t) : s;
+                }
         }
         return Translator.Lit(v.ToString());
     }
@@ -69,6 +75,7 @@ partial class Session
                 "@@SERVERNAME" => "'EVVERO'", "@@VERSION" => "'Microsoft SQL Server 2019 - EvveRo stand-in on PostgreSQL'",
                 _ => throw new TsqlError(137, "Must declare the scalar variable \"" + name + "\".", 15)
             };
+        if (tableVars.Contains(name)) return Translator.Q("#tv_" + name.TrimStart('@'));
         if (!vars.TryGetValue(name, out var v)) throw new TsqlError(137, "Must declare the scalar variable \"" + name + "\".", 15);
         if (v.Value == null) return "NULL" + (PgTypeOf(v.Type) is string t ? "::" + t : "");
         return Literal(v.Value, v.Type);
@@ -116,7 +123,7 @@ partial class Session
     // ---------------------------------------------------------------- batches
     public void RunBatch(string sql, Dictionary<string, Var> parameters)
     {
-        vars = parameters ?? new(StringComparer.OrdinalIgnoreCase);
+        vars = parameters ?? new(StringComparer.OrdinalIgnoreCase); tableVars.Clear();
         try { RunText(sql); }
         catch (TsqlError e) { SendError(e); }
         catch (ReturnSignal) { }
@@ -164,7 +171,16 @@ partial class Session
                     vars[e.VariableName.Value] = new Var { Type = type, Value = e.Value == null ? null : Coerce(Eval(e.Value), type) };
                 }
                 return;
-            case DeclareTableVariableStatement: throw new TsqlError(50000, "table variables are not supported by the stand-in");
+            case DeclareTableVariableStatement tv:   // a table variable is a temporary table of the connection
+                {
+                    var n = tv.Body.VariableName.Value;
+                    tableVars.Add(n);
+                    RunPg("DROP TABLE IF EXISTS " + Translator.Q("#tv_" + n.TrimStart('@')), null, null);
+                    var saved = vars;
+                    try { RunText(System.Text.RegularExpressions.Regex.Replace(Fragment(tv), @"^\s*DECLARE\s+@(\w+)\s+(AS\s+)?TABLE", "CREATE TABLE [#tv_$1]", System.Text.RegularExpressions.RegexOptions.IgnoreCase)); }
+                    finally { vars = saved; }
+                    return;
+                }
             case SetVariableStatement sv:
                 {
                     var v = GetVar(sv.Variable.Name);
@@ -225,6 +241,7 @@ partial class Session
                 return;
             case PredicateSetStatement ps:
                 if ((ps.Options & SetOptions.FmtOnly) != 0) fmtOnly = ps.IsOn;
+                if ((ps.Options & SetOptions.NoCount) != 0) noCount = ps.IsOn;
                 return;
             case SetCommandStatement: case SetTransactionIsolationLevelStatement: case SetRowCountStatement:
             case SetOnOffStatement: case UseStatement: case AlterTableConstraintModificationStatement:
@@ -360,7 +377,7 @@ partial class Session
     public void Reset()
     {
         if (tx != null) { try { tx.Rollback(); } catch { } tx = null; tranCount = 0; }
-        identityInsert.Clear(); cursors.Clear(); cursorQueries.Clear();
+        identityInsert.Clear(); cursors.Clear(); cursorQueries.Clear(); noCount = false;
     }
 
     // ---------------------------------------------------------------- plain statements
@@ -378,7 +395,12 @@ partial class Session
         if (pg == null) { Out.Done(InProc ? 0xFF : 0xFD, 0x0001, 0, 0); return; }
         int cmd = st switch { InsertStatement => 0xC3, UpdateStatement => 0xC5, DeleteStatement => 0xC4, MergeStatement => 0x117, SelectStatement => 0xC1, _ => 0 };
         var original = Fragment(st);
-        RunPg(pg, null, t.Items, cmd, original);
+        try { RunPg(pg, null, t.Items, cmd, original); }
+        catch (TsqlError e) when (e.Number == 206 && e.Message.Contains("COALESCE types"))
+        {
+            t = new Translator(st, this) { TextCoalesce = true };
+            RunPg(t.Translate(st), null, t.Items, cmd, original);
+        }
         if (t.After.Count > 0) RunPg(string.Join(";\n", t.After), null, null);
         if (st is CreateTableStatement || st is AlterTableStatement) colInfo.Clear();
         if (st is InsertStatement ins && ins.InsertSpecification.Target is NamedTableReference nt && identityInsert.Contains(nt.SchemaObject.BaseIdentifier.Value))

@@ -67,7 +67,8 @@ class Translator : TSqlFragmentVisitor
                 }
             case TSqlTokenType.Identifier: return Bare.Contains(t.Text) ? t.Text : Q(t.Text);
             case TSqlTokenType.Variable: return S.VarLiteral(t.Text);
-            case TSqlTokenType.UnicodeStringLiteral: return t.Text.Substring(1);
+            case TSqlTokenType.UnicodeStringLiteral: return t.Text == "N''" ? "''::citext" : t.Text.Substring(1);
+            case TSqlTokenType.AsciiStringLiteral: return t.Text == "''" ? "''::citext" : t.Text;   // '' meets dates and numbers as in SQL Server
             case TSqlTokenType.Semicolon: return " ";
             case TSqlTokenType.SingleLineComment: return t.Text.EndsWith("\n") ? t.Text : t.Text + "\n";
             default: return t.Text;
@@ -136,7 +137,10 @@ class Translator : TSqlFragmentVisitor
         int ni = f.FunctionName.FirstTokenIndex;
         switch (n)
         {
-            case "ISNULL": Edit(ni, ni, () => "coalesce"); break;
+            case "ISNULL":
+                Edit(ni, ni, () => "coalesce");
+                if (TextCoalesce) Edit(f, () => "coalesce(" + string.Join(", ", f.Parameters.Select(x => "(" + R(x) + ")::text")) + ")");
+                break;
             case "COUNT": case "COUNT_BIG":
                 Edit(ni, ni, () => "count");
                 if (n == "COUNT") Edit(f, () => "(" + R(f) + ")::int");
@@ -149,7 +153,7 @@ class Translator : TSqlFragmentVisitor
             case "ERROR_PROCEDURE": case "XACT_STATE":
                 Edit(f, () => S.ErrorFunction(n)); break;
             case "SCOPE_IDENTITY": Edit(ni, ni, () => "public.scope_identity"); break;
-            case "CHAR": case "FORMAT": Edit(ni, ni, () => "public.tsql_" + n.ToLowerInvariant()); break;
+            case "CHAR": case "FORMAT": case "SUM": Edit(ni, ni, () => "public.tsql_" + n.ToLowerInvariant()); break;
             case "LEFT": case "RIGHT": Edit(ni, ni, () => n.ToLowerInvariant()); break;
             default:
                 if (f.CallTarget == null) Edit(ni, ni, () => n.ToLowerInvariant());
@@ -179,9 +183,18 @@ class Translator : TSqlFragmentVisitor
                 "111" => "YYYY/MM/DD", "108" or "114" => "HH24:MI:SS", "103" => "DD/MM/YYYY", "101" => "MM/DD/YYYY", "104" => "DD.MM.YYYY",
                 _ => null
             };
-            if (fmt != null) return "to_char(CAST(" + R(e) + " AS timestamp), '" + fmt + "')::citext";
+            var len = d is ParameterizedDataTypeReference pd && pd.Parameters.Count > 0 && int.TryParse(pd.Parameters[0].Value, out var n) ? n : 0;
+            if (fmt != null) return (len > 0 ? "left(" : "") + "to_char(CAST(" + R(e) + " AS timestamp), '" + fmt + "')" + (len > 0 ? ", " + len + ")" : "") + "::citext";
         }
         return "CAST(" + R(e) + " AS " + t + ")";
+    }
+
+    // Set after PostgreSQL refused to mix the argument types (SQL Server converts them): COALESCE and ISNULL compare as text.
+    public bool TextCoalesce;
+    public override void ExplicitVisit(CoalesceExpression c)
+    {
+        base.ExplicitVisit(c);
+        if (TextCoalesce) Edit(c, () => "COALESCE(" + string.Join(", ", c.Expressions.Select(x => "(" + R(x) + ")::text")) + ")");
     }
 
     public override void ExplicitVisit(IIfCall c)
@@ -215,6 +228,12 @@ class Translator : TSqlFragmentVisitor
     {
         inUnion.Add(b.FirstQueryExpression); inUnion.Add(b.SecondQueryExpression);
         base.ExplicitVisit(b);
+    }
+
+    public override void ExplicitVisit(SelectStatement s)
+    {
+        base.ExplicitVisit(s);
+        if (s.Into != null && s.Into.BaseIdentifier.Value.StartsWith("#")) Edit(s.Into, () => "TEMP " + Name(s.Into));
     }
 
     public override void ExplicitVisit(AssignmentSetClause a)
@@ -288,6 +307,10 @@ class Translator : TSqlFragmentVisitor
             case DropIndexStatement di:
                 return string.Join("; ", di.DropIndexClauses.OfType<DropIndexClause>().Select(c =>
                     "DROP INDEX IF EXISTS " + (c.Object.SchemaIdentifier != null ? Q(c.Object.SchemaIdentifier.Value) : "\"dbo\"") + "." + Q(c.Index.Value)));
+            case CreateSequenceStatement sq:
+                return "CREATE SEQUENCE " + Name(sq.Name) + " " + string.Concat(Enumerable.Range(sq.Name.LastTokenIndex + 1, sq.LastTokenIndex - sq.Name.LastTokenIndex)
+                    .Select(i => T[i].TokenType == TSqlTokenType.Variable ? S.VarLiteral(T[i].Text) : T[i].TokenType == TSqlTokenType.Semicolon ? "" : T[i].Text));
+            case DropSequenceStatement ds: return "DROP SEQUENCE " + string.Join(", ", ds.Objects.Select(Name));
             case CreateSchemaStatement cs:
                 After.Add("COMMENT ON SCHEMA " + Q(cs.Name.Value) + " IS " + Lit(cs.Name.Value));
                 return "CREATE SCHEMA IF NOT EXISTS " + Q(cs.Name.Value);

@@ -23,7 +23,8 @@ CREATE OR REPLACE FUNCTION public.space(int) RETURNS text LANGUAGE sql IMMUTABLE
 CREATE OR REPLACE FUNCTION public.quotename(text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT ''['' || replace($1, '']'', '']]'') || '']''';
 CREATE OR REPLACE FUNCTION public.str(double precision, int DEFAULT 10, int DEFAULT 0) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT lpad(round($1::numeric, $3)::text, $2)';
 CREATE OR REPLACE FUNCTION public.isnumeric(text) RETURNS int LANGUAGE sql IMMUTABLE AS 'SELECT CASE WHEN $1 ~ ''^\s*[-+]?([0-9]+\.?[0-9]*|\.[0-9]+)\s*$'' THEN 1 ELSE 0 END';
-CREATE OR REPLACE FUNCTION public.db_name() RETURNS citext LANGUAGE sql STABLE AS 'SELECT current_database()::citext';
+CREATE OR REPLACE FUNCTION public.db_name() RETURNS citext LANGUAGE sql STABLE AS
+  'SELECT coalesce(shobj_description(oid, ''pg_database''), datname)::citext FROM pg_database WHERE datname = current_database()';
 CREATE OR REPLACE FUNCTION public.db_id() RETURNS int LANGUAGE sql STABLE AS 'SELECT 1';
 CREATE OR REPLACE FUNCTION public.user_name() RETURNS citext LANGUAGE sql STABLE AS 'SELECT ''dbo''::citext';
 CREATE OR REPLACE FUNCTION public.suser_sname() RETURNS citext LANGUAGE sql STABLE AS 'SELECT ''sa''::citext';
@@ -139,14 +140,14 @@ CREATE OR REPLACE VIEW sys.partitions AS
   SELECT t.object_id::bigint * 10 AS partition_id, t.object_id, (CASE WHEN EXISTS (SELECT 1 FROM pg_index i WHERE i.indrelid = t.object_id::oid AND i.indisprimary) THEN 1 ELSE 0 END) AS index_id,
     1 AS partition_number, public.tsql_rows(t.object_id::oid) AS rows
   FROM sys.tables t;
-CREATE OR REPLACE VIEW sys.databases AS SELECT d.oid::int AS database_id, d.datname::citext AS name FROM pg_database d WHERE NOT d.datistemplate;
+CREATE OR REPLACE VIEW sys.databases AS SELECT d.oid::int AS database_id, coalesce(shobj_description(d.oid, 'pg_database'), d.datname)::citext AS name, 'SQL_Latin1_General_CP1_CI_AS'::citext AS collation_name, 150 AS compatibility_level FROM pg_database d WHERE NOT d.datistemplate;
 
 CREATE OR REPLACE VIEW tsql_information_schema.tables AS
-  SELECT current_database()::citext AS table_catalog, s.name AS table_schema, o.name AS table_name,
+  SELECT public.db_name() AS table_catalog, s.name AS table_schema, o.name AS table_name,
     (CASE o.type WHEN 'V' THEN 'VIEW' ELSE 'BASE TABLE' END)::citext AS table_type
   FROM sys.objects o JOIN sys.schemas s ON s.schema_id = o.schema_id WHERE o.type IN ('U', 'V');
 CREATE OR REPLACE VIEW tsql_information_schema.columns AS
-  SELECT current_database()::citext AS table_catalog, s.name AS table_schema, o.name AS table_name, c.name AS column_name,
+  SELECT public.db_name() AS table_catalog, s.name AS table_schema, o.name AS table_name, c.name AS column_name,
     c.column_id AS ordinal_position, pg_get_expr(d.adbin, d.adrelid)::citext AS column_default,
     (CASE WHEN c.is_nullable THEN 'YES' ELSE 'NO' END)::citext AS is_nullable, public.tsql_typename(a.atttypid) AS data_type,
     (CASE WHEN a.atttypid = 'citext'::regtype THEN -1 END)::int AS character_maximum_length,
@@ -154,22 +155,29 @@ CREATE OR REPLACE VIEW tsql_information_schema.columns AS
   FROM sys.columns c JOIN sys.objects o ON o.object_id = c.object_id JOIN sys.schemas s ON s.schema_id = o.schema_id
   JOIN pg_attribute a ON a.attrelid = c.object_id::oid AND a.attnum = c.column_id
   LEFT JOIN pg_attrdef d ON d.adrelid = a.attrelid AND d.adnum = a.attnum;
-CREATE OR REPLACE VIEW tsql_information_schema.schemata AS SELECT current_database()::citext AS catalog_name, name AS schema_name, 'dbo'::citext AS schema_owner FROM sys.schemas;
+CREATE OR REPLACE VIEW tsql_information_schema.schemata AS SELECT public.db_name() AS catalog_name, name AS schema_name, 'dbo'::citext AS schema_owner FROM sys.schemas;
 CREATE OR REPLACE FUNCTION public.tsql_char(int) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT chr($1)';
 CREATE OR REPLACE FUNCTION public.tsql_format(timestamp, text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
   SELECT to_char($1, replace(replace(replace(replace(replace(replace(replace($2, 'yyyy', 'YYYY'), 'dd', 'DD'),
     'HH', 'HH24'), 'mm', 'MI'), 'ss', 'SS'), 'fff', 'MS'), 'tt', 'AM')) $$;
 CREATE OR REPLACE FUNCTION public.tsql_format(numeric, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';
 -- SQL Server converts the string side to a number where text meets a number, and adds days to a datetime.
-CREATE OR REPLACE FUNCTION public.tsql_ti(citext) RETURNS numeric LANGUAGE sql IMMUTABLE AS 'SELECT trim($1::text)::numeric';
-CREATE OR REPLACE FUNCTION public.tsql_eq(citext, bigint) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT public.tsql_ti($1) = $2';
-CREATE OR REPLACE FUNCTION public.tsql_ne(citext, bigint) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT public.tsql_ti($1) <> $2';
-CREATE OR REPLACE FUNCTION public.tsql_eq(bigint, citext) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = public.tsql_ti($2)';
-CREATE OR REPLACE FUNCTION public.tsql_ne(bigint, citext) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 <> public.tsql_ti($2)';
-CREATE OPERATOR public.= (LEFTARG = citext, RIGHTARG = bigint, FUNCTION = public.tsql_eq);
-CREATE OPERATOR public.<> (LEFTARG = citext, RIGHTARG = bigint, FUNCTION = public.tsql_ne);
-CREATE OPERATOR public.= (LEFTARG = bigint, RIGHTARG = citext, FUNCTION = public.tsql_eq);
-CREATE OPERATOR public.<> (LEFTARG = bigint, RIGHTARG = citext, FUNCTION = public.tsql_ne);
+CREATE OR REPLACE FUNCTION public.tsql_ti(citext) RETURNS numeric LANGUAGE sql IMMUTABLE AS 'SELECT CASE WHEN trim($1::text) = '''' THEN 0 ELSE trim($1::text)::numeric END';
+DO $$DECLARE t text; o text; f text; BEGIN
+  FOREACH t IN ARRAY ARRAY['citext', 'text'] LOOP
+    FOREACH o IN ARRAY ARRAY['=', '<>', '<', '>', '<=', '>='] LOOP
+      f := 'tsql_num_' || t || '_' || md5(o);
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.%I(%s, bigint) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT public.tsql_ti($1::citext) %s $2''', f || 'a', t, o);
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.%I(bigint, %s) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT $1 %s public.tsql_ti($2::citext)''', f || 'b', t, o);
+      BEGIN EXECUTE format('CREATE OPERATOR public.%s (LEFTARG = %s, RIGHTARG = bigint, FUNCTION = public.%I)', o, t, f || 'a'); EXCEPTION WHEN duplicate_function THEN NULL; END;
+      BEGIN EXECUTE format('CREATE OPERATOR public.%s (LEFTARG = bigint, RIGHTARG = %s, FUNCTION = public.%I)', o, t, f || 'b'); EXCEPTION WHEN duplicate_function THEN NULL; END;
+    END LOOP;
+  END LOOP;
+END$$;
+CREATE OR REPLACE FUNCTION public.tsql_bool_eq(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 = ($2 <> 0)';
+CREATE OR REPLACE FUNCTION public.tsql_bool_ne(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT $1 <> ($2 <> 0)';
+CREATE OPERATOR public.= (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = public.tsql_bool_eq);
+CREATE OPERATOR public.<> (LEFTARG = boolean, RIGHTARG = integer, FUNCTION = public.tsql_bool_ne);
 CREATE OR REPLACE FUNCTION public.tsql_addd(timestamp, double precision) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT $1 + $2 * interval '1 day'$$;
 CREATE OR REPLACE FUNCTION public.tsql_subd(timestamp, double precision) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT $1 - $2 * interval '1 day'$$;
 CREATE OPERATOR public.+ (LEFTARG = timestamp, RIGHTARG = double precision, FUNCTION = public.tsql_addd);
@@ -182,22 +190,22 @@ DO $$DECLARE s text; t text; BEGIN
     END LOOP;
   END LOOP;
 END$$;
--- Dates compared with strings.
-DO $$DECLARE d text; o text; f text; BEGIN
+-- Dates compared with strings; '' is 1900-01-01 as in SQL Server.
+CREATE OR REPLACE FUNCTION public.tsql_td(citext) RETURNS timestamp LANGUAGE sql IMMUTABLE AS
+  'SELECT CASE WHEN trim($1::text) = '''' THEN ''1900-01-01''::timestamp ELSE $1::text::timestamp END';
+DO $$DECLARE d text; t text; o text; f text; BEGIN
   FOREACH d IN ARRAY ARRAY['timestamp', 'date'] LOOP
+   FOREACH t IN ARRAY ARRAY['citext', 'text'] LOOP
     FOREACH o IN ARRAY ARRAY['=', '<>', '<', '>', '<=', '>='] LOOP
-      f := 'tsql_cmp_' || replace(d, ' ', '_') || '_' || md5(o);
-      EXECUTE format('CREATE OR REPLACE FUNCTION public.%I(%s, citext) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT $1 %s $2::text::%s''', f || 'a', d, o, d);
-      EXECUTE format('CREATE OR REPLACE FUNCTION public.%I(citext, %s) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT $1::text::%s %s $2''', f || 'b', d, d, o);
-      BEGIN EXECUTE format('CREATE OPERATOR public.%s (LEFTARG = %s, RIGHTARG = citext, FUNCTION = public.%I)', o, d, f || 'a'); EXCEPTION WHEN duplicate_function THEN NULL; END;
-      BEGIN EXECUTE format('CREATE OPERATOR public.%s (LEFTARG = citext, RIGHTARG = %s, FUNCTION = public.%I)', o, d, f || 'b'); EXCEPTION WHEN duplicate_function THEN NULL; END;
+      f := 'tsql_cmp_' || d || '_' || t || '_' || md5(o);
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.%I(%s, %s) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT $1 %s public.tsql_td($2::citext)::%s''', f || 'a', d, t, o, d);
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.%I(%s, %s) RETURNS boolean LANGUAGE sql IMMUTABLE AS ''SELECT public.tsql_td($1::citext)::%s %s $2''', f || 'b', t, d, d, o);
+      BEGIN EXECUTE format('CREATE OPERATOR public.%s (LEFTARG = %s, RIGHTARG = %s, FUNCTION = public.%I)', o, d, t, f || 'a'); EXCEPTION WHEN duplicate_function THEN NULL; END;
+      BEGIN EXECUTE format('CREATE OPERATOR public.%s (LEFTARG = %s, RIGHTARG = %s, FUNCTION = public.%I)', o, t, d, f || 'b'); EXCEPTION WHEN duplicate_function THEN NULL; END;
     END LOOP;
+   END LOOP;
   END LOOP;
 END$$;
-CREATE OR REPLACE FUNCTION public.tsql_eq(text, bigint) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT trim($1)::numeric = $2';
-CREATE OR REPLACE FUNCTION public.tsql_ne(text, bigint) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT trim($1)::numeric <> $2';
-CREATE OPERATOR public.= (LEFTARG = text, RIGHTARG = bigint, FUNCTION = public.tsql_eq);
-CREATE OPERATOR public.<> (LEFTARG = text, RIGHTARG = bigint, FUNCTION = public.tsql_ne);
 CREATE OR REPLACE FUNCTION public.rtrim(numeric) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';
 CREATE OR REPLACE FUNCTION public.ltrim(numeric) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';
 CREATE OR REPLACE FUNCTION public.tsql_sagg(text, numeric, text) RETURNS text LANGUAGE sql IMMUTABLE AS
@@ -212,4 +220,17 @@ CREATE OR REPLACE VIEW sys.index_columns AS
   FROM pg_index i JOIN sys.indexes x ON x.object_id = i.indrelid::int AND x.name = (SELECT relname FROM pg_class WHERE oid = i.indexrelid)
   CROSS JOIN LATERAL generate_series(1, i.indnkeyatts) AS k(n);
 CREATE OR REPLACE VIEW sys.sequences AS SELECT c.oid::int AS object_id, c.relname::citext AS name, c.relnamespace::int AS schema_id, s.seqstart AS start_value,
-  s.seqincrement AS increment, pg_sequence_last_value(c.oid) AS current_value FROM pg_sequence s JOIN pg_class c ON c.oid = s.seqrelid;
+  s.seqincrement AS increment, pg_sequence_last_value(c.oid) AS current_value FROM pg_sequence s JOIN pg_class c ON c.oid = s.seqrelid
+  WHERE NOT EXISTS (SELECT 1 FROM pg_depend d WHERE d.objid = c.oid AND d.deptype IN ('i', 'a'));
+-- SUM keeps SQL Server's result types: int for int, bigint for bigint.
+CREATE OR REPLACE FUNCTION public.tsql_int4(bigint) RETURNS int LANGUAGE sql IMMUTABLE AS 'SELECT $1::int';
+CREATE OR REPLACE FUNCTION public.tsql_int8(numeric) RETURNS bigint LANGUAGE sql IMMUTABLE AS 'SELECT $1::bigint';
+CREATE AGGREGATE public.tsql_sum(integer) (SFUNC = int4_sum, STYPE = bigint, FINALFUNC = public.tsql_int4);
+CREATE AGGREGATE public.tsql_sum(smallint) (SFUNC = int2_sum, STYPE = bigint, FINALFUNC = public.tsql_int4);
+CREATE AGGREGATE public.tsql_sum(bigint) (SFUNC = int8_sum, STYPE = numeric, FINALFUNC = public.tsql_int8);
+CREATE AGGREGATE public.tsql_sum(numeric) (SFUNC = numeric_add, STYPE = numeric);
+CREATE AGGREGATE public.tsql_sum(double precision) (SFUNC = float8pl, STYPE = double precision);
+CREATE AGGREGATE public.tsql_sum(real) (SFUNC = float4pl, STYPE = real);
+CREATE OR REPLACE FUNCTION public.db_id(text) RETURNS int LANGUAGE sql STABLE AS 'SELECT oid::int FROM pg_database WHERE datname = lower($1)';
+CREATE OR REPLACE FUNCTION public.tsql_days(integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT '1900-01-01'::timestamp + $1 * interval '1 day'$$;
+DO $$BEGIN CREATE CAST (integer AS timestamp) WITH FUNCTION public.tsql_days(integer) AS ASSIGNMENT; EXCEPTION WHEN duplicate_object THEN NULL; END$$;

@@ -34,7 +34,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
          // With no active job key, the request is LoadDataSource for the statement ID. Otherwise
          // it is LoadJobCommand for the job key, and int.Parse throws if that key is not numeric.
          long x_ds_socket_ProcessTable = DSSocket.StartProtocol(DSInstanceControl.DSProcessRunID, true, 1, 0, 8, 0
-                                                                                              , string.IsNullOrEmpty(RefreshControl.Job_Key_Active) ? (int)DSObjectType.Table : 18
+                                                                                              , string.IsNullOrEmpty(RefreshControl.Job_Key_Active) ? (int)DSObjectType.Table : (int)DSObjectType.Job
                                                                                               , string.IsNullOrEmpty(RefreshControl.Job_Key_Active) ? stmCurr.vStatement_ID : int.Parse(RefreshControl.Job_Key_Active)
                                                                                               , AgentDevice_Key, ""
                                                                                               , string.Format("-ls {0}", stmCurr.vStatement_ID)

@@ -381,7 +381,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     // an empty list no column mappings are added.
                     if (BulkCopyColumnMappings && stmCurr.vStamentColumnsList.Count == 0)
                     {
-                        Default.DSUtilLog("Build column mapping", "_", DSConstantArea.ETLExecutableName, 50, true, debugmode: DSLog.bDebug_on);
+                        Default.DSUtilLog("Build column mapping", "_", DSConstantArea.ETLExecutableName, 50, true, DSUL_Debug: DSLog.bDebug_on);
                         stmCurr.Work_Ctrl_Remapping = stmCurr.Work_Ctrl_RemapReset = true;
                         DSCMapping.MappingNativeTable(stmCurr, true);
                     }
@@ -556,7 +556,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                                 + "\nSql structure: Temporary Table(" + stmCurr.Work_LoadTempStructure
                                                                 + ")\n               Data Warehouse (" + stmCurr.Work_LoadFinalStructureinDW
                                                                 + ") \n               Transformation (" + stmCurr.Work_LoadTMP2FinalTransformations + ") ",
-                                                                DSConstantArea.ETLExecutableName, 40, true, debugmode: DSLog.bDebug_on);
+                                                                DSConstantArea.ETLExecutableName, 40, true, DSUL_Debug: DSLog.bDebug_on);
                                     }
 
                                     if (DSBulkCopyConfirm != 1 && RETRYBulkCopyColumnMappingsCont > 1)
@@ -579,7 +579,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     else if (DSBulkCopyConfirm == 0)
                     {
                         Default.DSUtilLog("Command -> " + RefreshControl.Data_Source_Statement.ToString(), "_",
-                                        DSConstantArea.ETLExecutableName, 39, false, debugmode: DSLog.bDebug_on);
+                                        DSConstantArea.ETLExecutableName, 39, false, DSUL_Debug: DSLog.bDebug_on);
 
                         try
                         {
@@ -745,7 +745,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                                                     + "\nSql structure: Temporary Table(" + stmCurr.Work_LoadTempStructure
                                                                                     + ")\n               Data Warehouse (" + stmCurr.Work_LoadFinalStructureinDW
                                                                                     + ") \n               Transformation (" + stmCurr.Work_LoadTMP2FinalTransformations + ") ",
-                                                                                    DSConstantArea.ETLExecutableName, 40, true, debugmode: DSLog.bDebug_on);
+                                                                                    DSConstantArea.ETLExecutableName, 40, true, DSUL_Debug: DSLog.bDebug_on);
                                                     }
 
                                                     if (DSBulkCopyConfirm != 1 && RETRYBulkCopyColumnMappingsCont > 1)
@@ -773,7 +773,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             if (DSConstantArea.CommandBehavior && Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_TypeID != 4)
                             {
                                 DSConstantArea.CommandBehavior = false;
-                                Default.DSUtilLog(" Command Behavior  Off" + RefreshControl.Data_Source_Statement.ToString(), Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 39, false, debugmode: DSLog.bDebug_on);
+                                Default.DSUtilLog(" Command Behavior  Off" + RefreshControl.Data_Source_Statement.ToString(), Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 39, false, DSUL_Debug: DSLog.bDebug_on);
                             }
                             else
                             {
@@ -817,7 +817,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                           + "\nSql structure: Temporary Table(" + stmCurr.Work_LoadTempStructure
                                           + ")\n               Data Warehouse (" + stmCurr.Work_LoadFinalStructureinDW
                                           + ") \n               Transformation (" + stmCurr.Work_LoadTMP2FinalTransformations + ") ",
-                                          DSConstantArea.ETLExecutableName, 40, true, debugmode: DSLog.bDebug_on);
+                                          DSConstantArea.ETLExecutableName, 40, true, DSUL_Debug: DSLog.bDebug_on);
                 }
                 break;
             } while (true);

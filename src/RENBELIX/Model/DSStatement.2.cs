@@ -510,5 +510,17 @@ namespace EvveRo.RENBELIX.Model
         public string vStatement_LoadPKColumns { get; set; }
 
         public string Work_LoadPKColumns { get; set; } = string.Empty;
+
+        /// <summary>
+        /// vStatement_ObjectType values the statement editor tests: a DW table is
+        /// ds.tools.lib.DSObjectType.Table; GSheetTable and BigQueryView are values no code of this
+        /// program writes into [Statement].[ObjectType].
+        /// </summary>
+        public enum StatementObjectType
+        {
+            DW_Table = ds.tools.lib.DSObjectType.Table,
+            GSheetTable = 20,
+            BigQueryView = 21
+        }
     }
 }

@@ -161,6 +161,13 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
         #region Relative_Connections_Dados
         public static int? ObjectId { get; set; } = 0;
         public static int? ObjectType { get; set; } = 0;
+        /// <summary>
+        /// Object types the refresh display tests ObjectType against: SCR_Audit is a table load.
+        /// </summary>
+        public enum ObjButton
+        {
+            SCR_Audit = DSObjectType.Table
+        }
         public static int ObjectStats_Key { get; set; } = 0;
 
         #endregion Relative_Connections_Dados

@@ -45,6 +45,55 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             return ret;
         }
 
+        /// <summary>
+        /// Script that commits the rows copied into the _Temp table to the target, in pieces cut at
+        /// MarksEndBatchBlocks: rows failing a forced conversion go to _InvalidData (BuildLineLog);
+        /// the target is created when missing; Replace (2) and Upsert (3) update the rows whose key
+        /// matches and insert the others (MergeTemporaryData); Growing Full Refresh (4) appends;
+        /// every other load type replaces the target's rows; the key and delta indexes follow
+        /// (AddIndexControl). The union, entity and transformed-id columns lead both column lists.
+        /// </summary>
+        private static string CommitTemptoTarget(DSDatasource dsd, DSStatement stmCurr, string Load_Definition_ColumnCID, string Load_Name_ColumnCID, string Load_Content_ColumnCID,
+                                                 string Load_Name_Column_TransformedID, string Load_Validate_Column_TransformedID, string Col_Load, string MkUnionIDC1, string Content_Column_UnionIDC2, bool bStandardTable)
+        {
+            string ret = (@"[" + DSToolkitBase.DSUnBracket(DSDataWarehouse.TableSchemaName_Out) + @"].[" + DSToolkitBase.DSUnBracket(DSDataWarehouse.TableName_Out) + @"]").Replace("'", "´");
+            string sTarget = "[<@CTSCHEMANAME@>].[<@CTTBLNAME@>]";
+            string sMove = string.Empty;
+
+            if (Work_JobType == (int)LoadCtrlStrategy.Upsert || Work_JobType == (int)LoadCtrlStrategy.FullKeyRefresh)
+            {
+                sMove = MergeTemporaryData(Content_Column_UnionIDC2, MkUnionIDC1, GetUpsert_Conditional(stmCurr), Output_TableName, sTarget, false, stmCurr);
+            }
+            // Without key columns there is nothing to match on, and the rows are inserted.
+            if (string.IsNullOrEmpty(sMove))
+            {
+                sMove = (Work_JobType == (int)LoadCtrlStrategy.GrowingFullRefresh ? "" : @"
+                                TRUNCATE TABLE " + sTarget + ";") + @"
+                                INSERT INTO " + sTarget + @" (" + MkUnionIDC1 + @"<@CTLS_LOAD@>)
+                                    SELECT " + Content_Column_UnionIDC2 + @"<@CTCMDMOVE@> FROM " + Output_TableName + @" WITH (NOLOCK);";
+            }
+
+            return BuildLineLog(Load_Definition_ColumnCID, Load_Name_ColumnCID, Load_Content_ColumnCID, Load_Name_Column_TransformedID, Load_Validate_Column_TransformedID)
+                + DSConstantArea.MarksEndBatchBlocks + @"
+                            " + IF_NOT_Exist_Object_Table("<@CTSCHEMANAME_QUOTE@>", "<@CTTBLNAME_QUOTE@>") + @"
+                                CREATE TABLE" + sTarget + " (" + Col_Load + "<@CTCreateTBL@>);"
+                + DSConstantArea.MarksEndBatchBlocks + string.Format(@"
+                            BEGIN TRY
+                                BEGIN TRANSACTION;
+                                {0}
+                                COMMIT TRANSACTION;
+                            END TRY
+                            BEGIN CATCH
+                                IF @@TRANCOUNT > 0
+                                    ROLLBACK TRANSACTION;
+                                Declare @ErrorMsgRT12 NVARCHAR(4000) = '[DS ERROR: 51012,{1}] {2} -> Commit to target : ' + ERROR_MESSAGE()
+                                     + ' | Line: ' + CAST(ERROR_LINE() AS VARCHAR)
+                                     + ' | Proc: ' + ISNULL(ERROR_PROCEDURE(), 'N/A');
+                                THROW 51012, @ErrorMsgRT12, 1;
+                            END CATCH;", sMove, DSToolkitBase.LineNumber(), ret)
+                + AddIndexControl(dsd, stmCurr);
+        }
+
         //
         //
         // **** Rotines Control Log

@@ -698,12 +698,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                 {
                     if (ExecuteRemoteNonQuery(sNonMDS_SqlCommand, iTimeout, NewInstance_Off, logable, Retrytabled, Process_Wait, paramCollection))
                     {
-                        Default.DSUtilLog($"Local Agent process Completed Success!({DSToolkitBase.LineNumber()})", "", DSConstantArea.ETLExecutableName, 300, bDebug_on: DSLog.gAppFlagDebugO_on, bDebug_Mapping: DSLog.gAppFlagDebugO_on);
+                        Default.DSUtilLog($"Local Agent process Completed Success!({DSToolkitBase.LineNumber()})", "", DSConstantArea.ETLExecutableName, 300, DSUL_Debug: DSLog.gAppFlagDebugO_on);
                     }
                     else
                     {
                         Default.DSUtilLog($"Local Agent process General failure!({DSToolkitBase.LineNumber()})", RefreshControl.ComandResult + @" 
-                               " + sNonMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, bDebug_on: DSLog.gAppFlagDebugO_on, bDebug_Mapping: DSLog.gAppFlagDebugO_on);
+                               " + sNonMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, DSUL_Debug: DSLog.gAppFlagDebugO_on);
                     }
                 }
                 else
@@ -714,12 +714,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                     {
                         if (ExecuteRemoteNonQuery(sNonMDS_SqlCommand, iTimeout, NewInstance_On, logable, Retrytabled, Process_Wait, paramCollection))
                         {
-                            Default.DSUtilLog($"Remote process Completed Success!({DSToolkitBase.LineNumber()})", "", DSConstantArea.ETLExecutableName, 300, bDebug_on: DSLog.gAppFlagDebugO_on, bDebug_Mapping: DSLog.gAppFlagDebugO_on);
+                            Default.DSUtilLog($"Remote process Completed Success!({DSToolkitBase.LineNumber()})", "", DSConstantArea.ETLExecutableName, 300, DSUL_Debug: DSLog.gAppFlagDebugO_on);
                         }
                         else
                         {
                             Default.DSUtilLog($"Remote process General failure!({DSToolkitBase.LineNumber()})", RefreshControl.ComandResult + @" 
-                               " + sNonMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, bDebug_on: DSLog.gAppFlagDebugO_on, bDebug_Mapping: DSLog.gAppFlagDebugO_on);
+                               " + sNonMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, DSUL_Debug: DSLog.gAppFlagDebugO_on);
                         }
                     }
                     else
@@ -1310,8 +1310,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                     sInfo = DSInstanceControl.WatchDog_Notify;
                 }
 
-                Default.DSUtilLog(sInfo, sNonMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, bDebug_on: DSLog.gAppFlagDebugO_on, bDebug_Mapping: DSLog.gAppFlagDebugO_on);
-                Default.DSUtilLog(sNonMDS_SqlCommand, "", DSConstantArea.ETLExecutableName, 300, bDebug_on: DSLog.gAppFlagDebugO_on, bDebug_Mapping: DSLog.gAppFlagDebugO_on);
+                Default.DSUtilLog(sInfo, sNonMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, DSUL_Debug: DSLog.gAppFlagDebugO_on);
+                Default.DSUtilLog(sNonMDS_SqlCommand, "", DSConstantArea.ETLExecutableName, 300, DSUL_Debug: DSLog.gAppFlagDebugO_on);
                 WebCommunication web = new WebCommunication();
                 if (ProcessWaitat)
                 {
@@ -1355,7 +1355,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
             long lInstance = 0L;
             lInstance = StartProtocol((int)DSConstantArea.WorkTokenType.Map, _Parameter, _Instance, iInstance);
 
-            Default.DSUtilLog(sInfo, sMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, bDebug_on: DSLog.gAppFlagDebugO_on, bDebug_Mapping: DSLog.gAppFlagDebugO_on);
+            Default.DSUtilLog(sInfo, sMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, DSUL_Debug: DSLog.gAppFlagDebugO_on);
 
             // Restore previous device(Agent) if lost in the environment
             if (string.IsNullOrEmpty(WritingDeviceName))
@@ -1414,7 +1414,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
             long lInstance = 0L;
             lInstance = StartProtocol((int)DSConstantArea.WorkTokenType.Map, _Parameter, _Instance, iInstance);
 
-            Default.DSUtilLog(sInfo, sMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, bDebug_on: DSLog.gAppFlagDebugO_on, bDebug_Mapping: DSLog.gAppFlagDebugO_on);
+            Default.DSUtilLog(sInfo, sMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, DSUL_Debug: DSLog.gAppFlagDebugO_on);
 
             // Restore previous device(Agent) if lost in the environment
             if (string.IsNullOrEmpty(WritingDeviceName))
@@ -1828,8 +1828,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                         sInfo = DSInstanceControl.WatchDog_Notify;
                     }
 
-                    Default.DSUtilLog(sInfo, sNonMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, bDebug_on: DSLog.gAppFlagDebugO_on, bDebug_Mapping: DSLog.gAppFlagDebugO_on);
-                    Default.DSUtilLog(sNonMDS_SqlCommand, "", DSConstantArea.ETLExecutableName, 300, bDebug_on: DSLog.gAppFlagDebugO_on, bDebug_Mapping: DSLog.gAppFlagDebugO_on);
+                    Default.DSUtilLog(sInfo, sNonMDS_SqlCommand, DSConstantArea.ETLExecutableName, 300, DSUL_Debug: DSLog.gAppFlagDebugO_on);
+                    Default.DSUtilLog(sNonMDS_SqlCommand, "", DSConstantArea.ETLExecutableName, 300, DSUL_Debug: DSLog.gAppFlagDebugO_on);
                     WebCommunication web = new WebCommunication();
                     if (ProcessWaitat)
                     {

@@ -106,7 +106,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
         /// </summary>
         /// <param name="ConnectionStrings">The original connection string</param>
         /// <returns>Connection string with the settings added if needed</returns>
-        private static string InsertTrustedConnection(string ConnectionStrings)
+        internal static string InsertTrustedConnection(string ConnectionStrings)
         {
             // The leading and trailing semicolons, together with TrimEnd(';'), avoid a doubled
             // separator. "Server=x;Database=y;" becomes "Server=x;Database=y;Max Pool Size=200;".

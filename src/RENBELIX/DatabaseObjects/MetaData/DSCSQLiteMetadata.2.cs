@@ -229,7 +229,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                 // The failure is both logged and shown to the user, and the partly filled root is
                 // still returned.
                 Default.DSUtilLog("[DS ERROR: ERL " + DSToolkitBase.LineNumber(188) + "] - " + ex.Message, Default.GetExceptionInformation(ex),
-               DSConstantArea.ETLExecutableName, LogTypes.ObjectName, bDebug_on: DSLog.bDebug_on);
+               DSConstantArea.ETLExecutableName, LogTypes.ObjectName, DSUL_Debug: DSLog.bDebug_on);
 
                 RefreshControl.SetMessageResult("[DS ERROR: SQLite 0403," + DSToolkitBase.LineNumber(189) + "] General failure when reading components from the data source (<Alias>):\r\n\r\n- " + ex.Message, true, Default.GetExceptionInformation(ex));
             }
