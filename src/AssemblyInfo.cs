@@ -26,3 +26,4 @@ using System.Runtime.InteropServices;
 // Year.Month.Day.Revision - where Day = month day + 30
 [assembly: AssemblyVersion("2026.08.046.0000")]
 [assembly: AssemblyFileVersion("2026.08.046.0000")]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("EvveRo.Tests")]

@@ -369,7 +369,7 @@ CREATE TABLE [dbo].[AnalyticsSettings] (
 
 SET IDENTITY_INSERT [dbo].[DataWarehouse] ON;
 INSERT INTO [dbo].[DataWarehouse] ([DataWarehouse_Key], [ServerName], [DBName], [Schema], [Username], [PasswordE], [AuthenticationType], [Enabled], [MultiTenant], [SqlConnString])
-    VALUES (1, N'127.0.0.1,14330', N'EvveRoDW', N'dbo', N'sa', N'', 0, 1, 0,
+    VALUES (1, N'127.0.0.1,14330', N'EvveRoDW', N'dbo', N'sa', N'', 1, 1, 0,
         'Data Source=127.0.0.1,14330;Initial Catalog=EvveRoDW;User ID=sa;Password=standin;Encrypt=False');
 SET IDENTITY_INSERT [dbo].[DataWarehouse] OFF;
 
