@@ -239,7 +239,9 @@ namespace EvveRo
 
         private void dgDWS_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)
         {
-            // The ID cell is kept only as the lookup key, so it is shrunk to 2 px.
+            // The ID cell is kept only as the lookup key, so it is shrunk to 2 px (below the default
+            // minimum width of 5, which would refuse it).
+            dgDWS.Columns["ID"].MinimumWidth = 2;
             dgDWS.Columns["ID"].Width = 2;
             foreach (DataGridViewRow dr in dgDWS.Rows)
             {

@@ -202,7 +202,9 @@ namespace EvveRo
                         Resources.DeleteBatch,
                         Resources.CreateShortcut
                     };
-                    BatchList.Rows.Add(_theRow.ToArray());
+                    // The row holds one value more than the grid has columns: WinForms drops the extra
+                    // value, Mono would add a cell for it without a column, so only the columns' count is given.
+                    BatchList.Rows.Add(_theRow.GetRange(0, Math.Min(_theRow.Count, BatchList.ColumnCount)).ToArray());
                 }
                 // A row turns green when the third character of its status is 'E'.
                 if (vRefreshSchedule_StatusRunning[z].ToString().Substring(2, 1) == "E")

@@ -1189,6 +1189,7 @@ namespace EvveRo
             // 
             imageList1.ImageStream = (ImageListStreamer)resources.GetObject("imageList1.ImageStream");
             imageList1.TransparentColor = Color.Transparent;
+            for (int i = imageList1.Images.Count; i < 35; i++) imageList1.Images.Add(new Bitmap(16, 16)); // the icon set does not ship: blank placeholders
             imageList1.Images.SetKeyName(0, "db icon1.png");
             imageList1.Images.SetKeyName(1, "table icon1.png");
             imageList1.Images.SetKeyName(2, "Tableau.ico");
@@ -1938,6 +1939,48 @@ namespace EvveRo
             Freq_occur.TabIndex = 139;
             Freq_occur.ValueMember = "0";
             Freq_occur.SelectedIndexChanged += Freq_occur_SelectedIndexChanged;
+            Monday.CheckedChanged += Monday_CheckedChanged;
+            Tuesday.CheckedChanged += Tuesday_CheckedChanged;
+            Wednesday.CheckedChanged += Wednesday_CheckedChanged;
+            Thursday.CheckedChanged += Thursday_CheckedChanged;
+            Friday.CheckedChanged += Friday_CheckedChanged;
+            Saturday.CheckedChanged += Saturday_CheckedChanged;
+            Sunday.CheckedChanged += Sunday_CheckedChanged;
+            D15.CheckedChanged += D15_CheckedChanged;
+            D16.CheckedChanged += D16_CheckedChanged;
+            D17.CheckedChanged += D17_CheckedChanged;
+            D18.CheckedChanged += D18_CheckedChanged;
+            D19.CheckedChanged += D19_CheckedChanged;
+            D20.CheckedChanged += D20_CheckedChanged;
+            D21.CheckedChanged += D21_CheckedChanged;
+            D22.CheckedChanged += D22_CheckedChanged;
+            D23.CheckedChanged += D23_CheckedChanged;
+            D24.CheckedChanged += D24_CheckedChanged;
+            D25.CheckedChanged += D25_CheckedChanged;
+            D26.CheckedChanged += D26_CheckedChanged;
+            D27.CheckedChanged += D27_CheckedChanged;
+            D28.CheckedChanged += D28_CheckedChanged;
+            D29.CheckedChanged += D29_CheckedChanged;
+            D30.CheckedChanged += D30_CheckedChanged;
+            D31.CheckedChanged += D31_CheckedChanged;
+            cJanuary.CheckedChanged += cJanuary_CheckedChanged;
+            cFebruary.CheckedChanged += cFebruary_CheckedChanged;
+            cMarch.CheckedChanged += cMarch_CheckedChanged;
+            cApril.CheckedChanged += cApril_CheckedChanged;
+            cMay.CheckedChanged += cMay_CheckedChanged;
+            cJune.CheckedChanged += cJune_CheckedChanged;
+            cJuly.CheckedChanged += cJuly_CheckedChanged;
+            cAugust.CheckedChanged += cAugust_CheckedChanged;
+            cSeptember.CheckedChanged += cSeptember_CheckedChanged;
+            cOctober.CheckedChanged += cOctober_CheckedChanged;
+            cNovember.CheckedChanged += cNovember_CheckedChanged;
+            cDecember.CheckedChanged += December_CheckedChanged;
+            ROnly_time.CheckedChanged += ROnly_time_CheckedChanged;
+            RRecurring.CheckedChanged += RRecurring_CheckedChanged;
+            RMonthThe.CheckedChanged += RMonthThe_CheckedChanged;
+            RMonthDay.CheckedChanged += RMonthDay_CheckedChanged;
+            Cdays.SelectedIndexChanged += Cdays_SelectedIndexChanged;
+            CWeek.SelectedIndexChanged += CWeek_SelectedIndexChanged;
             // 
             // cbAgentJob
             // 

@@ -259,7 +259,8 @@ namespace EvveRo
                                                                               EvveRo.Properties.Resources.DeleteBatch,
                                                                               EvveRo.Properties.Resources.CreateShortcut };   
 
-                    BatchList.Rows.Add(t.ToArray());
+                    // One value more than the grid's columns: WinForms drops it, Mono throws, so only the columns' count is given.
+                    BatchList.Rows.Add(t.GetRange(0, Math.Min(t.Count, BatchList.ColumnCount)).ToArray());
 
                     var jobStatus = new ds.tools.lib.DSJobStatus()
                     {

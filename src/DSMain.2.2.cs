@@ -693,7 +693,7 @@ namespace EvveRo
             TQuery.Text = string.Empty;
             TQuery.Text = text2;
 
-            while (start < TQuery.Text.LastIndexOf(text))
+            while (text != "" && start < TQuery.Text.LastIndexOf(text))   // "" only clears (Mono's RichTextBox.Find throws on it)
             {
                 TQuery.Find(text, start, TQuery.TextLength, RichTextBoxFinds.None);
                 TQuery.SelectionBackColor = Color.Green;

@@ -180,8 +180,8 @@ namespace EvveRo
                 if (Default.metadataObj[dskey].tables.ContainsKey(tblNameClearBr))
                     tableMetadataObj = Default.metadataObj[dskey].tables[tblNameClearBr];
                 else if (_dsNode.Text.Split(new char[] { '.' }).Length > 1 &&
-                    Default.metadataObj[dskey].tables.ContainsKey(tblNameClearBr))
-                    tableMetadataObj = Default.metadataObj[dskey].tables[tblNameClearBr];
+                    Default.metadataObj[dskey].tables.ContainsKey(DSToolkitBase.DSUnBracket(_dsNode.Text, false)))
+                    tableMetadataObj = Default.metadataObj[dskey].tables[DSToolkitBase.DSUnBracket(_dsNode.Text, false)];
                 else return 0;
                 #region Get tablename, statement
                 try

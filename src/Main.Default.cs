@@ -205,10 +205,17 @@ namespace EvveRo
                 if (!Directory.Exists((part + str)))
                 {
                     DirectoryInfo directoryInfo = Directory.CreateDirectory((part + str));
-                    DirectorySecurity ds = directoryInfo.GetAccessControl();
-                    FileSystemAccessRule fsAccessRule = new FileSystemAccessRule(sidToAddOnFolder, FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
-                    _ = ds.ModifyAccessRule(AccessControlModification.Add, fsAccessRule, out bool modified);
-                    directoryInfo.SetAccessControl(ds);
+                    try
+                    {
+                        DirectorySecurity ds = directoryInfo.GetAccessControl();
+                        FileSystemAccessRule fsAccessRule = new FileSystemAccessRule(sidToAddOnFolder, FileSystemRights.Modify, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
+                        _ = ds.ModifyAccessRule(AccessControlModification.Add, fsAccessRule, out bool modified);
+                        directoryInfo.SetAccessControl(ds);
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                        // Mono has no Windows access rules; the folder stays with the rights it was created with.
+                    }
                 }
                 part = part + str + "\\";
             }

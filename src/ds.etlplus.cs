@@ -2333,6 +2333,7 @@ namespace EvveRo
             // 
             this.TreeViewFastImageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("TreeViewFastImageList.ImageStream")));
             this.TreeViewFastImageList.TransparentColor = System.Drawing.Color.Transparent;
+            for (int i = this.TreeViewFastImageList.Images.Count; i < 60; i++) this.TreeViewFastImageList.Images.Add(new System.Drawing.Bitmap(16, 16)); // the icon set does not ship: blank placeholders
             this.TreeViewFastImageList.Images.SetKeyName(0, "db icon1.png");
             this.TreeViewFastImageList.Images.SetKeyName(1, "table icon1.png");
             this.TreeViewFastImageList.Images.SetKeyName(2, "Column_b.png");

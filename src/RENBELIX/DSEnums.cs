@@ -89,7 +89,9 @@ namespace EvveRo.RENBELIX
         DataSource,
         Device,
         Job,
-        Advanced
+        Advanced,
+        DataWarehouse,
+        About
     }
 
     /// <summary>

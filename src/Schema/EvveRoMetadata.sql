@@ -3,6 +3,8 @@
 -- DSMetaData.BuildFunctionalEtlMetada upgrades them to, and the rows a first start needs: data warehouse 1 (the
 -- SQL Server stand-in of stubs/sqlserver, database EvveRoDW), administrator "admin" with token "admin" and no
 -- password yet (the first login sets it), entity 1 with its first job.
+-- Since Script.Timeout is there, the upgrade ladder's gate stays shut, so the tables, sequences and rows that the ladder
+-- and the control-table DDL (DSDataWarehouse.Statement_*, run with dbo) create are here too, in the shape they leave.
 -- stubs/sqlserver/start.sh runs this script on a new metadata database (EvveRoMetadata).
 
 CREATE TABLE [dbo].[DataWarehouse] (
@@ -31,9 +33,9 @@ CREATE TABLE [dbo].[User] (
     [DataWarehouse_Key] [int] NULL,
     [Enabled] [bit] NULL,
     [Entity_Default] [int] NULL,
-    [IsDesktopUser] [bit] NULL,
-    [IsExcelUser] [bit] NULL,
-    [IsWebUser] [bit] NULL,
+    [IsDesktopUser] [bit] NULL DEFAULT (1),
+    [IsExcelUser] [bit] NULL DEFAULT (1),
+    [IsWebUser] [bit] NULL DEFAULT (1),
     [ResaleName] [nvarchar](200) NULL,
     [UpdatedAt] [datetime] NULL,
     [UserName] [nvarchar](max) NULL,
@@ -56,13 +58,13 @@ CREATE TABLE [dbo].[Entity] (
     [DebugLevel] [int] NULL,
     [DebugOptions] [varchar](20) NULL,
     [EditingUser_Key] [int] NULL,
-    [EmailNotification] [bit] NULL,
+    [EmailNotification] [nvarchar](max) NULL,
     [EmailNotificationSubject] [nvarchar](200) NULL,
     [EmailNotificationType] [int] NULL,
     [Enabled] [bit] NULL,
     [EntityEmailUsername] [nvarchar](200) NULL,
     [EntityID] [nvarchar](200) NULL,
-    [ETL_License] [int] NULL,
+    [ETL_License] [char](2) NULL,
     [LineOwnerID] [varchar](15) NULL,
     [LocalExecution] [bit] NULL,
     [Locked] [bit] NULL,
@@ -90,8 +92,8 @@ CREATE TABLE [dbo].[Entity] (
     [StatementDate] [datetime] NULL,
     [Tag] [nvarchar](500) NULL,
     [Timeout] [int] NULL,
-    [TimeZoneUI_AddMinutes] [int] NULL,
-    [TimeZoneUI_Label] [char](3) NULL,
+    [TimeZoneUI_AddMinutes] [int] NULL DEFAULT (0),
+    [TimeZoneUI_Label] [char](3) NULL DEFAULT (N'PST'),
     [UpdatedAt] [datetime] NULL,
     [URL] [nvarchar](max) NULL,
     [User_Key] [int] NULL,
@@ -160,7 +162,7 @@ CREATE TABLE [dbo].[DataSource] (
     [ServerName] [nvarchar](200) NULL,
     [SqlConnString] [varchar](max) NULL,
     [Tag] [nvarchar](500) NULL,
-    [TagIn] [bit] NULL,
+    [TagIn] [bit] NULL DEFAULT (1),
     [Timeout] [int] NULL,
     [ToolTip] [varchar](500) NULL,
     [TrustServerCertificate] [bit] NULL,
@@ -198,9 +200,9 @@ CREATE TABLE [dbo].[Statement] (
     [LoadType] [int] NULL,
     [Lock_PID] [int] NULL,
     [Name_Statement] [nvarchar](200) NULL,
-    [ObjectType] [int] NULL,
+    [ObjectType] [int] NULL DEFAULT (1),
     [ProcessRunID] [bigint] NULL,
-    [RefreshRunID] [bigint] NULL,
+    [RefreshRunID] [nvarchar](50) NULL,
     [RowMetadata] [varchar](max) NULL,
     [SourceName] [nvarchar](200) NULL,
     [SourceName_ID] [nvarchar](200) NULL,
@@ -229,13 +231,13 @@ CREATE TABLE [dbo].[Statement] (
 CREATE TABLE [dbo].[Job] (
     [Agent_Key] [int] NULL,
     [AgentDevice_Key] [int] NULL,
-    [AllTables] [bit] NULL,
+    [AllTables] [int] NULL,
     [CreatedAt] [datetime] NULL DEFAULT (getdate()),
     [DeviceID] [int] NULL,
     [DeviceName] [nvarchar](200) NULL,
     [DS_Agent] [int] NULL,
-    [Enabled] [bit] NULL,
-    [EnableSchedule] [bit] NULL,
+    [Enabled] [int] NULL,
+    [EnableSchedule] [int] NULL DEFAULT (1),
     [Entity_Key] [int] NOT NULL,
     [EntityID] [nvarchar](200) NULL,
     [Frequency_BgDate] [nvarchar](200) NULL,
@@ -261,7 +263,7 @@ CREATE TABLE [dbo].[Job] (
     [NextDateTimeStart] [datetime] NULL,
     [NextRun_DT_UI] [datetime2] NULL,
     [NowDateTimeUpdate] [datetime] NULL,
-    [RunMissedJobs] [bit] NULL,
+    [RunMissedJobs] [int] NULL DEFAULT (1),
     [Status] [int] NULL,
     [UpdatedAt] [datetime] NULL,
     [WD_Alert] [bit] NULL,
@@ -272,7 +274,7 @@ CREATE TABLE [dbo].[Job] (
 
 CREATE TABLE [dbo].[JobStep] (
     [CreatedAt] [datetime] NULL DEFAULT (getdate()),
-    [Enabled] [bit] NULL,
+    [Enabled] [int] NULL,
     [Entity_Key] [int] NULL,
     [Job_Key] [int] NULL,
     [LineID] [int] NULL,
@@ -292,7 +294,7 @@ CREATE TABLE [dbo].[Script] (
     [CreatedAt] [datetime] NULL DEFAULT (getdate()),
     [Desc] [nvarchar](max) NULL,
     [DeviceName] [nvarchar](200) NULL,
-    [Enabled] [bit] NULL,
+    [Enabled] [int] NULL,
     [Entity_Key] [int] NOT NULL,
     [LineOwnerID] [varchar](15) NULL,
     [ObjectID] [int] NULL,
@@ -306,7 +308,7 @@ CREATE TABLE [dbo].[Script] (
     [SPParameters] [nvarchar](max) NULL,
     [Status] [int] NULL,
     [Tag] [nvarchar](500) NULL,
-    [TagIn] [bit] NULL,
+    [TagIn] [bit] NULL DEFAULT (1),
     [Timeout] [int] NULL,
     [Type] [int] NULL,
     [UpdatedAt] [datetime] NULL,
@@ -315,7 +317,7 @@ CREATE TABLE [dbo].[Script] (
 
 CREATE TABLE [dbo].[AgentProtocol] (
     [AgentProtocol_Key] [int] IDENTITY(1,1) NOT NULL,
-    [AgentDevice_Key] [int] NULL,
+    [AgentDevice_Key] [int] NULL DEFAULT (-2),
     [Comment] [varchar](250) NULL,
     [CreatedAt] [datetime] NULL DEFAULT (getdate()),
     [DeviceName] [nvarchar](200) NULL,
@@ -335,7 +337,7 @@ CREATE TABLE [dbo].[AgentProtocol] (
     [PID] [int] NULL,
     [ProcessRunID] [bigint] NULL,
     [ReceivedAt_DT] [datetime] NULL,
-    [RefreshRunID] [bigint] NULL,
+    [RefreshRunID] [nvarchar](50) NULL,
     [RequestCode] [int] NULL,
     [RequestCommand] [nvarchar](max) NULL,
     [Return] [nvarchar](max) NULL,
@@ -366,6 +368,400 @@ CREATE TABLE [dbo].[AnalyticsSettings] (
     [UpdatedAt] [datetime] NULL,
     CONSTRAINT [PK_AnalyticsSettings] PRIMARY KEY CLUSTERED ([Analytics_Key] ASC)
 );
+
+-- the agents' table of older versions, still written when an entity activates its local agent (Default.SetAgent)
+CREATE TABLE [dbo].[Agent] (
+    [AgentDevice_Key] [int] IDENTITY(1,1) NOT NULL,
+    [Entity_Key] [int] NULL,
+    [EntityID] [nvarchar](200) NULL,
+    [Activation] [datetime] NULL,
+    [LastBoot] [datetime] NULL,
+    [DeviceName] [nvarchar](200) NULL,
+    [RemoteAccess] [bit] NULL,
+    [Status] [int] NULL,
+    [Enabled] [bit] NULL,
+    CONSTRAINT [PK_Agent] PRIMARY KEY CLUSTERED ([AgentDevice_Key] ASC)
+);
+
+-- created by the upgrade ladder and the control-table DDL
+CREATE TABLE [dbo].[zLog_TableStats] (
+    [zLog_TableStats_Key] [int] IDENTITY(1,1) NOT NULL,
+    [TableName] [nvarchar](max) NULL,
+    [RefreshRunID] [nvarchar](max) NULL,
+    [EntityID] [nvarchar](max) NULL,
+    [Entity_Key] [int] NULL,
+    [DTBegin] [datetime] NULL DEFAULT (getdate()),
+    [DTEnd] [datetime] NULL,
+    [RowsBefore] [int] NULL,
+    [RowsDeleted] [int] NULL,
+    [RowsUpdated] [int] NULL,
+    [RowsKept] [int] NULL,
+    [RowsInserted] [int] NULL,
+    [RowsAfter] [int] NULL,
+    [RefreshCriteria] [nvarchar](max) NULL,
+    [StatementID] [int] NULL,
+    [ObjectTID] [int] NULL,
+    [ProcessRunID] [bigint] NULL
+);
+
+CREATE TABLE [dbo].[zLog_ETL] (
+    [zLog_ETL_Key] [int] IDENTITY(1,1) NOT NULL,
+    [DeviceUserName] [nvarchar](max) NULL,
+    [Entity_Key] [int] NULL,
+    [EntityID] [nvarchar](max) NULL,
+    [RefreshRunID] [nvarchar](max) NULL,
+    [Job_Key] [int] NULL,
+    [User_Key] [int] NULL,
+    [DateTime] [datetime] NULL DEFAULT (getdate()),
+    [Desc] [nvarchar](max) NULL,
+    [SDescription] [nvarchar](max) NULL,
+    [SourceError] [nvarchar](max) NULL,
+    [ResultType] [int] NULL,
+    [MT] [int] NULL,
+    [StatementID] [int] NULL,
+    [ObjectTID] [int] NULL,
+    [ProcessRunID] [bigint] NULL,
+    [ObjectType] [int] NULL,
+    [ObjectID] [int] NULL,
+    [ObjectStats_Key] [int] NULL,
+    [DateTime_UI] [datetime2] NULL,
+    CONSTRAINT [zLog_ETL_Key] PRIMARY KEY ([zLog_ETL_Key])
+);
+
+CREATE TABLE [dbo].[zEntityAttribute] (
+    [zEntityAttribute_Key] [int] IDENTITY(1,1) NOT NULL,
+    [EntityID] [nvarchar](max) NULL,
+    [Entity_Key] [int] NULL,
+    [PnLType] [nvarchar](max) NULL,
+    [FYrStart_Int2] [int] NULL,
+    [CYE_Value] [nvarchar](max) NULL,
+    [ReportingDateSelection] [int] NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL DEFAULT (getdate())
+);
+
+CREATE TABLE [dbo].[zScriptCommand] (
+    [zScriptCommand_Key] [int] IDENTITY(1,1) NOT NULL,
+    [RefreshRunID] [nvarchar](max) NULL,
+    [Name] [nvarchar](max) NULL,
+    [Type] [int] NULL,
+    [Command] [nvarchar](max) NULL,
+    [SP_Command] [nvarchar](max) NULL,
+    [Enabled] [int] NULL,
+    [Status] [int] NULL,
+    [DTRequest] [datetime] NULL,
+    [DescLog] [nvarchar](max) NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL DEFAULT (getdate()),
+    [ProcessRunID] [bigint] NULL
+);
+
+CREATE TABLE [dbo].[zProcessRunID] (
+    [ProcessRunID] [bigint] IDENTITY(1,1) NOT NULL,
+    [Control] [nvarchar](max) NULL,
+    CONSTRAINT [PK_zProcessRunID] PRIMARY KEY ([ProcessRunID])
+);
+
+CREATE TABLE [dbo].[Tag] (
+    [Tag_Key] [int] IDENTITY(1,1) NOT NULL,
+    [TagID] [nvarchar](max) NULL,
+    [TagDesc] [nvarchar](max) NULL,
+    [CreatedAt] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL,
+    [Entity_Key] [int] NULL,
+    CONSTRAINT [TagID_UQ] UNIQUE ([TagID])
+);
+
+CREATE TABLE [dbo].[StatementColumn] (
+    [StatementColumn_Key] [int] IDENTITY(1,1) NOT NULL,
+    [Entity_Key] [int] NOT NULL,
+    [StatementID] [int] NOT NULL,
+    [ColumnID] [int] NOT NULL,
+    [SourceColumnName] [nvarchar](max) NULL,
+    [SourceType] [nvarchar](max) NULL,
+    [SourceTypeMirrored] [nvarchar](max) NULL,
+    [SourcePK] [bit] NOT NULL,
+    [SourcePKSequence] [int] NULL,
+    [TempType] [nvarchar](max) NULL,
+    [TempForceVMax] [bit] NOT NULL,
+    [TransformSQL] [nvarchar](max) NULL,
+    [TargetColumnName] [nvarchar](max) NULL,
+    [TargetType] [nvarchar](max) NULL,
+    [TargetIsNulls] [bit] NULL,
+    [TargetPK] [bit] NOT NULL,
+    [TargetPKSequence] [int] NULL,
+    [Load_FilterValue] [nvarchar](max) NULL,
+    [Load_ReplaceFilter] [int] NULL,
+    [Load_UpsertFilter] [int] NULL,
+    [Load_FilterOperator] [nvarchar](max) NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL DEFAULT (getdate()),
+    [RowMetadata] [nvarchar](max) NULL,
+    [LineOwnerID] [nvarchar](max) NULL,
+    CONSTRAINT [PK_StatementColumn] PRIMARY KEY ([StatementColumn_Key])
+);
+
+CREATE TABLE [dbo].[EntityUserSession] (
+    [Entity_Key] [int] NOT NULL,
+    [EntityID] [nvarchar](max) NULL,
+    [User_Key] [int] NOT NULL,
+    [RunID] [nvarchar](max) NULL,
+    [ActiveAt] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL
+);
+
+CREATE TABLE [dbo].[DealingProtocol] (
+    [DealingProtocol_Key] [int] IDENTITY(1,1) NOT NULL,
+    [Entity_Key] [int] NOT NULL,
+    [Job_Key] [int] NULL,
+    [DataSource_Key] [int] NULL,
+    [EntityID] [nvarchar](max) NULL,
+    [RequestCode] [int] NULL,
+    [RequestCommand] [nvarchar](max) NULL,
+    [ReturnCode] [int] NULL,
+    [RefreshRunID] [nvarchar](max) NULL,
+    [PID] [int] NULL,
+    [Demandant_PID] [int] NULL,
+    [Demandant_DeviceName] [nvarchar](max) NULL,
+    [DeviceName] [nvarchar](max) NULL,
+    [DeviceID] [nvarchar](max) NULL,
+    [Return] [nvarchar](max) NULL,
+    [Evolution] [nvarchar](max) NULL,
+    [Status] [int] NULL,
+    [End_This_PID] [int] NULL,
+    [End_All_PID] [int] NULL,
+    [AgentDevice_Key] [int] NULL,
+    [ReceivedAt_DT] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL,
+    [ProcessRunID] [bigint] NULL,
+    [ObjectType] [int] NULL,
+    [ObjectID] [int] NULL,
+    [User_Key] [int] NULL,
+    [LineOwnerID] [nvarchar](max) NULL,
+    [AgentProtocol_Key] [int] NULL,
+    [Sequential] [int] NULL,
+    CONSTRAINT [DealingProtocol_Key] PRIMARY KEY ([DealingProtocol_Key])
+);
+
+CREATE TABLE [dbo].[PublicKey] (
+    [PublicKey_Key] [int] IDENTITY(1,1) NOT NULL,
+    [Alias] [nvarchar](max) NULL,
+    [URL] [nvarchar](max) NULL,
+    [PublicKeyString] [nvarchar](max) NOT NULL
+);
+
+CREATE TABLE [dbo].[zLog_ObjectStats] (
+    [zLog_ObjectStats_Key] [int] IDENTITY(1,1) NOT NULL,
+    [ObjectName] [nvarchar](max) NULL,
+    [Status] [int] NULL,
+    [Step] [int] NULL,
+    [ObjectType] [int] NULL,
+    [ObjectID] [int] NULL,
+    [Entity_Key] [int] NULL,
+    [EntityID] [nvarchar](max) NULL,
+    [RefreshRunID] [nvarchar](max) NULL,
+    [DTBegin] [datetime] NULL,
+    [DTSPrepare] [datetime] NULL,
+    [DTSLoad] [datetime] NULL,
+    [DTSAdequacy] [datetime] NULL,
+    [DTSTransformation] [datetime] NULL,
+    [DTSProcessed] [datetime] NULL,
+    [DTEnd] [datetime] NULL,
+    [DeviceID] [nvarchar](max) NULL,
+    [RecCount] [int] NULL,
+    [RowsBefore] [int] NULL,
+    [RowsDeleted] [int] NULL,
+    [RowsUpdated] [int] NULL,
+    [RowsKept] [int] NULL,
+    [RowsInserted] [int] NULL,
+    [RowsAfter] [int] NULL,
+    [RefreshCriteria] [nvarchar](max) NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL,
+    [ProcessRunID] [bigint] NULL,
+    [index] [int] NULL,
+    [AgentDevice_Key] [int] NULL
+);
+
+CREATE TABLE [dbo].[EntityTag] (
+    [EntityTag_Key] [int] NULL,
+    [TagID] [nvarchar](max) NULL,
+    [TagAlias] [nvarchar](max) NULL,
+    [TagDesc] [nvarchar](max) NULL,
+    [Entity_Key] [int] NULL,
+    [CreatedAt] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL
+);
+
+CREATE TABLE [dbo].[TemplateTag] (
+    [TemplateTag_Key] [int] NULL,
+    [TagID] [nvarchar](max) NULL,
+    [TemplateAlias] [nvarchar](max) NULL,
+    [TemplateDesc] [nvarchar](max) NULL,
+    [CreatedAt] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL
+);
+
+CREATE TABLE [dbo].[WorkToken] (
+    [User_Key] [int] NULL,
+    [Entity_Key] [int] NULL,
+    [WorkToken] [nvarchar](max) NOT NULL DEFAULT (substring(CONVERT([varchar](40),newid()),(0),(40))),
+    [WorkType] [int] NULL,
+    [RefreshRunID] [nvarchar](max) NULL,
+    [WorkCommand] [nvarchar](max) NULL,
+    [WorkTitle] [nvarchar](max) NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL DEFAULT (getdate()),
+    [ProcessRunID] [bigint] NULL
+);
+
+CREATE TABLE [dbo].[DealingRequest] (
+    [DealingRequest_Key] [int] IDENTITY(1,1) NOT NULL,
+    [WorkToken] [nvarchar](max) NULL,
+    [AgentDevice_KeyRequest] [int] NULL,
+    [RequestRunID] [nvarchar](max) NULL,
+    [RequestCode] [int] NULL,
+    [RequestCommand] [nvarchar](max) NULL,
+    [Request_PID] [int] NULL,
+    [AgentDevice_KeyExecutor] [int] NULL,
+    [Executor_PID] [int] NULL,
+    [ReturnCommand] [nvarchar](max) NULL,
+    [ReturnCode] [int] NULL,
+    [Status] [int] NULL,
+    [End_This_PID] [int] NULL,
+    [End_All_PID] [int] NULL,
+    [ReceivedAt] [datetime] NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL,
+    [ProcessRunID] [bigint] NULL,
+    [ObjectType] [int] NULL,
+    [ObjectID] [int] NULL,
+    [LineOwnerID] [nvarchar](max) NULL,
+    [DealingProtocol_Key] [int] NULL,
+    CONSTRAINT [PK_DealingRequest] PRIMARY KEY ([DealingRequest_Key])
+);
+
+CREATE TABLE [dbo].[AnalyticsType] (
+    [Name] [nvarchar](max) NULL,
+    [Description] [nvarchar](max) NULL,
+    [Type] [int] NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL
+);
+
+CREATE TABLE [dbo].[AnalyticsBPISettings] (
+    [Analytics_Key] [int] NULL,
+    [Analytics_Name] [nvarchar](max) NULL,
+    [AnalyticsServer_Key] [int] NULL,
+    [AnalyticsServerTenant] [nvarchar](max) NULL,
+    [AnalyticsServerClient_ID] [nvarchar](max) NULL,
+    [AnalyticsServerClient_Secret] [nvarchar](max) NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL
+);
+
+CREATE TABLE [dbo].[AnalyticsServer] (
+    [AnalyticsServer_Key] [int] NULL,
+    [AnalyticsServer_Name] [nvarchar](max) NULL,
+    [AnalyticsServerURL] [nvarchar](max) NULL,
+    [AnalyticsServerUsername] [nvarchar](max) NULL,
+    [AnalyticsServerPasswordE] [nvarchar](max) NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL DEFAULT (getdate())
+);
+
+CREATE TABLE [dbo].[DataWarehouseDictionary] (
+    [DataWarehouse_Key] [int] NOT NULL,
+    [Entity_Key] [int] NOT NULL,
+    [MetadataDictionary] [nvarchar](max) NULL,
+    [UpdatedAt] [datetime] NULL,
+    [CreatedAt] [datetime] NULL,
+    [UpdateMDictionary] [datetime] NULL,
+    [Tag] [nvarchar](max) NULL,
+    [MetadataETLVersion] [char](12) NULL
+);
+
+CREATE TABLE [dbo].[Email] (
+    [Mail_Key] [int] IDENTITY(1,1) NOT NULL,
+    [Entity_Key] [int] NOT NULL,
+    [Host_Name] [nvarchar](max) NULL,
+    [Type] [int] NOT NULL,
+    [CredentialType] [int] NOT NULL,
+    [Port] [int] NOT NULL,
+    [User_Name] [nvarchar](max) NULL,
+    [UserPassword] [nvarchar](max) NULL,
+    [UserPasswordE] [nvarchar](max) NULL,
+    [AlwaysSendToEmail] [nvarchar](max) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT (getdate()),
+    [CreatedAt] [datetime] NULL DEFAULT (getdate()),
+    [SendEmailToSales] [nvarchar](max) NULL,
+    [SendEmailToTech] [nvarchar](max) NULL
+);
+
+CREATE TABLE [dbo].[DataWarehouse_Info] (
+    [DataWarehouse_Key] [int] NOT NULL,
+    [Entity_Key] [int] NOT NULL,
+    [Collation] [nvarchar](max) NULL,
+    [RecoveryModel] [nvarchar](max) NULL,
+    [CompatibilityLevel] [int] NOT NULL,
+    [UserAccess] [nvarchar](max) NULL,
+    [ReadOnly] [bit] NULL,
+    [AutoShrink] [bit] NULL,
+    [AutoClose] [bit] NULL,
+    [Encrypted] [bit] NULL,
+    [DBCreate_date] [datetime] NULL,
+    [DBSizeMB] [decimal](18,2) NULL,
+    [DBUsedMB] [decimal](18,2) NULL,
+    [DBFreeMB] [decimal](18,2) NULL,
+    [LogSizeMB] [decimal](18,2) NULL,
+    [UpdatedAt] [datetime] NULL DEFAULT (getdate()),
+    [CreatedAt] [datetime] NULL DEFAULT (getdate())
+);
+
+CREATE TABLE [dbo].[AgentDevice] (
+    [AgentDevice_Key] [int] IDENTITY(1,1) NOT NULL,
+    [User_Key] [int] NOT NULL,
+    [ExePath] [nvarchar](max) NULL,
+    [NetworkPath] [nvarchar](max) NULL,
+    [AgentType] [nvarchar](max) NOT NULL DEFAULT (N'C'),
+    [LastRun] [datetime] NULL,
+    [DeviceFullName] [nvarchar](max) NOT NULL,
+    [Alias] [nvarchar](max) NULL,
+    [ETLVersion] [nvarchar](max) NULL,
+    [HDSizeMB] [decimal](18,2) NULL,
+    [HDUsedMB] [decimal](18,2) NULL,
+    [HDFreeMB] [decimal](18,2) NULL,
+    [CurrentPath] [nvarchar](max) NULL,
+    [DriveLetter] [nvarchar](max) NULL,
+    [EnvironmentInfo] [nvarchar](max) NULL,
+    [UpdatedAt] [datetime] NULL,
+    [Enabled] [bit] NULL DEFAULT (1),
+    [Version] [varchar](20) NULL,
+    [MasterDefault] [bit] NULL,
+    [ServiceVersion] [varchar](20) NULL
+);
+
+CREATE TABLE [dbo].[EntityAgentDevice] (
+    [EntityAgentDevice_Key] [int] IDENTITY(1,1) NOT NULL,
+    [IsDefault] [bit] NOT NULL,
+    [Entity_Key] [int] NULL,
+    [AgentDevice_Key] [int] NULL,
+    [Token] [nvarchar](max) NULL,
+    [ExpiresTokenDate] [datetime] NULL,
+    [LastRun] [datetime] NULL,
+    [LastAssign] [datetime] NULL,
+    CONSTRAINT [PK_EntityAgentDevice] PRIMARY KEY ([EntityAgentDevice_Key])
+);
+
+CREATE SEQUENCE [dbo].[UniqueRunIDInstance] AS BIGINT START WITH 10 INCREMENT BY 1 MINVALUE 1 NO MAXVALUE CACHE 10;
+CREATE SEQUENCE [dbo].[UniqueProcessRunID] AS BIGINT START WITH 11 INCREMENT BY 1 MINVALUE 1 NO MAXVALUE CACHE 10;
+
+INSERT [dbo].[AnalyticsType] ([Type], [Name], [Description], [UpdatedAt], [CreatedAt]) VALUES (1, N'Tableau', NULL, NULL, NULL);
+INSERT [dbo].[AnalyticsType] ([Type], [Name], [Description], [UpdatedAt], [CreatedAt]) VALUES (2, N'Power BI', NULL, NULL, NULL);
+INSERT [dbo].[PublicKey] ([Alias], [URL], [PublicKeyString]) VALUES (N'pelvotoretlplus', N'https://downloads.vendor.example/etl_plus/PelvoTor%20ETL%20Plus.exe', N'');
+INSERT [dbo].[PublicKey] ([Alias], [URL], [PublicKeyString]) VALUES (N'pelvotoretlplus32', N'https://downloads.vendor.example/etl_plus/32bits/PelvoTor%20ETL%20Plus.exe', N'');
+INSERT [dbo].[PublicKey] ([Alias], [URL], [PublicKeyString]) VALUES (N'PelvoTorAgentService', N'https://downloads.vendor.example/etl_plus/PelvoTorAgentService.exe', N'');
 
 SET IDENTITY_INSERT [dbo].[DataWarehouse] ON;
 INSERT INTO [dbo].[DataWarehouse] ([DataWarehouse_Key], [ServerName], [DBName], [Schema], [Username], [PasswordE], [AuthenticationType], [Enabled], [MultiTenant], [SqlConnString])

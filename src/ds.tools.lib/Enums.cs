@@ -10,7 +10,7 @@ namespace ds.tools.lib
     public enum RCode { Wait, Completed, Error }
     public enum DSMessageReturn { CommandLineParserError, ArgumentBlockedExit, ArgumentInvalidExit, ArgumentRequestEmptyExit, ArgumentRequestInvalidExit, ArgumentRequestKillExecutionExit, ArgumentMetadataVerificationExit, ArgumentAgentStatusDebugExit, ArgumentClenUpProcessExit }
     public enum LStatus { Idle, Completed, Aborted }
-    public enum LoadUpdate_Type { Replace, ReplaceWithClear, Upsert, Append }
+    public enum LoadUpdate_Type { Replace = 1, ReplaceWithClear, Upsert, Append }
     public enum DSProcessStatusRetun { Ok, Err }
     public enum License { PelvoTor, RalviTo, Calreno, JalteNo, MivoFen, AlriLin, DsLightTrial, RuleBased }
     public enum ProcessCode { Job_Processing, User_Activity, Error }
@@ -56,7 +56,7 @@ namespace ds.tools.lib
     public enum RequestCodeType { RequestActionSyncMetadata }
     public enum ResultType { Critic }
     public enum ReturnCodeType { Executed, Select }
-    public enum SelectDSEngine { MySQL }
+    public enum SelectDSEngine { MySQL = 1 }   // RenameTable compares Editmode with it where its siblings test Editmode == 1 (pending edits)
     public enum SocketRequestCommand { JobRun, CopyFiles }
     public enum VisionLogEvents { Pr39_XD0_Notify, Pr100_ClientInfo_Save }
     public enum AgentRequestCodeActionCommand { CheckCurrentJob }
@@ -71,7 +71,7 @@ namespace ds.tools.lib
     public enum General { UINonLiteMode }
     public enum InstructionType { JobRefreshStep }
     public enum ObjectReturnCat { ReturnOk }
-    public enum ObjectSenseMarkerCat { Don_t_execute }
+    public enum ObjectSenseMarkerCat { Don_t_execute = -1 }
     public enum OpenUI { AFunction }
     public enum RefreshRequestKind { ETLUpgrade }
     public enum RequestSolicitation { Started }
@@ -194,7 +194,7 @@ namespace ds.tools.lib
     public static class EvveRoLayer
     {
         public const int tvwTree = 1;               // tree level of the tables
-        public enum Work_UI { Design }
+        public enum Work_UI { Design = 1 }        // the rename handler reads the statement id of the table node with it (level 1)
     }
 
     public static class ETLEnv

@@ -38,7 +38,7 @@ namespace ds.tools.lib
     public static class DSCalcNextRun
     {
         /// <summary>
-        /// The first start after timeNow. interval: D = every repeatEvery days (with, on those days,
+        /// The first start at or after timeNow. interval: D = every repeatEvery days (with, on those days,
         /// a repeat every recurEvery minutes for duration hours), W = on the days set in weekly
         /// (7 flags, Monday first), M = on the days set in daily (31 flags) of the months set in
         /// monthly (12 flags), O = once. Null when there is none.
@@ -51,7 +51,7 @@ namespace ds.tools.lib
             switch ((interval ?? "D").Trim().ToUpper())
             {
                 case "O":
-                    return startAt > timeNow ? startAt : (DateTime?)null;
+                    return startAt >= timeNow ? startAt : (DateTime?)null;
                 case "W":
                     return FirstDay(startAt, timeNow, 7 * 53, day =>
                         Flag(weekly, ((int)day.DayOfWeek + 6) % 7)
@@ -71,7 +71,7 @@ namespace ds.tools.lib
                         for (int minutes = 0; ; minutes += recurEvery)
                         {
                             DateTime candidate = day + timeOfDay + TimeSpan.FromMinutes(minutes);
-                            if (candidate > timeNow && candidate >= startAt)
+                            if (candidate >= timeNow && candidate >= startAt)
                                 return candidate;
                             if (recurEvery <= 0 || minutes + recurEvery > duration * 60)
                                 break;
@@ -92,7 +92,7 @@ namespace ds.tools.lib
             for (int i = 0; i <= days; i++)
             {
                 DateTime candidate = first.AddDays(i) + startAt.TimeOfDay;
-                if (candidate > timeNow && isRunDay(candidate.Date))
+                if (candidate >= timeNow && isRunDay(candidate.Date))
                     return candidate;
             }
             return null;

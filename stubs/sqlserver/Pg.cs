@@ -39,8 +39,9 @@ partial class Session
         catch (PostgresException e)
         {
             if (sp) try { Plain("ROLLBACK TO SAVEPOINT tsql_sp"); } catch { }
-            Program.Log("PG " + e.SqlState, original ?? pg, e.MessageText + "\n    PG: " + pg);
-            throw Map(e, original);
+            var err = Map(e, original);
+            if (!(firstTry && TypeClash(err))) Program.Log("PG " + e.SqlState, original ?? pg, e.MessageText + "\n    PG: " + pg);
+            throw err;
         }
         catch (NpgsqlException e) { throw new TsqlError(-2, "Execution Timeout Expired. " + e.Message, 11); }
         int token = InProc ? 0xFF : 0xFD;
@@ -57,6 +58,21 @@ partial class Session
             bool dml = cmd == 0xC3 || cmd == 0xC4 || cmd == 0xC5 || cmd == 0x117;
             Out.Done(token, dml && !noCount ? 0x0011 : 0x0001, dml ? cmd : 0, dml ? rowCount : 0);
         }
+    }
+
+    // the types of a query's columns, described without running it (null when PostgreSQL refuses it)
+    List<string> ColumnTypes(string sql)
+    {
+        bool sp = tx != null;
+        try
+        {
+            if (sp) Plain("SAVEPOINT tsql_probe");
+            using var c = new NpgsqlCommand(sql, Pg);
+            using (var r = c.ExecuteReader(System.Data.CommandBehavior.SchemaOnly))
+                return r.GetColumnSchema().Select(x => x.DataTypeName).ToList();
+        }
+        catch (PostgresException) { if (sp) try { Plain("ROLLBACK TO SAVEPOINT tsql_probe"); Plain("RELEASE SAVEPOINT tsql_probe"); } catch { } sp = false; return null; }
+        finally { if (sp) Plain("RELEASE SAVEPOINT tsql_probe"); }
     }
 
     void Plain(string sql) { using var c = new NpgsqlCommand(sql, Pg); c.ExecuteNonQuery(); }

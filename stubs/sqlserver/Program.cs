@@ -48,7 +48,7 @@ static class Program
 
     // Creates the PostgreSQL database for a SQL Server database name when it is missing (true then), and brings
     // compat.sql up to date in it once per run.
-    static bool EnsureDatabase(string db)
+    internal static bool EnsureDatabase(string db)
     {
         lock (dbLock)
         {

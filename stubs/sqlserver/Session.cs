@@ -246,6 +246,10 @@ partial class Session
             case SetCommandStatement: case SetTransactionIsolationLevelStatement: case SetRowCountStatement:
             case SetOnOffStatement: case UseStatement: case AlterTableConstraintModificationStatement:
                 return;
+            case CreateDatabaseStatement cd:   // its own PostgreSQL database, made as for a login to it
+                if (!Program.EnsureDatabase(cd.DatabaseName.Value)) throw new TsqlError(1801, "Database '" + cd.DatabaseName.Value + "' already exists. Choose a different database name.");
+                return;
+            case AlterDatabaseStatement: return;   // recovery model and other options: nothing to set
             case ExecuteStatement ex: Execute(ex); return;
             case DeclareCursorStatement dc: cursorQueries[dc.Name.Value] = dc.CursorDefinition.Select; return;
             case OpenCursorStatement oc:
@@ -297,7 +301,7 @@ partial class Session
             case NullLiteral: return null;
             case VariableReference v: return GetVar(v.Name).Value;
         }
-        return EvalSql(new Translator(e, this).RenderExpr(e));
+        return EvalSql(u => new Translator(e, this) { Unify = u }.RenderExpr(e));
     }
 
     object EvalSql(string expr)
@@ -306,11 +310,26 @@ partial class Session
         return rows.Count == 0 ? null : rows[0][0];
     }
 
+    // an expression rendered as written, and once more with its result types unified when PostgreSQL refused to mix them
+    object EvalSql(Func<bool, string> render)
+    {
+        try { firstTry = true; return EvalSql(render(false)); }
+        catch (TsqlError e) when (TypeClash(e)) { firstTry = false; return EvalSql(render(true)); }
+        finally { firstTry = false; }
+    }
+
+    bool firstTry;
+    static bool TypeClash(TsqlError e) => e.Number == 206 && System.Text.RegularExpressions.Regex.IsMatch(e.Message, "(COALESCE|CASE|UNION) types");
+
     bool Cond(BooleanExpression b)
     {
-        var t = new Translator(b, this); var text = t.RenderExpr(b);
-        if (b is ExistsPredicate && b.ScriptTokenStream[b.FirstTokenIndex].TokenType != TSqlTokenType.Exists) text = "EXISTS " + text;
-        var v = EvalSql("CASE WHEN " + text + " THEN 1 ELSE 0 END");
+        var v = EvalSql(u =>
+        {
+            var text = new Translator(b, this) { Unify = u }.RenderExpr(b);
+            var first = b; while (first is BooleanBinaryExpression bb) first = bb.FirstExpression;   // IF/WHILE EXISTS: the keyword is the statement's
+            if (first is ExistsPredicate && b.ScriptTokenStream[b.FirstTokenIndex].TokenType != TSqlTokenType.Exists) text = "EXISTS " + text;
+            return "CASE WHEN " + text + " THEN 1 ELSE 0 END";
+        });
         return Convert.ToInt32(v) == 1;
     }
 
@@ -395,12 +414,14 @@ partial class Session
         if (pg == null) { Out.Done(InProc ? 0xFF : 0xFD, 0x0001, 0, 0); return; }
         int cmd = st switch { InsertStatement => 0xC3, UpdateStatement => 0xC5, DeleteStatement => 0xC4, MergeStatement => 0x117, SelectStatement => 0xC1, _ => 0 };
         var original = Fragment(st);
-        try { RunPg(pg, null, t.Items, cmd, original); }
-        catch (TsqlError e) when (e.Number == 206 && e.Message.Contains("COALESCE types"))
+        try { firstTry = true; RunPg(pg, null, t.Items, cmd, original); }
+        catch (TsqlError e) when (TypeClash(e))
         {
-            t = new Translator(st, this) { TextCoalesce = true };
+            firstTry = false;
+            t = new Translator(st, this) { Unify = true, Probe = ColumnTypes };
             RunPg(t.Translate(st), null, t.Items, cmd, original);
         }
+        finally { firstTry = false; }
         if (t.After.Count > 0) RunPg(string.Join(";\n", t.After), null, null);
         if (st is CreateTableStatement || st is AlterTableStatement) colInfo.Clear();
         if (st is InsertStatement ins && ins.InsertSpecification.Target is NamedTableReference nt && identityInsert.Contains(nt.SchemaObject.BaseIdentifier.Value))

@@ -70,6 +70,7 @@ class Translator : TSqlFragmentVisitor
             case TSqlTokenType.UnicodeStringLiteral: return t.Text == "N''" ? "''::citext" : t.Text.Substring(1);
             case TSqlTokenType.AsciiStringLiteral: return t.Text == "''" ? "''::citext" : t.Text;   // '' meets dates and numbers as in SQL Server
             case TSqlTokenType.Semicolon: return " ";
+            case TSqlTokenType.Integer: case TSqlTokenType.Numeric: case TSqlTokenType.Real: case TSqlTokenType.Money: return t.Text + " ";   // "0AS x"
             case TSqlTokenType.SingleLineComment: return t.Text.EndsWith("\n") ? t.Text : t.Text + "\n";
             default: return t.Text;
         }
@@ -139,7 +140,7 @@ class Translator : TSqlFragmentVisitor
         {
             case "ISNULL":
                 Edit(ni, ni, () => "coalesce");
-                if (TextCoalesce) Edit(f, () => "coalesce(" + string.Join(", ", f.Parameters.Select(x => "(" + R(x) + ")::text")) + ")");
+                if (Unify && f.Parameters.Count == 2) Edit(f, () => Chain("public.tsql_isnull", f.Parameters));
                 break;
             case "COUNT": case "COUNT_BIG":
                 Edit(ni, ni, () => "count");
@@ -154,12 +155,17 @@ class Translator : TSqlFragmentVisitor
                 Edit(f, () => S.ErrorFunction(n)); break;
             case "SCOPE_IDENTITY": Edit(ni, ni, () => "public.scope_identity"); break;
             case "CHAR": case "FORMAT": case "SUM": Edit(ni, ni, () => "public.tsql_" + n.ToLowerInvariant()); break;
+            case "STRING_AGG" when f.WithinGroupClause != null && f.Parameters.Count == 2:
+                Edit(f, () => "string_agg((" + R(f.Parameters[0]) + ")::text, " + R(f.Parameters[1]) + " " + R(f.WithinGroupClause.OrderByClause) + ")");
+                break;
             case "LEFT": case "RIGHT": Edit(ni, ni, () => n.ToLowerInvariant()); break;
             default:
                 if (f.CallTarget == null) Edit(ni, ni, () => n.ToLowerInvariant());
                 break;
         }
     }
+
+    public override void ExplicitVisit(NextValueForExpression n) { Edit(n, () => "nextval(" + Lit(Name(n.SequenceName)) + ")"); }
 
     public override void ExplicitVisit(ParameterlessCall p)
     {
@@ -184,23 +190,60 @@ class Translator : TSqlFragmentVisitor
                 _ => null
             };
             var len = d is ParameterizedDataTypeReference pd && pd.Parameters.Count > 0 && int.TryParse(pd.Parameters[0].Value, out var n) ? n : 0;
-            if (fmt != null) return (len > 0 ? "left(" : "") + "to_char(CAST(" + R(e) + " AS timestamp), '" + fmt + "')" + (len > 0 ? ", " + len + ")" : "") + "::citext";
+            if (fmt == null) { }
+            else if (il.Value == "126" || il.Value == "127")   // no fraction when the milliseconds are 0
+                return (len > 0 ? "left(" : "") + "public.tsql_iso8601(CAST(" + R(e) + " AS timestamp))" + (len > 0 ? ", " + len + ")" : "") + "::citext";
+            else return (len > 0 ? "left(" : "") + "to_char(CAST(" + R(e) + " AS timestamp), '" + fmt + "')" + (len > 0 ? ", " + len + ")" : "") + "::citext";
         }
         return "CAST(" + R(e) + " AS " + t + ")";
     }
 
-    // Set after PostgreSQL refused to mix the argument types (SQL Server converts them): COALESCE and ISNULL compare as text.
-    public bool TextCoalesce;
+    // Set after PostgreSQL refused to mix the result types of a COALESCE, ISNULL or CASE: they become calls of
+    // compat.sql's tsql_coalesce, tsql_isnull and tsql_pick, whose overloads convert the string side to the number
+    // or date side, as SQL Server's implicit conversion does (ISNULL keeps the type of its first argument).
+    public bool Unify;
+    static readonly Regex Unknown = new(@"^\s*'(?:[^']|'')*'\s*$");
+    string Arg(ScalarExpression x) { var r = R(x); return Unknown.IsMatch(r) ? "CAST(" + r + " AS citext)" : r; }
+    static bool IsNull(ScalarExpression x) => x is NullLiteral || x is ParenthesisExpression p && IsNull(p.Expression);
+    string Chain(string fn, IList<ScalarExpression> args)
+    {
+        var a = args.Where(x => !IsNull(x)).ToList();
+        if (a.Count == 0) return "NULL";
+        var r = Arg(a[^1]);
+        for (int i = a.Count - 2; i >= 0; i--) r = fn + "(" + Arg(a[i]) + ", " + r + ")";
+        return r;
+    }
+    // CASE WHEN p1 THEN r1 WHEN p2 THEN r2 ELSE e END -> tsql_pick(p1, r1, tsql_pick(p2, r2, e)); the last branch
+    // without an ELSE stays a CASE of one result type.
+    string Pick(IList<(string when, ScalarExpression then)> branches, ScalarExpression otherwise)
+    {
+        var e = otherwise == null || IsNull(otherwise) ? null : Arg(otherwise);
+        for (int i = branches.Count - 1; i >= 0; i--)
+            e = e == null ? "CASE WHEN " + branches[i].when + " THEN " + R(branches[i].then) + " END"
+                : "public.tsql_pick(" + branches[i].when + ", " + Arg(branches[i].then) + ", " + e + ")";
+        return e;
+    }
     public override void ExplicitVisit(CoalesceExpression c)
     {
         base.ExplicitVisit(c);
-        if (TextCoalesce) Edit(c, () => "COALESCE(" + string.Join(", ", c.Expressions.Select(x => "(" + R(x) + ")::text")) + ")");
+        if (Unify) Edit(c, () => Chain("public.tsql_coalesce", c.Expressions));
+    }
+    public override void ExplicitVisit(SearchedCaseExpression c)
+    {
+        base.ExplicitVisit(c);
+        if (Unify) Edit(c, () => Pick(c.WhenClauses.Select(w => ("(" + R(w.WhenExpression) + ")", w.ThenExpression)).ToList(), c.ElseExpression));
+    }
+    public override void ExplicitVisit(SimpleCaseExpression c)
+    {
+        base.ExplicitVisit(c);
+        if (Unify) Edit(c, () => Pick(c.WhenClauses.Select(w => ("(" + R(c.InputExpression) + ") = (" + R(w.WhenExpression) + ")", w.ThenExpression)).ToList(), c.ElseExpression));
     }
 
     public override void ExplicitVisit(IIfCall c)
     {
         base.ExplicitVisit(c);
-        Edit(c, () => "CASE WHEN " + R(c.Predicate) + " THEN " + R(c.ThenExpression) + " ELSE " + R(c.ElseExpression) + " END");
+        Edit(c, () => Unify ? Pick(new List<(string, ScalarExpression)> { ("(" + R(c.Predicate) + ")", c.ThenExpression) }, c.ElseExpression)
+            : "CASE WHEN " + R(c.Predicate) + " THEN " + R(c.ThenExpression) + " ELSE " + R(c.ElseExpression) + " END");
     }
 
     public override void ExplicitVisit(QuerySpecification q)
@@ -226,8 +269,37 @@ class Translator : TSqlFragmentVisitor
     readonly HashSet<QueryExpression> inUnion = new();
     public override void ExplicitVisit(BinaryQueryExpression b)
     {
+        bool top = !inUnion.Contains(b);
         inUnion.Add(b.FirstQueryExpression); inUnion.Add(b.SecondQueryExpression);
         base.ExplicitVisit(b);
+        if (Unify && top && Probe != null) UnifyUnion(b);
+    }
+
+    // The column types of a UNION's branches as PostgreSQL sees them (null when it can't tell); set with Unify.
+    public Func<string, List<string>> Probe;
+    static readonly string[] Precedence = { "timestamp without time zone", "date", "double precision", "real", "numeric", "bigint", "integer", "smallint", "boolean" };
+
+    // SQL Server gives each column of a UNION the type of highest precedence among its branches: the others are cast to it.
+    void UnifyUnion(BinaryQueryExpression b)
+    {
+        var leaves = new List<QueryExpression>();
+        void Walk(QueryExpression q) { if (q is BinaryQueryExpression x) { Walk(x.FirstQueryExpression); Walk(x.SecondQueryExpression); } else leaves.Add(q); }
+        Walk(b);
+        var specs = leaves.Select(q => (q is QueryParenthesisExpression p ? p.QueryExpression : q) as QuerySpecification).ToList();
+        if (specs.Any(q => q == null)) return;
+        var types = leaves.Select(q => Probe("SELECT * FROM (" + R(q) + ") AS \"tsql_u\" LIMIT 0")).ToList();
+        if (types.Any(t => t == null) || types.Select(t => t.Count).Distinct().Count() != 1) return;
+        for (int c = 0; c < types[0].Count; c++)
+        {
+            var target = Precedence.FirstOrDefault(p => types.Any(t => t[c] == p));
+            if (target == null) continue;
+            for (int k = 0; k < specs.Count; k++)
+                if (types[k][c] != target && specs[k].SelectElements[c] is SelectScalarExpression se)
+                {
+                    var e = se.Expression; var to = target == "timestamp without time zone" ? "timestamp" : target;
+                    Edit(e, () => "CAST((" + R(e) + ") AS " + to + ")");
+                }
+        }
     }
 
     public override void ExplicitVisit(SelectStatement s)
@@ -314,8 +386,7 @@ class Translator : TSqlFragmentVisitor
             case CreateSchemaStatement cs:
                 After.Add("COMMENT ON SCHEMA " + Q(cs.Name.Value) + " IS " + Lit(cs.Name.Value));
                 return "CREATE SCHEMA IF NOT EXISTS " + Q(cs.Name.Value);
-            case CreateViewStatement cv: return "CREATE OR REPLACE VIEW " + Name(cv.SchemaObjectName) + " AS " + R(cv.SelectStatement);
-            case AlterViewStatement av: return "CREATE OR REPLACE VIEW " + Name(av.SchemaObjectName) + " AS " + R(av.SelectStatement);
+            case ViewStatementBody v: return View(v);
             case MergeStatement m:
                 {
                     var s = R(m);
@@ -425,6 +496,16 @@ class Translator : TSqlFragmentVisitor
             .Concat(c.Definition.TableConstraints.Select(Constraint).Where(x => x != null));
         After.Add("COMMENT ON TABLE " + name + " IS " + Lit(c.SchemaObjectName.BaseIdentifier.Value));
         return "CREATE " + (c.SchemaObjectName.BaseIdentifier.Value.StartsWith("#") ? "TEMP " : "") + "TABLE " + name + " (" + string.Join(", ", parts) + ")";
+    }
+
+    // the view's T-SQL text is kept for sys.sql_modules.definition, its name as written in its comment
+    string View(ViewStatementBody v)
+    {
+        var name = Name(v.SchemaObjectName);
+        var text = string.Concat(Enumerable.Range(v.FirstTokenIndex, v.LastTokenIndex - v.FirstTokenIndex + 1).Select(i => T[i].Text));
+        After.Add("COMMENT ON VIEW " + name + " IS " + Lit(v.SchemaObjectName.BaseIdentifier.Value));
+        After.Add("INSERT INTO public.tsql_modules VALUES (" + Lit(name) + "::regclass, " + Lit(text) + ") ON CONFLICT (object_id) DO UPDATE SET definition = EXCLUDED.definition");
+        return "CREATE OR REPLACE VIEW " + name + " AS " + R(v.SelectStatement);
     }
 
     string AlterAdd(AlterTableAddTableElementStatement a)

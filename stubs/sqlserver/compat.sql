@@ -162,7 +162,7 @@ CREATE OR REPLACE FUNCTION public.tsql_format(timestamp, text) RETURNS text LANG
     'HH', 'HH24'), 'mm', 'MI'), 'ss', 'SS'), 'fff', 'MS'), 'tt', 'AM')) $$;
 CREATE OR REPLACE FUNCTION public.tsql_format(numeric, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT $1::text';
 -- SQL Server converts the string side to a number where text meets a number, and adds days to a datetime.
-CREATE OR REPLACE FUNCTION public.tsql_ti(citext) RETURNS numeric LANGUAGE sql IMMUTABLE AS 'SELECT CASE WHEN trim($1::text) = '''' THEN 0 ELSE trim($1::text)::numeric END';
+CREATE OR REPLACE FUNCTION public.tsql_ti(citext) RETURNS numeric LANGUAGE sql IMMUTABLE AS 'SELECT CASE WHEN trim($1::text) = '''' THEN 0 ELSE numeric_in(trim($1::text)::cstring, 1700, -1) END';
 DO $$DECLARE t text; o text; f text; BEGIN
   FOREACH t IN ARRAY ARRAY['citext', 'text'] LOOP
     FOREACH o IN ARRAY ARRAY['=', '<>', '<', '>', '<=', '>='] LOOP
@@ -182,17 +182,28 @@ CREATE OR REPLACE FUNCTION public.tsql_addd(timestamp, double precision) RETURNS
 CREATE OR REPLACE FUNCTION public.tsql_subd(timestamp, double precision) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT $1 - $2 * interval '1 day'$$;
 CREATE OPERATOR public.+ (LEFTARG = timestamp, RIGHTARG = double precision, FUNCTION = public.tsql_addd);
 CREATE OPERATOR public.- (LEFTARG = timestamp, RIGHTARG = double precision, FUNCTION = public.tsql_subd);
--- Strings are assigned to number and date columns as SQL Server converts them implicitly.
-DO $$DECLARE s text; t text; BEGIN
+-- Strings are assigned to number and date columns as SQL Server converts them implicitly ('' is 0 and 1900-01-01);
+-- the types' input functions read them, so that these casts don't call themselves.
+CREATE OR REPLACE FUNCTION public.tsql_in(t text, v text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE t WHEN 'integer' THEN 'int4in(' || v || ')' WHEN 'bigint' THEN 'int8in(' || v || ')' WHEN 'smallint' THEN 'int2in(' || v || ')'
+    WHEN 'numeric' THEN 'numeric_in(' || v || ', 1700, -1)' WHEN 'double precision' THEN 'float8in(' || v || ')'
+    WHEN 'timestamp' THEN 'timestamp_in(' || v || ', 1114, -1)' WHEN 'date' THEN 'date_in(' || v || ')' END $$;
+DO $$DECLARE s text; t text; f text; BEGIN
   FOREACH s IN ARRAY ARRAY['text', 'citext'] LOOP
-    FOREACH t IN ARRAY ARRAY['integer', 'bigint', 'smallint', 'numeric', 'double precision', 'timestamp', 'date', 'uuid'] LOOP
-      BEGIN EXECUTE format('CREATE CAST (%s AS %s) WITH INOUT AS ASSIGNMENT', s, t); EXCEPTION WHEN duplicate_object THEN NULL; END;
+    FOREACH t IN ARRAY ARRAY['integer', 'bigint', 'smallint', 'numeric', 'double precision', 'timestamp', 'date'] LOOP
+      f := 'tsql_' || s || '_' || replace(t, ' ', '_');
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.%I(%s) RETURNS %s LANGUAGE sql IMMUTABLE STRICT AS %L', f, s, t,
+        'SELECT CASE WHEN btrim($1::text) = '''' THEN ' || public.tsql_in(t, quote_literal(CASE WHEN t IN ('timestamp', 'date') THEN '1900-01-01' ELSE '0' END) || '::cstring')
+        || ' ELSE ' || public.tsql_in(t, 'btrim($1::text)::cstring') || ' END');
+      BEGIN EXECUTE format('DROP CAST IF EXISTS (%s AS %s)', s, t); EXCEPTION WHEN others THEN NULL; END;
+      BEGIN EXECUTE format('CREATE CAST (%s AS %s) WITH FUNCTION public.%I(%s) AS ASSIGNMENT', s, t, f, s); EXCEPTION WHEN duplicate_object THEN NULL; END;
     END LOOP;
+    BEGIN EXECUTE format('CREATE CAST (%s AS uuid) WITH INOUT AS ASSIGNMENT', s); EXCEPTION WHEN duplicate_object THEN NULL; END;
   END LOOP;
 END$$;
 -- Dates compared with strings; '' is 1900-01-01 as in SQL Server.
 CREATE OR REPLACE FUNCTION public.tsql_td(citext) RETURNS timestamp LANGUAGE sql IMMUTABLE AS
-  'SELECT CASE WHEN trim($1::text) = '''' THEN ''1900-01-01''::timestamp ELSE $1::text::timestamp END';
+  'SELECT CASE WHEN trim($1::text) = '''' THEN ''1900-01-01''::timestamp ELSE timestamp_in($1::text::cstring, 1114, -1) END';
 DO $$DECLARE d text; t text; o text; f text; BEGIN
   FOREACH d IN ARRAY ARRAY['timestamp', 'date'] LOOP
    FOREACH t IN ARRAY ARRAY['citext', 'text'] LOOP
@@ -234,3 +245,42 @@ CREATE AGGREGATE public.tsql_sum(real) (SFUNC = float4pl, STYPE = real);
 CREATE OR REPLACE FUNCTION public.db_id(text) RETURNS int LANGUAGE sql STABLE AS 'SELECT oid::int FROM pg_database WHERE datname = lower($1)';
 CREATE OR REPLACE FUNCTION public.tsql_days(integer) RETURNS timestamp LANGUAGE sql IMMUTABLE AS $$SELECT '1900-01-01'::timestamp + $1 * interval '1 day'$$;
 DO $$BEGIN CREATE CAST (integer AS timestamp) WITH FUNCTION public.tsql_days(integer) AS ASSIGNMENT; EXCEPTION WHEN duplicate_object THEN NULL; END$$;
+-- COALESCE, ISNULL and CASE whose results mix types (the stand-in sends them so after PostgreSQL refused the mix): the
+-- string side converts to the number or date side, as SQL Server converts it; ISNULL keeps its first argument's type.
+CREATE OR REPLACE FUNCTION public.tsql_coalesce(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql STABLE AS 'SELECT COALESCE($1, $2)';
+CREATE OR REPLACE FUNCTION public.tsql_isnull(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql STABLE AS 'SELECT COALESCE($1, $2)';
+CREATE OR REPLACE FUNCTION public.tsql_pick(boolean, anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql STABLE AS 'SELECT CASE WHEN $1 THEN $2 ELSE $3 END';
+DO $$DECLARE n text; s text; a text; b text; BEGIN
+  FOREACH n IN ARRAY ARRAY['integer', 'bigint', 'smallint', 'numeric', 'double precision', 'real', 'timestamp', 'date'] LOOP
+    FOREACH s IN ARRAY ARRAY['text', 'citext'] LOOP
+      a := CASE WHEN n IN ('timestamp', 'date') THEN 'public.tsql_td($1::citext)::' ELSE 'public.tsql_ti($1::citext)::' END || n;
+      b := replace(a, '$1', '$2');
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_coalesce(%s, %s) RETURNS %s LANGUAGE sql STABLE AS %L', n, s, n, 'SELECT COALESCE($1, ' || b || ')');
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_coalesce(%s, %s) RETURNS %s LANGUAGE sql STABLE AS %L', s, n, n, 'SELECT COALESCE(' || a || ', $2)');
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_isnull(%s, %s) RETURNS %s LANGUAGE sql STABLE AS %L', n, s, n, 'SELECT COALESCE($1, ' || b || ')');
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_isnull(%s, %s) RETURNS %s LANGUAGE sql STABLE AS %L', s, n, s, 'SELECT COALESCE($1, $2::' || s || ')');
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_pick(boolean, %s, %s) RETURNS %s LANGUAGE sql STABLE AS %L', n, s, n,
+        'SELECT CASE WHEN $1 THEN $2 ELSE ' || replace(a, '$1', '$3') || ' END');
+      EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_pick(boolean, %s, %s) RETURNS %s LANGUAGE sql STABLE AS %L', s, n, n,
+        'SELECT CASE WHEN $1 THEN ' || replace(a, '$1', '$2') || ' ELSE $3 END');
+    END LOOP;
+  END LOOP;
+END$$;
+CREATE OR REPLACE FUNCTION public.object_name(int, int) RETURNS citext LANGUAGE sql STABLE AS 'SELECT public.object_name($1)';
+CREATE OR REPLACE FUNCTION public.object_schema_name(int, int) RETURNS citext LANGUAGE sql STABLE AS 'SELECT public.object_schema_name($1)';
+CREATE TABLE IF NOT EXISTS public.tsql_modules (object_id oid PRIMARY KEY, definition text);
+CREATE OR REPLACE VIEW sys.sql_modules AS SELECT o.object_id, coalesce(m.definition, pg_get_viewdef(o.object_id::oid))::citext AS definition,
+  true AS uses_ansi_nulls, true AS uses_quoted_identifier FROM sys.views o LEFT JOIN public.tsql_modules m ON m.object_id = o.object_id::oid;
+-- bit columns of the catalog views (boolean) meet numbers as SQL Server's bit does
+DO $$DECLARE n text; BEGIN
+  FOREACH n IN ARRAY ARRAY['integer', 'bigint', 'smallint', 'numeric'] LOOP
+    EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_coalesce(boolean, %s) RETURNS %s LANGUAGE sql STABLE AS %L', n, n, 'SELECT COALESCE($1::int::' || n || ', $2)');
+    EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_coalesce(%s, boolean) RETURNS %s LANGUAGE sql STABLE AS %L', n, n, 'SELECT COALESCE($1, $2::int::' || n || ')');
+    EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_isnull(boolean, %s) RETURNS boolean LANGUAGE sql STABLE AS %L', n, 'SELECT COALESCE($1, $2 <> 0)');
+    EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_isnull(%s, boolean) RETURNS %s LANGUAGE sql STABLE AS %L', n, n, 'SELECT COALESCE($1, $2::int::' || n || ')');
+    EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_pick(boolean, boolean, %s) RETURNS %s LANGUAGE sql STABLE AS %L', n, n, 'SELECT CASE WHEN $1 THEN $2::int::' || n || ' ELSE $3 END');
+    EXECUTE format('CREATE OR REPLACE FUNCTION public.tsql_pick(boolean, %s, boolean) RETURNS %s LANGUAGE sql STABLE AS %L', n, n, 'SELECT CASE WHEN $1 THEN $2 ELSE $3::int::' || n || ' END');
+  END LOOP;
+END$$;
+CREATE OR REPLACE FUNCTION public.tsql_iso8601(timestamp) RETURNS text LANGUAGE sql IMMUTABLE AS
+  $$ SELECT to_char($1, CASE WHEN date_trunc('second', $1) = $1 THEN 'YYYY-MM-DD"T"HH24:MI:SS' ELSE 'YYYY-MM-DD"T"HH24:MI:SS.MS' END) $$;

@@ -506,8 +506,8 @@ namespace EvveRo.RENBELIX.Model
                 vStatement_LoadUKColumns = string.Join(",", sortPK.Values).TrimEnd(',');
             }
         }
-        // carried over from DSStatement.cs
-        public string vStatement_LoadPKColumns { get; set; }
+        // DSStatement.cs's name for the key columns ([LoadPKColumns]) that this copy keeps in vStatement_LoadUKColumns
+        public string vStatement_LoadPKColumns { get => vStatement_LoadUKColumns; set => vStatement_LoadUKColumns = value; }
 
         public string Work_LoadPKColumns { get; set; } = string.Empty;
 

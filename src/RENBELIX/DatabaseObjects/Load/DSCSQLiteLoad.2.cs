@@ -702,9 +702,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
             switch (sMpgColumnDWTempType.ToLower().Trim())
             {
                 case ("text"):
-                    // The length must parse as an integer here. Above 255, the column becomes
-                    // varchar(max) and the length is set to -1, as blob does below.
-                    if (int.Parse(sMpgColumn_Lgth) > 255)
+                    // A plain TEXT (no length) or a length above 255 becomes varchar(max), and the
+                    // length is set to -1, as blob does below.
+                    if (string.IsNullOrEmpty(sMpgColumn_Lgth) || int.Parse(sMpgColumn_Lgth) > 255)
                     {
                         sMpgColumn_Lgth = "-1";
                         returnValue = "varchar(max)";

@@ -255,8 +255,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                 // the database clock in PopulateJob, not the local machine clock.
                 Time_Now = (Time_Now > StartAt) ? Time_Now : StartAt;
                 DateTime? Next_DateTimeStart = StartAt;
-                // CalculeNextRun -> BNDTS...          
-                if (Time_Now > StartAt)
+                // CalculeNextRun -> BNDTS... also when the start is still ahead today: it may not be a run day
                     Next_DateTimeStart =
                         DSCalcNextRun.CalculeNextRun(
                             MetaDataSystem.ConnectionStrings,

@@ -49,7 +49,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
         /// Script that commits the rows copied into the _Temp table to the target, in pieces cut at
         /// MarksEndBatchBlocks: rows failing a forced conversion go to _InvalidData (BuildLineLog);
         /// the target is created when missing; Replace (2) and Upsert (3) update the rows whose key
-        /// matches and insert the others (MergeTemporaryData); Growing Full Refresh (4) appends;
+        /// matches and insert the others (MergeTemporaryData), a keyless Replace replaces the rows
+        /// from its control value on; Growing Full Refresh (4) appends;
         /// every other load type replaces the target's rows; the key and delta indexes follow
         /// (AddIndexControl). The union, entity and transformed-id columns lead both column lists.
         /// </summary>
@@ -64,10 +65,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             {
                 sMove = MergeTemporaryData(Content_Column_UnionIDC2, MkUnionIDC1, GetUpsert_Conditional(stmCurr), Output_TableName, sTarget, false, stmCurr);
             }
-            // Without key columns there is nothing to match on, and the rows are inserted.
+            // Without key columns there is nothing to match on, and the rows are inserted: a
+            // Replace (2) after its first load replaces the target's rows from the lowest control
+            // value read on, and keeps the older ones.
             if (string.IsNullOrEmpty(sMove))
             {
-                sMove = (Work_JobType == (int)LoadCtrlStrategy.GrowingFullRefresh ? "" : @"
+                sMove = (Work_JobType == (int)LoadCtrlStrategy.GrowingFullRefresh ? "" :
+                         Work_JobType == (int)LoadCtrlStrategy.Upsert && !Load_Initial && !string.IsNullOrEmpty(stmCurr.Work_DeltaColumnCntrl) ? @"
+                                DELETE FROM " + sTarget + " WHERE " + DSToolkitBase.DSBracket(stmCurr.Work_DeltaColumnCntrl) + " >= (SELECT MIN(" + DSToolkitBase.DSBracket(stmCurr.Work_DeltaColumnCntrl) + ") FROM " + Output_TableName + ");" : @"
                                 TRUNCATE TABLE " + sTarget + ";") + @"
                                 INSERT INTO " + sTarget + @" (" + MkUnionIDC1 + @"<@CTLS_LOAD@>)
                                     SELECT " + Content_Column_UnionIDC2 + @"<@CTCMDMOVE@> FROM " + Output_TableName + @" WITH (NOLOCK);";

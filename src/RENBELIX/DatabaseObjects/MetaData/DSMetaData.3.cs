@@ -247,10 +247,6 @@ String.Format($@"
                     {
                         ArgStatementId = ArgStatementId + " AND stm.[UpdatedAt] > '" + Default.vEntity_LoadedAt + "'";
                     }
-                    else
-                    {
-                        ArgStatementId = ArgStatementId + " AND stm.[UpdatedAt] > '" + Default.vEntity_LoadedAt + "'";
-                    }
                 }
 
                 MDS_SqlCommand.CommandText =

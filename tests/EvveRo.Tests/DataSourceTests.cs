@@ -1,0 +1,414 @@
+// Data-source jobs (jobs.md §4, 11-30): a source of each kind defined through its form's Save/Connect
+// as DSMain's Add Source menu opens it, edited, read (tables and columns), browsed, and given its agent.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ds.tools.lib;
+using EvveRo.CustomControls;
+using EvveRo.RENBELIX;
+using EvveRo.RENBELIX.Model;
+using Npgsql;
+using Xunit;
+
+namespace EvveRo.Tests
+{
+    [DialogGuard]
+    public class DataSourceTests
+    {
+        static readonly string Tag = DateTime.UtcNow.ToString("HHmmssfff");
+        static string PgPort => Environment.GetEnvironmentVariable("EVVERO_PG_PORT") ?? "54330";
+        const string PgDb = "evvero_src_test";
+
+        static T Ctl<T>(object form, string name) =>
+            (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(form);
+
+        /// <summary>
+        /// Runs part of a form's work; a modal box it opens (under xvfb it would block the run) is
+        /// closed and its title fails the test.
+        /// </summary>
+        static void NoBox(Action work)
+        {
+            string box = null;
+            using (var t = new Timer { Interval = 300 })
+            {
+                t.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                        if (f.Modal)
+                        {
+                            box = box ?? f.Text + ": " + f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f);
+                            f.DialogResult = DialogResult.Cancel;
+                        }
+                };
+                t.Start();
+                work();
+            }
+            Assert.True(box == null, "A message box opened: " + box);
+        }
+
+        static void Click(object form, string handler) => NoBox(() =>
+            form.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                .Invoke(form, new object[] { null, EventArgs.Empty }));
+
+        /// <summary>As each Add Source menu item does: the new source waits under key 0 for its form.</summary>
+        static void NewSource(int type, string label, Action<DSDatasource> more = null)
+        {
+            StandIn.OpenEntity();
+            // The user's key, as the login leaves it (the Save statements stamp the editing user).
+            Default.vUser_Key = Md("SELECT User_Key FROM [User] WHERE UserName = 'admin'");
+            var ds = new DSDatasource
+            {
+                vDataSource_TypeID = type, vDataSource_ServerName = "", vDataSource_DBName = "", vDataSource_Username = "",
+                vDataSource_Password = "", vDataSource_PwdLocked = true, vDataSource_ConnectionStrings = "",
+                vDataSource_Name = Default.SDataSource_NewName + "(" + label + ")", vDataSource_Alias = Default.SDataSource_NewName + "(" + label + ")",
+                vDataSource_AgentDevice_Key = -1
+            };
+            more?.Invoke(ds);
+            Default.dicDataSource.Remove(0);
+            Default.dicDataSource.Add(0, ds);
+        }
+
+        /// <summary>Opens the form, lets the test fill it, presses Save and returns the saved key.</summary>
+        static int Save<TForm>(TForm form, Action<TForm> fill, string handler = "Save_Click") where TForm : Form
+        {
+            NoBox(() => { form.Show(); fill(form); });
+            Click(form, handler);
+            var key = ((DSDatasource)form.GetType().GetProperty("currDataSource").GetValue(form)).vDataSource_Key;
+            Assert.True(key > 0, "nothing saved");
+            return key;
+        }
+
+        /// <summary>One value of the metadata DB.</summary>
+        static string Md(string sql)
+        {
+            using (var c = new System.Data.SqlClient.SqlConnection(StandIn.Connection("EvveRoMetadata")))
+            {
+                c.Open();
+                using (var cmd = new System.Data.SqlClient.SqlCommand(sql, c)) return cmd.ExecuteScalar()?.ToString();
+            }
+        }
+
+        static string Row(int key, string columns) =>
+            Md($"SELECT CONCAT({string.Join(", '|', ", columns.Split(',').Select(c => "RTRIM([" + c.Trim() + "])"))}) FROM [DataSource] WHERE DataSource_Key = {key}");
+
+        /// <summary>Reads the source's tables and columns as the `-rd` worker does, and returns the tables read.</summary>
+        static GenericRoot Read(int key)
+        {
+            DSConstantArea.IsActiveInterface = false;
+            RENBELIX.DatabaseObjects.LoadControl.RefreshControl.ClearResult();
+            DSDatasource.RefreshDataSourceDictionary(key);
+            Assert.True(Default.metadataObj.ContainsKey(key), RENBELIX.DatabaseObjects.LoadControl.RefreshControl.ComandResult);
+            return Default.metadataObj[key];
+        }
+
+        /// <summary>A PostgreSQL database of these tests with one table, on the stand-in's cluster.</summary>
+        static void PgSource()
+        {
+            using (var c = new NpgsqlConnection($"Host=127.0.0.1;Port={PgPort};Username=postgres;Database=postgres"))
+            {
+                c.Open();
+                if (new NpgsqlCommand($"SELECT 1 FROM pg_database WHERE datname = '{PgDb}'", c).ExecuteScalar() == null)
+                    new NpgsqlCommand($"CREATE DATABASE {PgDb}", c).ExecuteNonQuery();
+            }
+            using (var c = new NpgsqlConnection($"Host=127.0.0.1;Port={PgPort};Username=postgres;Database={PgDb}"))
+            {
+                c.Open();
+                new NpgsqlCommand("CREATE TABLE IF NOT EXISTS customer (customer_id int PRIMARY KEY, customer_name varchar(60), since date)", c).ExecuteNonQuery();
+            }
+        }
+
+        [Fact]
+        public void SqlServerSource_SaveWritesTheSourceRow_AndItsTablesAreRead()
+        {
+            int key = SqlServerSource("Sql" + Tag, "EvveRoMetadata");
+
+            Assert.Equal($"Sql{Tag}|EvveRoMetadata|0|MS SQL Server", Row(key, "Name, DBName, TypeID, TypeDesc"));
+            Assert.Equal("Sql" + Tag, Default.dicDataSource[key].vDataSource_Name);
+
+            var root = Read(key);
+            Assert.Contains(root.tables.Values, t => t.name.Equals("DataSource", StringComparison.OrdinalIgnoreCase) && t.fields.Count > 10);
+            Assert.Contains("DataSource", Md($"SELECT [MetadataDictionary] FROM [DataSource] WHERE DataSource_Key = {key}") ?? "");
+        }
+
+        [Fact]
+        public void PostgresSource_SaveWritesTheSourceRow_AndItsTablesAreRead()
+        {
+            PgSource();
+            NewSource((int)eDataSource.Postgres, "Postgres", d => d.vDataSource_ServerName = "localhost:5432");
+            int key = Save(new CTDataSPostgres(), f =>
+            {
+                Ctl<TextBox>(f, "tAlias").Text = "Pg" + Tag;
+                Ctl<TextBox>(f, "tServerName").Text = "127.0.0.1";
+                Ctl<TextBox>(f, "tPort").Text = PgPort;
+                Ctl<TextBox>(f, "Database").Text = PgDb;
+                Ctl<StandardLogin>(f, "loginComponent").Username = "postgres";
+            });
+
+            Assert.Equal($"Pg{Tag}|127.0.0.1:{PgPort}|{PgDb}|6", Row(key, "Name, ServerName, DBName, TypeID"));
+            var table = Read(key).tables.Values.Single(t => t.name == "customer");
+            Assert.Equal(new[] { "customer_id", "customer_name", "since" }, table.fields.Select(c => c.name).ToArray());
+        }
+
+        [Fact]
+        public void OracleSource_SaveWritesTheSourceRow_AndItsTablesAreRead()
+        {
+            PgSource();
+            NewSource(9, "Oracle", d => d.vDataSource_ServerName = "localhost:1521");
+            int key = Save(new CTDataSOracle(), f =>
+            {
+                Ctl<TextBox>(f, "tAlias").Text = "Ora" + Tag;
+                Ctl<RadioButton>(f, "rdbDefault").Checked = true;
+                Ctl<TextBox>(f, "tServerName").Text = "127.0.0.1";
+                Ctl<TextBox>(f, "tPort").Text = PgPort;
+                Ctl<TextBox>(f, "tServiceName").Text = PgDb;
+                Ctl<StandardLogin>(f, "loginComponent").Username = "postgres";
+            });
+
+            Assert.Equal($"Ora{Tag}|127.0.0.1:{PgPort}|{PgDb}|9", Row(key, "Name, ServerName, DBName, TypeID"));
+            var table = Read(key).tables.Values.Single(t => t.name.Equals("customer", StringComparison.OrdinalIgnoreCase));
+            Assert.Equal(3, table.fields.Count);
+        }
+
+        [Fact]
+        public void GoogleSheetSource_SaveWritesTheSourceRow_AndItsTabsAreRead()
+        {
+            string dir = Environment.GetEnvironmentVariable("EVVERO_GSHEETS_DIR");
+            if (string.IsNullOrEmpty(dir))
+                Environment.SetEnvironmentVariable("EVVERO_GSHEETS_DIR", dir = Path.Combine(Path.GetTempPath(), "evvero-gsheets"));
+            string sheetId = "sheet" + Tag;
+            Directory.CreateDirectory(Path.Combine(dir, sheetId));
+            File.WriteAllText(Path.Combine(dir, sheetId, "Orders.csv"), "order_id,amount\n1,10.5\n2,7\n");
+            NewSource((int)eDataSource.GSheet, "GSheet", d => d.vDataSource_ServerName = "(Local)");
+            int key = Save(new CTDataSGSheet(), f =>
+            {
+                Ctl<TextBox>(f, "tDNS").Text = "Gs" + Tag;
+                Ctl<TextBox>(f, "tSSheetId").Text = sheetId;
+            });
+
+            Assert.Equal($"Gs{Tag}|{sheetId}||7", Row(key, "Name, GSpredsheetID, TypeID"));
+            var table = Read(key).tables.Values.Single(t => t.name.Contains("Orders"));
+            Assert.Equal(2, table.fields.Count);
+        }
+
+        [Fact]
+        public void SQLiteSource_SaveWritesTheSourceRow()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "lite" + Tag + ".db");
+            NewSource(11, "SQLite", d => { d.vDataSource_AccessFilePath = ""; d.vDataSource_FileHeader = 0; });
+            int key = Save(new CTDataSQLite(), f =>
+            {
+                Ctl<TextBox>(f, "FilePath").Text = file;
+                Ctl<TextBox>(f, "tDNS").Text = "Lite" + Tag;
+            });
+
+            Assert.Equal($"Lite{Tag}|{file}|11", Row(key, "Name, AccessFilePath, TypeID"));
+        }
+
+        [Fact]
+        public void SQLiteColumns_PlainTextIsMappedNotRejected()
+        {
+            // The SQLite reader maps each column's declared type; TEXT usually has no length.
+            string length = "", precision = "", scale = "";
+            Assert.Equal("varchar(max)", RENBELIX.DatabaseObjects.Load.DSCSQLiteLoad.SetTypeToDW(ref length, ref precision, ref scale, out _, "text"));
+            Assert.Equal("-1", length);
+            length = "";
+            Assert.Equal("varchar(40)", RENBELIX.DatabaseObjects.Load.DSCSQLiteLoad.SetTypeToDW(ref length, ref precision, ref scale, out _, "TEXT(40)"));
+        }
+
+        [Fact]
+        public void TextSource_SaveWritesTheSourceRow()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "csv" + Tag);
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "sales.csv"), "id;total\n1;3\n");
+            NewSource((int)eDataSource.CSV, "CSV", d => { d.vDataSource_CsvFilePath = ""; d.vDataSource_CsvFileType = 0; d.vDataSource_CsvFileHeader = 1; d.vDataSource_CsvFileDelimiter = ""; });
+            int key = Save(new CTDataSTextCSV(), f =>
+            {
+                Ctl<TextBox>(f, "FilePath").Text = dir;
+                Ctl<TextBox>(f, "tDNS").Text = "Csv" + Tag;
+                Ctl<TextBox>(f, "CDelimited").Text = ";";
+            });
+
+            Assert.Equal($"Csv{Tag}|{dir}|;|1|4", Row(key, "Name, CsvFilePath, CsvFileDelimiter, CsvFileHeader, TypeID"));
+        }
+
+        [Fact]
+        public void MySqlSource_SaveWritesTheSourceRow()
+        {
+            NewSource((int)eDataSource.MySQL, "MySQL", d => d.vDataSource_ServerName = "localhost:3306");
+            int key = Save(new CTDataSMySql(), f =>
+            {
+                Ctl<TextBox>(f, "tDNS").Text = "My" + Tag;
+                Ctl<TextBox>(f, "tServerName").Text = "db.example";
+                Ctl<TextBox>(f, "tPort").Text = "3307";
+                Ctl<ComboBox>(f, "cDBName").Text = "shop";
+            });
+
+            Assert.Equal($"My{Tag}|db.example:3307|shop|8", Row(key, "Name, ServerName, DBName, TypeID"));
+        }
+
+        [Fact]
+        public void MariaDbSource_SaveWritesTheSourceRow()
+        {
+            NewSource(12, "MariaDB", d => d.vDataSource_ServerName = "localhost:3306");
+            int key = Save(new CTDataSMariaDb(), f =>
+            {
+                Ctl<TextBox>(f, "tDNS").Text = "Maria" + Tag;
+                Ctl<TextBox>(f, "tServerName").Text = "db.example";
+                Ctl<TextBox>(f, "tPort").Text = "3308";
+                Ctl<ComboBox>(f, "cDBName").Text = "shop";
+            });
+
+            Assert.Equal($"Maria{Tag}|db.example:3308|shop|12", Row(key, "Name, ServerName, DBName, TypeID"));
+        }
+
+        [Fact]
+        public void AccessSource_SaveWritesTheSourceRow()
+        {
+            NewSource((int)eDataSource.MS_Access, "MS Access", d => { d.vDataSource_AccessFilePath = ""; d.vDataSource_AccessFileVersion = (int)DSDataSourceAccessVersion.JET4; });
+            int key = Save(new CTDataAccess(), f =>
+            {
+                Ctl<TextBox>(f, "FilePath").Text = @"C:\data\stock.accdb";
+                Ctl<TextBox>(f, "tDNS").Text = "Acc" + Tag;
+            });
+
+            Assert.Equal($"Acc{Tag}|C:\\data\\stock.accdb|5", Row(key, "Name, AccessFilePath, TypeID"));
+        }
+
+        [Fact]
+        public void ExcelSource_SaveWritesTheSourceRow()
+        {
+            NewSource((int)eDataSource.MS_Excel, "MS Excel", d => { d.vDataSource_ExcelFilePath = ""; d.vDataSource_ExcelFileVersion = (int)eExcelOpenXMLType.Microsoft_Open_XML; d.vDataSource_FileHeader = 1; });
+            int key = Save(new CTDataSExcel(), f =>
+            {
+                Ctl<TextBox>(f, "FilePath").Text = @"C:\data\budget.xlsx";
+                Ctl<TextBox>(f, "tDNS").Text = "Xls" + Tag;
+            });
+
+            Assert.Equal($"Xls{Tag}|C:\\data\\budget.xlsx|3", Row(key, "Name, ExcelFilePath, TypeID"));
+        }
+
+        [Fact]
+        public void ODataSource_SaveWritesTheSourceRow()
+        {
+            NewSource((int)eDataSource.OData, "OData", d => { d.vDataSource_OURL = ""; d.vDataSource_OSchema = ""; });
+            int key = Save(new CTDataSOdata(), f =>
+            {
+                Ctl<TextBox>(f, "TURL").Text = "https://odata.example/Service.svc";
+                Ctl<TextBox>(f, "tDNS").Text = "Od" + Tag;
+            });
+
+            Assert.Equal($"Od{Tag}|https://odata.example/Service.svc|2", Row(key, "Name, OURL, TypeID"));
+        }
+
+        static int SqlServerSource(string name, string db)
+        {
+            NewSource((int)eDataSource.MS_SQL_Server, "MS SQL Server", d => d.vDataSource_ServerName = "(Local)");
+            return Save(new CTDataSSQL(), f =>
+            {
+                Ctl<TextBox>(f, "tDNS").Text = name;
+                Ctl<TextBox>(f, "tServerName").Text = "127.0.0.1," + StandIn.Port;
+                Ctl<ComboBox>(f, "cDBName").Text = db;
+                Ctl<ComboBox>(f, "Autentication").SelectedIndex = 1;
+                Ctl<StandardLogin>(f, "loginComponent").Username = "sa";
+                Ctl<StandardLogin>(f, "loginComponent").Password = "standin";
+            });
+        }
+
+        [Fact]
+        public void SourceProperties_SaveUpdatesTheSameRow()
+        {
+            int key = SqlServerSource("Edit" + Tag, "EvveRoMetadata");
+
+            // Properties open the source's own form on its key (Default.ConfigDTSource).
+            int saved = Save(new CTDataSSQL(key), f =>
+            {
+                Assert.Equal("EvveRoMetadata", Ctl<ComboBox>(f, "cDBName").Text);
+                Ctl<TextBox>(f, "tDNS").Text = "Edited" + Tag;
+                Ctl<ComboBox>(f, "cDBName").Text = "EvveRoDW";
+            });
+
+            Assert.Equal(key, saved);
+            Assert.Equal($"Edited{Tag}|EvveRoDW", Row(key, "Name, DBName"));
+            Assert.Equal("0", Md($"SELECT COUNT(*) FROM [DataSource] WHERE [Name] = 'Edit{Tag}'"));
+            Assert.Equal("EvveRoDW", Default.dicDataSource[key].vDataSource_DBName);
+        }
+
+        [Fact]
+        public void SourceTables_BrowsedFromTheSavedDictionary()
+        {
+            int key = SqlServerSource("Browse" + Tag, "EvveRoMetadata");
+            Read(key);
+
+            // The entity opened again: the tables come from the dictionary the read saved.
+            StandIn.OpenEntity();
+            var tree = new TreeViewFast();
+            tree.Nodes.Add(key.ToString(), "Browse" + Tag);
+            DSMain.LoadAllTableForDataSources(tree, key);
+
+            Assert.Contains(tree.Nodes[key.ToString()].Nodes.Cast<TreeNode>(), n => n.Name == "DataSource");
+        }
+
+        [Fact]
+        public void AgentDevice_SavedPerSource()
+        {
+            int key = SqlServerSource("Agent" + Tag, "EvveRoMetadata");
+            StandIn.OpenEntity();
+            int device = DSConstantArea.EnvrmDeviceKey;
+            var host = new Form();
+            var tab = new TBAgentControl();
+            host.Controls.Add(tab);
+            NoBox(host.Show);
+            var grid = Ctl<DataGridView>(tab, "dgvAgents");
+            var row = grid.Rows.Cast<DataGridViewRow>().Single(r => Convert.ToInt32(r.Cells["DataSource_Key"].Value) == key);
+            Assert.Equal(-1, Convert.ToInt32(row.Cells["AgentDevice_Key"].Value));
+            row.Cells["AgentDevice_Key"].Value = device;
+            Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.True(Default.dicDataSource.ContainsKey(Convert.ToInt32(r.Cells["DataSource_Key"].Value))));
+
+            Click(tab, "bSave_Click");
+
+            Assert.Equal($"{device}|{DSUtil.DSWSFullName(device)}", Row(key, "AgentDevice_Key, DeviceFullName"));
+            Assert.Equal(device, Default.dicDataSource[key].vDataSource_AgentDevice_Key);
+        }
+
+
+        [Fact]
+        public void Connect_SavesAndAsksTheSourcesAgentToReadIt()
+        {
+            NewSource((int)eDataSource.MS_SQL_Server, "MS SQL Server", d => d.vDataSource_ServerName = "(Local)");
+            // An agent device of these tests, online (LastRun now), in the entity's device list; the
+            // entity runs through its agents.
+            int device = int.Parse(Md($@"INSERT INTO [AgentDevice] ([User_Key], [AgentType], [LastRun], [DeviceFullName], [Alias], [Enabled])
+                VALUES (1, 'C', GETDATE(), 'agent{Tag}', 'Agent {Tag}', 1); SELECT CAST(SCOPE_IDENTITY() AS int);"));
+            DSUtil.dicAgentDeviceList[device] = new DSWindowsDevice { AgentDevice_Key = device, DeviceFullName = "agent" + Tag, Alias = "Agent " + Tag, Enabled = true, AgentType = "C" };
+            bool local = Default.vEntity_LocalExecution, monitor = DSInstanceControl.ActiveMonitor;
+            Default.vEntity_LocalExecution = DSInstanceControl.ActiveMonitor = false;
+            try
+            {
+                int key = Save(new CTDataSSQL(), f =>
+                {
+                    Ctl<TextBox>(f, "tDNS").Text = "Conn" + Tag;
+                    Ctl<TextBox>(f, "tServerName").Text = "127.0.0.1," + StandIn.Port;
+                    Ctl<ComboBox>(f, "cDBName").Text = "EvveRoMetadata";
+                    Ctl<ComboBox>(f, "Autentication").SelectedIndex = 1;
+                    var agents = Ctl<DSComboDevices>(f, "cbAgent").CmbDevices;
+                    agents.SelectedIndex = agents.Items.Cast<System.Data.DataRowView>().ToList().FindIndex(r => (int)r["Value"] == device);
+                }, "Connect_Click");
+
+                Assert.Equal($"{device}", Row(key, "AgentDevice_Key"));
+                Assert.Equal("1", Md($"SELECT COUNT(*) FROM [DealingProtocol] WHERE [ObjectID] = {key} AND [RequestCode] = 7 AND [AgentDevice_Key] = {device} AND [RequestCommand] LIKE '%-rd {key}'"));
+                Assert.Equal("1", Md($"SELECT COUNT(*) FROM [AgentProtocol] WHERE [AgentDevice_Key] = {device} AND [Status] = 0 AND [RequestCommand] LIKE '%-rd {key}'"));
+                Assert.Equal(DataSourceStatus.Busy, Default.dicDataSource[key].vDataSource_Status);
+            }
+            finally
+            {
+                Default.vEntity_LocalExecution = local;
+                DSInstanceControl.ActiveMonitor = monitor;
+                DSUtil.dicAgentDeviceList.Remove(device);
+                Md($"DELETE FROM [AgentDevice] WHERE AgentDevice_Key = {device}");
+            }
+        }
+    }
+}
