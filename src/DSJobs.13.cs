@@ -1946,6 +1946,7 @@ namespace EvveRo
             Friday.CheckedChanged += Friday_CheckedChanged;
             Saturday.CheckedChanged += Saturday_CheckedChanged;
             Sunday.CheckedChanged += Sunday_CheckedChanged;
+            foreach (CheckBox day in new[] { D01, D02, D03, D04, D05, D06, D07, D08, D09, D10, D11, D12, D13, D14 }) day.CheckedChanged += D01to14_CheckedChanged;
             D15.CheckedChanged += D15_CheckedChanged;
             D16.CheckedChanged += D16_CheckedChanged;
             D17.CheckedChanged += D17_CheckedChanged;

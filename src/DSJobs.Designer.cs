@@ -6,6 +6,16 @@ namespace EvveRo
 {
     public partial class DSJobs : System.Windows.Forms.Form
     {
+        // Days 1 to 14 of the monthly panel, as D15-D31 below: flag (day - 1) of the job's Daily string.
+        void D01to14_CheckedChanged(object sender, EventArgs e)
+        {
+            if (BatchList.RowCount > 0)
+            {
+                int vIndex = int.Parse(((CheckBox)sender).Name.Substring(1)) - 1;
+                vRefreshSchedule_Frequency_Daily[BatchList.CurrentRow.Index] = vRefreshSchedule_Frequency_Daily[BatchList.CurrentRow.Index].ToString().Remove(vIndex, 1).Insert(vIndex, ((CheckBox)sender).Checked ? "1" : "0");
+            }
+        }
+
         void D15_CheckedChanged(object sender, EventArgs e)
         {
             if (BatchList.RowCount > 0)

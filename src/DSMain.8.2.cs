@@ -296,15 +296,17 @@ namespace EvveRo
 		///// TargetTable
 		private void teditname_Validated(object sender, EventArgs e)
 		{
-            // Acts only outside edit mode 1 and once a statement has been selected.
-            if (this.Editmode != 1 && LastSelectedStatementID >= 0)
+            // Acts only outside edit mode 1, once a statement has been selected, and while a table
+            // node is selected (Mono validates this box on closing the window even when it never had
+            // focus, whatever node is selected then).
+            if (this.Editmode != 1 && LastSelectedStatementID >= 0 && tvwDWTables.SelectedNode?.Level == 1)
             {
                 if (String.IsNullOrEmpty(teditname.Text.ToString().Trim()))
                 {
                     MessageBox.Show("Null or invalid name! ", this.Text.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                     return;
                 }
-                // The node Name holds the statement ID. With no selected node this throws.
+                // The node Name holds the statement ID.
                 int _selectedIndex = Int32.Parse(tvwDWTables.SelectedNode.Name);
                 // If the selection moved, the box text equals the sender's selected text, and the
                 // two statements have different names, the new node becomes the rename target.

@@ -94,6 +94,12 @@ namespace EvveRo
                 case "29":
                     GetDwViews(int.Parse(ArgEntity_KEY), DSInstanceControl.DSProcessRunID);
                     break;
+                case "20":
+                case "21":
+                case "22":
+                    // -dri, -drs, -dro: the remote command of the request, run as SRVCommand's 30, 31, 32.
+                    RefreshControl.SRVCommand(int.Parse(ArgProcType) + 10, ArgEntity_ID, ArgEntity_KEY, ArgStatementId, ArgDataSourceId, ArgObjectId, false, -1);
+                    break;
                 default:
                     RefreshControl.Job_Key_Active = ArgJobID;
                     RefreshControl.SRVCommand(int.TryParse(ArgProcType, out int RunType) ? RunType : 0, ArgEntity_ID, ArgEntity_KEY, ArgStatementId, ArgDataSourceId, ArgObjectId, false, -1);

@@ -114,7 +114,7 @@ namespace EvveRo.RENBELIX
 
         #region Codes
 
-        public enum WorkTokenType { Map = 1, ExecuteRemoteNonQuery = 2, ExecuteRemoteScalar = 3, ExecuteRemoteScalarObj = 4, ExecuteRemoteView = 5 }
+        public enum WorkTokenType { Map = 1, ExecuteRemoteNonQuery = 30, ExecuteRemoteScalar = 31, ExecuteRemoteScalarObj = 32, ExecuteRemoteView = 35 } // the run types SRVCommand hands to ExecuteRequestCommand
         public enum WorkTokenStatus { Pending_Approval = 0, Approved = 1, Finished = 2, Error = 3 }
         public enum ReturnCode { None = 0, Started = 1, Busy = 2, Executed = 3, fail_no_retry = 4 }
         public enum ProtocolStatus { executed_with_success = 1 }

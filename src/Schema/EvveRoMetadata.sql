@@ -310,9 +310,9 @@ CREATE TABLE [dbo].[Script] (
     [Tag] [nvarchar](500) NULL,
     [TagIn] [bit] NULL DEFAULT (1),
     [Timeout] [int] NULL,
-    [Type] [int] NULL,
+    [Type] [int] NOT NULL,
     [UpdatedAt] [datetime] NULL,
-    CONSTRAINT [PK_Script] PRIMARY KEY CLUSTERED ([Entity_Key] ASC, [Script_Key] ASC)
+    CONSTRAINT [PK_Script] PRIMARY KEY CLUSTERED ([Entity_Key] ASC, [Type] ASC, [Script_Key] ASC)
 );
 
 CREATE TABLE [dbo].[AgentProtocol] (

@@ -57,7 +57,8 @@ namespace ds.tools.lib
     public enum ResultType { Critic }
     public enum ReturnCodeType { Executed, Select }
     public enum SelectDSEngine { MySQL = 1 }   // RenameTable compares Editmode with it where its siblings test Editmode == 1 (pending edits)
-    public enum SocketRequestCommand { JobRun, CopyFiles }
+    // Passed to DSSocket.StartProtocol as the object type: a job run is a Job object (StartProtocol fills Job_Key only for those).
+    public enum SocketRequestCommand { JobRun = (int)DSObjectType.Job, CopyFiles }
     public enum VisionLogEvents { Pr39_XD0_Notify, Pr100_ClientInfo_Save }
     public enum AgentRequestCodeActionCommand { CheckCurrentJob }
     public enum AnalyticsApp { PelvoTorOption }
@@ -124,7 +125,9 @@ namespace ds.tools.lib
 
     public static class DSDomain
     {
-        public enum DSMaestroStatementType { StatementGroup, SubJob, ExecStatement, CallExec }
+        // Step types whose key is a Statement_ID (IsStatementGroupType): the job's table steps are type 1
+        // (DSConstantArea.DSObjectType.JBTable); the other kinds must not take the script step types 2-10.
+        public enum DSMaestroStatementType { StatementGroup = 1, SubJob = -1, ExecStatement = -2, CallExec = -3 }
         public enum AgentProtocol_Status { Inprogress, SuccessWarning, ExecStatement }
         public enum AgentProtocol_ReturnCode { Inprogress, Success }
         public enum AgentRequest { RoundTrip }

@@ -19,6 +19,7 @@ partial class Session
         {
             if (sp) Plain("SAVEPOINT tsql_sp");
             using (var c = new NpgsqlCommand(pg, Pg))
+            using (new Timer(_ => { if (Cancelled()) try { c.Cancel(); } catch { } }, null, 200, 200))   // the client's attention (its timeout) cancels the statement
             using (var r = c.ExecuteReader())
             {
                 do
@@ -43,7 +44,11 @@ partial class Session
             if (!(firstTry && TypeClash(err))) Program.Log("PG " + e.SqlState, original ?? pg, e.MessageText + "\n    PG: " + pg);
             throw err;
         }
-        catch (NpgsqlException e) { throw new TsqlError(-2, "Execution Timeout Expired. " + e.Message, 11); }
+        catch (Exception e) when (e is NpgsqlException || e is OperationCanceledException)
+        {
+            if (sp) try { Plain("ROLLBACK TO SAVEPOINT tsql_sp"); } catch { }
+            throw new TsqlError(-2, "Execution Timeout Expired. " + e.Message, 11);
+        }
         int token = InProc ? 0xFF : 0xFD;
         if (capture != null) { foreach (var s in sets) capture.AddRange(s.Rows); rowCount = sets.Sum(s => s.Rows.Count); return; }
         foreach (var s in sets)

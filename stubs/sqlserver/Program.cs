@@ -149,7 +149,7 @@ static class Program
                             int packet = BitConverter.ToInt32(m.Data, 8);
                             string db = Str(68), user = Str(40);
                             var stream = client.GetStream();
-                            try { ses = new Session { Pg = Open(db), Out = w, Cancelled = () => stream.DataAvailable }; }
+                            try { ses = new Session { Pg = Open(db), Out = w, Cancelled = () => stream.DataAvailable || client.Client.Poll(0, SelectMode.SelectRead) && client.Client.Available == 0 }; }
                             catch (Exception e)
                             {
                                 w.Message(true, 4060, 1, 11, "Cannot open database \"" + db + "\" requested by the login. The login failed. " + e.Message);

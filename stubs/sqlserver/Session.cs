@@ -23,7 +23,7 @@ partial class Session
     public NpgsqlConnection Pg;
     public TdsWriter Out;
     public bool InProc;
-    public Func<bool> Cancelled = () => false;   // the client sent an attention (anything arriving mid-batch)
+    public Func<bool> Cancelled = () => false;   // the client sent an attention (anything arriving mid-batch) or went away
     NpgsqlTransaction tx;
     int tranCount, rowCount, fetchStatus = -1, lastError;
     long txId;

@@ -14,7 +14,6 @@ using Xunit;
 
 namespace EvveRo.Tests
 {
-    [DialogGuard]
     public class DataSourceTests
     {
         static readonly string Tag = DateTime.UtcNow.ToString("HHmmssfff");

@@ -11,7 +11,6 @@ using Xunit;
 
 namespace EvveRo.Tests
 {
-    [DialogGuard]
     public class EntityTests
     {
         /// <summary>Runs a private handler or method the way its button or caller does.</summary>

@@ -1,0 +1,473 @@
+// Jobs 51-66 and 85 (jobs.md §4): the job manager (DSJobs), its steps, scheduling, shortcuts, agents and
+// the ETL log, each driven through the handler its button, menu or switch calls.
+using System;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ds.tools.lib;
+using EvveRo.RENBELIX;
+using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using Xunit;
+
+namespace EvveRo.Tests
+{
+    [DialogGuard]
+    public class JobTests
+    {
+        static bool opened;
+
+        /// <summary>Entity 1 opened once; this machine registered as its agent device, as DSJobs' Load does.</summary>
+        static void Open()
+        {
+            if (!opened)
+            {
+                StandIn.OpenEntity();
+                opened = true;
+            }
+            StandIn.Connect();
+            Default.vUser_Key = "1";   // the seeded admin, as the login (Default.3.2.cs) sets it
+            Default.ArgUICode = "";
+            DataWarehouse.ThisDeviceWork();
+            // A device never assigned makes "add job" ask whether to enable it.
+            Sql("UPDATE [EntityAgentDevice] SET LastAssign = getdate() WHERE Entity_Key = 1 AND LastAssign IS NULL");
+            Default.GetAgentDevice();
+            Assert.False(DSUtil.NoMasterSelected);
+            Assert.NotEqual(DateTime.MinValue, DSUtil.dicAgentDeviceList[DSUtil.MasterDevicePK].LastAssign);
+            // Jobs left by earlier runs of these tests.
+            Sql(@"DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key IN (SELECT Job_Key FROM [Job] WHERE Entity_Key = 1 AND Name_Job LIKE 'JT %');
+                  DELETE FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key IN (SELECT Job_Key FROM [Job] WHERE Entity_Key = 1 AND Name_Job LIKE 'JT %');
+                  DELETE FROM [Job] WHERE Entity_Key = 1 AND Name_Job LIKE 'JT %';
+                  DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Script_Key IN (SELECT Script_Key FROM [Script] WHERE Entity_Key = 1 AND ScriptName LIKE 'JT %');
+                  DELETE FROM [Script] WHERE Entity_Key = 1 AND ScriptName LIKE 'JT %';");
+        }
+
+        static object Call(object o, string name, params object[] a) =>
+            o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, a);
+
+        static T Ctl<T>(object f, string name) =>
+            (T)f.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(f);
+
+        /// <summary>The program's SQL client (Microsoft.Data.SqlClient, beside EvveRo.exe) on the metadata DB.</summary>
+        static DbConnection Metadata()
+        {
+            var c = (DbConnection)Activator.CreateInstance(Type.GetType("Microsoft.Data.SqlClient.SqlConnection, Microsoft.Data.SqlClient", true), StandIn.Connection("EvveRoMetadata"));
+            c.Open();
+            return c;
+        }
+
+        static DataTable Rows(string sql)
+        {
+            var t = new DataTable();
+            using (var c = Metadata())
+            using (var cmd = c.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                using (var r = cmd.ExecuteReader()) t.Load(r);
+            }
+            return t;
+        }
+
+        static void Sql(string sql)
+        {
+            using (var c = Metadata())
+            using (var cmd = c.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>The job manager as DSMain.InstatiateJobForm opens it (shown, its Load run).</summary>
+        static DSJobs OpenJobs()
+        {
+            var f = new DSJobs();
+            f.Show();
+            Application.DoEvents();
+            return f;
+        }
+
+        static DataGridView Grid(DSJobs f) => Ctl<DataGridView>(f, "BatchList");
+
+        static void Select(DSJobs f, int row)
+        {
+            Grid(f).CurrentCell = Grid(f)["Batch_Name", row];
+            Call(f, "BatchList_changer", f, EventArgs.Empty);
+        }
+
+        /// <summary>"Add job", its name typed into the grid, then "Save": returns the new job's key.</summary>
+        static int AddJob(DSJobs f, string name)
+        {
+            Call(f, "bAdd1_Click", f, EventArgs.Empty);
+            var grid = Grid(f);
+            int row = grid.CurrentCell.RowIndex;
+            grid.EndEdit();
+            grid.Rows[row].Cells["Batch_Name"].Value = name;
+            Call(f, "BatchList_CellEndEdit", f, new DataGridViewCellEventArgs(grid.Columns["Batch_Name"].Index, row));
+            Call(f, "Save_Job", f, EventArgs.Empty);
+            int i = Default.vRefreshSchedule_Name_RefreshSch.Cast<object>().Select(o => o.ToString().Trim()).ToList().IndexOf(name);
+            Assert.True(i >= 0, "job not in the list after Save");
+            return int.Parse(Default.vRefreshSchedule_Job_Key[i].ToString());
+        }
+
+        /// <summary>
+        /// Runs a handler that opens a modal window (a message box, the log viewer): a timer inside its
+        /// message loop shows each modal form to look, then answers Yes/OK or closes it.
+        /// </summary>
+        static void Answering(Action act, Action<Form> look = null)
+        {
+            // DialogGuard's own timer waits meanwhile, so this one sees the window first.
+            var guard = (Timer)typeof(DialogGuardAttribute).GetField("timer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            guard?.Stop();
+            var t = new Timer { Interval = 100 };
+            t.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(o => o.Modal).ToList())
+                {
+                    look?.Invoke(open);
+                    var yes = open.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Yes" || b.Text == "OK");
+                    if (yes != null) yes.PerformClick(); else open.Close();
+                }
+            };
+            t.Start();
+            try { act(); }
+            finally { t.Dispose(); guard?.Start(); }
+        }
+
+        static int RowOf(int jobKey) =>
+            Default.vRefreshSchedule_Job_Key.Cast<object>().Select(o => int.Parse(o.ToString())).ToList().IndexOf(jobKey);
+
+        [Fact]
+        public void OpenJobManager_ListsTheEntityJobs()
+        {
+            Open();
+            Sql(@"INSERT INTO [Job] ([Entity_Key], [Job_Key], [Name_Job], [Enabled], [LoadType], [EntityID], [JobType], [Frequency_Type], [Frequency_BgDate], [Frequency_BgTime],
+                    [Frequency_Interval], [Frequency_Repeat_Every], [Frequency_Monthly_Day], [Frequency_Weekly], [Frequency_Monthly], [Frequency_Daily], [Frequency_Recur_Every],
+                    [Frequency_Duration], [Frequency_Stop_Running], [AllTables], [Status])
+                  VALUES (1, 9051, N'JT listed', 1, 0, N'1', N'F', N'R', N'2026-01-01', N'03:30:00', N'D', N'1', N'DFI-Sun', N'0000000', N'000000000000',
+                    N'0000000000000000000000000000000', 0, 0, 0, 1, 0)");
+            using (var f = OpenJobs())
+            {
+                var names = Grid(f).Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Batch_Name"].Value?.ToString().Trim()).ToList();
+                Assert.Contains("JT listed", names);
+                Assert.Equal(Default.vRefreshSchedule_Job_Key.Count, names.Count);
+            }
+        }
+
+        [Fact]
+        public void AddRenameDeleteJob_WritesTheJobRow()
+        {
+            Open();
+            using (var f = OpenJobs())
+            {
+                int key = AddJob(f, "JT added");
+                Assert.Equal("JT added", Rows($"SELECT Name_Job FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {key}").Rows[0][0].ToString().Trim());
+
+                // Rename: the name cell edited, then saved.
+                Select(f, RowOf(key));
+                Call(f, "b_Rename_Click", f, EventArgs.Empty);
+                if (Grid(f).EditingControl != null) Grid(f).EditingControl.Text = "JT renamed";
+                else Grid(f).CurrentCell.Value = "JT renamed";
+                Grid(f).EndEdit();
+                Call(f, "Save_Job", f, EventArgs.Empty);
+                Assert.Equal("JT renamed", Rows($"SELECT Name_Job FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {key}").Rows[0][0].ToString().Trim());
+
+                // Delete ("Confirm Deletion?" answered Yes), then Save.
+                Select(f, RowOf(key));
+                Answering(() => Call(f, "bdelete", f, EventArgs.Empty));
+                Call(f, "Save_Job", f, EventArgs.Empty);
+                Assert.Null(Scalar($"SELECT Name_Job FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {key}"));
+            }
+        }
+    
+        static string Scalar(string sql) => Rows(sql).Rows.Count == 0 ? null : Rows(sql).Rows[0][0].ToString().Trim();
+
+        /// <summary>A step of the kind the menu item opens, its fields typed, then "Save" (bAddConfirm) and the job saved.</summary>
+        static void AddStep(DSJobs f, string menuHandler, string name, string project)
+        {
+            Call(f, menuHandler, f, EventArgs.Empty);
+            Ctl<TextBox>(f, "tTableauDS").Text = name;
+            Ctl<TextBox>(f, "tProject_Name").Text = project;
+            Call(f, "bAddConfirm_Click", f, EventArgs.Empty);
+            Call(f, "Save_Job", f, EventArgs.Empty);
+        }
+
+        [Fact]
+        public void AddLabelStep_WritesScriptAndJobStep()
+        {
+            Open();
+            using (var f = OpenJobs())
+            {
+                int key = AddJob(f, "JT label job");
+                Select(f, RowOf(key));
+                AddStep(f, "Label_Click", "JT label", "This block loads sales");
+                var script = Rows("SELECT Script_Key, [Type], SPParameters FROM [Script] WHERE Entity_Key = 1 AND ScriptName = 'JT label'");
+                Assert.Equal(1, script.Rows.Count);
+                Assert.Equal(((int)DSObjectType.Label).ToString(), script.Rows[0][1].ToString());
+                Assert.StartsWith("JT label,This block loads sales", script.Rows[0][2].ToString());
+                // Checked in the job it was added to.
+                Assert.Equal("1", Scalar($"SELECT [Enabled] FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {key} AND [Type] = {(int)DSObjectType.Label} AND Script_Key = {script.Rows[0][0]}"));
+            }
+        }
+
+        [Fact]
+        public void MoveStepToTop_SavesTheNewOrder()
+        {
+            Open();
+            using (var f = OpenJobs())
+            {
+                int key = AddJob(f, "JT ordered");
+                Select(f, RowOf(key));
+                AddStep(f, "Label_Click", "JT first", "a");
+                Select(f, RowOf(key));
+                AddStep(f, "Label_Click", "JT second", "b");
+                Select(f, RowOf(key));
+                var tree = Ctl<TreeView>(f, "CtrlTVNodes");
+                tree.SelectedNode = tree.Nodes.Cast<TreeNode>().First(n => n.Text.Contains("JT second"));
+                Call(f, "bToTop_Click", f, EventArgs.Empty);
+                Call(f, "Save_Job", f, EventArgs.Empty);
+                var order = Rows($@"SELECT s.ScriptName FROM [JobStep] j INNER JOIN [Script] s ON s.Entity_Key = j.Entity_Key AND s.Script_Key = j.Script_Key AND s.[Type] = j.[Type]
+                                    WHERE j.Entity_Key = 1 AND j.Job_Key = {key} AND s.ScriptName LIKE 'JT %' ORDER BY j.LineID").Rows.Cast<DataRow>().Select(r => r[0].ToString().Trim()).ToList();
+                Assert.Equal(new[] { "JT second", "JT first" }, order);
+            }
+        }
+
+        [Fact]
+        public void AddTableauStep_WritesTheStepRow()
+        {
+            Open();
+            using (var f = OpenJobs())
+            {
+                int key = AddJob(f, "JT tableau job");
+                Select(f, RowOf(key));
+                AddStep(f, "Tableau_Click", "JT extract", "Sales");
+                Assert.Equal(((int)DSObjectType.Tableau).ToString(), Scalar("SELECT [Type] FROM [Script] WHERE Entity_Key = 1 AND ScriptName = 'JT extract'"));
+                Assert.Equal("1", Scalar($"SELECT count(*) FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {key} AND [Type] = {(int)DSObjectType.Tableau}"));
+            }
+        }
+
+        /// <summary>
+        /// A weekly job set to start later today on a day that is not today's must not be due today:
+        /// its next run is the first chosen weekday at the start time.
+        /// </summary>
+        [Fact]
+        public void ScheduleWeeklyJob_NextRunIsTheChosenWeekday()
+        {
+            Open();
+            using (var f = OpenJobs())
+            {
+                int key = AddJob(f, "JT weekly");
+                Select(f, RowOf(key));
+                Call(f, "mEnabled_Click", f, EventArgs.Empty);
+                Call(f, "SetPropertiesJob");
+                Ctl<ComboBox>(f, "Freq_occur").SelectedIndex = 1;      // weekly
+                DateTime tomorrow = DateTime.Today.AddDays(1);
+                string[] days = { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" };
+                Ctl<CheckBox>(f, days[((int)tomorrow.DayOfWeek + 6) % 7]).Checked = true;
+                DateTime start = DateTime.Today.AddHours(23).AddMinutes(59);
+                Ctl<DateTimePicker>(f, "dtpStart").Value = start.AddMinutes(Default.vEntity_TimeZone);
+                Call(f, "Save_Job", f, EventArgs.Empty);
+
+                Assert.Equal("W", Scalar($"SELECT Frequency_Interval FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {key}"));
+                var next = DateTime.Parse(Scalar($"SELECT NextRun_DT FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND RequestCode = 2"));
+                Assert.Equal(tomorrow.AddHours(23).AddMinutes(59), next);
+            }
+        }
+
+        /// <summary>A monthly job on tomorrow's day of the month, starting later today, is next due tomorrow.</summary>
+        [Fact]
+        public void ScheduleMonthlyJob_NextRunIsTheChosenDay()
+        {
+            Open();
+            using (var f = OpenJobs())
+            {
+                int key = AddJob(f, "JT monthly");
+                Select(f, RowOf(key));
+                Call(f, "mEnabled_Click", f, EventArgs.Empty);
+                Call(f, "SetPropertiesJob");
+                Ctl<ComboBox>(f, "Freq_occur").SelectedIndex = 2;      // monthly
+                DateTime tomorrow = DateTime.Today.AddDays(1);
+                Ctl<CheckBox>(f, "D" + tomorrow.Day.ToString("00")).Checked = true;
+                Ctl<DateTimePicker>(f, "dtpStart").Value = DateTime.Today.AddHours(23).AddMinutes(59).AddMinutes(Default.vEntity_TimeZone);
+                Call(f, "Save_Job", f, EventArgs.Empty);
+
+                Assert.Equal(new string('0', tomorrow.Day - 1) + "1" + new string('0', 31 - tomorrow.Day),
+                    Scalar($"SELECT Frequency_Daily FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {key}"));
+                var next = DateTime.Parse(Scalar($"SELECT NextRun_DT FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND RequestCode = 2"));
+                Assert.Equal(tomorrow.AddHours(23).AddMinutes(59), next);
+            }
+        }
+
+        [Fact]
+        public void EnableAndDisableJob_SetsJobAndAgentRows()
+        {
+            Open();
+            using (var f = OpenJobs())
+            {
+                int key = AddJob(f, "JT toggled");
+                Select(f, RowOf(key));
+                Call(f, "mEnabled_Click", f, EventArgs.Empty);
+                Assert.Equal("1", Scalar($"SELECT CAST([Enabled] AS int) FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {key}"));
+                Assert.Equal("1", Scalar($"SELECT count(*) FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND RequestCode = 2"));
+                Call(f, "mDisable_Click", f, EventArgs.Empty);
+                Assert.Equal("0", Scalar($"SELECT CAST([Enabled] AS int) FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {key}"));
+                Assert.Equal("0", Scalar($"SELECT count(*) FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND [Enabled] = 1"));
+            }
+        }
+
+        [Fact]
+        public void CreateShortcut_WritesTheJobLink()
+        {
+            Open();
+            string dir = Path.Combine(Path.GetTempPath(), "jt-shortcuts");
+            Directory.CreateDirectory(dir);
+            int key;
+            string work = Default.PathDirectoryWork;
+            Default.PathDirectoryWork = dir;
+            try
+            {
+                using (var f = OpenJobs())
+                {
+                    key = AddJob(f, "JT short");
+                    Select(f, RowOf(key));
+                    Call(f, "mEnabled_Click", f, EventArgs.Empty);
+                    Answering(() => Call(f, "bCreatShot_Click", f, EventArgs.Empty));   // "Shortcut created in ..."
+                }
+            }
+            finally { Default.PathDirectoryWork = work; }
+            string link = Path.Combine(dir, "JT short.lnk");
+            Assert.True(File.Exists(link));
+            Assert.Contains($"-j {key}", File.ReadAllText(link));
+        }
+
+        [Fact]
+        public void RunJobNow_QueuesTheRunForTheAgent()
+        {
+            Open();
+            bool local = Default.vEntity_LocalExecution;
+            Default.vEntity_LocalExecution = false;   // dispatched to the agent, not started here
+            try
+            {
+                using (var f = OpenJobs())
+                {
+                    int key = AddJob(f, "JT run now");
+                    Select(f, RowOf(key));
+                    Call(f, "mEnabled_Click", f, EventArgs.Empty);
+                    Call(f, "bRunAgentNow_Click", f, EventArgs.Empty);
+                    var cmd = Scalar($"SELECT RequestCommand FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND ObjectType = {(int)DSObjectType.Job}");
+                    Assert.NotNull(cmd);
+                    Assert.Contains($"-j {key}", cmd);
+                    Assert.Contains("-e 1", cmd);
+                }
+            }
+            finally { Default.vEntity_LocalExecution = local; }
+        }
+
+        [Fact]
+        public void EndJob_MarksTheRunningProcessKilled()
+        {
+            Open();
+            using (var f = OpenJobs())
+            {
+                int key = AddJob(f, "JT running");
+                Select(f, RowOf(key));
+                Sql($"DELETE FROM [DealingProtocol] WHERE Entity_Key = 1 AND Job_Key = {key}");   // runs of earlier tests' jobs with this key
+                Sql($@"INSERT INTO [AgentProtocol] ([Entity_Key],[Job_Key],[EntityID],[RequestCode],[RequestCommand],[Status],[Enabled],[PID],[ProcessRunID])
+                       VALUES (1, {key}, N'1', 5, N'-e 1 -j {key}', 1, 1, 4242, 905161)");
+                Call(f, "mKill_Click", f, EventArgs.Empty);
+                var row = Rows($"SELECT End_This_PID, [Return] FROM [AgentProtocol] WHERE ProcessRunID = 905161").Rows[0];
+                Assert.Equal("4242", row[0].ToString());
+                Assert.Equal("Killed", row[1].ToString().Trim());
+            }
+        }
+
+        [Fact]
+        public void AgentMonitor_SwitchesTheJobListToAgentMode()
+        {
+            Open();
+            using (var f = OpenJobs())
+            {
+                Default.ArgUICode = "agent";   // as started by "-ui agent"
+                try { Call(f, "bRunMonitorAgent_Click", f, EventArgs.Empty); }
+                finally { Default.ArgUICode = ""; }
+                Assert.Equal("Agent", Ctl<Label>(f, "label2").Text);
+                // The grid menu offers "End Job via Agent" instead of the edit entries.
+                var menu = Ctl<ContextMenuStrip>(f, "menuSchGrid");
+                Assert.False(menu.Items["toolProperties"].Available);
+                Assert.True(menu.Items["endJobViaAgent1"].Available);
+            }
+        }
+
+        [Fact]
+        public void MarkServer_AssignsTheMasterDeviceToTheJobs()
+        {
+            Open();
+            using (var f = OpenJobs())
+            {
+                int key = AddJob(f, "JT marked");
+                Ctl<CheckBox>(f, "cMarkServer").Checked = true;
+                Call(f, "Save_Job", f, EventArgs.Empty);
+                Assert.Equal(DSUtil.MasterDevicePK.ToString(), Scalar($"SELECT AgentDevice_Key FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {key}"));
+            }
+        }
+
+        [Fact]
+        public void AssignAgentDevice_SavesTheJobDevice()
+        {
+            Open();
+            Sql(@"INSERT INTO [Job] ([Entity_Key], [Job_Key], [Name_Job], [Enabled], [LoadType], [EntityID], [JobType], [Frequency_BgDate], [Status], [AgentDevice_Key])
+                  VALUES (1, 9064, N'JT device', 1, 0, N'1', N'F', N'2026-01-01', 0, -1)");
+            // Settings > Jobs: the job's device chosen in the grid, then Save.
+            using (var host = new Form())
+            {
+                var tab = new EvveRo.CustomControls.TBJobs();
+                host.Controls.Add(tab);
+                host.Show();
+                Application.DoEvents();
+                var grid = Ctl<DataGridView>(tab, "dgvJobs");
+                var row = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["Job_Key"].Value?.ToString() == "9064");
+                row.Cells["AgentDevice_Key"].Value = 0;   // Command Line
+                Call(tab, "bSave_Click", tab, EventArgs.Empty);
+            }
+            Assert.Equal("0", Scalar("SELECT AgentDevice_Key FROM [Job] WHERE Entity_Key = 1 AND Job_Key = 9064"));
+        }
+
+        [Fact]
+        public void DispatchToAgent_WritesDealingAndAgentProtocol()
+        {
+            Open();
+            bool local = Default.vEntity_LocalExecution;
+            Default.vEntity_LocalExecution = false;
+            try
+            {
+                // A job run for another device (key 9052, not this machine) goes through the agent protocol.
+                long protocol = DSSocket.StartProtocol(0, true, 1, 0, 5, 0, (int)DSObjectType.Job, 9052, 9052, "", "-j 9052", "-e 1", "JT dispatch");
+                Assert.True(protocol > 0);
+                var row = Rows($"SELECT ProcessRunID, RequestCommand FROM [DealingProtocol] WHERE DealingProtocol_Key = {protocol}").Rows[0];
+                string cmd = Scalar($"SELECT RequestCommand FROM [AgentProtocol] WHERE ProcessRunID = {row[0]} AND ObjectID = 9052 AND AgentDevice_Key = 9052");
+                Assert.Equal(row[1].ToString(), cmd);
+                Assert.Contains($"-i {row[0]}", cmd);
+            }
+            finally { Default.vEntity_LocalExecution = local; }
+        }
+
+        [Fact]
+        public void ViewLog_ShowsTheEntityLogLines()
+        {
+            Open();
+            Sql(@"INSERT INTO [zLog_ETL] (Entity_Key, EntityID, [DateTime], [Desc], ResultType, ProcessRunID, Job_Key)
+                  VALUES (1, N'1', getdate(), N'JT log line', 2, 905166, 0)");
+            // The Log button: DSLogControl.ShowLogPreview -> Default.ShowLogForm opens DSViewLog modally.
+            bool shown = false;
+            Answering(() => DSLogControl.ShowLogPreview(), open =>
+            {
+                if (open is EvveRo.GALVAZA.Mains.DSViewLog)
+                    shown = Ctl<DataGridView>(open, "PreviewShow").Rows.Cast<DataGridViewRow>().Any(r => r.Cells["Steps"].Value?.ToString().Trim() == "JT log line");
+            });
+            Assert.True(shown, string.Join(" | ", DialogGuardAttribute.Shown));
+        }
+    }
+}

@@ -1,0 +1,271 @@
+// Loads (jobs.md §4: 78 a job from the command line, 49 download to CSV, and the load modes): a source table, its
+// statement and a one-step job are written to the metadata DB as the program's forms write them, then the run takes
+// the program's command-line path without its exit: SRVCommand's entity open (StandIn.OpenEntity) and
+// Default.RefreshOnDemand -> GetBatch -> RefreshProcess -> RefreshTableAsync -> DSMetaData.LoadJob -> LoadStepsNow ->
+// RefreshTable -> the source's loader -> bulk copy -> CommitTemptoTarget.
+using System;
+using System.IO;
+using EvveRo.RENBELIX;
+using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
+using System.Data.Common;
+using Xunit;
+
+namespace EvveRo.Tests
+{
+    [DialogGuard]
+    public class LoadTests : IDisposable
+    {
+        // Keys and table names of this test process: a suite run alongside on the same stand-in keeps to its own.
+        static readonly int Job = 9100 + System.Diagnostics.Process.GetCurrentProcess().Id % 800, Stm = Job;
+        static string T(string table) => table + "_" + Job;
+        // The program's SQL client (Microsoft.Data.SqlClient, beside EvveRo.exe).
+        static object Scalar(string database, string sql)
+        {
+            using (var c = (DbConnection)Activator.CreateInstance(Type.GetType("Microsoft.Data.SqlClient.SqlConnection, Microsoft.Data.SqlClient", true), StandIn.Connection(database)))
+            {
+                c.Open();
+                using (var cmd = c.CreateCommand()) { cmd.CommandText = sql; return cmd.ExecuteScalar(); }
+            }
+        }
+
+        static void Exec(string database, string sql) => Scalar(database, sql);
+
+        /// <summary>A PostgreSQL source table (a database of its own on the stand-in's cluster).</summary>
+        static void PgSource(string table, string rows)
+        {
+            pgTable = table;
+            using (var c = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=54330;Username=postgres;Database=postgres;Pooling=false"))
+            {
+                c.Open();
+                using (var q = new Npgsql.NpgsqlCommand("SELECT 1 FROM pg_database WHERE datname = 'evvero_loadsrc'", c))
+                    if (q.ExecuteScalar() == null) new Npgsql.NpgsqlCommand("CREATE DATABASE evvero_loadsrc", c).ExecuteNonQuery();
+            }
+            using (var c = new Npgsql.NpgsqlConnection(PgSourceConnection + ";Pooling=false"))
+            {
+                c.Open();
+                new Npgsql.NpgsqlCommand($@"DROP TABLE IF EXISTS {table}; CREATE TABLE {table} (id int NOT NULL, name varchar(40), amount int);
+                    INSERT INTO {table} (id, name, amount) VALUES {rows};", c).ExecuteNonQuery();
+            }
+        }
+
+        static void PgExec(string sql)
+        {
+            using (var c = new Npgsql.NpgsqlConnection(PgSourceConnection + ";Pooling=false"))
+            {
+                c.Open();
+                new Npgsql.NpgsqlCommand(sql, c).ExecuteNonQuery();
+            }
+        }
+
+        static string Rows(string table)
+        {
+            using (var c = (DbConnection)Activator.CreateInstance(Type.GetType("Microsoft.Data.SqlClient.SqlConnection, Microsoft.Data.SqlClient", true), StandIn.Connection("EvveRoDW")))
+            {
+                c.Open();
+                using (var cmd = c.CreateCommand())
+                {
+                    cmd.CommandText = $"SELECT id, name, amount FROM [1].[{table}] ORDER BY id";
+                    var rows = new System.Collections.Generic.List<string>();
+                    using (var r = cmd.ExecuteReader()) while (r.Read()) rows.Add(r[0] + ":" + r[1] + ":" + r[2]);
+                    return string.Join(",", rows);
+                }
+            }
+        }
+
+        const string PgSourceConnection = "Server=127.0.0.1;Port=54330;User Id=postgres;Database=evvero_loadsrc";
+
+        static string PgDataSource => "(1,'PostgreSQL',6 , 1, 'postgres','',N'LoadPgSrc" + Job + "','127.0.0.1:54330','evvero_loadsrc','public',getdate(),getdate(), '', -1,1,'','" + PgSourceConnection + "')";
+
+        static string DeleteModel => $@"DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {Job};
+                DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {Job};
+                DELETE FROM [Statement] WHERE Entity_Key = 1 AND StatementID = {Stm};
+                DELETE FROM [DataSource] WHERE Entity_Key = 1 AND [Name] IN (N'LoadPgSrc{Job}', N'LoadSqlSrc{Job}', N'LoadSQLiteSrc{Job}');";
+
+        /// <summary>The job, statement and source of a test are not left in entity 1 for the other parts' tests.</summary>
+        public void Dispose()
+        {
+            Exec("EvveRoMetadata", DeleteModel);
+            if (table != null) Exec("EvveRoDW", $"IF OBJECT_ID(N'[1].[{table}]', 'U') IS NOT NULL DROP TABLE [1].[{table}];");
+            if (pgTable != null) PgExec($"DROP TABLE IF EXISTS {pgTable};");
+            table = pgTable = null;
+        }
+
+        static string table, pgTable;
+
+        /// <summary>
+        /// The data source, its statement and a one-step job, written as CTDataSPostgres.Save, DSMetaData.Save and
+        /// DSJobs' Save_Job write them.
+        /// </summary>
+        static void Model(string target, int loadType, string pkColumns = "", string ctrlColumn = "", string dataSource = null, string from = "public.")
+        {
+            string table = LoadTests.table = target;
+            Exec("EvveRoDW", $"IF OBJECT_ID(N'[1].[{table}]', 'U') IS NOT NULL DROP TABLE [1].[{table}];");
+            Exec("EvveRoMetadata", DeleteModel);
+            int ds = Convert.ToInt32(Scalar("EvveRoMetadata", $@"
+                INSERT INTO [DataSource] ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Username],[PasswordE],[Name],[ServerName],[DBName], [Schema],CreatedAt,UpdatedAt, DeviceFullName, AgentDevice_Key,TagIn,[LineOwnerID],[SqlConnString])
+                    VALUES{dataSource ?? PgDataSource};
+                SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key"));
+            Exec("EvveRoMetadata", $@"
+                INSERT INTO [Statement] ([Entity_Key],[StatementID],[Name_Statement],[StatementDate],[LoadType],[LoadPKColumns],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadOperator],[LoadConstant],
+                    [Enabled],[Status],[StatementType],[DataSource_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName],[StructuralModification],[VersionSequential],[isFreeze],[TargetTableName],
+                    [TargetSchemaName],[TagIn],[Tag],[RowMetadata],[LineOwnerID],[TotalRowCount],[LastDataRefreshAt],[ObjectType],[SQLStatement]) VALUES
+                    (1, {Stm}, N'{table}', GETDATE(), {loadType}, N'{pkColumns}', N'{ctrlColumn}', N'{ctrlColumn}', N'{ctrlColumn}', '', '', '',
+                    1, 0, 0, {ds}, 1, 1, '', N'{table}', N'public', 0, 0, 0, N'{table}',
+                    '', 1, '', '', '', 0, NULL, 1, N'SELECT id, name, amount FROM {from}{table}');
+                INSERT INTO [Job] ([Entity_Key], [Job_Key], [Name_Job], [Enabled], [LoadType], [EntityID], [JobType], [Frequency_Type], [Frequency_BgDate], [Frequency_BgTime],
+                        [Frequency_Interval], [Frequency_Repeat_Every], [Frequency_Monthly_Day], [Frequency_Weekly], [Frequency_Monthly], [Frequency_Daily], [Frequency_Recur_Every],
+                        [Frequency_Duration], [Frequency_Stop_Running], [AllTables], [Status])
+                    VALUES (1, {Job}, N'Load test', 1, 0, N'1', N'F', N'R', N'1900-01-01', N'03:30:00', N'D', N'1', N'DFI-Sun', N'0000000', N'000000000000',
+                        N'0000000000000000000000000000000', 0, 0, 0, 0, 0);
+                INSERT INTO [JobStep] ([Entity_Key],[Job_Key],[Statement_ID],[Script_Key],[LineID],[Type],[Enabled],[Status])
+                    VALUES (1, {Job}, {Stm}, 0, 1, 1, 1, 0);");
+        }
+
+        /// <summary>`-e 1 -j Job -fmh`: SRVCommand opens the entity with the job active, then RefreshOnDemand runs it.</summary>
+        static void RunJob()
+        {
+            // What a new process starts with (SRVCommand clears the steps itself).
+            RefreshControl.DicRefreshSteps.Clear();
+            EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.LstStatementId = "";
+            Default.vRefreshSchedule_Job_Key.Clear();
+            Default.vEntity_LoadedAt = "";
+            RefreshControl.Job_Key_Active = Job.ToString();
+            ds.tools.lib.DSUtil.ForceMasterHere = true;
+            try
+            {
+                StandIn.OpenEntity();
+                Default.RefreshOnDemand();
+            }
+            finally
+            {
+                // The process would end here: nothing of this run is left active for the next test.
+                ds.tools.lib.DSUtil.ForceMasterHere = false;
+                RefreshControl.Job_Key_Active = "";
+                RefreshControl.DicRefreshSteps.Clear();
+                EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.LstStatementId = "";
+            }
+        }
+
+        [Fact]
+        public void RunJobFromCommandLine_LoadsTheTableIntoTheWarehouse()
+        {
+            PgSource(T("ld_customer"), "(1, 'one', 10), (2, 'two', 20), (3, 'three', 30)");
+            Model(T("ld_customer"), 1);
+            RunJob();
+            Assert.Equal(3, Convert.ToInt32(Scalar("EvveRoDW", "SELECT COUNT(*) FROM [1].[" + T("ld_customer") + "]")));
+        }
+
+        [Fact]
+        public void RunJob_LoadsASqlServerSourceTable()
+        {
+            string t = T("ld_mssql");
+            Exec("EvveRoLoadSrc", $@"IF OBJECT_ID(N'dbo.{t}', 'U') IS NOT NULL DROP TABLE dbo.{t};
+                CREATE TABLE dbo.{t} (id int NOT NULL, name nvarchar(40) NULL, amount int NULL);
+                INSERT INTO dbo.{t} (id, name, amount) VALUES (1, N'one', 10), (2, N'two', 20);");
+            // As CTDataSSQL saves it (TypeID 0), with its connection string.
+            Model(T("ld_mssql"), 1, dataSource: "(1,'MS SQL Server',0 , 1, 'sa','',N'LoadSqlSrc" + Job + "','127.0.0.1," + StandIn.Port + "','EvveRoLoadSrc','dbo',getdate(),getdate(), '', -1,1,'','" + StandIn.Connection("EvveRoLoadSrc") + "')", from: "dbo.");
+            RunJob();
+            Assert.Equal("1:one:10,2:two:20", Rows(T("ld_mssql")));
+        }
+
+        [Fact]
+        public void RunJob_LoadsASQLiteSourceTable()
+        {
+            string t = T("ld_sqlite"), file = Path.Combine(Path.GetTempPath(), t + ".db");
+            File.Delete(file);
+            using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + file))
+            {
+                c.Open();
+                using (var cmd = c.CreateCommand())
+                {
+                    cmd.CommandText = $"CREATE TABLE {t} (id int NOT NULL, name varchar(40), amount int); INSERT INTO {t} VALUES (1, 'one', 10), (2, 'two', 20);";
+                    cmd.ExecuteNonQuery();
+                }
+            }
+            // As CTDataSQLite saves it (TypeID 11): the file in AccessFilePath.
+            Model(t, 1, dataSource: "(1,'SQLite', 11 , 1, '','',N'LoadSQLiteSrc" + Job + "','','','',getdate(),getdate(), '', -1,1,'','')", from: "");
+            Exec("EvveRoMetadata", $"UPDATE [DataSource] SET [AccessFilePath] = N'{file}' WHERE Entity_Key = 1 AND [Name] = N'LoadSQLiteSrc{Job}';");
+            RunJob();
+            Assert.Equal("1:one:10,2:two:20", Rows(t));
+        }
+
+        [Fact]
+        public void RunJob_LeavesAFrozenTableAsItIs()
+        {
+            PgSource(T("ld_frozen"), "(1, 'one', 10)");
+            Model(T("ld_frozen"), 1);
+            RunJob();
+            Exec("EvveRoMetadata", $"UPDATE [Statement] SET [isFreeze] = 1 WHERE Entity_Key = 1 AND StatementID = {Stm};");
+            PgExec("INSERT INTO " + T("ld_frozen") + " VALUES (2, 'two', 20);");
+            RunJob();
+            Assert.Equal("1:one:10", Rows(T("ld_frozen")));
+        }
+
+        // The load modes (DSMain's load-type radios, Statement.LoadType): what a second run does to the rows of the first.
+        [Fact]
+        public void LoadAll_SecondRunLeavesOnlyTheSourceRows()
+        {
+            PgSource(T("ld_all"), "(1, 'one', 10), (2, 'two', 20), (3, 'three', 30)");
+            Model(T("ld_all"), 1);
+            RunJob();
+            PgExec($"DELETE FROM {T("ld_all")} WHERE id > 1; UPDATE {T("ld_all")} SET amount = 11; INSERT INTO {T("ld_all")} VALUES (4, 'four', 40);");
+            RunJob();
+            Assert.Equal("1:one:11,4:four:40", Rows(T("ld_all")));
+        }
+
+        [Fact]
+        public void Append_SecondRunAddsTheRowsAgain()
+        {
+            PgSource(T("ld_append"), "(1, 'one', 10), (2, 'two', 20)");
+            Model(T("ld_append"), 4);
+            RunJob();
+            RunJob();
+            Assert.Equal("1:one:10,1:one:10,2:two:20,2:two:20", Rows(T("ld_append")));
+        }
+
+        [Fact]
+        public void UpsertWithKey_UpdatesTheRowsOfTheKeyAndAddsTheNewOnes()
+        {
+            PgSource(T("ld_upsert"), "(1, 'one', 10), (2, 'two', 20), (3, 'three', 30)");
+            Model(T("ld_upsert"), 3, "id", "amount");
+            RunJob();
+            PgExec($"UPDATE {T("ld_upsert")} SET name = 'THREE' WHERE id = 3; INSERT INTO {T("ld_upsert")} VALUES (4, 'four', 40);");
+            RunJob();
+            Assert.Equal("1:one:10,2:two:20,3:THREE:30,4:four:40", Rows(T("ld_upsert")));
+        }
+
+        [Fact]
+        public void ReplaceIncremental_ReplacesTheRowsFromTheControlValueOn()
+        {
+            PgSource(T("ld_replace"), "(1, 'one', 10), (2, 'two', 20), (3, 'three', 30)");
+            Model(T("ld_replace"), 2, "", "amount");
+            RunJob();
+            PgExec($"UPDATE {T("ld_replace")} SET name = 'THREE' WHERE id = 3; INSERT INTO {T("ld_replace")} VALUES (4, 'four', 40);");
+            RunJob();
+            Assert.Equal("1:one:10,2:two:20,3:THREE:30,4:four:40", Rows(T("ld_replace")));
+        }
+
+        [Fact]
+        public void DownloadToCsv_WritesTheWarehouseTable()
+        {
+            Exec("EvveRoDW", @"IF OBJECT_ID(N'dbo.LdExport', 'U') IS NOT NULL DROP TABLE dbo.LdExport;
+                CREATE TABLE dbo.LdExport (Id int NOT NULL, Name nvarchar(40) NULL);
+                INSERT INTO dbo.LdExport (Id, Name) VALUES (1, N'one'), (2, NULL);");
+            StandIn.OpenEntity();
+            string workFolder = Default.PathDirectoryWork;
+            try
+            {
+                // The work folder with its downloads folder, as an earlier run leaves it.
+                Default.PathDirectoryWork = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evvero-load-" + Guid.NewGuid().ToString("N"), "DS_Downloads")).Parent.FullName + @"\";
+                RefreshControl.Job_Key_Active = "";
+                RefreshControl.ClearResult();
+
+                RefreshControl.Exportfile("[dbo].LdExport");
+
+                Assert.Equal("", RefreshControl.ComandResult);
+                Assert.Equal(new[] { "Id,Name", "1,one", "2," }, File.ReadAllLines(Default.PathDirectoryWork + @"DS_Downloads\dbo.LdExport.csv"));
+            }
+            finally { Default.PathDirectoryWork = workFolder; }
+        }
+    }
+}
