@@ -1,0 +1,496 @@
+// Every screen opens as its opener opens it: constructed with what the opener sets first (or opened by
+// clicking the main window's button or menu item that opens it), shown, its Load run
+// (Application.DoEvents), then closed. An exception from InitializeComponent, Load or a handler run
+// meanwhile, or an unexpected modal dialog on the way, fails the test.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using EvveRo.CustomControls;
+using EvveRo.GALVAZA.Login;
+using EvveRo.GALVAZA.Mains;
+using EvveRo.GALVAZA.Settings;
+using EvveRo.RENBELIX;
+using Xunit;
+
+namespace EvveRo.Tests
+{
+    public class FormTests
+    {
+        static bool entityOpen;
+
+        /// <summary>Entity 1 opened once for the screens of the main window.</summary>
+        static void Entity()
+        {
+            StandIn.Connect();
+            if (!entityOpen || Default.vEntity_Key != "1")
+            {
+                StandIn.OpenEntity();
+                entityOpen = true;
+            }
+            // As Maintenance_Interface leaves them for the seeded administrator.
+            Default.vUser_Key = "1";
+            Default.sUser_UserType = 99;
+            DSConstantArea.IsActiveInterface = false;
+        }
+
+        /// <summary>
+        /// Shows the form, lets its Load and queued messages run, runs whileOpen, then closes it. A modal
+        /// dialog met meanwhile (a ShowDialog of the code under test) is checked by its entry in dialogs
+        /// and closed; one not named there, or an exception reaching the message loop, fails the test.
+        /// askOnClose: the form asks a question as it closes (answered No).
+        /// </summary>
+        static void Open<T>(T form, Action<T> whileOpen = null, Dictionary<Type, Action<Form>> dialogs = null, bool askOnClose = false) where T : Form
+        {
+            bool closing = false;
+            var errors = new List<string>();
+            var seen = new HashSet<Type>();
+            var handling = new HashSet<Form>();
+            System.Threading.ThreadExceptionEventHandler onError = (s, e) =>
+            {
+                // Mono's TreeView sometimes paints a node already taken out of the main window's trees
+                // (after they are rebuilt while the window is hidden): a Mono fault, written to the
+                // test output, not the form's.
+                if (e.Exception is NullReferenceException && e.Exception.StackTrace.Contains("System.Windows.Forms.TreeView.DrawTreeNode"))
+                    Console.WriteLine("Mono TreeView paint fault: " + e.Exception.Message);
+                else
+                    errors.Add(e.Exception.ToString());
+            };
+            Application.ThreadException += onError;
+            // Each check runs under a watch of its own, so a dialog the check opens is met too.
+            Timer Watch()
+            {
+                var t = new Timer { Interval = 300 };
+                t.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != form && !handling.Contains(f)).ToList())
+                    {
+                        handling.Add(f);
+                        if (dialogs != null && dialogs.TryGetValue(f.GetType(), out var check))
+                        {
+                            seen.Add(f.GetType());
+                            var inner = Watch();
+                            inner.Start();
+                            try { check?.Invoke(f); }
+                            catch (Exception ex) { errors.Add(f.GetType().Name + ": " + ex); }
+                            finally { inner.Dispose(); }
+                        }
+                        else if (!(closing && askOnClose && f.GetType().Name == "MessageBoxForm"))
+                        {
+                            errors.Add("modal dialog " + f.GetType().Name + ": " + f.Text + " | " + string.Join(" ", f.Controls.Cast<Control>().Select(c => c.Text)));
+                        }
+                        f.Close();
+                    }
+                };
+                return t;
+            }
+            var guard = Watch();
+            guard.Start();
+            try
+            {
+                form.Show();
+                Pump();
+                whileOpen?.Invoke(form);
+                Pump();
+            }
+            finally
+            {
+                closing = true;
+                form.Close();
+                Application.DoEvents();
+                guard.Stop();
+                Application.ThreadException -= onError;
+            }
+            Assert.True(errors.Count == 0, string.Join("\n", errors));
+            foreach (var t in dialogs?.Keys ?? Enumerable.Empty<Type>())
+                Assert.True(seen.Contains(t), t.Name + " did not open");
+        }
+
+        static void Pump()
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
+        static TC Find<TC>(Control root, string name) where TC : Control =>
+            (TC)root.Controls.Find(name, true).First();
+
+        static DataGridView Grid(Control f, string name) => Find<DataGridView>(f, name);
+
+        /// <summary>A button or menu item of a form, clicked as the user clicks it.</summary>
+        static void Click(Form main, string item)
+        {
+            object o = main.GetType().GetField(item, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(main);
+            if (o is ToolStripItem t) t.PerformClick(); else ((Button)o).PerformClick();
+        }
+
+        /// <summary>A run of this test's own: rows keyed by it do not meet other tests' rows.</summary>
+        static long NewRun() => 700000000L + DateTime.UtcNow.Ticks % 100000000L;
+
+        static void Sql(string text, string database = "EvveRoMetadata")
+        {
+            using (var c = new System.Data.SqlClient.SqlConnection(StandIn.Connection(database)))
+            using (var cmd = new System.Data.SqlClient.SqlCommand(text, c))
+            {
+                c.Open();
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        // The start (Default.Main): no saved metadata connection opens the Metadata Server dialog;
+        // its Advanced button opens the server/database/login dialog.
+        [Fact]
+        public void TokenMetaConn_OpensAndItsAdvancedButton()
+        {
+            StandIn.Connect();
+            Open(new DSTokenMetaConn(), f =>
+            {
+                Assert.True(Find<Button>(f, "bSave").Enabled);
+                Click(f, "bAdvanced");
+            }, new Dictionary<Type, Action<Form>> { [typeof(DSAdvancedMetadata)] = null });
+        }
+
+        // The start's login form.
+        [Fact]
+        public void LoginId_Opens()
+        {
+            StandIn.Connect();
+            Open(new DSLoginId(), f => Assert.Equal(Default.gAppCnstETLTopVrsn, Find<Label>(f, "lVersion").Text));
+        }
+
+        // DSLicenseandAgree: the agreement text of the settings.
+        [Fact]
+        public void License_Opens()
+        {
+            StandIn.Connect();
+            Open(new DSLicense(), f => Assert.Equal(Properties.Settings.Default.txDoc_IAgree ?? "", Find<RichTextBox>(f, "tAgreement").Text));
+        }
+
+        // Maintenance_Interface for an administrator: the entity list of the metadata DB.
+        [Fact]
+        public void ADMClientLs_ListsTheEntities()
+        {
+            StandIn.Connect();
+            Default.GetAdmList("SELECT [Entity_Key],[Name_Entity],[EntityID], MetadataETLVersion, COALESCE([Locked], 0) as Locked FROM [Entity] WHERE [Enabled] = 1 Order by EntityID;");
+            Open(new DSADMClientLs(), f =>
+                Assert.Contains(Grid(f, "dgvEntities").Rows.Cast<DataGridViewRow>(), r => r.Cells[0].Value?.ToString() == "1"));
+        }
+
+        [Fact]
+        public void Upgrade_Opens()
+        {
+            Entity();
+            Open(new DSUpgrade(1, "1"), f => Assert.Equal("Mark all devices.", Find<CheckedListBox>(f, "clbEntities").Items[0]));
+        }
+
+        // Maintenance_Interface: the main window fills both trees from the loaded metadata.
+        [Fact]
+        public void Main_FillsItsTrees()
+        {
+            TargetTable();
+            Open(new DSMain(), f =>
+            {
+                // The warehouse's own data source (key 1) among the sources, and its target table.
+                Assert.NotNull(Find<TreeView>(f, "tvwSourceTables").Nodes["1"]);
+                SelectTarget(f);
+                Assert.Equal("FormTestsTbl", Find<TreeView>(f, "tvwDWTables").SelectedNode.Text);
+            });
+        }
+
+        // DSMain's Jobs button.
+        [Fact]
+        public void Jobs_OpensFromTheMainWindow()
+        {
+            Entity();
+            Open(new DSMain(), f => Click(f, "bOpenDSJob"), new Dictionary<Type, Action<Form>>
+            {
+                [typeof(DSJobs)] = j => Assert.Contains(DSDataWarehouse.DBName.Trim(), Find<Label>(j, "lDWDisplay").Text)
+            });
+        }
+
+        // DSMain's Settings button; each tab is made when it is first selected.
+        [Theory]
+        [InlineData(99)]
+        [InlineData(1)]
+        public void Settings_OpensEachTab(int userType)
+        {
+            Entity();
+            int was = Default.sUser_UserType;
+            Default.sUser_UserType = userType;
+            try
+            {
+                Open(new DSMain(), f => Click(f, "bSettings"), new Dictionary<Type, Action<Form>>
+                {
+                    [typeof(DSSettings)] = s =>
+                    {
+                        var tabs = Find<TabControl>(s, "tabControlSettings");
+                        Assert.Equal(7, tabs.TabCount);
+                        for (int i = 0; i < tabs.TabCount; i++)
+                        {
+                            tabs.SelectedIndex = i;
+                            Pump();
+                            Assert.NotEmpty(tabs.TabPages[i].Controls.Cast<Control>());
+                        }
+                        Assert.IsType(userType > 90 ? typeof(TBDataWarehouse) : typeof(TBDWClient), tabs.TabPages["Data Warehouse"].Controls[0]);
+                    }
+                });
+            }
+            finally
+            {
+                Default.sUser_UserType = was;
+            }
+        }
+
+        // NewEntityOption (Application.Run; DSMain's Info button is hidden): the entity's licence.
+        [Fact]
+        public void Information_Opens()
+        {
+            Entity();
+            Open(new DSInformation(), i => Assert.True(Find<ComboBox>(i, "cLicense").SelectedIndex >= 0));
+        }
+
+        // DSInformation's Settings button, as an administrator in domain mode (otherwise its Load goes
+        // straight on to the warehouse's edit dialog, CTDataWSQL).
+        [Fact]
+        public void DataWarehouse_ListsTheWarehouses()
+        {
+            Entity();
+            bool dom = DSConstantArea.EnvrmDominio_on, adm = DSConstantArea.UIADM_on;
+            DSConstantArea.EnvrmDominio_on = DSConstantArea.UIADM_on = true;
+            try
+            {
+                Open(new CTDataWarehouse(), f =>
+                {
+                    Assert.Contains(Grid(f, "dgDWS").Rows.Cast<DataGridViewRow>(), r => r.Cells["DBName"].Value?.ToString() == "EvveRoDW");
+                    Click(f, "bNew");
+                }, new Dictionary<Type, Action<Form>> { [typeof(CTDataWSQL)] = null });
+            }
+            finally
+            {
+                DSConstantArea.EnvrmDominio_on = dom;
+                DSConstantArea.UIADM_on = adm;
+            }
+        }
+
+        // DSMain's Add Source menu: each kind's form for a new source, through the menu item's handler.
+        // The main window is built but not shown (a blank window hosts the run): one window for all the
+        // kinds keeps the fonts and handles of the run few.
+        [Fact]
+        public void AddSource_OpensEachKindsForm()
+        {
+            Entity();
+            var items = new Dictionary<string, Type>
+            {
+                ["AMS_SQL_Server"] = typeof(CTDataSSQL), ["AOData"] = typeof(CTDataSOdata), ["AMS_Excel"] = typeof(CTDataSExcel),
+                ["AText"] = typeof(CTDataSTextCSV), ["AMS_Access"] = typeof(CTDataAccess), ["APostgres"] = typeof(CTDataSPostgres),
+                ["AGSheet"] = typeof(CTDataSGSheet), ["AMYSQL"] = typeof(CTDataSMySql), ["AOracle"] = typeof(CTDataSOracle),
+                ["ASQLite"] = typeof(CTDataSQLite), ["AMariaDB"] = typeof(CTDataSMariaDb)
+            };
+            using (var main = new DSMain())
+            {
+                foreach (var item in items)
+                    Open(new Form(), f => Click(main, item.Key), new Dictionary<Type, Action<Form>> { [item.Value] = null });
+            }
+        }
+
+        // The ODBC form lists the system DSNs of the platform (here Mono's registry).
+        [Fact]
+        public void AddSource_OdbcListsTheDsns()
+        {
+            Entity();
+            const string dsns = @"Software\ODBC\ODBC.INI\ODBC Data Sources";
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(dsns))
+                key.SetValue("FormTestsDSN", "PostgreSQL Unicode");
+            try
+            {
+                Open(new DSMain(), f => Click(f, "AODBC"), new Dictionary<Type, Action<Form>>
+                {
+                    [typeof(CTDataSODBC_DNSs)] = o =>
+                    {
+                        var list = Find<ListBox>(o, "lSelect");
+                        list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(i => i.ToString().StartsWith("FormTestsDSN"));
+                        Assert.True(list.SelectedIndex >= 0);
+                        // Its Edit Credentials menu item.
+                        Click(o, "editCredentialsToolStripMenuItem");
+                    },
+                    [typeof(CTDataSODBC_Cred)] = c => Assert.Contains("FormTestsDSN", Find<ComboBox>(c, "cDNS").Items.Cast<object>().Select(i => i.ToString()))
+                });
+            }
+            finally
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(dsns, true))
+                    key?.DeleteValue("FormTestsDSN", false);
+            }
+        }
+
+        // The ClickUp item of the Add Source menu is disabled: the form as its handler opens it, with
+        // the new source's template under key 0.
+        [Fact]
+        public void ClickUp_Opens()
+        {
+            Entity();
+            Default.dicDataSource.Remove(0);
+            Default.dicDataSource.Add(0, new EvveRo.RENBELIX.Model.DSDatasource { vDataSource_TypeID = 10, vDataSource_DBName = "clickup", vDataSource_AutenticationType = 1, vDataSource_ConnectionStrings = "", vDataSource_AgentDevice_Key = -1 });
+            Open(new CTDataClickup());
+        }
+
+        // DSMain's Import Structure.
+        [Fact]
+        public void Import_OpensFromTheMainWindow()
+        {
+            Entity();
+            Open(new DSMain(), f => Click(f, "ImportStructure"), new Dictionary<Type, Action<Form>> { [typeof(DSImport)] = null });
+        }
+
+        const int Stm = 9301;
+
+        /// <summary>
+        /// A target table of this test's own on the warehouse's data source: the table in the warehouse, its
+        /// statement and two columns in the metadata (as DSMetaData.Save writes them), then the metadata reloaded.
+        /// </summary>
+        static void TargetTable()
+        {
+            Entity();
+            const int ds = 1; // the warehouse's own data source
+            string schema = DSDataWarehouse.DSWhatIsMySchemaName((Default.dicDataSource[ds].vDataSource_Schema ?? "").Trim()).Trim('[', ']');
+            Sql($@"IF OBJECT_ID(N'[{schema}].[FormTestsTbl]', 'U') IS NOT NULL DROP TABLE [{schema}].[FormTestsTbl];
+                   CREATE TABLE [{schema}].[FormTestsTbl] (id int, name nvarchar(20));
+                   INSERT INTO [{schema}].[FormTestsTbl] VALUES (1, N'FormTests');", "EvveRoDW");
+            Sql($@"DELETE FROM [StatementColumn] WHERE Entity_Key = 1 AND StatementID = {Stm};
+                DELETE FROM [Statement] WHERE Entity_Key = 1 AND StatementID = {Stm};
+                INSERT INTO [Statement] ([Entity_Key],[StatementID],[Name_Statement],[StatementDate],[LoadType],[LoadPKColumns],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadOperator],[LoadConstant],
+                    [Enabled],[Status],[StatementType],[DataSource_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName],[StructuralModification],[VersionSequential],[isFreeze],[TargetTableName],
+                    [TargetSchemaName],[TagIn],[Tag],[RowMetadata],[LineOwnerID],[TotalRowCount],[LastDataRefreshAt],[ObjectType],[SQLStatement]) VALUES
+                    (1, {Stm}, N'FormTestsTbl', GETDATE(), 1, N'', N'', N'', N'', '', '', '',
+                    1, 0, 0, {ds}, 1, 1, '', N'FormTestsTbl', N'{schema}', 0, 0, 0, N'FormTestsTbl',
+                    '', 1, '', '', '', 1, NULL, 1, N'SELECT [id],[name] FROM [{schema}].[FormTestsTbl]');
+                INSERT INTO [StatementColumn] ([Entity_Key],[StatementID],[ColumnID],[SourceColumnName],[SourceType],[SourceTypeMirrored],[SourcePK],[SourcePKSequence],[TempType],[TempForceVMax],[TransformSQL],
+                    [TargetColumnName],[TargetType],[TargetIsNulls],[TargetPK],[TargetPKSequence],[Load_FilterValue],[Load_ReplaceFilter],[Load_UpsertFilter],[Load_FilterOperator],[RowMetadata]) VALUES
+                    (1, {Stm}, 1, N'id', N'int', N'int', 0, 0, N'int', 0, N'', N'id', N'int', 1, 0, 0, N'', 0, 0, N'', N''),
+                    (1, {Stm}, 2, N'name', N'nvarchar(20)', N'nvarchar(20)', 0, 0, N'nvarchar(20)', 0, N'', N'name', N'nvarchar(20)', 1, 0, 0, N'', 0, 0, N'', N'');");
+            // As a fresh start loads it (not only the statements changed since the last load).
+            Default.vEntity_LoadedAt = "";
+            EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.LstStatementId = "";
+            EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.Load(false);
+            Assert.True(Default.dicStatement.ContainsKey(Stm));
+        }
+
+        /// <summary>The user opens the warehouse's branch of the target tree and clicks the table.</summary>
+        static void SelectTarget(Form main)
+        {
+            var tree = Find<TreeView>(main, "tvwDWTables");
+            tree.Focus();
+            tree.Nodes["1"].Expand();
+            Pump();
+            tree.SelectedNode = tree.Nodes["1"].Nodes[Stm.ToString()];
+            Pump();
+        }
+
+        // DSMain's "Preview Data Warehouse" (non-modal): the rows of the selected target table.
+        [Fact]
+        public void PreviewDw_ShowsTheTablesRows()
+        {
+            TargetTable();
+            Open(new DSMain(), f =>
+            {
+                SelectTarget(f);
+                Click(f, "PreviewDatawarehouse");
+                Pump();
+                var p = Application.OpenForms.OfType<DSPreviewDw>().Single();
+                try
+                {
+                    Assert.Contains(Grid(p, "PreviewShow").Rows.Cast<DataGridViewRow>(), r => r.Cells["name"].Value?.ToString() == "FormTests");
+                }
+                finally
+                {
+                    p.Close();
+                }
+            });
+        }
+
+        // DSMain's Design button: the columns of the selected target table.
+        [Fact]
+        public void Design_OpensFromTheMainWindow()
+        {
+            TargetTable();
+            // A licensed entity ("DA"): the share licences make the main window read-only.
+            int licence = Default.vEntity_License;
+            Default.vEntity_License = 1;
+            try
+            {
+                Open(new DSMain(), f =>
+                {
+                    // The table's columns, and one of them clicked (Design then works on its table).
+                    SelectTarget(f);
+                    var table = Find<TreeView>(f, "tvwDWTables").SelectedNode;
+                    table.Expand();
+                    Pump();
+                    Find<TreeView>(f, "tvwDWTables").SelectedNode = table.Nodes[0];
+                    Pump();
+                    Click(f, "b_Design");
+                }, new Dictionary<Type, Action<Form>>
+                {
+                    [typeof(DSDesign)] = d => Assert.Equal(2, Grid(d, "dgvFields").Rows.Cast<DataGridViewRow>().Count(r => !r.IsNewRow))
+                });
+            }
+            finally
+            {
+                Default.vEntity_License = licence;
+            }
+        }
+
+        // `-pm <run>` (ShowPreviewForm): the rows the preview service left in DealingProtocol.
+        [Fact]
+        public void Preview_ShowsTheReturnedRows()
+        {
+            Entity();
+            long run = NewRun();
+            Sql($@"INSERT INTO [DealingProtocol] (Entity_Key, ReturnCode, ProcessRunID, [Return]) VALUES (1, 2, {run},
+                   N'{{""Code"":""1"",""JsonReturn"":""[{{\""Id\"":1,\""Name\"":\""FormTests\""}}]""}}');
+                   INSERT INTO [WorkToken] (Entity_Key, WorkTitle, ProcessRunID) VALUES (1, N'FormTests preview', {run});");
+            DSInstanceControl.DSProcessRunID = run;
+            Open(new DSPreview(), f =>
+            {
+                Assert.Equal("FormTests preview", Find<Label>(f, "ltblprev").Text);
+                Assert.Equal("FormTests", Grid(f, "PreviewShow").Rows[0].Cells["Name"].Value);
+            });
+        }
+
+        [Fact]
+        public void Sync_Opens()
+        {
+            Entity();
+            Open(new DSSync());
+        }
+
+        // `-l <run>` (ShowLogForm): the entity's ETL log.
+        [Fact]
+        public void ViewLog_ShowsTheLog()
+        {
+            Entity();
+            Open(new DSViewLog(), f =>
+            {
+                Assert.Equal(Default.vEntity_EntityID, Find<Label>(f, "LogTitle").Text);
+                Assert.NotEmpty(Grid(f, "PreviewShow").Columns.Cast<DataGridViewColumn>());
+            });
+        }
+
+        // `-om <run>`: the objects of a running refresh.
+        [Fact]
+        public void Monitor_ShowsTheRunsObjects()
+        {
+            Entity();
+            long run = NewRun();
+            Sql($@"INSERT INTO [zLog_ObjectStats] (ObjectName, Status, Step, ObjectType, Entity_Key, ProcessRunID, [index])
+                   VALUES (N'FormTests monitor', 1, 1, 1, 1, {run}, 1);");
+            DSInstanceControl.DSProcessRunID = run;
+            Open(new DSMonitor(), f =>
+                Assert.Contains(Grid(f, "StepsShow").Rows.Cast<DataGridViewRow>(),
+                    r => r.Cells.Cast<DataGridViewCell>().Any(c => (c.Value?.ToString() ?? "").Contains("FormTests monitor"))), askOnClose: true);
+        }
+    }
+}
