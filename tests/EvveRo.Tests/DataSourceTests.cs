@@ -54,9 +54,10 @@ namespace EvveRo.Tests
         /// <summary>As each Add Source menu item does: the new source waits under key 0 for its form.</summary>
         static void NewSource(int type, string label, Action<DSDatasource> more = null)
         {
-            StandIn.OpenEntity();
-            // The user's key, as the login leaves it (the Save statements stamp the editing user).
+            // The user's key, as the login leaves it before the entity opens (the Save statements stamp the editing user).
+            StandIn.Connect();
             Default.vUser_Key = Md("SELECT User_Key FROM [User] WHERE UserName = 'admin'");
+            StandIn.OpenEntity();
             var ds = new DSDatasource
             {
                 vDataSource_TypeID = type, vDataSource_ServerName = "", vDataSource_DBName = "", vDataSource_Username = "",
@@ -118,7 +119,7 @@ namespace EvveRo.Tests
             }
         }
 
-        [Fact(Skip = "On a fresh metadata database the first start links this device to the entity with IsDefault 0 (Default.NormalizeEnvironmentDevice), so the first save of a process finds no master device; open")]
+        [Fact(Skip = "On a fresh metadata database the first dictionary read of a process leaves [DataSource].[MetadataDictionary] empty; open")]
         public void SqlServerSource_SaveWritesTheSourceRow_AndItsTablesAreRead()
         {
             int key = SqlServerSource("Sql" + Tag, "EvveRoMetadata");
@@ -263,7 +264,7 @@ namespace EvveRo.Tests
             Assert.Equal($"Maria{Tag}|db.example:3308|shop|12", Row(key, "Name, ServerName, DBName, TypeID"));
         }
 
-        [Fact(Skip = "On a fresh metadata database the first start links this device to the entity with IsDefault 0 (Default.NormalizeEnvironmentDevice), so the first save of a process finds no master device; open")]
+        [Fact]
         public void AccessSource_SaveWritesTheSourceRow()
         {
             NewSource((int)eDataSource.MS_Access, "MS Access", d => { d.vDataSource_AccessFilePath = ""; d.vDataSource_AccessFileVersion = (int)DSDataSourceAccessVersion.JET4; });
