@@ -25,6 +25,8 @@ namespace EvveRo.Tests
         {
             if (!opened)
             {
+                StandIn.Connect();
+                Default.vUser_Key = "1";   // the login sets the user before the entity opens
                 StandIn.OpenEntity();
                 opened = true;
             }
