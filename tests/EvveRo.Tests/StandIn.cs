@@ -30,7 +30,6 @@ namespace EvveRo.Tests
         {
             Connect();
             DSSecurity.User_UserName = "admin";
-            Default.vUser_Key = "1";   // the seeded admin's key, as the login leaves it
             DSSecurity.User_Select_Entity_Key = entityKey;
             string key = entityKey, id = "";
             Assert.True(Default.ValidUserInEntity(DSSecurity.User_UserName, ref key, ref id));
