@@ -2,7 +2,8 @@
 -- Job, JobStep, Script, DataWarehouse, AgentProtocol, Settings, AnalyticsSettings), already in the shape that
 -- DSMetaData.BuildFunctionalEtlMetada upgrades them to, and the rows a first start needs: data warehouse 1 (the
 -- SQL Server stand-in of stubs/sqlserver, database EvveRoDW), administrator "admin" with token "admin" and no
--- password yet (the first login sets it), entity 1 with its first job.
+-- password yet (the first login sets it), entity 1 with its first job. DataSource keys start at 2: key 1 is the
+-- warehouse's own source, which the program makes itself (Default.AssignVirtualDw).
 -- Since Script.Timeout is there, the upgrade ladder's gate stays shut, so the tables, sequences and rows that the ladder
 -- and the control-table DDL (DSDataWarehouse.Statement_*, run with dbo) create are here too, in the shape they leave.
 -- stubs/sqlserver/start.sh runs this script on a new metadata database (EvveRoMetadata).
@@ -114,11 +115,11 @@ CREATE TABLE [dbo].[EntityUser] (
 );
 
 CREATE TABLE [dbo].[DataSource] (
-    [DataSource_Key] [int] IDENTITY(1,1) NOT NULL,
+    [DataSource_Key] [int] IDENTITY(2,1) NOT NULL,
     [AccessFilePath] [nvarchar](200) NULL,
     [AccessFileVersion] [int] NULL,
     [AgentDevice_Key] [int] NULL,
-    [AllowUnsafeDownload] [bit] NULL,
+    [AllowUnsafeDownload] [bit] NOT NULL DEFAULT 0,
     [ApiExColumnsJson] [varchar](max) NULL,
     [ApiExMainJson] [varchar](max) NULL,
     [AuthenticationType] [int] NULL,
@@ -626,6 +627,7 @@ CREATE TABLE [dbo].[DealingRequest] (
     [Request_PID] [int] NULL,
     [AgentDevice_KeyExecutor] [int] NULL,
     [Executor_PID] [int] NULL,
+    [PID] [int] NULL,
     [ReturnCommand] [nvarchar](max) NULL,
     [ReturnCode] [int] NULL,
     [Status] [int] NULL,
@@ -775,14 +777,15 @@ INSERT INTO [dbo].[User] ([User_Key], [UserName], [UserToken], [UserPasswordE], 
 SET IDENTITY_INSERT [dbo].[User] OFF;
 
 SET IDENTITY_INSERT [dbo].[Entity] ON;
-INSERT INTO [dbo].[Entity] ([Entity_Key], [Name_Entity], [EntityID], [Enabled], [User_Owner_Key], [User_lock_Key], [User_Key], [DataWarehouse_Key], [DebugLevel], [Locked], [LocalExecution])
-    VALUES (1, N'EvveRo', N'1', 1, 1, 0, 1, 1, 0, 0, 1);
+INSERT INTO [dbo].[Entity] ([Entity_Key], [Name_Entity], [EntityID], [Enabled], [User_Owner_Key], [User_lock_Key], [User_Key], [DataWarehouse_Key], [DebugLevel], [Locked], [LocalExecution], [MetadataETLVersion])
+    VALUES (1, N'EvveRo', N'1', 1, 1, 0, 1, 1, 0, 0, 1, '2026.08.046');
 SET IDENTITY_INSERT [dbo].[Entity] OFF;
 
 INSERT INTO [dbo].[EntityUser] ([Entity_Key], [EntityID], [User_Key], [ActiveAt]) VALUES (1, N'1', 1, getdate());
 
-INSERT INTO [dbo].[Job] ([Entity_Key], [Job_Key], [Name_Job], [Enabled], [LoadType], [EntityID], [JobType], [Frequency_Type], [Frequency_BgDate], [Frequency_BgTime],
+-- job 1 as the Jobs window writes a new one (DSJobs.Create_Job, Save_Job): on the master device (-1), starting today
+INSERT INTO [dbo].[Job] ([Entity_Key], [Job_Key], [Name_Job], [Enabled], [DS_Agent], [JobType], [EntityID], [LoadType], [Frequency_Type], [Frequency_BgDate], [Frequency_BgTime],
         [Frequency_Interval], [Frequency_Repeat_Every], [Frequency_Monthly_Day], [Frequency_Weekly], [Frequency_Monthly], [Frequency_Daily], [Frequency_Recur_Every],
-        [Frequency_Duration], [Frequency_Stop_Running], [AllTables], [Status])
-    VALUES (1, 1, N'Job #1', 1, 0, N'1', N'F', N'R', N'1900-01-01', N'03:30:00', N'D', N'1', N'DFI-Sun', N'0000000', N'000000000000',
-        N'0000000000000000000000000000000', 0, 0, 0, 1, 0);
+        [Frequency_Duration], [Frequency_Stop_Running], [AllTables], [DeviceName], [Status], [AgentDevice_Key], [NextDateTimeStart], [LineOwnerID], [EnableSchedule], [RunMissedJobs])
+    VALUES (1, 1, N'Job #1', 1, 1, N'0', N'1', 0, N'R', CONVERT(nvarchar(10), getdate(), 23), N'03:30:00', N'D', N'1', N'DFI-Sun', N'0000000', N'000000000000',
+        N'0000000000000000000000000000000', 0, 0, 0, 1, N'', 0, -1, CAST(CONVERT(nvarchar(10), getdate(), 23) + N' 03:30:00' AS datetime), 'HS-26092001', 1, 1);

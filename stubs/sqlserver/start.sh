@@ -26,8 +26,10 @@ if [ "${1:-}" = "--fresh" ]; then
     PGOPTIONS=--client-min-messages=warning psql -h 127.0.0.1 -p "$pgport" -U postgres -qc "DROP DATABASE IF EXISTS $d WITH (FORCE)"
   done
 fi
+# the seeded warehouse row names this stand-in's own port
+schema=$(mktemp --suffix=.sql); trap 'rm -f "$schema"' EXIT; sed "s/127\.0\.0\.1,14330/127.0.0.1,$port/g" "$root/src/Schema/EvveRoMetadata.sql" > "$schema"
 EVVERO_PG="Host=127.0.0.1;Port=$pgport;Username=postgres" nohup dotnet "$here/bin/sqlserver-standin.dll" --port "$port" \
-  --init "EvveRoMetadata=$root/src/Schema/EvveRoMetadata.sql" --init EvveRoDW >"$log" 2>&1 &
+  --init "EvveRoMetadata=$schema" --init EvveRoDW >"$log" 2>&1 &
 echo $! > "$pidf"
 for _ in $(seq 1 60); do
   if (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then echo "SQL Server stand-in on 127.0.0.1,$port (log $log)"; exit 0; fi

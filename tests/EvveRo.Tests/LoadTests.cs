@@ -34,7 +34,7 @@ namespace EvveRo.Tests
         static void PgSource(string table, string rows)
         {
             pgTable = table;
-            using (var c = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=54330;Username=postgres;Database=postgres;Pooling=false"))
+            using (var c = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=" + PgPort + ";Username=postgres;Database=postgres;Pooling=false"))
             {
                 c.Open();
                 using (var q = new Npgsql.NpgsqlCommand("SELECT 1 FROM pg_database WHERE datname = 'evvero_loadsrc'", c))
@@ -72,9 +72,10 @@ namespace EvveRo.Tests
             }
         }
 
-        const string PgSourceConnection = "Server=127.0.0.1;Port=54330;User Id=postgres;Database=evvero_loadsrc";
+        static string PgPort => Environment.GetEnvironmentVariable("EVVERO_PG_PORT") ?? "54330";
+        static string PgSourceConnection => "Server=127.0.0.1;Port=" + PgPort + ";User Id=postgres;Database=evvero_loadsrc";
 
-        static string PgDataSource => "(1,'PostgreSQL',6 , 1, 'postgres','',N'LoadPgSrc" + Job + "','127.0.0.1:54330','evvero_loadsrc','public',getdate(),getdate(), '', -1,1,'','" + PgSourceConnection + "')";
+        static string PgDataSource => "(1,'PostgreSQL',6 , 1, 'postgres','',N'LoadPgSrc" + Job + "','127.0.0.1:" + PgPort + "','evvero_loadsrc','public',getdate(),getdate(), '', -1,1,'','" + PgSourceConnection + "')";
 
         static string DeleteModel => $@"DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {Job};
                 DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {Job};
