@@ -222,13 +222,13 @@ namespace EvveRo.CustomControls
             DataTable dt = new DataTable();
             dt.Columns.Add("AgentDevice_Key", typeof(int));
             dt.Columns.Add("AgentType", typeof(string));
-            dt.Columns.Add("IsDefault", typeof(int));
+            dt.Columns.Add("IsDefault", typeof(bool));
             dt.Columns.Add("Alias", typeof(string));
             dt.Columns.Add("AgentPathPort", typeof(string));
             dt.Columns.Add("DeviceFullName", typeof(string));
             dt.Columns.Add("DevicePath", typeof(string));
             dt.Columns.Add("IsOnline", typeof(string));
-            dt.Columns.Add("LastAssign", typeof(int));
+            dt.Columns.Add("LastAssign", typeof(bool));
             dt.Columns.Add("ObjectIcon", typeof(Bitmap));
             dt.Columns.Add("DSIcon", typeof(Bitmap));
 
@@ -409,9 +409,8 @@ namespace EvveRo.CustomControls
                 var defAgentKey = -1;
                 foreach (DataGridViewRow row in dgvAgentDefault.Rows)
                 {
-                    // IsDefault reads as int 1 after a load and as "1" after a Master click. Both
-                    // compare equal as strings. If several rows are marked, the last one wins.
-                    if (row.Cells["IsDefault"].Value.ToString() == "1")
+                    // If several rows are marked, the last one wins.
+                    if ((bool)row.Cells["IsDefault"].Value)
                     {
                         defAgentKey = Convert.ToInt32(row.Cells["AgentDevice_Key"].Value);
                     }
@@ -706,18 +705,18 @@ namespace EvveRo.CustomControls
                             DataGridViewCheckBoxCell chkIsEtlAgent = (DataGridViewCheckBoxCell)dgvr.Cells[8];
 
                             // Only the clicked row ends up as master. Every other row is set to
-                            // "0", and dicAgentVersion is updated by the same row index.
+                            // false, and dicAgentVersion is updated by the same row index.
                             foreach (DataGridViewRow dr in dgvAgentDefault.Rows)
                             {
                                 if (dr.Index == e.RowIndex)
                                 {
-                                    dr.Cells["IsDefault"].Value = "1";
+                                    dr.Cells["IsDefault"].Value = true;
                                     checkCell.Selected = true;
                                     dicAgentVersion[dr.Index].IsDefault = true;
                                 }
                                 else
                                 {
-                                    dr.Cells["IsDefault"].Value = "0";
+                                    dr.Cells["IsDefault"].Value = false;
                                     checkCell.Selected = false;
                                     dicAgentVersion[dr.Index].IsDefault = false;
                                 }
