@@ -185,7 +185,7 @@ namespace EvveRo
                             {
                                 #region "FOR EACH GRID LINE NOT NULL"
 
-                                if (((String[])lJobStep_Line[icolRow])[irowKey].ToString() != "")
+                                if (((String[])lJobStep_Line[icolRow])[irowKey].ToString() != "" && ((String[])lJobStep_Type[icolRow])[irowKey] != "")
                                 {
 
                                     int LineId = int.Parse(((String[])lJobStep_Line[icolRow])[irowKey].ToString());
