@@ -118,8 +118,8 @@ namespace EvveRo.RENBELIX
         public enum WorkTokenStatus { Pending_Approval = 0, Approved = 1, Finished = 2, Error = 3 }
         public enum ReturnCode { None = 0, Started = 1, Busy = 2, Executed = 3, fail_no_retry = 4 }
         public enum ProtocolStatus { executed_with_success = 1 }
-        public enum WriteFileType { StartLocal = 1, StartWait = 2 }
-        public enum TaskToComplete { task2ok = 2 }
+        public enum WriteFileType { StartLocal = 3, StartWait = 1 }
+        public enum TaskToComplete { task2ok = 0 }   // no activity: the caller has stored the work token already
         public enum Tablenoexists { noexistsok = 1 }
         public enum ErrorDescriptor { request_err1 = 1 }
         public enum MaximumTryCount { once = 1 }

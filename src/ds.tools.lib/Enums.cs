@@ -27,7 +27,7 @@ namespace ds.tools.lib
     public enum EndStatus { End = 0, Running = 1, Skip = 2, Abort = 3, Null = 4 }
     public enum DataSourceTypes { MariaDB = 12 }
     public enum GenericStatus { Waiting, Active }
-    public enum SocketRequestCode { Job, Schedule }
+    public enum SocketRequestCode { Job, Schedule = 2 }   // Schedule: the RequestCode of a job's schedule row (JobScheduleNextStart)
     public enum SourceEngine { SQLServer }
     public enum CurrentLicense { BasicShare, AccessShare }
     public enum JobType { Full_Refresh, Differential, Tableau }
@@ -49,7 +49,7 @@ namespace ds.tools.lib
     public enum EntityLicense { Blocked }
     public enum ExecProcStat { idle, Running }
     public enum ExitCode { Failed00_Stop }
-    public enum JobRequestType { Remote }
+    public enum JobRequestType { Remote = 1 }   // behaviour 1 (AgentProtocol) and activity 1 (monitor) of DSSocket.StartProtocol
     public enum ObjectDeviceStats { Completed, Error }
     public enum ProtocolSTAT { Closed }
     public enum RefreshStepObjectType { Activity, Parsec }
@@ -76,7 +76,7 @@ namespace ds.tools.lib
     public enum OpenUI { AFunction }
     public enum RefreshRequestKind { ETLUpgrade }
     public enum RequestSolicitation { Started }
-    public enum DSWSocketIndex { DSClient, DSService }
+    public enum DSWSocketIndex { DSClient = 1, DSService = 3 }   // StartProtocol's behaviours: 1 through the agent, 3 a local instance
     public enum eDataSource { MS_SQL_Server = 0, ODBC = 1, OData = 2, MS_Excel = 3, CSV = 4, MS_Access = 5, Postgres = 6, GSheet = 7, MySQL = 8 }
     public enum eDataSourceProcess { Read = 3, DriveRead = 4 }
     public enum eDataSourceAuthenticationType { Windows_Authentication = 0 }
@@ -86,8 +86,8 @@ namespace ds.tools.lib
     public enum eHeaderInformation { No, Yes }
     public enum eExcelOpenXMLType { Microsoft_Open_XML }
     public enum eCsvFileType { Standard }
-    public enum DSOperationType { REFRESH }
-    public enum DSScope { SERVICE }
+    public enum DSOperationType { REFRESH = 1 }   // StartProtocol's activity 1: the progress monitor
+    public enum DSScope { SERVICE = 8 }   // the RequestCode of a refresh request
     public enum LoadCtrlStrategy { FullRefresh = 0, Delta = 1, Upsert = 2, FullKeyRefresh = 3, GrowingFullRefresh = 4 }
 
     public static class DSEnum
@@ -158,13 +158,13 @@ namespace ds.tools.lib
 
     public static class Trk
     {
-        public enum AgencyEvent { Events }
-        public enum Types { GatewayProtocol }
+        public enum AgencyEvent { Events = 1 }
+        public enum Types { GatewayProtocol = 18 }
     }
 
     public static class DataService
     {
-        public enum Operations { TableRefresh }
+        public enum Operations { TableRefresh = 8 }
     }
 
     public static class SchedulerControl
