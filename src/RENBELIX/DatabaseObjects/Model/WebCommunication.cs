@@ -42,10 +42,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Model
 
             try
             {
-                // Caps the command at 400 characters. The WorkToken row keeps only 399 of them,
-                // while DealingRequest stores all 400.
-                if (!string.IsNullOrEmpty(_WorkCommand) && _WorkCommand.Length > 400) { _WorkCommand = _WorkCommand.Substring(0, 400); }
-
+                // The WorkToken row keeps the first 399 characters of the command; DealingRequest,
+                // which the executing instance reads, keeps all of it.
                 // Only the integer values are formatted into the SQL text; everything textual goes
                 // through the parameters below. On update, RefreshRunID, LineOwnerID and
                 // DealingProtocol_Key keep their first-insert values. The DealingRequest update
