@@ -44,6 +44,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Model
             {
                 // The WorkToken row keeps the first 399 characters of the command; DealingRequest,
                 // which the executing instance reads, keeps all of it.
+
                 // Only the integer values are formatted into the SQL text; everything textual goes
                 // through the parameters below. On update, RefreshRunID, LineOwnerID and
                 // DealingProtocol_Key keep their first-insert values. The DealingRequest update
