@@ -298,7 +298,7 @@ namespace EvveRo
                 || _objectType == (int)DSDomain.DSMaestroStatementType.CallExec;
         }
 
-        private static void ExecutePreviewService(string ArgStatementId)
+        internal static void ExecutePreviewService(string ArgStatementId)
         {
 
             try

@@ -187,16 +187,17 @@ namespace EvveRo
                                     case "-ui":
                                         ArgUICode = entradaArgumento.Value.ToString().Trim();
                                         // Only "load", "log" and "agent" (the Agent Monitor of the
-                                        // job manager) are accepted. Any other value calls ETLExit
-                                        // with ArgumentInvalidExit and then sends an
-                                        // Invalid_Argument alert.
+                                        // job manager) are accepted. Any other value sends an
+                                        // Invalid_Argument alert through the [EMail] settings and
+                                        // then calls ETLExit with ArgumentInvalidExit.
                                         switch (ArgUICode)
                                         {
                                             case "load": case "log": case "agent":
                                                 break;
                                             default:
-                                                ETLExit((int)DSProcessStatusRetun.Ok, (int)DSMessageReturn.ArgumentInvalidExit);
+                                                DSC.DSMail.LoadCredentialMail();
                                                 DSC.DSMail.InvasionAlert(ArgEntity_ID, AlertType.Invalid_Argument, ArgUICode);
+                                                ETLExit((int)DSProcessStatusRetun.Ok, (int)DSMessageReturn.ArgumentInvalidExit);
                                                 break;
                                         }
                                         ArgProcType = "2";
@@ -273,8 +274,8 @@ namespace EvveRo
                                         ArgForceInstance = DSInstanceControl.RunIDInstance_Force = DSInstanceControl.RunIDInstance_ForceT.ToString();
                                         DSConstantArea.MonitorActive = true;
                                         break;
-                                    // As with -i, this switch sets only the run id. The instance
-                                    // string comes from RunIDInstance_ForceT as it already stands.
+                                    // This switch sets only the run id. The instance string
+                                    // comes from RunIDInstance_ForceT as it already stands.
                                     case "-dri":
                                         ArgProcType = "20";
                                         long ForceInstExec = Convert.ToInt64(entradaArgumento.Value.ToString().Trim());
@@ -288,6 +289,7 @@ namespace EvveRo
                                     case "-drs":
                                         ArgProcType = "21";
                                         DSInstanceControl.RunIDInstance_ForceT = Convert.ToInt64(entradaArgumento.Value.ToString().Trim());
+                                        DSInstanceControl.DSProcessRunID = DSInstanceControl.DSProcessRunID_Force = Convert.ToInt64(entradaArgumento.Value.ToString().Trim());
                                         ArgForceInstance = DSInstanceControl.RunIDInstance_Force = DSInstanceControl.RunIDInstance_ForceT.ToString();
                                         DSConstantArea.MonitorActive = true;
                                         break;
@@ -304,12 +306,11 @@ namespace EvveRo
                                         ArgForceInstance = DSInstanceControl.RunIDInstance_Force = DSInstanceControl.RunIDInstance_ForceT.ToString();
                                         DSConstantArea.MonitorActive = true;
                                         break;
-                                    // RunIDInstance_ForceT is not assigned here, so
-                                    // ArgForceInstance copies whatever that field already holds.
                                     case "-i":
                                         long curInstID = Convert.ToInt64(entradaArgumento.Value.ToString().Trim());
                                         DSInstanceControl.DSProcessRunID_Force = curInstID;
                                         DSInstanceControl.DSProcessRunID = curInstID;
+                                        DSInstanceControl.RunIDInstance_ForceT = curInstID;
                                         ArgForceInstance = DSInstanceControl.RunIDInstance_Force = DSInstanceControl.RunIDInstance_ForceT.ToString();
                                         break;
 

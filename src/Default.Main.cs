@@ -41,6 +41,7 @@ namespace EvveRo
                 ref ArgDatabaseId, ref ArgTableName, ref ArgString, ref ArgStatementId, ref ArgDataSourceId, ref ArgObjectId, ref ArgKeyProtocol, ref ArgForceInstance);
 
             bool bRunRequested = !string.IsNullOrEmpty(ArgJobID) || !string.IsNullOrEmpty(ArgStatementId) || !string.IsNullOrEmpty(ArgDataSourceId) || !string.IsNullOrEmpty(ArgObjectId);
+            RefreshControl.Job_Key_Active = ArgJobID;
             switch (ArgProcType)
             {
                 case "":
@@ -48,8 +49,6 @@ namespace EvveRo
                 case "2":
                 case "5":
                 case "6":
-                case "7":
-                case "8":
                 case "12":
                     if (bRunRequested && (ArgProcType == "" || ArgProcType == "0"))
                     {
@@ -72,12 +71,15 @@ namespace EvveRo
                     }
                     Maintenance_Interface(ArgProcType, ref ArgEntity_KEY, ref ArgEntity_ID);
                     break;
-                case "14":
-                case "23":
-                    Application.Run(new DSMonitor());
+                case "7":
+                    SRV_Update_ETL(DSConstantArea.EnvrmPltfmBits, ArgExecutablename);
                     break;
-                case "16":
-                    ExecutePreviewService(ArgStatementId);
+                case "8":
+                    SRV_Update_Confirm();
+                    break;
+                case "11":
+                    // -rd: the source key comes in ArgKeyProtocol.
+                    RefreshControl.SRVCommand(11, ArgEntity_ID, ArgEntity_KEY, ArgStatementId, ArgKeyProtocol, ArgObjectId, false, -1);
                     break;
                 case "17":
                     ShowPreviewForm();
@@ -101,7 +103,6 @@ namespace EvveRo
                     RefreshControl.SRVCommand(int.Parse(ArgProcType) + 10, ArgEntity_ID, ArgEntity_KEY, ArgStatementId, ArgDataSourceId, ArgObjectId, false, -1);
                     break;
                 default:
-                    RefreshControl.Job_Key_Active = ArgJobID;
                     RefreshControl.SRVCommand(int.TryParse(ArgProcType, out int RunType) ? RunType : 0, ArgEntity_ID, ArgEntity_KEY, ArgStatementId, ArgDataSourceId, ArgObjectId, false, -1);
                     break;
             }

@@ -100,6 +100,16 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                     case 35:
                         DataWarehouse.ExecuteRequestCommand(DSInstanceControl.RunIDInstance_Force, 35);
                         break;
+                    case 11:
+                        DSDatasource.RefreshDataSourceDictionary(int.Parse(ArgDataSourceId));
+                        break;
+                    case 14:
+                    case 23:
+                        Application.Run(new EvveRo.GALVAZA.Mains.DSMonitor());
+                        break;
+                    case 16:
+                        Default.ExecutePreviewService(ArgStatementId);
+                        break;
                     default:
 
                         if (!String.IsNullOrEmpty(Default.vEntity_Key))

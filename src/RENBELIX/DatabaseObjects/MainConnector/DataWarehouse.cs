@@ -1351,7 +1351,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
             string sInfo = @"Command Execute Scalar Remote";
             long iInstance = DSInstanceControl.CreateInstance(false);
             DateTime Starttime = DateTime.Now;
-            string _Parameter = $"-drs {_Instance.Trim()}";
+            string _Parameter = $"-drs {iInstance}";
             long lInstance = 0L;
             lInstance = StartProtocol((int)DSConstantArea.WorkTokenType.Map, _Parameter, _Instance, iInstance);
 
