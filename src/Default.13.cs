@@ -233,7 +233,7 @@ namespace EvveRo
             DSUtilLog("    Outdated Job request from v2023.10. Please upgrade it.", "_", DSConstantArea.ETLExecutableName, 1, true, false, false, false, 0, 0);
         }
 
-        private static void ShowPreviewForm()
+        internal static void ShowPreviewForm()
         {
 
             // @Return defaults to '', so with no DealingProtocol row for this process the scalar

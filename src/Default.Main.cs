@@ -81,9 +81,6 @@ namespace EvveRo
                     // -rd: the source key comes in ArgKeyProtocol.
                     RefreshControl.SRVCommand(11, ArgEntity_ID, ArgEntity_KEY, ArgStatementId, ArgKeyProtocol, ArgObjectId, false, -1);
                     break;
-                case "17":
-                    ShowPreviewForm();
-                    break;
                 case "25":
                     ShowLogForm();
                     break;

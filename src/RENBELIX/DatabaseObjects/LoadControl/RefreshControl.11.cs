@@ -110,6 +110,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                     case 16:
                         Default.ExecutePreviewService(ArgStatementId);
                         break;
+                    case 17:
+                        Default.ShowPreviewForm();
+                        break;
                     default:
 
                         if (!String.IsNullOrEmpty(Default.vEntity_Key))
