@@ -142,7 +142,6 @@ namespace EvveRo
             // 
             // bSave
             // 
-            this.bSave.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bSave.Location = new System.Drawing.Point(230, 276);
             this.bSave.Name = "bSave";
             this.bSave.Size = new System.Drawing.Size(75, 23);
@@ -164,7 +163,6 @@ namespace EvveRo
             // 
             // bConnect
             // 
-            this.bConnect.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bConnect.Location = new System.Drawing.Point(311, 276);
             this.bConnect.Name = "bConnect";
             this.bConnect.Size = new System.Drawing.Size(75, 23);

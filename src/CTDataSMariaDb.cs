@@ -223,9 +223,10 @@ namespace EvveRo
             {
                 // Set before saving so the navigation step is in place when the form closes.
                 Default.ConfigNavgate = 2;
-                // Save returns the saved key, or 0 when nothing was saved, and that value is what
-                // gets connected.
-                DSDatasource.Connect(this.Save());
+                // Save returns the saved key, or 0 when nothing was saved; then the form stays open.
+                int vKey = this.Save();
+                if (vKey == 0) return;
+                DSDatasource.Connect(vKey);
                 this.DialogResult = System.Windows.Forms.DialogResult.OK;
                 this.Close();
             }
@@ -237,7 +238,7 @@ namespace EvveRo
             if (this.ValidateChildren())
             {
                 Default.ConfigNavgate = 2;
-                this.Save();
+                if (this.Save() == 0) return;
                 this.DialogResult = System.Windows.Forms.DialogResult.OK;
                 this.Close();
             }

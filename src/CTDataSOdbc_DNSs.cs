@@ -511,8 +511,7 @@ namespace EvveRo
             // Checks wheter DSDWSource name is a reserved word
             if (!CTBase.IfNotValidExitWithoutChangeDataSource(tAlias.Text.Trim(), currDataSource))
             {
-                // Connect and Save both carry DialogResult.OK, so a click would close the form;
-                // None keeps it open so the alias can be corrected.
+                // None keeps the form open so the alias can be corrected.
                 DialogResult = DialogResult.None;
                 return iAuxReturn;
             }
@@ -786,7 +785,6 @@ namespace EvveRo
             // 
             // bConnect
             // 
-            this.bConnect.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bConnect.Location = new System.Drawing.Point(719, 532);
             this.bConnect.Name = "bConnect";
             this.bConnect.Size = new System.Drawing.Size(75, 23);
@@ -874,7 +872,6 @@ namespace EvveRo
             // 
             // bSave
             // 
-            this.bSave.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bSave.Location = new System.Drawing.Point(639, 532);
             this.bSave.Name = "bSave";
             this.bSave.Size = new System.Drawing.Size(75, 23);

@@ -149,8 +149,7 @@ namespace EvveRo
 
             if (!CTBase.IfNotValidExitWithoutChangeDataSource(tDNS.Text.Trim(), currDataSource))
             {
-                // bSave and bConnect have DialogResult OK, which would close a modal dialog.
-                // Resetting it to None keeps the form open when validation fails.
+                // None keeps the form open when validation fails.
                 DialogResult = DialogResult.None;
                 return val;
             }

@@ -207,7 +207,7 @@ namespace EvveRo
             }
         }
         /// <summary>
-        /// Loads table metadata for one data source. ConfirmReturn chooses between an async refresh
+        /// Loads table metadata for one data source. ConfirmReturn (cleared here) chooses between an async refresh
         /// and rebuilding the nodes from the stored dictionaries followed by a save. Editmode is
         /// reset to 0 in both cases.
         /// </summary>
@@ -221,6 +221,7 @@ namespace EvveRo
             DSControlMetaData.LoadMetadataObject(true, "", new int[] { dsKey });
             if (Default.ConfirmReturn)
             {
+                Default.ConfirmReturn = false;
                 RefreshDataSourceAsync(dsKey);
             }
             else

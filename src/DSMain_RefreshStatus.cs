@@ -470,15 +470,7 @@ namespace EvveRo
 
                 var dt = Default.dicDataSource[selectedDSkey];
 
-                if (Default.ConfirmReturn)
-                {
-                    // The cached metadata is dropped before it is reloaded, so the reload does not
-                    // reuse stale tables.
-                    Default.metadataObj.Remove(selectedDSkey);
-                    DSC.DSControlMetaData.LoadMetadataObject(true, "", selectedDSkey);
-                    DSVariableArea.HasDataSourceChange = true;
-                }
-                else if (Default.changeDataSource >= 0)
+                if (Default.changeDataSource >= 0)
                 {
                     // Default.changeDataSource is passed as the new type ID.
                     if (PrepareDataSourceToChangeOrigin(Default.changeDataSource, selectedDSkey) != null)
@@ -486,6 +478,14 @@ namespace EvveRo
                         ExpandTablesInDataSource(selectedDSkey, true);
                     }
 
+                    DSVariableArea.HasDataSourceChange = true;
+                }
+                else if (Default.ConfirmReturn)
+                {
+                    // The cached metadata is dropped before it is reloaded, so the reload does not
+                    // reuse stale tables.
+                    Default.metadataObj.Remove(selectedDSkey);
+                    DSC.DSControlMetaData.LoadMetadataObject(true, "", selectedDSkey);
                     DSVariableArea.HasDataSourceChange = true;
                 }
                 else if (!Default.ConfirmReturn && tvwSourceTables.SelectedNode != null)

@@ -55,7 +55,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                 tmpDataSource = @"
                                         SELECT top (1) DataWarehouse.Username, COALESCE(DataWarehouse.AuthenticationType,'0') as AuthenticationType, COALESCE(DataWarehouse.PasswordE,'') as PasswordE, DataWarehouse.DBName,DataWarehouse.ServerName, 
-                                               DataWarehouse.[Schema], DataWarehouse.DataWarehouse_Key, DataWarehouse.[DataWarehouse_Key],COALESCE(DataWarehouse.MultiTenant,0) , Entity.Entity_Key, 
+                                               DataWarehouse.[Schema], DataWarehouse.DataWarehouse_Key, COALESCE(DataWarehouse.MultiTenant,0) , Entity.Entity_Key, 
                                                COALESCE(DataWarehouse.DeviceFullName,'') as DeviceFullName, COALESCE(DataWarehouse.AgentDevice_Key,0) as AgentDevice_Key, COALESCE(DataWarehouse.SqlConnString,'') AS SqlConnString	";
                 if (Default.DSADMMODE)
                     tmpDataSource += @"
