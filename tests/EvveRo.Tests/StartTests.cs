@@ -1,6 +1,7 @@
-// Start job (jobs.md §4, 1): an unattended start opens its entity the way RefreshControl.SRVCommand does, through
-// the SQL Server stand-in: the user in the entity, the entity's data warehouse, then the entity's metadata.
-using EvveRo.RENBELIX;
+// Start job (jobs.md §4, 1): `EvveRo.exe -e 1 -j 1`, as a shortcut or the agent starts it: Default.Main reads the
+// saved metadata connection, SetCommandLineService the switches, and RefreshControl.SRVCommand opens the entity (the
+// user in the entity, its data warehouse, its metadata) and runs the job.
+using System;
 using Xunit;
 
 namespace EvveRo.Tests
@@ -9,15 +10,18 @@ namespace EvveRo.Tests
     public class StartTests
     {
         [Fact]
-        public void OpenEntity_LoadsTheEntityAndActivatesItsWarehouse()
+        public void Start_OpensTheEntityAndRunsItsJob()
         {
-            Default.vEntity_EntityID = "";
-            DSDataWarehouse.DBName = "";
+            CommandLine.Save();
+            int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(zLog_ETL_Key), 0) FROM [zLog_ETL]"));
 
-            StandIn.OpenEntity();
+            Assert.Equal(0, CommandLine.Run("-e 1 -j 1"));
 
-            Assert.Equal("1", Default.vEntity_EntityID.Trim());
-            Assert.Equal("EvveRoDW", DSDataWarehouse.DBName);
+            // The refresh starts in entity 1 on its warehouse and runs job 1 (seeded without steps).
+            Assert.Equal(1, Convert.ToInt32(CommandLine.Scalar($@"SELECT COUNT(*) FROM [zLog_ETL] WHERE zLog_ETL_Key > {last}
+                AND Entity_Key = 1 AND Job_Key = 1 AND [Desc] LIKE 'REFRESH START: 1(1),DW:127.0.0.1,{StandIn.Port}, EvveRoDW,%'")));
+            Assert.Equal(1, Convert.ToInt32(CommandLine.Scalar($@"SELECT COUNT(*) FROM [zLog_ETL] WHERE zLog_ETL_Key > {last}
+                AND Entity_Key = 1 AND [Desc] = 'Job 1 - Job #1'")));
         }
     }
 }
