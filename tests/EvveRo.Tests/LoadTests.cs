@@ -1,8 +1,7 @@
 // Loads (jobs.md §4: 78 a job from the command line, 49 download to CSV, and the load modes): a source table, its
-// statement and a one-step job are written to the metadata DB as the program's forms write them, then the run takes
-// the program's command-line path without its exit: SRVCommand's entity open (StandIn.OpenEntity) and
-// Default.RefreshOnDemand -> GetBatch -> RefreshProcess -> RefreshTableAsync -> DSMetaData.LoadJob -> LoadStepsNow ->
-// RefreshTable -> the source's loader -> bulk copy -> CommitTemptoTarget.
+// statement and a one-step job are written to the metadata DB as the program's forms write them, then the job runs as
+// `EvveRo.exe -e 1 -j <job>` (CommandLine): Default.Main -> SRVCommand's entity open -> the refresh -> the source's
+// loader -> bulk copy -> CommitTemptoTarget, into the schema of the entity's warehouse (dbo), which Preview reads.
 using System;
 using System.IO;
 using EvveRo.RENBELIX;
@@ -64,7 +63,7 @@ namespace EvveRo.Tests
                 c.Open();
                 using (var cmd = c.CreateCommand())
                 {
-                    cmd.CommandText = $"SELECT id, name, amount FROM [1].[{table}] ORDER BY id";
+                    cmd.CommandText = $"SELECT id, name, amount FROM dbo.[{table}] ORDER BY id";
                     var rows = new System.Collections.Generic.List<string>();
                     using (var r = cmd.ExecuteReader()) while (r.Read()) rows.Add(r[0] + ":" + r[1] + ":" + r[2]);
                     return string.Join(",", rows);
@@ -75,7 +74,7 @@ namespace EvveRo.Tests
         static string PgPort => Environment.GetEnvironmentVariable("EVVERO_PG_PORT") ?? "54330";
         static string PgSourceConnection => "Server=127.0.0.1;Port=" + PgPort + ";User Id=postgres;Database=evvero_loadsrc";
 
-        static string PgDataSource => "(1,'PostgreSQL',6 , 1, 'postgres','',N'LoadPgSrc" + Job + "','127.0.0.1:" + PgPort + "','evvero_loadsrc','public',getdate(),getdate(), '', -1,1,'','" + PgSourceConnection + "')";
+        static string PgDataSource => "(1,'PostgreSQL',6 , 1, 'postgres','',N'LoadPgSrc" + Job + "','127.0.0.1:" + PgPort + "','evvero_loadsrc','',getdate(),getdate(), '', -1,1,'','" + PgSourceConnection + "')";
 
         static string DeleteModel => $@"DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {Job};
                 DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {Job};
@@ -86,7 +85,7 @@ namespace EvveRo.Tests
         public void Dispose()
         {
             Exec("EvveRoMetadata", DeleteModel);
-            if (table != null) Exec("EvveRoDW", $"IF OBJECT_ID(N'[1].[{table}]', 'U') IS NOT NULL DROP TABLE [1].[{table}];");
+            if (table != null) Exec("EvveRoDW", $"IF OBJECT_ID(N'dbo.[{table}]', 'U') IS NOT NULL DROP TABLE dbo.[{table}];");
             if (pgTable != null) PgExec($"DROP TABLE IF EXISTS {pgTable};");
             table = pgTable = null;
         }
@@ -95,12 +94,12 @@ namespace EvveRo.Tests
 
         /// <summary>
         /// The data source, its statement and a one-step job, written as CTDataSPostgres.Save, DSMetaData.Save and
-        /// DSJobs' Save_Job write them.
+        /// DSJobs' Save_Job write them; a source's Schema box left unticked, so its tables go to the warehouse's schema (dbo).
         /// </summary>
         static void Model(string target, int loadType, string pkColumns = "", string ctrlColumn = "", string dataSource = null, string from = "public.")
         {
             string table = LoadTests.table = target;
-            Exec("EvveRoDW", $"IF OBJECT_ID(N'[1].[{table}]', 'U') IS NOT NULL DROP TABLE [1].[{table}];");
+            Exec("EvveRoDW", $"IF OBJECT_ID(N'dbo.[{table}]', 'U') IS NOT NULL DROP TABLE dbo.[{table}];");
             Exec("EvveRoMetadata", DeleteModel);
             int ds = Convert.ToInt32(Scalar("EvveRoMetadata", $@"
                 INSERT INTO [DataSource] ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Username],[PasswordE],[Name],[ServerName],[DBName], [Schema],CreatedAt,UpdatedAt, DeviceFullName, AgentDevice_Key,TagIn,[LineOwnerID],[SqlConnString])
@@ -122,39 +121,8 @@ namespace EvveRo.Tests
                     VALUES (1, {Job}, {Stm}, 0, 1, 1, 1, 0);");
         }
 
-        /// <summary>`-e 1 -j Job -fmh`: SRVCommand opens the entity with the job active, then RefreshOnDemand runs it.</summary>
-        static void RunJob()
-        {
-            // What a new process starts with (SRVCommand clears the steps itself).
-            RefreshControl.DicRefreshSteps.Clear();
-            EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.LstStatementId = "";
-            Default.vRefreshSchedule_Job_Key.Clear();
-            Default.vEntity_LoadedAt = "";
-            RefreshControl.Job_Key_Active = Job.ToString();
-            ds.tools.lib.DSUtil.ForceMasterHere = true;
-            try
-            {
-                StandIn.OpenEntity();
-                Default.RefreshOnDemand();
-            }
-            finally
-            {
-                // The process would end here: nothing of this run is left active for the next test.
-                ds.tools.lib.DSUtil.ForceMasterHere = false;
-                RefreshControl.Job_Key_Active = "";
-                RefreshControl.DicRefreshSteps.Clear();
-                EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.LstStatementId = "";
-            }
-        }
-
-        [Fact]
-        public void RunJobFromCommandLine_LoadsTheTableIntoTheWarehouse()
-        {
-            PgSource(T("ld_customer"), "(1, 'one', 10), (2, 'two', 20), (3, 'three', 30)");
-            Model(T("ld_customer"), 1);
-            RunJob();
-            Assert.Equal(3, Convert.ToInt32(Scalar("EvveRoDW", "SELECT COUNT(*) FROM [1].[" + T("ld_customer") + "]")));
-        }
+        /// <summary>`EvveRo.exe -e 1 -j Job`: SRVCommand opens the entity with the job active, then the job runs.</summary>
+        static void RunJob() => Assert.Equal(0, CommandLine.Run($"-e 1 -j {Job}"));
 
         [Fact]
         public void RunJob_LoadsASqlServerSourceTable()
@@ -204,11 +172,12 @@ namespace EvveRo.Tests
 
         // The load modes (DSMain's load-type radios, Statement.LoadType): what a second run does to the rows of the first.
         [Fact]
-        public void LoadAll_SecondRunLeavesOnlyTheSourceRows()
+        public void RunJobFromCommandLine_LoadAllLoadsTheTable_ASecondRunLeavesOnlyTheSourceRows()
         {
             PgSource(T("ld_all"), "(1, 'one', 10), (2, 'two', 20), (3, 'three', 30)");
             Model(T("ld_all"), 1);
             RunJob();
+            Assert.Equal("1:one:10,2:two:20,3:three:30", Rows(T("ld_all")));
             PgExec($"DELETE FROM {T("ld_all")} WHERE id > 1; UPDATE {T("ld_all")} SET amount = 11; INSERT INTO {T("ld_all")} VALUES (4, 'four', 40);");
             RunJob();
             Assert.Equal("1:one:11,4:four:40", Rows(T("ld_all")));
