@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using EvveRo.GALVAZA.Settings;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using EvveRo.RENBELIX.Model;
 using Xunit;
 
 namespace EvveRo.Tests
@@ -94,6 +95,65 @@ namespace EvveRo.Tests
                 c.Open();
                 return cmd.ExecuteScalar();
             }
+        }
+    }
+    /// <summary>
+    /// One test a switch. The source table, its statement and job are LoadTests' (a source table a user holds, the
+    /// rows the forms write); requests are written by the handlers that write them, then run as the agent runs them.
+    /// </summary>
+    [DialogGuard]
+    public class CommandLineTests : IDisposable
+    {
+        static int Stm => LoadTests.Stm;
+        static string T(string table) => LoadTests.T(table);
+
+        public void Dispose() => new LoadTests().Dispose();
+
+        static int Source() => Convert.ToInt32(CommandLine.Scalar($"SELECT DataSource_Key FROM [DataSource] WHERE Entity_Key = 1 AND [Name] = N'LoadPgSrc{LoadTests.Job}'"));
+
+        static void Table(string table)
+        {
+            LoadTests.PgSource(table, "(1, 'one', 10), (2, 'two', 20)");
+            LoadTests.Model(table, 1);
+        }
+
+        /// <summary>The agent's part: the request row a handler wrote, run as EvveRo.exe with its command.</summary>
+        static void RunRequest(string command)
+        {
+            string line = (string)CommandLine.Scalar($@"SELECT TOP 1 TRIM([RequestCommand]) FROM [DealingProtocol]
+                WHERE [RequestCommand] LIKE N'%{command}%' ORDER BY DealingProtocol_Key DESC");
+            Assert.NotNull(line);
+            Assert.Equal(0, CommandLine.Run(line));
+        }
+
+        // -ls <statement>: the statement's table, loaded without a job.
+        [Fact]
+        public void Ls_LoadsTheStatementsTable()
+        {
+            Table(T("cl_ls"));
+            Assert.Equal(0, CommandLine.Run($"-e 1 -ls {Stm}"));
+            Assert.Equal("1:one:10,2:two:20", LoadTests.Rows(T("cl_ls")));
+        }
+
+        // -ld <source>: the tables of the source.
+        [Fact]
+        public void Ld_LoadsTheSourcesTables()
+        {
+            Table(T("cl_ld"));
+            Assert.Equal(0, CommandLine.Run($"-e 1 -ld {Source()}"));
+            Assert.Equal("1:one:10,2:two:20", LoadTests.Rows(T("cl_ld")));
+        }
+
+        // -rd <source>: the Connect of a source's dialog asks the agent to read its tables and columns.
+        [Fact]
+        public void Rd_FillsTheSourcesMetadataDictionary()
+        {
+            Table(T("cl_rd"));
+            StandIn.OpenEntity();
+            int ds = Source();
+            DSDatasource.Connect(ds);
+            RunRequest($"-rd {ds}");
+            Assert.Contains(T("cl_rd"), (string)CommandLine.Scalar($"SELECT COALESCE(MetadataDictionary, '') FROM [DataSource] WHERE DataSource_Key = {ds}"));
         }
     }
 }

@@ -15,10 +15,10 @@ namespace EvveRo.Tests
     public class LoadTests : IDisposable
     {
         // Keys and table names of this test process: a suite run alongside on the same stand-in keeps to its own.
-        static readonly int Job = 9100 + System.Diagnostics.Process.GetCurrentProcess().Id % 800, Stm = Job;
-        static string T(string table) => table + "_" + Job;
+        internal static readonly int Job = 9100 + System.Diagnostics.Process.GetCurrentProcess().Id % 800, Stm = Job;
+        internal static string T(string table) => table + "_" + Job;
         // The program's SQL client (Microsoft.Data.SqlClient, beside EvveRo.exe).
-        static object Scalar(string database, string sql)
+        internal static object Scalar(string database, string sql)
         {
             using (var c = (DbConnection)Activator.CreateInstance(Type.GetType("Microsoft.Data.SqlClient.SqlConnection, Microsoft.Data.SqlClient", true), StandIn.Connection(database)))
             {
@@ -27,10 +27,10 @@ namespace EvveRo.Tests
             }
         }
 
-        static void Exec(string database, string sql) => Scalar(database, sql);
+        internal static void Exec(string database, string sql) => Scalar(database, sql);
 
         /// <summary>A PostgreSQL source table (a database of its own on the stand-in's cluster).</summary>
-        static void PgSource(string table, string rows)
+        internal static void PgSource(string table, string rows)
         {
             pgTable = table;
             using (var c = new Npgsql.NpgsqlConnection("Host=127.0.0.1;Port=" + PgPort + ";Username=postgres;Database=postgres;Pooling=false"))
@@ -56,7 +56,7 @@ namespace EvveRo.Tests
             }
         }
 
-        static string Rows(string table)
+        internal static string Rows(string table)
         {
             using (var c = (DbConnection)Activator.CreateInstance(Type.GetType("Microsoft.Data.SqlClient.SqlConnection, Microsoft.Data.SqlClient", true), StandIn.Connection("EvveRoDW")))
             {
@@ -96,7 +96,7 @@ namespace EvveRo.Tests
         /// The data source, its statement and a one-step job, written as CTDataSPostgres.Save, DSMetaData.Save and
         /// DSJobs' Save_Job write them; a source's Schema box left unticked, so its tables go to the warehouse's schema (dbo).
         /// </summary>
-        static void Model(string target, int loadType, string pkColumns = "", string ctrlColumn = "", string dataSource = null, string from = "public.")
+        internal static void Model(string target, int loadType, string pkColumns = "", string ctrlColumn = "", string dataSource = null, string from = "public.")
         {
             string table = LoadTests.table = target;
             Exec("EvveRoDW", $"IF OBJECT_ID(N'dbo.[{table}]', 'U') IS NOT NULL DROP TABLE dbo.[{table}];");
