@@ -9,6 +9,8 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using ds.tools.lib;
+using EvveRo.GALVAZA.Mains;
 using EvveRo.GALVAZA.Settings;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
@@ -154,6 +156,81 @@ namespace EvveRo.Tests
             DSDatasource.Connect(ds);
             RunRequest($"-rd {ds}");
             Assert.Contains(T("cl_rd"), (string)CommandLine.Scalar($"SELECT COALESCE(MetadataDictionary, '') FROM [DataSource] WHERE DataSource_Key = {ds}"));
+        }
+        // -ps <statement> -i <run>: the preview service that the main window's Preview (RemotePreview) asks the agent for
+        // writes the statement's rows into the request row, and the preview window of the run (-pm <run>) shows them.
+        [Fact]
+        public void Ps_WritesThePreviewRowsThePreviewWindowShows()
+        {
+            Table(T("cl_ps"));
+            StandIn.OpenEntity();
+            long run = DSInstanceControl.DSProcessRunID = DSInstanceControl.DSProcessRunID_Force = DSInstanceControl.CreateInstance(true);
+            DSSocket.StartProtocol(run, false, 1, 2, 5, 0, DSMain.IconCode_DSDW, Stm, DSUtil.MasterDevicePK, "", $" -ps {Stm} -i {run}", "-e 1", T("cl_ps"));
+            RunRequest($"-ps {Stm} -i {run}");
+            Assert.Contains("two", (string)CommandLine.Scalar($"SELECT COALESCE(MAX([Return]), '') FROM [DealingProtocol] WHERE ProcessRunID = {run}"));
+
+            using (var f = new DSPreview())
+            {
+                f.Show();
+                for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+                var grid = (DataGridView)f.Controls.Find("PreviewShow", true)[0];
+                Assert.Equal("two", grid.Rows[1].Cells["name"].Value?.ToString());
+            }
+        }
+
+        // -om <run>: the monitor of a run opens its entity, lists the run's objects and ends once none is pending.
+        [Fact]
+        public void Om_ListsTheRunAndEnds()
+        {
+            Table(T("cl_om"));
+            Assert.Equal(0, CommandLine.Run($"-e 1 -j {LoadTests.Job}"));
+            long run = Convert.ToInt64(CommandLine.Scalar($"SELECT MAX(ProcessRunID) FROM [zLog_ObjectStats] WHERE Entity_Key = 1 AND ObjectName LIKE N'%{T("cl_om")}%'"));
+            int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(zLog_ETL_Key), 0) FROM [zLog_ETL]"));
+
+            Assert.Equal(1, CommandLine.Run($"-e 1 -om {run}"));
+
+            Assert.Equal("", CommandLine.Scalar($"SELECT COALESCE(STRING_AGG([Desc], ' | '), '') FROM [zLog_ETL] WHERE zLog_ETL_Key > {last} AND [Desc] LIKE '%ERROR%'"));
+        }
+
+        // -vs <statement>: the structural inspection makes the statement's table in the warehouse without its rows.
+        [Fact]
+        public void Vs_MakesTheTableWithoutRows()
+        {
+            Table(T("cl_vs"));
+            Assert.Equal(0, CommandLine.Run($"-e 1 -vs {Stm}"));
+            Assert.Equal(3, Convert.ToInt32(CommandLine.Scalar($"SELECT COUNT(*) FROM sys.columns WHERE object_id = OBJECT_ID(N'dbo.{T("cl_vs")}')", "EvveRoDW")));
+            Assert.Equal("", LoadTests.Rows(T("cl_vs")));
+        }
+
+        // -dri <run>: a statement the program sends to the warehouse through the agent (ExecuteRemoteNonQuery).
+        [Fact]
+        public void Dri_RunsTheRemoteStatement()
+        {
+            string table = T("cl_dri");
+            LoadTests.Exec("EvveRoDW", $"IF OBJECT_ID(N'dbo.{table}', 'U') IS NOT NULL DROP TABLE dbo.{table};");
+            StandIn.OpenEntity();
+            // Called by its public name: its SqlParameter[] argument's assembly is the program's, not referenced here.
+            typeof(DataWarehouse).GetMethod("ExecuteRemoteNonQuery").Invoke(null, new object[] { $"CREATE TABLE dbo.{table} (id int NULL)", 0, true, true, true, false, null });
+            RunRequest("-dri ");
+            try
+            {
+                Assert.NotNull(CommandLine.Scalar($"SELECT OBJECT_ID(N'dbo.{table}', 'U')", "EvveRoDW") as int?);
+            }
+            finally { LoadTests.Exec("EvveRoDW", $"IF OBJECT_ID(N'dbo.{table}', 'U') IS NOT NULL DROP TABLE dbo.{table};"); }
+        }
+
+        // -drs <run>: a scalar the program asks of the warehouse through the agent (ExecuteRemoteScalar), which waits for it.
+        [Fact]
+        public void Drs_ReturnsTheRemoteScalar()
+        {
+            StandIn.OpenEntity();
+            int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(DealingProtocol_Key), 0) FROM [DealingProtocol]"));
+            var asked = Task.Run(() => "SELECT 41 + 1".ExecuteRemoteScalar());
+            for (int i = 0; i < 100 && Convert.ToInt32(CommandLine.Scalar($"SELECT COUNT(*) FROM [DealingProtocol] WHERE DealingProtocol_Key > {last} AND [RequestCommand] LIKE N'%-drs %'")) == 0; i++)
+                System.Threading.Thread.Sleep(100);
+            RunRequest("-drs ");
+            Assert.True(asked.Wait(120000), "ExecuteRemoteScalar still waits");
+            Assert.Equal(42, asked.Result);
         }
     }
 }
