@@ -178,17 +178,24 @@ namespace EvveRo.Tests
             }
         }
 
-        // -om <run>: the monitor of a run opens its entity, lists the run's objects and ends once none is pending.
+        // -om <run>: the monitor of a run opens its entity and shows the run's objects in its window, which stays open
+        // (Remote Execution Monitoring) until the user closes it; an error on the way is logged.
         [Fact]
-        public void Om_ListsTheRunAndEnds()
+        public void Om_OpensTheMonitorOfTheRun()
         {
             Table(T("cl_om"));
             Assert.Equal(0, CommandLine.Run($"-e 1 -j {LoadTests.Job}"));
             long run = Convert.ToInt64(CommandLine.Scalar($"SELECT MAX(ProcessRunID) FROM [zLog_ObjectStats] WHERE Entity_Key = 1 AND ObjectName LIKE N'%{T("cl_om")}%'"));
             int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(zLog_ETL_Key), 0) FROM [zLog_ETL]"));
 
-            Assert.Equal(1, CommandLine.Run($"-e 1 -om {run}"));
-
+            var output = new StringBuilder();
+            using (var p = CommandLine.Start($"-e 1 -om {run}", output))
+            {
+                if (p.WaitForExit(20000))
+                    Assert.True(false, "the monitor ended (" + p.ExitCode + ")\n" + output);
+                p.Kill();
+                p.WaitForExit();
+            }
             Assert.Equal("", CommandLine.Scalar($"SELECT COALESCE(STRING_AGG([Desc], ' | '), '') FROM [zLog_ETL] WHERE zLog_ETL_Key > {last} AND [Desc] LIKE '%ERROR%'"));
         }
 
