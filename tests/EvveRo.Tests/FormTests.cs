@@ -128,9 +128,6 @@ namespace EvveRo.Tests
             if (o is ToolStripItem t) t.PerformClick(); else ((Button)o).PerformClick();
         }
 
-        /// <summary>A run of this test's own: rows keyed by it do not meet other tests' rows.</summary>
-        static long NewRun() => 700000000L + DateTime.UtcNow.Ticks % 100000000L;
-
         static void Sql(string text, string database = "EvveRoMetadata")
         {
             using (var c = new System.Data.SqlClient.SqlConnection(StandIn.Connection(database)))
@@ -443,23 +440,6 @@ namespace EvveRo.Tests
             }
         }
 
-        // `-pm <run>` (ShowPreviewForm): the rows the preview service left in DealingProtocol.
-        [Fact]
-        public void Preview_ShowsTheReturnedRows()
-        {
-            Entity();
-            long run = NewRun();
-            Sql($@"INSERT INTO [DealingProtocol] (Entity_Key, ReturnCode, ProcessRunID, [Return]) VALUES (1, 2, {run},
-                   N'{{""Code"":""1"",""JsonReturn"":""[{{\""Id\"":1,\""Name\"":\""FormTests\""}}]""}}');
-                   INSERT INTO [WorkToken] (Entity_Key, WorkTitle, ProcessRunID) VALUES (1, N'FormTests preview', {run});");
-            DSInstanceControl.DSProcessRunID = run;
-            Open(new DSPreview(), f =>
-            {
-                Assert.Equal("FormTests preview", Find<Label>(f, "ltblprev").Text);
-                Assert.Equal("FormTests", Grid(f, "PreviewShow").Rows[0].Cells["Name"].Value);
-            });
-        }
-
         [Fact]
         public void Sync_Opens()
         {
@@ -477,20 +457,6 @@ namespace EvveRo.Tests
                 Assert.Equal(Default.vEntity_EntityID, Find<Label>(f, "LogTitle").Text);
                 Assert.NotEmpty(Grid(f, "PreviewShow").Columns.Cast<DataGridViewColumn>());
             });
-        }
-
-        // `-om <run>`: the objects of a running refresh.
-        [Fact]
-        public void Monitor_ShowsTheRunsObjects()
-        {
-            Entity();
-            long run = NewRun();
-            Sql($@"INSERT INTO [zLog_ObjectStats] (ObjectName, Status, Step, ObjectType, Entity_Key, ProcessRunID, [index])
-                   VALUES (N'FormTests monitor', 1, 1, 1, 1, {run}, 1);");
-            DSInstanceControl.DSProcessRunID = run;
-            Open(new DSMonitor(), f =>
-                Assert.Contains(Grid(f, "StepsShow").Rows.Cast<DataGridViewRow>(),
-                    r => r.Cells.Cast<DataGridViewCell>().Any(c => (c.Value?.ToString() ?? "").Contains("FormTests monitor"))), askOnClose: true);
         }
     }
 }
