@@ -178,8 +178,8 @@ namespace EvveRo.Tests
             }
         }
 
-        // -om <run>: the monitor of a run opens its entity and shows the run's objects in its window, which stays open
-        // (Remote Execution Monitoring) until the user closes it; an error on the way is logged.
+        // -om <run>: the monitor of a run opens its entity and shows the run's objects in its window (Remote Execution
+        // Monitoring), which stays open while a step of the run is pending; a failed start ends or logs an error.
         [Fact]
         public void Om_OpensTheMonitorOfTheRun()
         {
