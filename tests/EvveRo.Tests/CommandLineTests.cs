@@ -22,16 +22,17 @@ namespace EvveRo.Tests
     /// <summary>EvveRo.exe started with switches, from the program's build folder, on the display of the test run.</summary>
     public static class CommandLine
     {
-        static bool saved;
+        static bool entityOpened;
 
         /// <summary>
         /// What a user holds before a command-line run: the entity opened once in the program (this device made
-        /// the master) and the metadata server saved by Metadata Server > Advanced > Save.
+        /// the master) and the metadata server saved by Metadata Server > Advanced > Save, again before each run,
+        /// since any run of the program saves its parameters over the same file.
         /// </summary>
         public static void Save()
         {
-            if (saved) return;
-            StandIn.OpenEntity();
+            if (!entityOpened) StandIn.OpenEntity();
+            entityOpened = true;
             using (var f = new DSAdvancedMetadata())
             {
                 f.Show();
@@ -43,7 +44,6 @@ namespace EvveRo.Tests
                 ((Button)f.Controls.Find("bSave", true)[0]).PerformClick();
                 Assert.Equal(DialogResult.OK, f.DialogResult);
             }
-            saved = true;
         }
 
         static string Folder
@@ -196,7 +196,7 @@ namespace EvveRo.Tests
                 p.Kill();
                 p.WaitForExit();
             }
-            Assert.Equal("", CommandLine.Scalar($"SELECT COALESCE(STRING_AGG([Desc], ' | '), '') FROM [zLog_ETL] WHERE zLog_ETL_Key > {last} AND [Desc] LIKE '%ERROR%'"));
+            Assert.Equal("", CommandLine.Scalar($"SELECT COALESCE(STRING_AGG([Desc], ' | '), '') FROM [zLog_ETL] WHERE zLog_ETL_Key > {last} AND ProcessRunID = {run} AND [Desc] LIKE '%ERROR%'"));
         }
 
         // -vs <statement>: the structural inspection makes the statement's table in the warehouse without its rows.
