@@ -99,6 +99,7 @@ namespace EvveRo.Tests
             }
         }
     }
+
     /// <summary>
     /// One test a switch. The source table, its statement and job are LoadTests' (a source table a user holds, the
     /// rows the forms write); requests are written by the handlers that write them, then run as the agent runs them.
