@@ -55,7 +55,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                 tmpDataSource = @"
                                         SELECT top (1) DataWarehouse.Username, COALESCE(DataWarehouse.AuthenticationType,'0') as AuthenticationType, COALESCE(DataWarehouse.PasswordE,'') as PasswordE, DataWarehouse.DBName,DataWarehouse.ServerName, 
-                                               DataWarehouse.[Schema], DataWarehouse.DataWarehouse_Key, DataWarehouse.[DataWarehouse_Key],COALESCE(DataWarehouse.MultiTenant,0) , Entity.Entity_Key, 
+                                               DataWarehouse.[Schema], DataWarehouse.DataWarehouse_Key, COALESCE(DataWarehouse.MultiTenant,0) , Entity.Entity_Key, 
                                                COALESCE(DataWarehouse.DeviceFullName,'') as DeviceFullName, COALESCE(DataWarehouse.AgentDevice_Key,0) as AgentDevice_Key, COALESCE(DataWarehouse.SqlConnString,'') AS SqlConnString	";
                 if (Default.DSADMMODE)
                     tmpDataSource += @"
@@ -99,6 +99,19 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         break;
                     case 35:
                         DataWarehouse.ExecuteRequestCommand(DSInstanceControl.RunIDInstance_Force, 35);
+                        break;
+                    case 11:
+                        DSDatasource.RefreshDataSourceDictionary(int.Parse(ArgDataSourceId));
+                        break;
+                    case 14:
+                    case 23:
+                        Application.Run(new EvveRo.GALVAZA.Mains.DSMonitor());
+                        break;
+                    case 16:
+                        Default.ExecutePreviewService(ArgStatementId);
+                        break;
+                    case 17:
+                        Default.ShowPreviewForm();
                         break;
                     default:
 
