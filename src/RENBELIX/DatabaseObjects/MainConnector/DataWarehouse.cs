@@ -1370,7 +1370,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
 
             if (DSSocket.SocketProcessWaitatEnd(Starttime, returnCommand, _Instance.Trim(), iInstance, true, WritingDevicePK))
             {
-                string sqlDealingRequest = $@"Select [ReturnCode] from [{nameof(Protocols.DealingRequest)}]  WITH (NOLOCK)
+                string sqlDealingRequest = $@"Select [ReturnCommand] from [{nameof(Protocols.DealingRequest)}]  WITH (NOLOCK)
                                     WHERE TRIM([{nameof(Protocols.DealingRequest.RequestRunID)}])= @RequestRunID AND 
                                             {nameof(Protocols.DealingRequest.RequestCode)} = @RequestCode and [{nameof(Protocols.DealingRequest.Status)}] = {(int)DSConstantArea.WorkTokenStatus.Finished};";
 
