@@ -29,7 +29,9 @@ namespace ds.tools.lib
     public enum GenericStatus { Waiting, Active }
     public enum SocketRequestCode { Job, Schedule }
     public enum SourceEngine { SQLServer }
-    public enum CurrentLicense { BasicShare, AccessShare }
+    // ControlUIBlockUse: BasicShare is the read-only tier 8 ("ru", and the watchdog block DSMain_11/DSJobs set);
+    // AccessShare is given no value by the code: 9, which neither the trial (0) nor a licence tier (1-8) uses.
+    public enum CurrentLicense { BasicShare = 8, AccessShare = 9 }
     public enum JobType { Full_Refresh, Differential, Tableau }
     public enum ReqCode { ReqCodeDsRefresh }
     public enum RequestType { Refresh }
@@ -46,7 +48,7 @@ namespace ds.tools.lib
     public enum DSStatementState { Viewing, SavingTheChanges }
     public enum DataSource_AutenticationType { UsernameAndPassword }
     public enum DortaVikStructureTable { ETLMetaDataSetup }
-    public enum EntityLicense { Blocked }
+    public enum EntityLicense { Blocked = 8 }   // the watchdog's Main block: the read-only tier DSMain_11 and DSJobs test for
     public enum ExecProcStat { idle, Running }
     public enum ExitCode { Failed00_Stop }
     public enum JobRequestType { Remote }
