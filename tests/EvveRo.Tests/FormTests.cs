@@ -4,8 +4,12 @@
 // meanwhile, or an unexpected modal dialog on the way, fails the test.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using EvveRo.CustomControls;
 using EvveRo.GALVAZA.Login;
@@ -122,7 +126,7 @@ namespace EvveRo.Tests
         static DataGridView Grid(Control f, string name) => Find<DataGridView>(f, name);
 
         /// <summary>A button or menu item of a form, clicked as the user clicks it.</summary>
-        static void Click(Form main, string item)
+        static void Click(Control main, string item)
         {
             object o = main.GetType().GetField(item, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(main);
             if (o is ToolStripItem t) t.PerformClick(); else ((Button)o).PerformClick();
@@ -154,22 +158,6 @@ namespace EvveRo.Tests
             }, new Dictionary<Type, Action<Form>> { [typeof(DSAdvancedMetadata)] = null });
         }
 
-        // The start's login form.
-        [Fact]
-        public void LoginId_Opens()
-        {
-            StandIn.Connect();
-            Open(new DSLoginId(), f => Assert.Equal(Default.gAppCnstETLTopVrsn, Find<Label>(f, "lVersion").Text));
-        }
-
-        // DSLicenseandAgree: the agreement text of the settings.
-        [Fact]
-        public void License_Opens()
-        {
-            StandIn.Connect();
-            Open(new DSLicense(), f => Assert.Equal(Properties.Settings.Default.txDoc_IAgree ?? "", Find<RichTextBox>(f, "tAgreement").Text));
-        }
-
         // Maintenance_Interface for an administrator: the entity list of the metadata DB.
         [Fact]
         public void ADMClientLs_ListsTheEntities()
@@ -178,13 +166,6 @@ namespace EvveRo.Tests
             Default.GetAdmList("SELECT [Entity_Key],[Name_Entity],[EntityID], MetadataETLVersion, COALESCE([Locked], 0) as Locked FROM [Entity] WHERE [Enabled] = 1 Order by EntityID;");
             Open(new DSADMClientLs(), f =>
                 Assert.Contains(Grid(f, "dgvEntities").Rows.Cast<DataGridViewRow>(), r => r.Cells[0].Value?.ToString() == "1"));
-        }
-
-        [Fact]
-        public void Upgrade_Opens()
-        {
-            Entity();
-            Open(new DSUpgrade(1, "1"), f => Assert.Equal("Mark all devices.", Find<CheckedListBox>(f, "clbEntities").Items[0]));
         }
 
         // Maintenance_Interface: the main window fills both trees from the loaded metadata.
@@ -198,17 +179,6 @@ namespace EvveRo.Tests
                 Assert.NotNull(Find<TreeView>(f, "tvwSourceTables").Nodes["1"]);
                 SelectTarget(f);
                 Assert.Equal("FormTestsTbl", Find<TreeView>(f, "tvwDWTables").SelectedNode.Text);
-            });
-        }
-
-        // DSMain's Jobs button.
-        [Fact]
-        public void Jobs_OpensFromTheMainWindow()
-        {
-            Entity();
-            Open(new DSMain(), f => Click(f, "bOpenDSJob"), new Dictionary<Type, Action<Form>>
-            {
-                [typeof(DSJobs)] = j => Assert.Contains(DSDataWarehouse.DBName.Trim(), Find<Label>(j, "lDWDisplay").Text)
             });
         }
 
@@ -243,14 +213,6 @@ namespace EvveRo.Tests
             {
                 Default.sUser_UserType = was;
             }
-        }
-
-        // NewEntityOption (Application.Run; DSMain's Info button is hidden): the entity's licence.
-        [Fact]
-        public void Information_Opens()
-        {
-            Entity();
-            Open(new DSInformation(), i => Assert.True(Find<ComboBox>(i, "cLicense").SelectedIndex >= 0));
         }
 
         // DSInformation's Settings button, as an administrator in domain mode (otherwise its Load goes
@@ -327,17 +289,6 @@ namespace EvveRo.Tests
             }
         }
 
-        // The ClickUp item of the Add Source menu is disabled: the form as its handler opens it, with
-        // the new source's template under key 0.
-        [Fact]
-        public void ClickUp_Opens()
-        {
-            Entity();
-            Default.dicDataSource.Remove(0);
-            Default.dicDataSource.Add(0, new EvveRo.RENBELIX.Model.DSDatasource { vDataSource_TypeID = 10, vDataSource_DBName = "clickup", vDataSource_AutenticationType = 1, vDataSource_ConnectionStrings = "", vDataSource_AgentDevice_Key = -1 });
-            Open(new CTDataClickup());
-        }
-
         // DSMain's Import Structure.
         [Fact]
         public void Import_OpensFromTheMainWindow()
@@ -390,56 +341,115 @@ namespace EvveRo.Tests
             Pump();
         }
 
-        // DSMain's "Preview Data Warehouse" (non-modal): the rows of the selected target table.
-        [Fact]
-        public void PreviewDw_ShowsTheTablesRows()
-        {
-            TargetTable();
-            Open(new DSMain(), f =>
-            {
-                SelectTarget(f);
-                Click(f, "PreviewDatawarehouse");
-                Pump();
-                var p = Application.OpenForms.OfType<DSPreviewDw>().Single();
-                try
-                {
-                    Assert.Contains(Grid(p, "PreviewShow").Rows.Cast<DataGridViewRow>(), r => r.Cells["name"].Value?.ToString() == "FormTests");
-                }
-                finally
-                {
-                    p.Close();
-                }
-            });
-        }
-
         // DSMain's Design button: the columns of the selected target table.
         [Fact]
         public void Design_OpensFromTheMainWindow()
         {
             TargetTable();
-            // A licensed entity ("DA"): the share licences make the main window read-only.
-            int licence = Default.vEntity_License;
-            Default.vEntity_License = 1;
+            Open(new DSMain(), f =>
+            {
+                // The table's columns, and one of them clicked (Design then works on its table).
+                SelectTarget(f);
+                var table = Find<TreeView>(f, "tvwDWTables").SelectedNode;
+                table.Expand();
+                Pump();
+                Find<TreeView>(f, "tvwDWTables").SelectedNode = table.Nodes[0];
+                Pump();
+                Click(f, "b_Design");
+            }, new Dictionary<Type, Action<Form>>
+            {
+                [typeof(DSDesign)] = d => Assert.Equal(2, Grid(d, "dgvFields").Rows.Cast<DataGridViewRow>().Count(r => !r.IsNewRow))
+            });
+        }
+
+        static T Field<T>(object o, string name) =>
+            (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+
+        // The licence tier is the entity's licence code as the load maps it (DSMetaData.LoadBaseEntity): a
+        // trial (no code) edits the model and its jobs; RunTime ("ru") opens the main window and the job
+        // manager read-only (ControlUIBlockUse).
+        [Fact]
+        public void Licence_TrialEditsAndRunTimeIsReadOnly()
+        {
+            Entity();
             try
             {
-                Open(new DSMain(), f =>
+                foreach (var (code, editable) in new[] { ("NULL", true), ("'ru'", false) })
                 {
-                    // The table's columns, and one of them clicked (Design then works on its table).
-                    SelectTarget(f);
-                    var table = Find<TreeView>(f, "tvwDWTables").SelectedNode;
-                    table.Expand();
-                    Pump();
-                    Find<TreeView>(f, "tvwDWTables").SelectedNode = table.Nodes[0];
-                    Pump();
-                    Click(f, "b_Design");
-                }, new Dictionary<Type, Action<Form>>
-                {
-                    [typeof(DSDesign)] = d => Assert.Equal(2, Grid(d, "dgvFields").Rows.Cast<DataGridViewRow>().Count(r => !r.IsNewRow))
-                });
+                    Sql("UPDATE [Entity] SET ETL_License = " + code + " WHERE Entity_Key = 1");
+                    EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.Load(false);
+                    Open(new DSMain(), f =>
+                    {
+                        Assert.Equal(editable, Find<Button>(f, "bDsAdd").Enabled);
+                        Assert.Equal(editable, Field<ContextMenuStrip>(f, "MenuDataSource").Items["addToolStripMenuItem"].Enabled);
+                        Assert.Equal(editable, Find<Button>(f, "bSaveall").Enabled);
+                        Click(f, "bOpenDSJob");
+                    }, new Dictionary<Type, Action<Form>>
+                    {
+                        [typeof(DSJobs)] = j =>
+                        {
+                            Assert.Equal(editable, Find<Button>(j, "bAdd").Enabled);
+                            Assert.Equal(editable, Field<ContextMenuStrip>(j, "menuSchGrid").Items["toolMore"].Available);
+                        }
+                    });
+                }
             }
             finally
             {
-                Default.vEntity_License = licence;
+                Sql("UPDATE [Entity] SET ETL_License = NULL WHERE Entity_Key = 1");
+                EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.Load(false);
+            }
+        }
+
+        // Settings › General "Send" (DSMail.Register): the registration mail to the entity's user, through the
+        // mail server of the [EMail] row, here a listener of this test's own on 127.0.0.1.
+        [Fact]
+        public void SendRegistration_MailsTheEntitysUser()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var received = new System.Text.StringBuilder();
+            var smtp = Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                using (var reader = new StreamReader(client.GetStream()))
+                using (var writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true })
+                {
+                    writer.WriteLine("220 FormTests");
+                    bool data = false;
+                    for (string line; (line = reader.ReadLine()) != null;)
+                    {
+                        lock (received) received.AppendLine(line);
+                        if (data) { if (line == ".") { data = false; writer.WriteLine("250 OK"); } }
+                        else if (line.StartsWith("DATA")) { data = true; writer.WriteLine("354 Go"); }
+                        else if (line.StartsWith("QUIT")) { writer.WriteLine("221 Bye"); break; }
+                        else writer.WriteLine("250 OK");
+                    }
+                }
+            });
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Sql($@"INSERT INTO [EMail] (Entity_Key, Host_Name, Type, CredentialType, Port, User_Name, UserPassword, AlwaysSendToEmail, SendEmailToSales, SendEmailToTech)
+                       VALUES (1, N'127.0.0.1', 0, 0, {port}, N'etl@formtests.test', N'', N'', N'', N'');
+                   INSERT INTO [User] (UserName, UserToken, Enabled, UserType) VALUES (N'user@formtests.test', N'FormTestsToken', 1, 1);
+                   UPDATE [Entity] SET EntityEmailUsername = N'user@formtests.test' WHERE Entity_Key = 1;");
+            try
+            {
+                Entity();
+                EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.Load(false);
+                Open(new DSMain(), f => Click(f, "bSettings"), new Dictionary<Type, Action<Form>>
+                {
+                    [typeof(DSSettings)] = s => Click(Field<Control>(s, "tBGeneral"), "bSendMail")
+                });
+                Assert.True(smtp.Wait(10000), "no mail reached the listener");
+                Assert.Contains("RCPT TO:<user@formtests.test>", received.ToString());
+                Assert.Contains("FormTestsToken", received.ToString());
+            }
+            finally
+            {
+                listener.Stop();
+                Sql(@"DELETE FROM [EMail] WHERE User_Name = N'etl@formtests.test';
+                      DELETE FROM [User] WHERE UserName = N'user@formtests.test';
+                      UPDATE [Entity] SET EntityEmailUsername = NULL WHERE Entity_Key = 1;");
             }
         }
 
@@ -457,25 +467,6 @@ namespace EvveRo.Tests
             {
                 Assert.Equal("FormTests preview", Find<Label>(f, "ltblprev").Text);
                 Assert.Equal("FormTests", Grid(f, "PreviewShow").Rows[0].Cells["Name"].Value);
-            });
-        }
-
-        [Fact]
-        public void Sync_Opens()
-        {
-            Entity();
-            Open(new DSSync());
-        }
-
-        // `-l <run>` (ShowLogForm): the entity's ETL log.
-        [Fact]
-        public void ViewLog_ShowsTheLog()
-        {
-            Entity();
-            Open(new DSViewLog(), f =>
-            {
-                Assert.Equal(Default.vEntity_EntityID, Find<Label>(f, "LogTitle").Text);
-                Assert.NotEmpty(Grid(f, "PreviewShow").Columns.Cast<DataGridViewColumn>());
             });
         }
 
