@@ -68,7 +68,8 @@ namespace EvveRo.Tests
                 var t = new Timer { Interval = 300 };
                 t.Tick += (s, e) =>
                 {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != form && !handling.Contains(f)).ToList())
+                    // The newest first: a dialog shown from another's Load is met before that one is checked.
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != form && !handling.Contains(f)).Reverse().Take(1).ToList())
                     {
                         handling.Add(f);
                         if (dialogs != null && dialogs.TryGetValue(f.GetType(), out var check))
@@ -107,9 +108,12 @@ namespace EvveRo.Tests
                 Application.ThreadException -= onError;
             }
             Assert.True(errors.Count == 0, string.Join("\n", errors));
-            foreach (var t in dialogs?.Keys ?? Enumerable.Empty<Type>())
+            foreach (var t in (dialogs?.Keys ?? Enumerable.Empty<Type>()).Where(t => t != Question))
                 Assert.True(seen.Contains(t), t.Name + " did not open");
         }
+
+        /// <summary>Mono's message box: an entry for it in Open's dialogs answers a question the program may ask (No).</summary>
+        static readonly Type Question = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic);
 
         static void Pump()
         {
@@ -386,6 +390,8 @@ namespace EvveRo.Tests
                         Click(f, "bOpenDSJob");
                     }, new Dictionary<Type, Action<Form>>
                     {
+                        // The first open of the job manager makes a job and may ask whether to enable the master device.
+                        [Question] = null,
                         [typeof(DSJobs)] = j =>
                         {
                             Assert.Equal(editable, Find<Button>(j, "bAdd").Enabled);
