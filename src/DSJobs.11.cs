@@ -480,11 +480,14 @@ namespace EvveRo
                                 cmd +=
                                     $@"
 							Insert into [AgentProtocol]
-							  ([Entity_Key],[Job_Key],[User_Key],[EntityID],[LastRun_DT],[NextRun_DT],[RequestCode],[RequestCommand],[RefreshRunID],[ProcessRunID],[DeviceName],[AgentDevice_Key],[Status],[Enabled],[LineOwnerID])
-							  VALUES (@Entity_Key,@Job_Key,@User_Key,@EntityID,Getdate(),Getdate(),
+							  ([Entity_Key],[Job_Key],[User_Key],[EntityID]
+								  ,[RequestCode] ,[RequestCommand]
+								  ,[ReceivedAt_DT],[UpdatedAt],[CreatedAt],[LastRun_DT],[NextRun_DT],[ProcessRunID],[Comment]
+								  ,[AgentDevice_Key],[Status],[Enabled],[LineOwnerID])
+							  VALUES (@Entity_Key,@Job_Key,@User_Key,@EntityID
 								  ,{8},'-e ' + @EntityID + ' -k {processRunID}  -mkz 101'
-								  ,Getdate(),Getdate(),Getdate(),Getdate(),Getdate(),{executorPk},'Process hunter, capture #{processRunID}'
-								  ,{processRunID},{0}, {1},@LineOwnerID);";
+								  ,Getdate(),Getdate(),Getdate(),Getdate(),Getdate(),{processRunID},'Process hunter, capture #{processRunID}'
+								  ,{executorPk},{0}, {1},@LineOwnerID);";
                             }
 
                             DSC.DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(cmd,

@@ -951,7 +951,7 @@ namespace EvveRo
         private void pAddItens_VisibleChanged(object sender, EventArgs e)
         {
             // The job list stays locked while a step is being edited.
-            BatchEnabled.Enabled = !pAddItens.Visible;
+            BatchList.Enabled = !pAddItens.Visible;
         }
 
         private void chkWaitCompletion_CheckedChanged(object sender, EventArgs e)

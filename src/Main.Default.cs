@@ -251,8 +251,9 @@ namespace EvveRo
                 string docu = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
                 // The last folder of CommonDocuments is dropped. For example,
                 // "C:\Users\Public\Documents" gives the work folder
-                // "C:\Users\Public\<Companyfolder>\".
-                docu = docu.Substring(0, docu.LastIndexOf("\\"));
+                // "C:\Users\Public\<Companyfolder>\". Without CommonDocuments (Mono) the work
+                // folder is <CommonApplicationData>\<Companyfolder>\.
+                docu = string.IsNullOrEmpty(docu) ? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) : docu.Substring(0, docu.LastIndexOf("\\"));
 
                 string PathToSave = docu + "\\" + Companyfolder + "\\";
                 if (!PathToSave.EndsWith("\\")) { PathToSave += "\\"; }

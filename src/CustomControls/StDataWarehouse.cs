@@ -4,7 +4,7 @@ namespace EvveRo
     /// One [DataWarehouse] row as the warehouse lists (CTDataWarehouse, TBDataWarehouse) and
     /// CTDataWSQL pass it around; Password holds the decrypted PasswordE.
     /// </summary>
-    public class StDataWarehouse
+    public struct StDataWarehouse
     {
         public string DataWarehouse_key { get; set; }
         public string ServerName { get; set; }

@@ -306,9 +306,9 @@ namespace EvveRo.CustomControls {
                     ValueChanged(sender, e);
                     Default.DownloadFileSecure(Path.Combine(Default.PathDirectoryWork, "README.txt"), "DSUrl");
                     ValueChanged(sender, e);
-                } else {
-                    Default.DSUtilLog($"Directory not safe, {workFolder}", "", Default.gAppCnstETLProdNam, 39, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
                 }
+            } else {
+                Default.DSUtilLog($"Directory not safe, {workFolder}", "", Default.gAppCnstETLProdNam, 39, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
             }
         }
 

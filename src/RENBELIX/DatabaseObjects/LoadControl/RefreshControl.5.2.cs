@@ -182,15 +182,15 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                 if (NumParameter == 1)
                 {
                     stmParameter = Parameters.ToString().Split(',').ToList().ToArray();
-                    // The first character of the first parameter is skipped before parsing, so
-                    // "S12,..." gives statement 12. A non-numeric value throws FormatException,
-                    // which the catch reports as a failed download.
-                    stmKey = int.Parse(stmParameter[0].ToString().Substring(1));
+                    // The first parameter is the statement's step tag: its three-character type
+                    // prefix is skipped, so "10112,..." gives statement 12. A non-numeric value
+                    // throws FormatException, which the catch reports as a failed download.
+                    stmKey = int.Parse(stmParameter[0].ToString().Substring(3));
                 }
                 else
                 {
                     stmParameter = Parameters.ToString().Split(',').ToList().ToArray();
-                    stmKey = int.Parse(stmParameter[0].ToString().Substring(1));
+                    stmKey = int.Parse(stmParameter[0].ToString().Substring(3));
                 }
 
                 stmID = int.Parse(stmKey.ToString());
