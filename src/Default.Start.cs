@@ -122,6 +122,7 @@ namespace EvveRo
             {
                 return false;
             }
+            string vEntity_Key_Old = vEntity_Key;
             vEntity_Name_Entity = (vEntity_EntityID = string.Empty);
             vEntity_Key = NewEntityKey();
             ConfirmReturn = false;
@@ -133,7 +134,37 @@ namespace EvveRo
             }
             ConfirmReturn = false;
             vEditEntity_Name_Entity = vEntity_Name_Entity;
+            if (!DuplicateEntityTables(vEntity_Key_Old, vEntity_Key))
+            {
+                DSUtilLog("[DS ERROR : 0963] Duplicate Entity: its data sources and tables were not copied.", "_", DSConstantArea.ETLExecutableName, 1, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
+            }
+            DSMetaData.Load(fillDataSource: false);
             return true;
+        }
+
+        /// <summary>
+        /// Copies the data sources, statements and statement columns of entity oldKey to entity newKey.
+        /// The n-th source of the old entity (in key order) becomes the n-th new one and the copied
+        /// statements point at it; statement IDs count within an entity, so they stay.
+        /// </summary>
+        private static bool DuplicateEntityTables(string oldKey, string newKey)
+        {
+            const string sDsColumns = "[AccessFilePath],[AccessFileVersion],[AgentDevice_Key],[AllowUnsafeDownload],[ApiExColumnsJson],[ApiExMainJson],[AuthenticationType],[ClientId],[CsvFileDelimiter],[CsvFileHeader],[CsvFilePath],[CsvFileType],[CsvFlatFile],[DBName],[DefaultForTypeID],[DelimiterColumnName],[DelimiterLeftChar],[DelimiterRightChar],[DelimiterTableName],[DeviceFullName],[DNS],[Enabled],[Encrypt],[ExcelFilePath],[ExcelFileVersion],[FileHeader],[GSpredsheetID],[isDW],[LineOwnerID],[MetadataDictionary],[MetadataETLVersion],[Name],[OPause],[ORead],[OSchema],[OURL],[Password],[PasswordE],[RowMetadata],[Schema],[SchemaName],[SecretId],[ServerName],[SqlConnString],[Tag],[TagIn],[Timeout],[ToolTip],[TrustServerCertificate],[TypeDesc],[TypeID],[UpdatedAt],[UpdateMDictionary],[Username]";
+            const string sStColumns = "[AgentDevice_Key],[CreatedAtDW],[EditingUser_Key],[Enabled],[ExtractionSortExpression],[ExtractionSortType],[ForceLoadAllOnce],[isFreeze],[LastDataRefreshAt],[LastRefreshBg],[LineOwnerID],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadConstant],[LoadCtrlColumn],[LoadFunction],[LoadOperator],[LoadPKColumns],[LoadType],[Lock_PID],[Name_Statement],[ObjectType],[ProcessRunID],[RefreshRunID],[RowMetadata],[SourceName],[SourceName_ID],[SourceSchemaName],[SourceTableName],[SourceTargetColumns],[SQLStatement],[StatementDate],[StatementID],[StatementType],[Status],[StructuralModification],[Tag],[TagIn],[TargetSchemaName],[TargetTableName],[TotalRowCount],[UpdatedAt],[UpdatedAtDW],[User_Key],[User_lock_Key],[VersionSequential]";
+            const string sScColumns = "[StatementID],[ColumnID],[SourceColumnName],[SourceType],[SourceTypeMirrored],[SourcePK],[SourcePKSequence],[TempType],[TempForceVMax],[TransformSQL],[TargetColumnName],[TargetType],[TargetIsNulls],[TargetPK],[TargetPKSequence],[Load_FilterValue],[Load_ReplaceFilter],[Load_UpsertFilter],[Load_FilterOperator],[UpdatedAt],[RowMetadata],[LineOwnerID]";
+            const string sDsOrder = "SELECT [DataSource_Key], ROW_NUMBER() OVER (ORDER BY [DataSource_Key]) AS rn FROM [DataSource] WHERE [Entity_Key] = ";
+            return MainConnector.MetaDataSystem.ExecuteNonQuery($@"
+                INSERT INTO [DataSource] ({sDsColumns},[Entity_Key])
+                    SELECT {sDsColumns},@New_Key FROM [DataSource] WHERE [Entity_Key] = @Old_Key ORDER BY [DataSource_Key];
+                INSERT INTO [Statement] ({sStColumns},[Entity_Key],[DataSource_Key])
+                    SELECT {sStColumns},@New_Key,
+                        COALESCE((SELECT n.[DataSource_Key] FROM ({sDsOrder}@New_Key) n JOIN ({sDsOrder}@Old_Key) o ON o.rn = n.rn WHERE o.[DataSource_Key] = s.[DataSource_Key]), s.[DataSource_Key])
+                    FROM [Statement] s WHERE s.[Entity_Key] = @Old_Key;
+                INSERT INTO [StatementColumn] ({sScColumns},[Entity_Key])
+                    SELECT {sScColumns},@New_Key FROM [StatementColumn] WHERE [Entity_Key] = @Old_Key;", 0, true, false,
+                new Microsoft.Data.SqlClient.SqlParameter[] {
+                    new Microsoft.Data.SqlClient.SqlParameter("@Old_Key", System.Data.SqlDbType.Int) { Value = int.Parse(oldKey) },
+                    new Microsoft.Data.SqlClient.SqlParameter("@New_Key", System.Data.SqlDbType.Int) { Value = int.Parse(newKey) } });
         }
     }
 }
