@@ -179,10 +179,11 @@ namespace EvveRo
                         return;
                 }
 
-                // In export mode the main panel is disabled, and the export buttons take the close
-                // button's place.
+                // In export mode the main panel is disabled, and the export buttons move onto the
+                // form in the close button's place.
                 pback.Enabled = false;
                 pback.SendToBack();
+                Controls.Add(pExpBtn);
                 pExpBtn.Location = Form_Close.Location;
                 pExpBtn.Visible = true;
                 pExpBtn.BringToFront();

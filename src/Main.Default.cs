@@ -248,6 +248,8 @@ namespace EvveRo
         {
             try
             {
+                // The application folder that App Folder opens and the device row records.
+                PathDirectoryName = Application.StartupPath;
                 string docu = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
                 // The last folder of CommonDocuments is dropped. For example,
                 // "C:\Users\Public\Documents" gives the work folder
