@@ -42,7 +42,10 @@ namespace EvveRo
                     try
                     {
                         // A rename typed into the grid is saved back before the same-row check, so
-                        // edits on the current row are kept even when nothing else is reloaded.
+                        // edits on the current row are kept even when nothing else is reloaded. An
+                        // empty name is the mark of a deleted job (bdelete), so the cell keeps the old name.
+                        if (BatchList["Batch_Name", BatchList.CurrentRow.Index].FormattedValue.ToString().Trim() == "")
+                            BatchList["Batch_Name", BatchList.CurrentRow.Index].Value = Default.vRefreshSchedule_Name_RefreshSch[BatchList.CurrentRow.Index];
                         if ((Default.vRefreshSchedule_Name_RefreshSch[BatchList.CurrentRow.Index]).ToString().Trim() != (BatchList["Batch_Name", BatchList.CurrentRow.Index].FormattedValue.ToString()).Trim())
                         {
                             Default.vRefreshSchedule_Name_RefreshSch[BatchList.CurrentRow.Index] = BatchList["Batch_Name", BatchList.CurrentRow.Index].FormattedValue.ToString().Trim();

@@ -146,10 +146,16 @@ namespace EvveRo.Tests
 
         // Job 4: duplicating an entity (Maintenance_Interface's Duplicate branch, Default.DuplicateEntityOption) saves the
         // chosen entity's tables under a new entity with the name and ID entered in the DSInformation window it runs.
-        [Fact(Skip = "DuplicateEntityOption creates the entity but copies none of its tables: DSMetaData.Save writes only statements marked edited and only updates data sources")]
+        [Fact]
         public void DuplicateEntity_SavesItsTablesUnderTheNewEntity()
         {
             StandIn.Connect();
+            // Entity 1's source and table, as the user made them.
+            Execute(@"
+                INSERT INTO [DataSource] ([Entity_Key],[Name],[TypeID],[Enabled],[isDW]) VALUES (1, N'ED source', 0, 1, 0);
+                INSERT INTO [Statement] ([Entity_Key],[StatementID],[Name_Statement],[DataSource_Key],[Enabled],[VersionSequential],[ObjectType])
+                    SELECT 1, 9401, N'ED table', MAX(DataSource_Key), 1, 0, 1 FROM [DataSource] WHERE Entity_Key = 1 AND [Name] = N'ED source';
+                INSERT INTO [StatementColumn] ([Entity_Key],[StatementID],[ColumnID],[SourceColumnName],[SourcePK],[TempForceVMax],[TargetPK]) VALUES (1, 9401, 1, N'ED column', 0, 0, 0);");
             Default.vUser_Key = "1";
             DSSecurity.User_UserName = "admin";
             ClearEntityInMemory();
@@ -190,6 +196,9 @@ namespace EvveRo.Tests
             Assert.Equal("True", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {key}"));
             Assert.Equal(id, Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {key}"));
             Assert.Equal(tables, Scalar($"SELECT count(*) FROM [Statement] WHERE Entity_Key = {key}"));
+            // The table points at the new entity's copy of its source, and keeps its column.
+            Assert.Equal("ED source", Scalar($"SELECT d.[Name] FROM [Statement] s INNER JOIN [DataSource] d ON d.DataSource_Key = s.DataSource_Key WHERE s.Entity_Key = {key} AND d.Entity_Key = {key} AND s.Name_Statement = N'ED table'"));
+            Assert.Equal("ED column", Scalar($"SELECT SourceColumnName FROM [StatementColumn] WHERE Entity_Key = {key} AND StatementID = 9401"));
         }
 
         // Jobs 70 and 69: "Create now" in CTDataWSQL creates the warehouse database on the server and saves it as

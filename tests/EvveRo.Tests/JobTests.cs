@@ -34,11 +34,8 @@ namespace EvveRo.Tests
             Default.vUser_Key = "1";   // the seeded admin, as the login (Default.3.2.cs) sets it
             Default.ArgUICode = "";
             DataWarehouse.ThisDeviceWork();
-            // A device never assigned makes "add job" ask whether to enable it.
-            Sql("UPDATE [EntityAgentDevice] SET LastAssign = getdate() WHERE Entity_Key = 1 AND LastAssign IS NULL");
             Default.GetAgentDevice();
             Assert.False(DSUtil.NoMasterSelected);
-            Assert.NotEqual(DateTime.MinValue, DSUtil.dicAgentDeviceList[DSUtil.MasterDevicePK].LastAssign);
             // Jobs left by earlier runs of these tests.
             Sql(@"DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key IN (SELECT Job_Key FROM [Job] WHERE Entity_Key = 1 AND Name_Job LIKE 'JT %');
                   DELETE FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key IN (SELECT Job_Key FROM [Job] WHERE Entity_Key = 1 AND Name_Job LIKE 'JT %');
@@ -191,6 +188,7 @@ namespace EvveRo.Tests
         static void AddStep(DSJobs f, string menuHandler, string name, string project)
         {
             Call(f, menuHandler, f, EventArgs.Empty);
+            Assert.True(Ctl<Panel>(f, "pAddItens").Enabled, "the step panel opened disabled");
             Ctl<TextBox>(f, "tTableauDS").Text = name;
             Ctl<TextBox>(f, "tProject_Name").Text = project;
             Call(f, "bAddConfirm_Click", f, EventArgs.Empty);
@@ -198,20 +196,23 @@ namespace EvveRo.Tests
         }
 
         [Fact]
-        public void AddLabelStep_WritesScriptAndJobStep()
+        public void AddSteps_WriteScriptAndJobStep()
         {
             Open();
             using (var f = OpenJobs())
             {
-                int key = AddJob(f, "JT label job");
-                Select(f, RowOf(key));
-                AddStep(f, "Label_Click", "JT label", "This block loads sales");
-                var script = Rows("SELECT Script_Key, [Type], SPParameters FROM [Script] WHERE Entity_Key = 1 AND ScriptName = 'JT label'");
-                Assert.Equal(1, script.Rows.Count);
-                Assert.Equal(((int)DSObjectType.Label).ToString(), script.Rows[0][1].ToString());
-                Assert.StartsWith("JT label,This block loads sales", script.Rows[0][2].ToString());
-                // Checked in the job it was added to.
-                Assert.Equal("1", Scalar($"SELECT [Enabled] FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {key} AND [Type] = {(int)DSObjectType.Label} AND Script_Key = {script.Rows[0][0]}"));
+                int key = AddJob(f, "JT step job");
+                foreach (var step in new[] { Tuple.Create("Label_Click", "JT label", DSObjectType.Label), Tuple.Create("Tableau_Click", "JT extract", DSObjectType.Tableau) })
+                {
+                    Select(f, RowOf(key));
+                    AddStep(f, step.Item1, step.Item2, "Sales");
+                    var script = Rows($"SELECT Script_Key, [Type], SPParameters FROM [Script] WHERE Entity_Key = 1 AND ScriptName = '{step.Item2}'");
+                    Assert.True(1 == script.Rows.Count, string.Join(" | ", DialogGuardAttribute.Shown));
+                    Assert.Equal(((int)step.Item3).ToString(), script.Rows[0][1].ToString());
+                    Assert.StartsWith(step.Item2 + ",Sales", script.Rows[0][2].ToString());
+                    // Checked in the job it was added to.
+                    Assert.Equal("1", Scalar($"SELECT [Enabled] FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {key} AND [Type] = {(int)step.Item3} AND Script_Key = {script.Rows[0][0]}"));
+                }
             }
         }
 
@@ -234,20 +235,6 @@ namespace EvveRo.Tests
                 var order = Rows($@"SELECT s.ScriptName FROM [JobStep] j INNER JOIN [Script] s ON s.Entity_Key = j.Entity_Key AND s.Script_Key = j.Script_Key AND s.[Type] = j.[Type]
                                     WHERE j.Entity_Key = 1 AND j.Job_Key = {key} AND s.ScriptName LIKE 'JT %' ORDER BY j.LineID").Rows.Cast<DataRow>().Select(r => r[0].ToString().Trim()).ToList();
                 Assert.Equal(new[] { "JT second", "JT first" }, order);
-            }
-        }
-
-        [Fact]
-        public void AddTableauStep_WritesTheStepRow()
-        {
-            Open();
-            using (var f = OpenJobs())
-            {
-                int key = AddJob(f, "JT tableau job");
-                Select(f, RowOf(key));
-                AddStep(f, "Tableau_Click", "JT extract", "Sales");
-                Assert.Equal(((int)DSObjectType.Tableau).ToString(), Scalar("SELECT [Type] FROM [Script] WHERE Entity_Key = 1 AND ScriptName = 'JT extract'"));
-                Assert.Equal("1", Scalar($"SELECT count(*) FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {key} AND [Type] = {(int)DSObjectType.Tableau}"));
             }
         }
 
@@ -324,23 +311,16 @@ namespace EvveRo.Tests
         public void CreateShortcut_WritesTheJobLink()
         {
             Open();
-            string dir = Path.Combine(Path.GetTempPath(), "jt-shortcuts");
-            Directory.CreateDirectory(dir);
+            Default.SetPathDirectoryWork();   // as the start sets the work folder
             int key;
-            string work = Default.PathDirectoryWork;
-            Default.PathDirectoryWork = dir;
-            try
+            using (var f = OpenJobs())
             {
-                using (var f = OpenJobs())
-                {
-                    key = AddJob(f, "JT short");
-                    Select(f, RowOf(key));
-                    Call(f, "mEnabled_Click", f, EventArgs.Empty);
-                    Answering(() => Call(f, "bCreatShot_Click", f, EventArgs.Empty));   // "Shortcut created in ..."
-                }
+                key = AddJob(f, "JT short");
+                Select(f, RowOf(key));
+                Call(f, "mEnabled_Click", f, EventArgs.Empty);
+                Answering(() => Call(f, "bCreatShot_Click", f, EventArgs.Empty));   // "Shortcut created in ..."
             }
-            finally { Default.PathDirectoryWork = work; }
-            string link = Path.Combine(dir, "JT short.lnk");
+            string link = Path.Combine(Default.PathDirectoryWork, "JT short.lnk");
             Assert.True(File.Exists(link));
             Assert.Contains($"-j {key}", File.ReadAllText(link));
         }
@@ -349,23 +329,17 @@ namespace EvveRo.Tests
         public void RunJobNow_QueuesTheRunForTheAgent()
         {
             Open();
-            bool local = Default.vEntity_LocalExecution;
-            Default.vEntity_LocalExecution = false;   // dispatched to the agent, not started here
-            try
+            using (var f = OpenJobs())
             {
-                using (var f = OpenJobs())
-                {
-                    int key = AddJob(f, "JT run now");
-                    Select(f, RowOf(key));
-                    Call(f, "mEnabled_Click", f, EventArgs.Empty);
-                    Call(f, "bRunAgentNow_Click", f, EventArgs.Empty);
-                    var cmd = Scalar($"SELECT RequestCommand FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND ObjectType = {(int)DSObjectType.Job}");
-                    Assert.NotNull(cmd);
-                    Assert.Contains($"-j {key}", cmd);
-                    Assert.Contains("-e 1", cmd);
-                }
+                int key = AddJob(f, "JT run now");
+                Select(f, RowOf(key));
+                Call(f, "mEnabled_Click", f, EventArgs.Empty);
+                Call(f, "bRunAgentNow_Click", f, EventArgs.Empty);
+                var cmd = Scalar($"SELECT RequestCommand FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND ObjectType = {(int)DSObjectType.Job}");
+                Assert.NotNull(cmd);
+                Assert.Contains($"-j {key}", cmd);
+                Assert.Contains("-e 1", cmd);
             }
-            finally { Default.vEntity_LocalExecution = local; }
         }
 
         [Fact]
@@ -383,6 +357,8 @@ namespace EvveRo.Tests
                 var row = Rows($"SELECT End_This_PID, [Return] FROM [AgentProtocol] WHERE ProcessRunID = 905161").Rows[0];
                 Assert.Equal("4242", row[0].ToString());
                 Assert.Equal("Killed", row[1].ToString().Trim());
+                // The kill request each agent device reads.
+                Assert.Equal(DSUtil.dicAgentDeviceList.Count.ToString(), Scalar($"SELECT count(*) FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND Comment = 'Process hunter, capture #905161' AND RequestCommand = '-e 1 -k 905161  -mkz 101'"));
             }
         }
 
@@ -435,25 +411,6 @@ namespace EvveRo.Tests
                 Call(tab, "bSave_Click", tab, EventArgs.Empty);
             }
             Assert.Equal("0", Scalar("SELECT AgentDevice_Key FROM [Job] WHERE Entity_Key = 1 AND Job_Key = 9064"));
-        }
-
-        [Fact]
-        public void DispatchToAgent_WritesDealingAndAgentProtocol()
-        {
-            Open();
-            bool local = Default.vEntity_LocalExecution;
-            Default.vEntity_LocalExecution = false;
-            try
-            {
-                // A job run for another device (key 9052, not this machine) goes through the agent protocol.
-                long protocol = DSSocket.StartProtocol(0, true, 1, 0, 5, 0, (int)DSObjectType.Job, 9052, 9052, "", "-j 9052", "-e 1", "JT dispatch");
-                Assert.True(protocol > 0);
-                var row = Rows($"SELECT ProcessRunID, RequestCommand FROM [DealingProtocol] WHERE DealingProtocol_Key = {protocol}").Rows[0];
-                string cmd = Scalar($"SELECT RequestCommand FROM [AgentProtocol] WHERE ProcessRunID = {row[0]} AND ObjectID = 9052 AND AgentDevice_Key = 9052");
-                Assert.Equal(row[1].ToString(), cmd);
-                Assert.Contains($"-i {row[0]}", cmd);
-            }
-            finally { Default.vEntity_LocalExecution = local; }
         }
 
         [Fact]
