@@ -156,49 +156,59 @@ namespace EvveRo.Tests
                 INSERT INTO [Statement] ([Entity_Key],[StatementID],[Name_Statement],[DataSource_Key],[Enabled],[VersionSequential],[ObjectType])
                     SELECT 1, 9401, N'ED table', MAX(DataSource_Key), 1, 0, 1 FROM [DataSource] WHERE Entity_Key = 1 AND [Name] = N'ED source';
                 INSERT INTO [StatementColumn] ([Entity_Key],[StatementID],[ColumnID],[SourceColumnName],[SourcePK],[TempForceVMax],[TargetPK]) VALUES (1, 9401, 1, N'ED column', 0, 0, 0);");
-            Default.vUser_Key = "1";
-            DSSecurity.User_UserName = "admin";
-            ClearEntityInMemory();
-            Default.vEntity_Key = "1";      // as DSADMClientLs hands on the entity chosen to duplicate
-            Default.gAppFlagLockedmode = true;
-            string id = "ED" + DateTime.Now.ToString("HHmmssfff");
-            string tables = Scalar("SELECT count(*) FROM [Statement] WHERE Entity_Key = 1");
-            EventHandler enter = null;
-            enter = (sender, e) =>
+            try
             {
-                Application.Idle -= enter;
-                foreach (Form form in Application.OpenForms)
+                Default.vUser_Key = "1";
+                DSSecurity.User_UserName = "admin";
+                ClearEntityInMemory();
+                Default.vEntity_Key = "1";      // as DSADMClientLs hands on the entity chosen to duplicate
+                Default.gAppFlagLockedmode = true;
+                string id = "ED" + DateTime.Now.ToString("HHmmssfff");
+                string tables = Scalar("SELECT count(*) FROM [Statement] WHERE Entity_Key = 1");
+                EventHandler enter = null;
+                enter = (sender, e) =>
                 {
-                    if (form is DSInformation info)
+                    Application.Idle -= enter;
+                    foreach (Form form in Application.OpenForms)
                     {
-                        try
+                        if (form is DSInformation info)
                         {
-                            Field<TextBox>(info, "tCname").Text = "Entity copy " + id;
-                            Field<TextBox>(info, "tCsite").Text = id;
-                            Field<TextBox>(info, "tSend").Text = "owner@example.com";
-                            Call(info, "bSave_Click", info, EventArgs.Empty);
-                        }
-                        finally
-                        {
-                            if (!info.IsDisposed)
+                            try
                             {
-                                info.Dispose();     // ends Application.Run without the close prompt
+                                Field<TextBox>(info, "tCname").Text = "Entity copy " + id;
+                                Field<TextBox>(info, "tCsite").Text = id;
+                                Field<TextBox>(info, "tSend").Text = "owner@example.com";
+                                Call(info, "bSave_Click", info, EventArgs.Empty);
                             }
+                            finally
+                            {
+                                if (!info.IsDisposed)
+                                {
+                                    info.Dispose();     // ends Application.Run without the close prompt
+                                }
+                            }
+                            break;
                         }
-                        break;
                     }
-                }
-            };
-            Application.Idle += enter;
-            Assert.True((bool)Call(typeof(Default), "DuplicateEntityOption"));
-            int key = int.Parse(Default.vEntity_Key);
-            Assert.NotEqual(1, key);
-            Assert.Equal("True", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {key}"));
-            Assert.Equal(id, Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {key}"));
-            Assert.Equal(tables, Scalar($"SELECT count(*) FROM [Statement] WHERE Entity_Key = {key}"));
-            // The table points at the new entity's copy of its source, and keeps its column.
-            Assert.Equal("ED source", Scalar($"SELECT d.[Name] FROM [Statement] s INNER JOIN [DataSource] d ON d.DataSource_Key = s.DataSource_Key WHERE s.Entity_Key = {key} AND d.Entity_Key = {key} AND s.Name_Statement = N'ED table'"));
-            Assert.Equal("ED column", Scalar($"SELECT SourceColumnName FROM [StatementColumn] WHERE Entity_Key = {key} AND StatementID = 9401"));
+                };
+                Application.Idle += enter;
+                Assert.True((bool)Call(typeof(Default), "DuplicateEntityOption"));
+                int key = int.Parse(Default.vEntity_Key);
+                Assert.NotEqual(1, key);
+                Assert.Equal("True", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {key}"));
+                Assert.Equal(id, Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {key}"));
+                Assert.Equal(tables, Scalar($"SELECT count(*) FROM [Statement] WHERE Entity_Key = {key}"));
+                // The table points at the new entity's copy of its source, and keeps its column.
+                Assert.Equal("ED source", Scalar($"SELECT d.[Name] FROM [Statement] s INNER JOIN [DataSource] d ON d.DataSource_Key = s.DataSource_Key WHERE s.Entity_Key = {key} AND d.Entity_Key = {key} AND s.Name_Statement = N'ED table'"));
+                Assert.Equal("ED column", Scalar($"SELECT SourceColumnName FROM [StatementColumn] WHERE Entity_Key = {key} AND StatementID = 9401"));
+            }
+            finally
+            {
+                // Entity 1 as the seed has it again, for the tests after this one.
+                Execute(@"DELETE FROM [StatementColumn] WHERE Entity_Key = 1 AND StatementID = 9401;
+                    DELETE FROM [Statement] WHERE Entity_Key = 1 AND StatementID = 9401;
+                    DELETE FROM [DataSource] WHERE Entity_Key = 1 AND [Name] = N'ED source';");
+            }
         }
 
         // Jobs 70 and 69: "Create now" in CTDataWSQL creates the warehouse database on the server and saves it as
