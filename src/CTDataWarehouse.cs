@@ -250,6 +250,8 @@ namespace EvveRo
                     // With MultiSelect off this raises SelectionChanged, which sets selectedDW to
                     // this row's ID.
                     dr.Selected = true;
+                    // Mono then moves the selection to the list position: the current cell takes it along.
+                    dgDWS.CurrentCell = dr.Cells["DataWarehouse_key"];
                     break;
                 }
             }

@@ -389,6 +389,8 @@ namespace EvveRo
             DSMail.NotificationType = 0;
             dicDataSource.Clear();
             dicStatement.Clear();
+            // A new entity has no warehouse of its own yet: key 1 makes CTDataWarehouse add one.
+            DSDataWarehouse.Key = "1";
             DSConstantArea.Activate_ColumnEntityId = true;
             vEntity_Key = NewEntityKey();
             ConfirmReturn = false;

@@ -777,8 +777,8 @@ INSERT INTO [dbo].[User] ([User_Key], [UserName], [UserToken], [UserPasswordE], 
 SET IDENTITY_INSERT [dbo].[User] OFF;
 
 SET IDENTITY_INSERT [dbo].[Entity] ON;
-INSERT INTO [dbo].[Entity] ([Entity_Key], [Name_Entity], [EntityID], [Enabled], [User_Owner_Key], [User_lock_Key], [User_Key], [DataWarehouse_Key], [DebugLevel], [Locked], [LocalExecution], [MetadataETLVersion])
-    VALUES (1, N'EvveRo', N'1', 1, 1, 0, 1, 1, 0, 0, 1, '2026.08.046');
+INSERT INTO [dbo].[Entity] ([Entity_Key], [Name_Entity], [EntityID], [Enabled], [User_Owner_Key], [User_lock_Key], [User_Key], [DataWarehouse_Key], [DebugLevel], [Locked], [LocalExecution], [MetadataETLVersion], [EntityEmailUsername])
+    VALUES (1, N'EvveRo', N'1', 1, 1, 0, 1, 1, 0, 0, 1, '2026.08.046', N'admin');
 SET IDENTITY_INSERT [dbo].[Entity] OFF;
 
 INSERT INTO [dbo].[EntityUser] ([Entity_Key], [EntityID], [User_Key], [ActiveAt]) VALUES (1, N'1', 1, getdate());
