@@ -748,7 +748,7 @@ namespace EvveRo
                         SetTypeInTreeViewFastNode(CurrentTreeNode, keyField, comboValueType, Iconcode);
                     }
                     var sourceTargetIndex = Default.dicStatement[tag].vStamentColumnsList.FindIndex(c => c.TargetColumnName == keyField);
-                    if (sourceTargetIndex == -1) Default.dicStatement[tag].vStamentColumnsList.FindIndex(c => DSToolkitBase.DSUnBracket(c.TargetColumnName) == Default.DSBracket(keyField));
+                    if (sourceTargetIndex == -1) sourceTargetIndex = Default.dicStatement[tag].vStamentColumnsList.FindIndex(c => DSToolkitBase.DSUnBracket(c.TargetColumnName) == DSToolkitBase.DSUnBracket(keyField));
 
                     if (sourceTargetIndex > -1)
                     {

@@ -56,7 +56,7 @@ namespace EvveRo.CustomControls
             dt.Columns.Add("DataSource_Key", typeof(int));
             dt.Columns.Add("DataSource", typeof(string));
             dt.Columns.Add("TypeID", typeof(string));
-            dt.Columns.Add("AgentDevice_Key", typeof(int));
+            dt.Columns.Add("AgentDevice_Key", typeof(string));
             dt.Columns.Add("ObjectIcon", typeof(Bitmap));
 
             try
@@ -85,6 +85,8 @@ namespace EvveRo.CustomControls
                     }
                 }
 
+                foreach (DataRow r in dt.Rows)
+                    r["AgentDevice_Key"] = ((DataTable)((DataGridViewComboBoxColumn)dgvAgents.Columns["AgentDevice_Key"]).DataSource).Select("AgentDevice_Key = " + int.Parse(r["AgentDevice_Key"].ToString())).Select(a => a["Alias"]).FirstOrDefault() ?? r["AgentDevice_Key"];
                 dgvAgents.DataSource = dt;
 
                 dgvAgents.Columns["ObjectIcon"].DisplayIndex = 0;
@@ -127,7 +129,7 @@ namespace EvveRo.CustomControls
             dt.Columns.Add("DataSource_Key", typeof(int));
             dt.Columns.Add("DataSource", typeof(string));
             dt.Columns.Add("TypeID", typeof(string));
-            dt.Columns.Add("AgentDevice_Key", typeof(int));
+            dt.Columns.Add("AgentDevice_Key", typeof(string));
             dt.Columns.Add("ObjectIcon", typeof(Bitmap));
 
             try
@@ -159,6 +161,7 @@ namespace EvveRo.CustomControls
                 var dtAgentList = new DataTable();
                 dtAgentList.Columns.Add("Alias", typeof(string));
                 dtAgentList.Columns.Add("AgentDevice_Key", typeof(int));
+                dtAgentList.Rows.Add("Master", -1);
 
                 // Only enabled devices are offered. The value stored is the dictionary key, and
                 // the label is the alias.
@@ -176,13 +179,17 @@ namespace EvveRo.CustomControls
                     }
                 }
                 
+                // Under Mono the combo cell keeps the text it shows as its value: the grid holds the
+                // device's name, and bSave_Click turns it back into the key through this list.
+                foreach (DataRow r in dt.Rows)
+                    r["AgentDevice_Key"] = dtAgentList.Select("AgentDevice_Key = " + int.Parse(r["AgentDevice_Key"].ToString())).Select(a => a["Alias"]).FirstOrDefault() ?? r["AgentDevice_Key"];
                 // The combo column is added before the table is bound so that its DataPropertyName
                 // claims AgentDevice_Key and the grid does not auto-generate a plain column for
                 // it; bSave_Click reads the cell through the Name "AgentDevice_Key".
                 DataGridViewComboBoxColumn commboBox = new DataGridViewComboBoxColumn
                 {
                     DataPropertyName = "AgentDevice_Key",
-                    ValueMember = "AgentDevice_Key",
+                    ValueMember = "Alias",
                     DisplayMember = "Alias",
                     HeaderText = "Device Name",
                     Name = "AgentDevice_Key",
@@ -317,7 +324,7 @@ namespace EvveRo.CustomControls
                 foreach (DataGridViewRow row in dgvAgents.Rows)
                 {
                     int dsKey = Convert.ToInt32(row.Cells["DataSource_Key"].Value.ToString());
-                    int dsAgentKey = int.Parse(row.Cells["AgentDevice_Key"].Value.ToString());
+                    int dsAgentKey = ((DataTable)((DataGridViewComboBoxColumn)dgvAgents.Columns["AgentDevice_Key"]).DataSource).Select("Alias = '" + row.Cells["AgentDevice_Key"].Value.ToString().Replace("'", "''") + "'").Select(a => (int)a["AgentDevice_Key"]).First();
                     // -1 is stored with the name "Master". Any other key takes the full name of
                     // that device.
                     string dsDeviceFullName = dsAgentKey == -1 ? "Master" : DSUtil.DSWSFullName(dsAgentKey);

@@ -71,7 +71,7 @@ namespace EvveRo.CustomControls
             DataTable dt = new DataTable();
             dt.Columns.Add("Job_Key", typeof(int));
             dt.Columns.Add("Job", typeof(string));
-            dt.Columns.Add("AgentDevice_Key", typeof(int));
+            dt.Columns.Add("AgentDevice_Key", typeof(string));
 
 
             try
@@ -91,6 +91,8 @@ namespace EvveRo.CustomControls
                     
                 }
 
+                foreach (DataRow r in dt.Rows)
+                    r["AgentDevice_Key"] = ((DataTable)((DataGridViewComboBoxColumn)dgvJobs.Columns["AgentDevice_Key"]).DataSource).Select("AgentDevice_Key = " + int.Parse(r["AgentDevice_Key"].ToString())).Select(a => a["Alias"]).FirstOrDefault() ?? r["AgentDevice_Key"];
                 dgvJobs.DataSource = dt;
 
 
@@ -133,7 +135,7 @@ namespace EvveRo.CustomControls
             DataTable dt = new DataTable();
             dt.Columns.Add("Job_Key", typeof(int));
             dt.Columns.Add("Job", typeof(string));
-            dt.Columns.Add("AgentDevice_Key", typeof(int));
+            dt.Columns.Add("AgentDevice_Key", typeof(string));
 
 
             try
@@ -181,7 +183,7 @@ namespace EvveRo.CustomControls
                 DataGridViewComboBoxColumn comboBoxCol = new DataGridViewComboBoxColumn()
                 {
                     DataPropertyName = "AgentDevice_Key",
-                    ValueMember = "AgentDevice_Key",
+                    ValueMember = "Alias",
                     DisplayMember = "Alias",
                     HeaderText = "Device Name",
                     Name = "AgentDevice_Key",
@@ -193,6 +195,10 @@ namespace EvveRo.CustomControls
                 };
 
                 dgvJobs.Columns.Add(comboBoxCol);
+                // Under Mono the combo cell keeps the text it shows as its value: the grid holds the
+                // device's name, and bSave_Click turns it back into the key through dt2.
+                foreach (DataRow r in dt.Rows)
+                    r["AgentDevice_Key"] = ((DataTable)((DataGridViewComboBoxColumn)dgvJobs.Columns["AgentDevice_Key"]).DataSource).Select("AgentDevice_Key = " + int.Parse(r["AgentDevice_Key"].ToString())).Select(a => a["Alias"]).FirstOrDefault() ?? r["AgentDevice_Key"];
 
 
                 dgvJobs.DataSource = dt;
@@ -262,9 +268,8 @@ namespace EvveRo.CustomControls
 
                     // Key -1 is saved with the device name Master; any other key stores the full
                     // name DSUtil gives for it.
-                    string DeviceName = (int.Parse(row.Cells["AgentDevice_Key"].Value.ToString())) == -1 ? "Master" : DSUtil.DSAgentFullName(int.Parse(row.Cells["AgentDevice_Key"].Value.ToString()));
-
-                    int AgentDevice_Key = int.Parse(row.Cells["AgentDevice_Key"].Value.ToString());
+                    int AgentDevice_Key = ((DataTable)((DataGridViewComboBoxColumn)dgvJobs.Columns["AgentDevice_Key"]).DataSource).Select("Alias = '" + row.Cells["AgentDevice_Key"].Value.ToString().Replace("'", "''") + "'").Select(a => (int)a["AgentDevice_Key"]).First();
+                    string DeviceName = AgentDevice_Key == -1 ? "Master" : DSUtil.DSAgentFullName(AgentDevice_Key);
 
 
                     // Each grid row is written by its own ExecuteNonQuery call.

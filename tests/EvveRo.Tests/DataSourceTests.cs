@@ -119,7 +119,7 @@ namespace EvveRo.Tests
             }
         }
 
-        [Fact(Skip = "On a fresh metadata database the first dictionary read of a process leaves [DataSource].[MetadataDictionary] empty; open")]
+        [Fact]
         public void SqlServerSource_SaveWritesTheSourceRow_AndItsTablesAreRead()
         {
             int key = SqlServerSource("Sql" + Tag, "EvveRoMetadata");
@@ -318,6 +318,35 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void SqlServerDialog_EmptyAliasIsRefused_AndTheDialogStaysOpen()
+        {
+            NewSource((int)eDataSource.MS_SQL_Server, "MS SQL Server", d => d.vDataSource_ServerName = "(Local)");
+            var form = new CTDataSSQL();
+            string box = null;
+            bool openAfter = false;
+            int step = 0;
+            using (var t = new Timer { Interval = 300 })
+            {
+                t.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f != form).ToArray())
+                    {
+                        box = box ?? f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) as string;
+                        f.DialogResult = DialogResult.Cancel;
+                    }
+                    if (step == 0 && form.Visible) { step = 1; Ctl<TextBox>(form, "tDNS").Text = ""; Ctl<Button>(form, "bSave").PerformClick(); }
+                    else if (step == 1 && box != null) { step = 2; openAfter = form.Visible; form.Close(); }
+                };
+                t.Start();
+                // Properties and Add Source open the form as a dialog; the user clears the alias and presses Save.
+                form.ShowDialog();
+            }
+            Assert.Contains("Alias", box ?? "");
+            Assert.True(openAfter, "the dialog closed after the refused save");
+            Assert.Equal(0, form.currDataSource.vDataSource_Key);
+        }
+
+        [Fact]
         public void SourceProperties_SaveUpdatesTheSameRow()
         {
             int key = SqlServerSource("Edit" + Tag, "EvveRoMetadata");
@@ -334,6 +363,50 @@ namespace EvveRo.Tests
             Assert.Equal($"Edited{Tag}|EvveRoDW", Row(key, "Name, DBName"));
             Assert.Equal("0", Md($"SELECT COUNT(*) FROM [DataSource] WHERE [Name] = 'Edit{Tag}'"));
             Assert.Equal("EvveRoDW", Default.dicDataSource[key].vDataSource_DBName);
+        }
+
+        [Fact]
+        public void ChangeType_PropertiesOpenTheNewTypesDialog_AndItsSaveRewritesTheRow()
+        {
+            PgSource();
+            int key = SqlServerSource("Chg" + Tag, "EvveRoMetadata");
+            StandIn.OpenEntity();
+            Default.ArgUICode = "";
+            DSConstantArea.IsActiveInterface = false;
+            var main = new DSMain();
+            NoBox(main.Show);
+            var tree = Ctl<TreeViewFast>(main, "tvwSourceTables");
+            tree.SelectedNode = tree.Nodes[key.ToString()];
+            var seen = new System.Collections.Generic.List<string>();
+            using (var t = new Timer { Interval = 300 })
+            {
+                t.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                    {
+                        if (seen.Contains(f.GetType().Name)) continue;
+                        seen.Add(f.GetType().Name);
+                        if (f is CTDataSSQL)   // the source's own dialog: Change > PostgreSQL
+                            typeof(ChangeDsButton).GetMethod("MPostgres_Click", BindingFlags.Instance | BindingFlags.NonPublic)
+                                .Invoke(Ctl<ChangeDsButton>(f, "changeDsButton1"), new object[] { null, EventArgs.Empty });
+                        else if (f is CTDataSPostgres)
+                        {
+                            Ctl<TextBox>(f, "tAlias").Text = "Chg" + Tag;
+                            Ctl<TextBox>(f, "tServerName").Text = "127.0.0.1";
+                            Ctl<TextBox>(f, "tPort").Text = PgPort;
+                            Ctl<TextBox>(f, "Database").Text = PgDb;
+                            Ctl<StandardLogin>(f, "loginComponent").Username = "postgres";
+                            f.GetType().GetMethod("Save_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty });
+                        }
+                        else f.DialogResult = DialogResult.Cancel;
+                    }
+                };
+                t.Start();
+                typeof(DSMain).GetMethod("bDsProperties_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { null, EventArgs.Empty });
+            }
+            main.Close();
+            Assert.Contains("CTDataSPostgres", seen);
+            Assert.Equal($"Chg{Tag}|{PgDb}|6", Row(key, "Name, DBName, TypeID"));
         }
 
         [Fact]
@@ -363,8 +436,19 @@ namespace EvveRo.Tests
             NoBox(host.Show);
             var grid = Ctl<DataGridView>(tab, "dgvAgents");
             var row = grid.Rows.Cast<DataGridViewRow>().Single(r => Convert.ToInt32(r.Cells["DataSource_Key"].Value) == key);
-            Assert.Equal(-1, Convert.ToInt32(row.Cells["AgentDevice_Key"].Value));
-            row.Cells["AgentDevice_Key"].Value = device;
+            Assert.Equal("Master", row.Cells["AgentDevice_Key"].FormattedValue);
+            // The device picked in the row's Device Name combo, as the user picks it.
+            var list = (System.Data.DataTable)((DataGridViewComboBoxColumn)grid.Columns["AgentDevice_Key"]).DataSource;
+            string alias = list.Select("AgentDevice_Key = " + device)[0]["Alias"].ToString();
+            grid.CurrentCell = row.Cells["AgentDevice_Key"];
+            NoBox(() =>
+            {
+                grid.BeginEdit(true);
+                var combo = (ComboBox)grid.EditingControl;
+                combo.SelectedIndex = combo.FindStringExact(alias);
+                grid.EndEdit();
+            });
+            Assert.Equal(alias, row.Cells["AgentDevice_Key"].FormattedValue);
             Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.True(Default.dicDataSource.ContainsKey(Convert.ToInt32(r.Cells["DataSource_Key"].Value))));
 
             Click(tab, "bSave_Click");
@@ -378,13 +462,13 @@ namespace EvveRo.Tests
         public void Connect_SavesAndAsksTheSourcesAgentToReadIt()
         {
             NewSource((int)eDataSource.MS_SQL_Server, "MS SQL Server", d => d.vDataSource_ServerName = "(Local)");
-            // An agent device of these tests, online (LastRun now), in the entity's device list; the
-            // entity runs through its agents.
+            // An agent device of these tests, online (LastRun now); the program reads it into its device list.
             int device = int.Parse(Md($@"INSERT INTO [AgentDevice] ([User_Key], [AgentType], [LastRun], [DeviceFullName], [Alias], [Enabled])
                 VALUES (1, 'C', GETDATE(), 'agent{Tag}', 'Agent {Tag}', 1); SELECT CAST(SCOPE_IDENTITY() AS int);"));
-            DSUtil.dicAgentDeviceList[device] = new DSWindowsDevice { AgentDevice_Key = device, DeviceFullName = "agent" + Tag, Alias = "Agent " + Tag, Enabled = true, AgentType = "C" };
-            bool local = Default.vEntity_LocalExecution, monitor = DSInstanceControl.ActiveMonitor;
-            Default.vEntity_LocalExecution = DSInstanceControl.ActiveMonitor = false;
+            Md($"INSERT INTO [EntityAgentDevice] ([IsDefault], [Entity_Key], [AgentDevice_Key]) VALUES (0, 1, {device}); SELECT 1");
+            Default.GetAgentDevice();
+            bool monitor = DSInstanceControl.ActiveMonitor;
+            DSInstanceControl.ActiveMonitor = false;
             try
             {
                 int key = Save(new CTDataSSQL(), f =>
@@ -404,10 +488,8 @@ namespace EvveRo.Tests
             }
             finally
             {
-                Default.vEntity_LocalExecution = local;
                 DSInstanceControl.ActiveMonitor = monitor;
-                DSUtil.dicAgentDeviceList.Remove(device);
-                Md($"DELETE FROM [AgentDevice] WHERE AgentDevice_Key = {device}");
+                Md($"DELETE FROM [EntityAgentDevice] WHERE AgentDevice_Key = {device}; DELETE FROM [AgentDevice] WHERE AgentDevice_Key = {device}");
             }
         }
     }

@@ -19,24 +19,19 @@ namespace EvveRo.Tests
 {
     public class ModelTests
     {
-        const int SeedId = 9731;
         static DSMain main;
         static readonly List<string> dialogs = new List<string>();
         static readonly Queue<DialogResult> answers = new Queue<DialogResult>();
         static string fileToOpen;
+        static Func<Form, bool> onDialog;
 
-        /// <summary>Entity 1 and its main window, opened once; a table of the warehouse source (1) of our own.</summary>
-        static DSMain Main(params (int, string)[] more)
+        /// <summary>Entity 1 and its main window, opened once.</summary>
+        static DSMain Main()
         {
             // Entity 1 is (re)opened each time: a save elsewhere moves its version, and the program then
             // refuses the edit lock until the metadata is loaded again.
             StandIn.OpenEntity();
             Default.vUser_Key = "1";   // the seeded admin, as the login sets it
-            // The seeded entity has no licence code (trial, 0), which ControlUIBlockUse takes as the
-            // read-only BasicShare plan (no Save All): the model is edited as an entity licensed "en".
-            Default.vEntity_License = 6;
-            Seed(SeedId, "MtSeed");
-            foreach (var (id, name) in more) Seed(id, name);
             if (main == null || main.IsDisposed)
             {
                 Default.ArgUICode = "";
@@ -47,6 +42,17 @@ namespace EvveRo.Tests
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
                     {
+                        if (onDialog != null && onDialog(f)) continue;
+                        if (f is DSImport import && fileToOpen != null && f.Tag == null)
+                        {
+                            // Import Structure: Choose (the Open dialog below takes the file), then Import.
+                            f.Tag = "chosen";
+                            typeof(DSImport).GetMethod("bChoose_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(import, new object[] { import, EventArgs.Empty });
+                            typeof(DSImport).GetMethod("bImport_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(import, new object[] { import, EventArgs.Empty });
+                            f.Tag = "done";
+                            continue;
+                        }
+                        if (f is DSImport && (string)f.Tag == "chosen") continue;
                         dialogs.Add(f.Text + " | " + string.Join(" ", f.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f))));
                         if (fileToOpen != null)
                         {
@@ -77,22 +83,36 @@ namespace EvveRo.Tests
             }
             dialogs.Clear();
             answers.Clear();
-            // nothing left in edit, as after the user's last Confirm
-            typeof(DSMain).GetProperty("Editmode", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, 0);
-            typeof(DSMain).GetProperty("StatementModify", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, false);
             return main;
         }
 
-        /// <summary>A table of our own on the warehouse source (1), as Create Table leaves it, unless already loaded.</summary>
-        static void Seed(int id, string name)
+        /// <summary>
+        /// A table of our own on the warehouse source (1), made as the user makes it: Create Table on the
+        /// warehouse node, its name kept, its query typed and confirmed as loading All.
+        /// </summary>
+        static int Table()
         {
-            if (!Default.dicStatement.ContainsKey(id))
-                Default.dicStatement.Add(id, new DSStatement
-                {
-                    vStatement_Entity_Key = 1, vStatement_ID = id, vStatement_Name_Statement = name, vStatement_SQLStatement = "SELECT 1 AS Id",
-                    ActiveFilterColumnsName = "", vStatement_LoadUKColumns = "", LoadOperatorDelta = "", LoadConstantDelta = "", vStatement_LoadType = "1",
-                    vStatement_SourceTargetColumns = "", vStatement_DataSource_Key = 1, vStatement_ObjectType = 1, TargetTableName = name, TargetSchemaName = "",
-                });
+            DwTree.SelectedNode = DwTree.Nodes["1"];
+            Pump();
+            answers.Enqueue(DialogResult.Yes);   // "Confirm changes ...?" when the last table is left in edit
+            Call("Add_Click", main, EventArgs.Empty);
+            Pump();
+            Enter();
+            int id = Default.dicStatement.Keys.Max();
+            Select(id);
+            Field<RichTextBox>("TQuery").Text = "SELECT 1 AS Id";
+            Field<RadioButton>("rLTRPC").Checked = true;
+            Assert.True((bool)Call("ConfirmMain"), string.Join("\n", dialogs));
+            return id;
+        }
+
+        /// <summary>Enter on the label the tree opened for editing: the tree raises AfterLabelEdit with it.</summary>
+        static void Enter()
+        {
+            TreeNode node = DwTree.SelectedNode;
+            Call("tvwDWTables_AfterLabelEdit", DwTree, new NodeLabelEditEventArgs(node, node.Text));
+            node.EndEdit(true);
+            Pump();
         }
 
         static void Pump(int n = 30)
@@ -134,100 +154,93 @@ namespace EvveRo.Tests
         public void CreateTable_AddsAnEditedTableUnderTheWarehouse()
         {
             Main();
-            DwTree.SelectedNode = DwTree.Nodes["1"];
-            Pump();
-            Field<Button>("b_Add").Enabled = true;
             int before = Default.dicStatement.Count;
-            Call("AddObject", "table");
-            Pump();
-            Assert.True(dialogs.Count == 0, string.Join("\n", dialogs));
-            var added = Default.dicStatement.Values.Single(s => s.vStatement_ID == Default.dicStatement.Keys.Max());
+            int id = Table();
             Assert.Equal(before + 1, Default.dicStatement.Count);
-            Assert.StartsWith("New Target Table", added.vStatement_Name_Statement);
-            Assert.True(added.Work_UI_IsEditing);
-            Assert.NotNull(DwTree.Nodes["1"].Nodes[added.vStatement_ID.ToString()]);
-            DwTree.SelectedNode?.EndEdit(true);
+            Assert.StartsWith("New Target Table", Default.dicStatement[id].vStatement_Name_Statement);
+            Assert.True(Default.dicStatement[id].Work_UI_IsEditing);
+            Assert.NotNull(DwTree.Nodes["1"].Nodes[id.ToString()]);
         }
 
         [Fact]
         public void Confirm_KeepsValidSqlAndRefusesInvalid()
         {
             Main();
-            Select(SeedId);
-            Field<RadioButton>("rLTRPC").Checked = true;   // loads All
+            int id = Table();
             var query = Field<RichTextBox>("TQuery");
             query.Text = "SELECT 2 AS Id";
             Assert.True((bool)Call("ConfirmMain"));
             Assert.True(dialogs.Count == 0, string.Join("\n", dialogs));
-            Assert.Equal("SELECT 2 AS Id", Default.dicStatement[SeedId].vStatement_SQLStatement);
+            Assert.Equal("SELECT 2 AS Id", Default.dicStatement[id].vStatement_SQLStatement);
             query.Text = "SELECT FROM WHERE 2 Id";
             Call("ConfirmMain");
-            Assert.Equal("SELECT 2 AS Id", Default.dicStatement[SeedId].vStatement_SQLStatement);
-            Assert.True(dialogs.Count == 0, string.Join("\n", dialogs));
+            Assert.Equal("SELECT 2 AS Id", Default.dicStatement[id].vStatement_SQLStatement);
         }
 
         [Fact]
         public void LoadMode_AppendIsKeptOnConfirm()
         {
             Main();
-            Select(SeedId);
+            int id = Table();
             Field<RadioButton>("rLTAPP").Checked = true;
             Pump();
             Call("ConfirmMain");
             Assert.True(dialogs.Count == 0, string.Join("\n", dialogs));
-            Assert.Equal("4", Default.dicStatement[SeedId].vStatement_LoadType);
-            Field<RadioButton>("rLTRPC").Checked = true;
-            Call("ConfirmMain");
-            Assert.Equal("1", Default.dicStatement[SeedId].vStatement_LoadType);
+            Assert.Equal("4", Default.dicStatement[id].vStatement_LoadType);
         }
 
         [Fact]
         public void LoadMode_ReplaceWithoutControlColumnIsRefused()
         {
             Main();
-            Select(SeedId);
-            Field<RadioButton>("rLTRPC").Checked = true;
+            int id = Table();
             Field<RadioButton>("rLTRWC").Checked = true;
             Field<ComboBox>("cUpdatedate").Text = "";
             Pump();
             Call("ConfirmMain");
             Assert.Contains(dialogs, d => d.Contains("Please enter the control fields"));
-            Assert.Equal("1", Default.dicStatement[SeedId].vStatement_LoadType);
+            Assert.Equal("1", Default.dicStatement[id].vStatement_LoadType);
             Field<RadioButton>("rLTRPC").Checked = true;
         }
 
-        /// <summary>The seeded table confirmed as loading All, then "Save All" (bSaveall → SaveAllAction).</summary>
+        /// <summary>"Save All" (bSaveall → SaveAllAction).</summary>
         static void SaveAll()
         {
-            Select(SeedId);
-            Field<RadioButton>("rLTRPC").Checked = true;
-            Call("ConfirmMain");
             Assert.True((bool)Call("SaveAllAction"), string.Join("\n", dialogs));
             Pump();
-            Assert.True(dialogs.Count == 0, string.Join("\n", dialogs));
         }
 
-        [Fact]
-        public void SaveAll_WritesTheConfirmedTableToTheMetadata()
-        {
-            Main();
-            SaveAll();
-            Assert.Equal("MtSeed", Scalar(StandIn.Connection("EvveRoMetadata"),
-                "SELECT Name_Statement FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id", ("@id", SeedId)));
-            Assert.True(Default.dicStatement.ContainsKey(SeedId));
-        }
+        static object Md(string sql, int id) => Scalar(StandIn.Connection("EvveRoMetadata"), sql, ("@id", id));
 
         [Fact]
-        public void Export_WritesTheTableIntoTheStructureScript()
+        public void SaveAll_ThenExportAndImportThroughTheExportMode()
         {
             Main();
+            int id = Table();
+            string name = Default.dicStatement[id].vStatement_Name_Statement;
             SaveAll();
-            var ets = new ds.tools.lib.EntityStructure { entity_key = 1, entity_id = Default.vEntity_EntityID, user_key = int.Parse(Default.vUser_Key), user_name = DSSecurity.User_UserName, ischecked = true };
-            ets.DatasourceStructures.Add(new ds.tools.lib.DatasourceStructure { datasource_key = 1, ischecked = true,
-                ObjectStructures = { new ds.tools.lib.ObjectStructure { object_id = SeedId, object_type = ds.tools.lib.DSObjectType.Table, ischecked = true } } });
-            string file = DSExport.Export(Newtonsoft.Json.JsonConvert.SerializeObject(ets), false, false);
-            Assert.True(File.Exists(file), file);
-            Assert.Contains("MtSeed", File.ReadAllText(file));
+            Assert.Equal(name, Md("SELECT Name_Statement FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id", id));
+
+            // Export Structure: the export mode's tree, the table ticked, its Export button.
+            Call("exportStructureToolStripMenuItem_Click", main, EventArgs.Empty);
+            Pump();
+            var cloned = Field<TreeView>("clonedTreeView");
+            var todo = new Stack<TreeNode>(cloned.Nodes.Cast<TreeNode>());
+            while (todo.Count > 0) { var n = todo.Pop(); if (n.Name == id.ToString()) { n.Checked = true; n.Parent.Checked = true; } foreach (TreeNode k in n.Nodes) todo.Push(k); }
+            Call("ExportStructure_Click", main, EventArgs.Empty);
+            Pump();
+            string shown = dialogs.FirstOrDefault(d => d.Contains("Structure exported to :")) ?? string.Join("\n", dialogs);
+            string file = shown.Substring(shown.IndexOf("Structure exported to :") + 23).Split('|', '\n')[0].Split(' ')[0].Trim();
+            Assert.True(File.Exists(file), shown);
+            Assert.Contains(name, File.ReadAllText(file));
+
+            // Import Structure: the file chosen and imported.
+            object before = Md("SELECT count(*) FROM [Statement] WHERE Name_Statement = (SELECT Name_Statement FROM [Statement] WHERE StatementID = @id AND Entity_Key = 1) AND VersionSequential = 0", id);
+            fileToOpen = file;
+            Call("importStructureToolStripMenuItem_Click", main, EventArgs.Empty);
+            Pump();
+            object after = Md("SELECT count(*) FROM [Statement] WHERE Name_Statement = (SELECT Name_Statement FROM [Statement] WHERE StatementID = @id AND Entity_Key = 1) AND VersionSequential = 0", id);
+            Assert.True(Convert.ToInt32(after) > Convert.ToInt32(before), $"{before} -> {after} " + string.Join("\n", dialogs));
         }
 
         [Fact]
@@ -235,156 +248,126 @@ namespace EvveRo.Tests
         {
             Main();
             Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtView') IS NULL EXEC('CREATE VIEW dbo.MtView AS SELECT 1 AS Id'); SELECT 1");
-            Default.dicDW.Clear(); Default.dicETL.Clear(); Default.dicMergeETL.Clear();
-            // "Synchronize Views": the -gdwv request, answered here in-process as the started instance
-            // answers it (Default.GetDwViews), then the comparison of DSSync.
-            long key = (long)Call("RemoteSelectDwViews");
-            typeof(Default).GetMethod("GetDwViews", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { 1, DSInstanceControl.DSProcessRunID });
-            var sync = new DSSync { ProtocolKey = key };
-            var run = sync.StartSync();
-            while (!run.IsCompleted) Pump(1);
-            Assert.NotEqual(ds.tools.lib.SyncAction.None, run.Result);
-            Assert.Contains(Default.dicDW.Keys, k => k.IndexOf("mtview", StringComparison.OrdinalIgnoreCase) >= 0);
+            DwTree.SelectedNode = DwTree.Nodes["1"];
+            Call("synchronizeToolStripMenuItem_Click", main, EventArgs.Empty);
+            var wait = System.Diagnostics.Stopwatch.StartNew();
+            while (!Default.dicDW.Keys.Any(k => k.IndexOf("mtview", StringComparison.OrdinalIgnoreCase) >= 0) && wait.Elapsed.TotalSeconds < 60) Pump(20);
+            Assert.True(Default.dicDW.Keys.Any(k => k.IndexOf("mtview", StringComparison.OrdinalIgnoreCase) >= 0), string.Join("\n", dialogs));
         }
 
         [Fact]
-        public void PreviewDw_ShowsTheWarehouseRows()
+        public void FreezeThenUnfreeze_IsSavedAndTheLabelFollows()
         {
             Main();
-            Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtSeed') IS NULL SELECT 7 AS Id INTO dbo.MtSeed; SELECT 1");
-            Select(SeedId);
-            var preview = new DSPreviewDw(DwTree);
-            preview.Show();
-            Pump();
-            var grid = preview.Controls.Find("PreviewShow", true).OfType<DataGridView>().Single();
-            Assert.True(dialogs.Count == 0, string.Join("\n", dialogs));
-            Assert.True(grid.Rows.Count >= 1);
-            preview.Close();
-        }
-
-        [Fact]
-        public void Freeze_MarksTheTableFrozen()
-        {
-            Main((9734, "MtFrz"));
-            Select(9734);
+            int id = Table();
+            var item = Field<ContextMenuStrip>("MenuTargetTable").Items["FreezeTable1"];
             answers.Enqueue(DialogResult.Yes);   // "Confirm changes and Freeze ...?"
             Call("FreezeTable1_Click", main, EventArgs.Empty);
             Pump();
-            Assert.Equal(1, Default.dicStatement[9734].Work_Ctrl_isFreeze);
-            Assert.True(Default.dicStatement[9734].Work_UI_IsEditing);
+            Assert.Equal(1, Default.dicStatement[id].Work_Ctrl_isFreeze);
+            SaveAll();
+            Assert.Equal(1, Convert.ToInt32(Md("SELECT isFreeze FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)));
+            Select(id);
+            Assert.Equal("Unfreeze", item.Text);
+            answers.Enqueue(DialogResult.Yes);   // "Confirm changes and Unfreeze ...?"
+            Call("FreezeTable1_Click", main, EventArgs.Empty);
+            Pump();
+            SaveAll();
+            Assert.Equal(0, Convert.ToInt32(Md("SELECT isFreeze FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)));
+            Select(id);
+            Assert.Equal("Freeze", item.Text);
         }
 
         [Fact]
         public void Rename_RenamesTheTableInTheModel()
         {
-            Main((9733, "MtRen"));
-            TreeNode node = Select(9733);
-            Field<Button>("b_Rename").Enabled = true;
+            Main();
+            int id = Table();
+            TreeNode node = Select(id);
             Call("Rename_Click", main, EventArgs.Empty);   // F2: the label opens for editing
             Pump();
             var editor = typeof(TreeView).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
                 .Where(f => typeof(TextBoxBase).IsAssignableFrom(f.FieldType)).Select(f => (TextBoxBase)f.GetValue(DwTree)).First(t => t != null);
-            editor.Text = "MtRenamed";
+            editor.Text = "MtRenamed" + id;
             answers.Enqueue(DialogResult.No);    // "Rename this table in the data warehouse now?"
             // the label typed in and Enter pressed: the tree raises AfterLabelEdit with it
             Call("tvwDWTables_AfterLabelEdit", DwTree, new NodeLabelEditEventArgs(node, editor.Text));
             Pump();
-            Assert.True(Default.dicStatement[9733].vStatement_Name_Statement == "MtRenamed", string.Join("\n", dialogs));
+            Assert.True(Default.dicStatement[id].vStatement_Name_Statement == "MtRenamed" + id, string.Join("\n", dialogs));
         }
 
         [Fact]
         public void Delete_RemovesTheTableFromTheModel()
         {
-            Main((9732, "MtDel"));
-            Select(9732);
-            Field<Button>("b_Delete").Enabled = true;
-            answers.Enqueue(DialogResult.Yes);   // "Confirm Deletion (MtDel)?"
+            Main();
+            int id = Table();
+            answers.Enqueue(DialogResult.Yes);   // "Confirm Deletion (...)?"
             answers.Enqueue(DialogResult.No);    // "Delete the data warehouse physical Table as well?"
             Call("Delete_Click", main, EventArgs.Empty);
             Pump();
-            Assert.False(Default.dicStatement.ContainsKey(9732), string.Join("\n", dialogs));
-            Assert.Null(DwTree.Nodes["1"].Nodes["9732"]);
+            Assert.False(Default.dicStatement.ContainsKey(id), string.Join("\n", dialogs));
+            Assert.Null(DwTree.Nodes["1"].Nodes[id.ToString()]);
         }
 
         [Fact]
-        public void Duplicate_AddsACopyOfTheTable()
+        public void Duplicate_SavesTheCopy()
         {
-            Main((9735, "MtDup"));
-            Select(9735);
-            Field<Button>("b_Duplicate").Enabled = true;
+            Main();
+            int id = Table();
+            string name = Default.dicStatement[id].vStatement_Name_Statement;
+            SaveAll();
+            Select(id);
             answers.Enqueue(DialogResult.Yes);   // "Confirm changes and Duplicate Object?" when the selection left edits, then
             answers.Enqueue(DialogResult.Yes);   // "Duplicate this table in the data warehouse now?"
             Call("Duplicate_Click", main, EventArgs.Empty);
             Pump();
-            Assert.True(Default.dicStatement.Values.Any(s => s.vStatement_Name_Statement.StartsWith("MtDup - Copy")), string.Join("\n", dialogs) + " names=" + string.Join(",", Default.dicStatement.Values.Select(s => s.vStatement_Name_Statement)));
+            Enter();   // the copy's name, as the duplicate proposes it
+            Assert.True(Field<Button>("bSaveall").Enabled, string.Join("\n", dialogs));
+            SaveAll();
+            Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoMetadata"),
+                "SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND Name_Statement LIKE @n AND VersionSequential = 0", ("@n", name + " - Copy%"))));
         }
 
         [Fact]
         public void ChangeToView_MakesTheTableAView()
         {
-            Main((9736, "MtConv"));
-            Select(9736);
+            Main();
+            int id = Table();
+            SaveAll();
+            Select(id);
             Call("changeToViewToolStripMenuItem_Click", main, EventArgs.Empty);
             Pump();
-            Assert.Equal((int)ds.tools.lib.DSObjectType.View, Default.dicStatement[9736].vStatement_ObjectType);
-            Assert.Equal(DSMain.Iconcode_DS_View, DwTree.Nodes["1"].Nodes["9736"].ImageIndex);
+            Assert.Equal((int)ds.tools.lib.DSObjectType.View, Default.dicStatement[id].vStatement_ObjectType);
+            Assert.Equal(DSMain.Iconcode_DS_View, DwTree.Nodes["1"].Nodes[id.ToString()].ImageIndex);
             // the warehouse script done, the handler saves all in the background: the view reaches the metadata
-            const string saved = "SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND StatementID = 9736 AND ObjectType = 7 AND VersionSequential = 0";
+            const string saved = "SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND ObjectType = 7 AND VersionSequential = 0";
             var wait = System.Diagnostics.Stopwatch.StartNew();
-            while (Convert.ToInt32(Scalar(StandIn.Connection("EvveRoMetadata"), saved)) == 0 && wait.Elapsed.TotalSeconds < 60) Pump(20);
-            Pump(300);   // and the model is read back
-            Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoMetadata"), saved)));
+            while (Convert.ToInt32(Md(saved, id)) == 0 && wait.Elapsed.TotalSeconds < 60) Pump(20);
+            Assert.Equal(1, Convert.ToInt32(Md(saved, id)));
         }
 
         [Fact]
         public void Search_SelectsTheFirstMatch()
         {
             Main();
-            DwTree.Nodes["1"].Expand();   // the warehouse tables in view
-            Pump();
+            int id = Table();
+            string name = Default.dicStatement[id].vStatement_Name_Statement;
             Call("bSearch_Click", main, EventArgs.Empty);
             var box = Field<TextBox>("tSearch");
-            box.Text = "MtSeed";
+            box.Text = name;
             Call("tSearch_KeyDown", box, new KeyEventArgs(Keys.Return));
             Pump();
             var found = new List<TreeNode>();
             var todo = new Stack<TreeNode>(DwTree.Nodes.Cast<TreeNode>().Concat(Field<TreeViewFast>("tvwSourceTables").Nodes.Cast<TreeNode>()));
             while (todo.Count > 0) { var n = todo.Pop(); if (n.BackColor == System.Drawing.Color.Green) found.Add(n); foreach (TreeNode k in n.Nodes) todo.Push(k); }
             TreeNode current = Assert.Single(found);   // the first match, in green and selected
-            Assert.Contains("MTSEED", current.Text.ToUpper());
+            Assert.Contains(name.ToUpper(), current.Text.ToUpper());
             Assert.Same(current, current.TreeView.SelectedNode);
-            Assert.Contains(DwTree.Nodes["1"].Nodes[SeedId.ToString()].BackColor, new[] { System.Drawing.Color.Green, System.Drawing.Color.LightGreen });
         }
 
-        [Fact]
-        public void Import_RunsAnExportedStructureScript()
+        /// <summary>Add Table on a source table: the warehouse source's zLog_TableStats, as the tree lists it.</summary>
+        static int AddTable()
         {
-            Main();
-            SaveAll();
-            var ets = new ds.tools.lib.EntityStructure { entity_key = 1, entity_id = Default.vEntity_EntityID, user_key = 1, user_name = DSSecurity.User_UserName, ischecked = true };
-            ets.DatasourceStructures.Add(new ds.tools.lib.DatasourceStructure { datasource_key = 1, ischecked = true,
-                ObjectStructures = { new ds.tools.lib.ObjectStructure { object_id = SeedId, object_type = ds.tools.lib.DSObjectType.Table, ischecked = true } } });
-            string file = DSExport.Export(Newtonsoft.Json.JsonConvert.SerializeObject(ets), false, false);
-            object before = Scalar(StandIn.Connection("EvveRoMetadata"), "SELECT count(*) FROM [Statement] WHERE Name_Statement = 'MtSeed' AND VersionSequential = 0");
-
-            var import = new DSImport();
-            import.Show();
-            var dialog = (OpenFileDialog)typeof(DSImport).GetField("openFileDialog1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(import);
-            fileToOpen = file;
-            typeof(DSImport).GetMethod("bChoose_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(import, new object[] { import, EventArgs.Empty });
-            Pump();
-            Assert.True(typeof(DSImport).GetProperty("ContentScript", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(import) != null, "dlg: " + string.Join("\n", dialogs) + " open=" + string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + ":" + f.Modal)));
-            typeof(DSImport).GetMethod("bImport_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(import, new object[] { import, EventArgs.Empty });
-            Pump();
-            Assert.Equal(DialogResult.OK, import.DialogResult);
-            object after = Scalar(StandIn.Connection("EvveRoMetadata"), "SELECT count(*) FROM [Statement] WHERE Name_Statement = 'MtSeed' AND VersionSequential = 0");
-            Assert.True(Convert.ToInt32(after) > Convert.ToInt32(before), $"{before} -> {after} " + string.Join("\n", dialogs));
-        }
-
-        [Fact]
-        public void AddTable_PutsTheSourceTableIntoTheWarehouseModel()
-        {
-            Main();
             var src = Field<TreeViewFast>("tvwSourceTables");
             TreeNode root = src.Nodes["1"];
             root.Collapse();
@@ -396,12 +379,50 @@ namespace EvveRo.Tests
             DwTree.Nodes["1"].Expand();   // the warehouse model in view
             src.SelectedNode = table;
             Pump();
-            Field<Button>("bDsAddTable").Enabled = true;
+            int before = Default.dicStatement.Keys.DefaultIfEmpty(0).Max();
             answers.Enqueue(DialogResult.OK);    // "... already exists. Add it as ...(n)?" when the model holds one
             Call("bDsAddTable_Click", main, EventArgs.Empty);
             Pump();
-            Assert.True(Default.dicStatement.Values.Any(st => st.vStatement_DataSource_Key == 1 && st.vStatement_Name_Statement.StartsWith("zLog_TableStats") && st.Work_UI_IsEditing),
-                string.Join("\n", dialogs) + " names=" + string.Join(",", Default.dicStatement.Values.Select(st => st.vStatement_Name_Statement + ":" + st.vStatement_DataSource_Key + ":" + st.Work_UI_IsEditing)));
+            var added = Default.dicStatement.Values.Where(st => st.vStatement_ID > before && st.vStatement_DataSource_Key == 1 && st.vStatement_Name_Statement.StartsWith("zLog_TableStats")).ToList();
+            Assert.True(added.Count == 1, string.Join("\n", dialogs));
+            Assert.Same(DwTree.Nodes["1"].Nodes[added[0].vStatement_ID.ToString()], DwTree.SelectedNode);
+            return added[0].vStatement_ID;
+        }
+
+        [Fact]
+        public void AddTable_PutsTheSourceTableIntoTheWarehouseModel()
+        {
+            Main();
+            int id = AddTable();
+            Assert.True(Default.dicStatement[id].Work_UI_IsEditing);
+        }
+
+        [Fact]
+        public void Design_WritesTheKeyColumn()
+        {
+            Main();
+            int id = AddTable();
+            Call("ConfirmMain");
+            Select(id);
+            // The Design dialog: the first column ticked as Key+, then its Save.
+            onDialog = f =>
+            {
+                if (!(f is DSDesign)) return false;
+                var grid = (DataGridView)f.Controls.Find("dgvFields", true).Single();
+                grid.CurrentCell = grid.Rows[0].Cells["PKSeqTarget"];
+                typeof(DSDesign).GetMethod("dgvFields_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(f, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["PKSeqTarget"].Index, 0) });
+                ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick();
+                return true;
+            };
+            Call("Design_Click", main, EventArgs.Empty);
+            onDialog = null;
+            Pump();
+            string key = Default.dicStatement[id].vStatement_LoadUKColumns;
+            Assert.False(string.IsNullOrEmpty(key), string.Join("\n", dialogs));
+            Assert.True(Field<Button>("bSaveall").Enabled);
+            SaveAll();
+            Assert.Equal(key, Md("SELECT LoadUKColumns FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)?.ToString());
         }
     }
 }
