@@ -334,7 +334,8 @@ namespace EvveRo.Tests
                         box = box ?? f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) as string;
                         f.DialogResult = DialogResult.Cancel;
                     }
-                    if (step == 0 && form.Visible) { step = 1; Ctl<TextBox>(form, "tDNS").Text = ""; Ctl<Button>(form, "bSave").PerformClick(); }
+                    // The click is posted, so this tick returns and the next one can answer the box it opens.
+                    if (step == 0 && form.Visible) { step = 1; Ctl<TextBox>(form, "tDNS").Text = ""; form.BeginInvoke(new Action(() => Ctl<Button>(form, "bSave").PerformClick())); }
                     else if (step == 1 && box != null) { step = 2; openAfter = form.Visible; form.Close(); }
                 };
                 t.Start();
@@ -378,17 +379,19 @@ namespace EvveRo.Tests
             var tree = Ctl<TreeViewFast>(main, "tvwSourceTables");
             tree.SelectedNode = tree.Nodes[key.ToString()];
             var seen = new System.Collections.Generic.List<string>();
+            var dialogs = new System.Collections.Generic.List<string>();
             using (var t = new Timer { Interval = 300 })
             {
                 t.Tick += (s, e) =>
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
                     {
-                        if (seen.Contains(f.GetType().Name)) continue;
+                        if (f is CTDataSSQL || f is CTDataSPostgres) { if (seen.Contains(f.GetType().Name)) { f.DialogResult = DialogResult.Cancel; continue; } }
+                        else dialogs.Add(f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) as string ?? f.Text);
                         seen.Add(f.GetType().Name);
                         if (f is CTDataSSQL)   // the source's own dialog: Change > PostgreSQL
-                            typeof(ChangeDsButton).GetMethod("MPostgres_Click", BindingFlags.Instance | BindingFlags.NonPublic)
-                                .Invoke(Ctl<ChangeDsButton>(f, "changeDsButton1"), new object[] { null, EventArgs.Empty });
+                            f.BeginInvoke(new Action(() => typeof(ChangeDsButton).GetMethod("MPostgres_Click", BindingFlags.Instance | BindingFlags.NonPublic)
+                                .Invoke(Ctl<ChangeDsButton>(f, "changeDsButton1"), new object[] { null, EventArgs.Empty })));
                         else if (f is CTDataSPostgres)
                         {
                             Ctl<TextBox>(f, "tAlias").Text = "Chg" + Tag;
@@ -396,7 +399,7 @@ namespace EvveRo.Tests
                             Ctl<TextBox>(f, "tPort").Text = PgPort;
                             Ctl<TextBox>(f, "Database").Text = PgDb;
                             Ctl<StandardLogin>(f, "loginComponent").Username = "postgres";
-                            f.GetType().GetMethod("Save_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty });
+                            f.BeginInvoke(new Action(() => f.GetType().GetMethod("Save_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty })));
                         }
                         else f.DialogResult = DialogResult.Cancel;
                     }
@@ -405,7 +408,7 @@ namespace EvveRo.Tests
                 typeof(DSMain).GetMethod("bDsProperties_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { null, EventArgs.Empty });
             }
             main.Close();
-            Assert.Contains("CTDataSPostgres", seen);
+            Assert.True(seen.Contains("CTDataSPostgres"), string.Join("\n", seen.Concat(dialogs)));
             Assert.Equal($"Chg{Tag}|{PgDb}|6", Row(key, "Name, DBName, TypeID"));
         }
 

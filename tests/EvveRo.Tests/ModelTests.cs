@@ -47,9 +47,12 @@ namespace EvveRo.Tests
                         {
                             // Import Structure: Choose (the Open dialog below takes the file), then Import.
                             f.Tag = "chosen";
-                            typeof(DSImport).GetMethod("bChoose_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(import, new object[] { import, EventArgs.Empty });
-                            typeof(DSImport).GetMethod("bImport_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(import, new object[] { import, EventArgs.Empty });
-                            f.Tag = "done";
+                            import.BeginInvoke(new Action(() =>
+                            {
+                                typeof(DSImport).GetMethod("bChoose_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(import, new object[] { import, EventArgs.Empty });
+                                typeof(DSImport).GetMethod("bImport_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(import, new object[] { import, EventArgs.Empty });
+                                import.Tag = "done";
+                            }));
                             continue;
                         }
                         if (f is DSImport && (string)f.Tag == "chosen") continue;
@@ -407,12 +410,13 @@ namespace EvveRo.Tests
             // The Design dialog: the first column ticked as Key+, then its Save.
             onDialog = f =>
             {
-                if (!(f is DSDesign)) return false;
+                if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
+                f.Tag = "edited";
                 var grid = (DataGridView)f.Controls.Find("dgvFields", true).Single();
                 grid.CurrentCell = grid.Rows[0].Cells["PKSeqTarget"];
                 typeof(DSDesign).GetMethod("dgvFields_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(f, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["PKSeqTarget"].Index, 0) });
-                ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick();
+                f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick()));
                 return true;
             };
             Call("Design_Click", main, EventArgs.Empty);
