@@ -430,6 +430,7 @@ namespace EvveRo
                 {
                     tPK.Enabled = tEditPK.Enabled = lLTSort.Enabled = PKRequired.Enabled = cUpdatedate.Enabled = cOptionValue.Enabled = lOperator.Enabled =
                         lField.Enabled = lLTHeader.Enabled = rLTAPP.Enabled = rLTUPD.Enabled = rLTRWC.Enabled = rLTRPC.Enabled = lLTDesc.Enabled = TQuery.Enabled = !bFreeze;
+                    MenuTargetTable.Items["FreezeTable1"].Text = bFreeze ? "Unfreeze" : "Freeze";
 
                     if (node.Level == 1)
                     {

@@ -109,12 +109,10 @@ namespace EvveRo.Tests
             return id;
         }
 
-        /// <summary>Enter on the label the tree opened for editing: the tree raises AfterLabelEdit with it.</summary>
+        /// <summary>The name the tree opened for editing kept as proposed (the edit left unchanged).</summary>
         static void Enter()
         {
-            TreeNode node = DwTree.SelectedNode;
-            Call("tvwDWTables_AfterLabelEdit", DwTree, new NodeLabelEditEventArgs(node, node.Text));
-            node.EndEdit(true);
+            DwTree.SelectedNode?.EndEdit(true);
             Pump();
         }
 
@@ -227,7 +225,7 @@ namespace EvveRo.Tests
             // Export Structure: the export mode's tree, the table ticked, its Export button.
             Call("exportStructureToolStripMenuItem_Click", main, EventArgs.Empty);
             Pump();
-            var cloned = Field<TreeView>("clonedTreeView");
+            var cloned = (TreeView)typeof(DSMain).GetProperty("clonedTreeView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
             var todo = new Stack<TreeNode>(cloned.Nodes.Cast<TreeNode>());
             while (todo.Count > 0) { var n = todo.Pop(); if (n.Name == id.ToString()) { n.Checked = true; n.Parent.Checked = true; } foreach (TreeNode k in n.Nodes) todo.Push(k); }
             Call("ExportStructure_Click", main, EventArgs.Empty);
