@@ -115,7 +115,7 @@ namespace ds.tools.lib
     {
         public enum ProcessOnFlag { Off, InProgress, CancelOnProgress, Calceled }
         public enum UpdateStatus { ToDo, Adopted }
-        public enum ModelState { Update }
+        public enum ModelState { Update = 1 }
     }
 
     public static class DSFormScript

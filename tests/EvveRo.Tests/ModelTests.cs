@@ -406,12 +406,15 @@ namespace EvveRo.Tests
             Call("ConfirmMain");
             Select(id);
             // The Design dialog: the first column ticked as Key+, then its Save.
+            bool opened = false;
             onDialog = f =>
             {
                 if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
                 f.Tag = "edited";
+                opened = true;
                 var grid = (DataGridView)f.Controls.Find("dgvFields", true).Single();
                 grid.CurrentCell = grid.Rows[0].Cells["PKSeqTarget"];
+                grid.Rows[0].Cells["PKSeqTarget"].Value = true;   // the box ticked, then its content-click handler
                 typeof(DSDesign).GetMethod("dgvFields_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(f, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["PKSeqTarget"].Index, 0) });
                 f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick()));
@@ -421,10 +424,11 @@ namespace EvveRo.Tests
             onDialog = null;
             Pump();
             string key = Default.dicStatement[id].vStatement_LoadUKColumns;
+            Assert.True(opened, "Design enabled: " + Field<Button>("b_Design").Enabled + ", columns: " + Default.dicStatement[id].vStamentColumnsList.Count);
             Assert.False(string.IsNullOrEmpty(key), string.Join("\n", dialogs));
-            Assert.True(Field<Button>("bSaveall").Enabled);
+            Assert.True(Field<Button>("bSaveall").Enabled && Field<Button>("bSaveall").Text.Contains("*"), "Save: " + Field<Button>("bSaveall").Text);
             SaveAll();
-            Assert.Equal(key, Md("SELECT LoadUKColumns FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)?.ToString());
+            Assert.Equal(key.Replace("[", "").Replace("]", ""), Md("SELECT LoadPKColumns FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)?.ToString());
         }
     }
 }
