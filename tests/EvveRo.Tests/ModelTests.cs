@@ -335,6 +335,8 @@ namespace EvveRo.Tests
             Main();
             int id = Table();
             SaveAll();
+            // the table as a load left it in the warehouse
+            Scalar(StandIn.Connection("EvveRoDW"), $"SELECT 1 AS Id INTO dbo.[{Default.dicStatement[id].vStatement_Name_Statement}]; SELECT 1");
             Select(id);
             Call("changeToViewToolStripMenuItem_Click", main, EventArgs.Empty);
             Pump();
