@@ -1,0 +1,243 @@
+// The command-line switches (jobs.md §4; parsed by Default.SetCommandLineService, joined in Default.Main and
+// RefreshControl.SRVCommand): each ends through Default.ETLExit (Environment.Exit), so EvveRo.exe runs as a child
+// process, as the agent or a user's shortcut starts it. The child reads its metadata connection from the saved,
+// encrypted config, which the fixture saves through the Metadata Server dialog's Advanced > Save in this process.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using ds.tools.lib;
+using EvveRo.GALVAZA.Mains;
+using EvveRo.GALVAZA.Settings;
+using EvveRo.RENBELIX;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using EvveRo.RENBELIX.Model;
+using Xunit;
+
+namespace EvveRo.Tests
+{
+    /// <summary>EvveRo.exe started with switches, from the program's build folder, on the display of the test run.</summary>
+    public static class CommandLine
+    {
+        static bool saved;
+
+        /// <summary>
+        /// What a user holds before a command-line run: the entity opened once in the program (this device made
+        /// the master) and the metadata server saved by Metadata Server > Advanced > Save.
+        /// </summary>
+        public static void Save()
+        {
+            if (saved) return;
+            StandIn.OpenEntity();
+            using (var f = new DSAdvancedMetadata())
+            {
+                f.Show();
+                Application.DoEvents();
+                f.Controls.Find("tServerName", true)[0].Text = "127.0.0.1," + StandIn.Port;
+                f.Controls.Find("tDBName", true)[0].Text = "EvveRoMetadata";
+                f.Controls.Find("tLogin", true)[0].Text = "sa";
+                f.Controls.Find("tPassword", true)[0].Text = "standin";
+                ((Button)f.Controls.Find("bSave", true)[0]).PerformClick();
+                Assert.Equal(DialogResult.OK, f.DialogResult);
+            }
+            saved = true;
+        }
+
+        static string Folder
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "src", "EvveRo.csproj"))) dir = dir.Parent;
+                return Path.Combine(dir.FullName, "src", "bin", "Debug", "net48");
+            }
+        }
+
+        /// <summary>Starts `mono EvveRo.exe args`; its output is kept in the returned builder.</summary>
+        public static Process Start(string args, StringBuilder output)
+        {
+            Save();
+            var start = new ProcessStartInfo("mono", "EvveRo.exe " + args)
+            {
+                WorkingDirectory = Folder, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            var p = Process.Start(start);
+            p.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            p.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
+            return p;
+        }
+
+        /// <summary>Runs `mono EvveRo.exe args` to its end (at most two minutes) and gives its exit code.</summary>
+        public static int Run(string args)
+        {
+            var output = new StringBuilder();
+            using (var p = Start(args, output))
+            {
+                if (!p.WaitForExit(120000))
+                {
+                    p.Kill();
+                    Assert.True(false, "EvveRo.exe " + args + " still ran after two minutes\n" + output);
+                }
+                p.WaitForExit();
+                return p.ExitCode;
+            }
+        }
+
+        public static object Scalar(string sql, string database = "EvveRoMetadata")
+        {
+            using (var c = new System.Data.SqlClient.SqlConnection(StandIn.Connection(database)))
+            using (var cmd = new System.Data.SqlClient.SqlCommand(sql, c))
+            {
+                c.Open();
+                return cmd.ExecuteScalar();
+            }
+        }
+    }
+    /// <summary>
+    /// One test a switch. The source table, its statement and job are LoadTests' (a source table a user holds, the
+    /// rows the forms write); requests are written by the handlers that write them, then run as the agent runs them.
+    /// </summary>
+    [DialogGuard]
+    public class CommandLineTests : IDisposable
+    {
+        static int Stm => LoadTests.Stm;
+        static string T(string table) => LoadTests.T(table);
+
+        public void Dispose() => new LoadTests().Dispose();
+
+        static int Source() => Convert.ToInt32(CommandLine.Scalar($"SELECT DataSource_Key FROM [DataSource] WHERE Entity_Key = 1 AND [Name] = N'LoadPgSrc{LoadTests.Job}'"));
+
+        static void Table(string table)
+        {
+            LoadTests.PgSource(table, "(1, 'one', 10), (2, 'two', 20)");
+            LoadTests.Model(table, 1);
+        }
+
+        /// <summary>The agent's part: the request row a handler wrote, run as EvveRo.exe with its command.</summary>
+        static void RunRequest(string command)
+        {
+            string line = (string)CommandLine.Scalar($@"SELECT TOP 1 TRIM([RequestCommand]) FROM [DealingProtocol]
+                WHERE [RequestCommand] LIKE N'%{command}%' ORDER BY DealingProtocol_Key DESC");
+            Assert.NotNull(line);
+            Assert.Equal(0, CommandLine.Run(line));
+        }
+
+        // -ls <statement>: the statement's table, loaded without a job.
+        [Fact]
+        public void Ls_LoadsTheStatementsTable()
+        {
+            Table(T("cl_ls"));
+            Assert.Equal(0, CommandLine.Run($"-e 1 -ls {Stm}"));
+            Assert.Equal("1:one:10,2:two:20", LoadTests.Rows(T("cl_ls")));
+        }
+
+        // -ld <source>: the tables of the source.
+        [Fact]
+        public void Ld_LoadsTheSourcesTables()
+        {
+            Table(T("cl_ld"));
+            Assert.Equal(0, CommandLine.Run($"-e 1 -ld {Source()}"));
+            Assert.Equal("1:one:10,2:two:20", LoadTests.Rows(T("cl_ld")));
+        }
+
+        // -rd <source>: the Connect of a source's dialog asks the agent to read its tables and columns.
+        [Fact]
+        public void Rd_FillsTheSourcesMetadataDictionary()
+        {
+            Table(T("cl_rd"));
+            StandIn.OpenEntity();
+            int ds = Source();
+            DSDatasource.Connect(ds);
+            RunRequest($"-rd {ds}");
+            Assert.Contains(T("cl_rd"), (string)CommandLine.Scalar($"SELECT COALESCE(MetadataDictionary, '') FROM [DataSource] WHERE DataSource_Key = {ds}"));
+        }
+        // -ps <statement> -i <run>: the preview service that the main window's Preview (RemotePreview) asks the agent for
+        // writes the statement's rows into the request row, and the preview window of the run (-pm <run>) shows them.
+        [Fact]
+        public void Ps_WritesThePreviewRowsThePreviewWindowShows()
+        {
+            Table(T("cl_ps"));
+            StandIn.OpenEntity();
+            long run = DSInstanceControl.DSProcessRunID = DSInstanceControl.DSProcessRunID_Force = DSInstanceControl.CreateInstance(true);
+            DSSocket.StartProtocol(run, false, 1, 2, 5, 0, DSMain.IconCode_DSDW, Stm, DSUtil.MasterDevicePK, "", $" -ps {Stm} -i {run}", "-e 1", T("cl_ps"));
+            RunRequest($"-ps {Stm} -i {run}");
+            Assert.Contains("two", (string)CommandLine.Scalar($"SELECT COALESCE(MAX([Return]), '') FROM [DealingProtocol] WHERE ProcessRunID = {run}"));
+
+            using (var f = new DSPreview())
+            {
+                f.Show();
+                for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(10); }
+                var grid = (DataGridView)f.Controls.Find("PreviewShow", true)[0];
+                Assert.Equal("two", grid.Rows[1].Cells["name"].Value?.ToString());
+            }
+        }
+
+        // -om <run>: the monitor of a run opens its entity and shows the run's objects in its window (Remote Execution
+        // Monitoring), which stays open while a step of the run is pending; a failed start ends or logs an error.
+        [Fact]
+        public void Om_OpensTheMonitorOfTheRun()
+        {
+            Table(T("cl_om"));
+            Assert.Equal(0, CommandLine.Run($"-e 1 -j {LoadTests.Job}"));
+            long run = Convert.ToInt64(CommandLine.Scalar($"SELECT MAX(ProcessRunID) FROM [zLog_ObjectStats] WHERE Entity_Key = 1 AND ObjectName LIKE N'%{T("cl_om")}%'"));
+            int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(zLog_ETL_Key), 0) FROM [zLog_ETL]"));
+
+            var output = new StringBuilder();
+            using (var p = CommandLine.Start($"-e 1 -om {run}", output))
+            {
+                if (p.WaitForExit(20000))
+                    Assert.True(false, "the monitor ended (" + p.ExitCode + ")\n" + output);
+                p.Kill();
+                p.WaitForExit();
+            }
+            Assert.Equal("", CommandLine.Scalar($"SELECT COALESCE(STRING_AGG([Desc], ' | '), '') FROM [zLog_ETL] WHERE zLog_ETL_Key > {last} AND [Desc] LIKE '%ERROR%'"));
+        }
+
+        // -vs <statement>: the structural inspection makes the statement's table in the warehouse without its rows.
+        [Fact]
+        public void Vs_MakesTheTableWithoutRows()
+        {
+            Table(T("cl_vs"));
+            Assert.Equal(0, CommandLine.Run($"-e 1 -vs {Stm}"));
+            Assert.Equal(3, Convert.ToInt32(CommandLine.Scalar($"SELECT COUNT(*) FROM sys.columns WHERE object_id = OBJECT_ID(N'dbo.{T("cl_vs")}')", "EvveRoDW")));
+            Assert.Equal("", LoadTests.Rows(T("cl_vs")));
+        }
+
+        // -dri <run>: a statement the program sends to the warehouse through the agent (ExecuteRemoteNonQuery).
+        [Fact]
+        public void Dri_RunsTheRemoteStatement()
+        {
+            string table = T("cl_dri");
+            LoadTests.Exec("EvveRoDW", $"IF OBJECT_ID(N'dbo.{table}', 'U') IS NOT NULL DROP TABLE dbo.{table};");
+            StandIn.OpenEntity();
+            // Called by its public name: its SqlParameter[] argument's assembly is the program's, not referenced here.
+            typeof(DataWarehouse).GetMethod("ExecuteRemoteNonQuery").Invoke(null, new object[] { $"CREATE TABLE dbo.{table} (id int NULL)", 0, true, true, true, false, null });
+            RunRequest("-dri ");
+            try
+            {
+                Assert.NotNull(CommandLine.Scalar($"SELECT OBJECT_ID(N'dbo.{table}', 'U')", "EvveRoDW") as int?);
+            }
+            finally { LoadTests.Exec("EvveRoDW", $"IF OBJECT_ID(N'dbo.{table}', 'U') IS NOT NULL DROP TABLE dbo.{table};"); }
+        }
+
+        // -drs <run>: a scalar the program asks of the warehouse through the agent (ExecuteRemoteScalar), which waits for it.
+        [Fact]
+        public void Drs_ReturnsTheRemoteScalar()
+        {
+            StandIn.OpenEntity();
+            int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(DealingProtocol_Key), 0) FROM [DealingProtocol]"));
+            var asked = Task.Run(() => "SELECT 41 + 1".ExecuteRemoteScalar());
+            for (int i = 0; i < 100 && Convert.ToInt32(CommandLine.Scalar($"SELECT COUNT(*) FROM [DealingProtocol] WHERE DealingProtocol_Key > {last} AND [RequestCommand] LIKE N'%-drs %'")) == 0; i++)
+                System.Threading.Thread.Sleep(100);
+            RunRequest("-drs ");
+            Assert.True(asked.Wait(120000), "ExecuteRemoteScalar still waits");
+            Assert.Equal(42, asked.Result);
+        }
+    }
+}
