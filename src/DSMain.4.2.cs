@@ -607,9 +607,10 @@ namespace EvveRo
                     TreeNode virtualSQLScripts = null;
                     TreeNode virtualDataCatalog = null;
 
-                    // Only sources that own at least one statement get a node, and sources missing
-                    // from dicDataSource are skipped.
-                    var distinctDs = Default.dicStatement.Values.Select(p => p.vStatement_DataSource_Key).Distinct().ToList();
+                    // Sources that own at least one statement get a node, and the warehouse's own
+                    // source (key 1, the data catalog) always; sources missing from dicDataSource
+                    // are skipped.
+                    var distinctDs = Default.dicStatement.Values.Select(p => p.vStatement_DataSource_Key).Append(1).Distinct().ToList();
                     foreach (int dsKey in distinctDs)
                     {
                         if (!Default.dicDataSource.ContainsKey(dsKey)) continue;

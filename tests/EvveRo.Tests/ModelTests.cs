@@ -368,16 +368,17 @@ namespace EvveRo.Tests
             Assert.Same(current, current.TreeView.SelectedNode);
         }
 
-        /// <summary>Add Table on a source table: the warehouse source's zLog_TableStats, as the tree lists it.</summary>
+        /// <summary>Add Table on a source table: a table of the warehouse (its own source, 1), as the tree lists it.</summary>
         static int AddTable()
         {
+            Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtSource') IS NULL EXEC('CREATE TABLE dbo.MtSource (Id int)'); SELECT 1");
             var src = Field<TreeViewFast>("tvwSourceTables");
             TreeNode root = src.Nodes["1"];
             root.Collapse();
             root.Nodes.Clear(); root.Nodes.Add(new TreeNode("Loading...") { Name = "Loading..." });   // as the tree holds an unread source
             root.Expand();
             Pump();
-            TreeNode table = root.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Name == "zLog_TableStats");   // a table the warehouse always holds
+            TreeNode table = root.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Name == "MtSource");
             Assert.True(table != null, string.Join(",", root.Nodes.Cast<TreeNode>().Select(n => n.Name + "=" + n.Text)) + " meta=" + string.Join(",", Default.metadataObj.Keys));
             DwTree.Nodes["1"].Expand();   // the warehouse model in view
             src.SelectedNode = table;
@@ -386,7 +387,7 @@ namespace EvveRo.Tests
             answers.Enqueue(DialogResult.OK);    // "... already exists. Add it as ...(n)?" when the model holds one
             Call("bDsAddTable_Click", main, EventArgs.Empty);
             Pump();
-            var added = Default.dicStatement.Values.Where(st => st.vStatement_ID > before && st.vStatement_DataSource_Key == 1 && st.vStatement_Name_Statement.StartsWith("zLog_TableStats")).ToList();
+            var added = Default.dicStatement.Values.Where(st => st.vStatement_ID > before && st.vStatement_DataSource_Key == 1 && st.vStatement_Name_Statement.StartsWith("MtSource")).ToList();
             Assert.True(added.Count == 1, string.Join("\n", dialogs));
             Assert.Same(DwTree.Nodes["1"].Nodes[added[0].vStatement_ID.ToString()], DwTree.SelectedNode);
             return added[0].vStatement_ID;
