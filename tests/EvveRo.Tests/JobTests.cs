@@ -407,7 +407,15 @@ namespace EvveRo.Tests
                 Application.DoEvents();
                 var grid = Ctl<DataGridView>(tab, "dgvJobs");
                 var row = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["Job_Key"].Value?.ToString() == "9064");
-                row.Cells["AgentDevice_Key"].Value = 0;   // Command Line
+                // Command Line (key 0) picked in the row's Device Name combo, as the user picks it.
+                var list = (DataTable)((DataGridViewComboBoxColumn)grid.Columns["AgentDevice_Key"]).DataSource;
+                string alias = list.Select("AgentDevice_Key = 0")[0]["Alias"].ToString();
+                grid.CurrentCell = row.Cells["AgentDevice_Key"];
+                grid.BeginEdit(true);
+                var combo = (ComboBox)grid.EditingControl;
+                combo.SelectedIndex = combo.FindStringExact(alias);
+                grid.EndEdit();
+                Assert.Equal(alias, row.Cells["AgentDevice_Key"].FormattedValue);
                 Call(tab, "bSave_Click", tab, EventArgs.Empty);
             }
             Assert.Equal("0", Scalar("SELECT AgentDevice_Key FROM [Job] WHERE Entity_Key = 1 AND Job_Key = 9064"));
