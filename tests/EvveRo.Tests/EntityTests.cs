@@ -1,6 +1,7 @@
 // Entity and start jobs (jobs.md §4, 2-10, 67-70, 74; the start switches): new entity, entity info,
 // debug level, the entity's data warehouse, the metadata connection, login, close, the switches.
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using EvveRo.CustomControls;
@@ -142,6 +143,43 @@ namespace EvveRo.Tests
             Assert.Equal("True", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
             Assert.Equal("Entity test " + key, Scalar($"SELECT Name_Entity FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
             Assert.Equal("ET" + key, Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
+        }
+
+        // Delete an entity: chosen in the entity list and confirmed (DSADMClientLs.bDelete_Click), then
+        // Maintenance_Interface's login loop disables it and lists the entities without it.
+        [Fact]
+        public void DeleteEntity_ChosenInTheListAndConfirmed_IsDisabled()
+        {
+            string key = NewEntity();
+            ClearEntityInMemory();
+            ChooseDataWarehouse("1");
+            var info = new DSInformation();
+            Call(info, "Settings_Load", info, EventArgs.Empty);
+            Field<TextBox>(info, "tCname").Text = "Delete test " + key;
+            Field<TextBox>(info, "tCsite").Text = "DT" + key;
+            Field<TextBox>(info, "tSend").Text = "admin";
+            Assert.True((bool)Call(info, "Save_Info"));
+
+            Default.GetAdmList("SELECT [Entity_Key],[Name_Entity],[EntityID], MetadataETLVersion, COALESCE([Locked], 0) as Locked FROM [Entity] WHERE [Enabled] = 1 Order by EntityID;");
+            using (var list = new DSADMClientLs())
+            {
+                list.Show();
+                // The user clicks the entity's row.
+                var grid = Field<DataGridView>(list, "dgvEntities");
+                grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells[0].Value?.ToString() == "DT" + key).Cells[0];
+                JobTests.Answering(() => Call(list, "bDelete_Click", list, EventArgs.Empty));
+            }
+            Assert.Equal(DSInstanceControl.SelectControl.Delete, DSInstanceControl.MainSelectControl);
+            Assert.Equal(key, Default.vEntity_Key);
+
+            // The loop's next round: the seeded admin logs in by token, the entity is disabled, the list is closed.
+            DSSecurity.User_UserToken = "admin";
+            DSSecurity.User_UserPassword = null;
+            string argKey = "", argId = "";
+            try { JobTests.Answering(() => Default.Maintenance_Interface("", ref argKey, ref argId)); }
+            finally { DSInstanceControl.MainSelectControl = DSInstanceControl.SelectControl.None; }
+            Assert.Equal("False", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
+            Assert.DoesNotContain(key, Default.vCtlLstADM_EKey.Cast<object>().Select(k => k.ToString()));
         }
 
         // Job 4: duplicating an entity (Maintenance_Interface's Duplicate branch, Default.DuplicateEntityOption) saves the

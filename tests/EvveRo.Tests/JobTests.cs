@@ -116,7 +116,7 @@ namespace EvveRo.Tests
         /// Runs a handler that opens a modal window (a message box, the log viewer): a timer inside its
         /// message loop shows each modal form to look, then answers Yes/OK or closes it.
         /// </summary>
-        static void Answering(Action act, Action<Form> look = null)
+        internal static void Answering(Action act, Action<Form> look = null)
         {
             // DialogGuard's own timer waits meanwhile, so this one sees the window first.
             var guard = (Timer)typeof(DialogGuardAttribute).GetField("timer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
