@@ -63,6 +63,8 @@ namespace EvveRo
                             DSLoginId vDSLoginId = new DSLoginId();
                             vDSLoginId.ShowDialog();
                             LoginResult = vDSLoginId.OperationResult;
+                            // Disposed now with the message boxes it owns; left to the finalizer, Mono lays it out at exit after GDI+ is gone.
+                            vDSLoginId.Dispose();
                         } while (LoginResult == DialogResult.No);
                         if (LoginResult != DialogResult.OK)
                         {
