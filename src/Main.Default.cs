@@ -248,11 +248,14 @@ namespace EvveRo
         {
             try
             {
+                // The application folder that App Folder opens and the device row records.
+                PathDirectoryName = Application.StartupPath;
                 string docu = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments);
                 // The last folder of CommonDocuments is dropped. For example,
                 // "C:\Users\Public\Documents" gives the work folder
-                // "C:\Users\Public\<Companyfolder>\".
-                docu = docu.Substring(0, docu.LastIndexOf("\\"));
+                // "C:\Users\Public\<Companyfolder>\". Without CommonDocuments (Mono) the work
+                // folder is <CommonApplicationData>\<Companyfolder>\.
+                docu = string.IsNullOrEmpty(docu) ? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) : docu.Substring(0, docu.LastIndexOf("\\"));
 
                 string PathToSave = docu + "\\" + Companyfolder + "\\";
                 if (!PathToSave.EndsWith("\\")) { PathToSave += "\\"; }

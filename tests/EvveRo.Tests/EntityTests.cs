@@ -1,6 +1,7 @@
 // Entity and start jobs (jobs.md §4, 2-10, 67-70, 74; the start switches): new entity, entity info,
 // debug level, the entity's data warehouse, the metadata connection, login, close, the switches.
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using EvveRo.CustomControls;
@@ -144,52 +145,108 @@ namespace EvveRo.Tests
             Assert.Equal("ET" + key, Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
         }
 
+        // Delete an entity: chosen in the entity list and confirmed (DSADMClientLs.bDelete_Click), then
+        // Maintenance_Interface's login loop disables it and lists the entities without it.
+        [Fact]
+        public void DeleteEntity_ChosenInTheListAndConfirmed_IsDisabled()
+        {
+            string key = NewEntity();
+            ClearEntityInMemory();
+            ChooseDataWarehouse("1");
+            var info = new DSInformation();
+            Call(info, "Settings_Load", info, EventArgs.Empty);
+            Field<TextBox>(info, "tCname").Text = "Delete test " + key;
+            Field<TextBox>(info, "tCsite").Text = "DT" + key;
+            Field<TextBox>(info, "tSend").Text = "admin";
+            Assert.True((bool)Call(info, "Save_Info"));
+
+            Default.GetAdmList("SELECT [Entity_Key],[Name_Entity],[EntityID], MetadataETLVersion, COALESCE([Locked], 0) as Locked FROM [Entity] WHERE [Enabled] = 1 Order by EntityID;");
+            using (var list = new DSADMClientLs())
+            {
+                list.Show();
+                // The user clicks the entity's row.
+                var grid = Field<DataGridView>(list, "dgvEntities");
+                grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells[0].Value?.ToString() == "DT" + key).Cells[0];
+                JobTests.Answering(() => Call(list, "bDelete_Click", list, EventArgs.Empty));
+            }
+            Assert.Equal(DSInstanceControl.SelectControl.Delete, DSInstanceControl.MainSelectControl);
+            Assert.Equal(key, Default.vEntity_Key);
+
+            // The loop's next round: the seeded admin logs in by token, the entity is disabled, the list is closed.
+            DSSecurity.User_UserToken = "admin";
+            DSSecurity.User_UserPassword = null;
+            string argKey = "", argId = "";
+            try { JobTests.Answering(() => Default.Maintenance_Interface("", ref argKey, ref argId)); }
+            finally { DSInstanceControl.MainSelectControl = DSInstanceControl.SelectControl.None; }
+            Assert.Equal("False", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
+            Assert.DoesNotContain(key, Default.vCtlLstADM_EKey.Cast<object>().Select(k => k.ToString()));
+        }
+
         // Job 4: duplicating an entity (Maintenance_Interface's Duplicate branch, Default.DuplicateEntityOption) saves the
         // chosen entity's tables under a new entity with the name and ID entered in the DSInformation window it runs.
-        [Fact(Skip = "DuplicateEntityOption creates the entity but copies none of its tables: DSMetaData.Save writes only statements marked edited and only updates data sources")]
+        [Fact]
         public void DuplicateEntity_SavesItsTablesUnderTheNewEntity()
         {
             StandIn.Connect();
-            Default.vUser_Key = "1";
-            DSSecurity.User_UserName = "admin";
-            ClearEntityInMemory();
-            Default.vEntity_Key = "1";      // as DSADMClientLs hands on the entity chosen to duplicate
-            Default.gAppFlagLockedmode = true;
-            string id = "ED" + DateTime.Now.ToString("HHmmssfff");
-            string tables = Scalar("SELECT count(*) FROM [Statement] WHERE Entity_Key = 1");
-            EventHandler enter = null;
-            enter = (sender, e) =>
+            // Entity 1's source and table, as the user made them.
+            Execute(@"
+                INSERT INTO [DataSource] ([Entity_Key],[Name],[TypeID],[Enabled],[isDW]) VALUES (1, N'ED source', 0, 1, 0);
+                INSERT INTO [Statement] ([Entity_Key],[StatementID],[Name_Statement],[DataSource_Key],[Enabled],[VersionSequential],[ObjectType])
+                    SELECT 1, 9401, N'ED table', MAX(DataSource_Key), 1, 0, 1 FROM [DataSource] WHERE Entity_Key = 1 AND [Name] = N'ED source';
+                INSERT INTO [StatementColumn] ([Entity_Key],[StatementID],[ColumnID],[SourceColumnName],[SourcePK],[TempForceVMax],[TargetPK]) VALUES (1, 9401, 1, N'ED column', 0, 0, 0);");
+            try
             {
-                Application.Idle -= enter;
-                foreach (Form form in Application.OpenForms)
+                Default.vUser_Key = "1";
+                DSSecurity.User_UserName = "admin";
+                ClearEntityInMemory();
+                Default.vEntity_Key = "1";      // as DSADMClientLs hands on the entity chosen to duplicate
+                Default.gAppFlagLockedmode = true;
+                string id = "ED" + DateTime.Now.ToString("HHmmssfff");
+                string tables = Scalar("SELECT count(*) FROM [Statement] WHERE Entity_Key = 1");
+                EventHandler enter = null;
+                enter = (sender, e) =>
                 {
-                    if (form is DSInformation info)
+                    Application.Idle -= enter;
+                    foreach (Form form in Application.OpenForms)
                     {
-                        try
+                        if (form is DSInformation info)
                         {
-                            Field<TextBox>(info, "tCname").Text = "Entity copy " + id;
-                            Field<TextBox>(info, "tCsite").Text = id;
-                            Field<TextBox>(info, "tSend").Text = "owner@example.com";
-                            Call(info, "bSave_Click", info, EventArgs.Empty);
-                        }
-                        finally
-                        {
-                            if (!info.IsDisposed)
+                            try
                             {
-                                info.Dispose();     // ends Application.Run without the close prompt
+                                Field<TextBox>(info, "tCname").Text = "Entity copy " + id;
+                                Field<TextBox>(info, "tCsite").Text = id;
+                                Field<TextBox>(info, "tSend").Text = "owner@example.com";
+                                Call(info, "bSave_Click", info, EventArgs.Empty);
                             }
+                            finally
+                            {
+                                if (!info.IsDisposed)
+                                {
+                                    info.Dispose();     // ends Application.Run without the close prompt
+                                }
+                            }
+                            break;
                         }
-                        break;
                     }
-                }
-            };
-            Application.Idle += enter;
-            Assert.True((bool)Call(typeof(Default), "DuplicateEntityOption"));
-            int key = int.Parse(Default.vEntity_Key);
-            Assert.NotEqual(1, key);
-            Assert.Equal("True", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {key}"));
-            Assert.Equal(id, Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {key}"));
-            Assert.Equal(tables, Scalar($"SELECT count(*) FROM [Statement] WHERE Entity_Key = {key}"));
+                };
+                Application.Idle += enter;
+                Assert.True((bool)Call(typeof(Default), "DuplicateEntityOption"));
+                int key = int.Parse(Default.vEntity_Key);
+                Assert.NotEqual(1, key);
+                Assert.Equal("True", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {key}"));
+                Assert.Equal(id, Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {key}"));
+                Assert.Equal(tables, Scalar($"SELECT count(*) FROM [Statement] WHERE Entity_Key = {key}"));
+                // The table points at the new entity's copy of its source, and keeps its column.
+                Assert.Equal("ED source", Scalar($"SELECT d.[Name] FROM [Statement] s INNER JOIN [DataSource] d ON d.DataSource_Key = s.DataSource_Key WHERE s.Entity_Key = {key} AND d.Entity_Key = {key} AND s.Name_Statement = N'ED table'"));
+                Assert.Equal("ED column", Scalar($"SELECT SourceColumnName FROM [StatementColumn] WHERE Entity_Key = {key} AND StatementID = 9401"));
+            }
+            finally
+            {
+                // Entity 1 as the seed has it again, for the tests after this one.
+                Execute(@"DELETE FROM [StatementColumn] WHERE Entity_Key = 1 AND StatementID = 9401;
+                    DELETE FROM [Statement] WHERE Entity_Key = 1 AND StatementID = 9401;
+                    DELETE FROM [DataSource] WHERE Entity_Key = 1 AND [Name] = N'ED source';");
+            }
         }
 
         // Jobs 70 and 69: "Create now" in CTDataWSQL creates the warehouse database on the server and saves it as
