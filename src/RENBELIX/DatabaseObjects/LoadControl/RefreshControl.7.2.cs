@@ -175,7 +175,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         BEGIN TRANSACTION;";
 
                         // The acquisition script runs only for statement-group objects with a
-                        // positive id.
+                        // positive id; any other object (a view) has nothing to wait for.
                         if (Default.IsStatementGroupType(ObjectType)
                             && ObjectId > 0)
                         {
@@ -312,6 +312,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             if (MainConnector.MetaDataSystem.ConnectionFailure) return;
 
                         }
+                        else bControlAccess = false;
 
                         if (GrantDisplayDebug)
                         {
