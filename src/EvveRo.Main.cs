@@ -692,7 +692,7 @@ namespace EvveRo
                             // UI thread and only after the script succeeded.
                             this.Invoke((MethodInvoker)delegate
                             {
-                                bSaveAllAsync();
+                                bSaveAll();
                                 ProcessStructuralModifications(false);
                                 Default.DSUtilLog(string.Format("Change Table to View: StatementID {0} - {1}", stmId, tableName), "",
                                     DSConstantArea.ETLExecutableName, 1, true, ds.tools.lib.DSLog.bDebug_on);
@@ -773,7 +773,7 @@ namespace EvveRo
                         {
                             this.Invoke((MethodInvoker)delegate
                             {
-                                bSaveAllAsync();
+                                bSaveAll();
                                 ProcessStructuralModifications(false);
                                 Default.DSUtilLog(string.Format("Change View to Table: StatementID {0} - {1}", stmId, newTableName), "",
                                     DSConstantArea.ETLExecutableName, 1, true, ds.tools.lib.DSLog.bDebug_on);
