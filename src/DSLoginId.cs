@@ -387,7 +387,8 @@ namespace EvveRo
 
         private void tRPassword_Validated(object sender, EventArgs e)
         {
-            if (tRPassword.Text.ToString().Trim() != tTPassword.Text.ToString().Trim())
+            // Mono's Form.Close validates every child, the hidden re-enter box too (Windows validates only what can take focus)
+            if (tRPassword.Visible && tRPassword.Text.ToString().Trim() != tTPassword.Text.ToString().Trim())
             {
                 MessageBox.Show("This password does not match check the content.",
                                 Text.ToString(),
