@@ -34,7 +34,7 @@ namespace ds.tools.lib
     public enum CurrentLicense { BasicShare = 8, AccessShare = 9 }
     public enum JobType { Full_Refresh, Differential, Tableau }
     public enum ReqCode { ReqCodeDsRefresh }
-    public enum RequestType { Refresh }
+    public enum RequestType { Refresh = 7 }   // the RequestCode of a source refresh (Add_Activity_Code.AddRefreshDataSourceLista)
     public enum Statement_LoadType { User, Upsert }
     public enum StatusValue { Kill }
     public enum JobFlowType { DatasPumpOut, FlowAPI, Files }
@@ -116,7 +116,7 @@ namespace ds.tools.lib
     public static class DSCModelBase
     {
         public enum ProcessOnFlag { Off, InProgress, CancelOnProgress, Calceled }
-        public enum UpdateStatus { ToDo, Adopted }
+        public enum UpdateStatus { ToDo = 1, Adopted = 2 }   // 1: the worker has written its Return (DSSocket sets Status 1 at its end); 2: the UI has taken it (GetReturnDataSource reads Status 2)
         public enum ModelState { Update }
     }
 
