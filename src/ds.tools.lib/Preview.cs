@@ -47,7 +47,8 @@ namespace ds.tools.lib
                     connection.Open();
                     using (var command = connection.CreateCommand())
                     {
-                        command.CommandText = sqlStatement;
+                        // PostgreSQL takes the statement's [names] as "names", as RENBELIXPostgresLoad sends them
+                        command.CommandText = type == DataSource_Type.POSTGRES ? sqlStatement.Replace("[", "\"").Replace("]", "\"") : sqlStatement;
                         command.CommandTimeout = DSConstantArea.DefaultCommandTimeout;
                         using (var reader = command.ExecuteReader())
                         {
