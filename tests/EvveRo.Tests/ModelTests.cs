@@ -372,6 +372,7 @@ namespace EvveRo.Tests
         static int AddTable()
         {
             Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtSource') IS NULL EXEC('CREATE TABLE dbo.MtSource (Id int)'); SELECT 1");
+            DSDatasource.RefreshDataSourceDictionary(1);   // the source's Refresh, read as its `-rd` worker reads it
             var src = Field<TreeViewFast>("tvwSourceTables");
             TreeNode root = src.Nodes["1"];
             root.Collapse();
