@@ -398,7 +398,7 @@ namespace EvveRo
                             bool rt = DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(ssql, DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
                             DatabaseObjects.MainConnector.MetaDataSystem.LogOn, DatabaseObjects.MainConnector.MetaDataSystem.RetryCommand_On,
                             new SqlParameter[] { new SqlParameter("@Entity_Key", System.Data.SqlDbType.Int) { Value = int.Parse(Default.vEntity_Key) }, new SqlParameter("@StatementID", System.Data.SqlDbType.Int) { Value = id } });
-                            if (!IsSync()) tvwDWTables.SelectedNode = tnkey;
+                            if (!IsSync()) { tvwDWTables.Nodes[dskey.ToString()].Expand(); tvwDWTables.SelectedNode = tvwDWTables.Nodes[dskey.ToString()].Nodes[id.ToString()]; }
                             LlControl = (int)LogControl.Mode.DW; LastSelectedStatementID = SelectedStatementID; SelectedStatementID = id;
                             // With no earlier selection, both last-selected ids point at the new
                             // statement.

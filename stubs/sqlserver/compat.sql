@@ -105,7 +105,7 @@ CREATE OR REPLACE FUNCTION public.tsql_typeid(oid) RETURNS int LANGUAGE sql STAB
     WHEN 'uniqueidentifier' THEN 36 ELSE 231 END $$;
 
 CREATE OR REPLACE VIEW sys.schemas AS SELECT n.oid::int AS schema_id, coalesce(obj_description(n.oid, 'pg_namespace'), n.nspname)::citext AS name, 1 AS principal_id FROM pg_namespace n
-  WHERE n.nspname NOT IN ('pg_catalog', 'information_schema', 'pg_toast', 'sys', 'tsql_information_schema') AND n.nspname NOT LIKE 'pg\_%';
+  WHERE n.nspname NOT IN ('pg_catalog', 'information_schema', 'pg_toast', 'sys', 'tsql_information_schema', 'public') AND n.nspname NOT LIKE 'pg\_%';
 CREATE OR REPLACE VIEW sys.objects AS
   SELECT c.oid::int AS object_id, coalesce(obj_description(c.oid, 'pg_class'), c.relname)::citext AS name, c.relnamespace::int AS schema_id, 0 AS parent_object_id,
     (CASE c.relkind WHEN 'v' THEN 'V' ELSE 'U' END)::citext AS type,
