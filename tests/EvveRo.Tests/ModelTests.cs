@@ -372,11 +372,12 @@ namespace EvveRo.Tests
         static int AddTable()
         {
             Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtSource') IS NULL EXEC('CREATE TABLE dbo.MtSource (Id int)'); SELECT 1");
+            RENBELIX.DatabaseObjects.LoadControl.RefreshControl.ClearResult();
             DSDatasource.RefreshDataSourceDictionary(1);   // the source's Refresh, read as its `-rd` worker reads it
             var src = Field<TreeViewFast>("tvwSourceTables");
             TreeNode root = src.Nodes["1"];
-            root.Collapse();
             root.Nodes.Clear(); root.Nodes.Add(new TreeNode("Loading...") { Name = "Loading..." });   // as the tree holds an unread source
+            root.Collapse();   // (Mono keeps a node without children expanded)
             root.Expand();
             Pump();
             TreeNode table = root.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Name == "MtSource");
