@@ -132,17 +132,23 @@ namespace EvveRo.Tests
             Assert.True(Default.ConfirmReturn);
 
             Default.ConfirmReturn = false;
-            var info = new DSInformation();
-            Call(info, "Settings_Load", info, EventArgs.Empty);
-            Field<TextBox>(info, "tCname").Text = "Entity test " + key;
-            Field<TextBox>(info, "tCsite").Text = "ET" + key;
-            Field<TextBox>(info, "tSend").Text = "owner@example.com";
-            Assert.True((bool)Call(info, "Save_Info"));
+            SaveInfo("Entity test " + key, "ET" + key, "owner@example.com");
             Assert.True(Default.ConfirmReturn);
 
             Assert.Equal("True", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
             Assert.Equal("Entity test " + key, Scalar($"SELECT Name_Entity FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
             Assert.Equal("ET" + key, Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
+        }
+
+        /// <summary>The client info entered in DSInformation and saved, as a new entity's last step.</summary>
+        static void SaveInfo(string name, string id, string email)
+        {
+            var info = new DSInformation();
+            Call(info, "Settings_Load", info, EventArgs.Empty);
+            Field<TextBox>(info, "tCname").Text = name;
+            Field<TextBox>(info, "tCsite").Text = id;
+            Field<TextBox>(info, "tSend").Text = email;
+            Assert.True((bool)Call(info, "Save_Info"));
         }
 
         // Delete an entity: chosen in the entity list and confirmed (DSADMClientLs.bDelete_Click), then
@@ -153,12 +159,7 @@ namespace EvveRo.Tests
             string key = NewEntity();
             ClearEntityInMemory();
             ChooseDataWarehouse("1");
-            var info = new DSInformation();
-            Call(info, "Settings_Load", info, EventArgs.Empty);
-            Field<TextBox>(info, "tCname").Text = "Delete test " + key;
-            Field<TextBox>(info, "tCsite").Text = "DT" + key;
-            Field<TextBox>(info, "tSend").Text = "admin";
-            Assert.True((bool)Call(info, "Save_Info"));
+            SaveInfo("Delete test " + key, "DT" + key, "admin");
 
             Default.GetAdmList("SELECT [Entity_Key],[Name_Entity],[EntityID], MetadataETLVersion, COALESCE([Locked], 0) as Locked FROM [Entity] WHERE [Enabled] = 1 Order by EntityID;");
             using (var list = new DSADMClientLs())
