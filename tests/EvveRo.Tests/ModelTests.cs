@@ -302,12 +302,16 @@ namespace EvveRo.Tests
         {
             Main();
             int id = Table();
+            SaveAll();
+            Select(id);
             answers.Enqueue(DialogResult.Yes);   // "Confirm Deletion (...)?"
             answers.Enqueue(DialogResult.No);    // "Delete the data warehouse physical Table as well?"
             Call("Delete_Click", main, EventArgs.Empty);
             Pump();
             Assert.False(Default.dicStatement.ContainsKey(id), string.Join("\n", dialogs));
-            Assert.Null(DwTree.Nodes["1"].Nodes[id.ToString()]);
+            Assert.Null(DwTree.Nodes["1"]?.Nodes[id.ToString()]);   // the warehouse header goes with its last table
+            SaveAll();
+            Assert.Equal(0, Convert.ToInt32(Md("SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND Enabled = 1 AND VersionSequential = 0", id)));
         }
 
         [Fact]
