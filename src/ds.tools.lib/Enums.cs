@@ -103,7 +103,7 @@ namespace ds.tools.lib
         public enum RequestCode { ETLRefresh, ETLHunt }
         public enum AllEnabled { DISABLED, ENABLED }
         public enum LineOnOff { NO, YES }
-        public enum LogObjectsType { DataSource }
+        public enum LogObjectsType { DataSource = 1 }   // a table of a data source: zLog_ObjectStats.ObjectType and RefreshControl.ObjectType 1, as DSSocket and Default.CheckAllowed_access test it
     }
 
     public static class AgentProtocol
