@@ -302,6 +302,7 @@ namespace EvveRo.Tests
         {
             Main();
             int id = Table();
+            Table();   // a newer table stays: the next new table's id (the highest plus one) is not the deleted one's
             SaveAll();
             Select(id);
             answers.Enqueue(DialogResult.Yes);   // "Confirm Deletion (...)?"
@@ -309,7 +310,7 @@ namespace EvveRo.Tests
             Call("Delete_Click", main, EventArgs.Empty);
             Pump();
             Assert.False(Default.dicStatement.ContainsKey(id), string.Join("\n", dialogs));
-            Assert.Null(DwTree.Nodes["1"]?.Nodes[id.ToString()]);   // the warehouse header goes with its last table
+            Assert.Null(DwTree.Nodes["1"].Nodes[id.ToString()]);
             SaveAll();
             Assert.Equal(0, Convert.ToInt32(Md("SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND Enabled = 1 AND VersionSequential = 0", id)));
         }
