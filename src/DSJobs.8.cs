@@ -737,10 +737,12 @@ namespace EvveRo
                             newKey = id + 1;
                     }
                     string tag = stepType + newKey;
+                    // An entity without tables or steps lists one blank entry: the first step takes its place.
+                    bool blank = dftJobStep_KeyItem.Length == 1 && string.IsNullOrEmpty(dftJobStep_KeyItem[0]);
 
                     string[] Append(string[] list, string value)
                     {
-                        var items = new List<string>(list) { value };
+                        var items = new List<string>(blank ? new string[0] : list) { value };
                         return items.ToArray();
                     }
 
@@ -748,7 +750,7 @@ namespace EvveRo
                     dftJobStep_KeyItem = Append(dftJobStep_KeyItem, tag);
                     dftJobStep_Type = Append(dftJobStep_Type, stepType);
                     dftJobStep_Parameters = Append(dftJobStep_Parameters, stepParameters);
-                    dftJobStep_Line = Append(dftJobStep_Line, (dftJobStep_Line.Length + 1).ToString());
+                    dftJobStep_Line = Append(dftJobStep_Line, (blank ? 1 : dftJobStep_Line.Length + 1).ToString());
                     dftJobStep_Checkd = Append(dftJobStep_Checkd, "0");
                     dftJobStep_FCheckd = Append(dftJobStep_FCheckd, "0");
                     dftJobStep_TimeOut = Append(dftJobStep_TimeOut, timeout);
@@ -758,7 +760,7 @@ namespace EvveRo
                     for (int job = 0; job < lJobStep_KeyItem.Count; job++)
                     {
                         string[] lines = (string[])lJobStep_Line[job];
-                        lJobStep_Line[job] = Append(lines, (lines.Length + 1).ToString());
+                        lJobStep_Line[job] = Append(lines, (blank ? 1 : lines.Length + 1).ToString());
                         lJobStep_Name_Item[job] = Append((string[])lJobStep_Name_Item[job], stepName);
                         lJobStep_KeyItem[job] = Append((string[])lJobStep_KeyItem[job], tag);
                         lJobStep_Type[job] = Append((string[])lJobStep_Type[job], stepType);
