@@ -308,6 +308,8 @@ namespace EvveRo.CustomControls
                 if (row.Cells["DataWarehouse_key"].Value.ToString().Equals(DSDataWarehouse.Key))
                 {
                     row.Selected = true;
+                    // Mono then moves the selection to the list position: the current cell takes it along.
+                    dgDWS.CurrentCell = row.Cells["DataWarehouse_key"];
                     break;
                 }
             }

@@ -285,7 +285,7 @@ namespace EvveRo.CustomControls {
         /// path, meaning the same folder or one below it. The comparison uses the lower-cased text.
         /// </summary>
         private void lPathWork_TextChanged(object sender, EventArgs e) {
-            var appFolder = Default.PathDirectoryWork;
+            var appFolder = Default.PathDirectoryWork.ToLower();
             var workFolder = lPathWork.Text.Trim().ToLower();
 
             // Caminho absoluto do diretório que o usuário quer dar permissão

@@ -11,6 +11,7 @@ using ds.tools.lib;
 using EvveRo.RENBELIX;
 using EvveRo.RENBELIX.DatabaseObjects.LoadControl;
 using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
+using EvveRo.RENBELIX.DatabaseObjects.MetaData;
 using Xunit;
 
 namespace EvveRo.Tests
@@ -195,24 +196,59 @@ namespace EvveRo.Tests
             Call(f, "Save_Job", f, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Label and Tableau steps added to a job; then a Download-to-CSV step on a warehouse table, picked in the
+        /// step's drop-down and saved with a job of its own (its tables unticked), which `EvveRo.exe -e 1 -j` runs.
+        /// </summary>
         [Fact]
         public void AddSteps_WriteScriptAndJobStep()
         {
             Open();
-            using (var f = OpenJobs())
+            Default.SetPathDirectoryWork();   // as the start sets the work folder
+            LoadTests.Exec("EvveRoDW", @"IF OBJECT_ID(N'dbo.JtCsv', 'U') IS NOT NULL DROP TABLE dbo.JtCsv;
+                CREATE TABLE dbo.JtCsv (Id int NOT NULL, Name nvarchar(20) NULL); INSERT INTO dbo.JtCsv VALUES (1, N'one'), (2, N'two');");
+            Sql(@"DELETE FROM [Statement] WHERE Entity_Key = 1 AND StatementID = 9070;
+                  INSERT INTO [Statement] ([Entity_Key],[StatementID],[Name_Statement],[DataSource_Key],[Enabled],[Status],[VersionSequential],[ObjectType],[TagIn],[SQLStatement])
+                  VALUES (1, 9070, N'JtCsv', 1, 1, 0, 0, 1, 1, N'SELECT Id, Name FROM dbo.JtCsv')");
+            string csv = Default.PathDirectoryWork + @"DS_Downloads\dbo.JtCsv.csv";
+            File.Delete(csv);
+            try
             {
-                int key = AddJob(f, "JT step job");
-                foreach (var step in new[] { Tuple.Create("Label_Click", "JT label", DSObjectType.Label), Tuple.Create("Tableau_Click", "JT extract", DSObjectType.Tableau) })
+                DSMetaData.Load(false);   // the model read again, as after the table was added
+                int csvJob;
+                using (var f = OpenJobs())
                 {
-                    Select(f, RowOf(key));
-                    AddStep(f, step.Item1, step.Item2, "Sales");
-                    var script = Rows($"SELECT Script_Key, [Type], SPParameters FROM [Script] WHERE Entity_Key = 1 AND ScriptName = '{step.Item2}'");
-                    Assert.True(1 == script.Rows.Count, string.Join(" | ", DialogGuardAttribute.Shown));
-                    Assert.Equal(((int)step.Item3).ToString(), script.Rows[0][1].ToString());
-                    Assert.StartsWith(step.Item2 + ",Sales", script.Rows[0][2].ToString());
-                    // Checked in the job it was added to.
-                    Assert.Equal("1", Scalar($"SELECT [Enabled] FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {key} AND [Type] = {(int)step.Item3} AND Script_Key = {script.Rows[0][0]}"));
+                    int key = AddJob(f, "JT step job");
+                    foreach (var step in new[] { Tuple.Create("Label_Click", "JT label", DSObjectType.Label), Tuple.Create("Tableau_Click", "JT extract", DSObjectType.Tableau) })
+                    {
+                        Select(f, RowOf(key));
+                        AddStep(f, step.Item1, step.Item2, "Sales");
+                        var script = Rows($"SELECT Script_Key, [Type], SPParameters FROM [Script] WHERE Entity_Key = 1 AND ScriptName = '{step.Item2}'");
+                        Assert.True(1 == script.Rows.Count, string.Join(" | ", DialogGuardAttribute.Shown));
+                        Assert.Equal(((int)step.Item3).ToString(), script.Rows[0][1].ToString());
+                        Assert.StartsWith(step.Item2 + ",Sales", script.Rows[0][2].ToString());
+                        // Checked in the job it was added to.
+                        Assert.Equal("1", Scalar($"SELECT [Enabled] FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {key} AND [Type] = {(int)step.Item3} AND Script_Key = {script.Rows[0][0]}"));
+                    }
+
+                    csvJob = AddJob(f, "JT csv");
+                    Select(f, RowOf(csvJob));
+                    Ctl<TreeView>(f, "CtrlTVRoot").Nodes[0].Checked = false;   // "All Data Warehouse Tables" unticked
+                    Call(f, "ExportCSV_Click", f, EventArgs.Empty);
+                    var tables = Ctl<ComboBox>(f, "cTablename");
+                    tables.SelectedIndex = tables.Items.Cast<object>().ToList().FindIndex(o => o.ToString().EndsWith(" - JtCsv"));
+                    Call(f, "bAddConfirm_Click", f, EventArgs.Empty);
+                    Call(f, "Save_Job", f, EventArgs.Empty);
+                    Select(f, RowOf(csvJob));
+                    Call(f, "mEnabled_Click", f, EventArgs.Empty);
                 }
+                Assert.Equal(0, CommandLine.Run($"-e 1 -j {csvJob}"));
+                Assert.Equal(new[] { "Id,Name", "1,one", "2,two" }, File.ReadAllLines(csv));
+            }
+            finally
+            {
+                Sql("DELETE FROM [Statement] WHERE Entity_Key = 1 AND StatementID = 9070");
+                DSMetaData.Load(false);
             }
         }
 
