@@ -347,7 +347,7 @@ namespace EvveRo
                         // Type "T" gets icon 1; any other Type must parse as an int or this
                         // throws.
                         int tblIcon = (dt.Value.Type == "T") ? 1 : GetStatementIcon(GetStatementObjectType(int.Parse(dt.Value.Type)));
-                        var tableNode = new TreeNode(tableName, tblIcon, tblIcon)
+                        var tableNode = new TreeNode(dt.Key, tblIcon, tblIcon)
                         {
                             Name = tableName,
                             ToolTipText = tableName
