@@ -121,7 +121,7 @@ namespace EvveRo.Tests
         }
 
         /// <summary>The agent's part: the request row a handler wrote, run as EvveRo.exe with its command.</summary>
-        static void RunRequest(string command)
+        internal static void RunRequest(string command)
         {
             string line = (string)CommandLine.Scalar($@"SELECT TOP 1 TRIM([RequestCommand]) FROM [DealingProtocol]
                 WHERE [RequestCommand] LIKE N'%{command}%' ORDER BY DealingProtocol_Key DESC");

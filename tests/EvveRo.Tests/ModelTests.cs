@@ -372,12 +372,15 @@ namespace EvveRo.Tests
         static int AddTable()
         {
             Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtSource') IS NULL EXEC('CREATE TABLE dbo.MtSource (Id int)'); SELECT 1");
-            RENBELIX.DatabaseObjects.LoadControl.RefreshControl.ClearResult();
-            DSDatasource.RefreshDataSourceDictionary(1);   // the source's Refresh, read as its `-rd` worker reads it
+            // Refresh on the warehouse source: its `-rd 1` request run as the agent runs it, the reply taken as the window's notification pass takes it
             var src = Field<TreeViewFast>("tvwSourceTables");
+            src.SelectedNode = src.Nodes["1"];
+            Scalar(StandIn.Connection("EvveRoMetadata"), "UPDATE [AgentDevice] SET [LastRun] = GETDATE() WHERE AgentDevice_Key = @d; SELECT 1", ("@d", DSConstantArea.EnvrmDeviceKey));   // the agent's heartbeat
+            main.bDsRefresh_Click(main, EventArgs.Empty);
+            CommandLineTests.RunRequest("-rd 1");
+            Call("GetReturnDataSource", DSMain.PopulateDealingProtocol());
+            Pump();
             TreeNode root = src.Nodes["1"];
-            root.Nodes.Clear(); root.Nodes.Add(new TreeNode("Loading...") { Name = "Loading..." });   // as the tree holds an unread source
-            root.Collapse();   // (Mono keeps a node without children expanded)
             root.Expand();
             Pump();
             TreeNode table = root.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Name == "MtSource");
@@ -395,7 +398,7 @@ namespace EvveRo.Tests
             return added[0].vStatement_ID;
         }
 
-        [Fact(Skip = "Issue 22: after the earlier tests of the class the in-process refresh of the warehouse source keeps its cached table list")]
+        [Fact]
         public void AddTable_PutsTheSourceTableIntoTheWarehouseModel()
         {
             Main();
@@ -403,7 +406,7 @@ namespace EvveRo.Tests
             Assert.True(Default.dicStatement[id].Work_UI_IsEditing);
         }
 
-        [Fact(Skip = "Issue 22: rests on Add Table, which after the earlier tests of the class finds no MtSource")]
+        [Fact]
         public void Design_WritesTheKeyColumn()
         {
             Main();
