@@ -303,6 +303,8 @@ namespace EvveRo
                     }
                 }
                 dgvFields.DataBindingComplete += dgvFields_DataBindingComplete;
+                // Mono raises DataBindingComplete inside the DataSource setter, before the grid has a current row: the Key + boxes are filled now that it has one
+                dgvFields_DataBindingComplete(dgvFields, new DataGridViewBindingCompleteEventArgs(System.ComponentModel.ListChangedType.Reset));
                 lResale.Text = Default.sInterface_footnote.ToString().Trim();
             }
             catch (Exception ex)

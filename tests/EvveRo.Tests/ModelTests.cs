@@ -435,6 +435,20 @@ namespace EvveRo.Tests
             Assert.True(opened, "Design enabled: " + Field<Button>("b_Design").Enabled + ", columns: " + Default.dicStatement[id].vStamentColumnsList.Count);
             Assert.False(string.IsNullOrEmpty(key), string.Join("\n", dialogs));
             Assert.True(Field<Button>("bSaveall").Enabled && Field<Button>("bSaveall").Text.Contains("*"), "Save: " + Field<Button>("bSaveall").Text);
+            // Design opened again shows the key it wrote
+            object shown = null;
+            onDialog = f =>
+            {
+                if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
+                f.Tag = "seen";
+                shown = ((DataGridView)f.Controls.Find("dgvFields", true).Single()).Rows[0].Cells["PKSeqTarget"].Value;
+                f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("btnCancelEdit", true).Single()).PerformClick()));
+                return true;
+            };
+            Call("Design_Click", main, EventArgs.Empty);
+            onDialog = null;
+            Pump();
+            Assert.Equal(true, shown);
             SaveAll();
             Assert.Equal(key.Replace("[", "").Replace("]", ""), Md("SELECT LoadPKColumns FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)?.ToString());
         }
