@@ -37,6 +37,7 @@ namespace EvveRo
 
                     // Set as soon as any argument exists, whether switch or positional.
                     DSConstantArea.ComandLineAtive = true;
+                    RefreshControl.CommandLineBase = string.Join(" ", args);
                     Dictionary<string, string> liArgs = new Dictionary<string, string>();
                     string[] switches = args.Where(a => a.StartsWith("-")).ToArray();
 

@@ -38,7 +38,7 @@ namespace ds.tools.lib
     public enum Statement_LoadType { User, Upsert }
     public enum StatusValue { Kill }
     public enum JobFlowType { DatasPumpOut, FlowAPI, Files }
-    public enum ExportProcessSteps { EndOfRun }
+    public enum ExportProcessSteps { EndOfRun = 10 }   // the last Step of a run's object rows, as DSSocket.CloseObjectControl() sets it
     public enum ObjType { DataSource }
     public enum RefreshType { Table, Synchronize }
     public enum RequestCode { AgentExecutedByUser }
@@ -52,7 +52,7 @@ namespace ds.tools.lib
     public enum ExecProcStat { idle, Running }
     public enum ExitCode { Failed00_Stop }
     public enum JobRequestType { Remote = 1 }   // behaviour 1 (AgentProtocol) and activity 1 (monitor) of DSSocket.StartProtocol
-    public enum ObjectDeviceStats { Completed, Error }
+    public enum ObjectDeviceStats { Completed = 2, Error = -1 }   // a step's Status: 2 complete (CloseObjectControl), -1 error; the final states KeepErrorStatus keeps
     public enum ProtocolSTAT { Closed }
     public enum RefreshStepObjectType { Activity, Parsec }
     public enum RequestCodeType { RequestActionSyncMetadata }
