@@ -180,9 +180,10 @@ namespace EvveRo.Tests
         }
 
         // -om <run>: the monitor of a run opens its entity and shows the run's objects in its window (Remote Execution
-        // Monitoring), which stays open while a step of the run is pending; a failed start ends or logs an error.
+        // Monitoring) while a step of the run is pending; after a successful run it closes itself. A failed run keeps it
+        // on "This process failed to execute" (a message shown for 80 seconds).
         [Fact]
-        public void Om_OpensTheMonitorOfTheRun()
+        public void Om_ShowsTheRunsSuccessAndCloses()
         {
             Table(T("cl_om"));
             Assert.Equal(0, CommandLine.Run($"-e 1 -j {LoadTests.Job}"));
@@ -192,11 +193,12 @@ namespace EvveRo.Tests
             var output = new StringBuilder();
             using (var p = CommandLine.Start($"-e 1 -om {run}", output))
             {
-                if (p.WaitForExit(20000))
-                    Assert.True(false, "the monitor ended (" + p.ExitCode + ")\n" + output);
-                p.Kill();
-                p.WaitForExit();
+                bool closed = p.WaitForExit(60000);
+                if (!closed) p.Kill();
+                Assert.True(closed, "the monitor of a successful run was still open after a minute\n" + output);
             }
+            // What the monitor read as the run's result: every object finished (Step 10), none failed (Status -1).
+            Assert.Equal(0, Convert.ToInt32(CommandLine.Scalar($"SELECT COUNT(*) FROM [zLog_ObjectStats] WHERE ProcessRunID = {run} AND ([Status] = -1 OR COALESCE([Step], 0) < 10)")));
             Assert.Equal("", CommandLine.Scalar($"SELECT COALESCE(STRING_AGG([Desc], ' | '), '') FROM [zLog_ETL] WHERE zLog_ETL_Key > {last} AND ProcessRunID = {run} AND [Desc] LIKE '%ERROR%'"));
         }
 
