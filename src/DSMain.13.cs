@@ -500,10 +500,10 @@ namespace EvveRo
             try
             {
                 // String.Replace removes every "dbo." in the name, not only a leading schema. For
-                // example "dbo.vOrders" becomes "vOrders", which serves as both the node text and
-                // the node key.
+                // example "dbo.vOrders" becomes "vOrders", the node key; the node text keeps the
+                // schema, as the source's table nodes show it and the source's tables are keyed.
                 var userFormatName = DSUnBracket(viewObj.Value.FullName).Replace("dbo.", "");
-                var view = new TreeNode(userFormatName, Iconcode_DS_View, Iconcode_DS_View) { Name = userFormatName };
+                var view = new TreeNode(DSUnBracket(viewObj.Value.FullName), Iconcode_DS_View, Iconcode_DS_View) { Name = userFormatName };
                 tvwSourceTables.BeginUpdate();
                 var newViewTableIndex = tvwSourceTables.Nodes["1"].Nodes.Add(view);
                 tvwSourceTables.EndUpdate();

@@ -244,16 +244,41 @@ namespace EvveRo.Tests
             Assert.True(Convert.ToInt32(after) > Convert.ToInt32(before), $"{before} -> {after} " + string.Join("\n", dialogs));
         }
 
-        [Fact(Skip = "Issue 22: its -gdwv request goes to the agent, which the test run does not start")]
+        /// <summary>The agent stand-in started as the README starts it (stubs/agent/start.sh), for the work the window hands to the agent.</summary>
+        static System.Diagnostics.Process StartAgent()
+        {
+            var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "src", "EvveRo.csproj"))) root = root.Parent;
+            CommandLine.Save();   // its runs read the saved metadata server, as a user's runs do
+            using (var start = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "stubs/agent/start.sh") { WorkingDirectory = root.FullName, UseShellExecute = false }))
+                Assert.True(start.WaitForExit(180000) && start.ExitCode == 0, "the agent stand-in did not start");
+            return System.Diagnostics.Process.GetProcessById(int.Parse(File.ReadAllText(Environment.GetEnvironmentVariable("EVVERO_AGENT_PID") ?? "/tmp/evvero-agent.pid").Trim()));
+        }
+
+        [Fact]
         public void SyncViews_FindsTheWarehouseViewMissingFromTheModel()
         {
             Main();
             Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtView') IS NULL EXEC('CREATE VIEW dbo.MtView AS SELECT 1 AS Id'); SELECT 1");
-            DwTree.SelectedNode = DwTree.Nodes["1"];
-            Call("synchronizeToolStripMenuItem_Click", main, EventArgs.Empty);
-            var wait = System.Diagnostics.Stopwatch.StartNew();
-            while (!Default.dicDW.Keys.Any(k => k.IndexOf("mtview", StringComparison.OrdinalIgnoreCase) >= 0) && wait.Elapsed.TotalSeconds < 60) Pump(20);
-            Assert.True(Default.dicDW.Keys.Any(k => k.IndexOf("mtview", StringComparison.OrdinalIgnoreCase) >= 0), string.Join("\n", dialogs));
+            var agent = StartAgent();
+            DSConstantArea.IsActiveInterface = true;   // the window's own state, under which its notification poll works
+            try
+            {
+                // The warehouse source's Refresh (its tables and views read by the agent's -rd run), then Synchronize Views.
+                var sources = Field<TreeViewFast>("tvwSourceTables");
+                sources.SelectedNode = sources.Nodes["1"];
+                main.bDsRefresh_Click(main, EventArgs.Empty);
+                var wait = System.Diagnostics.Stopwatch.StartNew();
+                // the window's notification poll (BackgroundService, every 2 s) takes the refreshed tables in
+                while (!(Default.metadataObj.ContainsKey(1) && Default.metadataObj[1].tables.Keys.Any(k => k.IndexOf("MtView", StringComparison.OrdinalIgnoreCase) >= 0)) && wait.Elapsed.TotalSeconds < 90) { Pump(200); Call("DisplayNotificationAction"); }
+                DwTree.SelectedNode = DwTree.Nodes["1"];
+                Call("synchronizeToolStripMenuItem_Click", main, EventArgs.Empty);
+                wait.Restart();
+                Func<bool> added = () => Default.dicStatement.Values.Any(t => t.vStatement_Name_Statement.IndexOf("MtView", StringComparison.OrdinalIgnoreCase) >= 0);
+                while (!added() && wait.Elapsed.TotalSeconds < 90) Pump(20);
+                Assert.True(added(), string.Join("\n", dialogs));
+            }
+            finally { agent.Kill(); DSConstantArea.IsActiveInterface = false; }
         }
 
         [Fact]
