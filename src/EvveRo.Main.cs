@@ -691,9 +691,9 @@ namespace EvveRo
                         {
                             // Saving and rebuilding structure touch the form, so they run on the
                             // UI thread and only after the script succeeded.
-                            this.Invoke((MethodInvoker)delegate
+                            this.Invoke((MethodInvoker)async delegate
                             {
-                                bSaveAllAsync();
+                                await bSaveAllAsync();
                                 ProcessStructuralModifications(false);
                                 Default.DSUtilLog(string.Format("Change Table to View: StatementID {0} - {1}", stmId, tableName), "",
                                     DSConstantArea.ETLExecutableName, 1, true, ds.tools.lib.DSLog.bDebug_on);
@@ -772,9 +772,9 @@ namespace EvveRo
 
                         if (success)
                         {
-                            this.Invoke((MethodInvoker)delegate
+                            this.Invoke((MethodInvoker)async delegate
                             {
-                                bSaveAllAsync();
+                                await bSaveAllAsync();
                                 ProcessStructuralModifications(false);
                                 Default.DSUtilLog(string.Format("Change View to Table: StatementID {0} - {1}", stmId, newTableName), "",
                                     DSConstantArea.ETLExecutableName, 1, true, ds.tools.lib.DSLog.bDebug_on);

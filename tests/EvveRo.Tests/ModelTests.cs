@@ -329,7 +329,7 @@ namespace EvveRo.Tests
                 "SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND Name_Statement LIKE @n AND VersionSequential = 0", ("@n", name + " - Copy%"))));
         }
 
-        [Fact(Skip = "Issue 22: the handler starts bSaveAllAsync without awaiting it; the statement keeps type 1")]
+        [Fact]
         public void ChangeToView_MakesTheTableAView()
         {
             Main();
@@ -338,14 +338,21 @@ namespace EvveRo.Tests
             // the table as a load left it in the warehouse
             Scalar(StandIn.Connection("EvveRoDW"), $"SELECT 1 AS Id INTO dbo.[{Default.dicStatement[id].vStatement_Name_Statement}]; SELECT 1");
             Select(id);
+            CommandLine.Save();
+            int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(DealingProtocol_Key), 0) FROM [DealingProtocol]"));
             Call("changeToViewToolStripMenuItem_Click", main, EventArgs.Empty);
             Pump();
             Assert.Equal((int)ds.tools.lib.DSObjectType.View, Default.dicStatement[id].vStatement_ObjectType);
             Assert.Equal(DSMain.Iconcode_DS_View, DwTree.Nodes["1"].Nodes[id.ToString()].ImageIndex);
-            // the warehouse script done, the handler saves all in the background: the view reaches the metadata
+            // the warehouse script, run as the agent runs the request the handler wrote (-dri)
+            string line = null;
+            for (int i = 0; i < 100 && line == null; i++) { Pump(10); line = CommandLine.Scalar($"SELECT TOP 1 TRIM([RequestCommand]) FROM [DealingProtocol] WHERE DealingProtocol_Key > {last} AND [RequestCommand] LIKE N'%-dri %'") as string; }
+            Assert.NotNull(line);
+            Assert.Equal(0, CommandLine.Run(line));
+            // the warehouse script done, the handler saves all in the background (the window disabled till its end): the view reaches the metadata
             const string saved = "SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND ObjectType = 7 AND VersionSequential = 0";
             var wait = System.Diagnostics.Stopwatch.StartNew();
-            while (Convert.ToInt32(Md(saved, id)) == 0 && wait.Elapsed.TotalSeconds < 60) Pump(20);
+            while ((Convert.ToInt32(Md(saved, id)) == 0 || !Field<Panel>("pback").Enabled) && wait.Elapsed.TotalSeconds < 60) Pump(20);
             Assert.Equal(1, Convert.ToInt32(Md(saved, id)));
         }
 
