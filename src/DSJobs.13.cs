@@ -4084,7 +4084,7 @@ namespace EvveRo
             // DSJobs
             // 
             AutoScaleDimensions = new SizeF(6F, 13F);
-            AutoScaleMode = AutoScaleMode.Font;
+            AutoScaleMode = AutoScaleMode.None;
             ClientSize = new Size(1269, 575);
             Controls.Add(pback);
             FormBorderStyle = FormBorderStyle.FixedSingle;
