@@ -359,7 +359,7 @@ namespace EvveRo
 				}
 				else if (lstSplit[i].DSCharOccur('(') == (lstSplit[i].DSCharOccur(')')))
 				{
-					lstSplit[i] = DSBracket(lstSplit[i]);
+					lstSplit[i] = DSBracket(lstSplit[i].Trim());
 				}
 				else
 				{
