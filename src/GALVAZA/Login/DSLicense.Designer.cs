@@ -63,7 +63,6 @@ namespace EvveRo
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(600, 456);
             this.ControlBox = false;
             this.Controls.Add(this.FTitle);
             this.Controls.Add(this.tAgreement);
@@ -73,6 +72,7 @@ namespace EvveRo
             this.Name = "DSLicense";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "PelvoTor ETL Plus - License";
+            this.ClientSize = new System.Drawing.Size(600, 456);
             this.ResumeLayout(false);
         }
 
