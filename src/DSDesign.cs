@@ -392,6 +392,17 @@ namespace EvveRo
                                           DSConstantArea.ETLExecutableName, 1, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on);
             }
         }
+        private void dgvFields_CellEndEdit(object sender, DataGridViewCellEventArgs e)
+        {
+            // Under Mono the drop-down raises no LostFocus: the type picked is recorded here, unless ComboBox_LostFocus has recorded it
+            if (e.RowIndex < 0 || e.ColumnIndex != dgvFields.Columns["typeCol"].Index) return;
+            var dataGridViewRow = dgvFields.Rows[e.RowIndex];
+            string currentComboValue = dataGridViewRow.Cells["typeCol"].Value?.ToString();
+            string editedTypekey = DSToolkitBase.DSUnBracket(CurrentTreeNode.Name + "_" + dataGridViewRow.Cells["fieldCol"].Value.ToString());
+            if (string.IsNullOrEmpty(currentComboValue) || (editedTypeColumns.ContainsKey(editedTypekey) && editedTypeColumns[editedTypekey].ToLower() == currentComboValue.ToLower())) return;
+            MarkEditedRow(currentComboValue, editedTypekey);
+            InsertValueInCombobox(currentComboValue, dataGridViewRow, true);
+        }
         private void dgvFields_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
             if (e.RowIndex < 0) return;
@@ -1215,6 +1226,7 @@ namespace EvveRo
             this.dgvFields.Size = new Size(961, 633);
             this.dgvFields.TabIndex = 5;
             this.dgvFields.CellContentClick += new DataGridViewCellEventHandler(this.dgvFields_CellContentClick);
+            this.dgvFields.CellEndEdit += new DataGridViewCellEventHandler(this.dgvFields_CellEndEdit);
             this.dgvFields.ColumnAdded += new DataGridViewColumnEventHandler(this.dgvFields_ColumnAdded);
             this.dgvFields.DataBindingComplete += new DataGridViewBindingCompleteEventHandler(this.dgvFields_DataBindingComplete);
             this.dgvFields.DataError += new DataGridViewDataErrorEventHandler(this.dgvFields_DataError);

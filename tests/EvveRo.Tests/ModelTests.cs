@@ -462,6 +462,10 @@ namespace EvveRo.Tests
                 grid.Rows[0].Cells["PKSeqTarget"].Value = true;   // the box ticked, then its content-click handler
                 typeof(DSDesign).GetMethod("dgvFields_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(f, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["PKSeqTarget"].Index, 0) });
+                grid.CurrentCell = grid.Rows[0].Cells["typeCol"];   // bigint picked in its Dw Data Type drop-down, then another cell clicked
+                grid.BeginEdit(true);
+                ((ComboBox)grid.EditingControl).SelectedItem = "bigint";
+                grid.CurrentCell = grid.Rows[0].Cells["xpressCol"];
                 f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick()));
                 return true;
             };
@@ -472,13 +476,14 @@ namespace EvveRo.Tests
             Assert.True(opened, "Design enabled: " + Field<Button>("b_Design").Enabled + ", columns: " + Default.dicStatement[id].vStamentColumnsList.Count);
             Assert.False(string.IsNullOrEmpty(key), string.Join("\n", dialogs));
             Assert.True(Field<Button>("bSaveall").Enabled && Field<Button>("bSaveall").Text.Contains("*"), "Save: " + Field<Button>("bSaveall").Text);
-            // Design opened again shows the key it wrote
-            object shown = null;
+            // Design opened again shows the key and the type it wrote
+            object shown = null, type = null;
             onDialog = f =>
             {
                 if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
                 f.Tag = "seen";
                 shown = ((DataGridView)f.Controls.Find("dgvFields", true).Single()).Rows[0].Cells["PKSeqTarget"].Value;
+                type = ((DataGridView)f.Controls.Find("dgvFields", true).Single()).Rows[0].Cells["typeCol"].Value;
                 f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("btnCancelEdit", true).Single()).PerformClick()));
                 return true;
             };
@@ -486,6 +491,7 @@ namespace EvveRo.Tests
             onDialog = null;
             Pump();
             Assert.Equal(true, shown);
+            Assert.Equal("bigint", type);
             SaveAll();
             Assert.Equal(key.Replace("[", "").Replace("]", ""), Md("SELECT LoadPKColumns FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)?.ToString());
         }
