@@ -265,15 +265,10 @@ namespace EvveRo.Tests
             try
             {
                 // The warehouse source's Refresh (its tables and views read by the agent's -rd run), then Synchronize Views.
-                var sources = Field<TreeViewFast>("tvwSourceTables");
-                sources.SelectedNode = sources.Nodes["1"];
-                main.bDsRefresh_Click(main, EventArgs.Empty);
-                var wait = System.Diagnostics.Stopwatch.StartNew();
-                // the window's notification poll (BackgroundService, every 2 s) takes the refreshed tables in
-                while (!(Default.metadataObj.ContainsKey(1) && Default.metadataObj[1].tables.Keys.Any(k => k.IndexOf("MtView", StringComparison.OrdinalIgnoreCase) >= 0)) && wait.Elapsed.TotalSeconds < 90) { Pump(200); Call("DisplayNotificationAction"); }
+                RefreshWarehouseSource("MtView", true);
                 DwTree.SelectedNode = DwTree.Nodes["1"];
                 Call("synchronizeToolStripMenuItem_Click", main, EventArgs.Empty);
-                wait.Restart();
+                var wait = System.Diagnostics.Stopwatch.StartNew();
                 Func<bool> added = () => Default.dicStatement.Values.Any(t => t.vStatement_Name_Statement.IndexOf("MtView", StringComparison.OrdinalIgnoreCase) >= 0);
                 while (!added() && wait.Elapsed.TotalSeconds < 90) Pump(20);
                 Assert.True(added(), string.Join("\n", dialogs));
@@ -405,23 +400,38 @@ namespace EvveRo.Tests
             Assert.Same(current, current.TreeView.SelectedNode);
         }
 
+        /// <summary>
+        /// Refresh on the warehouse source (1): its `-rd 1` request run by the agent stand-in, or as the agent runs it, and
+        /// the replies taken one a pass, as the window's notification poll (every 2 s) takes them, till the tree lists the table.
+        /// </summary>
+        static void RefreshWarehouseSource(string table, bool agent)
+        {
+            var src = Field<TreeViewFast>("tvwSourceTables");
+            src.SelectedNode = src.Nodes["1"];
+            if (!agent) Scalar(StandIn.Connection("EvveRoMetadata"), "UPDATE [AgentDevice] SET [LastRun] = GETDATE() WHERE AgentDevice_Key = @d; SELECT 1", ("@d", DSConstantArea.EnvrmDeviceKey));   // the agent's heartbeat
+            main.bDsRefresh_Click(main, EventArgs.Empty);
+            if (!agent) CommandLineTests.RunRequest("-rd 1");
+            bool active = DSConstantArea.IsActiveInterface;
+            DSConstantArea.IsActiveInterface = true;   // the window's own state, under which its notification poll works
+            var wait = System.Diagnostics.Stopwatch.StartNew();
+            while (src.Nodes["1"].Nodes[table] == null && wait.Elapsed.TotalSeconds < 90)
+            {
+                Pump(200);
+                try { Call("DisplayNotificationAction"); } catch (TargetInvocationException) { }   // a pass that throws is dropped, as the poll's loop drops it
+            }
+            DSConstantArea.IsActiveInterface = active;
+            Assert.True(src.Nodes["1"].Nodes[table] != null, string.Join(",", src.Nodes["1"].Nodes.Cast<TreeNode>().Select(n => n.Name)) + " " + string.Join("\n", dialogs));
+        }
+
         /// <summary>Add Table on a source table: a table of the warehouse (its own source, 1), as the tree lists it.</summary>
         static int AddTable()
         {
             Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtSource') IS NULL EXEC('CREATE TABLE dbo.MtSource (Id int)'); SELECT 1");
-            // Refresh on the warehouse source: its `-rd 1` request run as the agent runs it, the reply taken as the window's notification pass takes it
+            RefreshWarehouseSource("MtSource", false);
             var src = Field<TreeViewFast>("tvwSourceTables");
-            src.SelectedNode = src.Nodes["1"];
-            Scalar(StandIn.Connection("EvveRoMetadata"), "UPDATE [AgentDevice] SET [LastRun] = GETDATE() WHERE AgentDevice_Key = @d; SELECT 1", ("@d", DSConstantArea.EnvrmDeviceKey));   // the agent's heartbeat
-            main.bDsRefresh_Click(main, EventArgs.Empty);
-            CommandLineTests.RunRequest("-rd 1");
-            Call("GetReturnDataSource", DSMain.PopulateDealingProtocol());
+            src.Nodes["1"].Expand();
             Pump();
-            TreeNode root = src.Nodes["1"];
-            root.Expand();
-            Pump();
-            TreeNode table = root.Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Name == "MtSource");
-            Assert.True(table != null, string.Join(",", root.Nodes.Cast<TreeNode>().Select(n => n.Name + "=" + n.Text)) + " meta=" + string.Join(",", Default.metadataObj.Keys));
+            TreeNode table = src.Nodes["1"].Nodes["MtSource"];
             DwTree.Nodes["1"].Expand();   // the warehouse model in view
             src.SelectedNode = table;
             Pump();
