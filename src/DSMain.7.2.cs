@@ -525,6 +525,11 @@ namespace EvveRo
             {
                 RefreshControl.StructuralInspector = structuralInspector;
             }
+            // The change is made and waited for here, so no later reply reverts a progress icon:
+            // the table's node leaves its edited icon now.
+            TreeNode node = GetTreeNodeStatement(stmId);
+            if (node != null)
+                node.ImageIndex = node.SelectedImageIndex = ChooseDWIconTableCode(Default.dicStatement[stmId], false);
         }
 
         private void ReloadMetadataAfterSave()

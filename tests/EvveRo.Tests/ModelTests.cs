@@ -293,7 +293,7 @@ namespace EvveRo.Tests
             Assert.Equal(1, Default.dicStatement[id].Work_Ctrl_isFreeze);
             SaveAll();
             Assert.Equal(1, Convert.ToInt32(Md("SELECT isFreeze FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)));
-            Select(id);
+            Assert.NotInRange(Select(id).ImageIndex, 51, 54);   // the Save leaves no "in load" icon, which Design refuses
             Assert.Equal("Unfreeze", item.Text);
             answers.Enqueue(DialogResult.Yes);   // "Confirm changes and Unfreeze ...?"
             Call("FreezeTable1_Click", main, EventArgs.Empty);
