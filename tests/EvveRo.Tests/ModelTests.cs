@@ -221,6 +221,7 @@ namespace EvveRo.Tests
             string name = Default.dicStatement[id].vStatement_Name_Statement;
             SaveAll();
             Assert.Equal(name, Md("SELECT Name_Statement FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id", id));
+            Assert.NotInRange(DwTree.Nodes["1"].Nodes[id.ToString()].ImageIndex, 51, 54);   // the Save leaves no "in load" icon, which Design refuses
 
             // Export Structure: the export mode's tree, the table ticked, its Export button.
             Call("exportStructureToolStripMenuItem_Click", main, EventArgs.Empty);
@@ -293,7 +294,7 @@ namespace EvveRo.Tests
             Assert.Equal(1, Default.dicStatement[id].Work_Ctrl_isFreeze);
             SaveAll();
             Assert.Equal(1, Convert.ToInt32(Md("SELECT isFreeze FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)));
-            Assert.NotInRange(Select(id).ImageIndex, 51, 54);   // the Save leaves no "in load" icon, which Design refuses
+            Select(id);
             Assert.Equal("Unfreeze", item.Text);
             answers.Enqueue(DialogResult.Yes);   // "Confirm changes and Unfreeze ...?"
             Call("FreezeTable1_Click", main, EventArgs.Empty);
