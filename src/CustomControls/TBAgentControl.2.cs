@@ -86,7 +86,7 @@ namespace EvveRo.CustomControls
                 }
 
                 foreach (DataRow r in dt.Rows)
-                    r["AgentDevice_Key"] = ((DataTable)((DataGridViewComboBoxColumn)dgvAgents.Columns["AgentDevice_Key"]).DataSource).Select("AgentDevice_Key = " + int.Parse(r["AgentDevice_Key"].ToString())).Select(a => a["Alias"]).FirstOrDefault() ?? r["AgentDevice_Key"];
+                    r["AgentDevice_Key"] = DeviceAlias(Devices(dgvAgents), r["AgentDevice_Key"]);
                 dgvAgents.DataSource = dt;
 
                 dgvAgents.Columns["ObjectIcon"].DisplayIndex = 0;
@@ -182,7 +182,7 @@ namespace EvveRo.CustomControls
                 // Under Mono the combo cell keeps the text it shows as its value: the grid holds the
                 // device's name, and bSave_Click turns it back into the key through this list.
                 foreach (DataRow r in dt.Rows)
-                    r["AgentDevice_Key"] = dtAgentList.Select("AgentDevice_Key = " + int.Parse(r["AgentDevice_Key"].ToString())).Select(a => a["Alias"]).FirstOrDefault() ?? r["AgentDevice_Key"];
+                    r["AgentDevice_Key"] = DeviceAlias(dtAgentList, r["AgentDevice_Key"]);
                 // The combo column is added before the table is bound so that its DataPropertyName
                 // claims AgentDevice_Key and the grid does not auto-generate a plain column for
                 // it; bSave_Click reads the cell through the Name "AgentDevice_Key".
@@ -324,7 +324,7 @@ namespace EvveRo.CustomControls
                 foreach (DataGridViewRow row in dgvAgents.Rows)
                 {
                     int dsKey = Convert.ToInt32(row.Cells["DataSource_Key"].Value.ToString());
-                    int dsAgentKey = ((DataTable)((DataGridViewComboBoxColumn)dgvAgents.Columns["AgentDevice_Key"]).DataSource).Select("Alias = '" + row.Cells["AgentDevice_Key"].Value.ToString().Replace("'", "''") + "'").Select(a => (int)a["AgentDevice_Key"]).First();
+                    int dsAgentKey = DeviceKey(Devices(dgvAgents), row.Cells["AgentDevice_Key"].Value);
                     // -1 is stored with the name "Master". Any other key takes the full name of
                     // that device.
                     string dsDeviceFullName = dsAgentKey == -1 ? "Master" : DSUtil.DSWSFullName(dsAgentKey);

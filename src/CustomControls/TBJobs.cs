@@ -92,7 +92,7 @@ namespace EvveRo.CustomControls
                 }
 
                 foreach (DataRow r in dt.Rows)
-                    r["AgentDevice_Key"] = ((DataTable)((DataGridViewComboBoxColumn)dgvJobs.Columns["AgentDevice_Key"]).DataSource).Select("AgentDevice_Key = " + int.Parse(r["AgentDevice_Key"].ToString())).Select(a => a["Alias"]).FirstOrDefault() ?? r["AgentDevice_Key"];
+                    r["AgentDevice_Key"] = DeviceAlias(Devices(dgvJobs), r["AgentDevice_Key"]);
                 dgvJobs.DataSource = dt;
 
 
@@ -198,7 +198,7 @@ namespace EvveRo.CustomControls
                 // Under Mono the combo cell keeps the text it shows as its value: the grid holds the
                 // device's name, and bSave_Click turns it back into the key through dt2.
                 foreach (DataRow r in dt.Rows)
-                    r["AgentDevice_Key"] = ((DataTable)((DataGridViewComboBoxColumn)dgvJobs.Columns["AgentDevice_Key"]).DataSource).Select("AgentDevice_Key = " + int.Parse(r["AgentDevice_Key"].ToString())).Select(a => a["Alias"]).FirstOrDefault() ?? r["AgentDevice_Key"];
+                    r["AgentDevice_Key"] = DeviceAlias(Devices(dgvJobs), r["AgentDevice_Key"]);
 
 
                 dgvJobs.DataSource = dt;
@@ -268,7 +268,7 @@ namespace EvveRo.CustomControls
 
                     // Key -1 is saved with the device name Master; any other key stores the full
                     // name DSUtil gives for it.
-                    int AgentDevice_Key = ((DataTable)((DataGridViewComboBoxColumn)dgvJobs.Columns["AgentDevice_Key"]).DataSource).Select("Alias = '" + row.Cells["AgentDevice_Key"].Value.ToString().Replace("'", "''") + "'").Select(a => (int)a["AgentDevice_Key"]).First();
+                    int AgentDevice_Key = DeviceKey(Devices(dgvJobs), row.Cells["AgentDevice_Key"].Value);
                     string DeviceName = AgentDevice_Key == -1 ? "Master" : DSUtil.DSAgentFullName(AgentDevice_Key);
 
 

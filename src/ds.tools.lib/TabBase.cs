@@ -50,6 +50,21 @@ namespace ds.tools.lib
             Default.dicTabSettingsChange[tabSettings] = false;
         }
 
+        /// <summary>
+        /// The device list of a grid's "AgentDevice_Key" combo column (Alias, AgentDevice_Key). Under Mono the
+        /// combo cell keeps the text it shows as its value, so the grids hold the device's alias and Save turns
+        /// it back into the key.
+        /// </summary>
+        protected static System.Data.DataTable Devices(DataGridView grid) => (System.Data.DataTable)((DataGridViewComboBoxColumn)grid.Columns["AgentDevice_Key"]).DataSource;
+
+        /// <summary>The alias of device key in devices, or the key itself when the list has no such device.</summary>
+        protected static object DeviceAlias(System.Data.DataTable devices, object key) =>
+            devices.Select("AgentDevice_Key = " + int.Parse(key.ToString())).Select(a => a["Alias"]).FirstOrDefault() ?? key;
+
+        /// <summary>The key of the device listed under alias in devices.</summary>
+        protected static int DeviceKey(System.Data.DataTable devices, object alias) =>
+            devices.Select("Alias = '" + alias.ToString().Replace("'", "''") + "'").Select(a => (int)a["AgentDevice_Key"]).First();
+
         private static void ReadValues(Control parent, Dictionary<Control, string> dicValues)
         {
             foreach (Control ctrl in parent.Controls)
