@@ -363,13 +363,18 @@ namespace EvveRo
         }
         private void ComboBox_LostFocus(object sender, EventArgs e)
         {
+            var cb = sender as ComboBox;
+            RecordColumnType(cb.Text, int.Parse(cb.Name));
+        }
+
+        /// <summary>The type picked for a row's column, checked and recorded.</summary>
+        private void RecordColumnType(string currentComboValue, int rowIndex)
+        {
             try
             {
                 dgvFields.DataBindingComplete -= dgvFields_DataBindingComplete;
-                var cb = sender as ComboBox;
-                string currentComboValue = cb.Text;
-                var columnType = cb.Text.Split('(');
-                var dataGridViewRow = dgvFields.Rows[int.Parse(cb.Name)];
+                var columnType = currentComboValue.Split('(');
+                var dataGridViewRow = dgvFields.Rows[rowIndex];
                 string keyField = dataGridViewRow.Cells["fieldCol"].Value.ToString();
                 string editedTypekey = DSToolkitBase.DSUnBracket(CurrentTreeNode.Name + "_" + keyField);
 
@@ -400,8 +405,7 @@ namespace EvveRo
             string currentComboValue = dataGridViewRow.Cells["typeCol"].Value?.ToString();
             string editedTypekey = DSToolkitBase.DSUnBracket(CurrentTreeNode.Name + "_" + dataGridViewRow.Cells["fieldCol"].Value.ToString());
             if (string.IsNullOrEmpty(currentComboValue) || (editedTypeColumns.ContainsKey(editedTypekey) && editedTypeColumns[editedTypekey].ToLower() == currentComboValue.ToLower())) return;
-            MarkEditedRow(currentComboValue, editedTypekey);
-            InsertValueInCombobox(currentComboValue, dataGridViewRow, true);
+            RecordColumnType(currentComboValue, e.RowIndex);
         }
         private void dgvFields_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
