@@ -306,6 +306,17 @@ class Translator : TSqlFragmentVisitor
     {
         base.ExplicitVisit(s);
         if (s.Into != null && s.Into.BaseIdentifier.Value.StartsWith("#")) Edit(s.Into, () => "TEMP " + Name(s.Into));
+        if (s.Into == null) return;
+        var names = Enumerable.Range(s.FirstTokenIndex, s.LastTokenIndex - s.FirstTokenIndex + 1).Select(i => T[i])
+            .Where(t => t.TokenType == TSqlTokenType.Identifier || t.TokenType == TSqlTokenType.QuotedIdentifier).Select(t => Lit(t.Text.Trim('[', ']', '"')));
+        var tables = new Tables(); s.Accept(tables);
+        After.Add("DO $n$BEGIN PERFORM public.tsql_name_columns(" + Lit(Name(s.Into)) + "::regclass, ARRAY[" + string.Join(", ", names) + "]::text[], ARRAY["
+            + string.Join(", ", tables.L) + "]::text[]); END$n$");
+    }
+    class Tables : TSqlFragmentVisitor
+    {
+        public List<string> L = new();
+        public override void Visit(NamedTableReference n) => L.Add(Lit(Name(n.SchemaObject)));
     }
 
     public override void ExplicitVisit(AssignmentSetClause a)

@@ -128,7 +128,22 @@ CREATE OR REPLACE VIEW sys.columns AS
     (CASE WHEN a.atttypid = 'numeric'::regtype AND a.atttypmod > 0 THEN ((a.atttypmod - 4) & 65535) ELSE 0 END)::smallint AS scale,
     NOT a.attnotnull AS is_nullable, a.attidentity <> '' AS is_identity, false AS is_computed,
     (CASE WHEN a.atttypid = 'citext'::regtype THEN 'SQL_Latin1_General_CP1_CI_AS' END)::citext AS collation_name
-  FROM pg_attribute a JOIN sys.objects o ON o.object_id = a.attrelid::int WHERE a.attnum > 0 AND NOT a.attisdropped;
+  FROM pg_attribute a WHERE a.attnum > 0 AND NOT a.attisdropped
+    AND (a.attrelid::int IN (SELECT object_id FROM sys.objects) OR a.attrelid IN (SELECT oid FROM pg_class WHERE relnamespace = pg_my_temp_schema()));
+-- SELECT ... INTO makes its columns lower-cased: each gets, as its comment, the name as the statement wrote it
+-- or else as a source table keeps it (tempdb.sys.columns reads # tables made this way).
+CREATE OR REPLACE FUNCTION public.tsql_name_columns(t regclass, names text[], sources text[]) RETURNS void LANGUAGE plpgsql AS $$
+DECLARE a name; n text;
+BEGIN
+  FOR a IN SELECT attname FROM pg_attribute WHERE attrelid = t AND attnum > 0 AND NOT attisdropped LOOP
+    n := (SELECT x FROM unnest(names) x WHERE lower(x) = a LIMIT 1);
+    IF n IS NULL THEN
+      n := (SELECT col_description(r.o, c.attnum) FROM unnest(sources) s, public.tsql_relation(s) r JOIN pg_attribute c ON c.attrelid = r.o
+        WHERE c.attname = a AND col_description(r.o, c.attnum) IS NOT NULL LIMIT 1);
+    END IF;
+    IF n IS NOT NULL THEN EXECUTE format('COMMENT ON COLUMN %s.%I IS %L', t, a, n); END IF;
+  END LOOP;
+END $$;
 CREATE OR REPLACE VIEW sys.types AS SELECT DISTINCT public.tsql_typename(t.oid) AS name, public.tsql_typeid(t.oid)::smallint AS system_type_id,
   public.tsql_typeid(t.oid) AS user_type_id FROM pg_type t WHERE t.typtype IN ('b', 'd') AND t.typnamespace IN ('pg_catalog'::regnamespace, 'public'::regnamespace);
 CREATE OR REPLACE VIEW sys.indexes AS

@@ -505,6 +505,8 @@ namespace EvveRo.Tests
             Assert.Equal("bigint", type);
             SaveAll();
             Assert.Equal(key.Replace("[", "").Replace("]", ""), Md("SELECT LoadPKColumns FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)?.ToString());
+            Assert.Equal("Id bigint", Scalar(StandIn.Connection("EvveRoDW"), "SELECT COLUMN_NAME + ' ' + DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @t AND ORDINAL_POSITION = 1",
+                ("@t", Default.dicStatement[id].vStatement_Name_Statement)));   // and Save built the warehouse table with it
         }
     }
 }
