@@ -361,9 +361,7 @@ namespace EvveRo.Tests
             CommandLine.Save();   // the agent's EvveRo.exe reads the saved metadata server
             Main();
             int id = Table();
-            SaveAll();
-            // the table as a load left it in the warehouse
-            Scalar(StandIn.Connection("EvveRoDW"), $"SELECT 1 AS Id INTO dbo.[{Default.dicStatement[id].vStatement_Name_Statement}]; SELECT 1");
+            SaveAll();   // it makes the warehouse table
             Select(id);
             int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(DealingProtocol_Key), 0) FROM [DealingProtocol]"));
             Call("changeToViewToolStripMenuItem_Click", main, EventArgs.Empty);
