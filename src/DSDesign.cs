@@ -159,7 +159,7 @@ namespace EvveRo
                     // Order design  as Pks at the top of design
                     foreach (DSStatementColumns c in stm.vStamentColumnsList.OrderBy(c => DSToolkitBase.DSUnBracket(c.TargetColumnName), StringComparer.CurrentCultureIgnoreCase))
                     {
-                        if (!stm.Work_CtrlColumnName.Contains(c.SourceColumnName)) continue;
+                        if (!stm.Work_CtrlColumnName.Contains(DSToolkitBase.DSUnBracket(c.SourceColumnName, false))) continue;
 
                         // The first column in name order is kept; a later one with the same name
                         // goes to duplicatedColumns with its statement ID.
