@@ -362,8 +362,8 @@ namespace EvveRo.Tests
             Main();
             int id = Table();
             SaveAll();
-            // the table as a load left it in the warehouse
-            Scalar(StandIn.Connection("EvveRoDW"), $"SELECT 1 AS Id INTO dbo.[{Default.dicStatement[id].vStatement_Name_Statement}]; SELECT 1");
+            // the table as Save or a load left it in the warehouse
+            Scalar(StandIn.Connection("EvveRoDW"), $"IF OBJECT_ID(N'dbo.[{Default.dicStatement[id].vStatement_Name_Statement}]') IS NULL SELECT 1 AS Id INTO dbo.[{Default.dicStatement[id].vStatement_Name_Statement}]; SELECT 1");
             Select(id);
             int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(DealingProtocol_Key), 0) FROM [DealingProtocol]"));
             Call("changeToViewToolStripMenuItem_Click", main, EventArgs.Empty);
@@ -427,7 +427,7 @@ namespace EvveRo.Tests
         /// <summary>Add Table on a source table: a table of the warehouse (its own source, 1), as the tree lists it.</summary>
         static int AddTable()
         {
-            Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtSource') IS NULL EXEC('CREATE TABLE dbo.MtSource (Id int)'); SELECT 1");
+            Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtSource') IS NULL EXEC('CREATE TABLE dbo.MtSource (Id int, Name nvarchar(50))'); SELECT 1");
             RefreshWarehouseSource("MtSource", false);
             var src = Field<TreeViewFast>("tvwSourceTables");
             src.Nodes["1"].Expand();
@@ -461,14 +461,15 @@ namespace EvveRo.Tests
             int id = AddTable();
             Call("ConfirmMain");
             Select(id);
-            // The Design dialog: the first column ticked as Key+, then its Save.
-            bool opened = false;
+            // The Design dialog: the first column ticked as Key+, then its Save; Name (a name the metadata brackets) is listed too.
+            bool opened = false, named = false;
             onDialog = f =>
             {
                 if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
                 f.Tag = "edited";
                 opened = true;
                 var grid = (DataGridView)f.Controls.Find("dgvFields", true).Single();
+                named = grid.Rows.Cast<DataGridViewRow>().Any(r => "Name".Equals(r.Cells["fieldCol"].Value));
                 grid.CurrentCell = grid.Rows[0].Cells["PKSeqTarget"];
                 grid.Rows[0].Cells["PKSeqTarget"].Value = true;   // the box ticked, then its content-click handler
                 typeof(DSDesign).GetMethod("dgvFields_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -485,6 +486,7 @@ namespace EvveRo.Tests
             Pump();
             string key = Default.dicStatement[id].vStatement_LoadUKColumns;
             Assert.True(opened, "Design enabled: " + Field<Button>("b_Design").Enabled + ", columns: " + Default.dicStatement[id].vStamentColumnsList.Count);
+            Assert.True(named);
             Assert.False(string.IsNullOrEmpty(key), string.Join("\n", dialogs));
             Assert.True(Field<Button>("bSaveall").Enabled && Field<Button>("bSaveall").Text.Contains("*"), "Save: " + Field<Button>("bSaveall").Text);
             // Design opened again shows the key and the type it wrote
