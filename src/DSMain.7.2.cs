@@ -331,7 +331,7 @@ namespace EvveRo
 
                 if (!CanProceedWithSave())
                 {
-                    Default.gAppFlagLockedmode = false;
+                    if (StatementStatus > 0 || Editmode == 1) Default.gAppFlagLockedmode = false;
                     return false;
                 }
 

@@ -344,6 +344,7 @@ namespace EvveRo.Tests
             string name = Default.dicStatement[id].vStatement_Name_Statement;
             SaveAll();
             Select(id);
+            Call("SaveAllAction");   // Save with nothing pending, as Load Now runs it: the model stays editable
             answers.Enqueue(DialogResult.Yes);   // "Confirm changes and Duplicate Object?" when the selection left edits, then
             answers.Enqueue(DialogResult.Yes);   // "Duplicate this table in the data warehouse now?"
             Call("Duplicate_Click", main, EventArgs.Empty);
