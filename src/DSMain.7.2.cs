@@ -515,15 +515,18 @@ namespace EvveRo
         private void MakeStructuralModification(int stmId)
         {
             if (!Default.dicStatement.ContainsKey(stmId)) return;
-            bool structuralInspector = RefreshControl.StructuralInspector;
+            bool structuralInspector = RefreshControl.StructuralInspector, activeInterface = DSConstantArea.IsActiveInterface;
             try
             {
+                // As in a "-vs" run (SRVCommand), the interface is off: the column mapping (Remapacolumn) runs only then.
                 RefreshControl.StructuralInspector = true;
+                DSConstantArea.IsActiveInterface = false;
                 RefreshControl.RefreshTable(stmId, Default.dicStatement[stmId].vStatement_Name_Statement, Default.dicStatement[stmId].vStatement_LoadType.ToString());
             }
             finally
             {
                 RefreshControl.StructuralInspector = structuralInspector;
+                DSConstantArea.IsActiveInterface = activeInterface;
             }
             // The change is made and waited for here, so no later reply reverts a progress icon:
             // the table's node leaves its edited icon now.
@@ -540,6 +543,8 @@ namespace EvveRo
             // it is absent, a virtual one is assigned.
             if (!Default.dicDataSource.ContainsKey(1))
                 Default.AssignVirtualDw(false);
+            // As after the start's load, the reloaded statements get their columns back (Design opens only on them).
+            LoadStatementColumnsAction();
         }
 
         private void LogSaveSuccess()
