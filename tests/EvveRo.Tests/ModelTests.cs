@@ -207,7 +207,9 @@ namespace EvveRo.Tests
         /// <summary>"Save All" (bSaveall → SaveAllAction).</summary>
         static void SaveAll()
         {
-            Assert.True((bool)Call("SaveAllAction"), string.Join("\n", dialogs));
+            DSConstantArea.IsActiveInterface = true;   // the window's own state, under which its Save runs
+            try { Assert.True((bool)Call("SaveAllAction"), string.Join("\n", dialogs)); }
+            finally { DSConstantArea.IsActiveInterface = false; }
             Pump();
         }
 
@@ -507,6 +509,32 @@ namespace EvveRo.Tests
             Assert.Equal(key.Replace("[", "").Replace("]", ""), Md("SELECT LoadPKColumns FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)?.ToString());
             Assert.Equal("Id bigint", Scalar(StandIn.Connection("EvveRoDW"), "SELECT COLUMN_NAME + ' ' + DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @t AND ORDINAL_POSITION = 1",
                 ("@t", Default.dicStatement[id].vStatement_Name_Statement)));   // and Save built the warehouse table with it
+        }
+
+        [Fact]
+        public void Design_OpensOnACreatedTableAfterItsSave()
+        {
+            Main();
+            int id = Table();
+            SaveAll();   // Parse on: the table's columns are mapped and its warehouse table made
+            Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT count(*) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @t AND COLUMN_NAME = 'Id'",
+                ("@t", Default.dicStatement[id].vStatement_Name_Statement))));
+            Select(id);
+            bool opened = false;
+            onDialog = f =>
+            {
+                if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
+                f.Tag = "seen";
+                opened = true;
+                f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("btnCancelEdit", true).Single()).PerformClick()));
+                return true;
+            };
+            DSConstantArea.IsActiveInterface = true;   // the window's own state: Design in the same session as the Save
+            Call("Design_Click", main, EventArgs.Empty);
+            DSConstantArea.IsActiveInterface = false;
+            onDialog = null;
+            Pump();
+            Assert.True(opened, string.Join("\n", dialogs));
         }
     }
 }
