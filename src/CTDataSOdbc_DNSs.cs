@@ -408,7 +408,7 @@ namespace EvveRo
                         };
 
                         Default.dicDataSource.Add(ds_Key, newDs);
-                        currDataSource = newDs;
+                        this.currDataSource = newDs;
                     }
                     else
                     {
