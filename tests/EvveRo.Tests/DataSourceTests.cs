@@ -264,6 +264,32 @@ namespace EvveRo.Tests
             Assert.Equal($"Maria{Tag}|db.example:3308|shop|12", Row(key, "Name, ServerName, DBName, TypeID"));
         }
 
+        // Job 12: the ODBC form keeps the source it saved, whose key Connect hands to the agent (-rd) and DSMain accepts.
+        [Fact]
+        public void OdbcSource_SaveWritesTheSourceRow()
+        {
+            const string dsns = @"Software\ODBC\ODBC.INI\ODBC Data Sources";
+            using (var k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(dsns))
+                k.SetValue("DataSourceTestsDSN", "PostgreSQL Unicode");
+            try
+            {
+                NewSource((int)eDataSource.ODBC, "ODBC", d => d.vDataSource_ODBC_DNS = "");
+                int key = Save(new CTDataSODBC_DNSs(), f =>
+                {
+                    var list = Ctl<ListBox>(f, "lSelect");
+                    list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(i => i.ToString().StartsWith("DataSourceTestsDSN"));
+                    Ctl<TextBox>(f, "tAlias").Text = "Odbc" + Tag;
+                });
+
+                Assert.Equal($"Odbc{Tag}|DataSourceTestsDSN|1", Row(key, "Name, DNS, TypeID"));
+            }
+            finally
+            {
+                using (var k = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(dsns, true))
+                    k?.DeleteValue("DataSourceTestsDSN", false);
+            }
+        }
+
         [Fact]
         public void AccessSource_SaveWritesTheSourceRow()
         {
