@@ -136,6 +136,8 @@ namespace EvveRo.Tests
             Table(T("cl_ls"));
             Assert.Equal(0, CommandLine.Run($"-e 1 -ls {Stm}"));
             Assert.Equal("1:one:10,2:two:20", LoadTests.Rows(T("cl_ls")));
+            // Its row ends at Step 10, which Load Now's monitor (-om) reads as the run's end.
+            Assert.Equal(10, Convert.ToInt32(CommandLine.Scalar($"SELECT MIN(COALESCE([Step], 0)) FROM [zLog_ObjectStats] WHERE ProcessRunID = (SELECT MAX(ProcessRunID) FROM [zLog_ObjectStats] WHERE ObjectName LIKE N'%{T("cl_ls")}%')")));
         }
 
         // -ld <source>: the tables of the source.
