@@ -18,7 +18,7 @@ namespace ds.tools.lib
     public enum DSLoadTablesStatus { LoadCompleted, DataCopyFail, AbortBMCProcess }
     public enum StatusConfirm { UNCONFIRMED, POSITIVELY_CONFIRMED, SYSTEM_ERROR }
     public enum DSEnumDealingRequestCode { DwProccess, desktoplnvoke, Closeconnection }
-    public enum DSEnumObjectsSteps { Finalization }
+    public enum DSEnumObjectsSteps { Finalization = 10 }   // the step DSSocket.Update's "Step(10)" branch names
     public enum DSOperationalStatus { Queued, Waiting, Finishing, Failure }
     public enum JobStatus { requested, ready, processing, failed }
     public enum RefreshProtocol { OpenLoadEntity = 1, Agent_Acess = 2, Command_Check_Status = 3, Command_Ping_Protocol = 4 }

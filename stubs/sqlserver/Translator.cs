@@ -154,7 +154,7 @@ class Translator : TSqlFragmentVisitor
             case "ERROR_PROCEDURE": case "XACT_STATE":
                 Edit(f, () => S.ErrorFunction(n)); break;
             case "SCOPE_IDENTITY": Edit(ni, ni, () => "public.scope_identity"); break;
-            case "CHAR": case "FORMAT": case "SUM": Edit(ni, ni, () => "public.tsql_" + n.ToLowerInvariant()); break;
+            case "CHAR": case "FORMAT": case "SUM": case "UPPER": case "LOWER": Edit(ni, ni, () => "public.tsql_" + n.ToLowerInvariant()); break;
             case "STRING_AGG" when f.WithinGroupClause != null && f.Parameters.Count == 2:
                 Edit(f, () => "string_agg((" + R(f.Parameters[0]) + ")::text, " + R(f.Parameters[1]) + " " + R(f.WithinGroupClause.OrderByClause) + ")");
                 break;

@@ -172,6 +172,9 @@ CREATE OR REPLACE VIEW tsql_information_schema.columns AS
   LEFT JOIN pg_attrdef d ON d.adrelid = a.attrelid AND d.adnum = a.attnum;
 CREATE OR REPLACE VIEW tsql_information_schema.schemata AS SELECT public.db_name() AS catalog_name, name AS schema_name, 'dbo'::citext AS schema_owner FROM sys.schemas;
 CREATE OR REPLACE FUNCTION public.tsql_char(int) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT chr($1)';
+-- UPPER and LOWER keep SQL Server's case-insensitive comparison (UPPER(Name) = @Name).
+CREATE OR REPLACE FUNCTION public.tsql_upper(text) RETURNS citext LANGUAGE sql IMMUTABLE AS 'SELECT upper($1)::citext';
+CREATE OR REPLACE FUNCTION public.tsql_lower(text) RETURNS citext LANGUAGE sql IMMUTABLE AS 'SELECT lower($1)::citext';
 CREATE OR REPLACE FUNCTION public.tsql_format(timestamp, text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
   SELECT to_char($1, replace(replace(replace(replace(replace(replace(replace($2, 'yyyy', 'YYYY'), 'dd', 'DD'),
     'HH', 'HH24'), 'mm', 'MI'), 'ss', 'SS'), 'fff', 'MS'), 'tt', 'AM')) $$;
