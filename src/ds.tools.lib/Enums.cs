@@ -44,7 +44,7 @@ namespace ds.tools.lib
     public enum RequestCode { AgentExecutedByUser }
     public enum AgentProtocolStatus { Canceled }
     public enum DSCode { Warning }
-    public enum DSEnumObjectsStatus { EndWithError }
+    public enum DSEnumObjectsStatus { EndWithError = -1 }   // the Status a failed object row ends with (ObjectDeviceStats.Error)
     public enum DSStatementState { Viewing, SavingTheChanges }
     public enum DataSource_AutenticationType { UsernameAndPassword }
     public enum DortaVikStructureTable { ETLMetaDataSetup }
