@@ -207,10 +207,17 @@ namespace EvveRo.Tests
         /// <summary>"Save All" (bSaveall → SaveAllAction).</summary>
         static void SaveAll()
         {
-            DSConstantArea.IsActiveInterface = true;   // the window's own state, under which its Save runs
-            try { Assert.True((bool)Call("SaveAllAction"), string.Join("\n", dialogs)); }
-            finally { DSConstantArea.IsActiveInterface = false; }
+            AsWindow(() => Assert.True((bool)Call("SaveAllAction"), string.Join("\n", dialogs)));
             Pump();
+        }
+
+        /// <summary>Runs a step under the window's own state (IsActiveInterface, as the start sets it; Main turns it off), under which its Save, its notification poll and Design run.</summary>
+        static void AsWindow(Action step)
+        {
+            bool active = DSConstantArea.IsActiveInterface;
+            DSConstantArea.IsActiveInterface = true;
+            try { step(); }
+            finally { DSConstantArea.IsActiveInterface = active; }
         }
 
         static object Md(string sql, int id) => Scalar(StandIn.Connection("EvveRoMetadata"), sql, ("@id", id));
@@ -264,19 +271,21 @@ namespace EvveRo.Tests
             Main();
             Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtView') IS NULL EXEC('CREATE VIEW dbo.MtView AS SELECT 1 AS Id'); SELECT 1");
             var agent = StartAgent();
-            DSConstantArea.IsActiveInterface = true;   // the window's own state, under which its notification poll works
             try
             {
-                // The warehouse source's Refresh (its tables and views read by the agent's -rd run), then Synchronize Views.
-                RefreshWarehouseSource("MtView", true);
-                DwTree.SelectedNode = DwTree.Nodes["1"];
-                Call("synchronizeToolStripMenuItem_Click", main, EventArgs.Empty);
-                var wait = System.Diagnostics.Stopwatch.StartNew();
-                Func<bool> added = () => Default.dicStatement.Values.Any(t => t.vStatement_Name_Statement.IndexOf("MtView", StringComparison.OrdinalIgnoreCase) >= 0);
-                while (!added() && wait.Elapsed.TotalSeconds < 90) Pump(20);
-                Assert.True(added(), string.Join("\n", dialogs));
+                AsWindow(() =>
+                {
+                    // The warehouse source's Refresh (its tables and views read by the agent's -rd run), then Synchronize Views.
+                    RefreshWarehouseSource("MtView", true);
+                    DwTree.SelectedNode = DwTree.Nodes["1"];
+                    Call("synchronizeToolStripMenuItem_Click", main, EventArgs.Empty);
+                    var wait = System.Diagnostics.Stopwatch.StartNew();
+                    Func<bool> added = () => Default.dicStatement.Values.Any(t => t.vStatement_Name_Statement.IndexOf("MtView", StringComparison.OrdinalIgnoreCase) >= 0);
+                    while (!added() && wait.Elapsed.TotalSeconds < 90) Pump(20);
+                    Assert.True(added(), string.Join("\n", dialogs));
+                });
             }
-            finally { agent.Kill(); DSConstantArea.IsActiveInterface = false; }
+            finally { agent.Kill(); }
         }
 
         [Fact]
@@ -413,15 +422,15 @@ namespace EvveRo.Tests
             if (!agent) Scalar(StandIn.Connection("EvveRoMetadata"), "UPDATE [AgentDevice] SET [LastRun] = GETDATE() WHERE AgentDevice_Key = @d; SELECT 1", ("@d", DSConstantArea.EnvrmDeviceKey));   // the agent's heartbeat
             main.bDsRefresh_Click(main, EventArgs.Empty);
             if (!agent) CommandLineTests.RunRequest("-rd 1");
-            bool active = DSConstantArea.IsActiveInterface;
-            DSConstantArea.IsActiveInterface = true;   // the window's own state, under which its notification poll works
             var wait = System.Diagnostics.Stopwatch.StartNew();
-            while (src.Nodes["1"].Nodes[table] == null && wait.Elapsed.TotalSeconds < 90)
+            AsWindow(() =>
             {
-                Pump(200);
-                try { Call("DisplayNotificationAction"); } catch (TargetInvocationException) { }   // a pass that throws is dropped, as the poll's loop drops it
-            }
-            DSConstantArea.IsActiveInterface = active;
+                while (src.Nodes["1"].Nodes[table] == null && wait.Elapsed.TotalSeconds < 90)
+                {
+                    Pump(200);
+                    try { Call("DisplayNotificationAction"); } catch (TargetInvocationException) { }   // a pass that throws is dropped, as the poll's loop drops it
+                }
+            });
             Assert.True(src.Nodes["1"].Nodes[table] != null, string.Join(",", src.Nodes["1"].Nodes.Cast<TreeNode>().Select(n => n.Name)) + " " + string.Join("\n", dialogs));
         }
 
@@ -530,9 +539,7 @@ namespace EvveRo.Tests
                 f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("btnCancelEdit", true).Single()).PerformClick()));
                 return true;
             };
-            DSConstantArea.IsActiveInterface = true;   // the window's own state: Design in the same session as the Save
-            Call("Design_Click", main, EventArgs.Empty);
-            DSConstantArea.IsActiveInterface = false;
+            AsWindow(() => Call("Design_Click", main, EventArgs.Empty));   // Design in the same session as the Save
             onDialog = null;
             Pump();
             Assert.True(opened, string.Join("\n", dialogs));
