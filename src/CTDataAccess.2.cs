@@ -149,8 +149,7 @@ namespace EvveRo
         private int Save()
         {
             int out_DataSource_key = 0;
-            // bSave and bConnect carry DialogResult.OK, so a modal form would close after the
-            // click; setting None keeps it open when validation fails.
+            // None keeps the form open when validation fails.
             if (!CTBase.IfNotValidExitWithoutChangeDataSource(tDNS.Text.Trim(), currDataSource))
             {
                 this.DialogResult = DialogResult.None;
@@ -600,7 +599,6 @@ namespace EvveRo
             // 
             // bConnect
             // 
-            this.bConnect.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bConnect.Location = new System.Drawing.Point(311, 257);
             this.bConnect.Name = "bConnect";
             this.bConnect.Size = new System.Drawing.Size(75, 23);
@@ -682,7 +680,6 @@ namespace EvveRo
             // 
             // bSave
             // 
-            this.bSave.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bSave.Location = new System.Drawing.Point(229, 257);
             this.bSave.Name = "bSave";
             this.bSave.Size = new System.Drawing.Size(75, 23);

@@ -181,8 +181,7 @@ namespace EvveRo
             int ds_Key = 0;
             if (!CTBase.IfNotValidExitWithoutChangeDataSource(tDNS.Text.Trim(), currDataSource))
             {
-                // bSave and bConnect carry DialogResult.OK. Resetting it to None keeps the dialog
-                // open after a failed validation.
+                // None keeps the form open when validation fails.
                 this.DialogResult = DialogResult.None;
                 return ds_Key;
             }
@@ -547,7 +546,6 @@ namespace EvveRo
             // 
             // bConnect
             // 
-            bConnect.DialogResult = DialogResult.OK;
             bConnect.Location = new Point(311, 291);
             bConnect.Name = "bConnect";
             bConnect.Size = new Size(75, 23);
@@ -651,7 +649,6 @@ namespace EvveRo
             // 
             // bSave
             // 
-            bSave.DialogResult = DialogResult.OK;
             bSave.Location = new Point(229, 291);
             bSave.Name = "bSave";
             bSave.Size = new Size(75, 23);

@@ -117,7 +117,6 @@ namespace EvveRo
             // 
             // bSave
             // 
-            this.bSave.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bSave.Location = new System.Drawing.Point(232, 229);
             this.bSave.Name = "bSave";
             this.bSave.Size = new System.Drawing.Size(75, 23);
@@ -139,7 +138,6 @@ namespace EvveRo
             // 
             // bConnect
             // 
-            this.bConnect.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bConnect.Location = new System.Drawing.Point(314, 229);
             this.bConnect.Name = "bConnect";
             this.bConnect.Size = new System.Drawing.Size(75, 23);

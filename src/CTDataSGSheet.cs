@@ -141,7 +141,6 @@ namespace EvveRo
 
             if (!CTBase.IfNotValidExitWithoutChangeDataSource(tDNS.Text.Trim(), currDataSource))
             {
-                // Save and Connect both carry DialogResult.OK in the designer. Resetting it to
                 // None keeps the form open when validation fails.
                 DialogResult = DialogResult.None;
                 return currentDS;

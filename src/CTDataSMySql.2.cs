@@ -274,8 +274,7 @@ namespace EvveRo
         protected int Save()
         {
             int result = 0;
-            // bSave and bConnect have DialogResult.OK, so the form would close on its own.
-            // Resetting it to None keeps the dialog open when validation fails.
+            // None keeps the form open when validation fails.
             if (!CTBase.IfNotValidExitWithoutChangeDataSource(tDNS.Text.Trim(), currDataSource))
             {
                 this.DialogResult = DialogResult.None;
@@ -726,7 +725,6 @@ namespace EvveRo
             // 
             // bSave
             // 
-            this.bSave.DialogResult = DialogResult.OK;
             this.bSave.Location = new Point(228, 310);
             this.bSave.Name = "bSave";
             this.bSave.Size = new Size(75, 23);
@@ -748,7 +746,6 @@ namespace EvveRo
             // 
             // bConnect
             // 
-            this.bConnect.DialogResult = DialogResult.OK;
             this.bConnect.Location = new Point(308, 310);
             this.bConnect.Name = "bConnect";
             this.bConnect.Size = new Size(75, 23);

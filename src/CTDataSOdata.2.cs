@@ -200,8 +200,7 @@ namespace EvveRo
 			// Validade ds name
 			if (!CTBase.IfNotValidExitWithoutChangeDataSource(tDNS.Text.Trim(), currDataSource ))
 			{
-				// bSave and bConnect carry DialogResult.OK; setting None keeps the form open after
-				// a rejected name.
+				// None keeps the form open after a rejected name.
 				DialogResult = DialogResult.None;
 				return result;
 			}
@@ -722,7 +721,6 @@ namespace EvveRo
 			// 
 			// bConnect
 			// 
-			this.bConnect.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.bConnect.Location = new System.Drawing.Point(314, 403);
 			this.bConnect.Name = "bConnect";
 			this.bConnect.Size = new System.Drawing.Size(75, 23);
@@ -767,7 +765,6 @@ namespace EvveRo
 			// 
 			// bSave
 			// 
-			this.bSave.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.bSave.Location = new System.Drawing.Point(232, 403);
 			this.bSave.Name = "bSave";
 			this.bSave.Size = new System.Drawing.Size(75, 23);

@@ -639,7 +639,6 @@ namespace EvveRo
             // 
             // bSave
             // 
-            this.bSave.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bSave.Location = new System.Drawing.Point(230, 365);
             this.bSave.Name = "bSave";
             this.bSave.Size = new System.Drawing.Size(75, 23);
@@ -650,7 +649,6 @@ namespace EvveRo
             // 
             // bConnect
             // 
-            this.bConnect.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bConnect.Location = new System.Drawing.Point(311, 365);
             this.bConnect.Name = "bConnect";
             this.bConnect.Size = new System.Drawing.Size(75, 23);

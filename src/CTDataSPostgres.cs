@@ -168,8 +168,7 @@ namespace EvveRo
             currDataSource.vDataSource_Status = DataSourceStatus.None;
             if (!CTBase.IfNotValidExitWithoutChangeDataSource(tAlias.Text.Trim(), currDataSource))
             {
-                // bSave has DialogResult.OK, so resetting it to None keeps the form open after a
-                // failed validation.
+                // None keeps the form open when validation fails.
                 this.DialogResult = DialogResult.None;
                 return nSaveResult;
             }
@@ -558,7 +557,6 @@ namespace EvveRo
             // 
             // bSave
             // 
-            this.bSave.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bSave.Location = new System.Drawing.Point(230, 365);
             this.bSave.Name = "bSave";
             this.bSave.Size = new System.Drawing.Size(75, 23);
@@ -580,7 +578,6 @@ namespace EvveRo
             // 
             // bConnect
             // 
-            this.bConnect.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.bConnect.Location = new System.Drawing.Point(311, 365);
             this.bConnect.Name = "bConnect";
             this.bConnect.Size = new System.Drawing.Size(75, 23);

@@ -304,8 +304,7 @@ namespace EvveRo
             int _datasourceKey = 0;
             if (!CTBase.IfNotValidExitWithoutChangeDataSource(tDNS.Text.Trim(), currDataSource))
             {
-                // Save and Connect carry DialogResult.OK, so setting None here keeps the dialog
-                // open when the alias check fails.
+                // None keeps the form open when the alias check fails.
                 DialogResult = DialogResult.None;
                 return _datasourceKey;
             }

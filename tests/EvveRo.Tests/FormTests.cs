@@ -290,6 +290,57 @@ namespace EvveRo.Tests
             }
         }
 
+        // Jobs 13, 14, 16-20, 23: a kind's form opened from Add Source refuses an empty alias with a message and stays
+        // open with what was typed.
+        [Fact]
+        public void AddSource_AFormStaysOpenAfterARefusedField()
+        {
+            Entity();
+            var cases = new[]
+            {
+                ("APostgres", "tAlias", "", ""), ("AMYSQL", "tDNS", "", ""), ("AOracle", "tAlias", "", ""), ("ASQLite", "tDNS", "", ""),
+                ("AMS_Excel", "tDNS", "", ""), ("AMS_Access", "tDNS", "", ""), ("AGSheet", "tDNS", "", ""), ("AOData", "tDNS", "", "")
+            };
+            var errors = new List<string>();
+            using (var main = new DSMain())
+                foreach (var (item, aliasField, alias, path) in cases)
+                {
+                    string box = null;
+                    bool open = false;
+                    int ticks = 0, after = 0;
+                    using (var t = new Timer { Interval = 300 })
+                    {
+                        t.Tick += (s, e) =>
+                        {
+                            var shown = Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList();
+                            var msg = shown.FirstOrDefault(f => f.GetType() == Question);
+                            var form = shown.LastOrDefault(f => f != msg);
+                            if (msg != null) { box = (string)Question.GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(msg); msg.Close(); }
+                            else if (form == null) return;
+                            // The user empties the path (Excel, Text/CSV) and types the alias, then clicks Save.
+                            else if (ticks++ == 0)
+                            {
+                                if (path != "") Find<Control>(form, path).Text = "";
+                                Find<Control>(form, aliasField).Text = alias;
+                                // Posted, so this tick returns and the next one answers the message; what it throws is kept.
+                                form.BeginInvoke(new Action(() => { try { Find<Button>(form, "bSave").PerformClick(); } catch (Exception ex) { errors.Add(item + ": " + ex.Message); } }));
+                            }
+                            // Two ticks after the message, or when none comes.
+                            else if ((box != null && ++after == 2) || ticks > 30)
+                            {
+                                open = form.Visible && Find<Control>(form, aliasField).Text == alias;
+                                form.Close();
+                            }
+                        };
+                        t.Start();
+                        Click(main, item);
+                    }
+                    Assert.True(box != null, item + ": no message");
+                    Assert.True(open, item + " closed after it refused: " + box);
+                }
+            Assert.Empty(errors);
+        }
+
         // DSMain's Import Structure.
         [Fact]
         public void Import_OpensFromTheMainWindow()
