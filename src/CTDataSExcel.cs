@@ -190,8 +190,6 @@ namespace EvveRo
             // File.xlsx". This keeps the saved path and the derived alias consistent.
             FilePath.Text = FilePath.Text.ToString().Trim().Replace("%20", " ");
             
-            Default.GetSafePath(FilePath.Text);
-
             string dsConnectionStr = "";
             // The existing connection string is kept only when the chosen agent is this device and
             // one is already stored. Otherwise the cache gets an empty string.
@@ -202,6 +200,8 @@ namespace EvveRo
 
             try
             {
+                // An empty or invalid path throws here and is refused with the message below.
+                Default.GetSafePath(FilePath.Text);
                 currDataSource.vDataSource_Status = DataSourceStatus.None;
                 ds_Key = SaveDstoExcel(dsConnectionStr);
                 // Reached only when SaveDstoExcel does not throw. A failure leaves ConfirmReturn

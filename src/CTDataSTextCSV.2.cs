@@ -183,12 +183,12 @@ namespace EvveRo
             }
 
             var l_Dns = tDNS.Text.Trim();
-            var connStr = EvveRo.Default.DSCSVChecking(
-                EvveRo.Default.GetSafePath(FilePath.Text.ToString().Trim().Replace("%20", " ")),
-                (Header.Checked ? "Yes" : "No"));
-
             try
             {
+                // An empty or invalid path throws here and is refused with the message below.
+                var connStr = EvveRo.Default.DSCSVChecking(
+                    EvveRo.Default.GetSafePath(FilePath.Text.ToString().Trim().Replace("%20", " ")),
+                    (Header.Checked ? "Yes" : "No"));
                 ret_val = this.SaveDsToCsv(connStr, 
                     l_Dns);
 

@@ -290,8 +290,8 @@ namespace EvveRo.Tests
             }
         }
 
-        // Jobs 13, 14, 16-20, 23: a kind's form opened from Add Source refuses an empty alias with a message and stays
-        // open with what was typed.
+        // Jobs 13-20, 23: a kind's form opened from Add Source refuses an empty alias, and the MS Excel and Text/CSV
+        // forms an empty path, with a message, and stay open with what was typed.
         [Fact]
         public void AddSource_AFormStaysOpenAfterARefusedField()
         {
@@ -299,7 +299,8 @@ namespace EvveRo.Tests
             var cases = new[]
             {
                 ("APostgres", "tAlias", "", ""), ("AMYSQL", "tDNS", "", ""), ("AOracle", "tAlias", "", ""), ("ASQLite", "tDNS", "", ""),
-                ("AMS_Excel", "tDNS", "", ""), ("AMS_Access", "tDNS", "", ""), ("AGSheet", "tDNS", "", ""), ("AOData", "tDNS", "", "")
+                ("AMS_Excel", "tDNS", "", ""), ("AMS_Access", "tDNS", "", ""), ("AGSheet", "tDNS", "", ""), ("AOData", "tDNS", "", ""),
+                ("AMS_Excel", "tDNS", "NoPathXls", "FilePath"), ("AText", "tDNS", "NoPathCsv", "FilePath")
             };
             var errors = new List<string>();
             using (var main = new DSMain())
