@@ -1,6 +1,7 @@
 // Stand-in for SQL Server: runs translated statements on PostgreSQL and sends their results back as TDS tokens,
 // with SQL Server's error numbers and messages where the program branches on them.
 using System.Text.RegularExpressions;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Npgsql;
 
 namespace EvveRo.Stubs.SqlServer;
@@ -78,6 +79,28 @@ partial class Session
         }
         catch (PostgresException) { if (sp) try { Plain("ROLLBACK TO SAVEPOINT tsql_probe"); Plain("RELEASE SAVEPOINT tsql_probe"); } catch { } sp = false; return null; }
         finally { if (sp) Plain("RELEASE SAVEPOINT tsql_probe"); }
+    }
+
+    // A table or view that a three-part name finds in another database of this server, read there through dblink:
+    // dblink(...) AS alias(its columns); null for this database, master and tempdb (their catalog views and # tables are here).
+    public string OtherDatabase(SchemaObjectName n, string alias)
+    {
+        var db = n.DatabaseIdentifier?.Value.ToLowerInvariant();
+        if (db == null || db == Pg.Database || db == "master" || db == "tempdb") return null;
+        var b = new NpgsqlConnectionStringBuilder(Pg.ConnectionString) { Database = db };
+        var cols = new List<string>();
+        try
+        {
+            using var c = new NpgsqlConnection(b.ConnectionString); c.Open();
+            using var q = new NpgsqlCommand("SELECT a.attname, format_type(a.atttypid, a.atttypmod) FROM pg_attribute a WHERE a.attrelid = to_regclass(@n) AND a.attnum > 0 AND NOT a.attisdropped ORDER BY a.attnum", c);
+            q.Parameters.AddWithValue("n", Translator.Name(n));
+            using var r = q.ExecuteReader();
+            while (r.Read()) cols.Add(Translator.Q(r.GetString(0)) + " " + r.GetString(1));
+        }
+        catch (PostgresException) { }   // no such database
+        if (cols.Count == 0) throw new TsqlError(208, "Invalid object name '" + Fragment(n) + "'.");
+        var conn = "host=" + b.Host + " port=" + b.Port + " user=" + b.Username + " dbname='" + db.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+        return "public.dblink(" + Translator.Lit(conn) + ", " + Translator.Lit("SELECT * FROM " + Translator.Name(n)) + ") AS " + Translator.Q(alias) + "(" + string.Join(", ", cols) + ")";
     }
 
     void Plain(string sql) { using var c = new NpgsqlCommand(sql, Pg); c.ExecuteNonQuery(); }

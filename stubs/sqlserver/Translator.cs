@@ -118,6 +118,8 @@ class Translator : TSqlFragmentVisitor
     public override void ExplicitVisit(NamedTableReference n)
     {
         base.ExplicitVisit(n);
+        var other = S.OtherDatabase(n.SchemaObject, n.Alias?.Value ?? n.SchemaObject.BaseIdentifier.Value);   // [db].[dbo].[t] of another database
+        if (other != null) Edit(n.SchemaObject.FirstTokenIndex, n.Alias?.LastTokenIndex ?? n.SchemaObject.LastTokenIndex, () => other);
         if (n.TableHints.Count > 0)
         {
             int from = Math.Max(n.SchemaObject.LastTokenIndex, n.Alias?.LastTokenIndex ?? -1) + 1;

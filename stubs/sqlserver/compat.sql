@@ -3,6 +3,8 @@
 -- created, kept in the objects' comments).
 -- The stand-in runs it statement by statement on each database whenever it changed; what exists already stays.
 CREATE EXTENSION IF NOT EXISTS citext;
+-- a three-part name of another database is read there through dblink (Pg.cs, OtherDatabase)
+CREATE EXTENSION IF NOT EXISTS dblink SCHEMA public;
 CREATE SCHEMA IF NOT EXISTS dbo;
 CREATE SCHEMA IF NOT EXISTS sys;
 CREATE SCHEMA IF NOT EXISTS tsql_information_schema;
