@@ -131,10 +131,15 @@ namespace EvveRo.Tests
             Exec("EvveRoLoadSrc", $@"IF OBJECT_ID(N'dbo.{t}', 'U') IS NOT NULL DROP TABLE dbo.{t};
                 CREATE TABLE dbo.{t} (id int NOT NULL, name nvarchar(40) NULL, amount int NULL);
                 INSERT INTO dbo.{t} (id, name, amount) VALUES (1, N'one', 10), (2, N'two', 20);");
-            // As CTDataSSQL saves it (TypeID 0), with its connection string.
-            Model(T("ld_mssql"), 1, dataSource: "(1,'MS SQL Server',0 , 1, 'sa','',N'LoadSqlSrc" + Job + "','127.0.0.1," + StandIn.Port + "','EvveRoLoadSrc','dbo',getdate(),getdate(), '', -1,1,'','" + StandIn.Connection("EvveRoLoadSrc") + "')", from: "dbo.");
+            // As CTDataSSQL saves it (TypeID 0), with its connection string, and the statement as Add Table writes it: on the
+            // warehouse's server the loader reads it as [EvveRoLoadSrc].[dbo].[table], a table of the warehouse's name.
+            Model(t, 1, dataSource: "(1,'MS SQL Server',0 , 1, 'sa','',N'LoadSqlSrc" + Job + "','127.0.0.1," + StandIn.Port + "','EvveRoLoadSrc','dbo',getdate(),getdate(), '', -1,1,'','" + StandIn.Connection("EvveRoLoadSrc") + "')", from: "");
+            Exec("EvveRoMetadata", $"UPDATE [Statement] SET [SQLStatement] = N'SELECT [id], [name], [amount] FROM [{t}]' WHERE Entity_Key = 1 AND StatementID = {Stm};");
             RunJob();
-            Assert.Equal("1:one:10,2:two:20", Rows(T("ld_mssql")));
+            Assert.Equal("1:one:10,2:two:20", Rows(t));
+            Exec("EvveRoLoadSrc", $"UPDATE dbo.{t} SET amount = 11 WHERE id = 1; DELETE FROM dbo.{t} WHERE id = 2; INSERT INTO dbo.{t} (id, name, amount) VALUES (3, N'three', 30);");
+            RunJob();
+            Assert.Equal("1:one:11,3:three:30", Rows(t));
         }
 
         [Fact]
