@@ -29,9 +29,9 @@ namespace EvveRo
 				}
 				basePath = string.Empty;
 				AlternateNameFullPath = string.Empty;
+				basePath = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 				var updateETLPath = basePath + DSConstantArea.ETLExecutableUpgrade + ".exe";
 				DSSocket.LineTracker("    Trying to UPDATE ETL+ with: " + updateETLPath, DSToolkitBase.LineNumber());
-				basePath = Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf("\\") + 1);
 				if (!Directory.Exists(basePath))
 				{
 					CreateFolders(basePath);
@@ -106,6 +106,10 @@ namespace EvveRo
 				Thread.Sleep((int)(1.5 * DSConstantArea.DefaultTimeThreadSleep));
 				string ETLExecutableEXEName = AlternateName;
 				aliasToDownload = platformExeBits == 32 ? "pelvotoretlplus32" : "pelvotoretlplus";
+				if (dicPubKey.Count == 0)
+				{
+					DSWindowsServiceControl.GetPubKeyInDB("");
+				}
 				string downloadUrl = dicPubKey[aliasToDownload].URL;
 				basePath = DSWindowsServiceControl.GetRegistryValue();
 				DSSocket.LineTracker("   base path: " + basePath, DSToolkitBase.LineNumber());
