@@ -585,7 +585,7 @@ namespace EvveRo.RENBELIX
                             // All jobs share one INSERT, and only the last row ends with ";".
                             string sufix = i == (listSetJobs.Count() - 1) ? ";" : ",";
                             sectionBuilderScriptAndJobs.AppendLine(@$"(
-							{Job_Key},@DS_Entity_Key,{SafeStr(job.AgentKey)},{SafeStr(job.NameJob)},{SafeStr(job.EntityID)},
+							{Job_Key},@DS_Entity_Key,{SafeStr(job.AgentKey)},{SafeStr(job.NameJob)},@EntityID,
 							{SafeStr(job.JobType)},{SafeStr(job.FrequencyType)},{SafeStr(job.FrequencyBgDate)},{SafeStr(job.FrequencyBgTime)},{SafeStr(job.FrequencyInterval)},
 							{job.FrequencyRepeatEvery},{job.FrequencyRecurEvery},{job.FrequencyDuration},{job.FrequencyStopRunning},
 							{SafeStr(job.FrequencyMonthlyDay)},{SafeStr(job.FrequencyWeekly)},{SafeStr(job.FrequencyMonthly)},{SafeStr(job.FrequencyDaily)},{job.AllTables},
@@ -642,7 +642,7 @@ namespace EvveRo.RENBELIX
                                 sectionBuilderScriptAndJobs.AppendLine(@$"
 											INSERT INTO [JobStep]
 												([Entity_Key],[Job_Key],[Statement_Key],[Script_Key],[LineID],[Type],[Enabled],[Status],[UpdatedAt],[CreatedAt],[Statement_ID],[LineOwnerID])
-											VALUES (@DS_Entity_Key,{jobStep.Job_Key},@StpStatementID,NULL,{lineID},1,{jobStep.Enabled},0,NULL,GETDATE(),@StpStatementID,'{DSConstantArea.OwnerId}'); 
+											VALUES (@DS_Entity_Key,#script_{listSetJobs.FindIndex(j => j.JobKey == jobStep.Job_Key)}_jobKey#,@StpStatementID,NULL,{lineID},1,{jobStep.Enabled},0,NULL,GETDATE(),@StpStatementID,'{DSConstantArea.OwnerId}'); 
 											SET @StpStatementID = @StpStatementID-1;");
                             }
                             else
@@ -650,7 +650,7 @@ namespace EvveRo.RENBELIX
                                 sectionBuilderScriptAndJobs.AppendLine(@$"
 										INSERT INTO [JobStep]
 											([Entity_Key],[Job_Key],[Statement_Key],[Script_Key],[LineID],[Type],[Enabled],[Status],[UpdatedAt],[CreatedAt],[Statement_ID],[LineOwnerID])
-										VALUES (@DS_Entity_Key,{jobStep.Job_Key},NULL,@StpScriptKey,{lineID},{jobStep.Type},{jobStep.Enabled},0,NULL,GETDATE(),NULL,'{DSConstantArea.OwnerId}'); 
+										VALUES (@DS_Entity_Key,#script_{listSetJobs.FindIndex(j => j.JobKey == jobStep.Job_Key)}_jobKey#,NULL,@StpScriptKey,{lineID},{jobStep.Type},{jobStep.Enabled},0,NULL,GETDATE(),NULL,'{DSConstantArea.OwnerId}'); 
 										SET @StpScriptKey = @StpScriptKey-1;");
                             }
 

@@ -232,26 +232,37 @@ namespace EvveRo.Tests
             Assert.Equal(name, Md("SELECT Name_Statement FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id", id));
             Assert.NotInRange(DwTree.Nodes["1"].Nodes[id.ToString()].ImageIndex, 51, 54);   // the Save leaves no "in load" icon, which Design refuses
 
-            // Export Structure: the export mode's tree, the table ticked, its Export button.
+            // A job of the table with one step, as the job manager's Save writes them.
+            int job = LoadTests.Job;
+            Md($@"INSERT INTO [Job] ([Entity_Key],[Job_Key],[Name_Job],[Enabled],[EntityID],[AllTables],[AgentDevice_Key]) VALUES (1, {job}, N'Export job', 1, N'1', 0, -1);
+                INSERT INTO [JobStep] ([Entity_Key],[Job_Key],[Statement_ID],[LineID],[Type],[Enabled],[Status]) VALUES (1, {job}, @id, 0, 1, 1, 0);", id);
+
+            // Export Structure: the export mode's tree, "Export all entity structures" ticked (the tables and the jobs), its Export button.
             Call("exportStructureToolStripMenuItem_Click", main, EventArgs.Empty);
             Pump();
-            var cloned = (TreeView)typeof(DSMain).GetProperty("clonedTreeView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
-            var todo = new Stack<TreeNode>(cloned.Nodes.Cast<TreeNode>());
-            while (todo.Count > 0) { var n = todo.Pop(); if (n.Name == id.ToString()) { n.Checked = true; n.Parent.Checked = true; } foreach (TreeNode k in n.Nodes) todo.Push(k); }
+            ((CheckBox)typeof(DSMain).GetProperty("bringJobs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main)).Checked = true;
             Call("ExportStructure_Click", main, EventArgs.Empty);
+            Md($"DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {job}; DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {job};", id);
             Pump();
             string shown = dialogs.FirstOrDefault(d => d.Contains("Structure exported to :")) ?? string.Join("\n", dialogs);
             string file = shown.Substring(shown.IndexOf("Structure exported to :") + 23).Split('|', '\n')[0].Split(' ')[0].Trim();
             Assert.True(File.Exists(file), shown);
             Assert.Contains(name, File.ReadAllText(file));
 
-            // Import Structure: the file chosen and imported.
+            // Import Structure into a new entity (reserved as the entity list's New does, given its ID and opened), the file chosen and imported.
+            string key = Default.NewEntityKey();
+            Md($@"UPDATE [Entity] SET EntityID = N'MT{key}', Enabled = 1 WHERE Entity_Key = {key};
+                INSERT INTO [EntityUser] ([Entity_Key],[EntityID],[User_Key],[ActiveAt]) VALUES ({key}, N'MT{key}', 1, getdate());", id);
+            StandIn.OpenEntity(key);
             object before = Md("SELECT count(*) FROM [Statement] WHERE Name_Statement = (SELECT Name_Statement FROM [Statement] WHERE StatementID = @id AND Entity_Key = 1) AND VersionSequential = 0", id);
             fileToOpen = file;
             Call("importStructureToolStripMenuItem_Click", main, EventArgs.Empty);
             Pump();
             object after = Md("SELECT count(*) FROM [Statement] WHERE Name_Statement = (SELECT Name_Statement FROM [Statement] WHERE StatementID = @id AND Entity_Key = 1) AND VersionSequential = 0", id);
             Assert.True(Convert.ToInt32(after) > Convert.ToInt32(before), $"{before} -> {after} " + string.Join("\n", dialogs));
+            // The imported job has its own step and names the new entity; the new entity's own job 1 has none.
+            Assert.Equal(1, Convert.ToInt32(Md($"SELECT count(*) FROM [JobStep] s INNER JOIN [Job] j ON j.Entity_Key = s.Entity_Key AND j.Job_Key = s.Job_Key WHERE j.Entity_Key = {key} AND j.Name_Job = N'Export job' AND j.EntityID = N'MT{key}'", id)));
+            Assert.Equal(0, Convert.ToInt32(Md($"SELECT count(*) FROM [JobStep] WHERE Entity_Key = {key} AND Job_Key = 1", id)));
         }
 
         /// <summary>The agent stand-in started as the README starts it (stubs/agent/start.sh), for the work the window hands to the agent.</summary>
