@@ -214,6 +214,20 @@ namespace EvveRo.Tests
             Assert.Equal("", LoadTests.Rows(T("cl_vs")));
         }
 
+        // -ue: the self-upgrade copies the program to 'ETL+ upgrade.exe' beside it and starts the copy by its full path
+        // (-ue -ex EvveRo), which tries the download of the [PublicKey] address; offline it fails there, with that address in the log.
+        [Fact]
+        public void Ue_TriesTheDownloadOfThePublicKeyAddress()
+        {
+            string url = (string)CommandLine.Scalar("SELECT [URL] FROM [PublicKey] WHERE [Alias] = 'pelvotoretlplus'");
+            int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(zLog_ETL_Key), 0) FROM [zLog_ETL]"));
+            CommandLine.Run("-ue");
+            string log = "";
+            for (int i = 0; i < 60 && !log.Contains(url); i++, System.Threading.Thread.Sleep(1000))
+                log = (string)CommandLine.Scalar($"SELECT COALESCE(STRING_AGG([Desc], ' | '), '') FROM [zLog_ETL] WHERE zLog_ETL_Key > {last}");
+            Assert.Contains(url, log);
+        }
+
         // -dri <run>: a statement the program sends to the warehouse through the agent (ExecuteRemoteNonQuery).
         [Fact]
         public void Dri_RunsTheRemoteStatement()
