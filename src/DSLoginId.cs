@@ -268,7 +268,7 @@ namespace EvveRo
                     {
                         // if there was Entity Key stored -- avoid new selection from user and save
                         // problems with the first site entity selected
-                        if (DSSecurity.User_Select_Entity_Key == "")
+                        if (DSSecurity.User_Select_Entity_Key == "" && DSSecurity.AL_Entity_Key.Count > cSite.SelectedIndex)
                         {
                             DSSecurity.User_Select_Entity_Key = DSSecurity.AL_Entity_Key[cSite.SelectedIndex].ToString().Trim();
                             DSSecurity.User_Select_Entity_Id = DSSecurity.AL_Entity_Name_Entity[cSite.SelectedIndex].ToString().Trim();

@@ -55,6 +55,7 @@ namespace EvveRo
                         goto default;
                     }
                     DSLicenseandAgree();
+                Login:
                     if (!gAppFlagInstall_Config_Mode && ArgProcType != "2")
                     {
                         DialogResult LoginResult;
@@ -72,6 +73,11 @@ namespace EvveRo
                         }
                     }
                     Maintenance_Interface(ArgProcType, ref ArgEntity_KEY, ref ArgEntity_ID);
+                    // A user the metadata does not know is refused there ([DS ERROR : 0002]) with vUser_Key left empty: the login form comes back.
+                    if (string.IsNullOrEmpty(vUser_Key) && !gAppFlagInstall_Config_Mode && ArgProcType != "2")
+                    {
+                        goto Login;
+                    }
                     break;
                 case "7":
                     SRV_Update_ETL(DSConstantArea.EnvrmPltfmBits, ArgExecutablename);
