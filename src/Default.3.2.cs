@@ -414,6 +414,9 @@ namespace EvveRo
             ETLEndPrapareForExeExit();
             DSWinOperatingSystem.StartDsInstance(string.Empty);
             ETLEndEnvironment();
+            // As the Edit branch and DuplicateEntityOption do: the new entity's metadata, its mail settings
+            // (DSMail.LoadCredentialMail, which the registration mail after DSMain needs) and its version.
+            DSMetaData.Load(fillDataSource: false);
             return true;
         }
     }
