@@ -118,26 +118,75 @@ namespace EvveRo.Tests
             }
         }
 
-        // Job 3: a new entity — reserved (NewEntityKey), its data warehouse chosen (CTDataWarehouse), its client
-        // info entered and saved (DSInformation) — is an enabled entity with that name and ID.
+        // Job 3: a new entity (Maintenance_Interface's New branch, Default.NewEntityOption) — reserved, given the warehouse
+        // entered in its New Data Warehouse dialog (CTDataWSQL) and its client info (DSInformation) — is an enabled entity
+        // with that name and ID, and its registration mail, sent when its main window closes (DSMail.Register), reaches the
+        // mail server of the [EMail] row, here a listener of this test's own on 127.0.0.1.
         [Fact]
-        public void NewEntity_ReservedGivenAWarehouseAndSaved_IsEnabled()
+        public void NewEntity_ReservedGivenAWarehouseAndSaved_IsEnabledAndMailsItsRegistration()
         {
-            string key = NewEntity();
+            NewEntity();
             ClearEntityInMemory();
-            Assert.Equal("False", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
-            Assert.Equal("1", Scalar($"SELECT count(*) FROM [Job] WHERE Entity_Key = {int.Parse(key)}"));
+            string id = "ET" + DateTime.Now.ToString("HHmmssfff");
+            var smtp = FormTests.Smtp(out var listener);
+            Execute($@"INSERT INTO [EMail] (Entity_Key, Host_Name, Type, CredentialType, Port, User_Name, UserPassword, AlwaysSendToEmail, SendEmailToSales, SendEmailToTech)
+                           VALUES (0, N'127.0.0.1', 0, 0, {((System.Net.IPEndPoint)listener.LocalEndpoint).Port}, N'etl@entitytests.test', N'', N'', N'', N'');
+                       INSERT INTO [User] (UserName, UserToken, Enabled, UserType) VALUES (N'client@entitytests.test', N'EntityTestsToken', 1, 1);");
+            var answered = new System.Collections.Generic.HashSet<Form>();
+            EventHandler enter = (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && (f is CTDataWSQL || f is DSInformation) && answered.Add(f)).ToList())
+                {
+                    if (form is CTDataWSQL dw)
+                    {
+                        Field<ComboBox>(dw, "Autentication").SelectedIndex = 1;
+                        Field<TextBox>(dw, "tServerName").Text = "127.0.0.1," + StandIn.Port;
+                        Field<TextBox>(dw, "Username").Text = "sa";
+                        Field<TextBox>(dw, "Password").Text = "standin";
+                        Field<TextBox>(dw, "tSchema").Text = id.ToLower();
+                        Field<ComboBox>(dw, "cDBName").Text = "EvveRoDW";
+                        Call(dw, "BSave_Click", dw, EventArgs.Empty);
+                    }
+                    else
+                    {
+                        try
+                        {
+                            Field<TextBox>(form, "tCname").Text = "Entity test " + id;
+                            Field<TextBox>(form, "tCsite").Text = id;
+                            Field<TextBox>(form, "tSend").Text = "client@entitytests.test";
+                            Call(form, "bSave_Click", form, EventArgs.Empty);
+                        }
+                        finally
+                        {
+                            if (!form.IsDisposed)
+                            {
+                                form.Dispose();     // ends Application.Run without the close prompt
+                            }
+                        }
+                    }
+                }
+            };
+            Application.Idle += enter;
+            try
+            {
+                Assert.True((bool)Call(typeof(Default), "NewEntityOption"));
+                string key = Default.vEntity_Key;
+                Assert.Equal("True", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
+                Assert.Equal("Entity test " + id, Scalar($"SELECT Name_Entity FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
+                Assert.Equal(id, Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
 
-            ChooseDataWarehouse("1");
-            Assert.True(Default.ConfirmReturn);
-
-            Default.ConfirmReturn = false;
-            SaveInfo("Entity test " + key, "ET" + key, "owner@example.com");
-            Assert.True(Default.ConfirmReturn);
-
-            Assert.Equal("True", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
-            Assert.Equal("Entity test " + key, Scalar($"SELECT Name_Entity FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
-            Assert.Equal("ET" + key, Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
+                DSMail.Register(key);
+                Assert.True(smtp.Wait(10000), "no mail reached the listener");
+                Assert.Contains("RCPT TO:<client@entitytests.test>", smtp.Result);
+                Assert.Contains("EntityTestsToken", smtp.Result);
+            }
+            finally
+            {
+                Application.Idle -= enter;
+                listener.Stop();
+                Execute(@"DELETE FROM [EMail] WHERE User_Name = N'etl@entitytests.test';
+                          DELETE FROM [User] WHERE UserName = N'client@entitytests.test';");
+            }
         }
 
         /// <summary>The client info entered in DSInformation and saved, as a new entity's last step.</summary>

@@ -159,6 +159,46 @@ namespace EvveRo.Tests
             }, new Dictionary<Type, Action<Form>> { [typeof(DSAdvancedMetadata)] = null });
         }
 
+        // Job 9: an e-mail that is no user, entered in the login form on a device with no remembered login, is handed
+        // on (the entity box holds only "default" then) and the metadata check refuses it with the program's own message.
+        [Fact]
+        public void Login_UnknownEmail_IsRefusedWithTheProgramsMessage()
+        {
+            StandIn.Connect();
+            bool admin = DSConstantArea.UIADM_on;
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder, "DsUser2023.ds"));
+            DSSecurity.User_UserPassword = null;
+            DSSecurity.User_UserName = DSSecurity.User_UserToken = DSSecurity.User_Select_Entity_Key = "";
+            DSSecurity.savepLogin_WaitTime = new DateTime();
+            DSSecurity.iLogin_Count = 0;
+            var shown = new List<string>();
+            try
+            {
+                using (var login = new DSLoginId())
+                {
+                    login.Show();
+                    Field<TextBox>(login, "Username").Text = "nobody@formtests.test";
+                    Field<TextBox>(login, "tTPassword").Text = "Nobody#Pass2026x";
+                    typeof(DSLoginId).GetMethod("Username_Validated", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(login, new object[] { login, EventArgs.Empty });
+                    Click(login, "bLogin");
+                    Assert.Equal(DialogResult.OK, login.OperationResult);
+                }
+                string key = "", id = "";
+                JobTests.Answering(() => Default.Maintenance_Interface("", ref key, ref id),
+                    box => shown.Add(box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(box) as string));
+                Assert.Contains(shown, m => m != null && m.StartsWith("[DS ERROR : 0002] The user does not exist"));
+            }
+            finally
+            {
+                StandIn.Connect();
+                DSConstantArea.UIADM_on = admin;
+                DSConstantArea.IsActiveInterface = false;
+                DSSecurity.User_UserName = DSSecurity.User_UserToken = "admin";     // the seeded user the other tests run as
+                DSSecurity.User_UserPassword = null;
+                Default.vUser_Key = "1";
+            }
+        }
+
         // Maintenance_Interface for an administrator: the entity list of the metadata DB.
         [Fact]
         public void ADMClientLs_ListsTheEntities()
@@ -404,17 +444,16 @@ namespace EvveRo.Tests
             }
         }
 
-        // Settings › General "Send" (DSMail.Register): the registration mail to the entity's user, through the
-        // mail server of the [EMail] row, here a listener of this test's own on 127.0.0.1.
-        [Fact]
-        public void SendRegistration_MailsTheEntitysUser()
+        /// <summary>A mail server of the test's own on 127.0.0.1 (the [EMail] row's host and port): it takes one
+        /// connection and hands on all that was sent through it.</summary>
+        internal static Task<string> Smtp(out TcpListener listener)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var received = new System.Text.StringBuilder();
-            var smtp = Task.Run(() =>
+            var server = listener = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            return Task.Run(() =>
             {
-                using (var client = listener.AcceptTcpClient())
+                var received = new System.Text.StringBuilder();
+                using (var client = server.AcceptTcpClient())
                 using (var reader = new StreamReader(client.GetStream()))
                 using (var writer = new StreamWriter(client.GetStream()) { NewLine = "\r\n", AutoFlush = true })
                 {
@@ -422,14 +461,23 @@ namespace EvveRo.Tests
                     bool data = false;
                     for (string line; (line = reader.ReadLine()) != null;)
                     {
-                        lock (received) received.AppendLine(line);
+                        received.AppendLine(line);
                         if (data) { if (line == ".") { data = false; writer.WriteLine("250 OK"); } }
                         else if (line.StartsWith("DATA")) { data = true; writer.WriteLine("354 Go"); }
                         else if (line.StartsWith("QUIT")) { writer.WriteLine("221 Bye"); break; }
                         else writer.WriteLine("250 OK");
                     }
                 }
+                return received.ToString();
             });
+        }
+
+        // Settings › General "Send" (DSMail.Register): the registration mail to the entity's user, through the
+        // mail server of the [EMail] row, here a listener of this test's own on 127.0.0.1.
+        [Fact]
+        public void SendRegistration_MailsTheEntitysUser()
+        {
+            var smtp = Smtp(out var listener);
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             Sql($@"INSERT INTO [EMail] (Entity_Key, Host_Name, Type, CredentialType, Port, User_Name, UserPassword, AlwaysSendToEmail, SendEmailToSales, SendEmailToTech)
                        VALUES (1, N'127.0.0.1', 0, 0, {port}, N'etl@formtests.test', N'', N'', N'', N'');
@@ -444,8 +492,8 @@ namespace EvveRo.Tests
                     [typeof(DSSettings)] = s => Click(Field<Control>(s, "tBGeneral"), "bSendMail")
                 });
                 Assert.True(smtp.Wait(10000), "no mail reached the listener");
-                Assert.Contains("RCPT TO:<user@formtests.test>", received.ToString());
-                Assert.Contains("FormTestsToken", received.ToString());
+                Assert.Contains("RCPT TO:<user@formtests.test>", smtp.Result);
+                Assert.Contains("FormTestsToken", smtp.Result);
             }
             finally
             {
