@@ -350,10 +350,11 @@ namespace EvveRo
 
                                         cJobCheck = $"{Default.vRefreshSchedule_Job_Key[icolRow]},{TypeId},{Script_Key},NULL";
 
-                                        // The trailing comma makes the match end at the key
-                                        // columns, so a repeated step within this job is written
-                                        // only once, whatever its LineID or Enabled value.
-                                        if (sKeyStatementDetail.ToString().Contains(cJobCheck + ",") == false) // Verifica se o Script_Item já faz parte do Grid
+                                        // The match starts after a row's "(@Entity_Key,LineID," and the
+                                        // trailing comma ends it at the key columns, so a repeated step
+                                        // within this job is written only once, whatever its LineID or
+                                        // Enabled value.
+                                        if (System.Text.RegularExpressions.Regex.IsMatch(sKeyStatementDetail.ToString(), @"\(@Entity_Key,\d+," + System.Text.RegularExpressions.Regex.Escape(cJobCheck) + ",") == false) // Verifica se o Script_Item já faz parte do Grid
                                         {
                                             sKeyStatementDetail.Append($@"
                                  {(sKeyStatementDetail.ToString().EndsWith(")") ? "," : "")}(@Entity_Key,{LineId},{cJobCheck},{Enabled},0,'{EvveRo.RENBELIX.DSConstantArea.OwnerId}')");
@@ -362,7 +363,7 @@ namespace EvveRo
                                     else
                                     {
                                         cJobCheck = $"{Default.vRefreshSchedule_Job_Key[icolRow]},{TypeId},NULL,{Script_Key}";
-                                        if (sKeyStatementDetail.ToString().Contains(cJobCheck + ",") == false) // Verifica se o Script_Item já faz parte do Grid
+                                        if (System.Text.RegularExpressions.Regex.IsMatch(sKeyStatementDetail.ToString(), @"\(@Entity_Key,\d+," + System.Text.RegularExpressions.Regex.Escape(cJobCheck) + ",") == false) // Verifica se o Script_Item já faz parte do Grid
                                         {
                                             sKeyStatementDetail.Append($@"
                                  {(sKeyStatementDetail.ToString().EndsWith(")") ? "," : "")}(@Entity_Key,{LineId},{cJobCheck},{Enabled},0,'{EvveRo.RENBELIX.DSConstantArea.OwnerId}')");
