@@ -860,13 +860,15 @@ namespace EvveRo.RENBELIX
                                   [ObjectID]  in ({DatabaseObjects.MetaData.DSMetaData.LstStatementId.Replace(";", ",")}))")}";
 
                 // READPAST skips rows locked by another session, and those rows stay open. A
-                // Status of NULL, 1 or 2 becomes 2; any other value, such as -1, is kept.
+                // Status of NULL or 2 becomes 2, and 1 too unless the run was cancelled (the
+                // monitor's Yes, a kill), where a running row ends aborted; any other value, such
+                // as -1, is kept.
                 DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery($@"  -- CloseObjectControl()
                     UPDATE [zLog_ObjectStats] WITH (ROWLOCK, READPAST, UPDLOCK)
                         SET [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"{10}")},
                             [Status] = CASE COALESCE([Status],{2})
                                     WHEN  {2}  THEN {2}
-                                    WHEN  {1}  THEN {2}
+                                    WHEN  {1}  THEN {(Default.cancelToken.IsCancellationRequested ? (int)LStatus.Aborted : 2)}
                                     Else COALESCE([Status],{2})  
                                     End
 

@@ -9,7 +9,7 @@ namespace ds.tools.lib
     public enum DQUERYC { allByObjId, CommandAPIReload }
     public enum RCode { Wait, Completed, Error }
     public enum DSMessageReturn { CommandLineParserError, ArgumentBlockedExit, ArgumentInvalidExit, ArgumentRequestEmptyExit, ArgumentRequestInvalidExit, ArgumentRequestKillExecutionExit, ArgumentMetadataVerificationExit, ArgumentAgentStatusDebugExit, ArgumentClenUpProcessExit }
-    public enum LStatus { Idle, Completed, Aborted }
+    public enum LStatus { Aborted = -1, Idle = 0, Completed = 2 }   // an object row's Status: -1 ends it failed (the monitor's and IsObjctfailed's read), 2 complete (KeepErrorStatus' final states)
     public enum LoadUpdate_Type { Replace = 1, ReplaceWithClear, Upsert, Append }
     public enum DSProcessStatusRetun { Ok, Err }
     public enum License { PelvoTor, RalviTo, Calreno, JalteNo, MivoFen, AlriLin, DsLightTrial, RuleBased }
