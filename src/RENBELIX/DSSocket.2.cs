@@ -981,8 +981,9 @@ namespace EvveRo.RENBELIX
             {
                 if (IsRequestCanceled(Instance, iInstance))
                 {
+                    // Without an interface (the run's own process) the line goes to the run's log.
                     Default.DSUtilLog("Operation Aborted By User (Socket)!"
-                    , "_", DSConstantArea.ETLExecutableName, LogMessageType.Error, false, false, DSLog.bDebug_on);
+                    , "_", DSConstantArea.ETLExecutableName, LogMessageType.Error, !DSConstantArea.IsActiveInterface, false, DSLog.bDebug_on);
                     // The token is cancelled before the database write, so it stays cancelled even
                     // if the write or the exit below throws.
                     Default.cancelToken.Cancel();
@@ -1019,6 +1020,13 @@ namespace EvveRo.RENBELIX
                                                DatabaseObjects.MainConnector.MetaDataSystem.RetryCommand_On,
                                                parameters);
 
+                        // The exit skips the load's own cleanup (RefreshControl's finally), so
+                        // the _Temp receiver of the table being loaded is dropped here.
+                        if (!string.IsNullOrEmpty(DSDataWarehouse.TableName_Out))
+                            DatabaseObjects.MainConnector.DataWarehouse.ExecuteNonQuery(@"DECLARE @T nvarchar(300) = QUOTENAME(@Schema) + N'.' + QUOTENAME(@Table + N'_Temp');
+                                IF OBJECT_ID(@T, 'U') IS NOT NULL EXEC(N'DROP TABLE ' + @T);", paramCollection: new SqlParameter[] {
+                                new SqlParameter("@Schema", SqlDbType.NVarChar, 128) { Value = DSToolkitBase.DSUnBracket(string.IsNullOrEmpty(DSDataWarehouse.TableSchemaName_Out) ? "dbo" : DSDataWarehouse.TableSchemaName_Out, false) },
+                                new SqlParameter("@Table", SqlDbType.NVarChar, 128) { Value = DSToolkitBase.DSUnBracket(DSDataWarehouse.TableName_Out, false) } });
                         Default.ETLExit();
                     }
                 }
