@@ -105,6 +105,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         break;
                     case 14:
                     case 23:
+                        // The monitor loads no entity (DSMetaData.Load), yet its footer and the
+                        // kill requests of its Yes ('-e ' + EntityID) name the entity.
+                        Default.vEntity_EntityID = DSSecurity.User_Select_Entity_Id;
                         Application.Run(new EvveRo.GALVAZA.Mains.DSMonitor());
                         break;
                     case 16:
