@@ -197,8 +197,10 @@ namespace EvveRo.Tests
         }
 
         /// <summary>
-        /// Label and Tableau steps added to a job; then a Download-to-CSV step on a warehouse table, picked in the
-        /// step's drop-down and saved with a job of its own (its tables unticked), which `EvveRo.exe -e 1 -j` runs.
+        /// Label, Tableau and Command Line steps added to job 1, which holds table steps (statements 2 and 4, whose rows'
+        /// text ",1,2,NULL,1," and ",1,4,NULL,1," holds the two scripts' keys), kept after Save and reopening; then a
+        /// Download-to-CSV step on a warehouse table, picked in the step's drop-down and saved with a job of its own (its
+        /// tables unticked), which `EvveRo.exe -e 1 -j` runs.
         /// </summary>
         [Fact]
         public void AddSteps_WriteScriptAndJobStep()
@@ -210,6 +212,10 @@ namespace EvveRo.Tests
             Sql(@"DELETE FROM [Statement] WHERE Entity_Key = 1 AND StatementID = 9070;
                   INSERT INTO [Statement] ([Entity_Key],[StatementID],[Name_Statement],[DataSource_Key],[Enabled],[Status],[VersionSequential],[ObjectType],[TagIn],[SQLStatement])
                   VALUES (1, 9070, N'JtCsv', 1, 1, 0, 0, 1, 1, N'SELECT Id, Name FROM dbo.JtCsv')");
+            foreach (int id in new[] { 2, 4 })
+                Sql($@"IF NOT EXISTS (SELECT 1 FROM [Statement] WHERE Entity_Key = 1 AND StatementID = {id})
+                  INSERT INTO [Statement] ([Entity_Key],[StatementID],[Name_Statement],[DataSource_Key],[Enabled],[Status],[VersionSequential],[ObjectType],[TagIn],[SQLStatement])
+                  VALUES (1, {id}, N'JT table {id}', 1, 1, 0, 0, 1, 1, N'SELECT Id, Name FROM dbo.JtCsv')");
             string csv = Default.PathDirectoryWork + @"DS_Downloads\dbo.JtCsv.csv";
             File.Delete(csv);
             try
@@ -218,8 +224,9 @@ namespace EvveRo.Tests
                 int csvJob;
                 using (var f = OpenJobs())
                 {
-                    int key = AddJob(f, "JT step job");
-                    foreach (var step in new[] { Tuple.Create("Label_Click", "JT label", DSObjectType.Label), Tuple.Create("Tableau_Click", "JT extract", DSObjectType.Tableau) })
+                    int key = 1;
+                    foreach (var step in new[] { Tuple.Create("Label_Click", "JT label", DSObjectType.Label), Tuple.Create("Tableau_Click", "JT extract", DSObjectType.Tableau),
+                                                 Tuple.Create("Command_Line_Click", "JT command", DSObjectType.CommandLine) })
                     {
                         Select(f, RowOf(key));
                         AddStep(f, step.Item1, step.Item2, "Sales");
@@ -230,6 +237,7 @@ namespace EvveRo.Tests
                         // Checked in the job it was added to.
                         Assert.Equal("1", Scalar($"SELECT [Enabled] FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {key} AND [Type] = {(int)step.Item3} AND Script_Key = {script.Rows[0][0]}"));
                     }
+                    Assert.Equal("2", Scalar("SELECT COUNT(*) FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = 1 AND [Type] = 1 AND Statement_ID IN (2, 4)"));
 
                     csvJob = AddJob(f, "JT csv");
                     Select(f, RowOf(csvJob));
@@ -242,12 +250,19 @@ namespace EvveRo.Tests
                     Select(f, RowOf(csvJob));
                     Call(f, "mEnabled_Click", f, EventArgs.Empty);
                 }
+                using (var f = OpenJobs())   // reopened: job 1 still lists every step
+                {
+                    Select(f, RowOf(1));
+                    var steps = Ctl<TreeView>(f, "CtrlTVNodes").Nodes.Cast<TreeNode>().Where(n => n.Checked).Select(n => n.Text).ToList();
+                    foreach (string name in new[] { "JT label", "JT extract", "JT command", "JT table 2", "JT table 4" })
+                        Assert.Contains(steps, n => n.Contains(name));
+                }
                 Assert.Equal(0, CommandLine.Run($"-e 1 -j {csvJob}"));
                 Assert.Equal(new[] { "Id,Name", "1,one", "2,two" }, File.ReadAllLines(csv));
             }
             finally
             {
-                Sql("DELETE FROM [Statement] WHERE Entity_Key = 1 AND StatementID = 9070");
+                Sql("DELETE FROM [Statement] WHERE Entity_Key = 1 AND (StatementID = 9070 OR Name_Statement LIKE 'JT table %'); DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = 1");
                 DSMetaData.Load(false);
             }
         }
