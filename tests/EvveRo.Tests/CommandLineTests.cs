@@ -204,6 +204,42 @@ namespace EvveRo.Tests
             Assert.Equal("", CommandLine.Scalar($"SELECT COALESCE(STRING_AGG([Desc], ' | '), '') FROM [zLog_ETL] WHERE zLog_ETL_Key > {last} AND ProcessRunID = {run} AND [Desc] LIKE '%ERROR%'"));
         }
 
+        // The monitor of a running load closed with Yes ("complete the execution of this task"): the load, run as the agent
+        // runs it, stops; its stats row ends aborted (Status -1), its log says so, the kill requests name the entity and
+        // no _Temp table of the load is left in the warehouse.
+        [Fact]
+        public void Om_YesOnARunningLoadAbortsIt()
+        {
+            string table = T("cl_cancel");
+            LoadTests.PgSource(table, $"(1, 'one', 10); INSERT INTO {table} SELECT g, 'row ' || g, g FROM generate_series(2, 1000000) g");
+            LoadTests.Model(table, 1);
+            StandIn.OpenEntity();
+            long run = DSInstanceControl.DSProcessRunID = DSInstanceControl.DSProcessRunID_Force = DSInstanceControl.CreateInstance(true);
+            // Load Now's StartProgressMonitor: the monitor's request row (its window is this test's), then the load as the agent runs it.
+            new EvveRo.RENBELIX.DatabaseObjects.Model.WebCommunication().CreateAndStoreWorkToken(DSInstanceControl.RunIDInstance_Old, run, DSUtil.MasterDevicePK, table, "", 20);
+            var output = new StringBuilder();
+            using (var p = CommandLine.Start($"-e 1 -i {run} -ls {Stm}", output))
+            {
+                for (int i = 0; i < 1200 && !p.HasExited && Convert.ToInt64(CommandLine.Scalar($"SELECT COALESCE(MAX([RecCount]), 0) FROM [zLog_ObjectStats] WHERE ProcessRunID = {run} AND ObjectType = 1")) == 0; i++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.False(p.HasExited, "the load ended before it was cancelled\n" + output);
+                using (var f = new DSMonitor())   // its window closed by the user: FormClosing, "Confirm" answered Yes
+                    JobTests.Answering(() => typeof(DSMonitor).GetMethod("DSRunning_FormClosing", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(f, new object[] { f, new FormClosingEventArgs(CloseReason.UserClosing, false) }));
+                bool ended = p.WaitForExit(60000);
+                if (!ended) p.Kill();
+                Assert.True(ended, "the load still ran a minute after the monitor's Yes\n" + output);
+            }
+            try
+            {
+                Assert.Equal(-1, Convert.ToInt32(CommandLine.Scalar($"SELECT [Status] FROM [zLog_ObjectStats] WHERE ProcessRunID = {run} AND ObjectType = 1")));
+                Assert.NotEqual(0, Convert.ToInt32(CommandLine.Scalar($"SELECT COUNT(*) FROM [zLog_ETL] WHERE ProcessRunID = {run} AND [Desc] = 'Operation Aborted By User (Socket)!'")));
+                Assert.Equal($"-e 1 -k {run} -mkz 103", CommandLine.Scalar($"SELECT MIN(TRIM([RequestCommand])) FROM [AgentProtocol] WHERE ProcessRunID = {run} AND [Comment] LIKE 'Process hunter%'"));
+                Assert.Null(CommandLine.Scalar($"SELECT OBJECT_ID(N'dbo.{table}_Temp', 'U')", "EvveRoDW") as int?);
+            }
+            finally { CommandLine.Scalar($"DELETE FROM [AgentProtocol] WHERE ProcessRunID = {run}; SELECT 0"); }
+        }
+
         // -vs <statement>: the structural inspection makes the statement's table in the warehouse without its rows.
         [Fact]
         public void Vs_MakesTheTableWithoutRows()
