@@ -180,6 +180,7 @@ namespace EvveRo.Tests
             string sheetId = "sheet" + Tag;
             Directory.CreateDirectory(Path.Combine(dir, sheetId));
             File.WriteAllText(Path.Combine(dir, sheetId, "Orders.csv"), "order_id,amount\n1,10.5\n2,7\n");
+            File.WriteAllText(Path.Combine(dir, sheetId, "Returns.csv"), "return_id,order_id\n1,2\n");
             NewSource((int)eDataSource.GSheet, "GSheet", d => d.vDataSource_ServerName = "(Local)");
             int key = Save(new CTDataSGSheet(), f =>
             {
@@ -190,6 +191,9 @@ namespace EvveRo.Tests
             Assert.Equal($"Gs{Tag}|{sheetId}||7", Row(key, "Name, GSpredsheetID, TypeID"));
             var table = Read(key).tables.Values.Single(t => t.name.Contains("Orders"));
             Assert.Equal(2, table.fields.Count);
+            // The tabs read are saved: the source keeps them after a restart (job 18).
+            string saved = Md($"SELECT [MetadataDictionary] FROM [DataSource] WHERE DataSource_Key = {key}") ?? "";
+            Assert.True(saved.Contains("Orders") && saved.Contains("Returns"), "saved dictionary: " + saved);
         }
 
         [Fact]

@@ -546,7 +546,7 @@ namespace EvveRo.RENBELIX.Model
                             switch ((DataSource_Type)kvp.Value.vDataSource_TypeID)
                             {
                                 case DataSource_Type.GSHEET:
-                                    DSControlMetaData.MountGenericRoot4GSheet(justTables, ref ldictionaryMetadata, kvp.Value, tableName);
+                                    DSControlMetaData.MountGenericRoot4GSheet(justTables, ref ldictionaryMetadata, kvp.Value, tableName, true);
                                     break;
                                 // API extraction sources are not mapped here; the call only logs.
                                 case DataSource_Type.Extract_API:
@@ -566,7 +566,7 @@ namespace EvveRo.RENBELIX.Model
                     switch ((DataSource_Type)dsd.vDataSource_TypeID)
                     {
                         case DataSource_Type.GSHEET:
-                            DSControlMetaData.MountGenericRoot4GSheet(justTables, ref ldictionaryMetadata, dsd, tableName);
+                            DSControlMetaData.MountGenericRoot4GSheet(justTables, ref ldictionaryMetadata, dsd, tableName, true);
                             break;
                         case DataSource_Type.Extract_API:
                             Default.DSUtilLog("This data source can only be configured via ETL Web.", "", DSConstantArea.ETLExecutableName, 1);
