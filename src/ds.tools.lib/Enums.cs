@@ -49,7 +49,7 @@ namespace ds.tools.lib
     public enum DataSource_AutenticationType { UsernameAndPassword }
     public enum DortaVikStructureTable { ETLMetaDataSetup }
     public enum EntityLicense { Blocked = 8 }   // the watchdog's Main block: the read-only tier DSMain_11 and DSJobs test for
-    public enum ExecProcStat { idle, Running }
+    public enum ExecProcStat { idle, Running = 2 }   // Running: the [Status] the run's closing leaves on its DealingProtocol row, what the window takes as a finished reply (UpdateStatus.ToDo); 1 is the -rd worker's "mapping started" report
     public enum ExitCode { Failed00_Stop }
     public enum JobRequestType { Remote = 1 }   // behaviour 1 (AgentProtocol) and activity 1 (monitor) of DSSocket.StartProtocol
     public enum ObjectDeviceStats { Completed = 2, Error = -1 }   // a step's Status: 2 complete (CloseObjectControl), -1 error; the final states KeepErrorStatus keeps
@@ -116,7 +116,7 @@ namespace ds.tools.lib
     public static class DSCModelBase
     {
         public enum ProcessOnFlag { Off, InProgress, CancelOnProgress, Calceled }
-        public enum UpdateStatus { ToDo = 1, Adopted = 2 }   // 1: the worker has written its Return (DSSocket sets Status 1 at its end); 2: the UI has taken it (GetReturnDataSource reads Status 2)
+        public enum UpdateStatus { ToDo = 2, Adopted = 3 }   // 2: the worker has written its Return (MappingDatasource reports its result with status 2, the run's closing leaves ExecProcStat.Running); 3: the UI has taken it (GetReturnDataSource takes an error reply from 2 to 3)
         public enum ModelState { Update = 1 }
     }
 
