@@ -1316,17 +1316,5 @@ namespace EvveRo.RENBELIX.Model
             DSTimers.AsyncUICntrlUserWatchDog_On();
 
         }
-
-        public static void Connect(int dsKey)
-        {
-            // Order matters. Old messages are cleared, then the dictionary is dropped and the
-            // device resolved, then the full refresh starts. The flags are set after that.
-            RefreshControl.ClearResult();
-            RenewDataSource(dsKey);
-            RefreshDataSourceFull(dsKey);
-            Default.ConfirmReturn = true;
-            Default.changeDataSource = -1;
-            DSVariableArea.HasDataSourceChange = true;
-        }
     }
 }
