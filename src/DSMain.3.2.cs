@@ -222,7 +222,7 @@ namespace EvveRo
             if (Default.ConfirmReturn)
             {
                 Default.ConfirmReturn = false;
-                RefreshDataSourceAsync(dsKey);
+                ExecuteDataSourceRefreshMain(dsKey);
             }
             else
             {
