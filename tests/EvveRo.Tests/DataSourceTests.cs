@@ -518,6 +518,42 @@ namespace EvveRo.Tests
                 Assert.Equal("1", Md($"SELECT COUNT(*) FROM [DealingProtocol] WHERE [ObjectID] = {key} AND [RequestCode] = 7 AND [AgentDevice_Key] = {device} AND [RequestCommand] LIKE '%-rd {key}'"));
                 Assert.Equal("1", Md($"SELECT COUNT(*) FROM [AgentProtocol] WHERE [AgentDevice_Key] = {device} AND [Status] = 0 AND [RequestCommand] LIKE '%-rd {key}'"));
                 Assert.Equal(DataSourceStatus.Busy, Default.dicDataSource[key].vDataSource_Status);
+
+                // Job 26 in the main window: Add Source accepts the connected source and asks nothing more; the reply is
+                // taken once the agent has written it, not at its report that the read has begun, and the tables show.
+                Default.ArgUICode = "";
+                DSConstantArea.IsActiveInterface = false;
+                var main = new DSMain();
+                NoBox(main.Show);
+                var shown = new System.Collections.Generic.List<string>();
+                Action<string> window = step =>
+                {
+                    using (var t = new Timer { Interval = 200 })
+                    {
+                        t.Tick += (s, e) =>
+                        {
+                            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                            {
+                                shown.Add(f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) as string ?? f.Text);
+                                f.DialogResult = DialogResult.Cancel;
+                            }
+                        };
+                        t.Start();
+                        DSConstantArea.IsActiveInterface = true;   // the window's own state, as the start sets it
+                        try { typeof(DSMain).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, step == "AcceptNewDatasource" ? new object[] { key } : null); }
+                        finally { DSConstantArea.IsActiveInterface = false; }
+                        for (int i = 0; i < 100; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                    }
+                };
+                window("AcceptNewDatasource");
+                Default.dicDataSource[key].UpdateDatasource(1);   // the agent's report that its read has begun (MappingDatasource)
+                window("DisplayNotificationAction");
+                Assert.DoesNotContain(shown, m => m.Contains("refreshed"));
+                CommandLineTests.RunRequest($"-rd {key}");
+                window("DisplayNotificationAction");
+                Assert.Equal($"admin, Source metadata refreshed: Conn{Tag}, Successfully!", string.Join(" | ", shown));
+                Assert.Contains(Ctl<TreeViewFast>(main, "tvwSourceTables").Nodes[key.ToString()].Nodes.Cast<TreeNode>(), n => n.Name == "DataSource");
+                main.Close();
             }
             finally
             {
