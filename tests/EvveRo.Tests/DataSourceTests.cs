@@ -539,10 +539,13 @@ namespace EvveRo.Tests
                             }
                         };
                         t.Start();
-                        DSConstantArea.IsActiveInterface = true;   // the window's own state, as the start sets it
-                        try { typeof(DSMain).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, step == "AcceptNewDatasource" ? new object[] { key } : null); }
+                        DSConstantArea.IsActiveInterface = true;   // the window's own state, as the start sets it, also for the work it starts
+                        try
+                        {
+                            typeof(DSMain).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, step == "AcceptNewDatasource" ? new object[] { key } : null);
+                            for (int i = 0; i < 100; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                        }
                         finally { DSConstantArea.IsActiveInterface = false; }
-                        for (int i = 0; i < 100; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
                     }
                 };
                 window("AcceptNewDatasource");
@@ -554,6 +557,7 @@ namespace EvveRo.Tests
                 Assert.Equal($"admin, Source metadata refreshed: Conn{Tag}, Successfully!", string.Join(" | ", shown));
                 Assert.Contains(Ctl<TreeViewFast>(main, "tvwSourceTables").Nodes[key.ToString()].Nodes.Cast<TreeNode>(), n => n.Name == "DataSource");
                 main.Close();
+                Default.ETLEndEnvironment();   // the closed window cancelled the instance's token; the next read here gets a new one, as a new process would
             }
             finally
             {
