@@ -180,6 +180,7 @@ namespace EvveRo.Tests
             string sheetId = "sheet" + Tag;
             Directory.CreateDirectory(Path.Combine(dir, sheetId));
             File.WriteAllText(Path.Combine(dir, sheetId, "Orders.csv"), "order_id,amount\n1,10.5\n2,7\n");
+            File.WriteAllText(Path.Combine(dir, sheetId, "Returns.csv"), "return_id,order_id\n1,2\n");
             NewSource((int)eDataSource.GSheet, "GSheet", d => d.vDataSource_ServerName = "(Local)");
             int key = Save(new CTDataSGSheet(), f =>
             {
@@ -190,6 +191,9 @@ namespace EvveRo.Tests
             Assert.Equal($"Gs{Tag}|{sheetId}||7", Row(key, "Name, GSpredsheetID, TypeID"));
             var table = Read(key).tables.Values.Single(t => t.name.Contains("Orders"));
             Assert.Equal(2, table.fields.Count);
+            // The tabs read are saved: the source keeps them after a restart (job 18).
+            string saved = Md($"SELECT [MetadataDictionary] FROM [DataSource] WHERE DataSource_Key = {key}") ?? "";
+            Assert.True(saved.Contains("Orders") && saved.Contains("Returns"), "saved dictionary: " + saved);
         }
 
         [Fact]
@@ -514,6 +518,46 @@ namespace EvveRo.Tests
                 Assert.Equal("1", Md($"SELECT COUNT(*) FROM [DealingProtocol] WHERE [ObjectID] = {key} AND [RequestCode] = 7 AND [AgentDevice_Key] = {device} AND [RequestCommand] LIKE '%-rd {key}'"));
                 Assert.Equal("1", Md($"SELECT COUNT(*) FROM [AgentProtocol] WHERE [AgentDevice_Key] = {device} AND [Status] = 0 AND [RequestCommand] LIKE '%-rd {key}'"));
                 Assert.Equal(DataSourceStatus.Busy, Default.dicDataSource[key].vDataSource_Status);
+
+                // Job 26 in the main window: Add Source accepts the connected source and asks nothing more; the reply is
+                // taken once the agent has written it, not at its report that the read has begun, and the tables show.
+                Default.ArgUICode = "";
+                DSConstantArea.IsActiveInterface = false;
+                var main = new DSMain();
+                NoBox(main.Show);
+                var shown = new System.Collections.Generic.List<string>();
+                Action<string> window = step =>
+                {
+                    using (var t = new Timer { Interval = 200 })
+                    {
+                        t.Tick += (s, e) =>
+                        {
+                            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                            {
+                                shown.Add(f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) as string ?? f.Text);
+                                f.DialogResult = DialogResult.Cancel;
+                            }
+                        };
+                        t.Start();
+                        DSConstantArea.IsActiveInterface = true;   // the window's own state, as the start sets it, also for the work it starts
+                        try
+                        {
+                            typeof(DSMain).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, step == "AcceptNewDatasource" ? new object[] { key } : null);
+                            for (int i = 0; i < 100; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                        }
+                        finally { DSConstantArea.IsActiveInterface = false; }
+                    }
+                };
+                window("AcceptNewDatasource");
+                Default.dicDataSource[key].UpdateDatasource(1);   // the agent's report that its read has begun (MappingDatasource)
+                window("DisplayNotificationAction");
+                Assert.DoesNotContain(shown, m => m.Contains("refreshed"));
+                CommandLineTests.RunRequest($"-rd {key}");
+                window("DisplayNotificationAction");
+                Assert.Equal($"admin, Source metadata refreshed: Conn{Tag}, Successfully!", string.Join(" | ", shown));
+                Assert.Contains(Ctl<TreeViewFast>(main, "tvwSourceTables").Nodes[key.ToString()].Nodes.Cast<TreeNode>(), n => n.Name == "DataSource");
+                main.Close();
+                Default.ETLEndEnvironment();   // the closed window cancelled the instance's token; the next read here gets a new one, as a new process would
             }
             finally
             {

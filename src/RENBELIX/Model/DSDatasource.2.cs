@@ -546,7 +546,7 @@ namespace EvveRo.RENBELIX.Model
                             switch ((DataSource_Type)kvp.Value.vDataSource_TypeID)
                             {
                                 case DataSource_Type.GSHEET:
-                                    DSControlMetaData.MountGenericRoot4GSheet(justTables, ref ldictionaryMetadata, kvp.Value, tableName);
+                                    DSControlMetaData.MountGenericRoot4GSheet(justTables, ref ldictionaryMetadata, kvp.Value, tableName, true);
                                     break;
                                 // API extraction sources are not mapped here; the call only logs.
                                 case DataSource_Type.Extract_API:
@@ -566,7 +566,7 @@ namespace EvveRo.RENBELIX.Model
                     switch ((DataSource_Type)dsd.vDataSource_TypeID)
                     {
                         case DataSource_Type.GSHEET:
-                            DSControlMetaData.MountGenericRoot4GSheet(justTables, ref ldictionaryMetadata, dsd, tableName);
+                            DSControlMetaData.MountGenericRoot4GSheet(justTables, ref ldictionaryMetadata, dsd, tableName, true);
                             break;
                         case DataSource_Type.Extract_API:
                             Default.DSUtilLog("This data source can only be configured via ETL Web.", "", DSConstantArea.ETLExecutableName, 1);
@@ -1315,18 +1315,6 @@ namespace EvveRo.RENBELIX.Model
             DSInstanceControl.CTL_UI_WDogEnabled = true;
             DSTimers.AsyncUICntrlUserWatchDog_On();
 
-        }
-
-        public static void Connect(int dsKey)
-        {
-            // Order matters. Old messages are cleared, then the dictionary is dropped and the
-            // device resolved, then the full refresh starts. The flags are set after that.
-            RefreshControl.ClearResult();
-            RenewDataSource(dsKey);
-            RefreshDataSourceFull(dsKey);
-            Default.ConfirmReturn = true;
-            Default.changeDataSource = -1;
-            DSVariableArea.HasDataSourceChange = true;
         }
     }
 }
