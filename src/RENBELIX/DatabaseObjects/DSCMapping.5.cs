@@ -699,10 +699,13 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
         public static void NormalizeLengthPrecisionScale(ref string sMpgColumn_Scle, ref string sMpgColumn_Prcs, ref string sMpgColumn_Lgth)
         {
-            // Only null or empty values become "0". Non-empty values are passed through
+            // Null or empty values become "0". A decimal's size "precision,scale", such as
+            // "10,2", keeps its precision as the length; other values are passed through
             // unvalidated.
             if (string.IsNullOrEmpty(sMpgColumn_Lgth))
             { sMpgColumn_Lgth = "0"; }
+            else if (sMpgColumn_Lgth.Contains(","))
+            { sMpgColumn_Lgth = sMpgColumn_Lgth.Split(',')[0].Trim(); }
             if (string.IsNullOrEmpty(sMpgColumn_Prcs))
             { sMpgColumn_Prcs = "0"; }
             if (string.IsNullOrEmpty(sMpgColumn_Scle))
