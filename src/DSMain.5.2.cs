@@ -465,7 +465,7 @@ namespace EvveRo
 
         /// <summary>
         /// Tells whether a statement name already exists in the given output schema. A non-empty
-        /// stmId limits the search to that one statement.
+        /// stmId leaves that one statement (the table being renamed) out of the search.
         /// </summary>
         private bool FindTableSchemaInDicStatement(string tableName, string schema, int dskey, string stmId = "", bool _isSync = false)
         {
@@ -494,7 +494,7 @@ namespace EvveRo
                 {
                     try
                     {
-                        if (stmId != "" && stmId != sKey.Key.ToString()) continue;
+                        if (stmId != "" && stmId == sKey.Key.ToString()) continue;
                         // A statement whose data source key is missing throws here and is skipped
                         // by the inner catch.
                         string nschema = Default.dicDataSource[sKey.Value.vStatement_DataSource_Key].vDataSource_Out_Schema.Trim();
