@@ -173,7 +173,7 @@ namespace EvveRo
                                 TransferRename(SelectedStatementID, e.Label.ToString().Trim());
                                 if (StatementStatus > 0 || Editmode != (int)eTaskStatus.New)
                                 {
-                                    bSaveAllAsync();
+                                    bSaveAll();
                                     StatementStatus = (int)eStatus.Stopped;
                                     Default.dicStatement[SelectedStatementID].Work_UI_IsEditing = false;
                                 }
