@@ -130,7 +130,7 @@ namespace EvveRo.Tests
 
         static TreeNode Select(int stmId)
         {
-            TreeNode root = DwTree.Nodes["1"];
+            TreeNode root = DwTree.Nodes[Default.dicStatement[stmId].vStatement_DataSource_Key.ToString()];
             root.Expand();
             Pump();
             TreeNode node = root.Nodes[stmId.ToString()];
@@ -312,21 +312,31 @@ namespace EvveRo.Tests
         }
 
         [Fact]
-        public void Rename_RenamesTheTableInTheModel()
+        public void Rename_RefusesAnotherTablesName_AndSavesANewOne()
         {
             Main();
-            int id = Table();
+            int other = PgTable("orders");
+            Call("ConfirmMain");
+            int id = PgTable("customers");
+            string name = Default.dicStatement[id].vStatement_Name_Statement, taken = Default.dicStatement[other].vStatement_Name_Statement;
             TreeNode node = Select(id);
-            Call("Rename_Click", main, EventArgs.Empty);   // F2: the label opens for editing
-            Pump();
-            var editor = typeof(TreeView).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
-                .Where(f => typeof(TextBoxBase).IsAssignableFrom(f.FieldType)).Select(f => (TextBoxBase)f.GetValue(DwTree)).First(t => t != null);
-            editor.Text = "MtRenamed" + id;
+            // F2: the label opens for editing, the name typed in and Enter pressed: the tree raises AfterLabelEdit with it
+            Func<string, string> rename = label =>
+            {
+                Call("Rename_Click", main, EventArgs.Empty);
+                Pump();
+                var editor = typeof(TreeView).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Where(f => typeof(TextBoxBase).IsAssignableFrom(f.FieldType)).Select(f => (TextBoxBase)f.GetValue(DwTree)).First(t => t != null);
+                editor.Text = label;
+                AsWindow(() => Call("tvwDWTables_AfterLabelEdit", DwTree, new NodeLabelEditEventArgs(node, editor.Text)));
+                Pump();
+                return Default.dicStatement[id].vStatement_Name_Statement;
+            };
+            Assert.Equal(name, rename(taken));   // the name of the model's other table of that source is refused
+            Assert.Contains(dialogs, d => d.Contains("Duplicated " + taken));
             answers.Enqueue(DialogResult.No);    // "Rename this table in the data warehouse now?"
-            // the label typed in and Enter pressed: the tree raises AfterLabelEdit with it
-            Call("tvwDWTables_AfterLabelEdit", DwTree, new NodeLabelEditEventArgs(node, editor.Text));
-            Pump();
-            Assert.True(Default.dicStatement[id].vStatement_Name_Statement == "MtRenamed" + id, string.Join("\n", dialogs));
+            Assert.True(rename("MtRenamed" + id) == "MtRenamed" + id, string.Join("\n", dialogs));
+            Assert.Equal("MtRenamed" + id, Md("SELECT Name_Statement FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id));   // and saved
         }
 
         [Fact]
@@ -456,6 +466,70 @@ namespace EvveRo.Tests
             return added[0].vStatement_ID;
         }
 
+        const string PgDb = "evvero_modeltests";
+        static string PgPort => Environment.GetEnvironmentVariable("EVVERO_PG_PORT") ?? "54330";
+
+        /// <summary>
+        /// Add Table on a table of a PostgreSQL source (a database of these tests on the stand-in's cluster): the source made once
+        /// through Add Source > PostgreSQL and its Save, its tables read by Refresh (its `-rd` request run as the agent runs it).
+        /// </summary>
+        static int PgTable(string table)
+        {
+            using (var c = new Npgsql.NpgsqlConnection($"Host=127.0.0.1;Port={PgPort};Username=postgres;Database=postgres;Pooling=false"))
+            {
+                c.Open();
+                if (new Npgsql.NpgsqlCommand($"SELECT 1 FROM pg_database WHERE datname = '{PgDb}'", c).ExecuteScalar() == null)
+                    new Npgsql.NpgsqlCommand($"CREATE DATABASE {PgDb}", c).ExecuteNonQuery();
+            }
+            using (var c = new Npgsql.NpgsqlConnection($"Host=127.0.0.1;Port={PgPort};Username=postgres;Database={PgDb};Pooling=false"))
+            {
+                c.Open();
+                new Npgsql.NpgsqlCommand("CREATE TABLE IF NOT EXISTS orders (orderid int, customerid int, amount numeric(10,2), orderdate date); CREATE TABLE IF NOT EXISTS customers (customerid int, name varchar(40))", c).ExecuteNonQuery();
+            }
+            if (!Default.dicDataSource.Values.Any(d => d.vDataSource_Name == "MtPg"))
+            {
+                onDialog = f =>
+                {
+                    if (!(f is CTDataSPostgres) || f.Tag != null) return f is CTDataSPostgres;
+                    f.Tag = "filled";
+                    Func<string, TextBox> box = n => (TextBox)f.Controls.Find(n, true).Single();
+                    box("tAlias").Text = "MtPg"; box("tServerName").Text = "127.0.0.1"; box("tPort").Text = PgPort; box("Database").Text = PgDb;
+                    ((StandardLogin)f.Controls.Find("loginComponent", true).Single()).Username = "postgres";
+                    f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("bSave", true).Single()).PerformClick()));
+                    return true;
+                };
+                Call("postgresToolStripMenuItem_Click", main, EventArgs.Empty);
+                onDialog = null;
+                Pump();
+            }
+            string key = Default.dicDataSource.Values.Single(d => d.vDataSource_Name == "MtPg").vDataSource_Key.ToString();
+            var src = Field<TreeViewFast>("tvwSourceTables");
+            src.SelectedNode = src.Nodes[key];
+            Scalar(StandIn.Connection("EvveRoMetadata"), "UPDATE [AgentDevice] SET [LastRun] = GETDATE() WHERE AgentDevice_Key = @d; SELECT 1", ("@d", DSConstantArea.EnvrmDeviceKey));   // the agent's heartbeat
+            main.bDsRefresh_Click(main, EventArgs.Empty);
+            CommandLineTests.RunRequest("-rd " + key);
+            Func<TreeNode> listed = () => { src.Nodes[key].Expand(); return src.Nodes[key].Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Name.EndsWith("." + table)); };
+            var wait = System.Diagnostics.Stopwatch.StartNew();
+            AsWindow(() =>
+            {
+                while (listed() == null && wait.Elapsed.TotalSeconds < 90)
+                {
+                    Pump(200);
+                    try { Call("DisplayNotificationAction"); } catch (TargetInvocationException) { }   // as the window's notification poll takes the reply
+                }
+            });
+            src.SelectedNode = listed();
+            Pump();
+            int before = Default.dicStatement.Keys.DefaultIfEmpty(0).Max();
+            answers.Enqueue(DialogResult.OK);    // "... already exists. Add it as ...(n)?" when the model holds one
+            Call("bDsAddTable_Click", main, EventArgs.Empty);
+            Pump();
+            answers.Clear();   // that answer unused when there was no such table
+            var added = Default.dicStatement.Values.Where(st => st.vStatement_ID > before && st.vStatement_DataSource_Key.ToString() == key).ToList();
+            Assert.True(added.Count == 1, string.Join("\n", dialogs));
+            return added[0].vStatement_ID;
+        }
+
         [Fact]
         public void AddTable_PutsTheSourceTableIntoTheWarehouseModel()
         {
@@ -519,6 +593,40 @@ namespace EvveRo.Tests
             Assert.Equal(key.Replace("[", "").Replace("]", ""), Md("SELECT LoadPKColumns FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)?.ToString());
             Assert.Equal("Id bigint", Scalar(StandIn.Connection("EvveRoDW"), "SELECT COLUMN_NAME + ' ' + DATA_TYPE FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @t AND ORDINAL_POSITION = 1",
                 ("@t", Default.dicStatement[id].vStatement_Name_Statement)));   // and Save built the warehouse table with it
+        }
+
+        [Fact]
+        public void Design_KeepsTheTypeOfADecimalColumn()
+        {
+            Main();
+            int id = PgTable("orders");
+            Call("ConfirmMain");
+            Select(id);
+            // The Design dialog: decimal(18,0) picked in amount's Dw Data Type drop-down (numeric(10,2) from the source), another cell clicked, then its Save.
+            onDialog = f =>
+            {
+                if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
+                f.Tag = "edited";
+                var grid = (DataGridView)f.Controls.Find("dgvFields", true).Single();
+                var row = grid.Rows.Cast<DataGridViewRow>().Single(r => "amount".Equals(r.Cells["fieldCol"].Value));
+                f.BeginInvoke(new Action(() =>
+                {
+                    grid.CurrentCell = row.Cells["typeCol"];
+                    grid.BeginEdit(true);
+                    ((ComboBox)grid.EditingControl).SelectedItem = "decimal(18,0)";
+                    answers.Enqueue(DialogResult.Yes);   // "Changed data type ... Overwrite T-SQL to: TRY_CONVERT(...)?" as the other cell is clicked
+                    grid.CurrentCell = row.Cells["xpressCol"];
+                    ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick();
+                }));
+                return true;
+            };
+            Call("Design_Click", main, EventArgs.Empty);
+            onDialog = null;
+            Pump();
+            SaveAll();
+            Assert.Equal("decimal(18,0)", Md("SELECT TargetType FROM [StatementColumn] WHERE Entity_Key = 1 AND StatementID = @id AND SourceColumnName = 'amount'", id));
+            Assert.Equal("18,0", Scalar(StandIn.Connection("EvveRoDW"), "SELECT CONCAT(NUMERIC_PRECISION, ',', NUMERIC_SCALE) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @t AND COLUMN_NAME = 'amount'",
+                ("@t", Default.dicStatement[id].vStatement_Name_Statement)));   // and Save built the warehouse column with it
         }
 
         [Fact]
