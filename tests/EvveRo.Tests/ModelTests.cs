@@ -254,15 +254,19 @@ namespace EvveRo.Tests
             Md($@"UPDATE [Entity] SET EntityID = N'MT{key}', Enabled = 1 WHERE Entity_Key = {key};
                 INSERT INTO [EntityUser] ([Entity_Key],[EntityID],[User_Key],[ActiveAt]) VALUES ({key}, N'MT{key}', 1, getdate());", id);
             StandIn.OpenEntity(key);
-            object before = Md("SELECT count(*) FROM [Statement] WHERE Name_Statement = (SELECT Name_Statement FROM [Statement] WHERE StatementID = @id AND Entity_Key = 1) AND VersionSequential = 0", id);
-            fileToOpen = file;
-            Call("importStructureToolStripMenuItem_Click", main, EventArgs.Empty);
-            Pump();
-            object after = Md("SELECT count(*) FROM [Statement] WHERE Name_Statement = (SELECT Name_Statement FROM [Statement] WHERE StatementID = @id AND Entity_Key = 1) AND VersionSequential = 0", id);
-            Assert.True(Convert.ToInt32(after) > Convert.ToInt32(before), $"{before} -> {after} " + string.Join("\n", dialogs));
-            // The imported job has its own step and names the new entity; the new entity's own job 1 has none.
-            Assert.Equal(1, Convert.ToInt32(Md($"SELECT count(*) FROM [JobStep] s INNER JOIN [Job] j ON j.Entity_Key = s.Entity_Key AND j.Job_Key = s.Job_Key WHERE j.Entity_Key = {key} AND j.Name_Job = N'Export job' AND j.EntityID = N'MT{key}'", id)));
-            Assert.Equal(0, Convert.ToInt32(Md($"SELECT count(*) FROM [JobStep] WHERE Entity_Key = {key} AND Job_Key = 1", id)));
+            try
+            {
+                object before = Md("SELECT count(*) FROM [Statement] WHERE Name_Statement = (SELECT Name_Statement FROM [Statement] WHERE StatementID = @id AND Entity_Key = 1) AND VersionSequential = 0", id);
+                fileToOpen = file;
+                Call("importStructureToolStripMenuItem_Click", main, EventArgs.Empty);
+                Pump();
+                object after = Md("SELECT count(*) FROM [Statement] WHERE Name_Statement = (SELECT Name_Statement FROM [Statement] WHERE StatementID = @id AND Entity_Key = 1) AND VersionSequential = 0", id);
+                Assert.True(Convert.ToInt32(after) > Convert.ToInt32(before), $"{before} -> {after} " + string.Join("\n", dialogs));
+                // The imported job has its own step and names the new entity; the new entity's own job 1 has none.
+                Assert.Equal(1, Convert.ToInt32(Md($"SELECT count(*) FROM [JobStep] s INNER JOIN [Job] j ON j.Entity_Key = s.Entity_Key AND j.Job_Key = s.Job_Key WHERE j.Entity_Key = {key} AND j.Name_Job = N'Export job' AND j.EntityID = N'MT{key}'", id)));
+                Assert.Equal(0, Convert.ToInt32(Md($"SELECT count(*) FROM [JobStep] WHERE Entity_Key = {key} AND Job_Key = 1", id)));
+            }
+            finally { main.Dispose(); }   // the window now shows the new entity: the next test opens entity 1 in a window of its own
         }
 
         /// <summary>The agent stand-in started as the README starts it (stubs/agent/start.sh), for the work the window hands to the agent.</summary>
