@@ -553,6 +553,52 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 
                             if (!string.IsNullOrEmpty(modifiedStatements) && modifiedStatements != "0")
                             {
+                                // carried over from DSMetaDataSave.cs: a saved view statement is made in the warehouse
+                                if (Committype == 2 && DSConstantArea.IsActiveInterface)
+                                {
+                                    foreach (var n in modifiedStatements.Split(','))
+                                    {
+                                        DSStatement statement = Default.dicStatement[int.Parse(n)];
+                                        if (statement.vStatement_ObjectType == (int)DSObjectType.View)
+                                        {
+                                            StringBuilder vlstView = new StringBuilder();
+                                            vlstView.AppendLine("CREATE OR ALTER VIEW ");
+                                            vlstView.Append(statement.vStatement_Name_Statement);
+                                            vlstView.AppendLine(" AS ");
+                                            vlstView.Append(statement.vStatement_SQLStatement);
+                                            vlstView.AppendLine(";GO;");
+                                            if (MainConnector.DataWarehouse.ExecuteRemote(vlstView.ToString(), MainConnector.DataWarehouse.SQLCommandTimeoutSeconds,
+                                                    MainConnector.DataWarehouse.NewInstance_On, MainConnector.DataWarehouse.LogOn,
+                                                    MainConnector.DataWarehouse.RetryCommand_On, MainConnector.DataWarehouse.ProcessWait_On, null).Status)
+                                            {
+                                                vlstView.Clear();
+                                                vlstView.Append(@"SELECT 
+                                            FORMAT(COALESCE(t.modify_date, GETDATE()), 'yyyyMMddHHmmss') AS modify_date
+									        FROM sys.views t
+											inner join sys.schemas s on s.schema_id=t.schema_id
+                                            WHERE s.name = '" + SqlLiteral(statement.vStatement_DsSchemaName) + "' AND t.name = '" + SqlLiteral(statement.vStatement_Name_Statement) + "'");
+                                                string lret = MainConnector.DataWarehouse.ExecuteRemoteScalar_Obj(vlstView.ToString()).ToString();
+                                                if (!string.IsNullOrEmpty(lret))
+                                                {
+                                                    statement.vStatement_UpdatedAtDW = lret;
+                                                    statement.Work_UI_IsEditing = true;
+                                                    MainConnector.MetaDataSystem.ExecuteScalar(@"
+                                                                        UPDATE [Statement] 
+                                                                            SET [UpdatedAtDW] = '" + lret + @"' 
+                                                                        WHERE 
+                                                                            [StatementID] = '" + n + @"' AND [VersionSequential] = 0 AND 
+                                                                            Entity_Key = " + Default.vEntity_Key);
+                                                }
+                                                if (string.IsNullOrEmpty(lret))
+                                                {
+                                                    statement.vStatement_UpdatedAtDW = lret;
+                                                    statement.Work_UI_IsEditing = true;
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+
                                 LstStatementId = modifiedStatements;
 
                                 // Reload columns - to reset backup-restore with order
