@@ -563,7 +563,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                         {
                                             StringBuilder vlstView = new StringBuilder();
                                             vlstView.AppendLine("CREATE OR ALTER VIEW ");
-                                            vlstView.Append(statement.vStatement_Name_Statement);
+                                            vlstView.Append(DSToolkitBase.DSBracket(statement.vStatement_Name_Statement));   // bracketed: a name such as New Target View
                                             vlstView.AppendLine(" AS ");
                                             vlstView.Append(statement.vStatement_SQLStatement);
                                             vlstView.AppendLine(";GO;");
