@@ -723,7 +723,9 @@ public partial class DSMain : Form
 				// The UI is filled from memory before Confirm, because Confirm writes the UI back
 				// into the statement.
 				TransferMemo2UI(newStmId);
-				Confirm();
+				// Confirm acts on the selected node, which a sync leaves as it was: the new statement is left pending for Save as Confirm leaves one.
+				if (_isSync) { StatementStatus = 1; Edit_display(); }
+				else Confirm();
 			}
 			catch (Exception ex)
 			{
