@@ -484,6 +484,8 @@ namespace EvveRo
                 {
                     listViewsSynchronized.Add(DSUnBracket(viewObj.Value.FullName));
                     Default.dicStatement[stmId].vStatement_UpdatedAtDW = viewObj.Value.ModifyDate;
+                    // The model's view holds the warehouse view's text, as MergeFromDwToETL writes it (the source's "SELECT ... FROM" the view, which Save would make the view's own).
+                    Default.dicStatement[stmId].vStatement_SQLStatement = viewObj.Value.SQLDW;
                     Default.dicStatement[stmId].Work_UI_IsEditing = true;
                 }
                 else
