@@ -283,7 +283,11 @@ namespace EvveRo.Tests
                     Func<bool> added = () => Default.dicStatement.Values.Any(t => t.vStatement_Name_Statement.IndexOf("MtView", StringComparison.OrdinalIgnoreCase) >= 0);
                     while (!added() && wait.Elapsed.TotalSeconds < 90) Pump(20);
                     Assert.True(added(), string.Join("\n", dialogs));
+                    SaveAll();   // the view reaches the model's metadata, which a restart loads
                 });
+                Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoMetadata"),
+                    "SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND Name_Statement LIKE '%MtView' AND ObjectType = 7 AND VersionSequential = 0")));
+                Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT Id FROM dbo.MtView")));   // and the warehouse view stands
             }
             finally { agent.Kill(); }
         }
@@ -368,28 +372,65 @@ namespace EvveRo.Tests
         }
 
         [Fact]
-        public void ChangeToView_MakesTheTableAView()
+        public void CreateView_SaveMakesTheViewInTheWarehouse()
         {
-            CommandLine.Save();   // the agent's EvveRo.exe reads the saved metadata server
+            var agent = StartAgent();   // the Save's CREATE OR ALTER VIEW runs as the agent runs it
+            string view;
+            try
+            {
+                Main();
+                DwTree.SelectedNode = DwTree.Nodes["1"];
+                Pump();
+                answers.Enqueue(DialogResult.Yes);   // "Confirm changes ...?" when the last table is left in edit
+                Call("createViewToolStripMenuItem_Click", main, EventArgs.Empty);
+                Pump();
+                Enter();   // the name it proposes, New Target View
+                int id = Default.dicStatement.Keys.Max();
+                view = Default.dicStatement[id].vStatement_Name_Statement;
+                Select(id);
+                Field<RichTextBox>("TQuery").Text = "SELECT 2 AS Id";
+                Assert.True((bool)Call("ConfirmMain"), string.Join("\n", dialogs));
+                SaveAll();
+            }
+            finally { agent.Kill(); }
+            Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT count(*) FROM sys.views WHERE name = @v", ("@v", view))));
+            Assert.Equal(2, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT Id FROM dbo.[" + view + "]")));
+        }
+
+        [Fact]
+        public void ChangeToView_MakesTheTableAViewAndChangeToTableGivesItBack()
+        {
             Main();
             int id = Table();
             SaveAll();   // it makes the warehouse table
             Select(id);
-            int last = Convert.ToInt32(CommandLine.Scalar("SELECT COALESCE(MAX(DealingProtocol_Key), 0) FROM [DealingProtocol]"));
-            Call("changeToViewToolStripMenuItem_Click", main, EventArgs.Empty);
-            Pump();
-            Assert.Equal((int)ds.tools.lib.DSObjectType.View, Default.dicStatement[id].vStatement_ObjectType);
-            Assert.Equal(DSMain.Iconcode_DS_View, DwTree.Nodes["1"].Nodes[id.ToString()].ImageIndex);
-            // the warehouse script, run as the agent runs the request the handler wrote (-dri)
-            string line = null;
-            for (int i = 0; i < 100 && line == null; i++) { Pump(10); line = CommandLine.Scalar($"SELECT TOP 1 TRIM([RequestCommand]) FROM [DealingProtocol] WHERE DealingProtocol_Key > {last} AND [RequestCommand] LIKE N'%-dri %'") as string; }
-            Assert.NotNull(line);
-            Assert.Equal(0, CommandLine.Run(line));
-            // the warehouse script done, the handler saves all in the background (the window disabled till its end): the view reaches the metadata
-            const string saved = "SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND ObjectType = 7 AND VersionSequential = 0";
-            var wait = System.Diagnostics.Stopwatch.StartNew();
-            while ((Convert.ToInt32(Md(saved, id)) == 0 || !Field<Panel>("pback").Enabled) && wait.Elapsed.TotalSeconds < 60) Pump(20);
-            Assert.Equal(1, Convert.ToInt32(Md(saved, id)));
+            string table = Default.dicStatement[id].vStatement_Name_Statement;
+            Func<string, object> dw = sql => Scalar(StandIn.Connection("EvveRoDW"), sql, ("@t", table));
+            Func<string, bool> until = sql => { var w = System.Diagnostics.Stopwatch.StartNew(); while (!Convert.ToBoolean(dw(sql)) && w.Elapsed.TotalSeconds < 90) Pump(20); return Convert.ToBoolean(dw(sql)); };
+            const string type = "SELECT CASE WHEN EXISTS (SELECT 1 FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @t AND TABLE_TYPE = '{0}') THEN 1 ELSE 0 END";
+            var agent = StartAgent();   // the warehouse scripts and the Save's view run as the agent runs them
+            try
+            {
+                AsWindow(() =>
+                {
+                    Call("b_Upload_Click", main, EventArgs.Empty);   // Load Now: the table gets its row
+                    Assert.True(until("SELECT CASE WHEN EXISTS (SELECT 1 FROM dbo.[" + table + "]) THEN 1 ELSE 0 END"), string.Join("\n", dialogs));
+                    Select(id);
+                    Call("changeToViewToolStripMenuItem_Click", main, EventArgs.Empty);
+                    Assert.True(until(string.Format(type, "VIEW")), string.Join("\n", dialogs));
+                    Assert.Equal(1, Convert.ToInt32(dw("SELECT Id FROM dbo.[" + table + "]")));   // the view gives the table's row
+                    Assert.Equal(DSMain.Iconcode_DS_View, DwTree.Nodes["1"].Nodes[id.ToString()].ImageIndex);
+                    const string saved = "SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND ObjectType = 7 AND VersionSequential = 0";
+                    var wait = System.Diagnostics.Stopwatch.StartNew();
+                    while ((Convert.ToInt32(Md(saved, id)) == 0 || !Field<Panel>("pback").Enabled) && wait.Elapsed.TotalSeconds < 60) Pump(20);
+                    Assert.Equal(1, Convert.ToInt32(Md(saved, id)));
+                    Select(id);
+                    Call("changeToTableToolStripMenuItem_Click", main, EventArgs.Empty);
+                    Assert.True(until(string.Format(type, "BASE TABLE")), string.Join("\n", dialogs));
+                    Assert.Equal(1, Convert.ToInt32(dw("SELECT Id FROM dbo.[" + table + "]")));   // the table again, with its row
+                });
+            }
+            finally { agent.Kill(); }
         }
 
         [Fact]
