@@ -372,7 +372,7 @@ namespace EvveRo.Tests
         }
 
         [Fact]
-        public void CreateView_SaveMakesTheViewInTheWarehouse()
+        public void CreateView_SaveMakesAndAltersTheViewInTheWarehouse()
         {
             var agent = StartAgent();   // the Save's CREATE OR ALTER VIEW runs as the agent runs it
             string view;
@@ -391,10 +391,15 @@ namespace EvveRo.Tests
                 Field<RichTextBox>("TQuery").Text = "SELECT 2 AS Id";
                 Assert.True((bool)Call("ConfirmMain"), string.Join("\n", dialogs));
                 SaveAll();
+                Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT count(*) FROM sys.views WHERE name = @v", ("@v", view))));
+                Assert.Equal(2, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT Id FROM dbo.[" + view + "]")));
+                Select(id);   // its SQL changed, confirmed and saved: the warehouse view follows
+                Field<RichTextBox>("TQuery").Text = "SELECT 3 AS Id";
+                Assert.True((bool)Call("ConfirmMain"), string.Join("\n", dialogs));
+                SaveAll();
             }
             finally { agent.Kill(); }
-            Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT count(*) FROM sys.views WHERE name = @v", ("@v", view))));
-            Assert.Equal(2, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT Id FROM dbo.[" + view + "]")));
+            Assert.Equal(3, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT Id FROM dbo.[" + view + "]")));
         }
 
         [Fact]
