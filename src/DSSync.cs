@@ -120,7 +120,7 @@ namespace EvveRo
             DateTime start = DateTime.Now;
             while (DateTime.Now.Subtract(start).TotalMinutes <= DSConstantArea.DefaultWaitingTimeMinutes)
             {
-                int returnCode = MainConnector.MetaDataSystem.ExecuteScalar(@"SELECT ReturnCode FROM [DealingProtocol] WITH (NOLOCK) WHERE DealingProtocol_Key = @Key",
+                int returnCode = MainConnector.MetaDataSystem.ExecuteScalar(@"SELECT COALESCE(ReturnCode, 0) FROM [DealingProtocol] WITH (NOLOCK) WHERE DealingProtocol_Key = @Key",   // NULL till the agent takes the row; read as NULL it was logged as DS ERROR MD10601 a poll
                     new[] { new SqlParameter("@Key", SqlDbType.BigInt) { Value = ProtocolKey } });
                 if (returnCode == 2)
                 {

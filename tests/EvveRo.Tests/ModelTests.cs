@@ -288,6 +288,7 @@ namespace EvveRo.Tests
                 Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoMetadata"),
                     "SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND Name_Statement LIKE '%MtView' AND ObjectType = 7 AND VersionSequential = 0")));
                 Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT Id FROM dbo.MtView")));   // and the warehouse view stands
+                Assert.Equal(0, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoMetadata"), "SELECT count(*) FROM zLog_ETL WHERE [Desc] LIKE '%MD10601%DealingProtocol_Key = @Key%'")));   // its wait for the views logged no error
             }
             finally { agent.Kill(); }
         }
