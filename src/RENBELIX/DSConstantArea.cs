@@ -116,7 +116,7 @@ namespace EvveRo.RENBELIX
 
         public enum WorkTokenType { Map = 1, ExecuteRemoteNonQuery = 30, ExecuteRemoteScalar = 31, ExecuteRemoteScalarObj = 32, ExecuteRemoteView = 35 } // the run types SRVCommand hands to ExecuteRequestCommand
         public enum WorkTokenStatus { Pending_Approval = 0, Approved = 1, Finished = 2, Error = 3 }
-        public enum ReturnCode { None = 0, Started = 1, Busy = 2, Executed = 3, fail_no_retry = 4 }
+        public enum ReturnCode { None = 0, Started = 1, Busy = 1, Executed = 2, fail_no_retry = -1 }   // the DealingProtocol/DealingRequest codes (DSReturnCode): ExecuteRemote reads -1 as failure, ClearAgentProtocol closes on 2 and -1
         public enum ProtocolStatus { executed_with_success = 1 }
         public enum WriteFileType { StartLocal = 3, StartWait = 1 }
         public enum TaskToComplete { task2ok = 0 }   // no activity: the caller has stored the work token already
