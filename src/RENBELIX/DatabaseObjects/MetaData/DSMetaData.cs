@@ -576,7 +576,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                             FORMAT(COALESCE(t.modify_date, GETDATE()), 'yyyyMMddHHmmss') AS modify_date
 									        FROM sys.views t
 											inner join sys.schemas s on s.schema_id=t.schema_id
-                                            WHERE s.name = '" + SqlLiteral(statement.vStatement_DsSchemaName) + "' AND t.name = '" + SqlLiteral(statement.vStatement_Name_Statement) + "'");
+                                            WHERE s.name = '" + SqlLiteral(string.IsNullOrEmpty(statement.TargetSchemaName) ? "dbo" : statement.TargetSchemaName) + "' AND t.name = '" + SqlLiteral(statement.vStatement_Name_Statement) + "'");
                                                 string lret = MainConnector.DataWarehouse.ExecuteRemoteScalar_Obj(vlstView.ToString()).ToString();
                                                 if (!string.IsNullOrEmpty(lret))
                                                 {
