@@ -281,7 +281,7 @@ namespace EvveRo.Tests
         }
 
         [Fact]
-        public void SyncViews_FindsTheWarehouseViewMissingFromTheModel()
+        public void SyncViews_FindsTheWarehouseViewMissingFromTheModel_AndMakesTheModelViewMissingFromTheWarehouse()
         {
             Main();
             Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtView') IS NULL EXEC('CREATE VIEW dbo.MtView AS SELECT 1 AS Id'); SELECT 1");
@@ -299,7 +299,15 @@ namespace EvveRo.Tests
                     while (!added() && wait.Elapsed.TotalSeconds < 90) Pump(20);
                     Assert.True(added(), string.Join("\n", dialogs));
                     SaveAll();   // the view reaches the model's metadata, which a restart loads
+                    // Dropped in the warehouse, still in the model: the next sync makes it there again (the agent's -dri run) and reports it synchronized
+                    Scalar(StandIn.Connection("EvveRoDW"), "DROP VIEW dbo.MtView; SELECT 1");
+                    Call("synchronizeToolStripMenuItem_Click", main, EventArgs.Empty);
+                    const string result = "SELECT count(*) FROM zLog_ETL WHERE [Desc] LIKE '%views synchronized from ETL successfully%' OR [Desc] LIKE '%Synchronize Result Error%'";
+                    wait.Restart();
+                    while (Convert.ToInt32(Scalar(StandIn.Connection("EvveRoMetadata"), result)) == 0 && wait.Elapsed.TotalSeconds < 90) Pump(20);
                 });
+                Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoMetadata"), "SELECT count(*) FROM zLog_ETL WHERE [Desc] LIKE '%views synchronized from ETL successfully%dbo.MtView%'")));
+                Assert.Equal(0, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoMetadata"), "SELECT count(*) FROM zLog_ETL WHERE [Desc] LIKE '%Synchronize Result Error%MtView%'")));
                 Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoMetadata"),
                     "SELECT count(*) FROM [Statement] WHERE Entity_Key = 1 AND Name_Statement LIKE '%MtView' AND ObjectType = 7 AND VersionSequential = 0")));
                 Assert.Equal(1, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT Id FROM dbo.MtView")));   // and the warehouse view stands
@@ -423,6 +431,13 @@ namespace EvveRo.Tests
                 Field<RichTextBox>("TQuery").Text = "SELECT 3 AS Id";
                 Assert.True((bool)Call("ConfirmMain"), string.Join("\n", dialogs));
                 SaveAll();
+                const string stamped = "SELECT UpdatedAtDW FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0";
+                string stamp = Convert.ToString(Md(stamped, id));
+                Assert.Matches("^[0-9]{14}$", stamp);   // the agent's CREATE OR ALTER VIEW reported done: Save stamped the view's date from sys.views
+                Func<string, bool> save = sql => { Select(id); Field<RichTextBox>("TQuery").Text = sql; bool ok = (bool)Call("ConfirmMain"); SaveAll(); return ok; };
+                Assert.True(save("SELECT Id FROM dbo.MtMissing"), string.Join("\n", dialogs));   // a view over a missing table: the run fails, Save is told so and stamps nothing
+                Assert.True(string.CompareOrdinal(Convert.ToString(Md(stamped, id)), stamp) <= 0);   // no newer stamp (the saved row has none: the built Save's insert leaves [UpdatedAtDW] out)
+                Assert.True(save("SELECT 3 AS Id"));   // the model's view as the warehouse holds it again
             }
             finally { agent.Kill(); }
             Assert.Equal(3, Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT Id FROM dbo.[" + view + "]")));
