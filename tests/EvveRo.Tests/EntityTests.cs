@@ -149,20 +149,7 @@ namespace EvveRo.Tests
                     }
                     else
                     {
-                        try
-                        {
-                            Field<TextBox>(form, "tCname").Text = "Entity test " + id;
-                            Field<TextBox>(form, "tCsite").Text = id;
-                            Field<TextBox>(form, "tSend").Text = "client@entitytests.test";
-                            Call(form, "bSave_Click", form, EventArgs.Empty);
-                        }
-                        finally
-                        {
-                            if (!form.IsDisposed)
-                            {
-                                form.Dispose();     // ends Application.Run without the close prompt
-                            }
-                        }
+                        AnswerInfo(form, "Entity test " + id, id, "client@entitytests.test");
                     }
                 }
             };
@@ -186,6 +173,25 @@ namespace EvveRo.Tests
                 listener.Stop();
                 Execute(@"DELETE FROM [EMail] WHERE User_Name = N'etl@entitytests.test';
                           DELETE FROM [User] WHERE UserName = N'client@entitytests.test';");
+            }
+        }
+
+        /// <summary>The client info entered in the DSInformation dialog a new or duplicated entity shows, and its Save clicked.</summary>
+        static void AnswerInfo(Form info, string name, string id, string email)
+        {
+            try
+            {
+                Field<TextBox>(info, "tCname").Text = name;
+                Field<TextBox>(info, "tCsite").Text = id;
+                Field<TextBox>(info, "tSend").Text = email;
+                Call(info, "bSave_Click", info, EventArgs.Empty);
+            }
+            finally
+            {
+                if (!info.IsDisposed)
+                {
+                    info.Dispose();     // ends Application.Run without the close prompt
+                }
             }
         }
 
@@ -261,20 +267,7 @@ namespace EvveRo.Tests
                     {
                         if (form is DSInformation info)
                         {
-                            try
-                            {
-                                Field<TextBox>(info, "tCname").Text = "Entity copy " + id;
-                                Field<TextBox>(info, "tCsite").Text = id;
-                                Field<TextBox>(info, "tSend").Text = "owner@example.com";
-                                Call(info, "bSave_Click", info, EventArgs.Empty);
-                            }
-                            finally
-                            {
-                                if (!info.IsDisposed)
-                                {
-                                    info.Dispose();     // ends Application.Run without the close prompt
-                                }
-                            }
+                            AnswerInfo(info, "Entity copy " + id, id, "owner@example.com");
                             break;
                         }
                     }
