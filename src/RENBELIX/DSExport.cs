@@ -28,6 +28,11 @@ namespace EvveRo.RENBELIX
         /// that point at an exported table.
         /// </summary>
         public static List<int> stmIdList = new();
+        /// <summary>
+        /// Holds the ScriptName of every exported script by "Type:Script_Key", so an exported job
+        /// step can name its imported script.
+        /// </summary>
+        public static Dictionary<string, string> scriptNames = new();
 
         /// <summary>
         /// Maps one Job row to a DSJob. Nullable integer columns become 0 and nullable text columns
@@ -159,6 +164,7 @@ namespace EvveRo.RENBELIX
                     while (reader.Read())
                     {
                         totalScriptCount++;
+                        scriptNames[$"{typeScript}:{reader["Script_Key"]}"] = reader["ScriptName"].ToString();
                         // The counter is raised before each insert. With an existing maximum of 7,
                         // the first exported script gets key 8 and the next gets 9.
                         statements.AppendLine($"                        SET @MScript = @MScript + 1;");
@@ -268,6 +274,7 @@ namespace EvveRo.RENBELIX
             totalStatementCount = 0;
             totalScriptCount = 0;
             stmIdList.Clear();
+            scriptNames.Clear();
             string newFilePath = string.Empty;
 
             // Empty strings are written as NULL, not as ''.
@@ -520,8 +527,7 @@ namespace EvveRo.RENBELIX
                 if (exportJobs & fullStructure)
                 {
                     // Each type restarts @MScript at that type's highest existing Script_Key, so
-                    // keys are numbered per type. After the last type, @MScript holds the last
-                    // PowerShell key, which the job steps count down from.
+                    // keys are numbered per type.
                     sectionBuilderScriptAndJobs.AppendLine($@"			SELECT @MScript = (COALESCE(MAX(Script_Key), 0)) FROM [Script] WHERE Entity_Key = @DS_Entity_Key AND [Type] = {(int)DSFormScript.PageType.Statement}");
                     sectionBuilderScriptAndJobs.AppendLine(ExportScripts((int)DSFormScript.PageType.Statement));
                     sectionBuilderScriptAndJobs.AppendLine($@"			SELECT @MScript = (COALESCE(MAX(Script_Key), 0)) FROM [Script] WHERE Entity_Key = @DS_Entity_Key AND [Type] = {(int)DSFormScript.PageType.SQLTask}");
@@ -620,38 +626,34 @@ namespace EvveRo.RENBELIX
                         var lineID = 0;
                         var jobHasJobStep = 0;
                         // Steps arrive grouped per job by the query's ordering. A new Job_Key
-                        // resets both key counters and the line number.
+                        // resets the line number.
                         foreach (DatabaseObjects.Model.DSJobStep jobStep in listSetJobSteps)
                         {
                             if (jobHasJobStep != jobStep.Job_Key)
                             {
-                                // Statement and script keys are assigned by position, counting
-                                // down from the last inserted ones. They are not matched to the
-                                // original Statement_Key or Script_Key.
-                                sectionBuilderScriptAndJobs.AppendLine($"SET @StpStatementID = @MStatementID;");
-                                sectionBuilderScriptAndJobs.AppendLine($"SET @StpScriptKey = @MScript;");
                                 jobHasJobStep = jobStep.Job_Key;
                                 // With 3 tables and 2 scripts exported, each job's first step gets
                                 // LineID 4, the next gets 3, and so on.
                                 lineID = totalStatementCount + totalScriptCount - 1;
                             }
-                            // Statement steps take the current @StpStatementID and lower it by
-                            // one. Every other step type does the same with @StpScriptKey.
+                            // A statement step takes the StatementID its table got above (the n-th of
+                            // stmIdList got the n-th @MStatementID). Every other step takes the newest
+                            // script of its type with the exported script's name.
                             if (jobStep.Type == (int)DatabaseObjects.Model.DSJobStep.JobStepType.Statement)
                             {
                                 sectionBuilderScriptAndJobs.AppendLine(@$"
+											SET @StpStatementID = @MStatementID-{stmIdList.Count - 1 - stmIdList.IndexOf(Convert.ToInt32(jobStep.Statement_ID))};
 											INSERT INTO [JobStep]
 												([Entity_Key],[Job_Key],[Statement_Key],[Script_Key],[LineID],[Type],[Enabled],[Status],[UpdatedAt],[CreatedAt],[Statement_ID],[LineOwnerID])
-											VALUES (@DS_Entity_Key,#script_{listSetJobs.FindIndex(j => j.JobKey == jobStep.Job_Key)}_jobKey#,@StpStatementID,NULL,{lineID},1,{jobStep.Enabled},0,NULL,GETDATE(),@StpStatementID,'{DSConstantArea.OwnerId}'); 
-											SET @StpStatementID = @StpStatementID-1;");
+											VALUES (@DS_Entity_Key,#script_{listSetJobs.FindIndex(j => j.JobKey == jobStep.Job_Key)}_jobKey#,@StpStatementID,NULL,{lineID},1,{jobStep.Enabled},0,NULL,GETDATE(),@StpStatementID,'{DSConstantArea.OwnerId}');");
                             }
                             else
                             {
                                 sectionBuilderScriptAndJobs.AppendLine(@$"
+										SET @StpScriptKey = (SELECT MAX(Script_Key) FROM [Script] WHERE Entity_Key = @DS_Entity_Key AND [Type] = {jobStep.Type} AND [ScriptName] = {SafeStr(scriptNames.TryGetValue($"{jobStep.Type}:{jobStep.Script_Key}", out string scriptName) ? scriptName : null)});
 										INSERT INTO [JobStep]
 											([Entity_Key],[Job_Key],[Statement_Key],[Script_Key],[LineID],[Type],[Enabled],[Status],[UpdatedAt],[CreatedAt],[Statement_ID],[LineOwnerID])
-										VALUES (@DS_Entity_Key,#script_{listSetJobs.FindIndex(j => j.JobKey == jobStep.Job_Key)}_jobKey#,NULL,@StpScriptKey,{lineID},{jobStep.Type},{jobStep.Enabled},0,NULL,GETDATE(),NULL,'{DSConstantArea.OwnerId}'); 
-										SET @StpScriptKey = @StpScriptKey-1;");
+										VALUES (@DS_Entity_Key,#script_{listSetJobs.FindIndex(j => j.JobKey == jobStep.Job_Key)}_jobKey#,NULL,@StpScriptKey,{lineID},{jobStep.Type},{jobStep.Enabled},0,NULL,GETDATE(),NULL,'{DSConstantArea.OwnerId}');");
                             }
 
                             lineID--;

@@ -226,23 +226,27 @@ namespace EvveRo.Tests
         public void SaveAll_ThenExportAndImportThroughTheExportMode()
         {
             Main();
-            int id = Table();
-            string name = Default.dicStatement[id].vStatement_Name_Statement;
+            int[] ids = { Table(), Table(), Table() };
+            int id = ids[0];
+            string[] names = ids.Select(i => Default.dicStatement[i].vStatement_Name_Statement).ToArray();
+            string name = names[0];
             SaveAll();
             Assert.Equal(name, Md("SELECT Name_Statement FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id", id));
             Assert.NotInRange(DwTree.Nodes["1"].Nodes[id.ToString()].ImageIndex, 51, 54);   // the Save leaves no "in load" icon, which Design refuses
 
-            // A job of the table with one step, as the job manager's Save writes them.
+            // Jobs A (tables 1 and 2), B (table 3 and a Command Line step) and C (table 1), as the job manager's Save writes them.
             int job = LoadTests.Job;
-            Md($@"INSERT INTO [Job] ([Entity_Key],[Job_Key],[Name_Job],[Enabled],[EntityID],[AllTables],[AgentDevice_Key]) VALUES (1, {job}, N'Export job', 1, N'1', 0, -1);
-                INSERT INTO [JobStep] ([Entity_Key],[Job_Key],[Statement_ID],[LineID],[Type],[Enabled],[Status]) VALUES (1, {job}, @id, 0, 1, 1, 0);", id);
+            Md($@"INSERT INTO [Job] ([Entity_Key],[Job_Key],[Name_Job],[Enabled],[EntityID],[AllTables],[AgentDevice_Key]) VALUES (1, {job}, N'Export job A', 1, N'1', 0, -1), (1, {job + 1}, N'Export job B', 1, N'1', 0, -1), (1, {job + 2}, N'Export job C', 1, N'1', 0, -1);
+                INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[Desc],[SPParameters],[Enabled],[Status],[timeout]) VALUES (1, {job}, 4, N'Export cmd', 'SP_4', '', N'echo export', 0, 0, 0);
+                INSERT INTO [JobStep] ([Entity_Key],[Job_Key],[Statement_ID],[Script_Key],[LineID],[Type],[Enabled],[Status]) VALUES (1, {job}, {ids[0]}, NULL, 1, 1, 1, 0), (1, {job}, {ids[1]}, NULL, 2, 1, 1, 0),
+                    (1, {job + 1}, {ids[2]}, NULL, 1, 1, 1, 0), (1, {job + 1}, NULL, {job}, 2, 4, 1, 0), (1, {job + 2}, @id, NULL, 1, 1, 1, 0);", id);
 
             // Export Structure: the export mode's tree, "Export all entity structures" ticked (the tables and the jobs), its Export button.
             Call("exportStructureToolStripMenuItem_Click", main, EventArgs.Empty);
             Pump();
             ((CheckBox)typeof(DSMain).GetProperty("bringJobs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main)).Checked = true;
             Call("ExportStructure_Click", main, EventArgs.Empty);
-            Md($"DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {job}; DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {job};", id);
+            Md($"DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key >= {job} AND Job_Key <= {job + 2}; DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key >= {job} AND Job_Key <= {job + 2}; DELETE FROM [Script] WHERE Entity_Key = 1 AND Script_Key = {job} AND [Type] = 4;", id);
             Pump();
             string shown = dialogs.FirstOrDefault(d => d.Contains("Structure exported to :")) ?? string.Join("\n", dialogs);
             string file = shown.Substring(shown.IndexOf("Structure exported to :") + 23).Split('|', '\n')[0].Split(' ')[0].Trim();
@@ -262,9 +266,15 @@ namespace EvveRo.Tests
                 Pump();
                 object after = Md("SELECT count(*) FROM [Statement] WHERE Name_Statement = (SELECT Name_Statement FROM [Statement] WHERE StatementID = @id AND Entity_Key = 1) AND VersionSequential = 0", id);
                 Assert.True(Convert.ToInt32(after) > Convert.ToInt32(before), $"{before} -> {after} " + string.Join("\n", dialogs));
-                // The imported job has its own step and names the new entity; the new entity's own job 1 has none.
-                Assert.Equal(1, Convert.ToInt32(Md($"SELECT count(*) FROM [JobStep] s INNER JOIN [Job] j ON j.Entity_Key = s.Entity_Key AND j.Job_Key = s.Job_Key WHERE j.Entity_Key = {key} AND j.Name_Job = N'Export job' AND j.EntityID = N'MT{key}'", id)));
+                // The imported job A has its own steps and names the new entity; the new entity's own job 1 has none.
+                Assert.Equal(2, Convert.ToInt32(Md($"SELECT count(*) FROM [JobStep] s INNER JOIN [Job] j ON j.Entity_Key = s.Entity_Key AND j.Job_Key = s.Job_Key WHERE j.Entity_Key = {key} AND j.Name_Job = N'Export job A' AND j.EntityID = N'MT{key}'", id)));
                 Assert.Equal(0, Convert.ToInt32(Md($"SELECT count(*) FROM [JobStep] WHERE Entity_Key = {key} AND Job_Key = 1", id)));
+                // Each imported step of jobs B and C names the imported table or script of its exported step's name, in line order.
+                Func<string, object> steps = n => Md($@"SELECT STRING_AGG(COALESCE(t.Name_Statement, c.ScriptName), ',') WITHIN GROUP (ORDER BY s.LineID) FROM [JobStep] s
+                    INNER JOIN [Job] j ON j.Entity_Key = s.Entity_Key AND j.Job_Key = s.Job_Key LEFT JOIN [Statement] t ON t.Entity_Key = s.Entity_Key AND t.StatementID = s.Statement_ID AND t.VersionSequential = 0
+                    LEFT JOIN [Script] c ON c.Entity_Key = s.Entity_Key AND c.Script_Key = s.Script_Key AND c.[Type] = s.[Type] WHERE j.Entity_Key = {key} AND j.Name_Job = N'{n}'", id);
+                Assert.Equal($"{names[2]},Export cmd", steps("Export job B"));
+                Assert.Equal(name, steps("Export job C"));
             }
             finally { main.Dispose(); }   // the window now shows the new entity: the next test opens entity 1 in a window of its own
         }
