@@ -393,23 +393,50 @@ namespace EvveRo.Tests
             }
         }
 
+        // Run Job of a job whose table takes a while to load, run as the agent runs the request, then End Job: the run is
+        // marked killed, stops, its table's stats row ends aborted (Status -1) with an end time, and no _Temp table of the
+        // load is left in the warehouse.
         [Fact]
         public void EndJob_MarksTheRunningProcessKilled()
         {
             Open();
-            using (var f = OpenJobs())
+            string table = LoadTests.T("jt_end");
+            LoadTests.PgSource(table, $"(1, 'one', 10); INSERT INTO {table} SELECT g, 'row ' || g, g FROM generate_series(2, 3000000) g");
+            LoadTests.Model(table, 1);
+            // The job manager lists a job with a start date, as its Save writes one.
+            Sql($"UPDATE [Job] SET Frequency_BgDate = N'2026-01-01' WHERE Entity_Key = 1 AND Job_Key = {LoadTests.Job}");
+            Sql($"DELETE FROM [DealingProtocol] WHERE Entity_Key = 1 AND Job_Key = {LoadTests.Job}");   // runs of earlier tests' jobs with this key
+            string temp = $"SELECT COALESCE(OBJECT_ID(N'dbo.{table}_Temp', 'U'), 0)";
+            var output = new System.Text.StringBuilder();
+            try
             {
-                int key = AddJob(f, "JT running");
-                Select(f, RowOf(key));
-                Sql($"DELETE FROM [DealingProtocol] WHERE Entity_Key = 1 AND Job_Key = {key}");   // runs of earlier tests' jobs with this key
-                Sql($@"INSERT INTO [AgentProtocol] ([Entity_Key],[Job_Key],[EntityID],[RequestCode],[RequestCommand],[Status],[Enabled],[PID],[ProcessRunID])
-                       VALUES (1, {key}, N'1', 5, N'-e 1 -j {key}', 1, 1, 4242, 905161)");
-                Call(f, "mKill_Click", f, EventArgs.Empty);
-                var row = Rows($"SELECT End_This_PID, [Return] FROM [AgentProtocol] WHERE ProcessRunID = 905161").Rows[0];
-                Assert.Equal("4242", row[0].ToString());
-                Assert.Equal("Killed", row[1].ToString().Trim());
-                // The kill request each agent device reads.
-                Assert.Equal(DSUtil.dicAgentDeviceList.Count.ToString(), Scalar($"SELECT count(*) FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND Comment = 'Process hunter, capture #905161' AND RequestCommand = '-e 1 -k 905161  -mkz 101'"));
+                using (var f = OpenJobs())
+                {
+                    Select(f, RowOf(LoadTests.Job));
+                    Call(f, "bRunAgentNow_Click", f, EventArgs.Empty);
+                    using (var p = CommandLine.Start(Scalar($"SELECT RequestCommand FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {LoadTests.Job} AND ObjectType = {(int)DSObjectType.Job}"), output))
+                    {
+                        for (int i = 0; i < 1200 && !p.HasExited && LoadTests.Scalar("EvveRoDW", temp).ToString() == "0"; i++)
+                            System.Threading.Thread.Sleep(100);
+                        Assert.False(p.HasExited, "the job ended before End Job\n" + output);
+                        Call(f, "mKill_Click", f, EventArgs.Empty);
+                        bool ended = p.WaitForExit(60000);
+                        if (!ended) p.Kill();
+                        Assert.True(ended, "the job still ran a minute after End Job\n" + output);
+                        var row = Rows($"SELECT End_This_PID, [Return], ProcessRunID FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {LoadTests.Job} AND ObjectType = {(int)DSObjectType.Job}").Rows[0];
+                        Assert.Equal(p.Id.ToString(), row[0].ToString());
+                        Assert.Equal("Killed", row[1].ToString().Trim());
+                        // The kill request each agent device reads.
+                        Assert.Equal(DSUtil.dicAgentDeviceList.Count.ToString(), Scalar($"SELECT count(*) FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {LoadTests.Job} AND Comment = 'Process hunter, capture #{row[2]}' AND RequestCommand = '-e 1 -k {row[2]}  -mkz 101'"));
+                        Assert.Equal("-1", Scalar($"SELECT [Status] FROM [zLog_ObjectStats] WHERE ProcessRunID = {row[2]} AND ObjectType = 1 AND DTEnd IS NOT NULL"));
+                        Assert.Equal("0", LoadTests.Scalar("EvveRoDW", temp).ToString());
+                    }
+                }
+            }
+            finally
+            {
+                Sql($"DELETE FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {LoadTests.Job}");
+                new LoadTests().Dispose();
             }
         }
 

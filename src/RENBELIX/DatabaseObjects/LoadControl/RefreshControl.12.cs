@@ -165,9 +165,18 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                             (int)RefreshProtocol.Command_Check_Status,
                                             true);
                         // The process ends only without an interactive interface. With one, the
-                        // method returns normally and the caller carries on.
+                        // method returns normally and the caller carries on. Before it ends, as
+                        // after the monitor's Yes, the run's running object row ends aborted (the
+                        // second close gives it its end time) and CheckSocketProcessEnd (End Job
+                        // flagged the run's request) drops the _Temp receiver and exits.
                         if (!DSConstantArea.IsActiveInterface)
+                        {
+                            Default.cancelToken.Cancel();
+                            DSSocket.CloseObjectControl();
+                            DSSocket.CloseObjectControl("", "");
+                            DSSocket.CheckSocketProcessEnd(Default.vEntity_Key, DSInstanceControl.RunIDInstance_Old, DSInstanceControl.DSProcessRunID);
                             Default.ETLExit(0, 48);
+                        }
                     }
                 }
             }
