@@ -94,7 +94,7 @@ namespace EvveRo
                                             , MainConnector.DataWarehouse.NewInstance_On
                                             , MainConnector.DataWarehouse.LogOn
                                             , MainConnector.DataWarehouse.RetryCommand_On
-                                            , MainConnector.DataWarehouse.ProcessWait_Off
+                                            , MainConnector.DataWarehouse.ProcessWait_On
                                             , null))
                                         {
                                             SqlParameter[] parameters = new SqlParameter[] { new SqlParameter("@Name", SqlDbType.VarChar) { Value = vNewObjectName } };
