@@ -368,6 +368,27 @@ namespace EvveRo.Tests
             answers.Enqueue(DialogResult.No);    // "Rename this table in the data warehouse now?"
             Assert.True(rename("MtRenamed" + id) == "MtRenamed" + id, string.Join("\n", dialogs));
             Assert.Equal("MtRenamed" + id, Md("SELECT Name_Statement FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id));   // and saved
+            // Loaded (Load Now), then renamed with Yes: the save comes after the agent's sp_rename and finds the table under its new
+            // name, so the warehouse holds the rows there alone (no empty table made beside them for the rename to run into)
+            Func<string, int> dw = t => Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), "SELECT count(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = @t", ("@t", t))) == 0
+                ? -1 : Convert.ToInt32(Scalar(StandIn.Connection("EvveRoDW"), $"SELECT count(*) FROM dbo.[{t}]"));   // the table's rows, -1 when there is none
+            var agent = StartAgent();
+            try
+            {
+                AsWindow(() =>
+                {
+                    node = Select(id);
+                    Call("b_Upload_Click", main, EventArgs.Empty);
+                    var wait = System.Diagnostics.Stopwatch.StartNew();
+                    while (dw("MtRenamed" + id) < 3 && wait.Elapsed.TotalSeconds < 90) Pump(20);
+                });
+                Assert.Equal(3, dw("MtRenamed" + id));
+                answers.Enqueue(DialogResult.Yes);   // "Rename this table in the data warehouse now?"
+                Assert.Equal("MtMoved" + id, rename("MtMoved" + id));
+            }
+            finally { agent.Kill(); }
+            Assert.Equal(3, dw("MtMoved" + id));
+            Assert.Equal(-1, dw("MtRenamed" + id));
         }
 
         [Fact]
@@ -564,7 +585,7 @@ namespace EvveRo.Tests
             using (var c = new Npgsql.NpgsqlConnection($"Host=127.0.0.1;Port={PgPort};Username=postgres;Database={PgDb};Pooling=false"))
             {
                 c.Open();
-                new Npgsql.NpgsqlCommand("CREATE TABLE IF NOT EXISTS orders (orderid int, customerid int, amount numeric(10,2), orderdate date); CREATE TABLE IF NOT EXISTS customers (customerid int, name varchar(40))", c).ExecuteNonQuery();
+                new Npgsql.NpgsqlCommand("CREATE TABLE IF NOT EXISTS orders (orderid int, customerid int, amount numeric(10,2), orderdate date); CREATE TABLE IF NOT EXISTS customers (customerid int, name varchar(40)); INSERT INTO customers SELECT g, 'c' || g FROM generate_series(1, 3) g WHERE NOT EXISTS (SELECT 1 FROM customers)", c).ExecuteNonQuery();
             }
             if (!Default.dicDataSource.Values.Any(d => d.vDataSource_Name == "MtPg"))
             {
