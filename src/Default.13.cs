@@ -85,6 +85,12 @@ namespace EvveRo
                                                    [UpdatedAt] = GETDATE()
                                              WHERE [ProcessRunID] = {3}", 2, 2, DSQuotMarks(js), ProcessId));
 
+            // The request's own [AgentProtocol] row is closed too, as the other requests' runs close theirs, so the
+            // agent does not run it again.
+            MainConnector.MetaDataSystem.ExecuteNonQuery("UPDATE [AgentProtocol] WITH (ROWLOCK, UPDLOCK) SET [Status] = @Status WHERE [AgentProtocol_Key] = @Key",
+                MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds, MainConnector.MetaDataSystem.LogOn, MainConnector.MetaDataSystem.RetryCommand_On,
+                new[] { new SqlParameter("@Status", SqlDbType.Int) { Value = (int)ETLEnv.Ambient.Shared.ExecProcStat.Completed },
+                        new SqlParameter("@Key", SqlDbType.Int) { Value = RefreshControl.AgentProtocolKey } });
         }
 
         /// <summary>
