@@ -3,10 +3,19 @@
 //  - every two seconds it stamps [AgentDevice].[LastRun] of the device, which the program reads as "the agent is
 //    online" (DSSocket.PingAgent, DSUtil.IsAgentDeviceOnline);
 //  - it runs each [AgentProtocol] row that is due for the device (AgentDevice_Key of a device whose DeviceFullName
-//    is this machine's, Enabled = 1, Status = 0, NextRun_DT reached) as `mono EvveRo.exe <RequestCommand>` in the
-//    program's folder, one process per row; a row runs again only when its NextRun_DT has moved (a job's schedule
-//    row, JobScheduleNextStart). The program itself marks the rows (the started process finds its row by its
-//    command, RefreshControl.SetAgentProtocolKey); the stand-in writes nothing else and does no work of its own.
+//    is this machine's, Enabled = 1, Status = 0, NextRun_DT reached) and has not been started or ended since it
+//    became due, as `mono EvveRo.exe <RequestCommand>` in the program's folder, one process per row. That is read
+//    from the row as the program writes it: a job's run stamps [LastRefreshBg] at its start and while it loads
+//    (RefreshControl.PingStatement), so a row with LastRefreshBg at or after NextRun_DT has run; End Job clears that
+//    stamp and sets [ReceivedAt_DT] to the time it ended the run (DSJobs.mKill_Click), so a row without a stamp and
+//    with ReceivedAt_DT after NextRun_DT was ended. A row is due again when NextRun_DT moves past that mark (a job's
+//    schedule row, RefreshControl.JobScheduleNextStart; Default.ProcessAgentProtocolByAgentRequest sets NextRun_DT to
+//    now and LastRefreshBg 59 s before). The other requests (Load Now, Refresh, Preview, remote warehouse commands,
+//    Synchronize Views' -gdwv) are closed by their runs with another Status. A Run Job of a job without table steps
+//    and End Job's kill request (-k) leave no mark and run once more after a restart. Within its own run the stand-in
+//    starts a row once for each NextRun_DT (the run stamps it a few seconds after its start). The started process
+//    finds its row by its command (RefreshControl.SetAgentProtocolKey); the stand-in writes nothing else and does no
+//    work of its own.
 //   agent-standin --program <folder of EvveRo.exe> [--connection "<metadata connection string>"]
 // Without --connection: Data Source=127.0.0.1,$EVVERO_SQLSERVER_PORT (default 14330), database EvveRoMetadata.
 using System.Diagnostics;
@@ -58,6 +67,7 @@ static class Program
                 var due = new SqlCommand(@"SELECT p.[AgentProtocol_Key], p.[NextRun_DT], p.[RequestCommand] FROM [AgentProtocol] p WITH (NOLOCK)
                         JOIN [AgentDevice] d WITH (NOLOCK) ON d.[AgentDevice_Key] = p.[AgentDevice_Key]
                         WHERE d.[DeviceFullName] = @Device AND p.[Enabled] = 1 AND p.[Status] = 0 AND p.[NextRun_DT] <= GETDATE()
+                            AND (p.[LastRefreshBg] < p.[NextRun_DT] OR p.[LastRefreshBg] IS NULL AND (p.[ReceivedAt_DT] IS NULL OR p.[ReceivedAt_DT] <= p.[NextRun_DT]))
                         ORDER BY p.[AgentProtocol_Key]", db);
                 due.Parameters.AddWithValue("@Device", device);
                 var rows = new List<(int Key, DateTime NextRun, string Command)>();
