@@ -376,20 +376,49 @@ namespace EvveRo.Tests
             Assert.Contains($"-j {key}", File.ReadAllText(link));
         }
 
+        /// <summary>
+        /// Run Job of a one-table job queues its run for the agent; the agent stand-in runs it once, and started again (as
+        /// the agent service is at each start of its machine) does not run it a second time: the run stamped its row.
+        /// </summary>
         [Fact]
         public void RunJobNow_QueuesTheRunForTheAgent()
         {
             Open();
-            using (var f = OpenJobs())
+            string t = LoadTests.T("jt_run"), runs = $"SELECT count(*) FROM [zLog_ETL] WHERE TRIM([Desc]) = N'Job {LoadTests.Job} - Load test'";   // a run's first line
+            LoadTests.PgSource(t, "(1, 'one', 10)");
+            LoadTests.Model(t, 1);
+            Sql($"UPDATE [Job] SET [Frequency_BgDate] = N'2026-01-01' WHERE Entity_Key = 1 AND Job_Key = {LoadTests.Job}");   // a start date, as the job manager saves one
+            try
             {
-                int key = AddJob(f, "JT run now");
-                Select(f, RowOf(key));
-                Call(f, "mEnabled_Click", f, EventArgs.Empty);
-                Call(f, "bRunAgentNow_Click", f, EventArgs.Empty);
-                var cmd = Scalar($"SELECT RequestCommand FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND ObjectType = {(int)DSObjectType.Job}");
-                Assert.NotNull(cmd);
-                Assert.Contains($"-j {key}", cmd);
-                Assert.Contains("-e 1", cmd);
+                using (var f = OpenJobs())
+                {
+                    Select(f, RowOf(LoadTests.Job));
+                    Call(f, "bRunAgentNow_Click", f, EventArgs.Empty);
+                    var cmd = Scalar($"SELECT RequestCommand FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {LoadTests.Job} AND ObjectType = {(int)DSObjectType.Job}");
+                    Assert.NotNull(cmd);
+                    Assert.Contains($"-j {LoadTests.Job}", cmd);
+                    Assert.Contains("-e 1", cmd);
+                }
+                CommandLine.Save();   // the agent's runs read the saved metadata server
+                var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                while (!File.Exists(Path.Combine(root.FullName, "src", "EvveRo.csproj"))) root = root.Parent;
+                int before = Convert.ToInt32(Scalar(runs));
+                for (int start = 0; start < 2; start++)   // the stand-in started, then started again
+                {
+                    var agent = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "stubs/agent/start.sh") { WorkingDirectory = root.FullName, UseShellExecute = false });
+                    Assert.True(agent.WaitForExit(180000) && agent.ExitCode == 0, "the agent stand-in did not start");
+                    var wait = System.Diagnostics.Stopwatch.StartNew();
+                    while (Convert.ToInt32(Scalar(runs)) == before && wait.Elapsed.TotalSeconds < 90) System.Threading.Thread.Sleep(500);
+                    System.Threading.Thread.Sleep(15000);   // the run loads the table; a second run would have logged its start by now
+                    Assert.Equal("1:one:10", LoadTests.Rows(t));
+                    Assert.Equal(before + 1, Convert.ToInt32(Scalar(runs)));
+                }
+            }
+            finally
+            {
+                string pid = Environment.GetEnvironmentVariable("EVVERO_AGENT_PID") ?? "/tmp/evvero-agent.pid";
+                if (File.Exists(pid)) try { System.Diagnostics.Process.GetProcessById(int.Parse(File.ReadAllText(pid).Trim())).Kill(); } catch (ArgumentException) { }
+                new LoadTests().Dispose();
             }
         }
 

@@ -275,9 +275,6 @@ namespace EvveRo.Tests
             var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(root.FullName, "src", "EvveRo.csproj"))) root = root.Parent;
             CommandLine.Save();   // its runs read the saved metadata server, as a user's runs do
-            // The requests the earlier tests ran themselves, or left without an agent, are not run again by this one (out of
-            // order, beside this test's own: a remote command's answer is read a few seconds after its run starts).
-            Scalar(StandIn.Connection("EvveRoMetadata"), "UPDATE [AgentProtocol] SET [Enabled] = 0 WHERE [Status] = 0 AND [AgentDevice_Key] = @d; SELECT 1", ("@d", DSConstantArea.EnvrmDeviceKey));
             using (var start = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "stubs/agent/start.sh") { WorkingDirectory = root.FullName, UseShellExecute = false }))
                 Assert.True(start.WaitForExit(180000) && start.ExitCode == 0, "the agent stand-in did not start");
             return System.Diagnostics.Process.GetProcessById(int.Parse(File.ReadAllText(Environment.GetEnvironmentVariable("EVVERO_AGENT_PID") ?? "/tmp/evvero-agent.pid").Trim()));
