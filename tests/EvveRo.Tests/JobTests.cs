@@ -388,6 +388,7 @@ namespace EvveRo.Tests
             LoadTests.PgSource(t, "(1, 'one', 10)");
             LoadTests.Model(t, 1);
             Sql($"UPDATE [Job] SET [Frequency_BgDate] = N'2026-01-01' WHERE Entity_Key = 1 AND Job_Key = {LoadTests.Job}");   // a start date, as the job manager saves one
+            System.Diagnostics.Process agent = null;
             try
             {
                 using (var f = OpenJobs())
@@ -399,14 +400,10 @@ namespace EvveRo.Tests
                     Assert.Contains($"-j {LoadTests.Job}", cmd);
                     Assert.Contains("-e 1", cmd);
                 }
-                CommandLine.Save();   // the agent's runs read the saved metadata server
-                var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-                while (!File.Exists(Path.Combine(root.FullName, "src", "EvveRo.csproj"))) root = root.Parent;
                 int before = Convert.ToInt32(Scalar(runs));
-                for (int start = 0; start < 2; start++)   // the stand-in started, then started again
+                for (int start = 0; start < 2; start++)   // the stand-in started, then started again (start.sh stops the first)
                 {
-                    var agent = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash", "stubs/agent/start.sh") { WorkingDirectory = root.FullName, UseShellExecute = false });
-                    Assert.True(agent.WaitForExit(180000) && agent.ExitCode == 0, "the agent stand-in did not start");
+                    agent = ModelTests.StartAgent();
                     var wait = System.Diagnostics.Stopwatch.StartNew();
                     while (Convert.ToInt32(Scalar(runs)) == before && wait.Elapsed.TotalSeconds < 90) System.Threading.Thread.Sleep(500);
                     System.Threading.Thread.Sleep(15000);   // the run loads the table; a second run would have logged its start by now
@@ -416,8 +413,7 @@ namespace EvveRo.Tests
             }
             finally
             {
-                string pid = Environment.GetEnvironmentVariable("EVVERO_AGENT_PID") ?? "/tmp/evvero-agent.pid";
-                if (File.Exists(pid)) try { System.Diagnostics.Process.GetProcessById(int.Parse(File.ReadAllText(pid).Trim())).Kill(); } catch (ArgumentException) { }
+                agent?.Kill();
                 new LoadTests().Dispose();
             }
         }

@@ -280,7 +280,7 @@ namespace EvveRo.Tests
         }
 
         /// <summary>The agent stand-in started as the README starts it (stubs/agent/start.sh), for the work the window hands to the agent.</summary>
-        static System.Diagnostics.Process StartAgent()
+        internal static System.Diagnostics.Process StartAgent()
         {
             var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(root.FullName, "src", "EvveRo.csproj"))) root = root.Parent;
