@@ -278,8 +278,8 @@ namespace EvveRo.RENBELIX
         /// <summary>
         /// Resolves a schema name. Null, blank or the text "null" in any case count as no
         /// data-source schema. In multi-tenant mode the entity id from Default.vEntity_EntityID is
-        /// always used; otherwise a non-blank Schema_BaseName replaces it, and a non-blank
-        /// DataSource_Schema wins over both.
+        /// always used; otherwise Schema_BaseName replaces it, dbo when blank (the schema
+        /// EnvironmentTablesBuilder settles for it), and a non-blank DataSource_Schema wins over both.
         /// </summary>
         public static string DSWhatIsMySchemaName(string DataSource_Schema)
         {
@@ -300,7 +300,7 @@ namespace EvveRo.RENBELIX
                 if (!MultiTenant)
                 {
                     // isn't necessary DataSource_Schema and Schema_BaseName For Entity Tenant Case
-                    if (!string.IsNullOrEmpty(Schema_BaseName.ToString().Trim())) { tempName = Schema_BaseName.ToString().Trim(); }
+                    tempName = !string.IsNullOrEmpty(Schema_BaseName.ToString().Trim()) ? Schema_BaseName.ToString().Trim() : "dbo";
                     if (!string.IsNullOrEmpty(DataSource_Schema.ToString().Trim())) { tempName = DataSource_Schema.ToString().Trim(); }
                 }
             }

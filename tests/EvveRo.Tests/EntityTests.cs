@@ -176,6 +176,67 @@ namespace EvveRo.Tests
             }
         }
 
+        // Job 3 with the New Data Warehouse dialog's Schema box left empty: the new entity's main window opens, right
+        // after its client info is saved and again when the entity is opened from the list, with the one schema its
+        // zLog tables were made in (dbo) as its only Target Schema.
+        [Fact]
+        public void NewEntity_WarehouseWithoutSchema_OpensItsMainWindowInDbo()
+        {
+            NewEntity();
+            ClearEntityInMemory();
+            string id = "ES" + DateTime.Now.ToString("HHmmssfff");
+            var answered = new System.Collections.Generic.HashSet<Form>();
+            EventHandler enter = (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && (f is CTDataWSQL || f is DSInformation) && answered.Add(f)).ToList())
+                {
+                    if (form is CTDataWSQL dw)
+                    {
+                        Field<ComboBox>(dw, "Autentication").SelectedIndex = 1;
+                        Field<TextBox>(dw, "tServerName").Text = "127.0.0.1," + StandIn.Port;
+                        Field<TextBox>(dw, "Username").Text = "sa";
+                        Field<TextBox>(dw, "Password").Text = "standin";
+                        Field<ComboBox>(dw, "cDBName").Text = "EvveRoDW";
+                        Call(dw, "BSave_Click", dw, EventArgs.Empty);
+                    }
+                    else
+                    {
+                        AnswerInfo(form, "Entity test " + id, id, "client@entitytests.test");
+                    }
+                }
+            };
+            Application.Idle += enter;
+            string uiCode = Default.ArgUICode;
+            try
+            {
+                Assert.True((bool)Call(typeof(Default), "NewEntityOption"));
+                string key = Default.vEntity_Key;
+                Assert.Equal("NULL", Scalar($"SELECT CASE WHEN dw.[Schema] IS NULL THEN 'NULL' END FROM [Entity] e JOIN [DataWarehouse] dw ON dw.DataWarehouse_Key = e.DataWarehouse_Key WHERE e.Entity_Key = {int.Parse(key)}"));
+                for (int open = 0; open < 2; open++)
+                {
+                    if (open == 1)      // Maintenance_Interface's Edit branch, as the entity list opens it
+                    {
+                        Default.ResetForEntitySwitchAggressive();
+                        EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.Load(fillDataSource: false);
+                    }
+                    if (string.IsNullOrEmpty(DSDataWarehouse.ConnectionStrings)) Default.ActivateDataWarehouse();
+                    Default.ArgUICode = "log";      // the main window is made, not shown
+                    using (var main = new DSMain())
+                    {
+                        Default.ArgUICode = uiCode;
+                        var schemas = Field<ToolStripMenuItem>(main, "MoreAction").DropDownItems["TargetSchema"] as ToolStripMenuItem;
+                        Assert.Equal(new[] { "dbo" }, schemas.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToArray());
+                    }
+                }
+            }
+            finally
+            {
+                Application.Idle -= enter;
+                Default.ArgUICode = uiCode;
+                Default.isStatementVersionChangedManually = true;
+            }
+        }
+
         /// <summary>The client info entered in the DSInformation dialog a new or duplicated entity shows, and its Save clicked.</summary>
         static void AnswerInfo(Form info, string name, string id, string email)
         {
