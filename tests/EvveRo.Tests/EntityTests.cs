@@ -132,31 +132,9 @@ namespace EvveRo.Tests
             Execute($@"INSERT INTO [EMail] (Entity_Key, Host_Name, Type, CredentialType, Port, User_Name, UserPassword, AlwaysSendToEmail, SendEmailToSales, SendEmailToTech)
                            VALUES (0, N'127.0.0.1', 0, 0, {((System.Net.IPEndPoint)listener.LocalEndpoint).Port}, N'etl@entitytests.test', N'', N'', N'', N'');
                        INSERT INTO [User] (UserName, UserToken, Enabled, UserType) VALUES (N'client@entitytests.test', N'EntityTestsToken', 1, 1);");
-            var answered = new System.Collections.Generic.HashSet<Form>();
-            EventHandler enter = (sender, e) =>
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && (f is CTDataWSQL || f is DSInformation) && answered.Add(f)).ToList())
-                {
-                    if (form is CTDataWSQL dw)
-                    {
-                        Field<ComboBox>(dw, "Autentication").SelectedIndex = 1;
-                        Field<TextBox>(dw, "tServerName").Text = "127.0.0.1," + StandIn.Port;
-                        Field<TextBox>(dw, "Username").Text = "sa";
-                        Field<TextBox>(dw, "Password").Text = "standin";
-                        Field<TextBox>(dw, "tSchema").Text = id.ToLower();
-                        Field<ComboBox>(dw, "cDBName").Text = "EvveRoDW";
-                        Call(dw, "BSave_Click", dw, EventArgs.Empty);
-                    }
-                    else
-                    {
-                        AnswerInfo(form, "Entity test " + id, id, "client@entitytests.test");
-                    }
-                }
-            };
-            Application.Idle += enter;
             try
             {
-                Assert.True((bool)Call(typeof(Default), "NewEntityOption"));
+                Assert.True(NewEntityOption(id, id.ToLower()));
                 string key = Default.vEntity_Key;
                 Assert.Equal("True", Scalar($"SELECT [Enabled] FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
                 Assert.Equal("Entity test " + id, Scalar($"SELECT Name_Entity FROM [Entity] WHERE Entity_Key = {int.Parse(key)}"));
@@ -169,7 +147,6 @@ namespace EvveRo.Tests
             }
             finally
             {
-                Application.Idle -= enter;
                 listener.Stop();
                 Execute(@"DELETE FROM [EMail] WHERE User_Name = N'etl@entitytests.test';
                           DELETE FROM [User] WHERE UserName = N'client@entitytests.test';");
@@ -185,31 +162,10 @@ namespace EvveRo.Tests
             NewEntity();
             ClearEntityInMemory();
             string id = "ES" + DateTime.Now.ToString("HHmmssfff");
-            var answered = new System.Collections.Generic.HashSet<Form>();
-            EventHandler enter = (sender, e) =>
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && (f is CTDataWSQL || f is DSInformation) && answered.Add(f)).ToList())
-                {
-                    if (form is CTDataWSQL dw)
-                    {
-                        Field<ComboBox>(dw, "Autentication").SelectedIndex = 1;
-                        Field<TextBox>(dw, "tServerName").Text = "127.0.0.1," + StandIn.Port;
-                        Field<TextBox>(dw, "Username").Text = "sa";
-                        Field<TextBox>(dw, "Password").Text = "standin";
-                        Field<ComboBox>(dw, "cDBName").Text = "EvveRoDW";
-                        Call(dw, "BSave_Click", dw, EventArgs.Empty);
-                    }
-                    else
-                    {
-                        AnswerInfo(form, "Entity test " + id, id, "client@entitytests.test");
-                    }
-                }
-            };
-            Application.Idle += enter;
             string uiCode = Default.ArgUICode;
             try
             {
-                Assert.True((bool)Call(typeof(Default), "NewEntityOption"));
+                Assert.True(NewEntityOption(id, ""));
                 string key = Default.vEntity_Key;
                 Assert.Equal("NULL", Scalar($"SELECT CASE WHEN dw.[Schema] IS NULL THEN 'NULL' END FROM [Entity] e JOIN [DataWarehouse] dw ON dw.DataWarehouse_Key = e.DataWarehouse_Key WHERE e.Entity_Key = {int.Parse(key)}"));
                 for (int open = 0; open < 2; open++)
@@ -231,9 +187,46 @@ namespace EvveRo.Tests
             }
             finally
             {
-                Application.Idle -= enter;
                 Default.ArgUICode = uiCode;
                 Default.isStatementVersionChangedManually = true;
+            }
+        }
+
+        /// <summary>
+        /// Default.NewEntityOption as a user answers its dialogs: the New Data Warehouse dialog (CTDataWSQL) given the stand-in's
+        /// server, sa, the schema and EvveRoDW, and the client info (DSInformation) given the entity's name, ID and e-mail.
+        /// </summary>
+        static bool NewEntityOption(string id, string schema)
+        {
+            var answered = new System.Collections.Generic.HashSet<Form>();
+            EventHandler enter = (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && (f is CTDataWSQL || f is DSInformation) && answered.Add(f)).ToList())
+                {
+                    if (form is CTDataWSQL dw)
+                    {
+                        Field<ComboBox>(dw, "Autentication").SelectedIndex = 1;
+                        Field<TextBox>(dw, "tServerName").Text = "127.0.0.1," + StandIn.Port;
+                        Field<TextBox>(dw, "Username").Text = "sa";
+                        Field<TextBox>(dw, "Password").Text = "standin";
+                        Field<TextBox>(dw, "tSchema").Text = schema;
+                        Field<ComboBox>(dw, "cDBName").Text = "EvveRoDW";
+                        Call(dw, "BSave_Click", dw, EventArgs.Empty);
+                    }
+                    else
+                    {
+                        AnswerInfo(form, "Entity test " + id, id, "client@entitytests.test");
+                    }
+                }
+            };
+            Application.Idle += enter;
+            try
+            {
+                return (bool)Call(typeof(Default), "NewEntityOption");
+            }
+            finally
+            {
+                Application.Idle -= enter;
             }
         }
 
