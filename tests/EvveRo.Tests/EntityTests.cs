@@ -131,7 +131,7 @@ namespace EvveRo.Tests
             var smtp = FormTests.Smtp(out var listener);
             Execute($@"INSERT INTO [EMail] (Entity_Key, Host_Name, Type, CredentialType, Port, User_Name, UserPassword, AlwaysSendToEmail, SendEmailToSales, SendEmailToTech)
                            VALUES (0, N'127.0.0.1', 0, 0, {((System.Net.IPEndPoint)listener.LocalEndpoint).Port}, N'etl@entitytests.test', N'', N'', N'', N'');
-                       INSERT INTO [User] (UserName, UserToken, Enabled, UserType) VALUES (N'client@entitytests.test', N'EntityTestsToken', 1, 1);");
+                       INSERT INTO [User] (UserName, UserToken, Enabled, UserType) VALUES (N'{ClientEmail(id)}', N'EntityTestsToken', 1, 1);");
             try
             {
                 Assert.True(NewEntityOption(id, id.ToLower()));
@@ -142,14 +142,14 @@ namespace EvveRo.Tests
 
                 DSMail.Register(key);
                 Assert.True(smtp.Wait(10000), "no mail reached the listener");
-                Assert.Contains("RCPT TO:<client@entitytests.test>", smtp.Result);
+                Assert.Contains($"RCPT TO:<{ClientEmail(id)}>", smtp.Result);
                 Assert.Contains("EntityTestsToken", smtp.Result);
             }
             finally
             {
                 listener.Stop();
-                Execute(@"DELETE FROM [EMail] WHERE User_Name = N'etl@entitytests.test';
-                          DELETE FROM [User] WHERE UserName = N'client@entitytests.test';");
+                Execute($@"DELETE FROM [EMail] WHERE User_Name = N'etl@entitytests.test';
+                           DELETE FROM [User] WHERE UserName = N'{ClientEmail(id)}';");
             }
         }
 
@@ -215,7 +215,7 @@ namespace EvveRo.Tests
                     }
                     else
                     {
-                        AnswerInfo(form, "Entity test " + id, id, "client@entitytests.test");
+                        AnswerInfo(form, "Entity test " + id, id, ClientEmail(id));
                     }
                 }
             };
@@ -229,6 +229,12 @@ namespace EvveRo.Tests
                 Application.Idle -= enter;
             }
         }
+
+        /// <summary>
+        /// The new entity's e-mail user, one per entity: saving the client info makes a [User] of that name when there is
+        /// none, and the registration mail goes to every [User] of the name, so a shared name would mail another test's user too.
+        /// </summary>
+        static string ClientEmail(string id) => "client." + id.ToLower() + "@entitytests.test";
 
         /// <summary>The client info entered in the DSInformation dialog a new or duplicated entity shows, and its Save clicked.</summary>
         static void AnswerInfo(Form info, string name, string id, string email)
