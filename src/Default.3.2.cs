@@ -414,6 +414,8 @@ namespace EvveRo
             ETLEndPrapareForExeExit();
             DSWinOperatingSystem.StartDsInstance(string.Empty);
             ETLEndEnvironment();
+            // As the Edit branch does: the previous entity's device list and master go, so the load links this device to the new entity.
+            ResetForEntitySwitchAggressive();
             // As the Edit branch and DuplicateEntityOption do: the new entity's metadata, its mail settings
             // (DSMail.LoadCredentialMail, which the registration mail after DSMain needs) and its version.
             DSMetaData.Load(fillDataSource: false);

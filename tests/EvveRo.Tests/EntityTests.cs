@@ -192,6 +192,30 @@ namespace EvveRo.Tests
             }
         }
 
+        // Job 3 after another entity was opened in the same session: the new entity gets this device's [EntityAgentDevice]
+        // link when its client info is saved, and Settings > Devices' Master and Save make this device its master.
+        [Fact]
+        public void NewEntity_AfterAnotherEntity_ThisDeviceIsMadeItsMaster()
+        {
+            StandIn.OpenEntity();
+            NewEntity();
+            ClearEntityInMemory();
+            string id = "EM" + DateTime.Now.ToString("HHmmssfff");
+            try
+            {
+                Assert.True(NewEntityOption(id, id.ToLower()));
+                string link = $"FROM [EntityAgentDevice] WHERE Entity_Key = {int.Parse(Default.vEntity_Key)} AND AgentDevice_Key = {DSConstantArea.EnvrmDeviceKey}";
+                Assert.Equal("1", Scalar("SELECT COUNT(1) " + link));
+                Call(typeof(StandIn), "MakeThisDeviceMaster");
+                Assert.Equal("True", Scalar("SELECT IsDefault " + link));
+                Assert.Equal(DSConstantArea.EnvrmDeviceKey, ds.tools.lib.DSUtil.MasterDevicePK);
+            }
+            finally
+            {
+                Default.isStatementVersionChangedManually = true;
+            }
+        }
+
         /// <summary>
         /// Default.NewEntityOption as a user answers its dialogs: the New Data Warehouse dialog (CTDataWSQL) given the stand-in's
         /// server, sa, the schema and EvveRoDW, and the client info (DSInformation) given the entity's name, ID and e-mail.
