@@ -206,7 +206,7 @@ namespace EvveRo.Tests
                 Assert.True(NewEntityOption(id, id.ToLower()));
                 string link = $"FROM [EntityAgentDevice] WHERE Entity_Key = {int.Parse(Default.vEntity_Key)} AND AgentDevice_Key = {DSConstantArea.EnvrmDeviceKey}";
                 Assert.Equal("1", Scalar("SELECT COUNT(1) " + link));
-                Call(typeof(StandIn), "MakeThisDeviceMaster");
+                StandIn.MakeThisDeviceMaster();
                 Assert.Equal("True", Scalar("SELECT IsDefault " + link));
                 Assert.Equal(DSConstantArea.EnvrmDeviceKey, ds.tools.lib.DSUtil.MasterDevicePK);
             }

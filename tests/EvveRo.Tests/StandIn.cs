@@ -48,7 +48,7 @@ namespace EvveRo.Tests
         }
 
         /// <summary>Settings > Devices: the Master box of this device clicked, then Save.</summary>
-        static void MakeThisDeviceMaster()
+        internal static void MakeThisDeviceMaster()
         {
             using (var form = new Form())
             {
