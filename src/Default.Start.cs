@@ -138,6 +138,8 @@ namespace EvveRo
             {
                 DSUtilLog("[DS ERROR : 0963] Duplicate Entity: its data sources and tables were not copied.", "_", DSConstantArea.ETLExecutableName, 1, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
             }
+            // As NewEntityOption does: the copied entity's device list and master go, so the load links this device to the copy.
+            ResetForEntitySwitchAggressive();
             DSMetaData.Load(fillDataSource: false);
             return true;
         }

@@ -366,6 +366,8 @@ namespace EvveRo.Tests
                 // The table points at the new entity's copy of its source, and keeps its column.
                 Assert.Equal("ED source", Scalar($"SELECT d.[Name] FROM [Statement] s INNER JOIN [DataSource] d ON d.DataSource_Key = s.DataSource_Key WHERE s.Entity_Key = {key} AND d.Entity_Key = {key} AND s.Name_Statement = N'ED table'"));
                 Assert.Equal("ED column", Scalar($"SELECT SourceColumnName FROM [StatementColumn] WHERE Entity_Key = {key} AND StatementID = 9401"));
+                // This device is linked to the copy, so Settings › Devices can make it the copy's master.
+                Assert.Equal("1", Scalar($"SELECT COUNT(1) FROM [EntityAgentDevice] WHERE Entity_Key = {key} AND AgentDevice_Key = {DSConstantArea.EnvrmDeviceKey}"));
             }
             finally
             {
