@@ -1542,7 +1542,6 @@ namespace EvveRo.RENBELIX
             {
                 while (IsRequestRunning(iInstance, Device_pk))
                 {
-                    if (IsRequestStarted(_Instance, iInstance, Device_pk)) { break; }
                     Thread.Sleep(DSConstantArea.DefaultTimeThreadSleep);
                     CheckSocketProcessEnd(Default.vEntity_Key, _Instance, iInstance);
 
