@@ -31,6 +31,11 @@ namespace EvveRo.Tests
             // Entity 1 is (re)opened each time: a save elsewhere moves its version, and the program then
             // refuses the edit lock until the metadata is loaded again.
             StandIn.OpenEntity();
+            // The run ids of a new session, as the entity list's Open sets them (Default.Maintenance_Interface): the test
+            // host would otherwise keep a run an earlier test forced, and each remote scalar would reuse its finished request.
+            DSInstanceControl.RunIDInstance_Force = DSInstanceControl.RunIDInstance_Old = "";
+            DSInstanceControl.DSProcessRunID = DSInstanceControl.DSProcessRunID_Force = 0L;
+            DSInstanceControl.StartInstance();
             Default.vUser_Key = "1";   // the seeded admin, as the login sets it
             if (main == null || main.IsDisposed)
             {
