@@ -84,6 +84,7 @@ namespace EvveRo
 						}
 						if (!string.IsNullOrEmpty(vUser_Key) && DSC.DSSecurity.AL_Entity_Name_Entity.Count == 0)
 						{
+								cmdSqlEntity = cmdSqlEntity.Replace("[User].User_Key = " + SqlIntegerKey(vUser_Key), "[User].UserName = '" + sqlUserName + "'");
 								vUser_Key = string.Empty;
 								continue;
 						}
@@ -112,6 +113,7 @@ namespace EvveRo
                                 else
                                 {
                                     DSC.DSSecurity.User_Select_Entity_Key = string.Empty;
+                                    return false;
                                 }
                         }
                         else if (string.IsNullOrEmpty(ArgEntity_KEY) || string.IsNullOrEmpty(DSC.DSSecurity.User_Select_Entity_Key)
@@ -333,7 +335,7 @@ namespace EvveRo
                                 '{7}',{8},'{9}')", 
                                 DSC.DSToolkitBase.DSUnBracket(DSC.DSDataWarehouse.DefaultSchemaName_Out), 
                                 vEntity_Key, DSC.DSToolkitBase.DSUnBracket(DSC.DSDataWarehouse.DefaultSchemaName_Out),vEntity_Key,
-							vEntity_Name_Entity.ToString().Trim(), vEntity_EntityID.ToString().Trim(),
+							vEntity_Name_Entity.ToString().Trim().Replace("'", "''"), vEntity_EntityID.ToString().Trim().Replace("'", "''"),
 							DSC.DSDataWarehouse.DefaultSchemaName_Out.ToString().Trim(),
 							vEntity_zEntityAttribute.PnLType, vEntity_zEntityAttribute.FYrStart_Int2,	vEntity_zEntityAttribute.CYE_Value)					
 							;
@@ -398,19 +400,19 @@ namespace EvveRo
                             BREAK;
                     END
                     {41}
-",DatabaseObjects.LoadControl.RefreshControl.SQLBlockSize1K, sTmp.ToString().Trim(), vEntity_Key, vEntity_EntityID.ToString().Trim(), DSC.DSConstantArea.EndBatchBlocks, 
+",DatabaseObjects.LoadControl.RefreshControl.SQLBlockSize1K, sTmp.ToString().Trim(), vEntity_Key, vEntity_EntityID.ToString().Trim().Replace("'", "''"), DSC.DSConstantArea.EndBatchBlocks, 
 		sTmp.ToString().Trim().Replace("[", "").Replace("].",""), 
 		sTmp.ToString().Trim(), vEntity_Key,
         DSC.DSConstantArea.EndBatchBlocks, sTmp.ToString().Trim().Replace("[", "").Replace("].",""), sTmp.ToString().Trim(), 
 		vEntity_Key, vEntity_Key, 
 		DSC.DSConstantArea.EndBatchBlocks, sTmp.ToString().Trim(), vEntity_Key,
 		sTmp.ToString().Trim(), vEntity_EntityID.ToString().Trim(), vEntity_Key,
-        vEntity_Name_Entity.ToString().Trim(),vEntity_EntityID.ToString().Trim(), DSC.DSDataWarehouse.DefaultSchemaName_Out.ToString().Trim(),
+        vEntity_Name_Entity.ToString().Trim().Replace("'", "''"),vEntity_EntityID.ToString().Trim().Replace("'", "''"), DSC.DSDataWarehouse.DefaultSchemaName_Out.ToString().Trim(),
 		vEntity_zEntityAttribute.PnLType, vEntity_zEntityAttribute.FYrStart_Int2, vEntity_zEntityAttribute.CYE_Value, vEntity_zEntityAttribute.ReportingDateSelection == 0 ? "CONVERT(date,getdate())" : vEntity_zEntityAttribute.ReportingDateSelection == 1 ? "CONVERT(date,getdate()-1)" : "CONVERT(date,dateadd(d,-(day(getdate())),getdate()))",
-        vEntity_EntityID.ToString().Trim(), sTmp.ToString().Trim(), vEntity_Name_Entity.ToString().Trim(),
+        vEntity_EntityID.ToString().Trim().Replace("'", "''"), sTmp.ToString().Trim(), vEntity_Name_Entity.ToString().Trim().Replace("'", "''"),
 		vEntity_zEntityAttribute.PnLType, vEntity_zEntityAttribute.FYrStart_Int2, vEntity_zEntityAttribute.CYE_Value,
-		vEntity_EntityID.ToString().Trim(), vEntity_EntityID.ToString().Trim(), vEntity_zEntityAttribute.ReportingDateSelection == 0 ? "CONVERT(date,getdate())" : vEntity_zEntityAttribute.ReportingDateSelection == 1 ? "CONVERT(date,getdate()-1)" : "CONVERT(date,dateadd(d,-(day(getdate())),getdate()))", vEntity_Key, DSC.DSConstantArea.EndBatchBlocks,
-		DatabaseObjects.LoadControl.RefreshControl.SQLBlockSize1K, sTmp.ToString().Trim(), vEntity_Key, vEntity_EntityID.ToString().Trim(),
+		vEntity_EntityID.ToString().Trim(), vEntity_EntityID.ToString().Trim().Replace("'", "''"), vEntity_zEntityAttribute.ReportingDateSelection == 0 ? "CONVERT(date,getdate())" : vEntity_zEntityAttribute.ReportingDateSelection == 1 ? "CONVERT(date,getdate()-1)" : "CONVERT(date,dateadd(d,-(day(getdate())),getdate()))", vEntity_Key, DSC.DSConstantArea.EndBatchBlocks,
+		DatabaseObjects.LoadControl.RefreshControl.SQLBlockSize1K, sTmp.ToString().Trim(), vEntity_Key, vEntity_EntityID.ToString().Trim().Replace("'", "''"),
         DSC.DSConstantArea.EndBatchBlocks);
 
 				DSC.DSConstantArea.Statement_Info =  @"
