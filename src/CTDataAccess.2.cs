@@ -103,7 +103,7 @@ namespace EvveRo
             // may copy the alias into tSchema before the alias is loaded; the next line replaces
             // it with the stored schema.
             tSchema.Enabled = lSchema.Enabled = chkSchema.Checked;
-            tSchema.Text = currDataSource.vDataSource_Schema.ToString().Trim();
+            tSchema.Text = (currDataSource.vDataSource_Schema ?? string.Empty).Trim();
             // Fires tDNS_TextChanged, so the reserved-alias check sets Save and Connect from the
             // start.
             tDNS.Text = currDataSource.vDataSource_Name.ToString().Trim();
@@ -115,7 +115,7 @@ namespace EvveRo
 
                 // Cancel and Connect are hidden in install mode, so Save takes Cancel's slot.
                 this.bSave.Location = this.bCancel.Location;
-                this.BSkip.Location = this.BSkip.Location;
+                this.BSkip.Location = this.bConnect.Location;
                 this.bCancel.Visible = false;
                 this.bConnect.Visible = false;
                 this.bCancel.Visible = false;
@@ -231,7 +231,7 @@ namespace EvveRo
                             + "                    ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[AccessFilePath],\r\n"
                             + "                     [AccessFileVersion],[Schema],CreatedAt,UpdatedAt,[PasswordE], DeviceFullName, AgentDevice_Key,TagIn,[LineOwnerID])  \r\n"
                             + "                  VALUES(@EntityKey,'MS Access', 5 , 1, @DsSourceName,@FilePath,@Version,@sSchema,getdate(),getdate(),@sCryptoPassword, @DeviceName, @AgentKey,1,@OwnerId)\r\n"
-                            + "                  SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key\r\n"
+                            + "                  SELECT SCOPE_IDENTITY() AS DataSource_Key\r\n"
                             + "                end\r\n"
                             + "                else\r\n"
                             + "                Begin\r\n"
