@@ -94,8 +94,10 @@ namespace EvveRo
             {
                 Default.ConfigNavgate = 2;
 
-                // Saves first and passes the returned key on, which is 0 when nothing was stored.
-                DSDatasource.Connect(this.Save());
+                // Saves first and passes the returned key on; 0 means nothing was stored and the form stays open.
+                int dsKey = this.Save();
+                if (dsKey == 0) { this.DialogResult = DialogResult.None; return; }
+                DSDatasource.Connect(dsKey);
 
 
 
@@ -109,7 +111,7 @@ namespace EvveRo
             if (this.ValidateChildren())
             {
                 Default.ConfigNavgate = 2;
-                Save();
+                if (Save() == 0) { this.DialogResult = DialogResult.None; return; }
                 this.DialogResult = DialogResult.OK;
                 this.Close();
             }
@@ -211,7 +213,7 @@ namespace EvveRo
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[AccessFilePath],
                      [AccessFileVersion],[Schema],CreatedAt,UpdatedAt,[PasswordE], DeviceFullName, AgentDevice_Key,TagIn,[LineOwnerID])  
                   VALUES(@EntityKey,'MS Access', 5 , 1, @DsSourceName,@FilePath,@Version,@sSchema,getdate(),getdate(),@sCryptoPassword, @DeviceName, @AgentKey,1,@OwnerId)
-                  SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key
+                  SELECT SCOPE_IDENTITY() AS DataSource_Key
                 end
                 else
                 Begin
