@@ -168,7 +168,7 @@ namespace EvveRo
                 BEGIN
                     INSERT INTO [DataSource] ([Entity_Key], [TypeDesc], [TypeID], [Enabled], [Username], [PasswordE], [Name], [ServerName], [DBName], [Schema], [CreatedAt], [UpdatedAt], [AuthenticationType], [DeviceFullName],AgentDevice_Key,[LineOwnerID])
                     VALUES (@Entity_Key, 'Clickup', 10, 1, @Username, @CryptoPassword, @DsSourceName, @ServerName, @DBName, @Schema, GETDATE(), GETDATE(), @AuthenticationType, @DeviceName, @AgentKey, @OwnerId);
-                    SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key;
+                    SELECT SCOPE_IDENTITY() AS DataSource_Key;
                 END
                 ELSE
                 BEGIN
@@ -189,7 +189,7 @@ namespace EvveRo
                     new SqlParameter("@vDataSource_Key", SqlDbType.Int) { Value = currDataSource.vDataSource_Key },
                     new SqlParameter("@Entity_Key", SqlDbType.Int) { Value = int.Parse(string.IsNullOrEmpty(Default.vEntity_Key) ? "-1" : Default.vEntity_Key) },
                     new SqlParameter("@Username", SqlDbType.VarChar) { Value = "sa" },
-                    new SqlParameter("@DsSourceName", SqlDbType.NChar, 200) { Value = "clickup" },
+                    new SqlParameter("@DsSourceName", SqlDbType.NChar, 200) { Value = sDWCommit_DsSourceName },
                     new SqlParameter("@ServerName", SqlDbType.VarChar) { Value = "warehouse.example" },
                     new SqlParameter("@DBName", SqlDbType.VarChar) { Value = "clickup" },
                     new SqlParameter("@Schema", SqlDbType.VarChar) { Value = sSchema ?? (object)DBNull.Value },
