@@ -103,7 +103,7 @@ namespace EvveRo
             tSchema.Enabled = lSchema.Enabled = chkSchema.Checked;
             // This runs after chkSchema.Checked is set on purpose. The CheckedChanged handler may
             // have copied the alias into tSchema or cleared it, and the stored schema has to win.
-            tSchema.Text = currDataSource.vDataSource_Schema.ToString().Trim();
+            tSchema.Text = (currDataSource.vDataSource_Schema ?? string.Empty).Trim();
 
             #region Wizard mode
             // Wizard mode puts Save in the Back button's slot and hides Back and Connect. Skip
@@ -113,7 +113,7 @@ namespace EvveRo
                 BSkip.Visible = true;
                 bSave.Visible = true;
                 bSave.Location = bCancel.Location;
-                BSkip.Location = BSkip.Location;
+                BSkip.Location = bConnect.Location;
                 bCancel.Visible = false;
                 bConnect.Visible = false;
                 bCancel.Visible = false;
@@ -248,7 +248,7 @@ namespace EvveRo
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[ExcelFilePath],[ExcelFileVersion], 
                      [FileHeader], [Schema],CreatedAt,UpdatedAt,DeviceFullName,AgentDevice_Key,TagIn,[AllowUnsafeDownload],[LineOwnerID])  
                          VALUES(@Entity_Key,'MS Excel', 3 , 1, @DsSourceName,@FilePath,@Version,@FileHeader,@sSchema,GETDATE(),GETDATE(), @DeviceName, @AgentKey,1, @AllowUnsafeDownload,@OwnerId)
-                   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key
+                   SELECT SCOPE_IDENTITY() AS DataSource_Key
                 end
                 else
                 Begin
