@@ -39,7 +39,7 @@ namespace EvveRo
 
         private void txtSearchBox_Enter(object sender, EventArgs e)
         {
-            tSSheetId.Text = string.Empty;
+            if (tSSheetId.Text == CTDataSGSheet.defaultSearchText) tSSheetId.Text = string.Empty;
             tSSheetId.ForeColor = System.Drawing.Color.Black;
         }
 
@@ -89,7 +89,7 @@ namespace EvveRo
                 this.tDNS.Text = currDataSource.vDataSource_Name.ToString().Trim();
             }
             tSchema.Enabled = lSchema.Enabled= chkSchema.Checked;
-            tSchema.Text = currDataSource.vDataSource_Schema.ToString().Trim();
+            tSchema.Text = currDataSource.vDataSource_Schema?.ToString().Trim() ?? string.Empty;
             lResale.Text = Default.sInterface_footnote.ToString().Trim();
             
             // In config mode, Skip takes Save's place and Connect is shown. Save, Back and the
@@ -187,9 +187,9 @@ namespace EvveRo
                 If @DS_Key = 0
                 Begin
                   INSERT INTO [DataSource]
-                    ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[GSpredsheetID],CreatedAt,UpdatedAt,DeviceFullName,AgentDevice_Key,TagIn,[LineOwnerID])  
-                    VALUES(@Entity_Key,'GSheet',7 , 1, @DsSourceName, @SSheetId,GETDATE(),GETDATE(),@DeviceName, @AgentKey,1,@OwnerId)
-                   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
+                    ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[GSpredsheetID],[Schema],CreatedAt,UpdatedAt,DeviceFullName,AgentDevice_Key,TagIn,[LineOwnerID])  
+                    VALUES(@Entity_Key,'GSheet',7 , 1, @DsSourceName, @SSheetId,@sSchema,GETDATE(),GETDATE(),@DeviceName, @AgentKey,1,@OwnerId)
+                   SELECT SCOPE_IDENTITY() AS DataSource_key
                 end
                 else
                 Begin
