@@ -135,7 +135,7 @@ namespace EvveRo
             // This must stay after chkSchema.Checked is set. Checking the box fires
             // chkSchema_CheckedChanged, which copies the alias into an empty tSchema, and this
             // line then overwrites that copy with the stored schema.
-            tSchema.Text = currDataSource.vDataSource_Schema.ToString().Trim();
+            tSchema.Text = (currDataSource.vDataSource_Schema ?? string.Empty).Trim();
 
             if (!string.IsNullOrEmpty(currDataSource.vDataSource_DBName))
             {
@@ -227,7 +227,7 @@ namespace EvveRo
                         conn.Open();
                         // 0 = No timeout. 
                         // https://dev.mysql.com/doc/dev/connector-net/6.9/html/P_MySql_Data_MySqlClient_MySqlCommand_CommandTimeout.htm
-                        MySqlCommand command = new MySqlCommand(@"SELECT datname FROM pg_database where datistemplate = 'false' order by datname", conn);
+                        MySqlCommand command = new MySqlCommand(@"SELECT DISTINCT TABLE_SCHEMA FROM information_schema.tables WHERE LOWER(TABLE_SCHEMA) NOT IN ('information_schema','sys','mysql','performance_schema') ORDER BY TABLE_SCHEMA", conn);
                         command.CommandTimeout = 0;
 
                         MySqlDataReader OdbcSReader = command.ExecuteReader();
@@ -381,7 +381,7 @@ namespace EvveRo
                         new SqlParameter(@"@Username", SqlDbType.VarChar)               {Value = this.loginComponent.Username.Trim()},
                         new SqlParameter(@"@DsSourceName", SqlDbType.NChar, 200)        {Value = sDWCommit_DsSourceName},
                         new SqlParameter(@"@ServerName", SqlDbType.VarChar)             {Value = this.tServerName.Text.Trim() + @":" + this.tPort.Text.Trim() },
-                        new SqlParameter(@"@DBName", SqlDbType.VarChar)                 {Value = ( this.cDBName.SelectedIndex < 0 ? null : this.cDBName.Items[this.cDBName.SelectedIndex].ToString() ) },
+                        new SqlParameter(@"@DBName", SqlDbType.VarChar)                 {Value = ( this.cDBName.SelectedIndex < 0 ? (object)DBNull.Value : this.cDBName.Items[this.cDBName.SelectedIndex].ToString() ) },
                         new SqlParameter(@"@Schema", SqlDbType.VarChar)                 {Value = sSchema != null ? (object)sSchema : DBNull.Value },
                         new SqlParameter(@"@CryptoPassword", SqlDbType.VarChar)         {Value = CryptoPassword },
                         new SqlParameter(@"@DeviceName", SqlDbType.VarChar, 200)		{Value = DSUtil.DSWSFullName(dsAgentKey)},
