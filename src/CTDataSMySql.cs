@@ -206,7 +206,11 @@ namespace EvveRo
             if (this.ValidateChildren())
             {
                 Default.ConfigNavgate = 2;
-                Save();
+                if (Save() == 0)
+                {
+                    this.DialogResult = DialogResult.None;
+                    return;
+                }
                 this.DialogResult = DialogResult.OK;
                 this.Close();
             }
@@ -286,7 +290,7 @@ DSLog.bDebug_on, DSConstantArea.ComandLineAtive, false, 0, 0);
                   INSERT INTO [DataSource]
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Username],[PasswordE],[Name],[ServerName],[DBName], [Schema],CreatedAt,UpdatedAt,DeviceFullName,AgentDevice_Key,TagIn,[LineOwnerID])  
                     VALUES(@Entity_Key,'MySQL',8 , 1, @Username,@CryptoPassword,@DsSourceName,@ServerName,@DBName,@Schema,getdate(),getdate(),@DeviceName, @AgentKey,1,@OwnerId)
-                   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
+                   SELECT SCOPE_IDENTITY() AS DataSource_key
                 end
                 else
                 Begin
@@ -335,7 +339,7 @@ DSLog.bDebug_on, DSConstantArea.ComandLineAtive, false, 0, 0);
                     {
                         vDataSource_TypeID = 8,
                         vDataSource_ServerName = this.tServerName.Text.Trim() + ":" + this.tPort.Text.Trim(),
-                        vDataSource_DBName = this.cDBName.Items[this.cDBName.SelectedIndex].ToString().Trim(),
+                        vDataSource_DBName = this.cDBName.SelectedIndex >= 0 ? this.cDBName.Items[this.cDBName.SelectedIndex].ToString().Trim() : string.Empty,
                         vDataSource_Username = this.loginComponent.Username.Trim(),
                         vDataSource_Password = this.loginComponent.Password.Trim(),
                         vDataSource_ConnectionStrings = sDataSource_ConnectionStrings,
