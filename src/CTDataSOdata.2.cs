@@ -128,7 +128,7 @@ namespace EvveRo
 			tSchema.Enabled = lSchema.Enabled = chkSchema.Checked;
 			// This runs after chkSchema was set, so the stored schema replaces whatever the
 			// CheckedChanged handler wrote into tSchema.
-			tSchema.Text = currDataSource.vDataSource_Schema.ToString().Trim();
+			tSchema.Text = currDataSource.vDataSource_Schema?.Trim() ?? string.Empty;
 
 			this.lResale.Text = Default.sInterface_footnote.ToString().Trim();
 			this.tClientID.Text = currDataSource.vDataSource_ClientID;
@@ -208,7 +208,9 @@ namespace EvveRo
 			currDataSource.vDataSource_Status = DataSourceStatus.None;
 
 			// Remover espaos das URLs de ltimo minuto
+			TURL.TextChanged -= TURL_TextChanged;
 			TURL.Text = TURL.Text.ToString().Trim().Replace("%20", " ");
+			TURL.TextChanged += TURL_TextChanged;
 
 			// The trimmed feed address is what SaveDsOData stores as the connection string, in
 			// OURL and, on update, also in ServerName.
@@ -266,7 +268,7 @@ namespace EvveRo
                             UpdatedAt, DeviceFullName,AgentDevice_Key,TagIn, AllowUnsafeDownload,[LineOwnerID],[ClientId],[SecretId]) 
 					VALUES(@Entity_Key,'oData',2 , 1, @Username,@CryptoPassword,@DsSourceName,@TURL,@TScheme,@ExtractBloc,@ExtractPause,@Schema,getdate(),
                             getdate(), @DeviceName,@AgentKey,1, @AllowUnsafeDownload,@OwnerId,@ClientId,@SecretId)
-				   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key
+				   SELECT SCOPE_IDENTITY() AS DataSource_Key
 				end
 				else
 				Begin
@@ -308,7 +310,7 @@ namespace EvveRo
                     new SqlParameter("@OwnerId", SqlDbType.VarChar) { Value = $"{DSConstantArea.OwnerId}" }
 				};
 
-			// The key comes from the final SELECT. IDENT_CURRENT yields a decimal, which
+			// The key comes from the final SELECT. SCOPE_IDENTITY yields a decimal, which
 			// Convert.ToInt32 turns into an int. Zero is treated as failure below.
 			var result = Convert.ToInt32(MetaDataSystem.ExecuteScalar(sqlComd, p));
 
