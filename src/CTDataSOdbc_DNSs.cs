@@ -164,7 +164,7 @@ namespace EvveRo
             // The alias will be a friendly name that ETL Solutions will use.
             tAlias.Text = currDataSource.vDataSource_Alias.Trim();
             tSchema.Enabled = lSchema.Enabled = chkSchema.Checked;
-            tSchema.Text = currDataSource.vDataSource_Schema.ToString().Trim();
+            tSchema.Text = (currDataSource.vDataSource_Schema ?? string.Empty).Trim();
 
             // The connection string is emptied on the stored entry at every load, which is the
             // condition the Edit Credentials menu checks.
@@ -328,7 +328,7 @@ namespace EvveRo
                         @DsSourceName,@DNS,@Schema,
                         @DelimiterLeftChar,@DelimiterRightChar,@DelimiterTableName,
                         @DelimiterColumnName,getdate(),getdate(), @DeviceName,@AgentKey,1, @Timeout,@OwnerId)
-                        SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key
+                        SELECT SCOPE_IDENTITY() AS DataSource_Key
                     end
                     else
                     Begin
