@@ -127,7 +127,7 @@ namespace EvveRo
 
                 this.chkSchema.Enabled = !EvveRo.RENBELIX.DSDataWarehouse.MultiTenant;
                 this.tSchema.Enabled = this.lSchema.Enabled = this.chkSchema.Checked;
-                this.tSchema.Text = this.currDataSource.vDataSource_Schema.ToString().Trim();
+                this.tSchema.Text = this.currDataSource.vDataSource_Schema?.ToString().Trim() ?? string.Empty;
                 this.tServiceName.Text = currDataSource.vDataSource_DBName.Trim();
                 this.tStringConn.Text = this.currDataSource.vDataSource_SqlConString.ToString().Trim();
             }
