@@ -208,7 +208,13 @@ namespace EvveRo
             {
                 Default.ConfigNavgate = 2;
                 // Connect receives Save's result, which is 0 when nothing was saved.
-                DSDatasource.Connect(Save());
+                int dsKey = Save();
+                if (dsKey == 0)
+                {
+                    DialogResult = DialogResult.None;
+                    return;
+                }
+                DSDatasource.Connect(dsKey);
                 DialogResult = DialogResult.OK;
                 Close();
             }
@@ -219,7 +225,11 @@ namespace EvveRo
             if (ValidateChildren())
             {
                 Default.ConfigNavgate = 2;
-                Save();
+                if (Save() == 0)
+                {
+                    DialogResult = DialogResult.None;
+                    return;
+                }
                 DialogResult = DialogResult.OK;
                 Close();
             }
@@ -301,7 +311,7 @@ namespace EvveRo
 
             // One batch refreshes the session and entity timestamps, then upserts. A row counts as
             // existing only if its key matches and Enabled = 1; otherwise a new row is inserted
-            // with TypeID 9 and 'Oracle', and IDENT_CURRENT gives its key. The update path returns
+            // with TypeID 9 and 'Oracle', and SCOPE_IDENTITY gives its key. The update path returns
             // the key it was given.
             string SQL = @"
                 Declare @DS_Key int = 0; 
@@ -314,7 +324,7 @@ namespace EvveRo
                   INSERT INTO [DataSource]
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Username],[PasswordE],[Name],[ServerName],[DBName], [Schema],CreatedAt,UpdatedAt, DeviceFullName,AgentDevice_Key,TagIn,[LineOwnerID]) 
                     VALUES(@Entity_Key,'Oracle',9 , 1, @Username,@sCryptoPassword,@DsSourceName,@ServerName,@tServiceName,@sSchema,getdate(),getdate(), @DeviceName,@AgentKey,1,@OwnerId)
-                   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
+                   SELECT SCOPE_IDENTITY() AS DataSource_key
                 end
                 else
                 Begin
