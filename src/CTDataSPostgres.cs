@@ -230,7 +230,7 @@ namespace EvveRo
                   INSERT INTO [DataSource]
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Username],[PasswordE],[Name],[ServerName],[DBName], [Schema],CreatedAt,UpdatedAt, DeviceFullName, AgentDevice_Key,TagIn,[LineOwnerID],[SqlConnString])
                     VALUES(@Entity_Key,'PostgreSQL',6 , 1, @Username,@sCryptoPassword,@DsSourceName,@ServerName,@Database,@sSchema,getdate(),getdate(), @DeviceName, @AgentKey,1,@OwnerId,@SqlConnString)" + "\r\n" +
-            @"                   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
+            @"                   SELECT SCOPE_IDENTITY() AS DataSource_key
                 end
                 else
                 Begin
