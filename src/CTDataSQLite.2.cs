@@ -74,7 +74,7 @@ namespace EvveRo
             // This runs after Checked is set so the schema box and label follow the loaded state
             // even when Checked did not change.
             tSchema.Enabled = lSchema.Enabled = chkSchema.Checked;
-            tSchema.Text = currDataSource.vDataSource_Schema.ToString().Trim();
+            tSchema.Text = (currDataSource.vDataSource_Schema ?? string.Empty).Trim();
             if (Default.gAppFlagInstall_Config_Mode)
             {
                 bConnect.Visible = true;
@@ -148,7 +148,7 @@ namespace EvveRo
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[AccessFilePath],
                      [AccessFileVersion],[Schema],CreatedAt,UpdatedAt,[PasswordE], DeviceFullName, AgentDevice_Key,TagIn,[LineOwnerID])  
                   VALUES(@Entity_Key,'SQLite', 11 , 1, @DsSourceName,@FilePath,@Version,@sSchema,getdate(),getdate(),@sCryptoPassword, @DeviceName, @AgentKey,1,@LineOwnerID)
-                  SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key
+                  SELECT SCOPE_IDENTITY() AS DataSource_Key
                 end
                 else
                 Begin
