@@ -139,7 +139,7 @@ namespace EvveRo
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[AccessFilePath],
                      [AccessFileVersion],[Schema],CreatedAt,UpdatedAt,[PasswordE], DeviceFullName, AgentDevice_Key,TagIn,[LineOwnerID])  
                   VALUES(@Entity_Key,'SQLite', 11 , 1, @DsSourceName,@FilePath,@Version,@sSchema,getdate(),getdate(),@sCryptoPassword, @DeviceName, @AgentKey,1,@LineOwnerID)
-                  SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key
+                  SELECT SCOPE_IDENTITY() AS DataSource_Key
                 end
                 else
                 Begin
@@ -285,8 +285,10 @@ namespace EvveRo
             if (this.ValidateChildren())
             {
                 Default.ConfigNavgate = 2;
-                // Connect receives 0 when the save was blocked, failed or did not pass validation.
-                EvveRo.RENBELIX.Model.DSDatasource.Connect(Save());
+                // Connect is called only with the key of a successful save.
+                int iDSKey = Save();
+                if (iDSKey == 0) { this.DialogResult = DialogResult.None; return; }
+                EvveRo.RENBELIX.Model.DSDatasource.Connect(iDSKey);
                 this.DialogResult = DialogResult.OK;
                 this.Close();
             }
@@ -296,7 +298,7 @@ namespace EvveRo
             if (this.ValidateChildren())
             {
                 Default.ConfigNavgate = 2;
-                Save();
+                if (Save() == 0) { this.DialogResult = DialogResult.None; return; }
                 this.DialogResult = DialogResult.OK;
                 this.Close();
             }
