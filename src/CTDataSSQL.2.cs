@@ -71,7 +71,7 @@ namespace EvveRo
             }
 
             tSchema.Enabled = lSchema.Enabled = chkSchema.Checked;
-            tSchema.Text = currDataSource.vDataSource_Schema.ToString().Trim();
+            tSchema.Text = (currDataSource.vDataSource_Schema ?? string.Empty).Trim();
 
             tStringConn.Text = currDataSource.vDataSource_SqlConString.ToString().Trim();
             // Setting SelectedIndex raises SelectedIndexChanged, so the handler is detached here.
@@ -230,7 +230,7 @@ sDataSource_ConnectionStrings = SqlServerConnBuilder.GetConnectionSqlServer(
 						[UpdatedAt], [AuthenticationType], DeviceFullName, AgentDevice_Key,[LineOwnerID],[SqlConnString])
                     VALUES (@Entity_Key, 'MS SQL Server', 0, 1, @Username, @CryptoPassword, @DsSourceName, @ServerName, @DBName, @Schema, GETDATE(), 
 						GETDATE(), @AuthenticationType, @DeviceName, @AgentDevice_Key,@OwnerId,@SqlConnString);
-                    SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key;
+                    SELECT SCOPE_IDENTITY() AS DataSource_Key;
                 END
                 ELSE
                 BEGIN
