@@ -376,7 +376,11 @@ namespace EvveRo
             if (this.ValidateChildren())
             {
                     Default.ConfigNavgate = 2;
-                    Save();
+                    if (Save() == 0)
+                    {
+                        this.DialogResult = DialogResult.None;
+                        return;
+                    }
                     this.DialogResult = DialogResult.OK;
                     this.Close();
             }
