@@ -43,8 +43,6 @@ namespace EvveRo
 
             FilePath.Text = currDataSource.vDataSource_CsvFilePath.ToString().Trim();
 
-            DSC.Model.DSToolkit.DSDatasourceEdit(currDataSource.vDataSource_Key, dtsAux => dtsAux.vDataSource_CsvFileHeader = 1);
-
             this.chkFlatFile.Checked = currDataSource.vDataSource_CsvFlatFile == 1 ? true : false;
             this.Header.Checked = currDataSource.vDataSource_CsvFileHeader == 1 ? true : false;
             tDNS.Text = currDataSource.vDataSource_Name.ToString().Trim();
@@ -76,7 +74,7 @@ namespace EvveRo
             // case.
             tSchema.Enabled = lSchema.Enabled = chkSchema.Checked;
 
-            tSchema.Text = currDataSource.vDataSource_Schema.ToString().Trim();
+            tSchema.Text = currDataSource.vDataSource_Schema?.ToString().Trim() ?? string.Empty;
 
             // In install/config mode Skip takes Connect's place and Save takes Back's place. Back
             // and Connect are hidden.
@@ -250,9 +248,9 @@ namespace EvveRo
                     If @DS_Key = 0
                     Begin
                         INSERT INTO [DataSource]
-                        ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[CsvFilePath],[CsvFileHeader], [CsvFileType], [CsvFileDelimiter], [Schema],CreatedAt,
+                        ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[CsvFilePath],[CsvFileHeader],[CsvFlatFile], [CsvFileType], [CsvFileDelimiter], [Schema],CreatedAt,
 								                                                                                UpdatedAt, DeviceFullName, AgentDevice_Key,TagIn, [AllowUnsafeDownload],[LineOwnerID]) 
-                            VALUES(@Entity_Key, 'CSV', 4 , 1, @DsSourceName,@CsvFilePath,@CsvFileHeader,@CsvFileType,@CsvFileDelimiter,@sSchema,getdate(),
+                            VALUES(@Entity_Key, 'CSV', 4 , 1, @DsSourceName,@CsvFilePath,@CsvFileHeader,@CsvFlatFile,@CsvFileType,@CsvFileDelimiter,@sSchema,getdate(),
 								                                                                                getdate(), @DeviceName, @AgentKey,1, @AllowUnsafeDownload,@LineOwnerID)
                         SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
                     end
