@@ -53,9 +53,8 @@ namespace EvveRo
                 Default.DSUtilLog("These changes cannot be saved because, " + DSInstanceControl.CTL_UI_WDogNotify, "", Default.gAppCnstETLProdNam, 39, ds.tools.lib.DSLog.gAppFlagDebugO_on, ds.tools.lib.DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
                 return vDataSource_Key;
             }
-            // When unchecked, the schema is the four-character text NULL, not a database null, and
-            // the cache receives the same text.
-            string sSchema = (checkBox1.Checked) ? sDWCommit_DsSourceName : "NULL";
+            // When unchecked, the schema is null, stored as a database null.
+            string sSchema = (checkBox1.Checked) ? sDWCommit_DsSourceName : null;
 
             Default.DSUtilLog(DSSecurity.User_UserName + ",Source saved: " + sDWCommit_DsSourceName + " - " + DSTimers.GALVAZAActivateName,
                "", Default.gAppCnstETLProdNam, 100, true, ds.tools.lib.DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
@@ -69,9 +68,9 @@ namespace EvveRo
                     If @DS_Key = 0
                     Begin
                         INSERT INTO [DataSource]
-                        ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[CsvFilePath],[CsvFileHeader], [CsvFileType], [CsvFileDelimiter], [Schema],CreatedAt,
+                        ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Name],[CsvFilePath],[CsvFileHeader],[CsvFlatFile], [CsvFileType], [CsvFileDelimiter], [Schema],CreatedAt,
 								UpdatedAt, DeviceFullName, AgentDevice_Key,TagIn, [AllowUnsafeDownload],[LineOwnerID]) 
-                            VALUES(@Entity_Key, 'CSV', 4 , 1, @DsSourceName,@CsvFilePath,@CsvFileHeader,@CsvFileType,@CsvFileDelimiter,@sSchema,getdate(),
+                            VALUES(@Entity_Key, 'CSV', 4 , 1, @DsSourceName,@CsvFilePath,@CsvFileHeader,@CsvFlatFile,@CsvFileType,@CsvFileDelimiter,@sSchema,getdate(),
 								getdate(), @DeviceName, @AgentKey,1, @AllowUnsafeDownload,@OwnerId)
                         SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
                     end
@@ -200,15 +199,15 @@ namespace EvveRo
             cbAgent.SelectedValue = currDataSource.vDataSource_AgentDevice_Key.ToString();
             FilePath.Text = currDataSource.vDataSource_CsvFilePath.ToString().Trim();
 
-            // The cached header flag is forced to 1 before the checkbox is read from
-            // currDataSource below.
+            // The checkbox is read from currDataSource first, and the cached header flag is then
+            // set from the checkbox.
+            Header.Checked = currDataSource.vDataSource_CsvFileHeader == 1;
             DSToolkit.DSDatasourceEdit(currDataSource.vDataSource_Key, new DSToolkit.DSDatasourceActionResult(delegate (DSDatasource dtsAux)
             {
-                dtsAux.vDataSource_CsvFileHeader = 1;
+                dtsAux.vDataSource_CsvFileHeader = Header.Checked ? 1 : 0;
             }));
 
             chkFlatFile.Checked = currDataSource.vDataSource_CsvFlatFile == 1;
-            Header.Checked = currDataSource.vDataSource_CsvFileHeader == 1;
 
             tDNS.Text = currDataSource.vDataSource_Name.ToString().Trim();
 
@@ -326,9 +325,13 @@ namespace EvveRo
             if (ValidateChildren())
             {
                 Default.ConfigNavgate = 2;
-                DSDatasource.Connect(Save());
-                DialogResult = DialogResult.OK;
-                Close();
+                int dsKey = Save();
+                if (dsKey != 0)
+                {
+                    DSDatasource.Connect(dsKey);
+                    DialogResult = DialogResult.OK;
+                    Close();
+                }
             }
         }
 
@@ -337,9 +340,11 @@ namespace EvveRo
             if (ValidateChildren())
             {
                 Default.ConfigNavgate = 2;
-                Save();
-                DialogResult = DialogResult.OK;
-                Close();
+                if (Save() != 0)
+                {
+                    DialogResult = DialogResult.OK;
+                    Close();
+                }
             }
         }
 
