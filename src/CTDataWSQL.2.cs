@@ -308,7 +308,7 @@ namespace EvveRo
                 if (cDBName.SelectedIndex < 0 && cDBName.Text != "")
                 {
                     cDBName.Items.Add(cDBName.Text);
-                    cDBName.SelectedIndex = 0;
+                    cDBName.SelectedIndex = cDBName.Items.Count - 1;
                 }
                 CheckConnect();
             }
