@@ -232,7 +232,7 @@ namespace EvveRo
                                 SELECT SCOPE_IDENTITY()";
 
             // An empty device selection makes this throw before anything is written. BSave_Click
-            // swallows the exception and the form stays open.
+            // shows the exception message and the form stays open.
             int iAgentKey = int.Parse(cbAgent.SelectedValue.ToString());
 
             SqlParameter[] args =
@@ -371,7 +371,7 @@ namespace EvveRo
                 if (cDBName.SelectedIndex < 0 && cDBName.Text != "")
                 {
                     cDBName.Items.Add(cDBName.Text);
-                    cDBName.SelectedIndex = 0;
+                    cDBName.SelectedIndex = cDBName.Items.Count - 1;
                 }
                 CheckConnect();
             }
@@ -543,8 +543,9 @@ namespace EvveRo
 
                 Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, this.Text.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
             }
         }
 
