@@ -194,7 +194,9 @@ namespace EvveRo
             // Rebinding the grid raises DataBindingComplete, which reselects the active
             // warehouse's row.
             FillDwGrid();
-            this.Show();
+            // On the hidden path the form stays hidden.
+            if (DSConstantArea.EnvrmDominio_on && DSConstantArea.UIADM_on)
+                this.Show();
         }
 
         private void bModify_Click(object sender, EventArgs e)
