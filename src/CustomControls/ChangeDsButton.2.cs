@@ -65,7 +65,8 @@ namespace EvveRo.CustomControls
                     MenuDsChange.Items[10].Enabled = false;
                     break;
                 case DataSource_Type.Extract_API:
-                    MenuDsChange.Items[13].Enabled = false;
+                    if (MenuDsChange.Items.Count > 13)
+                        MenuDsChange.Items[13].Enabled = false;
                     break;
 
             }
