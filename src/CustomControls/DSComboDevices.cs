@@ -128,7 +128,7 @@ namespace EvveRo.CustomControls
         {
             get
             {
-                return SelectedText.Contains(THIS_DEVICE);
+                return cbAgents.Text.Contains(THIS_DEVICE);
             }
         }
 
