@@ -116,9 +116,7 @@ namespace EvveRo.CustomControls
             set
             {
                     
-                if (value == false) {
-                    txtPassword.PasswordChar = '*';
-                }
+                txtPassword.PasswordChar = '*';
 
                 this.beyeShow = this.bEye.Enabled = this.txtPassword.Enabled = this.txtUsername.Enabled = !value; 
                 this.LockEnabled = value;
@@ -158,6 +156,9 @@ namespace EvveRo.CustomControls
                 case 3:
                     this.bPadlock.Enabled = this.bEye.Enabled = this.txtUsername.Enabled = this.lusername.Enabled = this.txtPassword.Enabled = this.lpassword.Enabled = true;
                     break;
+            }
+            if (LockEnabled) {
+                this.bEye.Enabled = false;
             }
             this.eyeShow();
         }
