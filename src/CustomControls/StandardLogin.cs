@@ -73,16 +73,16 @@ namespace EvveRo.CustomControls
         {
 
             // All login inputs are switched together, so no field can stay enabled while the rest
-            // are off.
-            lpassword.Enabled = lusername.Enabled  = bEye.Enabled = beyeShow = txtPassword.Enabled = bPadlock.Enabled = txtUsername.Enabled = enabled;
+            // are off. The lock keeps the eye button and both text boxes off.
+            lpassword.Enabled = lusername.Enabled  = bPadlock.Enabled = enabled;
+            bEye.Enabled = beyeShow = txtPassword.Enabled = txtUsername.Enabled = enabled && !LockEnabled;
         }
         public bool IsPadLocked
         {
             get { return LockEnabled; }
             set
             {
-                // Unlocking re-masks the password, so clearing the lock never shows the text.
-                if (!value)
+                // Setting the lock either way re-masks the password, so the text is never left shown.
                 {
                     txtPassword.PasswordChar = '*'; // this statement string to make hide password
                 }
@@ -133,6 +133,9 @@ namespace EvveRo.CustomControls
                     lpassword.Enabled = txtPassword.Enabled = lusername.Enabled = txtUsername.Enabled = bPadlock.Enabled = bEye.Enabled = true;
                     break;
             }
+
+            if (LockEnabled)
+                bEye.Enabled = beyeShow = txtPassword.Enabled = txtUsername.Enabled = false;
 
             eyeShow();
         }
