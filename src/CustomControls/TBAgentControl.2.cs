@@ -360,12 +360,13 @@ namespace EvveRo.CustomControls
                 ResetToInitialState(bSave, TabSettings.DataSource);
                 SaveInitialValues(this);
 
-                DSTimers.AsyncUICntrlUserWatchDog_Off();
+                DSTimers.AsyncUICntrlUserWatchDog_On();
 
             }
             catch (Exception ex)
             {
                 MessageBox.Show($"[DS ERROR: Agent 1,{DSToolkitBase.LineNumber()}] - Failed when save tab Agent Devices! \n{ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                DSTimers.AsyncUICntrlUserWatchDog_On();
             }
         }
 
