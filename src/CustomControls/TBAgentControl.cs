@@ -359,12 +359,15 @@ namespace EvveRo.CustomControls
                 ResetToInitialState(bSave, TabSettings.DataSource);
 
                 SaveInitialValues(this);
-                DSTimers.AsyncUICntrlUserWatchDog_Off();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(string.Format("[DS ERROR: Agent 1,{0}] - Failed when save tab Agent Devices! \n{1}", DSToolkitBase.LineNumber(), ex.Message),
                     "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+            }
+            finally
+            {
+                DSTimers.AsyncUICntrlUserWatchDog_On();
             }
         }
 
