@@ -187,7 +187,7 @@ namespace EvveRo.CustomControls
                         {
                             new SqlParameter("@EntityID", SqlDbType.NVarChar, 200) {Value=Default.vEntity_EntityID },
                             new SqlParameter("@Entity_Key", SqlDbType.Int) {Value=(string.IsNullOrEmpty(Default.vEntity_Key) ? -1 : int.Parse(Default.vEntity_Key))  },
-                            new SqlParameter("@sparameter", SqlDbType.NVarChar, 50) {Value=sparameter},
+                            new SqlParameter("@sparameter", SqlDbType.NVarChar, sparameter.Length) {Value=sparameter},
                             new SqlParameter("@WritingDeviceName", SqlDbType.NVarChar, 200){ Value=DSC.DatabaseObjects.MainConnector.DataWarehouse.WritingDeviceName}
                         };
 
@@ -265,8 +265,8 @@ namespace EvveRo.CustomControls
             Default.ConfirmReturn = false;
             wObj.ShowDialog();
             // The reload rebuilds DWlist with the edited values. Because an ID includes server,
-            // database, schema and tenancy, selectedDW must still match an ID after this step for
-            // the update to find its entry.
+            // database, schema and tenancy, the active warehouse's entry is found again by its key
+            // after this step.
             FillDwGrid();
             if (DSConstantArea.EnvrmDominio_on && DSConstantArea.UIADM_on)
             {
@@ -274,7 +274,15 @@ namespace EvveRo.CustomControls
             }
             if (Default.ConfirmReturn)
             {
-                UpdateCurrentDwData();
+                foreach (var kv in DWlist)
+                {
+                    if (kv.Value.DataWarehouse_key == DSDataWarehouse.Key)
+                    {
+                        selectedDW = kv.Key;
+                        UpdateCurrentDwData();
+                        break;
+                    }
+                }
             }
         }
 
