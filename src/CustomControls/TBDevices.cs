@@ -903,6 +903,8 @@ namespace EvveRo.CustomControls
                                     , "", Default.gAppCnstETLProdNam, 100, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, false);
                         
                         // Reloading rebuilds dicAgentVersion to the new row order.
+                        if (IsPelvoTorUser)
+                            LoadPelvoTorDevices();
                         LoadClientDevices();
                     }
                     // Runs even when the user answers No.
