@@ -158,6 +158,7 @@ namespace EvveRo.CustomControls {
                 cNotificationType.SelectedIndex = 0;
             }
 
+            if (!string.IsNullOrEmpty(Default.vEntity_Key)) {
             entityAttribute = new DSC.DatabaseObjects.zEntityAttribute().GetZEntityAtribute(int.Parse(Default.vEntity_Key));
             // An Entity_Key of 0 means no attribute row exists yet. A default row is inserted with
             // PnLType "S", the current month as fiscal-year start (3 in March), an empty CYE and
@@ -173,6 +174,7 @@ namespace EvveRo.CustomControls {
                     ReportingDateSelection = 0
                 };
                 entityAttribute.InsertZEntityAtribute(entityAttribute);
+            }
             }
             // The snapshot has to be taken after every field is filled, so HasChanges compares
             // later edits against the loaded values and not against the designer defaults.
@@ -295,7 +297,7 @@ namespace EvveRo.CustomControls {
             var appPath = Path.GetFullPath(appFolder);
 
             // Verifica se o caminho é o mesmo ou está dentro do diretório da aplicação
-            if (workPath.StartsWith(appPath)) {
+            if (workPath.StartsWith(appPath, StringComparison.OrdinalIgnoreCase)) {
                 // A new folder is created if it is missing, then README.txt is downloaded into it.
                 // Because PathDirectoryWork changes first, the download goes to the new folder.
                 if (Default.PathDirectoryWork.Trim().ToLower() != workFolder) {
@@ -432,7 +434,7 @@ namespace EvveRo.CustomControls {
             }
             string vNewEntityClientInfo_Desc = "";
             VerifyChanger();
-            if (!Default.gAppFlagLockedmode) return false;
+            if (!Default.gAppFlagLockedmode || this.tSend.Text.Trim().Length > 200) return false;
             if (string.IsNullOrEmpty(this.tCname.Text.ToString().Trim())) {
                 MessageBox.Show("Please enter the Client Name.", "PelvoTor ETL Plus Settings", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                 return false;
@@ -504,14 +506,16 @@ namespace EvveRo.CustomControls {
                     WHERE Entity_Key = @Entity_Key;
                 SELECT Replace(convert(char(23), @UpdatedAt, 126), 'T', ' ') as UpdatedAt;";
                 bool vFlagSQLRewitinRuninng = false;
+                HashSet<int> vStatementDoneAux = new HashSet<int>();
                 // A match edits one statement and then breaks out, so the scan starts again from
-                // the beginning. The loop ends only after a full pass finds no statement with a
-                // non-empty name whose SQL still contains the old site ID.
+                // the beginning. The loop ends only after a full pass finds no statement, not yet
+                // edited, with a non-empty name whose SQL contains the old site ID.
                 while (!vFlagSQLRewitinRuninng) {
                     vFlagSQLRewitinRuninng = true;
                     foreach (KeyValuePair<int, DSStatement> itemDic in Default.dicStatement) {
                         if (itemDic.Value.vStatement_Name_Statement != "" &&
-                            itemDic.Value.vStatement_SQLStatement.Contains(Default.vEntity_EntityID.ToString().Trim())) {
+                            itemDic.Value.vStatement_SQLStatement.Contains(Default.vEntity_EntityID.ToString().Trim()) &&
+                            vStatementDoneAux.Add(itemDic.Key)) {
                             string vStatementAux = itemDic.Value.vStatement_SQLStatement;
                             // Each pass turns both "old." and "[old]." into "[new].". With old
                             // "abc" and new "xyz", "abc.dbo.T" becomes "[xyz].dbo.T", while
@@ -524,7 +528,7 @@ namespace EvveRo.CustomControls {
                                                             .Replace($"{Default.vEntity_EntityID.ToString().Trim()}.", $"[{this.tCsite.Text.ToString().Trim()}].");
                             }
                             // Prefixed names keep their "0_" prefix, so "0_abc" becomes "0_xyz".
-                            while (vStatementAux.Contains($"0_{Default.vEntity_EntityID.ToString().Trim()}")) {
+                            if (vStatementAux.Contains($"0_{Default.vEntity_EntityID.ToString().Trim()}")) {
                                 vStatementAux = vStatementAux.Replace($"0_{Default.vEntity_EntityID.ToString().Trim()}",
                                                                      $"0_{this.tCsite.Text.ToString().Trim()}");
                             }
