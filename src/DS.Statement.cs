@@ -383,6 +383,7 @@ namespace EvveRo
                     }
 
                     teditname.Text = virgin;
+                    string copyBase = virgin;
 
                     // Retries until no statement in any data source uses the name. The schema
                     // prefix, when present, is part of the comparison. For example, if
@@ -410,18 +411,18 @@ namespace EvveRo
                         mCopyCont = mCopyCont + 1;
 
                         // If a "- Copy" pattern already exists, remove the copy segment
-                        if (CopyPatternRegex.IsMatch(virgin))
+                        if (CopyPatternRegex.IsMatch(copyBase))
                         {
                             // Removes the " - Copy (n)" segment, measured with the current
                             // counter, so the new suffix replaces the old one instead of stacking.
                             // For example, "Orders - Copy (1)" with a counter of 1 becomes
                             // "Orders".
-                            virgin = virgin.Remove(virgin.IndexOf(" - Copy"), (" - Copy (" + mCopyCont.ToString() +
+                            copyBase = copyBase.Remove(copyBase.IndexOf(" - Copy"), (" - Copy (" + mCopyCont.ToString() +
                                                                                     ")").Length);
                         }
 
 
-                        teditname.Text = virgin + " - Copy (" + mCopyCont.ToString() + ")";
+                        teditname.Text = copyBase + " - Copy (" + mCopyCont.ToString() + ")";
                     }
 
 
