@@ -426,6 +426,7 @@ namespace EvveRo
 					// dictionary is never walked across a DSStatementEdit call. The outer loop
 					// ends only when a full pass finds nothing left to edit.
 					bool lbTreat = false;
+					var lvTreated = new HashSet<string>();
 
 					while (!lbTreat)
 					{
@@ -434,7 +435,8 @@ namespace EvveRo
 						//--
 						foreach (var item in Default.dicStatement)
 						{
-							if (item.Value.vStatement_Name_Statement != "" && item.Value.vStatement_SQLStatement.Contains(Default.vEntity_EntityID.ToString().Trim()))
+							if (item.Value.vStatement_Name_Statement != "" && item.Value.vStatement_SQLStatement.Contains(Default.vEntity_EntityID.ToString().Trim()) &&
+								lvTreated.Add(item.Value.vStatement_ID.ToString()))
 							{
 								string lsStatement = item.Value.vStatement_SQLStatement;
 
@@ -730,6 +732,10 @@ namespace EvveRo
 					MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
 				bSave.Enabled = false;
 				return;
+			}
+			if (Default.gAppFlagLockedmode)
+			{
+				bSave.Enabled = true;
 			}
 			if (Default.vEntity_EntityID != tCsite.Text.ToString().Trim() ||
 				Default.vEntity_Name_Entity != tCname.Text.ToString().Trim() ||
