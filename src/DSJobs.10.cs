@@ -217,7 +217,7 @@ namespace EvveRo
                     UPDATE [AgentProtocol] WITH (ROWLOCK, UPDLOCK) 
                             SET [ReturnCode] = {0},[Return] = 'Process Concluded'  
                             From [AgentProtocol] WHERE [RequestCode] = {1} AND 
-                                ([LastRefreshBg] = null or DateAdd(ss, {2}, LastRefreshBg) < getdate()) AND 
+                                ([LastRefreshBg] IS NULL or DateAdd(ss, {2}, LastRefreshBg) < getdate()) AND 
                                 [AgentProtocol].Entity_Key = @Entity_Key 
                     SELECT  J.Job_Key,
                             J.[Name_Job],
@@ -274,8 +274,8 @@ namespace EvveRo
                     {
                         dicJobTooltip = new Dictionary<int, string>();
 
-                        // Statuses are paired with job rows by position, not by key. Their order
-                        // must match the ORDER BY on Job_Key rows.
+                        // Statuses are paired with job rows by key, as the LEFT JOIN can return a
+                        // job more than once.
                         List<ds.tools.lib.DSJobStatus> jobStatus = GetJobsState();
 
                         int runnigcontrol = 0;
@@ -288,9 +288,10 @@ namespace EvveRo
                             // "|".Split gives two empty strings, so x[0] is "" when no status
                             // exists for this row.
                             var x = "|".Split('|');
-                            if (jobStatus.Count > runnigcontrol)
+                            var jobState = jobStatus.Find(j => j.Job_Key == Job_Key.ToString());
+                            if (jobState != null)
                             {
-                                x = GetStatusWord(jobStatus[runnigcontrol]).Split('|');
+                                x = GetStatusWord(jobState).Split('|');
                             }
 
                             // The LEFT JOIN can return one job more than once. Only the first row
@@ -341,17 +342,17 @@ namespace EvveRo
                                 vRefreshSchedule_ReturnCodeStatus.Add(Int32.Parse(reader.GetValue(26).ToString().Trim()));
                                 vRefreshSchedule_StatusRunning.Add(x[0]);
                                 dicJobTooltip.Add(Job_Key, MountToolTip(runnigcontrol));
+                                runnigcontrol = runnigcontrol + 1;
                             }
                             else
                             {
-                                if (vRefreshSchedule_StatusRunning.Count > runnigcontrol)
+                                int iJob = Default.vRefreshSchedule_Job_Key.IndexOf(Job_Key);
+                                if (vRefreshSchedule_StatusRunning.Count > iJob)
                                 {
-                                    vRefreshSchedule_StatusRunning[runnigcontrol] = x[0];
-                                    dicJobTooltip[Job_Key] = MountToolTip(runnigcontrol);
+                                    vRefreshSchedule_StatusRunning[iJob] = x[0];
+                                    dicJobTooltip[Job_Key] = MountToolTip(iJob);
                                 }
                             }
-
-                            runnigcontrol = runnigcontrol + 1;
                         }
                     }
 
@@ -522,6 +523,7 @@ namespace EvveRo
             vRefreshSchedule_LastRun.Clear();
             vRefreshSchedule_DeviceName.Clear();
             vRefreshSchedule_AgentKey.Clear();
+            vRefreshSchedule_ReturnCodeStatus.Clear();
             vRefreshSchedule_RefreshLoadType.Clear();
             vRefreshSchedule_Frequency_Type.Clear();
             vRefreshSchedule_Frequency_BgDate.Clear();
@@ -554,16 +556,14 @@ namespace EvveRo
             // End - Dynamic Arrays
         }
         /// <summary>
-        /// IndexOf returns the first equal item, so the position in jobStatus is taken as the row
-        /// index. jobStatus must be no longer than the status list, or the assignment throws.
+        /// GetStatusWord stores each status at the row whose job key matches, as a job with
+        /// several protocol rows has several entries in jobStatus.
         /// </summary>
         private void RefreshStatusAndNextRun(List<ds.tools.lib.DSJobStatus> jobStatus)
         {
             foreach (var item in jobStatus)
             {
-                var index = jobStatus.IndexOf(item);
-                var x = GetStatusWord(item).Split('|');
-                vRefreshSchedule_StatusRunning[index] = x[0];
+                GetStatusWord(item);
             }
         }
         /// <summary>
