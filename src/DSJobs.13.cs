@@ -2543,7 +2543,7 @@ namespace EvveRo
             CWeek.DisplayMember = "1";
             CWeek.DropDownStyle = ComboBoxStyle.DropDownList;
             CWeek.FormattingEnabled = true;
-            CWeek.Items.AddRange(new object[] { "Monday", "Tuesday", "Fourth", "Fifth", "Friday", "Saturday", "Sunday", "Day", "Weekday", "Weekendday" });
+            CWeek.Items.AddRange(new object[] { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday", "Day", "Weekday", "Weekendday" });
             CWeek.Location = new Point(117, 170);
             CWeek.Name = "CWeek";
             CWeek.Size = new Size(93, 21);
