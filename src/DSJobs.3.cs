@@ -265,9 +265,12 @@ namespace EvveRo
                                             SPParam = Convert.ToInt32(DSDataMoveMode.TwoToTwo).ToString() + SPParam.ToString().Substring(Convert.ToInt32(DSDataMoveMode.OneToOne).ToString().Length);
                                         }
 
-                                        lstParam.Add(new SqlParameter($"@Object_Name_{TypeId}_{Script_Key}_", System.Data.SqlDbType.VarChar) { Value = ScriptName });
-                                        lstParam.Add(new SqlParameter($"@Object_Param_{TypeId}_{Script_Key}_", System.Data.SqlDbType.VarChar) { Value = SPParam });
-                                        lstParam.Add(new SqlParameter($"@Object_Rote_{TypeId}_{Script_Key}_", System.Data.SqlDbType.VarChar) { Value = SPName });
+                                        if (!lstParam.Any(p => p.ParameterName == $"@Object_Name_{TypeId}_{Script_Key}_"))
+                                        {
+                                            lstParam.Add(new SqlParameter($"@Object_Name_{TypeId}_{Script_Key}_", System.Data.SqlDbType.VarChar) { Value = ScriptName });
+                                            lstParam.Add(new SqlParameter($"@Object_Param_{TypeId}_{Script_Key}_", System.Data.SqlDbType.VarChar) { Value = SPParam });
+                                            lstParam.Add(new SqlParameter($"@Object_Rote_{TypeId}_{Script_Key}_", System.Data.SqlDbType.VarChar) { Value = SPName });
+                                        }
 
                                         // Group types never get a [Script] row or an entry in
                                         // sStatement_Key. Each other step updates its row when it
