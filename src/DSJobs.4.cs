@@ -63,11 +63,10 @@ namespace EvveRo
                             // A statement not found in the dictionary is recorded with key -1.
                             lKey = (LineInDictionary == null ? -1 : LineInDictionary.vStatement_ID);
 
-                            // For a found statement, the empty pKey is appended before its ID.
-                            // Before anything else is in the list it adds nothing. For example,
-                            // found IDs 5 then 7 give "5;;7", while a single missing item gives
-                            // "-1".
-                            if (lKey >= 0)
+                            // For a found statement, pKey is appended before its ID only when it
+                            // is not empty. For example, found IDs 5 then 7 give "5;7", while a
+                            // single missing item gives "-1".
+                            if (lKey >= 0 && pKey != "")
                             {
                                 this.vJobStep_KeyItem = this.vJobStep_KeyItem + (this.vJobStep_KeyItem == "" ? "" : ";") + pKey;
                             }
@@ -327,17 +326,27 @@ namespace EvveRo
         }
 
         /// <summary>
-        /// This returns "&lt;status&gt;|&lt;next run&gt;". It also stores the status at index
-        /// Job_Key - 1, treating job key n as row n-1.
+        /// This returns "&lt;status&gt;|&lt;next run&gt;". It also stores the status at the row
+        /// whose job key matches Job_Key.
         /// </summary>
         private string GetStatusWord(ds.tools.lib.DSJobStatus jobstatus)
         {
             string ret = ds.tools.lib.DSJobStatus.GetStatusJob3words(jobstatus);
             // Int32.Parse throws when Job_Key is not numeric.
-            int lkey = Int32.Parse(jobstatus.Job_Key) - 1;
+            int jobKey = Int32.Parse(jobstatus.Job_Key);
+            int lkey = -1;
+            for (int i = 0; i < Default.vRefreshSchedule_Job_Key.Count; i++)
+            {
+                if (Default.vRefreshSchedule_Job_Key[i].ToString().Trim() == jobKey.ToString())
+                {
+                    lkey = i;
+                    break;
+                }
+            }
 
-            // The write is skipped when that index lies past the end of the list.
-            if (vRefreshSchedule_StatusRunning.Count > lkey)
+            // The write is skipped when no row has that key or the index lies past the end of the
+            // list.
+            if (lkey >= 0 && vRefreshSchedule_StatusRunning.Count > lkey)
             {
                 vRefreshSchedule_StatusRunning[lkey] = ret;
             }
@@ -420,6 +429,12 @@ namespace EvveRo
                 lJobStep_Line.RemoveAt(this.BatchList.CurrentRow.Index);
                 lJobStep_Checkd.RemoveAt(this.BatchList.CurrentRow.Index);
                 lRefreshScheduleTable_LoadType.RemoveAt(this.BatchList.CurrentRow.Index);
+                // Loaded jobs (LoadAllJobs) and Create_Job's first job do not fill every one of
+                // these two lists, so an index past their end has nothing to remove.
+                if (this.BatchList.CurrentRow.Index < vRefreshSchedule_ReturnCodeStatus.Count)
+                    vRefreshSchedule_ReturnCodeStatus.RemoveAt(this.BatchList.CurrentRow.Index);
+                if (this.BatchList.CurrentRow.Index < vRefreshSchedule_DefaultRefresh.Count)
+                    vRefreshSchedule_DefaultRefresh.RemoveAt(this.BatchList.CurrentRow.Index);
 
                 // When only one row remains, the selection is cleared after removing it because no
                 // row is left to select.
