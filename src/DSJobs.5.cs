@@ -215,7 +215,7 @@ namespace EvveRo
                                         tProject_Name.Text = dftJobStep_Name_Item[itemp1];
                                         string[] sTableCSV = new string[] { "" };
 
-                                        sTableCSV = ((string[])lJobStep_Parameters[BatchList.CurrentRow.Index])[itemp1].Split(',');
+                                        sTableCSV = ((string[])lJobStep_Parameters[BatchList.CurrentRow.Index])[Array.IndexOf((string[])lJobStep_KeyItem[BatchList.CurrentRow.Index], stJobStep_KeyItem[iaux])].Split(',');
                                         itemp1 = Array.FindIndex(dftJobStep_KeyItem, x => x.Equals(sTableCSV[0]));
                                         tTableauDS.Text = dftJobStep_KeyItem[itemp1];
                                         tProject_Name.Text = dftJobStep_Name_Item[itemp1];
