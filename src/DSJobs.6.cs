@@ -529,7 +529,14 @@ namespace EvveRo
 
                 // Tree nodes and lreferencetems share positions: entry n maps tree node n to its
                 // slot in the step arrays. Removing both at the same index keeps them matched.
+                int vSlot = int.Parse(lreferencetems[index].ToString());
                 lreferencetems.RemoveAt(index);
+                for (int vr = 0; vr < lreferencetems.Count; vr++)
+                {
+                    int vRef = int.Parse(lreferencetems[vr].ToString());
+                    if (vRef > vSlot)
+                        lreferencetems[vr] = lreferencetems[vr] is string ? (object)(vRef - 1).ToString() : vRef - 1;
+                }
 
                 CtrlTVNodes.BeginUpdate();
                 CtrlTVNodes.Nodes.RemoveAt(index);
