@@ -182,7 +182,7 @@ namespace EvveRo
                         RefreshControl.RFSH121ObjId.Add(TagObjectKeytoID(CtrlTVNodes.SelectedNode.Tag.ToString()));
                         RefreshControl.RFSH121Type.Add(ObjectKeytoType(CtrlTVNodes.SelectedNode.Tag.ToString()).ToString());
                         RefreshControl.RFSH121Parameter.Add(((string[])lJobStep_Parameters[BatchList.CurrentRow.Index])[int.Parse(lreferencetems[int.Parse(CtrlTVNodes.SelectedNode.Index.ToString())].ToString())].ToString().Replace("NULL", ""));
-                        Default.DSUtilLog("" + DSSecurity.User_UserName + ", Command Line Running: " + _Parameters[1], "", DSConstantArea.ETLExecutableName, 100, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
+                        Default.DSUtilLog("" + DSSecurity.User_UserName + ", Command Line Running: " + _Parameters[0], "", DSConstantArea.ETLExecutableName, 100, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
                         
                         SetSteps.ObjectID = int.Parse(TagObjectKeytoID(CtrlTVNodes.SelectedNode.Tag.ToString()));
                         SetSteps.ObjectType = ObjectKeytoType(CtrlTVNodes.SelectedNode.Tag.ToString());
