@@ -253,8 +253,14 @@ namespace EvveRo
                 }
                 _suppressCtrlTVNodesAfterSelect = false;
             }
-            catch
+            catch (Exception ex)
             {
+                if (DSLog.bDebug_on)
+                    Default.DSDebugMode(ex.Message);
+            }
+            finally
+            {
+                _suppressCtrlTVNodesAfterSelect = false;
             }
         }
 
