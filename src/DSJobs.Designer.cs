@@ -406,6 +406,9 @@ namespace EvveRo
                     case "Saturday":
                         vRefreshSchedule_Frequency_Monthly_DayC[BatchList.CurrentRow.Index] = vRefreshSchedule_Frequency_Monthly_DayC[BatchList.CurrentRow.Index].ToString().Substring(0, 3) + "Sat";
                         break;
+                    case "Sunday":
+                        vRefreshSchedule_Frequency_Monthly_DayC[BatchList.CurrentRow.Index] = vRefreshSchedule_Frequency_Monthly_DayC[BatchList.CurrentRow.Index].ToString().Substring(0, 3) + "Sun";
+                        break;
                     case "Weekday":
                         vRefreshSchedule_Frequency_Monthly_DayC[BatchList.CurrentRow.Index] = vRefreshSchedule_Frequency_Monthly_DayC[BatchList.CurrentRow.Index].ToString().Substring(0, 3) + "WKD";
                         break;
