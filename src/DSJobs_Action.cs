@@ -212,7 +212,7 @@ namespace EvveRo
                                                         AgentCommand.Execute,
                                                         (int)JobAgent.Status.Run,
                                                         AgentCommand.Execute,
-                                                        DSUtil.MasterDevicePK,
+                                                        ReqDevice_PK,
                                                         (int)JobAgent.Status.Run,
                                                         1 //Enabled
                                                         );
