@@ -843,18 +843,20 @@ namespace EvveRo
                             }
                             TreeNodeCollection tns = node.Nodes;
                             DSToolkit.GetDsDwCard(Default.dicDataSource[dskey], Default.dicStatement.Count(d => d.Value.vStatement_DataSource_Key == dskey));
+                            int selectedStatementBackup = SelectedStatementID;
                             foreach (TreeNode ntable in tns)
                             {
                                 try
                                 {
                                     // SelectedStatementID is overwritten for each table. After the
-                                    // loop it holds the last table's key.
+                                    // loop it is set back to its earlier value.
                                     SelectedStatementID = int.Parse(ntable.Name);
                                     SetCardToDWnode(Default.dicStatement[SelectedStatementID].vStatement_Name_Statement, Default.dicStatement[SelectedStatementID].vStatement_ID
                                     , LlControl.ToString(), Default.dicStatement[SelectedStatementID].Work_Ctrl_isFreeze == 1 ? 1 : 0);
                                 }
                                 catch { }
                             }
+                            SelectedStatementID = selectedStatementBackup;
                         }
                     }
                     if (key > 0)
