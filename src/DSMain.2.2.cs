@@ -220,6 +220,7 @@ namespace EvveRo
                             return;
 
                         DSDatasource.MappingDatasource(true, aStatement.vStatement_DataSource_Key, sOriginalTableName);
+                        return;
                     }
 
                     if (DSDesign.sourceTargetlist.Count > 0)
@@ -424,8 +425,8 @@ namespace EvveRo
             try
             {
                 if (node != null && node.Level > 0
-                    && Default.dicStatement.ContainsKey(Int32.Parse(node.Name))
-                    && Default.dicStatement[Int32.Parse(node.Name)].vStatement_ObjectType ==
+                    && Default.dicStatement.ContainsKey(Int32.Parse(node.Level == 1 ? node.Name : node.Parent.Name))
+                    && Default.dicStatement[Int32.Parse(node.Level == 1 ? node.Name : node.Parent.Name)].vStatement_ObjectType ==
                     (int) DSStatement.StatementObjectType.DW_Table)
                 {
                     tPK.Enabled = tEditPK.Enabled = lLTSort.Enabled = PKRequired.Enabled = cUpdatedate.Enabled = cOptionValue.Enabled = lOperator.Enabled =
