@@ -564,6 +564,7 @@ namespace EvveRo
                 // the run.
                 Enabled = true;
                 toolTipBtn.Active = true;
+                tNotificationandAccessControl.Start();
                 DSTimers.AsyncUICntrlUserWatchDog_On();
             }
             ControlUIBlockUse();
