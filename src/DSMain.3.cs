@@ -655,7 +655,7 @@ namespace EvveRo
 
                   // Nodes are collected and added in one call; with one node or a requested key
                   // only the first entry is added.
-                  if (dsKey > 0 || datanodeList.Count == 1)
+                  if (datanodeList.Count > 0 && (dsKey > 0 || datanodeList.Count == 1))
                   {
                       tvwSourceTables.Nodes.Add(datanodeList[0]);
                   }
@@ -871,9 +871,11 @@ namespace EvveRo
                     break;
                 case DataSource_Type.SQLITE:
                     CTDataSQLite gDataSQLite = new CTDataSQLite(dsKey);
+                    _ = gDataSQLite.ShowDialog();
                     break;
                 case DataSource_Type.MARIADB:
                     CTDataSMariaDb gDataSMariaDb = new CTDataSMariaDb(dsKey);
+                    _ = gDataSMariaDb.ShowDialog();
                     break;
             }
 
