@@ -336,7 +336,7 @@ namespace EvveRo
                     var tableName = DSToolkitBase.DSUnBracket(dt.Value.showName);
                     // This requires a root node named after the key; Nodes[key] returns null when
                     // there is none.
-                    if (!tvwSourceTables.Nodes[dataSourceKey.ToString()].Nodes.ContainsKey(tableName))
+                    if (!tvwSourceTables.Nodes[dataSourceKey.ToString()].Nodes.ContainsKey(tableName.StartsWith("dbo.") ? tableName.Replace("dbo.", "") : tableName))
                     {
                         if (tableName.StartsWith("dbo."))
                         {
