@@ -542,7 +542,7 @@ namespace EvveRo
 
         /// <summary>
         /// Case-insensitive search of level-1 node texts. It only looks under roots whose text
-        /// after the first '-' equals schema exactly, e.g. "Sales - dw" yields "dw".
+        /// after the last '-' equals schema exactly, e.g. "Sales - dw" yields "dw".
         /// </summary>
         private bool FindNodeText(TreeNodeCollection nodes, string textToFind, string schema) // Method to find if Table exists
         {
@@ -555,7 +555,8 @@ namespace EvveRo
                 }
                 else if (node.Level == 0)
                 {
-                    if (node.Nodes.Count > 0 && node.Text.Split('-')[1].Trim().Equals(schema))
+                    int dashIndex = node.Text.LastIndexOf('-');
+                    if (node.Nodes.Count > 0 && dashIndex >= 0 && node.Text.Substring(dashIndex + 1).Trim().Equals(schema))
                     {
                         hasEqual |= FindNodeText(node.Nodes, textToFind, schema);
                     }
