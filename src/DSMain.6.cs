@@ -436,6 +436,7 @@ namespace EvveRo
                     if (tnDSMain == null)
                         return;
                     int iconCode = 0;
+                    var savedStatementID = SelectedStatementID;
                     using (SqlConnection oCn = new SqlConnection(EvveRo.RENBELIX.DatabaseObjects.MainConnector.MetaDataSystem.ConnectionStrings))
                     {
                         try
@@ -485,8 +486,8 @@ namespace EvveRo
                         {
                             try
                             {
-                                // The loop leaves SelectedStatementID set to the last table under
-                                // this node.
+                                // The loop sets SelectedStatementID to each table under this node;
+                                // the previous value is restored after the node is redrawn.
                                 SelectedStatementID = int.Parse(tn.Name);
                                 // Only tables refreshed at or after the entity load time get their
                                 // card redrawn.
@@ -504,6 +505,7 @@ namespace EvveRo
                             }
                         }
                     }
+                    SelectedStatementID = savedStatementID;
                     tnDSMain.SelectedImageIndex = iconCode;
                     tnDSMain.ImageIndex = iconCode;
                     // The three metadata id lists are cleared together once the node is redrawn.
