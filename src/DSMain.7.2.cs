@@ -32,8 +32,18 @@ namespace EvveRo
         #region Class
 
         #region Event
+        private bool _leaveConfirmed;
+        private bool _saveAborted;
+
         private void Form_Close_Click(object sender, EventArgs e)
         {
+            if (!bBack.Visible && Default.gAppFlagLockedmode && Editmode != 30 && (StatementStatus > 0 || Editmode == 1))
+            {
+                if (MessageBox.Show("Leave without saving ?", Text.ToString(), MessageBoxButtons.YesNo,
+                        MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.No)
+                    return;
+                _leaveConfirmed = true;
+            }
             try
             {
                 DisableTwDWTablesSelectRun();
@@ -100,16 +110,8 @@ namespace EvveRo
                 return;
             }
 
-            // Sinaliza cancelamento para a task de monitoramento
-            _cts.Cancel();
-
-            tProcessExecutionNotification.Stop();
-            tQueryHighlight.Stop();
-            Default.cancelToken.Cancel();
-
-
             // Editmode 30 is the value set after a save, so a just-saved form skips the prompt.
-            if (Default.gAppFlagLockedmode && Editmode != 30)
+            if (Default.gAppFlagLockedmode && Editmode != 30 && !_leaveConfirmed)
             {
                 if (StatementStatus > 0 || Editmode == 1)
                 {
@@ -122,6 +124,13 @@ namespace EvveRo
                     }
                 }
             }
+
+            // Sinaliza cancelamento para a task de monitoramento
+            _cts.Cancel();
+
+            tProcessExecutionNotification.Stop();
+            tQueryHighlight.Stop();
+            Default.cancelToken.Cancel();
             // libera a entidade
 
             Default.User_UnLock(Default.vEntity_Key);
@@ -152,6 +161,7 @@ namespace EvveRo
         {
             try
             {
+                _saveAborted = false;
                 if ((Editmode == 1) || StatementModify)
                 {
 
@@ -159,7 +169,10 @@ namespace EvveRo
                                         tQname.Text.ToString().Trim() + "? ", Text.ToString(),
                             MessageBoxButtons.YesNo,
                             MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
+                    {
+                        _saveAborted = true;
                         return;
+                    }
 
                     Confirm();
                     if (Editmode == 1)
@@ -177,6 +190,7 @@ namespace EvveRo
                                             " This string will not be allowed, check the content.", Text.ToString(),
                                 MessageBoxButtons.OK,
                                 MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+                            _saveAborted = true;
                             return;
                         }
                 }
@@ -292,9 +306,9 @@ namespace EvveRo
                 return;
             }
 
-            // On the UI thread, SaveAllAction is moved to a thread-pool thread. Otherwise it is
+            // On the UI thread, SaveAllAction runs directly. Otherwise it is
             // marshalled to the UI thread and runs synchronously.
-            await Task.Run(() => SaveAllAction());
+            await Task.FromResult(SaveAllAction());
         }
 
 
@@ -336,6 +350,8 @@ namespace EvveRo
                 }
 
                 PerformSaveOperations();
+                if (_saveAborted)
+                    return false;
 
                 if (!string.IsNullOrEmpty(Default.vEntity_Name_Entity))
                     ReloadMetadataAfterSave();
@@ -353,8 +369,8 @@ namespace EvveRo
                 RestorePreviousParseState(IsParse);
                 EnsureWatchdogIsRunning();
             }
-            // true is returned also after a logged exception. false only means the preconditions
-            // or the lock check failed.
+            // true is returned also after a logged exception. false means the preconditions
+            // or the lock check failed, or the save was stopped before it ran.
             return true;
         }
 
@@ -401,6 +417,11 @@ namespace EvveRo
             lTurnOffBuildColumnsList();
 
             PSaveAll();
+            if (_saveAborted)
+            {
+                tNotificationandAccessControl.Start();
+                return;
+            }
 
             DSInstanceControl.MainSelectControl = DSInstanceControl.SelectControl.Edit;
 
@@ -778,7 +799,7 @@ namespace EvveRo
                 if ((Editmode == 1) || StatementModify)
                 {
                     if (MessageBox.Show("Do you want to confirm the changes to Table " +
-                                        Default.dicStatement[LastSelectedStatementID].vStatement_Name_Statement +
+                                        (Default.dicStatement.TryGetValue(LastSelectedStatementID, out var lastStatement) ? lastStatement.vStatement_Name_Statement : tQname.Text.Trim()) +
                                         "?", Text.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question,
                             MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                     {
