@@ -155,6 +155,7 @@ namespace EvveRo
 									DSC.DSInstanceControl.RunIDInstance_Force = IDInstance_Old;
 								break;
 						}
+							DSC.DSInstanceControl.RunIDInstance_Force = IDInstance_Old;
 						}
 
                     // The date is stamped only on the row with VersionSequential 0, and then every
@@ -354,9 +355,9 @@ namespace EvveRo
 				Default.ETLExit(0, IconCode_DSDW);			
 			}
 			this.bBack.Visible = false;
-			// The search box stays visible only while the search button shows the source_delete
-			// image.
-			this.tSearch.Visible = bSearch.Image == EvveRo.Properties.Resources.source_delete;
+			// The search box keeps its state: bSearch_Click shows it together with the
+			// source_delete image on the search button (each Resources access makes a new bitmap,
+			// so the image itself cannot be compared).
 			this.bhelp.Visible = this.bSettings.Visible = 
 				this.bLog.Visible = this.bSearch.Visible = this.bOpenDSJob.Visible = true;
 			this.Form_Close.Visible = this.bSaveall.Visible = true;
