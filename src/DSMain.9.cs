@@ -175,6 +175,7 @@ namespace EvveRo
                             }
                             catch
                             {
+                                throw;
                             }
                         }
                         #endregion
@@ -315,6 +316,7 @@ namespace EvveRo
             x.ShowDialog();
             Default.DSGetInterface_footnote(); lResale.Text = Default.sInterface_footnote.ToString().Trim();
             this.Visible = true;
+            tProcessExecutionNotification.Start();
             Edit_display();
         }
 
@@ -516,6 +518,10 @@ namespace EvveRo
             }
             if (!Default.gAppFlagLockedmode) return;
             if (SortMode == 1)
+            {
+                return;
+            }
+            if (LastSelectedStatementID == -1)
             {
                 return;
             }
