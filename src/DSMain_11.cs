@@ -188,6 +188,7 @@ public partial class DSMain : Form
 		{
 			return;
 		}
+		bool wasStatementModified = StatementModify;
 		try
 		{
 			RefreshControl.Work_JobType = LlControl;
@@ -226,7 +227,7 @@ public partial class DSMain : Form
 			Default.DSUtilLog($"[DS ERROR: ERL 1022] - bSave_Click - {ex.Message}", Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 39, false, DSLog.bDebug_on, DSUL_DisplayMessage: true);
 		}
 		SaveInMemory(int.Parse(parentNode.Name));
-		if (IsParse && StatementModify)
+		if (IsParse && wasStatementModified)
 		{
 			try
 			{
@@ -633,6 +634,7 @@ public partial class DSMain : Form
 				if (Default.metadataObj.ContainsKey(parentDsKey) && Default.metadataObj[parentDsKey].tables.ContainsKey(node.Name) && Default.metadataObj[parentDsKey].tables[node.Name].fields.Count == 0)
 				{
 					MessageBox.Show("This table has no columns, it cannot be added to the Data Warehouse.", nodeText, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
+					return;
 				}
 				// Only a sync from a node showing the view icon (50) adds the table as a viewer.
 				bool setAsViewer = _isSync && node.ImageIndex == 50;
