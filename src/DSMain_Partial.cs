@@ -221,14 +221,16 @@ namespace EvveRo
                 }
 
                 // Views and other non-table objects leave every load-type radio disabled and
-                // unchecked. The return skips the delta text, the radio selection, bFreeze and the
-                // re-enable of the option handler below.
+                // unchecked. The return skips the delta text and the radio selection below, but
+                // bFreeze is still loaded and the option handler re-enabled.
                 if (RefreshControl.ObjectType != (int)ObjectType.Table)
                 {
                     rLTAPP.Enabled =
                     rLTUPD.Enabled =
                     rLTRWC.Enabled =
                     rLTRPC.Enabled = false;
+                    bFreeze = (stm.Work_Ctrl_isFreeze == 1);
+                    EnableCOptionSelectedIndexChangedRun();
                     return;
                 }
 
