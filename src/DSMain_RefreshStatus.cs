@@ -448,6 +448,7 @@ namespace EvveRo
                 // the form is never left disabled.
                 this.Enabled = true;
                 toolTipBtn.Active = true;
+                tNotificationandAccessControl.Start();
                 DSTimers.AsyncUICntrlUserWatchDog_On();
             }
 
