@@ -79,11 +79,12 @@ namespace EvveRo
             string sProcesseName = System.Diagnostics.Process.GetCurrentProcess().ProcessName.ToString();
 
             System.Diagnostics.Process[] _Processes = System.Diagnostics.Process.GetProcesses();
-            // Declared once for the whole scan, so a true value carries on to later matching
-            // processes until one of the Entity_ID checks clears it.
+            // Declared once for the whole scan and cleared for each process, so a kill decision
+            // never carries on to a later process.
             bool CloseDependent = false;
             for (int i = 0; i < _Processes.Length; i++)
             {
+                CloseDependent = false;
                 // StartsWith already covers equality, so any process whose name begins with the
                 // product name, in any case, is a candidate.
                 if (_Processes[i].ProcessName.ToLower() == Application.ProductName.ToLower() ||
@@ -100,8 +101,7 @@ namespace EvveRo
                             continue;
                         }
                         // With no run id, nothing in this branch sets CloseDependent. Entity_ID
-                        // alone can therefore only cancel a kill decision carried over from
-                        // earlier, never start one. With neither value, every matching process
+                        // alone therefore never marks a process for a kill. With neither value, every matching process
                         // except the environment agent is marked for a kill.
                         if (DSInstanceControl.DSProcessRunID > 0 || !string.IsNullOrEmpty(Entity_ID))
                         {
@@ -132,7 +132,7 @@ namespace EvveRo
                                     {//New, KC APP                                            
                                         // The run id is matched with a leading space, as in " 42",
                                         // against the text GetCommandLine returns.
-                                        if (ArgumentInProcess.Contains(string.Format(" {0}", DSInstanceControl.DSProcessRunID)))
+                                        if (Regex.IsMatch(ArgumentInProcess, string.Format(@" {0}(\s|$)", DSInstanceControl.DSProcessRunID)))
                                         {
                                             CloseDependent = true;
                                         }
@@ -234,7 +234,7 @@ namespace EvveRo
                                                         [PID] is not null and 
                                                         [Status] = {5})
 
-                                        SELECT @RefreshRunIDG = PID From RefreshRunIDG WHERE [PID] is not null 
+                                        SELECT @RefreshRunIDG = ISNULL(STRING_AGG(PID, ', '), '') From RefreshRunIDG WHERE [PID] is not null 
                                         
                                         UPDATE [AgentProtocol] SET [End_This_PID] = null,End_All_PID = null, PID = null,
 																	            Status = {6}, 
@@ -292,11 +292,9 @@ _SQLWhere.Replace("RefreshRunID", "RequestRunID")), true, null
                                     {
                                         // The skip test looks at the command line of the process
                                         // from the outer scan, not at the PID taken from the
-                                        // database. When that command line is empty, every PID is
-                                        // skipped, and it is always empty when neither a run id
-                                        // nor Entity_ID was given. ContainsKey also keeps the Add
+                                        // database. ContainsKey also keeps the Add
                                         // below from throwing on a PID already recorded.
-                                        if (string.IsNullOrEmpty(ArgumentInProcess) || (DSC.DatabaseObjects.LoadControl.RefreshControl.DependentControl.Count>0 &&
+                                        if ((DSC.DatabaseObjects.LoadControl.RefreshControl.DependentControl.Count>0 &&
                                              DSC.DatabaseObjects.LoadControl.RefreshControl.DependentControl.ContainsKey(int.Parse(_PIDG[v].Trim()))))
                                         {
                                             continue;
@@ -530,6 +528,7 @@ _SQLWhere.Replace("RefreshRunID", "RequestRunID")), true, null
                     proc.StartInfo.Arguments = execparam;
                 }
                 proc.Start();
+                proc.BeginOutputReadLine();
                 try
                 {
                     if (!string.IsNullOrEmpty(AlternateAliasName))
