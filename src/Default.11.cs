@@ -72,7 +72,8 @@ namespace EvveRo
                             string _password = currentDataSourceDW.vDataSource_Password?.Trim();
                             string _username = currentDataSourceDW.vDataSource_Username?.Trim();
                             // Masking runs only when the warehouse password or username occurs in
-                            // the text. Only occurrences followed by ';' or '"' are replaced.
+                            // the text. Username occurrences followed by ';' or '"' are replaced;
+                            // the password is replaced wherever it occurs.
                             if ((!String.IsNullOrEmpty(_password) && DSUL_MSN.Contains(_password)) ||
                                 (!String.IsNullOrEmpty(_username) && DSUL_MSN.Contains(_username)))
                             {
@@ -80,6 +81,10 @@ namespace EvveRo
                                     .Replace(_username + ';', "*****")
                                     .Replace(_password + "\"", "*****")
                                     .Replace(_username + "\"", "*****");
+                                if (!String.IsNullOrEmpty(_password))
+                                {
+                                    DSUL_MSN = DSUL_MSN.Replace(_password, "*****");
+                                }
                                 // Restores fixed phrases that the masking above rewrote because
                                 // the credential text also occurs inside them.
                                 DSUL_MSN = DSUL_MSN.Replace("@*****.", "@pelvotor.").Replace("***** IP", "PelvoTor IP").Replace("***** E", "PelvoTor E");
