@@ -123,7 +123,7 @@ namespace EvveRo
                                                                              (int)DSDomain.AgentRequest.RoundTrip,
                                                                              string.IsNullOrEmpty(vUser_Key) ? "0" : vUser_Key,
                                                                              (int)DSDomain.AgentRequest.RoundTrip,
-                                                                             (int)DSDomain.AgentProtocol_ReturnCode.Success,
+                                                                             (int)DSDomain.AgentProtocol_Status.Inprogress,
                                                                              1,
                                                                              (int)DSDomain.Job_Status.Success
                                                          );
