@@ -299,10 +299,16 @@ namespace EvveRo
             // Up to three attempts. Any failure moves to the next attempt, and after the third the
             // method returns without raising.
             int MIA_tr = 3;
+            System.Collections.Generic.List<DSStatementColumns> MIA_added = new System.Collections.Generic.List<DSStatementColumns>();
             for (int MIA_t = 0; MIA_t < MIA_tr; MIA_t++)
             {
                 try
                 {
+                    foreach (DSStatementColumns MIA_c in MIA_added)
+                    {
+                        dicStatement[MIA_c.StatementID].vStamentColumnsList.Remove(MIA_c);
+                    }
+                    MIA_added.Clear();
                     using (SqlConnection MDA_SqlConnection = new SqlConnection(MainConnector.MetaDataSystem.ConnectionStrings))
                     {
                         MDA_SqlConnection.Open();
@@ -417,6 +423,7 @@ namespace EvveRo
                                             };
                                             MDS_DataTableStatementColumns.RowMetadata = MDS_SqlDataReader2["RowMetadata"].ToString();
                                             dicStatement[StatementId].vStamentColumnsList.Add(MDS_DataTableStatementColumns);
+                                            MIA_added.Add(MDS_DataTableStatementColumns);
                                         }
                                      
                                     }
