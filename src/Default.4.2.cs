@@ -161,11 +161,11 @@ namespace EvveRo
 
             string CommandChk;
             string entityKeyFilter = null;
-            if (ComandLineAtive && !string.IsNullOrEmpty(ArgEntity_KEY))
+            if (ComandLineAtive && !string.IsNullOrEmpty(ArgEntity_KEY) && !DSADMMODE)
             {
                 entityKeyFilter = ArgEntity_KEY;
                 CommandChk = @"SELECT Distinct Entity.Name_Entity, Entity.EntityID, Entity.Entity_Key,[User].Entity_Default,[user].UserType FROM [User] INNER JOIN EntityUser ON [User].User_Key = EntityUser.User_Key 
-                                    INNER JOIN Entity ON EntityUser.Entity_Key = Entity.Entity_Key WHERE (Entity.Enabled = 1 and Entity.Entity_Key = @ArgEntityKey ) order by Entity.Name_Entity";
+                                    INNER JOIN Entity ON EntityUser.Entity_Key = Entity.Entity_Key WHERE (Entity.Enabled = 1 and Entity.Entity_Key = @ArgEntityKey and [User].UserName = @UserName ) order by Entity.Name_Entity";
             }
             else if (DSADMMODE)
                 CommandChk = @"SELECT Distinct Entity.Name_Entity, Entity.EntityID, Entity.Entity_Key,Entity.Entity_Key FROM Entity WHERE Entity.Enabled = 1 order by Entity.EntityID";
@@ -181,7 +181,10 @@ namespace EvveRo
                     using (SqlCommand myCommand = new SqlCommand(CommandChk, SQLconn))
                     {
                         if (entityKeyFilter != null)
+                        {
                             myCommand.Parameters.AddWithValue("@ArgEntityKey", entityKeyFilter);
+                            myCommand.Parameters.AddWithValue("@UserName", VLDUser ?? "");
+                        }
 
                         DSSecurity.AL_Entity_Name_Entity.Clear();
                         DSSecurity.AL_EntityID.Clear();
@@ -256,7 +259,7 @@ namespace EvveRo
                     DSSecurity.User_Select_Entity_Key = DSSecurity.AL_Entity_Key[DSSecurity.AL_EntityID.IndexOf(ArgEntity_ID.ToLower())].ToString();
                     DSSecurity.User_Select_Entity_Id = DSSecurity.AL_EntityID[DSSecurity.AL_EntityID.IndexOf(ArgEntity_ID.ToLower())].ToString().Trim();
                 }
-                else { DSSecurity.User_Select_Entity_Key = string.Empty; }
+                else { DSSecurity.User_Select_Entity_Key = string.Empty; return false; }
             }
 
             else if (string.IsNullOrEmpty(ArgEntity_KEY) || string.IsNullOrEmpty(DSSecurity.User_Select_Entity_Key)
