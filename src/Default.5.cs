@@ -243,15 +243,15 @@ namespace EvveRo
 
                                             // /RI is added only when Recur_Every is above zero,
                                             // /DU only alongside /RI, and /K only alongside /DU.
-                                            // The duration is padded to four digits, so 90 becomes
-                                            // "0090".
+                                            // The duration in hours is written as HHHH:MM, so 12
+                                            // becomes "0012:00".
                                             if (int.Parse(Frequency_Recur_Every[Count].ToString()) > 0)
                                             {
                                                 Query_task += " /RI " + Frequency_Recur_Every[Count].ToString();
 
                                                 if (int.Parse(Frequency_Duration[Count].ToString()) > 0)
                                                 {
-                                                    Query_task += " /DU " + int.Parse(Frequency_Duration[Count].ToString()).ToString("0000");
+                                                    Query_task += " /DU " + int.Parse(Frequency_Duration[Count].ToString()).ToString("0000") + ":00";
                                                     if (int.Parse(Frequency_Stop_Running[Count].ToString()) > 0)
                                                     {
                                                         Query_task += " /K ";
