@@ -219,11 +219,10 @@ namespace EvveRo
                 DSUtilLog("      Writing log", "_", gAppCnstETLProdNam, 39, false, DSLog.bDebug_on);
                 if (RefreshControl.RefreshCloseCommand != "")
                 {
-                    // With no close command set, the command keeps whatever text is left from the
-                    // earlier steps, and that text is run again.
+                    // With no close command set, nothing is run at this step.
                     DSDataWarehouse.Master_SqlCommand.CommandText = RefreshControl.RefreshCloseCommand;
                 }
-                if (DSDataWarehouse.Master_SqlCommand != null && !DatabaseObjects.MainConnector.DataWarehouse.Execute(DSDataWarehouse.Master_SqlCommand, DSToolkitBase.LineNumber()))
+                if (RefreshControl.RefreshCloseCommand != "" && DSDataWarehouse.Master_SqlCommand != null && !DatabaseObjects.MainConnector.DataWarehouse.Execute(DSDataWarehouse.Master_SqlCommand, DSToolkitBase.LineNumber()))
                 {
                     RefreshControl.MergeMessageResult(RefreshControl.Execute_Return_Error);
                     if (!DatabaseObjects.MainConnector.DataWarehouse.ConnectionFailure)
