@@ -53,6 +53,11 @@ namespace EvveRo
                                     Uri url = new Uri(urlDW);
                                     wc.DownloadFile(url, PathDirectoryWork + Downloadfilaname);
                                 }
+                                catch (Exception errorDownload)
+                                {
+                                    DSUtilLog(errorDownload.Message, GetExceptionInformation(errorDownload), DSConstantArea.ETLExecutableName, 1, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true, 0, 0);
+                                    return;
+                                }
                                 finally
                                 {
                                     // Reativa a ref do TLS para a instancia Principal
@@ -74,7 +79,7 @@ namespace EvveRo
                                         try
                                         {
                                             System.Diagnostics.Process process = new System.Diagnostics.Process();
-                                            process.StartInfo.UseShellExecute = false;
+                                            process.StartInfo.UseShellExecute = true;
                                             process.StartInfo.FileName = PathDirectoryWork + Downloadfilaname;
                                             process.StartInfo.CreateNoWindow = true;
                                             process.StartInfo.Verb = "runas";
@@ -169,7 +174,7 @@ namespace EvveRo
                 try
                 {
                     System.Diagnostics.Process process = new System.Diagnostics.Process();
-                    process.StartInfo.UseShellExecute = false;
+                    process.StartInfo.UseShellExecute = true;
 
                     process.StartInfo.FileName = PathDirectoryWork + DownloadfilanameLocal;
 
@@ -551,7 +556,7 @@ namespace EvveRo
                         DSInstanceControl.WatchDog_Notify = "Schema exchange " + APP_PlaceHolders + " -> " + APP_PlaceHoldersAfter + ".";
 
                         if (MainConnector.DataWarehouse.ExecuteRemoteNonQuery($@"{(APP_PlaceHoldersAfter.ToLower().Equals("dbo") == true ? "" : $@"IF NOT EXISTS(SELECT name FROM sys.schemas WHERE name = N'{DSToolkitBase.DSUnBracket(DSQuotMarks(APP_PlaceHoldersAfter), false)}')
-                                      EXECUTE('CREATE SCHEMA[{DSToolkitBase.DSUnBracket(APP_PlaceHoldersAfter, false)}] AUTHORIZATION[dbo]'); 
+                                      EXECUTE('CREATE SCHEMA[{DSToolkitBase.DSUnBracket(DSQuotMarks(APP_PlaceHoldersAfter), false)}] AUTHORIZATION[dbo]'); 
                                     {DSConstantArea.MarksEndBatchBlocks}")} 
                                    {strRenameSchemaTable} ", MainConnector.DataWarehouse.SQLCommandTimeoutSeconds, MainConnector.DataWarehouse.NewInstance_On, MainConnector.DataWarehouse.LogOn, MainConnector.DataWarehouse.RetryCommand_On, MainConnector.DataWarehouse.ProcessWait_Off, null))
                         {
