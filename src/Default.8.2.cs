@@ -364,7 +364,7 @@ namespace EvveRo
                                                 // User name and password are masked in the logged
                                                 // command only when a password is set. With an empty
                                                 // password, the user name appears as typed.
-                                                if (!string.IsNullOrEmpty(MkBtchSchAsPasw))
+                                                if (!string.IsNullOrEmpty(MkBtchSchAsPasw) && !string.IsNullOrEmpty(MkBtchSchAsUser))
                                                 {
                                                     Prt_log = Prt_log.Replace(MkBtchSchAsUser, "********").Replace(MkBtchSchAsPasw, "********");
                                                 }
@@ -393,7 +393,7 @@ namespace EvveRo
                                             // run, and the create command is logged next.
                                             DSUtilLog(Prt_log, "_", DSConstantArea.ETLExecutableName, 39, true, DSLog.bDebug_on, false, false);
                                             Prt_log = psi.FileName + " " + psi.Arguments;
-                                            if (!string.IsNullOrEmpty(MkBtchSchAsPasw))
+                                            if (!string.IsNullOrEmpty(MkBtchSchAsPasw) && !string.IsNullOrEmpty(MkBtchSchAsUser))
                                             {
                                                 Prt_log = Prt_log.Replace(MkBtchSchAsUser, "********").Replace(MkBtchSchAsPasw, "********");
                                             }
