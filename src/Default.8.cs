@@ -171,17 +171,18 @@ namespace EvveRo
         /// </summary>
         public static int CompareCurrentVersion(string versionToCompare)
         {
-            long crVersion = GetCurrentVersion(versionToCompare);
-            long myVersion = GetCurrentVersion(Default.gAppCnstETLVersion);
-            if (crVersion > myVersion)
+            string[] crParts = (versionToCompare ?? "").Replace("v", "").Split('.');
+            string[] myParts = (Default.gAppCnstETLVersion ?? "").Replace("v", "").Split('.');
+            for (int i = 0; i < Math.Max(crParts.Length, myParts.Length); i++)
             {
-                return 1;
+                long crVersion = i < crParts.Length && crParts[i].Length > 0 ? long.Parse(crParts[i]) : 0;
+                long myVersion = i < myParts.Length && myParts[i].Length > 0 ? long.Parse(myParts[i]) : 0;
+                if (crVersion != myVersion)
+                {
+                    return crVersion > myVersion ? 1 : -1;
+                }
             }
-            else if (crVersion == myVersion)
-            {
-                return 0;
-            }
-            return -1;
+            return 0;
         }
 
 
