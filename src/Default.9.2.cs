@@ -322,7 +322,8 @@ namespace EvveRo
         {
             try
             {
-                if (DSInstanceControl.WatchDog_Enabled)
+                var watchDogWasEnabled = DSInstanceControl.WatchDog_Enabled;
+                if (watchDogWasEnabled)
                     DSTimers.AsyncUICntrlUserWatchDog_Off();
 
                 var deviceFullName = dicDataSource[dsKey].vDataSource_DeviceFullName;
@@ -342,7 +343,7 @@ namespace EvveRo
 
                 DSUtilLog(string.Format("{0},DataSource Key({1}) - change the default device to {2}.{3}", DSSecurity.User_UserName, dsKey, deviceFullName, agentDevice_Key), "", DSConstantArea.ETLExecutableName, 100, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
 
-                if (!DSInstanceControl.WatchDog_Enabled)
+                if (watchDogWasEnabled)
                     DSTimers.AsyncUICntrlUserWatchDog_On();
             }
             catch { }
@@ -355,9 +356,10 @@ namespace EvveRo
         /// </summary>
         public static void SetAgent(string deviceName)
         {
+            var watchDogWasEnabled = DSInstanceControl.WatchDog_Enabled;
             try
             {
-                if (DSInstanceControl.WatchDog_Enabled)
+                if (watchDogWasEnabled)
                     DSTimers.AsyncUICntrlUserWatchDog_Off();
 
                             #region Activation of the local Agent on this entity
@@ -380,6 +382,11 @@ namespace EvveRo
             catch 
             {
                 DSUtilLog(string.Format(" [DS ERROR : {0} ] SetAgent - Error when try to insert Agent.", DSToolkitBase.LineNumber()), "", DSConstantArea.ETLExecutableName, 1, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
+            }
+            finally
+            {
+                if (watchDogWasEnabled)
+                    DSTimers.AsyncUICntrlUserWatchDog_On();
             }
         }
 
@@ -520,8 +527,9 @@ namespace EvveRo
 
                 #endregion Fill dic EntityAgents, and get Serece Version
 
-                // Stored even when the list failed above. An empty list is handled just below.
-                ds.tools.lib.DSUtil.dicAgentDeviceList = dicAgentDevicesResult;
+                // Stored even when the list failed above, unless it is null. An empty list is handled just below.
+                if (dicAgentDevicesResult != null)
+                    ds.tools.lib.DSUtil.dicAgentDeviceList = dicAgentDevicesResult;
 
                 if (shouldApplyDefaultConfig || !DSADMMODE)
                     NormalizeEnvironmentDevice(deviceFullName, deviceUserKey, currentDeviceAgentKey, shouldApplyDefaultConfig);
