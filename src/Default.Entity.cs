@@ -482,7 +482,8 @@ namespace EvveRo
                     // @Entity_Key and @ETLVersion aren't referenced by this query.
                     SqlParameter[] parms2 =
                     {
-                        new SqlParameter("@Entity_Key", SqlDbType.Int) { Value = vEntity_Key },
+                        new SqlParameter("@Entity_Key", SqlDbType.Int)
+                            { Value = string.IsNullOrEmpty(vEntity_Key) ? -1 : int.Parse(vEntity_Key) },
                         new SqlParameter("@ExePath", SqlDbType.VarChar, 255) { Value = PathDirectoryName },
                         new SqlParameter("@DeviceFullName", SqlDbType.VarChar, 200) { Value = MachineNameForAgentProcess },
                         new SqlParameter("@MachineDeviceFullName", SqlDbType.VarChar, 200) { Value = "Device " + MachineNameForAgentProcess },
