@@ -62,7 +62,7 @@ namespace EvveRo {
                         @UserKey = U.User_Key,
                         @EntityDefault = U.Entity_Default
                     FROM [User] U
-                    WHERE U.UserName = @UserName;
+                    WHERE U.UserName = @UserName AND U.UserPasswordE = @UserPasswordE;
 
                     IF @UserType > 80
                     BEGIN
@@ -312,7 +312,7 @@ namespace EvveRo {
                     }
                 }
 
-                PathAndFileCopy = server_ETLimport + DSFileDownload.Replace(".", "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".");
+                PathAndFileCopy = server_ETLimport + DSFileDownload.Insert(DSFileDownload.LastIndexOf("."), "_" + DateTime.Now.ToString("yyyyMMddHHmmss"));
                 foreach (var item in Directory.GetFiles(PathAndFileDownload)) {
                     FileInfo FileInf = new FileInfo(item);
                     if (FileInf.LastAccessTime < DateTime.Now.AddMonths(-1)) {
@@ -471,10 +471,10 @@ namespace EvveRo {
             }
 
             string SPropertiesE;
-            if (sFilePath.ToString().Trim().EndsWith(".XLSM")) {
+            if (sFilePath.ToString().Trim().ToUpper().EndsWith(".XLSM")) {
                 SPropertiesE = " Macro;HDR=" + SPropHDR + "';";
             }
-            else if (sFilePath.ToString().Trim().EndsWith(".XLSB")) {
+            else if (sFilePath.ToString().Trim().ToUpper().EndsWith(".XLSB")) {
                 SPropertiesE = ";HDR=" + SPropHDR + "';";
             }
             else {
@@ -819,6 +819,7 @@ namespace EvveRo {
             if (Mserror != string.Empty) {
                 //Install the Microsoft Access Database Engine 
                 Download_AccessDatabaseEngine();
+                Result = string.Empty;
             }
 
             return Result;
