@@ -379,8 +379,9 @@ namespace EvveRo
                                     true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, false, 0, 0);
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            MessageBox.Show(DSConstantArea.gAppCstLineSkip + ex.Message, DSConstantArea.ETLExecutableName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         }
                         finally
                         {
@@ -491,11 +492,11 @@ namespace EvveRo
                     IOrderedEnumerable<KeyValuePair<string, DsTable>> lstTables = item.Value.tables.OrderBy(v => v.Value.showName);
                     List<TreeNode> lstTreeNodeTables = new List<TreeNode>();
                     int iTableCount = lstTables.Count();
-                    // A child count equal to the table count is taken as already loaded, and the
-                    // method returns.
+                    // A child count equal to the table count is taken as already loaded, and that
+                    // data source is skipped.
                     if (tvw.Nodes[item.Key.ToString()].Nodes.Count == iTableCount)
                     {
-                        return;
+                        continue;
                     }
                     tvw.Nodes[item.Key.ToString()].Nodes.Clear();
                     foreach (KeyValuePair<string, DsTable> table in lstTables)
@@ -514,7 +515,7 @@ namespace EvveRo
                         int tableType = (table.Value.Type == "T") ? 1 : DSMain.GetStatementIcon(DSMain.GetStatementObjectType(int.Parse(table.Value.Type)));
                         // A tooltip set on the data source wins. Otherwise a card is built from
                         // the table count.
-                        string sToolTip = string.IsNullOrEmpty(Default.dicDataSource[dsKey].vDataSource_ToolTip) ? DSToolkit.GetDsCard(Default.dicDataSource[dsKey], iTableCount) : Default.dicDataSource[dsKey].vDataSource_ToolTip;
+                        string sToolTip = string.IsNullOrEmpty(Default.dicDataSource[item.Key].vDataSource_ToolTip) ? DSToolkit.GetDsCard(Default.dicDataSource[item.Key], iTableCount) : Default.dicDataSource[item.Key].vDataSource_ToolTip;
 
                         TreeNode tNode = new TreeNode(table.Key, tableType, tableType)
                         {
@@ -610,7 +611,7 @@ namespace EvveRo
                         if (item.Value.vDataSource_Name != null)
                         {
                             item.Value.vDataSource_Out_Schema = DSDataWarehouse.DSWhatIsMySchemaName(!string.IsNullOrEmpty(item.Value.vDataSource_Schema) ? item.Value.vDataSource_Schema.Trim() : DSDataWarehouse.DefaultSchemaName_Out);
-                            if (dicSchemas.ContainsValue(item.Value.vDataSource_Out_Schema) == false)
+                            if (dicSchemas.ContainsValue(item.Value.vDataSource_Out_Schema) == false && dicSchemas.ContainsKey(item.Key) == false)
                             {
                                 dicSchemas.Add(item.Key, item.Value.vDataSource_Out_Schema);
                             }
