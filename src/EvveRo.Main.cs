@@ -708,7 +708,7 @@ namespace EvveRo
                     }
                     catch (Exception err)
                     {
-                        ChangeObjectTypeStatement(DSObjectType.Table, stmId);
+                        this.Invoke((MethodInvoker)delegate { ChangeObjectTypeStatement(DSObjectType.Table, stmId); });
 
                         Default.DSUtilLog(string.Format("DS Error [5390,{0}] Error in chnge to view.",
                                                             DSToolkitBase.LineNumber()), Default.GetExceptionInformation(err), DSConstantArea.ETLExecutableName,
@@ -787,7 +787,7 @@ namespace EvveRo
                     }
                     catch (Exception err)
                     {
-                        ChangeObjectTypeStatement(DSObjectType.View, stmId);
+                        this.Invoke((MethodInvoker)delegate { ChangeObjectTypeStatement(DSObjectType.View, stmId); });
 
                         Default.DSUtilLog(string.Format("DS Error [5391,{0}] Error in change to table.",
                                                             DSToolkitBase.LineNumber()), Default.GetExceptionInformation(err), DSConstantArea.ETLExecutableName,
@@ -844,22 +844,23 @@ namespace EvveRo
         {
             int imageCode = GetStatementIcon(objType);
             // The clone keeps the node's Name and Text. It is removed by key and re-added under
-            // root node "1" only, so statements elsewhere are not moved.
+            // its own parent node, so it stays under the same datasource.
+            TreeNode parentNode = tvwDWTables.SelectedNode.Parent;
             TreeNode selNode = tvwDWTables.SelectedNode.Clone() as TreeNode;
             selNode.ImageIndex = imageCode;
             selNode.SelectedImageIndex = imageCode;
 
             //Remove respective node and add newly clonded node
-            tvwDWTables.Nodes["1"].Nodes.RemoveByKey(stmId.ToString());
-            tvwDWTables.Nodes["1"].Nodes.Add(selNode);
+            parentNode.Nodes.RemoveByKey(stmId.ToString());
+            parentNode.Nodes.Add(selNode);
 
             //sort nodes alphabetically
-            SortChildNodesAlphabetically(tvwDWTables.Nodes["1"]);
+            SortChildNodesAlphabetically(parentNode);
 
             selNode.EnsureVisible();
             // The node is looked up again by key after sorting, so the selection follows the moved
             // node.
-            tvwDWTables.SelectedNode = tvwDWTables.Nodes["1"].Nodes[stmId.ToString()];
+            tvwDWTables.SelectedNode = parentNode.Nodes[stmId.ToString()];
 
             // The in-memory statement is saved only after the node is swapped.
             SaveInMemory(stmId);
