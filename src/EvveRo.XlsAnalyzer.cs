@@ -279,7 +279,7 @@ namespace EvveRo {
 						tProject_Name.Text = sListVar[1].ToString();
 						tProjectParent.Text = sListVar[2].ToString();
 						tProjectStart.Text = sListVar[3].ToString();
-						if (Default.vEntity_AnalyticsSettings_PowerBI < 3) Tableau_Click(sender, e);
+						if (Default.vEntity_AnalyticsSettings_Tableau < 3) Tableau_Click(sender, e);
 						else WTableau_Click(sender, e);
 					}
 					catch {
@@ -353,7 +353,7 @@ namespace EvveRo {
 				switch ((ObjectType)int.Parse(CtrlTVNodes.SelectedNode.Tag.ToString().Substring(0,1))) {
 				case ObjectType.Tableau:
 					tTableauDS.Text = CtrlTVNodes.SelectedNode.Text.ToString();
-					if (Default.vEntity_AnalyticsSettings_PowerBI < 3) Tableau_Click(sender, e);
+					if (Default.vEntity_AnalyticsSettings_Tableau < 3) Tableau_Click(sender, e);
 					else WTableau_Click(sender, e); 
 					break;
 				case ObjectType.Label:
@@ -418,8 +418,8 @@ namespace EvveRo {
 					break;
 				}
 			
-				// This blanks the entry at the referenced position lreferencetems[index], while
-				// the RemoveAt calls below remove by the tree-node index.
+				// This blanks the entry at the referenced position lreferencetems[index], and
+				// the RemoveAt calls below remove that same position.
 				dftJobStep_Name_Item [int.Parse (lreferencetems [index].ToString ())] = dftJobStep_FCheckd[int.Parse (lreferencetems [index].ToString ())] = dftJobStep_Checkd [int.Parse (lreferencetems [index].ToString ())] =
 					dftJobStep_KeyItem [int.Parse (lreferencetems [index].ToString ())] = dftJobStep_Type [int.Parse (lreferencetems [index].ToString ())] = dftJobStep_Parameters [int.Parse (lreferencetems [index].ToString ())] = dftJobStep_Line [int.Parse (lreferencetems [index].ToString ())] = "";
 
@@ -427,25 +427,25 @@ namespace EvveRo {
 				// An entry that itself contains ';' would come back as several entries. A list
 				// left empty comes back as one empty string, not as zero items.
 				List<string> lItems = new List<string> (dftJobStep_Name_Item);
-				lItems.RemoveAt (index);
+				lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 				dftJobStep_Name_Item = (string.Join (";", lItems)).Split (';');
 				lItems = new List<string> (dftJobStep_FCheckd);
-				lItems.RemoveAt (index);
+				lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 				dftJobStep_FCheckd = (string.Join (";", lItems)).Split (';');
 				lItems = new List<string> (dftJobStep_Checkd);
-				lItems.RemoveAt (index);
+				lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 				dftJobStep_Checkd = (string.Join (";", lItems)).Split (';');
 				lItems = new List<string> (dftJobStep_KeyItem);
-				lItems.RemoveAt (index);
+				lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 				dftJobStep_KeyItem = (string.Join (";", lItems)).Split (';');
 				lItems = new List<string> (dftJobStep_Type);
-				lItems.RemoveAt (index);
+				lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 				dftJobStep_Type = (string.Join (";", lItems)).Split (';');
 				lItems = new List<string> (dftJobStep_Parameters);
-				lItems.RemoveAt (index);
+				lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 				dftJobStep_Parameters = (string.Join (";", lItems)).Split (';');
 				lItems = new List<string> (dftJobStep_Line);
-				lItems.RemoveAt (index);
+				lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 				dftJobStep_Line = (string.Join (";", lItems)).Split (';');
 				// Every job keeps its own step arrays, and they must stay aligned with the default
 				// step arrays, so the same position is removed from each job. dftJobStep_FCheckd
@@ -458,22 +458,22 @@ namespace EvveRo {
 						((string[])lJobStep_Parameters[iLoop])[int.Parse (lreferencetems [index].ToString ())] = 
 						((string[])lJobStep_Line[iLoop])[int.Parse (lreferencetems [index].ToString ())] = ""; 
 					lItems = new List<string> ((string[])lJobStep_Name_Item[iLoop]);
-					lItems.RemoveAt (index);
+					lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 					lJobStep_Name_Item [iLoop] = (string.Join (";", lItems)).Split (';');
 					lItems = new List<string> ((string[])lJobStep_Checkd[iLoop]);
-					lItems.RemoveAt (index);
+					lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 					lJobStep_Checkd [iLoop] = (string.Join (";", lItems)).Split (';');
 					lItems = new List<string> ((string[])lJobStep_KeyItem[iLoop]);
-					lItems.RemoveAt (index);
+					lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 					lJobStep_KeyItem [iLoop] = (string.Join (";", lItems)).Split (';');
 					lItems = new List<string> ((string[])lJobStep_Type[iLoop]);
-					lItems.RemoveAt (index);
+					lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 					lJobStep_Type [iLoop] = (string.Join (";", lItems)).Split (';');
 					lItems = new List<string> ((string[])lJobStep_Parameters[iLoop]);
-					lItems.RemoveAt (index);
+					lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 					lJobStep_Parameters [iLoop] = (string.Join (";", lItems)).Split (';');
 					lItems = new List<string> ((string[])lJobStep_Line[iLoop]);
-					lItems.RemoveAt (index);
+					lItems.RemoveAt (int.Parse (lreferencetems [index].ToString ()));
 					lJobStep_Line [iLoop] = (string.Join (";", lItems)).Split (';');
 				}
 
