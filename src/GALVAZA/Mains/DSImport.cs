@@ -93,7 +93,7 @@ namespace EvveRo.GALVAZA.Mains
         private void bImport_Click(object sender, EventArgs e)
         {
             Dictionary<int, string> sc = new Dictionary<int, string>();     
-            Dictionary<string, string> dd = new Dictionary<string, string>();// dataset_name -> filename
+            Dictionary<string, string> dd = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);// dataset_name -> filename
             try
             {
                 EvveRo.RENBELIX.DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(ContentScript,
@@ -124,8 +124,10 @@ namespace EvveRo.GALVAZA.Mains
                                 }
                                 if (!int.TryParse(fileName, out int fileNameId))
                                 {
-                                    dd.Add(fileName, SPparameters);
-                                    sc.Add(ScriptKey, "'" + fileName.ToLower().Replace("'", "''") + "'");
+                                    // Keyed by the table name without its schema, as [Name_Statement] holds it.
+                                    string stmFileName = fileName.Contains(".") ? fileName.Split('.')[1] : fileName;
+                                    dd.Add(stmFileName, SPparameters);
+                                    sc.Add(ScriptKey, "'" + stmFileName.ToLower().Replace("'", "''") + "'");
                                 }
 
                             }
@@ -133,7 +135,7 @@ namespace EvveRo.GALVAZA.Mains
 
                         if (dd.Count > 0)
                         {
-                            stQry = @"SELECT TOP 1 [StatementID], LOWER([Name_Statement]) as Name_Statement, d.[Schema] 
+                            stQry = @"SELECT [StatementID], LOWER([Name_Statement]) as Name_Statement, d.[Schema] 
                                FROM [Statement] s
                                INNER JOIN [DataSource] d ON s.DataSource_Key = d.DataSource_Key " +
                                (schema != "" ? @" AND LOWER(d.[Schema]) = '" + (schema.ToLower().Replace("'", "''")) + @"'" : "") + @"
@@ -158,7 +160,7 @@ namespace EvveRo.GALVAZA.Mains
                                     stQry += String.Format(@"UPDATE [Script] SET [SPParameters] = '{0}' 
                                         WHERE   [Entity_Key] = {1} AND 
                                                 [Type] = 5 AND 
-                                                [Script_Key] = {2};", newParameter.Replace("'", "''"), Default.vEntity_Key, sc.FirstOrDefault(s => s.Value == "'" + stmName.Replace("'", "''") + "'").Key);
+                                                [Script_Key] = {2};", newParameter.Replace("'", "''"), Default.vEntity_Key, sc.FirstOrDefault(s => s.Value == "'" + stmName.ToLower().Replace("'", "''") + "'").Key);
                                 }
                             }
                         }
@@ -181,6 +183,7 @@ namespace EvveRo.GALVAZA.Mains
                                               " - Import - " + ex.Message,
                                               Default.GetExceptionInformation(ex), EvveRo.RENBELIX.DSConstantArea.ETLExecutableName, 1, false, ds.tools.lib.DSLog.bDebug_on,
                                               EvveRo.RENBELIX.DSConstantArea.ComandLineAtive, true, 0, 0);
+                return;
             }
             this.DialogResult = System.Windows.Forms.DialogResult.OK;
         }
