@@ -65,8 +65,8 @@ namespace EvveRo.GALVAZA.Mains
             // Restarted here so the wait limit counts from load, not from construction.
             LocalTimeStart = DateTime.Now;
 
-            // The timer is kept off through the wait loop and turned on only once the socket is
-            // ready.
+            // The timer is kept off through the wait loop and turned on once the socket is
+            // ready, or when load fails.
             RefreshDisplay.Enabled = false;
 
             DSConstantArea.IsActiveInterface = true;
@@ -207,6 +207,7 @@ namespace EvveRo.GALVAZA.Mains
             catch
             {
                 /* all things is fine. I let it run, time may be needed to get part of the results !  */
+                RefreshDisplay.Enabled = true;
             }
         }
 
@@ -470,6 +471,8 @@ namespace EvveRo.GALVAZA.Mains
             }
             catch (Exception exAll)
             {
+                // A failed tick is not the end of the job; keep monitoring.
+                control1 = 1;
                 Default.DSUtilLog("[DS ERROR: OM0333] General failure Display_Tick",
                                    Default.GetExceptionInformation(exAll),
                                    DSConstantArea.ETLExecutableName, (int)DSEnum.MsgBoxDS.MESSAGEBOX_EXCLAMATION,
