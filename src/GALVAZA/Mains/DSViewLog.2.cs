@@ -348,7 +348,9 @@ namespace EvveRo.GALVAZA.Mains
         {
             // The timer refetches with no search condition, so it replaces any J#, P# or T#
             // results. The interval is 2000 ms.
+            timerRefresh.Stop();
             FastLogPreview();
+            timerRefresh.Start();
         }
 
         /// <summary>
@@ -453,6 +455,11 @@ namespace EvveRo.GALVAZA.Mains
                     PreviewShow.FirstDisplayedScrollingRowIndex = row.Index;
                     return;
                 }
+            }
+            if (selectedIndex > 0)
+            {
+                selectedIndex = -1;
+                SearchTextInGrid(textSearch, indexGrid);
             }
         }
     }
