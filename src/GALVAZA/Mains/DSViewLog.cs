@@ -366,11 +366,19 @@ namespace EvveRo.GALVAZA.Mains
 
       private void FastLogPreview()
       {
-         System.Data.DataTable vData = GetLogData();
+         try
+         {
+            System.Data.DataTable vData = GetLogData();
 
-         // This only rebinds the data; widths, alignment and column visibility are set in
-         // LoadLogGrid.
-         PreviewShow.DataSource = vData;
+            // This only rebinds the data; widths, alignment and column visibility are set in
+            // LoadLogGrid.
+            PreviewShow.DataSource = vData;
+         }
+         catch (Exception ex)
+         {
+            MessageBox.Show("Log generation failed: " + DSConstantArea.gAppCstLineSkip + ex.Message, Text.ToString(),
+               MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
+         }
 
       }
 
