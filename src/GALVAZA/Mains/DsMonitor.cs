@@ -267,7 +267,7 @@ namespace EvveRo.GALVAZA.Mains
             // one. The finally block turns it back on.
             RefreshDisplay.Enabled = false;
             bool bIsClosed = false;
-            int i = 0;
+            int i = -1;
 
             SqlParameter[] parameters = {
                             new SqlParameter("@Entity_Key", System.Data.SqlDbType.Int){Value = int.Parse(Default.vEntity_Key)},
