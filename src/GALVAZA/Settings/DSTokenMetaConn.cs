@@ -37,6 +37,10 @@ namespace EvveRo.GALVAZA.Settings
 
         private void bSave_Click(object sender, EventArgs e)
         {
+            var vOldAlternativeMetadata = DSSecurity.sAlternativeMetadata;
+            var vOldSqlConnectionString = DSSecurity.SqlConnectionString;
+            var vOldDataWarehouseConn = DSDataWarehouse.ConnectionStrings;
+            var vOldMetaDataSystemConn = MainConnector.MetaDataSystem.ConnectionStrings;
             try
             {
                 // Only text the operator typed or pasted is decrypted. Masked text keeps the
@@ -69,8 +73,8 @@ namespace EvveRo.GALVAZA.Settings
                     }
                 }
 
-                // These are assigned before CheckConnection runs, so they hold the new value
-                // whether or not the test passes.
+                // These are assigned before CheckConnection runs, and the previous values are
+                // put back if the test fails.
                 DSDataWarehouse.ConnectionStrings = MainConnector.MetaDataSystem.ConnectionStrings = DSSecurity.sAlternativeMetadata;
 
                 // CheckConnection rebuilds the string from the text box rather than reading the
@@ -93,12 +97,18 @@ namespace EvveRo.GALVAZA.Settings
                 }
                 else
                 {
+                    DSSecurity.sAlternativeMetadata = vOldAlternativeMetadata;
+                    DSSecurity.SqlConnectionString = vOldSqlConnectionString;
+                    DSDataWarehouse.ConnectionStrings = vOldDataWarehouseConn;
+                    MainConnector.MetaDataSystem.ConnectionStrings = vOldMetaDataSystemConn;
                     MessageBox.Show("Connection failed! Check the connection string.");
                     return;
                 }
             }
-            catch
+            catch (Exception vErro)
             {
+                MessageBox.Show("Save failed! " + vErro.Message);
+                return;
             }
             Close();
         }
