@@ -181,11 +181,6 @@ namespace EvveRo {
                 loginComponent.Username = this.currDataSource.vDataSource_Username.ToString().Trim();
                 loginComponent.Password = this.currDataSource.vDataSource_Password.ToString().Trim();
 
-                // Once the controls hold the stored values, the DSN and connection string are
-                // blanked on the shared object. Only bSave_Click sets them again, so any other way
-                // of closing leaves them empty.
-                currDataSource.vDataSource_ODBC_DNS = string.Empty;
-                currDataSource.vDataSource_ConnectionStrings = string.Empty;
             }
 
             this.lResale.Text = Default.sInterface_footnote.ToString().Trim();
@@ -195,9 +190,8 @@ namespace EvveRo {
             if (cDNS.SelectedIndex < 0)
                 return;
 
-            // The combo index is reused as an index into Default.ODBCList. The two line up only
-            // while the load step added every list entry, that is, while none was empty.
-            string strConnectionMask = "DSN=" + Default.ODBCList[cDNS.SelectedIndex].ToString().Trim();
+            // The DSN is taken from the selected combo entry itself.
+            string strConnectionMask = "DSN=" + cDNS.Items[cDNS.SelectedIndex].ToString().Trim();
 
             if (loginComponent.Username.ToString().Trim() != "") {
                 // With a user name "u1" and password "p1" on DSN "Sales", this gives
@@ -208,18 +202,20 @@ namespace EvveRo {
 
             // The check runs before any field is assigned, so rejected input leaves currDataSource
             // as it was.
-            if (!Default.DSFreeFrom_SQLInjection(Default.ODBCList[cDNS.SelectedIndex].ToString().Trim() + loginComponent.Username.ToString().Trim() + loginComponent.Password.ToString().Trim())) {
+            if (!Default.DSFreeFrom_SQLInjection(cDNS.Items[cDNS.SelectedIndex].ToString().Trim() + loginComponent.Username.ToString().Trim() + loginComponent.Password.ToString().Trim())) {
                 MessageBox.Show("This string will not be allowed, check the content.", Text.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
                 return;
             }
 
-            currDataSource.vDataSource_Alias = Default.ODBCList[cDNS.SelectedIndex].ToString().Trim();
+            currDataSource.vDataSource_ODBC_DNS = string.Empty;
+            currDataSource.vDataSource_Alias = cDNS.Items[cDNS.SelectedIndex].ToString().Trim();
             currDataSource.vDataSource_Username = loginComponent.Username.Trim();
             currDataSource.vDataSource_Password = loginComponent.Password.Trim();
             currDataSource.vDataSource_AutenticationType = 0;
             currDataSource.vDataSource_PwdLocked = true;
             currDataSource.vDataSource_ConnectionStrings = strConnectionMask;
 
+            this.DialogResult = DialogResult.OK;
             this.Close();
         }
 
@@ -270,7 +266,7 @@ namespace EvveRo {
             // 
             // bSave
             // 
-            this.bSave.DialogResult = DialogResult.OK;
+            this.bSave.DialogResult = DialogResult.None;
             this.bSave.Location = new Point(311, 247);
             this.bSave.Name = "bSave";
             this.bSave.Size = new Size(75, 23);
