@@ -95,12 +95,13 @@ namespace EvveRo.RENBELIX
                 {
                     request.Ranges = ranges;
                     var resul = GetRequest(request);
-                    if (resul.Sheets == null || resul.Sheets[0].Data == null || resul.Sheets[0].Data[0].RowData == null || resul.Sheets[0].Data[0].RowData.Count <= 0)
+                    if (resul == null || resul.Sheets == null || resul.Sheets[0].Data == null || resul.Sheets[0].Data[0].RowData == null || resul.Sheets[0].Data[0].RowData.Count <= 0)
                     {
                         if (resul != null && resul.Sheets == null)
                         {
                             return gsheet;
                         }
+                        break;
                     }
 
                     //adiciono as linhas
@@ -125,7 +126,12 @@ namespace EvveRo.RENBELIX
                         break;
 
                     }
-                    ranges[0] = GetIncrementedRangeByValue(spread, ranges[0]);
+                    string nextRange = GetIncrementedRangeByValue(spread, ranges[0]);
+                    if (nextRange == ranges[0])
+                    {
+                        break;
+                    }
+                    ranges[0] = nextRange;
                 }
             }
             catch (Exception ex)
@@ -507,7 +513,9 @@ namespace EvveRo.RENBELIX
 
                             // Target List
                             int idx = 0;
-                            foreach (var column in originalColumns)
+                            // Runs over the row's cells until every column of the list is reached;
+                            // removed header cells do not count towards it.
+                            while (idx - removeColumnIndex.Count(r => r < idx) < originalColumns.Length)
                             {
                                 if (removeColumnIndex.Contains(idx) == false && rowData.Count> idx) //skip the columns that should not be included
                                 {
@@ -564,7 +572,7 @@ namespace EvveRo.RENBELIX
                                             propertyType = typeof(string);
                                             break;
                                     }
-                                    var colName = RetrieveColName(HeaderRow, idx);
+                                    var colName = RetrieveColName(HeaderRow, idx - removeColumnIndex.Count(r => r < idx));
                                     try
                                     {
                                         if (dataTable.Columns[colName] != null)
@@ -593,8 +601,8 @@ namespace EvveRo.RENBELIX
                                         }
                                     }
                                     catch { }
-                                    idx++;
                                 }
+                                idx++;
                             }
                         }
                         // Stops after row 21, so types come from at most 21 data rows. Later rows
@@ -622,14 +630,14 @@ namespace EvveRo.RENBELIX
                             for (int colIndex = 0; colIndex < rowData.Count; colIndex++)
                             {
                                 // Cells beyond the number of DataTable columns are dropped.
-                                if (colIndex >= dataTable.Columns.Count)
+                                if (colIndex - removeColumnIndex.Count(r => r < colIndex) >= dataTable.Columns.Count)
                                 {
                                     break;
                                 }
                                 if (removeColumnIndex.Contains(colIndex) == false && rowData.Count > colIndex) //skip the columns that should not be included
                                 {
                                     var value = rowData[colIndex]?.ToString();
-                                    var colName = RetrieveColName(HeaderRow, colIndex);
+                                    var colName = RetrieveColName(HeaderRow, colIndex - removeColumnIndex.Count(r => r < colIndex));
                                     try
                                     {
                                         switch (dataTable.Columns[colName].DataType.Name)
@@ -835,9 +843,9 @@ namespace EvveRo.RENBELIX
                                 // order of the DataTable even when the sheet order differs. Header
                                 // cells without a DataTable column are skipped by the null check
                                 // below.
-                                if (removeColumnIndex.Contains(idx) == false && currentheader.Values[idx].FormattedValue != null) //skip the columns that should not be included
+                                if (removeColumnIndex.Contains(idx) == false && idx < currentheader.Values.Count && currentheader.Values[idx].FormattedValue != null) //skip the columns that should not be included
                                 {
-                                    var columnname = DSToolkitBase.DSBracket(currentheader.Values[idx].FormattedValue.Replace("\n", ""));
+                                    var columnname = DSToolkitBase.DSBracket(currentheader.Values[idx].FormattedValue.Trim().Replace("\n", ""));
                                     if (value.FormattedValue != null)
                                     {
                                         try
