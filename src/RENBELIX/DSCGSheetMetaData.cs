@@ -98,12 +98,12 @@ namespace EvveRo.RENBELIX
                     request.Ranges = _ranges;
                     var t = GetRequest(request);
 
-                    // A response with no sheets stops the paging and returns the pages gathered so
-                    // far, which is null on the first page. A response whose sheet has no rows
-                    // falls through to the append and page-size checks.
+                    // A response with no sheets, or a later page with no rows, stops the paging and
+                    // returns the pages gathered so far, which is null on the first page. A first
+                    // page whose sheet has no rows falls through to the append and page-size checks.
                     if (!((t.Sheets != null) && (t.Sheets[0].Data != null) && (t.Sheets[0].Data[0].RowData != null) && (t.Sheets[0].Data[0].RowData.Count > 0)))
                     {
-                        if ((t != null) && (t.Sheets == null))
+                        if ((t != null) && ((t.Sheets == null) || (_gSheet != null)))
                             return _gSheet;
                     }
 
@@ -120,9 +120,9 @@ namespace EvveRo.RENBELIX
                             _gSheet.Sheets[0].Data[0].RowData.Add(rowData);
                     }
 
-                    // A page shorter than spread is taken as the last one. A full page means more
-                    // rows may follow, so the range moves on by spread rows.
-                    if (t.Sheets[0].Data[0].RowData.Count < spread)
+                    // A page shorter than spread, or a whole-sheet request, is taken as the last one.
+                    // A full page means more rows may follow, so the range moves on by spread rows.
+                    if ((t.Sheets[0].Data[0].RowData.Count < spread) || !_ranges[0].Contains('!'))
                         break;
                     _ranges[0] = GetIncrementedRangeByValue(spread, _ranges[0]);
                 }
@@ -178,9 +178,11 @@ namespace EvveRo.RENBELIX
 
 
                 // Without an explicit range the preview is the first 100 rows. An explicit range
-                // is sent as given, without the sheet name.
+                // without a sheet name is applied to the named sheet.
                 if (!_range.Contains(':'))
                     _range = tableName + "!A1:100";
+                else if (!_range.Contains('!'))
+                    _range = tableName + "!" + _range;
 
 
                 var request = GetGServiceWithGCredentials().Spreadsheets.Get(_spredsheetId);
@@ -214,6 +216,8 @@ namespace EvveRo.RENBELIX
                 // the header and type guessing.
                 if (!_range.Contains(':'))
                     _range = tablename + "!A1:10";
+                else if (!_range.Contains('!'))
+                    _range = tablename + "!" + _range;
 
 
                 var request = GetGServiceWithGCredentials().Spreadsheets.Get(_spredsheetId);
@@ -458,7 +462,9 @@ namespace EvveRo.RENBELIX
                         {
                             var rowDefinition = values[i];
                             int j = 0;
-                            foreach (var _col in cols)
+                            // Runs until every column of the list is reached; ignored header cells
+                            // do not count towards it.
+                            while (j - ignoreCols.Count(c => c < j) < cols.Length)
                             {
                                 if ((!ignoreCols.Contains(j)) && (rowDefinition.Count > j))
                                 {
@@ -509,7 +515,7 @@ namespace EvveRo.RENBELIX
                                             coltype = typeof(string);
                                             break;
                                     }
-                                    var colname = RetrieveColName(HeaderRow, j);
+                                    var colname = RetrieveColName(HeaderRow, j - ignoreCols.Count(c => c < j));
 
                                     try
                                     {
@@ -537,9 +543,8 @@ namespace EvveRo.RENBELIX
                                         }
                                     }
                                     catch { }
-
-                                    j++;
                                 }
+                                j++;
                             }
                         }
                         if (i > 20)
@@ -565,7 +570,7 @@ namespace EvveRo.RENBELIX
                             {
 
                                 // Cells past the declared column count are dropped.
-                                if (j >= dt.Columns.Count)
+                                if (j - ignoreCols.Count(c => c < j) >= dt.Columns.Count)
                                 {
                                     break;
                                 }
@@ -573,7 +578,7 @@ namespace EvveRo.RENBELIX
                                 if (!ignoreCols.Contains(j) && (rowDefinition.Count > j))
                                 {
                                     var val = rowDefinition[j]?.ToString();
-                                    var colname = RetrieveColName(HeaderRow, j);
+                                    var colname = RetrieveColName(HeaderRow, j - ignoreCols.Count(c => c < j));
 
                                     try
                                     {
@@ -764,7 +769,7 @@ namespace EvveRo.RENBELIX
                                 // comes from the header cell at that same position. Values are
                                 // therefore placed by name, not by table column order. Names
                                 // missing from dt are skipped at the next check.
-                                if (!ignoreCols.Contains(j) && (_headerList.Values[j].FormattedValue != null))
+                                if (!ignoreCols.Contains(j) && (j < _headerList.Values.Count) && (_headerList.Values[j].FormattedValue != null))
                                 {
                                     var coluName = DSToolkitBase.DSBracket((_headerList.Values[j].FormattedValue as string).Replace("\n", "").Trim());
                                     if (r.FormattedValue != null)
@@ -777,6 +782,14 @@ namespace EvveRo.RENBELIX
                                                 {
                                                     CultureInfo culture = CultureInfo.CreateSpecificCulture(gsheet.Properties.Locale);
                                                     drNew[coluName] = DateTime.Parse(r.FormattedValue.Trim(), culture);
+                                                }
+                                                else if (dt.Columns[coluName].DataType == typeof(int))
+                                                {
+                                                    drNew[coluName] = int.Parse(r.FormattedValue.Trim(), NumberStyles.Number | NumberStyles.AllowCurrencySymbol, new CultureInfo("en-US"));
+                                                }
+                                                else if (dt.Columns[coluName].DataType == typeof(decimal))
+                                                {
+                                                    drNew[coluName] = decimal.Parse(r.FormattedValue.Trim(), NumberStyles.Number | NumberStyles.AllowCurrencySymbol, new CultureInfo("en-US"));
                                                 }
                                                 else
                                                 {
