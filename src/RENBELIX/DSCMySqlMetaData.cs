@@ -142,6 +142,7 @@ namespace EvveRo.RENBELIX
                                         while (rsFields.Read())
                                         {
                                             stColumnName = rsFields["column_name"].ToString();
+                                            charType = string.Empty;
 
                                             stPrecision = rsFields["precision"].ToString().Trim();
                                             stScale = rsFields["scale"].ToString().Trim();
