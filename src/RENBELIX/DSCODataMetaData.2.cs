@@ -51,8 +51,13 @@ namespace EvveRo.RENBELIX
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception er)
             {
+                if (!(er is OperationCanceledException))
+                {
+                    Default.DSUtilLog("[DS ERROR] - " + er.Message, Default.GetExceptionInformation(er), DSConstantArea.ETLExecutableName);
+                    RefreshControl.SetMessageResult(string.Format("General failure when reading metadata from the data source (<Alias>):\r\n\r\n- {0}", er.Message), true, Default.GetExceptionInformation(er));
+                }
             }
 
             return root;
@@ -93,9 +98,22 @@ namespace EvveRo.RENBELIX
 
                 GenericRoot _root = new GenericRoot();
                 List<DsTable> entityTypeTableList = new List<DsTable>();
+                string tableTypeName = tableName;
+                if (tableName != "")
+                {
+                    foreach (XmlNode setNode in xmlDoc.GetElementsByTagName("EntitySet"))
+                    {
+                        if (setNode.Attributes["Name"] != null && setNode.Attributes["EntityType"] != null && setNode.Attributes["Name"].Value.Equals(tableName))
+                        {
+                            tableTypeName = setNode.Attributes["EntityType"].Value;
+                        }
+                    }
+                }
+
                 foreach (XmlNode node in xmlDoc.GetElementsByTagName("EntityType"))
                 {
-                    if (tableName != "" && !node.Attributes["Name"].Value.Equals(tableName))
+                    if (tableName != "" && !node.Attributes["Name"].Value.Equals(tableName)
+                        && !(node.ParentNode.Attributes["Namespace"].Value + "." + node.Attributes["Name"].Value).TrimStart('.').Equals(tableTypeName))
                     {
                         continue;
                     }
