@@ -40,21 +40,22 @@ namespace EvveRo.RENBELIX
                 var viewsQuery = " UNION SELECT v.OWNER, v.VIEW_NAME as TABLE_NAME FROM all_views v WHERE v.OWNER NOT IN ('SYS','SYSTEM','CTXSYS','GSMADMIN_INTERNAL','ORDDATA','MDSYS','OLAPSYS','LBACSYS','XDB','WMSYS','ORDSYS')";
                 string[] vtab = null;
                 string tablenameorigin = string.Empty;
+                var addedKeys = new List<string>();
 
                 if (_tableName.Trim() != "")
                 {
                     vtab = _tableName.Split('.');
                     if (vtab.Length > 1)
                     {
-                        tablesQuery = tablesQuery + " AND UPPER(t.OWNER) ||'.'|| UPPER(t.TABLE_NAME)=@tableName";
-                        viewsQuery = viewsQuery + " AND UPPER(v.OWNER) ||'.'|| UPPER(v.VIEW_NAME)=@tableName";
+                        tablesQuery = tablesQuery + " AND UPPER(t.OWNER) ||'.'|| UPPER(t.TABLE_NAME)=:tableName";
+                        viewsQuery = viewsQuery + " AND UPPER(v.OWNER) ||'.'|| UPPER(v.VIEW_NAME)=:tableName";
                     }
                     else
                     {
                         // A bare name can match under several owners, so more than one row may
                         // come back.
-                        tablesQuery = tablesQuery + " AND UPPER(t.TABLE_NAME)=@schematable";
-                        viewsQuery = viewsQuery + " AND UPPER(v.VIEW_NAME)=@schematable";
+                        tablesQuery = tablesQuery + " AND UPPER(t.TABLE_NAME)=:schematable";
+                        viewsQuery = viewsQuery + " AND UPPER(v.VIEW_NAME)=:schematable";
                     }
                 }
 
@@ -70,11 +71,14 @@ namespace EvveRo.RENBELIX
                         SetMessageResult($"[DS ERROR: Oracle 0404,{LineNumber()}] There was an error communicating with the data source (<Alias>). Check your credentials and try again. If this error persists, contact your data base administrator. /n - {ex.Message}", true);
                         return root;
                     }
-                    // Both parameters are added whichever filter was chosen above.
+                    // Only the parameter used by the filter chosen above is added.
                     var cmd1 = new OracleCommand(selectQuery, oracleConnection);
-                    cmd1.Parameters.Add("@tableName", OracleDbType.Varchar2).Value = _tableName.ToUpper();
+                    cmd1.BindByName = true;
+                    if (vtab != null && vtab.Length > 1)
+                        cmd1.Parameters.Add("tableName", OracleDbType.Varchar2).Value = _tableName.ToUpper();
 
-                    cmd1.Parameters.Add("@schematable", OracleDbType.Varchar2).Value = vtab != null ? vtab[0].ToUpper() : string.Empty;
+                    if (vtab != null && vtab.Length == 1)
+                        cmd1.Parameters.Add("schematable", OracleDbType.Varchar2).Value = vtab[0].ToUpper();
 
                     var reader = cmd1.ExecuteReader();
                     while (reader.Read())
@@ -97,6 +101,7 @@ namespace EvveRo.RENBELIX
                         if (root.PK != 1 || (root.PK == 1 && !table.showName.ToLower().Contains("zpelvotor")))
                         {
                             tablenameorigin = InsertTableInRoot(root, table);
+                            addedKeys.Add(tablenameorigin);
                         }
 
                         try
@@ -122,7 +127,7 @@ namespace EvveRo.RENBELIX
                             count++;
                             // With no filter every entry qualifies, so the key is reset to each
                             // entry's own name.
-                            if (_tableName == string.Empty) tablenameorigin = DSUnBracket(tablesroot.Value.showName);
+                            if (_tableName == string.Empty || addedKeys.Contains(DSUnBracket(tablesroot.Value.showName))) tablenameorigin = DSUnBracket(tablesroot.Value.showName);
 
                             if (tablenameorigin == DSUnBracket(tablesroot.Value.showName))
                             {
@@ -137,12 +142,12 @@ namespace EvveRo.RENBELIX
                                     cc.column_name as PK,
                                     cc.position
                                 FROM ALL_TAB_COLS c 
-                                LEFT JOIN user_constraints i ON 
-                                UPPER(i.OWNER) ||'.'|| UPPER(i.TABLE_NAME) = @tablekey AND 
+                                LEFT JOIN all_constraints i ON 
+                                UPPER(i.OWNER) ||'.'|| UPPER(i.TABLE_NAME) = :tablekey AND 
                                 i.CONSTRAINT_TYPE = 'P' 
                                 LEFT JOIN all_cons_columns cc ON cc.constraint_name = i.constraint_name AND UPPER(c.column_name) = UPPER(cc.column_name)
                                 WHERE 
-	                                UPPER(c.OWNER) ||'.'|| UPPER(c.TABLE_NAME) = @tablekey AND c.HIDDEN_COLUMN = 'NO'";
+	                                UPPER(c.OWNER) ||'.'|| UPPER(c.TABLE_NAME) = :tablekey AND c.HIDDEN_COLUMN = 'NO'";
 
                                 // The query above lists visible columns. The left join fills PK
                                 // and position only for primary-key columns, and other columns get
@@ -152,10 +157,8 @@ namespace EvveRo.RENBELIX
                                 cmd2 = new OracleCommand(selectQuery, oracleConnection);
                                 // Uppercased to match UPPER(OWNER)||'.'||UPPER(TABLE_NAME), e.g.
                                 // "HR.EMPLOYEES".
-                                cmd2.Parameters.Add("@tablekey", OracleDbType.Varchar2).Value = tablenameorigin.ToUpper();
-                                cmd2.Parameters.Add("@tableName", OracleDbType.Varchar2).Value = _tableName.ToUpper();
-
-                                cmd2.Parameters.Add("@schematable", OracleDbType.Varchar2).Value = vtab != null ? vtab[0].ToUpper() : string.Empty;
+                                cmd2.BindByName = true;
+                                cmd2.Parameters.Add("tablekey", OracleDbType.Varchar2).Value = tablenameorigin.ToUpper();
 
                                 if (DSTskTitleInf != table.showName)
                                 {
