@@ -111,7 +111,7 @@ namespace EvveRo.RENBELIX
                         {
                             // With no filter every entry qualifies, so the key is reset to each
                             // entry's own name.
-                            if (_tableName == string.Empty) tablenameorigin = DSUnBracket(tablesroot.Value.showName);
+                            if (_tableName == string.Empty || (_tableName.Split('.').Length == 1 && tablesroot.Value.name.ToLower() == _tableName.ToLower())) tablenameorigin = DSUnBracket(tablesroot.Value.showName);
 
                             // Unlike the Oracle reader there is no early exit, so every entry
                             // matching the key is read.
@@ -130,7 +130,7 @@ namespace EvveRo.RENBELIX
                                     and kcu.constraint_name = tco.constraint_name
 											WHERE tco.table_catalog = c.table_catalog 
 												AND tco.table_name = c.table_name 
-												AND tco.constraint_type = 'Primary Key') as primary_key
+												AND tco.constraint_type = 'PRIMARY KEY') as primary_key
 	                            FROM INFORMATION_SCHEMA.columns c
                                 WHERE 
 	                                LOWER(c.table_schema) <> 'information_schema'
@@ -161,9 +161,9 @@ namespace EvveRo.RENBELIX
                                     return root;
                                 }
 
-                                // Bound per table with the unbracketed showName and compared with
-                                // the lowercased "schema.table".
-                                var pschemaTable = new NpgsqlParameter { ParameterName = "@tableshowname", DbType = DbType.String, Value = DSUnBracket(table.showName) };
+                                // Bound per table with the lowercased unbracketed showName and
+                                // compared with the lowercased "schema.table".
+                                var pschemaTable = new NpgsqlParameter { ParameterName = "@tableshowname", DbType = DbType.String, Value = DSUnBracket(table.showName).ToLower() };
                                 cmd2.Parameters.Add(pschemaTable);
                                 var readerfields = cmd2.ExecuteReader();
                                 // Declared outside the loop, so a value not set for a row keeps
