@@ -925,7 +925,7 @@ namespace EvveRo.RENBELIX
         {
             // The default result is plain "user:password" text, empty when no username is set. For
             // OAuth 2.0 it is replaced by the bearer token.
-            string strAuth = string.IsNullOrEmpty(dsd.vDataSource_Username) ? "" : dsd.vDataSource_Username.Trim() + ":" + dsd.vDataSource_Password.Trim();
+            string strAuth = string.IsNullOrEmpty(dsd.vDataSource_Username) ? "" : dsd.vDataSource_Username.Trim() + ":" + (dsd.vDataSource_Password ?? "").Trim();
 
             try
             {
