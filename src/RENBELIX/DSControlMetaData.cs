@@ -932,7 +932,7 @@ namespace EvveRo.RENBELIX
             if (Default.metadataObj.ContainsKey(dsd.vDataSource_Key) && Default.metadataObj[dsd.vDataSource_Key] != null && Default.metadataObj[dsd.vDataSource_Key].tables != null && Default.metadataObj[dsd.vDataSource_Key].tables.Count > 0)
             {
                 genRoot = Default.metadataObj[dsd.vDataSource_Key];
-                genRoot.user = string.IsNullOrEmpty(genRoot.user) ? dsd.vDataSource_Username : "";
+                genRoot.user = string.IsNullOrEmpty(genRoot.user) ? dsd.vDataSource_Username : genRoot.user;
             }
             else
             {
