@@ -184,7 +184,7 @@ namespace EvveRo.RENBELIX
                     INNER JOIN sys.tables t ON c.object_id = t.object_id
                     INNER JOIN sys.schemas s ON t.schema_id = s.schema_id
                         WHERE t.name = N'zEntity'
-                          AND c.name = N'PK_Entity'
+                          AND c.name = N'0_<@EntityID@>'
                           AND s.name = N'zPelvoTor')
          EXEC('ALTER TABLE[zPelvoTor].[zEntity] ADD [0_<@EntityID@>] [nvarchar](100) NULL;')
     " + DSConstantArea.EndBatchBlocks + @"
@@ -192,7 +192,7 @@ namespace EvveRo.RENBELIX
                     INNER JOIN sys.tables t ON c.object_id = t.object_id
                     INNER JOIN sys.schemas s ON t.schema_id = s.schema_id
                         WHERE t.name = N'zEntity'
-                          AND c.name = N'PK_Entity'
+                          AND c.name = N'Entity_Key'
                           AND s.name = N'zPelvoTor')
     Begin
          EXEC('ALTER TABLE[zPelvoTor].[zEntity] ADD [Entity_Key] [int] NULL;')
