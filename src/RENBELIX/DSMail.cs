@@ -522,7 +522,7 @@ namespace EvveRo.RENBELIX
             {
                 _subjectTag = ": Error";
             }
-            Subject += _subjectTag;
+            string mailSubject = Subject + _subjectTag;
 
             //----------------------------------------------------------------
             //Parameters to BODy
@@ -534,7 +534,7 @@ namespace EvveRo.RENBELIX
             try
             {
                 // The angle-bracket tags are placeholders that are filled or blanked further down.
-                SendMsg = Subject + " - " + NotificationSubject + "\r\n\r\nTotal refresh time: <Totaltime>\r\nStart time:  <Starttime> \r\nFinish time: <Endtime> \r\n\r\nLog Details:\r\n<BODY>\r\n\r\nPelvoTor BI\r\nwww.pelvotor.example";
+                SendMsg = mailSubject + " - " + NotificationSubject + "\r\n\r\nTotal refresh time: <Totaltime>\r\nStart time:  <Starttime> \r\nFinish time: <Endtime> \r\n\r\nLog Details:\r\n<BODY>\r\n\r\nPelvoTor BI\r\nwww.pelvotor.example";
                 Int32 iTimeOut_Snd = Timeout / 60;
             }
             catch (Exception e)
@@ -587,7 +587,7 @@ namespace EvveRo.RENBELIX
                 {
                     Type = 1;
                 }
-                mailMessage.Subject = Subject;
+                mailMessage.Subject = mailSubject;
                 SmtpClient smtpClient = new SmtpClient(Host_MTP, Port);
                 if (SendMsg.Contains("<BODY>"))
                 {
@@ -1035,7 +1035,7 @@ namespace EvveRo.RENBELIX
         {
             // Sends an HTML mail to one address. The UserName parameter is the recipient, and the
             // sender is the static DSMail.UserName. SSL is always on, and the port is parsed from
-            // TypeG rather than taken from Port. Any failure shows a message box and nothing is
+            // TypeG, or taken from Port once TypeG has been cleared. Any failure shows a message box and nothing is
             // logged.
             try
             {
@@ -1048,7 +1048,7 @@ namespace EvveRo.RENBELIX
                 mailMessage.Subject = EmailNotificationSubject;
                 mailMessage.Body = mailBody;
                 mailMessage.To.Add(UserName);
-                SmtpClient smtpClient = new SmtpClient(Host_MTP, Convert.ToInt32(TypeG.Substring(2)));
+                SmtpClient smtpClient = new SmtpClient(Host_MTP, TypeG.Length > 1 ? Convert.ToInt32(TypeG.Substring(2)) : Port);
                 NetworkCredential networkCredential = new NetworkCredential(DSMail.UserName, UserPassw, "");
                 smtpClient.EnableSsl = true;
                 smtpClient.Credentials = networkCredential;
