@@ -47,6 +47,7 @@ namespace EvveRo.RENBELIX
             // Reset on every press so each hold starts with the initial delay.
             m_timer.Interval = m_initdelay;
             m_timer.Enabled = true;
+            once = false;
             down = true;
         }
 
