@@ -158,6 +158,8 @@ namespace EvveRo.RENBELIX
 								WHERE
 									U.UserName = @UserName
 									AND U.UserPasswordE IS NULL
+									AND U.[Enabled] = 1
+									AND (E.Enabled = 1 OR EU.User_Key IS NULL)
 								ORDER BY
 									CASE
 										WHEN E.Enabled = 1
