@@ -116,6 +116,7 @@ namespace EvveRo.RENBELIX
                 // Base SET for steps 1–5: Status becomes 1, and DTBegin is kept once set, so the
                 // first start time survives later calls. Steps 6–10 below replace this whole
                 // string instead of appending to it.
+                string sCriteria = sWhxUpd;
                 sWhxUpd = ", Status = " + (1) + ", [DTBegin] =  COALESCE([DTBegin], Getdate())";
                 // Maps each step to the timestamp column it stamps. A Step outside 1–10 keeps only
                 // the base SET.
@@ -225,6 +226,7 @@ namespace EvveRo.RENBELIX
                         if(!string.IsNullOrEmpty(ObjectType) && int.Parse(ObjectType) == 1) Default.ReleaseAccess_Allowed(Default.dicStatement[int.Parse(ObjectID.ToString())].vStatement_Key, Instance, Default.dicStatement[int.Parse(ObjectID.ToString())].TablesAssociates);
                         break;
                 }
+                sWhxUpd += sCriteria;
                 // Only @RefreshRunID is referenced by the probe below.
                 SqlParameter[] SQLParms = {
                          new SqlParameter("@RefreshRunID", SqlDbType.NVarChar){Value = Instance.Trim()},
@@ -362,7 +364,7 @@ namespace EvveRo.RENBELIX
                                         Set [Step] = {1} {2},[UpdatedAt] = Getdate()
                                     From [zLog_ObjectStats]  
                                 WHERE {3}; SELECT @@ROWCOUNT;",
-                    Step, Step, sWhxUpd, sWhereUpd), null) > 0)
+                    Step, Step, sWhxUpd, sWhereUpd), sqlParameters.ConvertAll(p => (SqlParameter)((ICloneable)p).Clone()).ToArray()) > 0)
                 {
                     
                     // The snapshot is built from the same filter text, so it covers exactly the
@@ -604,8 +606,8 @@ namespace EvveRo.RENBELIX
                 int iAgentKey = MainConnector.DataWarehouse.WritingDevicePK;
                 string sSql = "";
 
-                ObjectID = string.IsNullOrEmpty(ObjectID) ? "-1" : ObjectID;
                 ObjectType = string.IsNullOrEmpty(ObjectID) ? "-1" : ObjectType;
+                ObjectID = string.IsNullOrEmpty(ObjectID) ? "-1" : ObjectID;
                 SqlParameter[] SQLParms = {
                          new SqlParameter("@RunID", SqlDbType.NVarChar,200){Value =RunIDInstance},
                          new SqlParameter("@EntityID", SqlDbType.NVarChar,200){Value = DSToolkitBase.DSQuotMarks(Default.vEntity_EntityID)},
@@ -1462,6 +1464,7 @@ namespace EvveRo.RENBELIX
 						            ([Entity_Key], [EntityID], [User_Key], ObjectType ,ObjectID,DataSource_Key,[Return],[ReceivedAt_DT],[UpdatedAt],[CreatedAt], [RequestCode], [RequestCommand],[AgentDevice_Key], [DeviceName], [Status],[Demandant_PID],[Demandant_DeviceName],RefreshRunID,ProcessRunID) values
 						            (@Entity_Key,@EntityID,{8} ,{9},{10}, NULL, @Return,Getdate(),Getdate(),Getdate(),@RequestCode,@RequestCommand,@AgentDevice_Key, @DeviceName,@StatusCode,@PID,@DDeviceName,@RefreshRunID,@ProcessRunID);
                             SET @Protocol_Key = SCOPE_IDENTITY() 
+                            SELECT @Protocol_Key;
                             ", Default.vEntity_Key,
                                DSInstanceControl.DSProcessRunID,
                                (int)DSEnumBoolean.True,
@@ -1491,7 +1494,7 @@ namespace EvveRo.RENBELIX
             		               (@Entity_Key,@EntityID,0,Getdate(),Getdate(),@RequestCode,@RequestCommand,@DeviceName,@AgentDevice_Key,@SCodeWait,@Enabled,@RCodeProcessing,@RefreshRunID,@ProcessRunID) "
                                );
 
-            MainConnector.MetaDataSystem.ExecuteNonQuery(SQLf, DSConstantArea.DefaultCommandTimeout, true, true, SQLParms);
+            iDProtocol = Convert.ToInt64(MainConnector.MetaDataSystem.ExecuteScalar(SQLf, SQLParms));
             // Waiting behaviour starts a local instance with sParameter after the insert.
             if (iBehavior_Code == (int)DSEnumDealingRequestAiBehavior.Waiting)
             {
