@@ -286,9 +286,10 @@ namespace EvveRo.RENBELIX
                 string.IsNullOrEmpty(Default.vEntity_Key))
             {
                 AsyncUICntrlUserWatchDog.Interval = DSInstanceControl.Object_TimeMXIntervl;
-                // This return sits before the try, so the finally does not restart the timer. It
-                // stays stopped until AsyncUICntrlUserWatchDog_On runs, and that call puts the
-                // interval back to Object_TimerInterval.
+                // This return sits before the try, so the finally does not run. The timer is
+                // started here directly, keeping the longer interval, because
+                // AsyncUICntrlUserWatchDog_On would put the interval back to Object_TimerInterval.
+                AsyncUICntrlUserWatchDog.Start();
                 return;
             }
 
