@@ -403,7 +403,7 @@ namespace EvveRo.RENBELIX
                                             if (!string.IsNullOrEmpty(reader.GetValue(1).ToString().Trim()))
                                             {
                                                 DsMetadataUser = "Runtime mode! " + reader.GetValue(1).ToString().Trim() + " has saved this entity. Close and reopen to change.";
-                                                DsMetadataUser = reader.GetValue(3).ToString().Trim() + " has saved this entity.Close and reopen the entity to enable the Save button.";
+                                                DsMetadataUser = reader.GetValue(1).ToString().Trim() + " has saved this entity.Close and reopen the entity to enable the Save button.";
                                                 // The notification is replaced, not appended, so
                                                 // after several page checks it holds the text of the
                                                 // last matching page in the order ETL, Settings,
@@ -427,7 +427,7 @@ namespace EvveRo.RENBELIX
                                             if (!string.IsNullOrEmpty(reader.GetValue(7).ToString().Trim()))
                                             {
                                                 DsMetadataUser = "Runtime mode! " + reader.GetValue(7).ToString().Trim() + " has saved this entity. Close and reopen to change.";
-                                                DsMetadataUser = reader.GetValue(3).ToString().Trim() + " has saved this entity.Close and reopen the entity to enable the Save button.";
+                                                DsMetadataUser = reader.GetValue(7).ToString().Trim() + " has saved this entity.Close and reopen the entity to enable the Save button.";
                                                 if (!DSInstanceControl.CTL_UI_WDogNotify.Contains(DsMetadataUser))
                                                     DSInstanceControl.CTL_UI_WDogNotify = DsMetadataUser;
                                                 if (!DSInstanceControl.CTL_UI_WDogMkBlock.Contains($"|{UIBlockUse.Main}|"))
@@ -444,7 +444,7 @@ namespace EvveRo.RENBELIX
                                             if (!string.IsNullOrEmpty(reader.GetValue(9).ToString().Trim()))
                                             {
                                                 DsMetadataUser = "Runtime mode! " + reader.GetValue(9).ToString().Trim() + " has saved this entity. Close and reopen to change.";
-                                                DsMetadataUser = reader.GetValue(3).ToString().Trim() + " has saved this entity.Close and reopen the entity to enable the Save button.";
+                                                DsMetadataUser = reader.GetValue(9).ToString().Trim() + " has saved this entity.Close and reopen the entity to enable the Save button.";
                                                 if (!DSInstanceControl.CTL_UI_WDogNotify.Contains(DsMetadataUser))
                                                     DSInstanceControl.CTL_UI_WDogNotify = DsMetadataUser;
                                                 if (!DSInstanceControl.CTL_UI_WDogMkBlock.Contains($"|{UIBlockUse.Main}|"))
@@ -461,7 +461,7 @@ namespace EvveRo.RENBELIX
                                             if (!string.IsNullOrEmpty(reader.GetValue(5).ToString().Trim()))
                                             {
                                                 DsMetadataUser = "Runtime mode! " + reader.GetValue(5).ToString().Trim() + " has saved this entity. Close and reopen to change.";
-                                                DsMetadataUser = reader.GetValue(3).ToString().Trim() + " has saved this entity.Close and reopen the entity to enable the Save button.";
+                                                DsMetadataUser = reader.GetValue(5).ToString().Trim() + " has saved this entity.Close and reopen the entity to enable the Save button.";
                                                 if (!DSInstanceControl.CTL_UI_WDogNotify.Contains(DsMetadataUser))
                                                     DSInstanceControl.CTL_UI_WDogNotify = DsMetadataUser;
 
@@ -625,8 +625,8 @@ namespace EvveRo.RENBELIX
         public static bool Check_Mapping_Process(int Source_Key)
         {
             return MainConnector.MetaDataSystem.ExecuteScalar(
-                    $"Select 1 FROM [AgentProtocol] WITH (NOLOCK) where [RequestCode] = {(int)DSAgentRequestCode.Map} and [RequestCommand] like '%-rd {Source_Key}%';")== 0 &&
-                    MainConnector.MetaDataSystem.ExecuteScalar($@"Select 1 FROM [DealingProtocol] WITH (NOLOCK) where [RequestCode] = {(int)DSAgentRequestCode.Map} AND [Status] = {(int)SqlStatus.Stopped} and [RequestCommand] like '%-rd {Source_Key}%';") == 1&&
+                    $"Select 1 FROM [AgentProtocol] WITH (NOLOCK) where [RequestCode] = {(int)DSAgentRequestCode.Map} and ([RequestCommand] like '%-rd {Source_Key}' or [RequestCommand] like '%-rd {Source_Key}[^0-9]%');")== 0 &&
+                    MainConnector.MetaDataSystem.ExecuteScalar($@"Select 1 FROM [DealingProtocol] WITH (NOLOCK) where [RequestCode] = {(int)DSAgentRequestCode.Map} AND [Status] = {(int)SqlStatus.Stopped} and ([RequestCommand] like '%-rd {Source_Key}' or [RequestCommand] like '%-rd {Source_Key}[^0-9]%');") == 1&&
                     SetDataSourceMapping(Source_Key);
         }
 
