@@ -218,7 +218,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             {
                                 stmColumnCur.Temp_Tbl_Type = stmColumnCur.Temp_Tbl_Type + "MAX)";
                                 stmColumnCur.SourceType = stmColumnCur.SourceType + (stmColumnCur.SourceType.EndsWith("(") ? "MAX) " : "");
-                                stmColumnCur.TargetType = stmColumnCur.TargetType + "50), ";
+                                stmColumnCur.TargetType = stmColumnCur.TargetType + "50)";
                             }
                             else
                             {
