@@ -319,12 +319,15 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                      {
                         stmCurr.Work_LoadStatement = tLoad.Replace(stmCurr.Work_StatementTemp, token);
                      }
-                     else
+                     else if (tLoad.Contains(token))
                      {
                         stmCurr.Work_LoadStatement = tLoad.Replace(token, "*");
                      }
-                     stmCurr.Work_LoadStatement = DSCMapping.Light_Statement(stmCurr.Work_LoadStatement);
-                     continue;
+                     if (stmCurr.Work_LoadStatement != tLoad)
+                     {
+                        stmCurr.Work_LoadStatement = DSCMapping.Light_Statement(stmCurr.Work_LoadStatement);
+                        continue;
+                     }
                   }
 
                   // The full load statement replaces the column list so the error message shows
