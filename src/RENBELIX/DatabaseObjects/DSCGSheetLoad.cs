@@ -26,6 +26,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         {
             bool ColConsistencyTest = false;
             bool Active_SqlBulkCopy = Default.dicDataSource[stmCurr.vStatement_DataSource_Key].BulkCopyColumnMappings;
+            bool RetryWithMapping = false;
             // Reruns the whole connect-and-copy sequence after column mapping is switched on.
             // Every other path leaves through a break.
             while (true)
@@ -186,7 +187,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                         }
                                         #endregion
                                     }
-                                    catch (System.InvalidOperationException)
+                                    catch (System.InvalidOperationException ioe)
                                     {
                                         // The remap runs only when the column-count test failed or
                                         // could not be run. The consistency result from 96 decides
@@ -198,6 +199,13 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                             // outer catch, which logs the error and ends the loop.
                                             // The finally below still runs first.
                                             throw;
+                                        }
+                                        else
+                                        {
+                                            LocalComandResult =
+                                                $"[DS ERROR GSheet: 0311.{DSToolkitBase.LineNumber(129)}] {Default.DSinfo_TableName} - {ioe.Message}" +
+                                                DSConstantArea.gAppCstLineSkip;
+                                            RefreshControl.MergeMessageResult(LocalComandResult, false);
                                         }
                                     }
                                     catch (Exception ex)
@@ -213,7 +221,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                 // same data source then start with column mapping
                                                 // on.
                                                 Default.dicDataSource[stmCurr.vStatement_DataSource_Key]
-                                                        .BulkCopyColumnMappings = Active_SqlBulkCopy = true;
+                                                        .BulkCopyColumnMappings = Active_SqlBulkCopy = RetryWithMapping = true;
                                             }
                                             else
                                             {
@@ -278,13 +286,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                         }
                                         #endregion
                                     }
-                                    // Loops back while the copy has not succeeded and mapping is
-                                    // on. This covers the pass where mapping was just switched on
+                                    // Loops back once when the copy has not succeeded and mapping
+                                    // is on. This covers the pass where mapping was just switched on
                                     // at 184. A cancelled run also lands here with -1, but the
                                     // next pass skips the copy because of the check at 84 and
                                     // leaves at 254.
-                                    if (DSBulkCopyConfirm != 1 & Active_SqlBulkCopy)
+                                    if (DSBulkCopyConfirm != 1 & Active_SqlBulkCopy & RetryWithMapping)
                                     {
+                                        RetryWithMapping = false;
                                         Default.DSUtilLog($"Set Active nominal column mapping", "_", DSConstantArea.ETLExecutableName, 50, false, DSLog.bDebug_on);
                                         continue;
                                     }
