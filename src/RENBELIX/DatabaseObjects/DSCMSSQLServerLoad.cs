@@ -138,12 +138,13 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 {
                     //-------------------------------------------------------------------------------
                     // Read data types    
-                    listSqlCMD.Add(@"SELECT DISTINCT c.name 'Column Name',t.Name 'Data type',c.max_length 'Max Length',c.precision ,c.scale ,c.is_nullable,COALESCE(i.is_primary_key, 0) 'Primary Key'
+                    listSqlCMD.Add(@"SELECT DISTINCT c.name 'Column Name',t.Name 'Data type',c.max_length 'Max Length',c.precision ,c.scale ,c.is_nullable,MAX(CAST(COALESCE(i.is_primary_key, 0) AS int)) 'Primary Key'
                                                     FROM  sys.columns c 
                                                         INNER JOIN  sys.types t ON c.user_type_id = t.user_type_id
                                                             LEFT OUTER JOIN sys.index_columns ic ON ic.object_id = c.object_id AND ic.column_id = c.column_id
                                                             LEFT OUTER JOIN sys.indexes i ON ic.object_id = i.object_id AND ic.index_id = i.index_id
                                                             WHERE c.object_id = OBJECT_ID('" + DSQuotMarks(DSDataWarehouse.TableName_Out) + @"')
+                                                            GROUP BY c.name, t.Name, c.max_length, c.precision, c.scale, c.is_nullable
                                                             ORDER BY 7 desc,1");
                 }
 
@@ -173,6 +174,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     try
                     {
                         // CommandTimeout 0 means no time limit.
+                        bool candidateMapped = false;
                         using (var cmd = new SqlCommand("", conn) { CommandTimeout = 0 })
                         {
                             // One reader variable serves the key query and every candidate. Each
@@ -229,7 +231,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                         // false.
                                         isNullable = SqlDReader.GetValue(5).Equals(true);
 
-                                        isPrimaryKey = SqlDReader.GetValue(6).Equals(true);
+                                        isPrimaryKey = Convert.ToBoolean(SqlDReader.GetValue(6));
 
                                         columns = columnDataType;
 
@@ -261,6 +263,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     SqlDReader.Close();
 
                                     // The first candidate that reads through ends the loop.
+                                    candidateMapped = true;
                                     break;
                                 }
                                 catch (Exception ex)
@@ -278,6 +281,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                         //---------------------------------------------
                         // Reset Out Put table            
+                        if (!candidateMapped)
+                        {
+                            Default.bDSMappedTable = false;
+                        }
                         DSCMapping.DisplayInfoStructure(2, "");
                     }
                     catch (Exception ex)
@@ -1324,7 +1331,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             // Start Light Mounting
             // -------------------------------------
             // Reference to the local instance looped name
-            if (bulkInsertFoot.StartsWith("WITH") && bulkInsertFoot.ToUpper().StartsWith("WITH") && bulkInsertFoot.ToUpper().Contains("SELECT ") && bulkInsertFoot.ToUpper().IndexOf("SELECT ")
+            if (bulkInsertFoot.ToUpper().StartsWith("WITH") && bulkInsertFoot.ToUpper().Contains("SELECT ") && bulkInsertFoot.ToUpper().IndexOf("SELECT ")
                != bulkInsertFoot.ToUpper().LastIndexOf("SELECT "))
             {
                 int _start_point = bulkInsertFoot.ToUpper().LastIndexOf("SELECT ");
