@@ -630,7 +630,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     // FROM must be followed by identifier or specific symbols, but not '('
                     { "FROM", @"\bFROM\b(?!\s*\()\s*([;!?@#%^&*{}\|\=:\'<>?/])" },
                     // Valid ONLY if DELETE is NOT followed by WHERE
-                    { "DELETE", @"\bDELETE\b(?!.*WHERE)" },
+                    { "DELETE", @"\bDELETE\b(?![\s\S]*WHERE)" },
                     // Valid ONLY if INSERT is followed by identifier or specific symbols
                     { "INSERT", @"\bINSERT\b(?!\s*\()\s*([;!?@#%^&*{}\|\=:\'<>?/])" }
                 };
