@@ -272,7 +272,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             string SQLfind = "*,";
                             if (SQLValidation.Contains(SQLfind))
                             {
-                                while (stmCurr.Work_LoadStatement.Replace(SQLSpecialChar, "").Contains(SQLfind))
+                                while (stmCurr.Work_LoadStatement.Replace(SQLSpecialChar, "").Contains(SQLfind) && (!string.IsNullOrEmpty(stmCurr.Work_CtrlColumnSList)))
                                 {
                                     stmCurr.Work_LoadStatement = stmCurr.Work_LoadStatement.Replace("*" + SQLSpecialChar, "*");
                                     if (stmCurr.Work_LoadStatement.Contains(SQLfind))
@@ -294,11 +294,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             SQLfind = "*FROM"; // quando tem mais de um * na qyuery executada ficava ***FROM, removenso o do meio deixa a query correta
                             if (SQLValidation.Contains(SQLfind))
                             {
-                                while (stmCurr.Work_LoadStatement.Replace(SQLSpecialChar, "").Contains(SQLfind))
+                                while (stmCurr.Work_LoadStatement.Replace(SQLSpecialChar, "").Contains(SQLfind) && (!string.IsNullOrEmpty(stmCurr.Work_CtrlColumnSList)))
                                 {
                                     // Spaces before each "*" are removed first. The star of
                                     // "*FROM" is then dropped and the list placed before FROM.
-                                    stmCurr.Work_LoadStatement = stmCurr.Work_LoadStatement.Replace(SQLSpecialChar + "*", "*");
+                                    stmCurr.Work_LoadStatement = Regex.Replace(stmCurr.Work_LoadStatement.Replace(SQLSpecialChar + "*", "*"), @"\* +FROM", "*FROM");
                                     if (stmCurr.Work_LoadStatement.Contains(SQLfind))
                                     {
                                         if (!string.IsNullOrEmpty(stmCurr.Work_CtrlColumnSList))
@@ -314,7 +314,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             SQLfind = ",*";
                             if (SQLValidation.Contains(SQLfind))
                             {
-                                while (SQLValidation.Contains(SQLfind))
+                                while (SQLValidation.Contains(SQLfind) && (!string.IsNullOrEmpty(stmCurr.Work_CtrlColumnSList)))
                                 {
                                     stmCurr.Work_LoadStatement = stmCurr.Work_LoadStatement.Replace("*" + SQLSpecialChar, "*");
                                     if (stmCurr.Work_LoadStatement.Contains(SQLfind) && (!string.IsNullOrEmpty(stmCurr.Work_CtrlColumnSList)))
@@ -338,8 +338,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     stmCurr.Work_LoadStatement = stmCurr.Work_LoadStatement.Replace(SQLSpecialChar + "*", "*");
                                     if (stmCurr.Work_LoadStatement.Contains(SQLfind))
                                     {
-                                        SQLTemp = stmCurr.Work_LoadStatement.Substring(0, stmCurr.Work_LoadStatement.IndexOf(SQLfind) + 1);
-                                        SQLProcedure = stmCurr.Work_LoadStatement.Substring(stmCurr.Work_LoadStatement.IndexOf(SQLfind) + 2);
+                                        SQLTemp = stmCurr.Work_LoadStatement.Substring(0, stmCurr.Work_LoadStatement.IndexOf(SQLfind) + SQLfind.Length - 1);
+                                        SQLProcedure = stmCurr.Work_LoadStatement.Substring(stmCurr.Work_LoadStatement.IndexOf(SQLfind) + SQLfind.Length);
                                         stmCurr.Work_LoadStatement = SQLTemp + SQLSpecialChar + stmCurr.Work_CtrlColumnSList + SQLSpecialChar + SQLProcedure;
                                     }
                                     SQLValidation = stmCurr.Work_LoadStatement;
@@ -347,9 +347,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             }
 
                         }
-                        // Whatever SQLValidation holds replaces the statement here. On paths that
-                        // never reassign it, that is the space-free upper-case copy made above.
-                        stmCurr.Work_LoadStatement = SQLValidation;
+                        // SQLValidation replaces the statement here unless it is still only the
+                        // space-free upper-case copy of the statement.
+                        if (SQLValidation != stmCurr.Work_LoadStatement.Replace(SQLSpecialChar, string.Empty).ToUpper())
+                            stmCurr.Work_LoadStatement = SQLValidation;
                     }
 
                     if (!IsAsteriskColumnList(stmCurr.Work_LoadStatement))
