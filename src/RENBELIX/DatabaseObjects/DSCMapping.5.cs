@@ -359,7 +359,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                 // Tables are matched by unbracketed name. If that fails for a
                                 // qualified name, everything up to the first dot is dropped and
                                 // matching is retried, so "sales.Orders" falls back to "Orders".
-                                ctTable = dataSource.tables.FirstOrDefault(t => DSToolkitBase.DSUnBracket(t.Key, true) == DSToolkitBase.DSUnBracket(sTName_SrcOld, true)).Value;
+                                ctTable = ctTable ?? dataSource.tables.FirstOrDefault(t => DSToolkitBase.DSUnBracket(t.Key, true) == DSToolkitBase.DSUnBracket(sTName_SrcOld, true)).Value;
 
                                 if (ctTable == null && sTName_SrcOld.Contains("."))
                                 {
@@ -367,7 +367,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                 }
                                 // This list replaces any list computed earlier and drives every
                                 // membership test below.
-                                sPotencialColumnList = ColumnList_SimplesStatement(stmCurr.vStatement_Name_Statement, stmCurr.Work_LoadStatement);
+                                sPotencialColumnList = ColumnList_SimplesStatement(stmCurr.vStatement_Name_Statement, SQLStatement);
 
                                 if (ctTable != null && ctTable.fields.Count > 0)
                                 {
