@@ -79,7 +79,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         if (string.IsNullOrEmpty(strColumns.Load_FilterValue)) strColumns.Load_FilterValue = string.Empty;
                         if (string.IsNullOrEmpty(strColumns.Load_FilterOperator)) strColumns.Load_FilterOperator = string.Empty;
 
-                        if (!string.IsNullOrEmpty(stmCurr.ActiveFilterColumnsName.ToString()) && DSToolkitBase.DSLowerUnBracket(strColumns.SourceColumnName) == DSToolkitBase.DSLowerUnBracket(stmCurr.ActiveFilterColumnsName.ToString()))
+                        if (!string.IsNullOrEmpty(stmCurr.ActiveFilterColumnsName.ToString()) && Default.DSSplitColumnCommaWithBracket(stmCurr.ActiveFilterColumnsName.ToLower()).Contains(DSToolkitBase.DSBracket(strColumns.SourceColumnName.ToLower())))
                         {
                             string sTemUnBracketCtrlColumns = Default.DSSplitColumnCommaWithBracket(stmCurr.ActiveFilterColumnsName.ToUpper());
                             // The key position is the number of commas before the column's
@@ -163,7 +163,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     ColumnListExpandingExplicitly(stmCurr, false);
                                     if (!loadStatementAwkward)
                                     {
-                                        if (!stmCurr.Work_LoadStatement.ToLower().Replace(" ", "").Contains("as[" + DSToolkitBase.DSLowerUnBracket(strColumns.SourceColumnName) + "]") && !stmCurr.Work_LoadStatement.ToLower().Replace(" ", "").Contains("as " + DSToolkitBase.DSLowerUnBracket(strColumns.SourceColumnName)))
+                                        if (!stmCurr.Work_LoadStatement.ToLower().Replace(" ", "").Contains("as[" + DSToolkitBase.DSLowerUnBracket(strColumns.SourceColumnName) + "]") && !stmCurr.Work_LoadStatement.ToLower().Replace(" ", "").Contains("as" + DSToolkitBase.DSLowerUnBracket(strColumns.SourceColumnName)))
                                         {
                                             string newCast = string.Empty;
 
@@ -195,9 +195,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                 }
                                                 else if (!stmCurr.Work_LoadStatement.Contains("." + DSToolkitBase.DSUnBracket(strColumns.SourceColumnName, false)))
                                                 {
-                                                    stmCurr.Work_LoadStatement = stmCurr.Work_LoadStatement.Replace(" " + DSToolkitBase.DSUnBracket(strColumns.SourceColumnName, false) + " ", newCast);
-                                                    stmCurr.Work_LoadStatement = stmCurr.Work_LoadStatement.Replace("," + DSToolkitBase.DSUnBracket(strColumns.SourceColumnName, false) + " ", newCast);
-                                                    stmCurr.Work_LoadStatement = stmCurr.Work_LoadStatement.Replace("," + DSToolkitBase.DSUnBracket(strColumns.SourceColumnName, false) + ",", newCast);
+                                                    stmCurr.Work_LoadStatement = stmCurr.Work_LoadStatement.Replace(" " + DSToolkitBase.DSUnBracket(strColumns.SourceColumnName, false) + " ", " " + newCast + " ");
+                                                    stmCurr.Work_LoadStatement = stmCurr.Work_LoadStatement.Replace("," + DSToolkitBase.DSUnBracket(strColumns.SourceColumnName, false) + " ", "," + newCast + " ");
+                                                    stmCurr.Work_LoadStatement = stmCurr.Work_LoadStatement.Replace("," + DSToolkitBase.DSUnBracket(strColumns.SourceColumnName, false) + ",", "," + newCast + ",");
                                                 }
                                             }
                                             if (stmCurr.Work_LoadStatement.Contains(newCast)) Default.DSUtilLog("              Adjusting the " + strColumns.SourceColumnName + " field, Force " + strColumns.SourceType + " source format to " + strColumns.Temp_Tbl_Type + " as described in Design." + Environment.NewLine + "\t\t\t\t\t\t\t\t\t\t\t\t   " + newCast, "_", DSConstantArea.ETLExecutableName, 39, false, DSLog.bDebug_on, false, false, 0, 0);
