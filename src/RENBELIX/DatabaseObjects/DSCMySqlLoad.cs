@@ -311,6 +311,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             if (Default.dicDataSource[stmCurr.vStatement_DataSource_Key].vDataSource_TypeID == (int)DataSourceTypes.MariaDB) dbms = "MariaDB";
 
             bool ColumnConsistencyError = false;
+            bool MappingsJustEnabled = false;
 
             // Bulk loading is refused on a 32-bit platform; only an error message is merged.
             if (DSConstantArea.EnvrmPltfmBits != 32)
@@ -393,6 +394,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             var SqlAdapter = new SqlDataAdapter(new SqlCommand(command, connection));
 
                             SqlAdapter.SelectCommand.CommandTimeout = 0;
+                            dst = new DataTable();
                             SqlAdapter.Fill(dst);
 
                             FillTargetTableMySqlData(DataWarehouse.Data_Source_Statement.Replace("[", "`").Replace("]", "`"), ref dst, stmCurr.vStatement_DataSource_Key);
@@ -495,7 +497,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     {
                                         if (!BulkCopyColumnMappings)
                                             //Configurar
-                                            Default.dicDataSource[stmCurr.vStatement_DataSource_Key].BulkCopyColumnMappings = BulkCopyColumnMappings = true;
+                                            Default.dicDataSource[stmCurr.vStatement_DataSource_Key].BulkCopyColumnMappings = BulkCopyColumnMappings = MappingsJustEnabled = true;
                                         else
                                         {
                                             BulkCopyColumnMappings = false;
@@ -553,12 +555,15 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                             }
 
 
-                            // A failed copy loops again only while mappings are on. With mappings
-                            // off, or after a completed load, the loop exits.
+                            // A failed copy loops again only right after mappings were switched on.
+                            // Otherwise, or after a completed load, the loop exits.
                             if (DSBulkCopyConfirm != (int)DSLoadTablesStatus.LoadCompleted)
                             {
-                                if (BulkCopyColumnMappings)
+                                if (BulkCopyColumnMappings && MappingsJustEnabled)
+                                {
+                                    MappingsJustEnabled = false;
                                     Default.DSUtilLog("Set Active nominal column mapping", "_", DSConstantArea.ETLExecutableName, 50, false, DSLog.bDebug_on);
+                                }
                                 else
 
                                     break;
