@@ -122,7 +122,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         }
                         if (_TableNameInUrl.ToLower().Contains(" where "))
                         {
-                            _TableNameInUrl = DSCMapping.TruncateBeforeWord(_DComando_Filtro, "WHERE");
+                            _TableNameInUrl = DSCMapping.TruncateBeforeWord(_TableNameInUrl, "WHERE");
                         }
                         _DComando_Filtro = "$filter=" + _DComando_Filtro;
                     }
@@ -135,7 +135,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         _TableNameInUrl = _TableNameInUrl + _Temporary_Query + _DComando_Filtro_Olny + " ";
                     }
                     else {
-                        _TableNameInUrl = _TableNameInUrl + _DComando_Filtro_Olny + " ";
+                        _TableNameInUrl = _TableNameInUrl + "&" + _DComando_Filtro_Olny + " ";
                     }
                 }
                 if (!_TableNameInUrl.Contains("$top"))
@@ -146,7 +146,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     }
                     else
                     {
-                        _TableNameInUrl += string.Format("$top={0} ", _LimitRows);
+                        _TableNameInUrl += string.Format("&$top={0} ", _LimitRows);
                     }
                 }
                 if (!_TableNameInUrl.Contains("$orderby"))
