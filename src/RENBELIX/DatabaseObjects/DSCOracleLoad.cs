@@ -255,6 +255,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             // columns to the destination by ordinal position.
             bool bCModeNominalData = Default.dicDataSource[stmCurr.vStatement_DataSource_Key].BulkCopyColumnMappings;
             bool mappingConforms = false;
+            bool nominalRetry = false;
             string SqlsStatemntDW;
             DataTable dataTable;
 
@@ -324,6 +325,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                         }
 
                         Default.DSUtilLog("Command -> " + RefreshControl.Data_Source_Statement, "_", ETLExecutableName, 39, DSLog.gAppFlagDebugO_on);
+                        dataTable = new DataTable();
                         SqlDataAdapter SqlsLocalDataAdapter = new SqlDataAdapter(new SqlCommand(SqlsStatemntDW, dbDWConnection) { CommandTimeout = 0 });
                         // The warehouse SELECT sets dataTable's column names and types first, so
                         // the Oracle values filled next go into those columns by name.
@@ -414,11 +416,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                 // If nominal mode was already on, it is turned off and the
                                 // collation message is recorded, which ends the loop at the check
                                 // below.
-                                if (Err.Message.ToLower().Contains("o id '") || Err.Message.Contains("the locale id '") || Err.Message.Contains("columnmapping"))
+                                if (Err.Message.ToLower().Contains("o id '") || Err.Message.ToLower().Contains("the locale id '") || Err.Message.ToLower().Contains("columnmapping"))
                                 {
                                     if (!bCModeNominalData)
                                     {
-                                        Default.dicDataSource[stmCurr.vStatement_DataSource_Key].BulkCopyColumnMappings = bCModeNominalData = true;
+                                        Default.dicDataSource[stmCurr.vStatement_DataSource_Key].BulkCopyColumnMappings = bCModeNominalData = nominalRetry = true;
                                     }
                                     else
                                     {
@@ -465,16 +467,17 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                 }
                                 // The detailed structure log is written only for a failure outside
                                 // nominal mode that was not flagged -1; failures in nominal mode
-                                // go round the loop again.
+                                // are logged after the loop.
                                 if (!bCModeNominalData && LocalComandResult != "" && DSBulkCopyConfirm == 0)
                                 {
                                     Default.DSUtilLog("||[DS ERROR : 4304,ORACLE] " + Default.DSinfo_TableName + gAppCstLineSkip + LocalComandResult + gAppCstLineSkip + stmCurr.Work_LoadTempStructure + gAppCstLineSkip + stmCurr.Work_LoadFinalStructureinDW, "Statement temp :" + SqlsStatemntDW + " \r\nStatement : " + RefreshControl.Data_Source_Statement + "\r\nSql structure: Temporary Table(" + stmCurr.Work_LoadTempStructure + ")\r\n               Data Warehouse (" + stmCurr.Work_LoadFinalStructureinDW + ") \r\n               Transformation (" + stmCurr.Work_LoadTMP2FinalTransformations + ") ", ETLExecutableName, 40, true, false);
                                 }
                             }
-                            // Another pass starts whenever nominal mode is on and the copy has not
-                            // set the result to 1; the loop begins again from the mapping check.
-                            if (DSBulkCopyConfirm != 1 && bCModeNominalData)
+                            // Another pass starts only when this pass has just turned nominal mode on
+                            // and the copy has not set the result to 1; the loop begins again from the mapping check.
+                            if (DSBulkCopyConfirm != 1 && bCModeNominalData && nominalRetry)
                             {
+                                nominalRetry = false;
                                 Default.DSUtilLog("Set Active nominal column mapping", "_", ETLExecutableName, 50);
                                 continue;
                             }
@@ -644,14 +647,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 case "int64":
                 case "number":
                     // A comma means the caller built "precision,scale", so "12,4" gives
-                    // numeric(12,4). Otherwise "11" gives bigint and "10" gives int.
+                    // numeric(12,4). Otherwise "10" gives bigint and "9" gives int.
                     if (sMpgColumn_Lgth.Contains(','))
                     {
                         columnType = "numeric(" + sMpgColumn_Lgth + ")";
                     }
                     else
                     {
-                        columnType = (long.Parse(sMpgColumn_Lgth) > 10) ? "bigint" : "int";
+                        columnType = (long.Parse(sMpgColumn_Lgth) > 9) ? "bigint" : "int";
                     }
                     break;
                 case "numeric":
