@@ -253,7 +253,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
 
         /// <summary>
         /// Appends the rows returned by statemnt into dt, which may already carry columns. Errors
-        /// are logged, not thrown.
+        /// are logged and then thrown to the caller.
         /// </summary>
         public static void FillTargetTableSQLiteData(string statemnt, ref DataTable dt, int DataSource_Key)
         {
@@ -270,7 +270,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                     {
                         // Unlike GetDataTableFromStatement, a failed open does not return here.
                         // Fill below still runs and opens the connection itself if it is closed;
-                        // any exception from it is logged by the outer catch.
+                        // any exception from it is logged and rethrown by the outer catch.
                         RefreshControl.MergeMessageResult("[DS ERROR : 0306." + DSToolkitBase.LineNumber(182).ToString() + ",SQLite] " + Default.DSinfo_TableName + " - " + ex.Message, false);
                     }
 
@@ -301,6 +301,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                 + statemnt + DSConstantArea.gAppCstLineSkip;
                 DSUtilLog(result, "",
                 ETLExecutableName, 40, true, false);
+                throw;
             }         
         }
         #endregion Features for reading tables from the source and storing them for consultation.
@@ -316,6 +317,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
             bool ColumnMappings = Default.dicDataSource[stmCurr.vStatement_DataSource_Key].BulkCopyColumnMappings;
 
             bool isConsistentMapping = false;
+            bool isMappingRetried = false;
 
             #region Process Bulk Copy records into processed SQLite temporary table within the Datawarehouse
 
@@ -328,7 +330,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
             }
 
             // This runs once and leaves through the break at the bottom. The only way round again
-            // is the continue after the copy, which is taken whenever an attempt ends unconfirmed
+            // is the continue after the copy, which is taken once, when an attempt ends unconfirmed
             // while ColumnMappings is set.
             while (true)
             {
@@ -548,8 +550,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                                     }
                                 }//end finally
 
-                                if (DSBulkCopyConfirm != (int)StatusConfirm.POSITIVELY_CONFIRMED && ColumnMappings)
+                                if (DSBulkCopyConfirm != (int)StatusConfirm.POSITIVELY_CONFIRMED && ColumnMappings && !isMappingRetried)
                                 {
+                                    isMappingRetried = true;
                                     DSUtilLog("Set Active nominal column mapping", "_",
                                         ETLExecutableName, 50, false, DSLog.bDebug_on);
 
