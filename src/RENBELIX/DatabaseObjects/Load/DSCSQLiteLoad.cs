@@ -198,6 +198,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
             {
                 stmtResult = "[DS ERROR ERL 137 - SQLite] " + Default.DSinfo_TableName + " - " + ex.Message + DSConstantArea.gAppCstLineSkip + DSConstantArea.gAppCstLineSkip + statemnt + DSConstantArea.gAppCstLineSkip;
                 Default.DSUtilLog(stmtResult, "", Default.gAppCnstETLProdNam, 40, true, false);
+                LoadControl.RefreshControl.MergeMessageResult(stmtResult, true);
+                Default.bDSMappedTable = false;
             }
         }
 
@@ -243,6 +245,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
             {
                 stmtResult = "[DS ERROR ERL 137 - SQLite] " + Default.DSinfo_TableName + " - " + ex.Message + DSConstantArea.gAppCstLineSkip + DSConstantArea.gAppCstLineSkip + statemnt + DSConstantArea.gAppCstLineSkip;
                 Default.DSUtilLog(stmtResult, "", Default.gAppCnstETLProdNam, 40, true, false);
+                throw;
             }
         }
 
@@ -386,7 +389,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                                     // mapping mode. If mappings were off, they are switched on and
                                     // the loop tries again. If they were already on, they are
                                     // switched off and a collation mismatch is reported.
-                                    if (ex.Message.ToLower().Contains("o id '") || ex.Message.Contains("the locale id '") || ex.Message.Contains("columnmapping"))
+                                    if (ex.Message.ToLower().Contains("o id '") || ex.Message.ToLower().Contains("the locale id '") || ex.Message.ToLower().Contains("columnmapping"))
                                     {
                                         if (cntrlBulkCopyColumnMappings == false)
                                         {
@@ -405,6 +408,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                                     }
                                     else
                                     {
+                                        cntrlBulkCopyColumnMappings = false;
                                         LocalComandResult = string.Format("[DS ERROR SQLite: 0311.{1}] {0} - {2}{3}", Default.DSinfo_TableName, DSToolkitBase.LineNumber(), ex.Message, DSConstantArea.gAppCstLineSkip);
                                     }
 
@@ -558,14 +562,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
 
             if (sMpgColumnDWTempType.Contains("("))
             {
-                if (sMpgColumnDWTempType.Contains(" "))
+                if (sMpgColumnDWTempType.Split('(')[0].Contains(" "))
                 {
                     sMpgColumn_Lgth = sMpgColumnDWTempType.Split(' ')[1].Replace("(", "").Replace(")", "");
                     sMpgColumnDWTempType = sMpgColumnDWTempType.Split(' ')[0];
                 }
                 else
                 {
-                    sMpgColumn_Lgth = sMpgColumnDWTempType.Split('(')[1].Replace(")", "");
+                    sMpgColumn_Lgth = sMpgColumnDWTempType.Split('(')[1].Replace(")", "").Replace(" ", "");
                     sMpgColumnDWTempType = sMpgColumnDWTempType.Split('(')[0];
                 }
 
