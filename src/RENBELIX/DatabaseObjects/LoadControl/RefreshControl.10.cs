@@ -162,7 +162,7 @@ int i;
                                     if (keyValuePair.Value.DeviceKey != (int)DSUtil.MasterDevicePK)
                                     {
                                         ///Create a device list to recover columns from statements with ObjectType of 1.
-                                        if (!deviceListSteps.Contains(";" + keyValuePair.Value.DeviceKey.ToString()) && !deviceListSteps.EndsWith(keyValuePair.Value.DeviceKey.ToString()))
+                                        if (!deviceListSteps.Split(';').Contains(keyValuePair.Value.DeviceKey.ToString()))
                                         {
                                             // Semicolon-separated list of non-master device keys;
                                             // the first entry has no leading separator.
@@ -441,7 +441,8 @@ int i;
                                     break;
 
                                 case DSObjectType.TSQLScript:
-                                    e += (dSRefeshsteps.ObjectName + " - " + ((ToDoRunTSQLScript(i, ref Status_Key, ref e, 0)) ? ("OK" + DSConstantArea.gAppCstLineSkip + EvveRo.RENBELIX.DatabaseObjects.MainConnector.DataWarehouse.InfoMessage) : ("Failure.\r\n" + EvveRo.RENBELIX.DatabaseObjects.MainConnector.DataWarehouse.ExceptionMessage)));
+                                    bool scriptOk = ToDoRunTSQLScript(i, ref Status_Key, ref e, 0);
+                                    e += scriptOk ? (dSRefeshsteps.ObjectName + " - OK" + DSConstantArea.gAppCstLineSkip + EvveRo.RENBELIX.DatabaseObjects.MainConnector.DataWarehouse.InfoMessage) : (EvveRo.RENBELIX.DatabaseObjects.MainConnector.DataWarehouse.ExceptionMessage + "\r\n" + dSRefeshsteps.ObjectName + " - Failure");
                                     break;
 
                                 case DSObjectType.Label:
