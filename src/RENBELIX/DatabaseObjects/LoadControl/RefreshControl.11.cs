@@ -124,8 +124,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.LstStatementId = ArgStatementId;
                             if (!String.IsNullOrEmpty(ArgDataSourceId))
                                 EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.LstDataSourceId = ArgDataSourceId;
-                            if (!String.IsNullOrEmpty(ArgDataSourceId))
-                                EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.LstObjectId = ArgDataSourceId;
+                            if (!String.IsNullOrEmpty(ArgObjectId))
+                                EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.LstObjectId = ArgObjectId;
 
                             EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.Load(false);
 
@@ -472,7 +472,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                      [RequestCommand] like @RequestCommand ")};";
 
                     SqlParameter[] sqlParameter = {
-                        new SqlParameter("@Entity_Key", SqlDbType.Int) {Value = int.Parse(Default.vEntity_Key)},
+                        new SqlParameter("@Entity_Key", SqlDbType.Int) {Value = String.IsNullOrEmpty(Default.vEntity_Key) ? (object)DBNull.Value : int.Parse(Default.vEntity_Key)},
                         new SqlParameter("@RefreshRunID", SqlDbType.NVarChar, 200) {Value = DSInstanceControl.RunIDInstance_Old},
                         new SqlParameter("@ProcessRunID", SqlDbType.BigInt) {Value = DSInstanceControl.DSProcessRunID},
                         new SqlParameter("@Return", SqlDbType.NVarChar, 200) {Value = "S" + ArgStatementId},
@@ -522,7 +522,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                     ObjectID = @ObjectID")};";
 
                     SqlParameter[] sqlParameter = {
-                        new SqlParameter("@Entity_Key", SqlDbType.Int) {Value = int.Parse(Default.vEntity_Key)},
+                        new SqlParameter("@Entity_Key", SqlDbType.Int) {Value = String.IsNullOrEmpty(Default.vEntity_Key) ? (object)DBNull.Value : int.Parse(Default.vEntity_Key)},
                         new SqlParameter("@RefreshRunID", SqlDbType.NVarChar, 200) {Value = DSInstanceControl.RunIDInstance_Old},
                         new SqlParameter("@ProcessRunID", SqlDbType.BigInt) {Value = DSInstanceControl.DSProcessRunID},
                         new SqlParameter("@Return", SqlDbType.NVarChar, 200) {Value = "D" + ArgDataSourceId},
@@ -567,7 +567,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                         [RequestCommand] like @RequestCommand ")};";
 
                     SqlParameter[] sqlParameter = {
-                        new SqlParameter("@Entity_Key", SqlDbType.Int) {Value = int.Parse(Default.vEntity_Key)},
+                        new SqlParameter("@Entity_Key", SqlDbType.Int) {Value = String.IsNullOrEmpty(Default.vEntity_Key) ? (object)DBNull.Value : int.Parse(Default.vEntity_Key)},
                         new SqlParameter("@RefreshRunID", SqlDbType.NVarChar, 200) {Value = DSInstanceControl.RunIDInstance_Old},
                         new SqlParameter("@ProcessRunID", SqlDbType.BigInt) {Value = DSInstanceControl.DSProcessRunID},
                         new SqlParameter("@Return", SqlDbType.NVarChar, 200) {Value = "O" + ArgObjectId},
