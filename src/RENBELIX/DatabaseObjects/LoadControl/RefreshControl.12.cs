@@ -503,7 +503,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                 }
             }
             else
+            {
                 SetDeviceStep(ref Steps);
+                DeviceKey = Steps.DeviceKey;
+                Device = Steps.Device;
+                ObjectName = Steps.ObjectName;
+            }
 
             Steps.ObjectName = ObjectName;
             Steps.Obj_Parameter = Obj_Parameter;
