@@ -122,7 +122,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                 Direct_Command = Direct_Command.Replace("[].", "");
                         
             if (Direct_Command.Contains("<@RunIDInstance@>"))
-                Direct_Command = Direct_Command.Replace("<@RunIDInstance@> ", "'" + DSInstanceControl.RunIDInstance_Old + "'");
+                Direct_Command = Direct_Command.Replace("<@RunIDInstance@>", "'" + DSInstanceControl.RunIDInstance_Old + "'");
 
             #region . Replace_Not_Null_Conflict .
             // "IS NOT NULL" is hidden behind a placeholder first. Without this, the next step
