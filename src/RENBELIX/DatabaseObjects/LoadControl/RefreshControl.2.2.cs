@@ -251,9 +251,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             if ((DSLog.Lockup) && (!RemoteCommand.Contains(" -dl")))
                                 RemoteCommand += " -dl";
 
-                            // Job_Key_Active must parse as an int here. A parse failure goes to
+                            // An empty Job_Key_Active is sent as 0. A non-numeric one goes to
                             // the outer catch, and the step ends with status -1.
-                            DSSocket.StartProtocol(DSInstanceControl.DSProcessRunID, true, (int)Trk.AgencyEvent.Events, 0, (int)DataService.Operations.TableRefresh, 0, (int)Trk.Types.GatewayProtocol, int.Parse(Job_Key_Active), DeviceKey, "", RemoteCommand, "-e " + Default.vEntity_EntityID);
+                            DSSocket.StartProtocol(DSInstanceControl.DSProcessRunID, true, (int)Trk.AgencyEvent.Events, 0, (int)DataService.Operations.TableRefresh, 0, (int)Trk.Types.GatewayProtocol, string.IsNullOrEmpty(Job_Key_Active) ? 0 : int.Parse(Job_Key_Active), DeviceKey, "", RemoteCommand, "-e " + Default.vEntity_EntityID);
                             Default.DSUtilLog(string.Format("Transferring execution control {0}({1}) to Device {2}({3})", DSConstantArea.EnvrmFullNam, DSConstantArea.EnvrmDeviceKey, RemoteDevice, DeviceKey), RequestCommand, DSConstantArea.ETLExecutableName, 250);
 
                         }
@@ -262,7 +262,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         #region Loop wait
 
 
-                        if (AgentProtocol_Key == 0)
+                        if (AgentProtocol_Key == 0 && !string.IsNullOrEmpty(Job_Key_Active))
                         {
                             AgentProtocol_Key = MetaDataSystem.ExecuteScalar($@"
                      SELECT top 1 [AgentProtocol_Key] FROM [AgentProtocol]  WITH (NOLOCK) 
@@ -304,7 +304,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                                     MergeMessageResult(string.Format("[Warning :  {0} ] Remote process skip, Device({1}) offline.", DSToolkitBase.LineNumber(), RemoteDevice), false);
                                 }
-                                catch { continue; }
+                                catch { }
 
                                 idto.Clear();
                                 break;
@@ -435,7 +435,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                     // left, then inserts the new request with status 0. {1} is
                                     // filled with the device key by string.Format.
                                     const string DeQueue = @"
-                                 Declare @DeviceName[nvarchar](200) = @DeviceName; 
+                                 Declare @DeviceNameValue[nvarchar](200) = @DeviceName; 
                                  WHILE (1 = 1)
                                  BEGIN
                     	                Delete TOP({0}) FROM [DealingProtocol] WITH (ROWLOCK) 
@@ -495,7 +495,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 if ((DSConstantArea.DefaultAsyncThreadLimit == idto.Count) || (i == DicRefreshSteps.Count - 1) || !AsyncWorking)
                                 {
                                     var contb = idto.Count;
-                                    while (idto.Count == contb)
+                                    while (contb > 0 && idto.Count == contb)
                                     {
                                         DSTaskbarItem = MonitorStackControl(ref idto, ref Refeshstep, DeviceKey, RemoteDevice, AgentProtocol_Key);
                                     }
