@@ -251,7 +251,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             }
                             #region Start remote process...
                             DSSocket.StartProtocol(DSInstanceControl.DSProcessRunID, true, 1, 0, 8, 0,
-                                                   18, int.Parse(Job_Key_Active), AgentDevice_Key, "", RemoteLoad, $"-e {Default.vEntity_EntityID}", "");
+                                                   18, string.IsNullOrEmpty(Job_Key_Active) ? 0 : int.Parse(Job_Key_Active), AgentDevice_Key, "", RemoteLoad, $"-e {Default.vEntity_EntityID}", "");
 
                             Default.DSUtilLog($"Transferring execution control {DSConstantArea.EnvrmFullNam}({DSConstantArea.EnvrmDeviceKey}) to Device {DeviceName}({AgentDevice_Key})", DeviceProtocol, DSConstantArea.ETLExecutableName, 250, true, DSLog.bDebug_on);
                             #endregion
@@ -397,6 +397,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                         }
                                         LoadProcessBase += $";{dr1.ObjectID}";
                                         LoadDicActiveRunID_Items.Add($"{dr1.ObjectID}", DateTime.Now);
+                                        dr1.SenseMarker = 2;
                                         AsynIndex = TbIndex;
                                     }
 
@@ -441,7 +442,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 // earlier copy of the same command from staying queued beside the
                                 // new one, and the small blocks keep each DELETE short.
                                 string cmdInsertDealing = $@"
-                                 Declare @DeviceName[nvarchar](200) = @DeviceName; 
+                                 Declare @vDeviceName[nvarchar](200) = @DeviceName; 
                                  WHILE (1 = 1)
                                  BEGIN
                     	                Delete TOP({SQLBlockSize1K}) FROM [DealingProtocol] WITH (ROWLOCK) 
@@ -503,7 +504,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 !SameOrigin)
                             {
                                 int NXLoadTables = dicActiveRunID_Items.Count;
-                                while (dicActiveRunID_Items.Count == NXLoadTables)
+                                while (NXLoadTables > 0 && dicActiveRunID_Items.Count == NXLoadTables)
                                 {
                                     DSTaskbarItem = MonitorStackControl(ref dicActiveRunID_Items, ref DSRefeshSteps, AgentDevice_Key, DeviceName, vAgentProtocolKey);
                                 }
