@@ -577,7 +577,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 // DBNull is written as an empty field between delimiters.
                                 if (!(Convert.IsDBNull(row[i])))
                                 {
-                                    streamWriter.Write(row[i].ToString());
+                                    var cellValue = row[i].ToString();
+                                    if (cellValue.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+                                    {
+                                        cellValue = "\"" + cellValue.Replace("\"", "\"\"") + "\"";
+                                    }
+                                    streamWriter.Write(cellValue);
                                 }
                                 if (i < columnsCount - 1)
                                 {
