@@ -116,8 +116,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             RefreshUIDisplay.DSTskTitleInf = ScriptName.ToString().Trim();
 
             string _SQLTextCommand = $@"
-                        INSERT[zScriptCommand]([RefreshRunID], [Name], [Type], [Command], [SP_Command], [Enabled], [Status], [DTRequest], [DescLog])
-                            VALUES(@RefreshRunID, @EntityID, @Type, @Command, @SPCommand, @Enabled, @Status, GetDate(), @DescLog)";
+                        INSERT[zScriptCommand]([RefreshRunID], [Name], [Type], [Command], [SP_Command], [Enabled], [Status], [DTRequest], [DescLog], ProcessRunID)
+                            VALUES(@RefreshRunID, @EntityID, @Type, @Command, @SPCommand, @Enabled, @Status, GetDate(), @DescLog, @ProcessRunID)";
 
             // The batch name is <EntityID>_<ScriptName>. For example, entity E1 and script Load
             // give [SP Generic Batch File] 'E1_Load'.
