@@ -67,7 +67,7 @@ namespace EvveRo
                 BSkip.Visible = true;
                 bSave.Visible = true;
                 bSave.Location = bCancel.Location;
-                BSkip.Location = BSkip.Location;
+                BSkip.Location = bConnect.Location;
                 bCancel.Visible = false;
                 bConnect.Visible = false;
                 bCancel.Visible = false;
