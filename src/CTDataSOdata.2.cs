@@ -141,7 +141,7 @@ namespace EvveRo
 				this.bSave.Visible = true;
 				this.bConnect.Visible = true;
 				this.BSkip.Visible = true;
-				this.bSave.Location = this.bCancel.Location;
+				this.bSave.Location = new System.Drawing.Point(this.bSave.Location.X, this.bCancel.Location.Y);
 				this.BSkip.Location = this.bConnect.Location;
 				this.BSkip.Location = this.bCancel.Location;
 
