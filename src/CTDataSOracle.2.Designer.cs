@@ -303,7 +303,7 @@ namespace EvveRo
                   INSERT INTO [DataSource]
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Username],[PasswordE],[Name],[ServerName],[DBName], [Schema],CreatedAt,UpdatedAt, DeviceFullName,AgentDevice_Key,TagIn,[LineOwnerID],[SqlConnString])
                     VALUES(@Entity_Key,'Oracle',9 , 1, @Username,@sCryptoPassword,@DsSourceName,@ServerName,@tServiceName,@sSchema,getdate(),getdate(), @DeviceName,@AgentKey,1,@OwnerId,@SqlConnString)
-                   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
+                   SELECT SCOPE_IDENTITY() AS DataSource_key
                 end
                 else
                 Begin
