@@ -72,7 +72,7 @@ namespace EvveRo
 								UpdatedAt, DeviceFullName, AgentDevice_Key,TagIn, [AllowUnsafeDownload],[LineOwnerID]) 
                             VALUES(@Entity_Key, 'CSV', 4 , 1, @DsSourceName,@CsvFilePath,@CsvFileHeader,@CsvFlatFile,@CsvFileType,@CsvFileDelimiter,@sSchema,getdate(),
 								getdate(), @DeviceName, @AgentKey,1, @AllowUnsafeDownload,@OwnerId)
-                        SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
+                        SELECT SCOPE_IDENTITY() AS DataSource_key
                     end
                     else
                     Begin
