@@ -333,7 +333,7 @@ namespace EvveRo
                   INSERT INTO [DataSource]
                     ([Entity_Key], TypeDesc,[TypeID],[Enabled],[Username],[PasswordE],[Name],[ServerName],[DBName], [Schema],CreatedAt,UpdatedAt,DeviceFullName,AgentDevice_Key,TagIn,[LineOwnerID])  
                     VALUES(@Entity_Key,'MariaDb',12 , 1, @Username,@CryptoPassword,@DsSourceName,@ServerName,@DBName,@Schema,getdate(),getdate(),@DeviceName, @AgentKey,1,@OwnerId)
-                   SELECT IDENT_CURRENT('[DataSource]') AS DataSource_key
+                   SELECT SCOPE_IDENTITY() AS DataSource_key
                 end
                 else
                 Begin
