@@ -170,7 +170,7 @@ namespace EvveRo
 
             // The batch first touches the session and entity rows, then sets @DS_Key only when an
             // enabled row has the given key. So a key of 0, an unknown key or a disabled row all
-            // take the INSERT branch, which returns IDENT_CURRENT. An enabled match is updated in
+            // take the INSERT branch, which returns SCOPE_IDENTITY. An enabled match is updated in
             // place and its own key is returned.
             const string sql = @"
                 DECLARE @DS_Key INT = 0;
@@ -183,7 +183,7 @@ namespace EvveRo
 						[UpdatedAt], [AuthenticationType], DeviceFullName, AgentDevice_Key,[LineOwnerID])
                     VALUES (@Entity_Key, 'MS SQL Server', 0, 1, @Username, @CryptoPassword, @DsSourceName, @ServerName, @DBName, @Schema, GETDATE(), 
 						GETDATE(), @AuthenticationType, @DeviceName, @AgentKey, @OwnerId);
-                    SELECT IDENT_CURRENT('[DataSource]') AS DataSource_Key;
+                    SELECT SCOPE_IDENTITY() AS DataSource_Key;
                 END
                 ELSE
                 BEGIN
