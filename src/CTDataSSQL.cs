@@ -364,8 +364,14 @@ namespace EvveRo
             if (this.ValidateChildren())
             {
                     Default.ConfigNavgate = 2;
-                    // Save returns 0 on any failure, and that 0 is what is passed to Connect.
-                    DSDatasource.Connect(Save());
+                    // Save returns 0 on any failure; then nothing is connected and the form stays open.
+                    int dsKey = Save();
+                    if (dsKey == 0)
+                    {
+                        this.DialogResult = DialogResult.None;
+                        return;
+                    }
+                    DSDatasource.Connect(dsKey);
                     this.DialogResult = DialogResult.OK;
                     this.Close();
             }
