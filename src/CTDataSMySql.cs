@@ -190,12 +190,18 @@ namespace EvveRo
 
         private void Connect_Click(object sender, EventArgs e)
         {
-            // Save may show its own failure message and return 0. The dialog still closes with OK
-            // afterwards.
+            // Save may show its own failure message and return 0; then nothing is connected and
+            // the dialog stays open.
             if (this.ValidateChildren())
             {
                 Default.ConfigNavgate = 2;
-                DSDatasource.Connect(Save());
+                int dsKey = Save();
+                if (dsKey == 0)
+                {
+                    this.DialogResult = DialogResult.None;
+                    return;
+                }
+                DSDatasource.Connect(dsKey);
                 this.DialogResult = DialogResult.OK;
                 this.Close();
             }
