@@ -165,7 +165,7 @@ namespace EvveRo
                     using (MySqlConnection conn = new MySqlConnection(sDataSource_ConnectionStrings))
                     {
                         conn.Open();
-                        MySqlCommand cmd = new MySqlCommand("SELECT datname FROM pg_database where datistemplate = 'false' order by datname", conn)
+                        MySqlCommand cmd = new MySqlCommand("SELECT DISTINCT TABLE_SCHEMA FROM information_schema.tables WHERE LOWER(TABLE_SCHEMA) NOT IN ('information_schema','sys','mysql','performance_schema') ORDER BY TABLE_SCHEMA", conn)
                         {
                             CommandTimeout = 0
                         };
@@ -321,7 +321,7 @@ DSLog.bDebug_on, DSConstantArea.ComandLineAtive, false, 0, 0);
             // The same "host:port" form is split again in DataS_Load, so both sides must keep the
             // colon.
             parameters[4] = new SqlParameter("@ServerName", SqlDbType.VarChar) { Value = this.tServerName.Text.Trim() + ":" + this.tPort.Text.Trim() };
-            parameters[5] = new SqlParameter("@DBName", SqlDbType.VarChar) { Value = (this.cDBName.SelectedIndex < 0 ? null : this.cDBName.Items[this.cDBName.SelectedIndex].ToString()) };
+            parameters[5] = new SqlParameter("@DBName", SqlDbType.VarChar) { Value = (this.cDBName.SelectedIndex < 0 ? (object)DBNull.Value : this.cDBName.Items[this.cDBName.SelectedIndex].ToString()) };
             // An explicit DBNull makes the column store NULL when the schema box is unchecked.
             parameters[6] = new SqlParameter("@Schema", SqlDbType.VarChar) { Value = (sSchema == null ? (object)System.DBNull.Value : sSchema) };
             parameters[7] = new SqlParameter("@CryptoPassword", SqlDbType.VarChar) { Value = sCryptoPassword };
