@@ -190,7 +190,7 @@ namespace EvveRo
                         using (MySqlConnection sqlConnection = new MySqlConnection(con))
                         {
                             sqlConnection.Open();
-                            MySqlCommand sqlCommand = new MySqlCommand(@"SELECT datname FROM pg_database where datistemplate = 'false' order by datname", sqlConnection);
+                            MySqlCommand sqlCommand = new MySqlCommand(@"SELECT DISTINCT TABLE_SCHEMA FROM information_schema.tables WHERE LOWER(TABLE_SCHEMA) NOT IN ('information_schema','sys','mysql','performance_schema') ORDER BY TABLE_SCHEMA", sqlConnection);
                             // 0 removes the command timeout, so a slow server blocks the UI thread
                             // until it answers.
                             sqlCommand.CommandTimeout = 0;
@@ -361,7 +361,7 @@ namespace EvveRo
                 new SqlParameter("@Username", SqlDbType.VarChar){Value = this.loginComponent.Username.Trim() },
                 new SqlParameter("@DsSourceName",SqlDbType.NChar,200){Value = sDWCommit_DsSourceName},
                 new SqlParameter("@ServerName", SqlDbType.VarChar){Value = this.tServerName.Text.Trim() + ":" + this.tPort.Text.Trim()},
-                new SqlParameter("@DBName", SqlDbType.VarChar){Value = this.cDBName.SelectedIndex < 0? null : this.cDBName.Items[this.cDBName.SelectedIndex].ToString()},
+                new SqlParameter("@DBName", SqlDbType.VarChar){Value = this.cDBName.SelectedIndex < 0? (object)DBNull.Value : this.cDBName.Items[this.cDBName.SelectedIndex].ToString()},
                 new SqlParameter("@Schema", SqlDbType.VarChar){Value = sSchema ?? (object)DBNull.Value},
                 new SqlParameter("@CryptoPassword", SqlDbType.VarChar){Value = passwordEncrypt},
                 new SqlParameter("@DeviceName", SqlDbType.VarChar,200){Value = ds.tools.lib.DSUtil.DSAgentFullName(dsAgentKey)},
