@@ -388,7 +388,7 @@ namespace EvveRo
                        ,
                         vDataSource_ServerName = this.tServerName.Text.Trim() + ":" + this.tPort.Text.Trim()
                        ,
-                        vDataSource_DBName = this.cDBName.Items[this.cDBName.SelectedIndex].ToString().Trim()
+                        vDataSource_DBName = this.cDBName.SelectedIndex >= 0 ? this.cDBName.Items[this.cDBName.SelectedIndex].ToString().Trim() : string.Empty
                        ,
                         vDataSource_Username = this.loginComponent.Username.Trim()
                        ,
