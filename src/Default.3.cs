@@ -255,14 +255,14 @@ namespace EvveRo
                 // if Connection OK - ETL_EDIT2: *Erro falha na ERP Database - Falha no banco de dados
                 try
                 {
-                    // The job row is tied to the entity through IDENT_CURRENT on [Entity]. The
+                    // The job row is tied to the entity through SCOPE_IDENTITY after the [Entity] insert. The
                     // final SELECT finds reservations by their placeholder state, not by that
                     // identity value.
                     using (SqlCommand cmd = new SqlCommand("\r\n                                    " + DSConstantArea.SQLDATEFORMAT + "\r\n" +
                                                                  @"Declare @DS_EtryNEW_Key int = 0; 
                                     INSERT INTO [Entity] (Name_Entity,RefreshingCpuID,Enabled,User_Owner_Key,DataWarehouse_Key,User_lock_Key, MetadataETLVersion)
                                         VALUES('Record reserved in edition, wait!' ,@RefreshingCpuID,0,@User_Key,1,@User_Key, @MetadataETLVersion);
-                                    SELECT @DS_EtryNEW_Key = IDENT_CURRENT('[Entity]')
+                                    SELECT @DS_EtryNEW_Key = SCOPE_IDENTITY()
                                     INSERT INTO [Job] (Entity_Key, Job_Key,[Name_Job],[Enabled], LoadType,[EntityID],[JobType],[Frequency_Type],[Frequency_BgDate],[Frequency_BgTime],[Frequency_Interval],[Frequency_Repeat_Every],[Frequency_Monthly_Day],[Frequency_Weekly],[Frequency_Monthly],[Frequency_Daily],[Frequency_Recur_Every],[Frequency_Duration],[Frequency_Stop_Running], AllTables, Status)
                                         VALUES(@DS_EtryNEW_Key, 1, 'PelvoTor #1', 1, 0, '', 'F', 'R', '1900-01-01', '03:30:00', 'D', '1', 'DFI-Sun', '0000000', '000000000000', '0000000000000000000000000000000', 0, 0, 0, 1, 0)
                                     SELECT [Entity_Key]  FROM [Entity]
