@@ -156,10 +156,11 @@ namespace EvveRo
                 return out_DataSource_key;
             }
 
-            // The cleaned path is both stored and used in the connection string. When the text
-            // really changes, this also fires FilePath_TextChanged, which for a new source (key 0)
-            // derives the alias again from the path.
+            // The cleaned path is both stored and used in the connection string. The handler is
+            // detached meanwhile, so the validated alias is not derived again from the path.
+            FilePath.TextChanged -= FilePath_TextChanged;
             FilePath.Text = FilePath.Text.ToString().Trim().Replace("%20", " ");
+            FilePath.TextChanged += FilePath_TextChanged;
             string sDataSource_ConnectionStrings = "";
 
 
