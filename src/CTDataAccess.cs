@@ -128,9 +128,11 @@ namespace EvveRo
                 return result;
             }
 
-            // Writing the cleaned path back raises FilePath_TextChanged, so for a new source the
-            // alias is rebuilt here, before SaveDstoAccess reads it again.
+            // The handler is detached while the cleaned path is written back, so the validated
+            // alias is not rebuilt from the path.
+            FilePath.TextChanged -= FilePath_TextChanged;
             FilePath.Text = FilePath.Text.ToString().Trim().Replace("%20", " ");
+            FilePath.TextChanged += FilePath_TextChanged;
 
             string connectionstring = "";
             if (connectionstring == "")
