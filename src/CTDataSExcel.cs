@@ -187,8 +187,10 @@ namespace EvveRo
             }
 
             // Turns URL-encoded spaces into real spaces, e.g. "My%20File.xlsx" becomes "My
-            // File.xlsx". This keeps the saved path and the derived alias consistent.
+            // File.xlsx". The handler is detached meanwhile, so the validated alias stays.
+            FilePath.TextChanged -= FilePath_TextChanged;
             FilePath.Text = FilePath.Text.ToString().Trim().Replace("%20", " ");
+            FilePath.TextChanged += FilePath_TextChanged;
             
             string dsConnectionStr = "";
             // The existing connection string is kept only when the chosen agent is this device and
