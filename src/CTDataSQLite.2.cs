@@ -315,8 +315,11 @@ namespace EvveRo
             try
             {
                 // The path is normalized before saving, so the path stored in the database and the
-                // cached path both hold the same text.
+                // cached path both hold the same text. The handler is detached meanwhile, so the
+                // validated alias is not derived again from the path.
+                FilePath.TextChanged -= FilePath_TextChanged;
                 FilePath.Text = FilePath.Text.ToString().Trim().Replace("%20", " ");
+                FilePath.TextChanged += FilePath_TextChanged;
                 _datasourceKey = SaveDsToSQLite();
                 Default.ConfirmReturn = false;
                 Default.changeDataSource = -1;
