@@ -322,7 +322,9 @@ namespace EvveRo
             currDataSource.vDataSource_Status = DataSourceStatus.None; //eg. if data source had canceled earlier, remove its old status 
             try
             {
+                this.FilePath.TextChanged -= FilePath_TextChanged;
                 this.FilePath.Text = this.FilePath.Text.ToString().Trim().Replace("%20", " ");
+                this.FilePath.TextChanged += FilePath_TextChanged;
                 iDSKey = SaveDsToSQLite();
                 Default.ConfirmReturn = false;
                 Default.changeDataSource = -1; //avoid come back connect change data source
