@@ -193,10 +193,11 @@ namespace EvveRo
             // Set before the write, so the reset stays even if the write fails.
             currDataSource.vDataSource_Status = DSC.DataSourceStatus.None;
 
-            // Writing back into TURL raises TURL_TextChanged when the text differs. For a key-0
-            // source that rewrites the alias, and SaveDsOData reads tDNS again after the check
-            // above.
+            // TURL_TextChanged is detached while the cleaned address is written back, so the
+            // alias checked above is the one SaveDsOData reads.
+            TURL.TextChanged -= TURL_TextChanged;
             TURL.Text = TURL.Text.ToString().Trim().Replace("%20", " ");
+            TURL.TextChanged += TURL_TextChanged;
             var sDataSource_ConnectionStrings = TURL.Text;
             try
             {
