@@ -333,6 +333,75 @@ namespace EvveRo.Tests
             Assert.Equal($"Od{Tag}|https://odata.example/Service.svc|2", Row(key, "Name, OURL, TypeID"));
         }
 
+        // The alias the user typed is the one saved, also when Save cleans an encoded space out of the address.
+        [Fact]
+        public void ODataSource_TypedAliasIsSaved_WhenTheUrlIsCleaned()
+        {
+            NewSource((int)eDataSource.OData, "OData", d => { d.vDataSource_OURL = ""; d.vDataSource_OSchema = ""; });
+            int key = Save(new CTDataSOdata(), f =>
+            {
+                Ctl<TextBox>(f, "TURL").Text = "https://odata.example/Sales%20Service.svc";
+                Ctl<TextBox>(f, "tDNS").Text = "OdSales" + Tag;
+            });
+
+            Assert.Equal($"OdSales{Tag}|https://odata.example/Sales Service.svc", Row(key, "Name, OURL"));
+        }
+
+        // A CSV source saved without header and as a flat file keeps both choices, in its row and when opened again.
+        [Fact]
+        public void TextSource_HeaderAndFlatFileChoicesAreKept()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "csvflat" + Tag);
+            Directory.CreateDirectory(dir);
+            NewSource((int)eDataSource.CSV, "CSV", d => { d.vDataSource_CsvFilePath = ""; d.vDataSource_CsvFileType = 0; d.vDataSource_CsvFileHeader = 1; d.vDataSource_CsvFileDelimiter = ""; });
+            int key = Save(new CTDataSTextCSV(), f =>
+            {
+                Ctl<TextBox>(f, "FilePath").Text = dir;
+                Ctl<TextBox>(f, "tDNS").Text = "CsvFlat" + Tag;
+                Ctl<TextBox>(f, "CDelimited").Text = ";";
+                Ctl<CheckBox>(f, "Header").Checked = false;
+                Ctl<CheckBox>(f, "chkFlatFile").Checked = true;
+            });
+            Assert.Equal("0|1", Row(key, "CsvFileHeader, CsvFlatFile"));
+
+            var again = new CTDataSTextCSV(key);
+            NoBox(again.Show);
+            Assert.False(Ctl<CheckBox>(again, "Header").Checked, "header box checked again");
+            again.Close();
+        }
+
+        [Fact]
+        public void GoogleSheetSource_NewSourceKeepsItsSchema()
+        {
+            NewSource((int)eDataSource.GSheet, "GSheet", d => d.vDataSource_ServerName = "(Local)");
+            int key = Save(new CTDataSGSheet(), f =>
+            {
+                Ctl<TextBox>(f, "tDNS").Text = "GsSchema" + Tag;
+                Ctl<TextBox>(f, "tSSheetId").Text = "sheetschema" + Tag;
+                Ctl<CheckBox>(f, "chkSchema").Checked = true;
+            });
+
+            Assert.Equal($"GsSchema{Tag}", Row(key, "Schema"));
+        }
+
+        // The install wizard (Default.gAppFlagInstall_Config_Mode) shows Save and Skip side by side.
+        [Fact]
+        public void FileSourceDialogs_InstallModeSaveAndSkipDoNotOverlap()
+        {
+            NewSource((int)eDataSource.MS_Excel, "MS Excel", d => { d.vDataSource_ExcelFilePath = ""; d.vDataSource_AccessFilePath = ""; d.vDataSource_AccessFileVersion = (int)DSDataSourceAccessVersion.JET4; });
+            Default.gAppFlagInstall_Config_Mode = true;
+            try
+            {
+                foreach (Form f in new Form[] { new CTDataSExcel(), new CTDataAccess() })
+                {
+                    NoBox(f.Show);
+                    Assert.False(Ctl<Button>(f, "bSave").Bounds.IntersectsWith(Ctl<Button>(f, "BSkip").Bounds), f.GetType().Name);
+                    f.Close();
+                }
+            }
+            finally { Default.gAppFlagInstall_Config_Mode = false; }
+        }
+
         static int SqlServerSource(string name, string db)
         {
             NewSource((int)eDataSource.MS_SQL_Server, "MS SQL Server", d => d.vDataSource_ServerName = "(Local)");
