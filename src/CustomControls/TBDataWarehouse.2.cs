@@ -194,7 +194,7 @@ namespace EvveRo.CustomControls
                         Value =  string.IsNullOrEmpty(Default.vEntity_Key) ? (int) -1 : int.Parse(Default.vEntity_Key)}   
                         ,new SqlParameter("@User_Key",System.Data.SqlDbType.NVarChar, 50){
                         Value =  string.IsNullOrEmpty(Default.vUser_Key) ? "0" : Default.vUser_Key}   
-                        ,new SqlParameter("@sparameter",System.Data.SqlDbType.NVarChar, 50){
+                        ,new SqlParameter("@sparameter",System.Data.SqlDbType.NVarChar, t_comando.Length){
                         Value =  t_comando}   
                         ,new SqlParameter("@WritingDeviceName",System.Data.SqlDbType.NVarChar, 200){
                         Value =  DatabaseObjects.MainConnector.DataWarehouse.WritingDeviceName}   
@@ -283,7 +283,14 @@ namespace EvveRo.CustomControls
             // of them, the old selectedDW may no longer be a DWlist key.
             this.FillDwGrid();
             if (DSConstantArea.EnvrmDominio_on && DSConstantArea.UIADM_on) { this.Show(); }
-            if (Default.ConfirmReturn) { UpdateCurrentDwData(); }
+            if (Default.ConfirmReturn)
+            {
+                // The active warehouse's entry is found again by its key, as its ID may have changed.
+                foreach (var kv in this.DWlist)
+                {
+                    if (kv.Value.DataWarehouse_key == DSDataWarehouse.Key) { this.selectedDW = kv.Key; UpdateCurrentDwData(); break; }
+                }
+            }
 
         }
 
