@@ -936,6 +936,8 @@ namespace EvveRo.CustomControls
                             , DSSecurity.User_UserName
                             , keyOfAgentSelected), "", DSConstantArea.ETLExecutableName, 100, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, false);
 
+                        if (IsPelvoTorUser)
+                            LoadPelvoTorDevices();
                         LoadClientDevices();
                     }
 
