@@ -103,7 +103,8 @@ namespace EvveRo.CustomControls
 
         public void ActivateLogin(bool enabled)
         {
-            this.lpassword.Enabled = this.lusername.Enabled = this.bEye.Enabled = this.txtPassword.Enabled = this.beyeShow = this.bPadlock.Enabled = this.txtUsername.Enabled = enabled;
+            this.lpassword.Enabled = this.lusername.Enabled = this.bPadlock.Enabled = enabled;
+            this.bEye.Enabled = this.txtPassword.Enabled = this.beyeShow = this.txtUsername.Enabled = enabled && !this.LockEnabled;
         }
 
         public bool IsPadLocked
