@@ -511,6 +511,51 @@ namespace EvveRo.Tests
             }
         }
 
+        // Job 6: a new site ID that begins with the old one, saved while a table's SQL names the old ID (its
+        // "0_" column and a quoted value), is written into that SQL once and the save ends.
+        [Fact]
+        public void General_NewSiteIdStartingWithTheOld_RewritesTheSqlAndSaves()
+        {
+            int key = int.Parse(NewEntity());
+            ClearEntityInMemory();
+            Default.vEntity_Name_Entity = "Entity site " + key;
+            Default.vEntity_EntityID = "ES" + key;
+            DSMail.Email_list_UserMasters = "owner@example.com";
+            Default.dicStatement.Add(1, new EvveRo.RENBELIX.Model.DSStatement { vStatement_ID = 1, vStatement_Name_Statement = "Sales",
+                vStatement_SQLStatement = $"SELECT [0_ES{key}], Amount FROM Sales WHERE Site = 'ES{key}'" });
+            var general = new TBGeneral();
+            Field<TextBox>(general, "tCsite").Text = "ES" + key + "B";
+            bool saved = false, ended = false;
+            var test = System.Threading.Thread.CurrentThread;
+            var stop = new System.Threading.Thread(() => { System.Threading.Thread.Sleep(60000); if (!ended) test.Abort(); });
+            stop.IsBackground = true;
+            stop.Start();
+            try { saved = (bool)Call(general, "Save_Info"); }
+            catch (System.Threading.ThreadAbortException) { System.Threading.Thread.ResetAbort(); }
+            finally { ended = true; }
+            string sql = Default.dicStatement[1].vStatement_SQLStatement;
+            Default.dicStatement.Clear();
+            Assert.True(saved, "the save did not end within a minute");
+            Assert.Equal($"SELECT [0_ES{key}B], Amount FROM Sales WHERE Site = 'ES{key}'", sql);
+            Assert.Equal("ES" + key + "B", Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {key}"));
+        }
+
+        // Job 6: more than 200 characters in the client e-mail box are refused (the box's warning) and not stored.
+        [Fact, DialogGuard]
+        public void General_ClientEmailOver200Characters_IsNotSaved()
+        {
+            int key = int.Parse(NewEntity());
+            ClearEntityInMemory();
+            Default.vEntity_Name_Entity = "Entity mail " + key;
+            Default.vEntity_EntityID = "EM" + key;
+            DSMail.Email_list_UserMasters = "owner@example.com";
+            var general = new TBGeneral();
+            Field<TextBox>(general, "tSend").Text = string.Join(";", Enumerable.Range(1, 12).Select(i => $"owner{i}@example.com"));
+            Assert.True(Field<TextBox>(general, "tSend").Text.Length > 200);
+            Assert.False((bool)Call(general, "Save_Info"));
+            Assert.Equal("owner@example.com", DSMail.Email_list_UserMasters);
+        }
+
         // "Create now" that cannot reach the server (nothing listens on port 1) saves nothing: the entity keeps its warehouse.
         [Fact]
         public void DataWarehouse_CreateNowOnUnreachableServer_SavesNothing()

@@ -223,6 +223,25 @@ namespace EvveRo.Tests
             });
         }
 
+        // A source form's login box (StandardLogin): a password shown with the eye, then locked as the saved
+        // source gives it, is masked again, and neither the authentication method nor activating the login
+        // turns the eye back on.
+        [Fact]
+        public void LoginBox_LockedPassword_StaysMaskedWithTheEyeOff()
+        {
+            var login = new StandardLogin { Password = "Secret#Pass1234" };
+            var box = (TextBox)typeof(StandardLogin).GetField("txtPassword", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(login);
+            login.ActivateLogin(true);
+            typeof(StandardLogin).GetMethod("bEye_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(login, new object[] { login, EventArgs.Empty });
+            Assert.Equal('\0', box.PasswordChar);
+            login.IsPadLocked = true;
+            Assert.Equal('*', box.PasswordChar);
+            login.SetAuthenticationMethod(2);
+            Assert.False(login.EyeButtonEnabled);
+            login.ActivateLogin(true);
+            Assert.False(login.EyeButtonEnabled);
+        }
+
         // DSMain's Settings button; each tab is made when it is first selected.
         [Theory]
         [InlineData(99)]
