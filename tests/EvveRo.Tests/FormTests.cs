@@ -242,6 +242,21 @@ namespace EvveRo.Tests
             Assert.False(login.EyeButtonEnabled);
         }
 
+        // Settings > Data Sources (TBAgentControl): its Save pauses the user watchdog while it writes and starts it again.
+        [Fact, DialogGuard]
+        public void AgentDevicesTab_Save_StartsTheWatchdogAgain()
+        {
+            Entity();
+            var tab = new TBAgentControl();
+            DSTimers.AsyncUICntrlUserWatchDog_On();
+            try
+            {
+                typeof(TBAgentControl).GetMethod("bSave_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tab, new object[] { tab, EventArgs.Empty });
+                Assert.True(DSTimers.AsyncUICntrlUserWatchDog.Enabled);
+            }
+            finally { DSTimers.AsyncUICntrlUserWatchDog_Off(); }
+        }
+
         // DSMain's Settings button; each tab is made when it is first selected.
         [Theory]
         [InlineData(99)]
