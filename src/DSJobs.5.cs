@@ -370,9 +370,11 @@ namespace EvveRo
                             case "Tue":
                                 CWeek.SelectedIndex = 1;
                                 break;
+                            case "Wed":
                             case "Fou":
                                 CWeek.SelectedIndex = 2;
                                 break;
+                            case "Thu":
                             case "Fif":
                                 CWeek.SelectedIndex = 3;
                                 break;
