@@ -141,8 +141,8 @@ namespace EvveRo
             BatchList.Columns["TLast"].Width = 118;
 
             List<string> _ = new List<string>();
-            // Builds one status word per job. Entry z is read as the status of schedule row z, so
-            // both lists must keep the same order.
+            // Builds one status word per job state. A schedule row takes the word of the state
+            // with its job key, as a job with several protocol rows has several states.
             List<DSJobStatus> retValues = GetJobsState();
             _ = new List<string>();
             foreach (DSJobStatus job in retValues)
@@ -161,12 +161,12 @@ namespace EvveRo
                 if (Default.vRefreshSchedule_Name_RefreshSch[z].ToString() != "")
                 {
                     string Status = "";
-                    // If there are fewer status words than schedule rows, the extra rows show "D R
-                    // T".
-                    if (_.Count - 1 >= z)
+                    // A schedule row without a state shows "D R T".
+                    int iState = retValues.FindIndex(j => j.Job_Key == Default.vRefreshSchedule_Job_Key[z].ToString().Trim());
+                    if (iState >= 0)
                     {
                         // Only the text before the first '|' is shown, e.g. "RUN|x" gives "RUN".
-                        Status = _[z].Split('|')[0];
+                        Status = _[iState].Split('|')[0];
                     }
                     else
                     {
