@@ -269,11 +269,12 @@ namespace EvveRo
         }
 
         /// <summary>
-        /// The status values come from CurrentRow_Index, while the grid row written is IdSourceRow.
+        /// The status values come from the state of the job at CurrentRow_Index, while the grid
+        /// row written is IdSourceRow.
         /// </summary>
         private void UpdateStatusList(int IdSourceRow, List<ds.tools.lib.DSJobStatus> jobStatus)
         {
-            SetJobStatus(CurrentRow_Index, jobStatus[CurrentRow_Index]);
+            SetJobStatus(CurrentRow_Index, jobStatus.Find(j => j.Job_Key == Default.vRefreshSchedule_Job_Key[CurrentRow_Index].ToString().Trim()));
 
             BatchList["Status", IdSourceRow].Value = vRefreshSchedule_StatusRunning[CurrentRow_Index];
             BatchList.Rows[IdSourceRow].DefaultCellStyle.ForeColor = Color.Green;
