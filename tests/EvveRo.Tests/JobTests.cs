@@ -341,6 +341,65 @@ namespace EvveRo.Tests
             }
         }
 
+        /// <summary>
+        /// A monthly job on "the first Wednesday", then "the first Sunday": each weekday is saved, and shown again when the
+        /// job is selected anew.
+        /// </summary>
+        [Fact]
+        public void ScheduleMonthlyJob_KeepsTheChosenWeekday()
+        {
+            Open();
+            int key;
+            using (var f = OpenJobs())
+            {
+                key = AddJob(f, "JT weekday");
+                Select(f, RowOf(key));
+                Call(f, "SetPropertiesJob");
+                Ctl<ComboBox>(f, "Freq_occur").SelectedIndex = 2;      // monthly
+                Ctl<RadioButton>(f, "RMonthThe").Checked = true;
+                Ctl<ComboBox>(f, "CWeek").SelectedIndex = 2;
+                Assert.Equal("Wednesday", Ctl<ComboBox>(f, "CWeek").SelectedItem);
+                Call(f, "Save_Job", f, EventArgs.Empty);
+                Assert.Equal("TFI-Wed", Scalar($"SELECT Frequency_Monthly_Day FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {key}"));
+            }
+            using (var f = OpenJobs())
+            {
+                Select(f, RowOf(key));
+                Assert.Equal("Wednesday", Ctl<ComboBox>(f, "CWeek").SelectedItem);
+                Ctl<ComboBox>(f, "CWeek").SelectedIndex = 6;
+                Call(f, "Save_Job", f, EventArgs.Empty);
+                Assert.Equal("TFI-Sun", Scalar($"SELECT Frequency_Monthly_Day FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {key}"));
+            }
+        }
+
+        /// <summary>
+        /// The job list shows each job its own status: a job with two schedule rows of a run in progress does not lend
+        /// its "RUN" or its tooltip slot to the job after it, and a schedule row left running without a stamp is concluded.
+        /// </summary>
+        [Fact]
+        public void OpenJobManager_ShowsEachJobsOwnStatus()
+        {
+            Open();
+            foreach (var job in new[] { "9081, N'JT running'", "9082, N'JT after'", "9083, N'JT stuck'" })
+                Sql($@"INSERT INTO [Job] ([Entity_Key], [Job_Key], [Name_Job], [Enabled], [LoadType], [EntityID], [JobType], [Frequency_Type], [Frequency_BgDate], [Frequency_BgTime],
+                    [Frequency_Interval], [Frequency_Repeat_Every], [Frequency_Monthly_Day], [Frequency_Weekly], [Frequency_Monthly], [Frequency_Daily], [Frequency_Recur_Every],
+                    [Frequency_Duration], [Frequency_Stop_Running], [AllTables], [Status], [AgentDevice_Key])
+                  VALUES (1, {job}, 1, 0, N'1', N'F', N'R', N'2026-01-01', N'03:30:00', N'D', N'1', N'DFI-Sun', N'0000000', N'000000000000',
+                    N'0000000000000000000000000000000', 0, 0, 0, 1, 0, -1)");
+            Sql(@"INSERT INTO [AgentProtocol] ([Entity_Key], [Job_Key], [RequestCode], [PID], [ReturnCode], [LastRefreshBg], [Status], [Enabled])
+                  VALUES (1, 9081, 2, 4242, 1, getdate(), 0, 1), (1, 9081, 2, 4243, 1, getdate(), 0, 1), (1, 9083, 2, 4244, 1, NULL, 0, 1)");
+            using (var f = OpenJobs())
+            {
+                var status = Ctl<System.Collections.ArrayList>(f, "vRefreshSchedule_StatusRunning");
+                var tips = Ctl<System.Collections.Generic.Dictionary<int, string>>(f, "dicJobTooltip");
+                Assert.Equal("RUN", status[RowOf(9081)]);
+                Assert.NotEqual("RUN", status[RowOf(9082)]);
+                Assert.StartsWith("Status: " + status[RowOf(9082)], tips[9082]);
+                Assert.Equal("2", Scalar("SELECT ReturnCode FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = 9083"));
+                Assert.NotEqual("RUN", status[RowOf(9083)]);
+            }
+        }
+
         [Fact]
         public void EnableAndDisableJob_SetsJobAndAgentRows()
         {
