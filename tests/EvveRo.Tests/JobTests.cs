@@ -436,6 +436,34 @@ namespace EvveRo.Tests
         }
 
         /// <summary>
+        /// The run menu button of an entity run by its agents first asks the master device's agent, through its request
+        /// row, to copy the job files (-fc).
+        /// </summary>
+        [Fact]
+        public void RunMenu_AsksTheMasterAgentToCopyTheFiles()
+        {
+            Open();
+            string fc = "FROM [AgentProtocol] WHERE Entity_Key = 1 AND RequestCommand LIKE '%-fc%'";
+            Sql("DELETE " + fc);
+            bool local = Default.vEntity_LocalExecution;
+            Default.vEntity_LocalExecution = false;   // the entity's work runs on its agents
+            try
+            {
+                using (var f = OpenJobs())
+                {
+                    Call(f, "bMenuRun_Click", f, EventArgs.Empty);
+                    Ctl<ContextMenuStrip>(f, "MenuRunAgent").Close();
+                }
+                Assert.Equal(DSUtil.MasterDevicePK.ToString(), Scalar("SELECT AgentDevice_Key " + fc));
+            }
+            finally
+            {
+                Default.vEntity_LocalExecution = local;
+                Sql("DELETE " + fc);
+            }
+        }
+
+        /// <summary>
         /// Run Job of a one-table job queues its run for the agent; the agent stand-in runs it once, and started again (as
         /// the agent service is at each start of its machine) does not run it a second time: the run stamped its row.
         /// </summary>
