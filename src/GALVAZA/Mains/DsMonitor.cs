@@ -178,7 +178,11 @@ namespace EvveRo.GALVAZA.Mains
                 Loading(1);
                 RefreshDisplay.Interval = 900; //first monitor fast if not closed next monitor slow
             }
-            catch { }
+            catch
+            {
+                // A failed load still leaves the monitor refreshing.
+                RefreshDisplay.Enabled = true;
+            }
         }
 
         private Image GetProgressIcon(int status, int step)
