@@ -392,6 +392,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                                             RequestCommand += $";{dos.ObjectID}";
                                             idtogr.Add($"{dos.ObjectID}", DateTime.Now);
+                                            dos.SenseMarker = 2;
                                             i = j;
                                         }
                                         RequestCommand = $"-fi {DSInstanceControl.RunIDInstance_Old.Trim()}" + RequestCommand;
