@@ -419,7 +419,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 // NULL cells become empty fields. Other values use ToString, so
                                 // dates and decimals follow the current culture.
                                 if (!Convert.IsDBNull(row[i]))
-                                    sw.Write(row[i].ToString());
+                                {
+                                    string sCell = row[i].ToString();
+                                    if (sCell.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+                                        sCell = "\"" + sCell.Replace("\"", "\"\"") + "\"";
+                                    sw.Write(sCell);
+                                }
                                 if (i < columnas - 1) sw.Write(separador);
                             }
                             sw.Write(sw.NewLine);
