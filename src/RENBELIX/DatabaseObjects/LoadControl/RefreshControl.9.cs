@@ -57,15 +57,15 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             }
 
             // With job "12", statement ID 345 and a data source of type 13, the arguments are "-js
-            // 12 -ls 345  -ae ". For any other type the trailing part is empty. Job_Key_Active
-            // must be integer text or int.Parse throws.
+            // 12 -ls 345  -ae ". For any other type the trailing part is empty. Without an active
+            // job (a run now) there is no -js; otherwise Job_Key_Active must be integer text.
             long ProtKey = DSSocket.StartProtocol
                    (DSInstanceControl.DSProcessRunID,
-                   true, 1, 0, 8, 0, 18, int.Parse(Job_Key_Active),
+                   true, 1, 0, 8, 0, 18, string.IsNullOrEmpty(Job_Key_Active) ? 0 : int.Parse(Job_Key_Active),
                    iAKey,
                    "",
-                   string.Format("-js {0} -ls {1} {2}",
-                       Job_Key_Active,
+                   string.Format("{0}-ls {1} {2}",
+                       string.IsNullOrEmpty(Job_Key_Active) ? "" : "-js " + Job_Key_Active + " ",
                        Default.dicStatement[iMake].vStatement_ID,
                        Default.dicDataSource[Default.dicStatement[iMake].vStatement_DataSource_Key].vDataSource_TypeID == 13 ? " -ae " : ""),
                        "-e " + Default.vEntity_EntityID, "");
@@ -153,10 +153,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                                 ProtKey = DSSocket.StartProtocol
                                       (DSInstanceControl.DSProcessRunID,
-                                      true, 1, 0, 8, 0, 18, int.Parse(Job_Key_Active),
+                                      true, 1, 0, 8, 0, 18, string.IsNullOrEmpty(Job_Key_Active) ? 0 : int.Parse(Job_Key_Active),
                                       iAKey,
                                       "",
-                                      "-js " + Job_Key_Active + " " +
+                                      (string.IsNullOrEmpty(Job_Key_Active) ? "" : "-js " + Job_Key_Active + " ") +
                                             vPipe_ID +  " " +
                                             (Default.dicDataSource[Default.dicStatement[iMake].vStatement_DataSource_Key].
                                             vDataSource_TypeID == 13 ? " -ae " : ""),
