@@ -220,6 +220,29 @@ namespace EvveRo.Tests
             Assert.Equal("1:one:10,2:two:20,3:THREE:30,4:four:40", Rows(T("ld_replace")));
         }
 
+        // The run-instance macro of a statement's SQL is filled in wherever it stands, here at the end of the text.
+        [Fact]
+        public void RunJob_FillsTheRunInstanceMacroAtTheEndOfTheStatement()
+        {
+            PgSource(T("ld_macro"), "(1, 'one', 10), (2, 'two', 20)");
+            Model(T("ld_macro"), 1);
+            Exec("EvveRoMetadata", $"UPDATE [Statement] SET [SQLStatement] = N'SELECT id, name, amount FROM public.{T("ld_macro")} WHERE name <> <@RunIDInstance@>' WHERE Entity_Key = 1 AND StatementID = {Stm};");
+            RunJob();
+            Assert.Equal("1:one:10,2:two:20", Rows(T("ld_macro")));
+        }
+
+        // A T-SQL script step (Statement.ObjectType 10) runs its SQL on the warehouse; one that fails ends its row in error.
+        [Fact]
+        public void TSqlScriptStep_AFailingScriptIsRecordedAsAnError()
+        {
+            PgSource(T("ld_tsql"), "(1, 'one', 10)");
+            Model(T("ld_tsql"), 1);
+            Exec("EvveRoMetadata", $@"UPDATE [Statement] SET [ObjectType] = 10, [SQLStatement] = N'UPDATE dbo.[{T("ld_nosuch")}] SET amount = 1' WHERE Entity_Key = 1 AND StatementID = {Stm};
+                UPDATE [JobStep] SET [Type] = 10, [Script_Key] = {Stm} WHERE Entity_Key = 1 AND Job_Key = {Job};");
+            CommandLine.Run($"-e 1 -j {Job}");
+            Assert.Equal(-1, Convert.ToInt32(Scalar("EvveRoMetadata", $"SELECT TOP 1 [Status] FROM [zLog_ObjectStats] WHERE ObjectType = 10 AND ObjectID = {Stm} ORDER BY zLog_ObjectStats_Key DESC")));
+        }
+
         [Fact]
         public void DownloadToCsv_WritesTheWarehouseTable()
         {
@@ -239,6 +262,27 @@ namespace EvveRo.Tests
 
                 Assert.Equal("", RefreshControl.ComandResult);
                 Assert.Equal(new[] { "Id,Name", "1,one", "2," }, File.ReadAllLines(Default.PathDirectoryWork + @"DS_Downloads\dbo.LdExport.csv"));
+            }
+            finally { Default.PathDirectoryWork = workFolder; }
+        }
+
+        [Fact]
+        public void DownloadToCsv_QuotesAValueWithACommaOrAQuote()
+        {
+            Exec("EvveRoDW", @"IF OBJECT_ID(N'dbo.LdExportQ', 'U') IS NOT NULL DROP TABLE dbo.LdExportQ;
+                CREATE TABLE dbo.LdExportQ (Id int NOT NULL, Name nvarchar(40) NULL);
+                INSERT INTO dbo.LdExportQ (Id, Name) VALUES (1, N'Smith, John'), (2, N'the ""best""');");
+            StandIn.OpenEntity();
+            string workFolder = Default.PathDirectoryWork;
+            try
+            {
+                Default.PathDirectoryWork = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "evvero-load-" + Guid.NewGuid().ToString("N"), "DS_Downloads")).Parent.FullName + @"\";
+                RefreshControl.Job_Key_Active = "";
+                RefreshControl.ClearResult();
+
+                RefreshControl.Exportfile("[dbo].LdExportQ");
+
+                Assert.Equal(new[] { "Id,Name", "1,\"Smith, John\"", "2,\"the \"\"best\"\"\"" }, File.ReadAllLines(Default.PathDirectoryWork + @"DS_Downloads\dbo.LdExportQ.csv"));
             }
             finally { Default.PathDirectoryWork = workFolder; }
         }
