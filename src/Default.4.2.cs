@@ -232,6 +232,7 @@ namespace EvveRo
 
                         if (!string.IsNullOrEmpty(vUser_Key) && DSSecurity.AL_Entity_Name_Entity.Count==0)
                         {
+                            CommandChk = CommandChk.Replace("[User].User_Key = " + vUser_Key, "[User].UserName = '" + sqlUserName + "'");
                             vUser_Key = String.Empty;
                             continue;
                         }
