@@ -374,7 +374,7 @@ namespace EvveRo
                                                     // The logged command hides the user and password
                                                     // only when a password is given. Without one, the
                                                     // line is logged as built.
-                                                    if (!string.IsNullOrEmpty(MkBtchSchAsPasw))
+                                                    if (!string.IsNullOrEmpty(MkBtchSchAsPasw) && !string.IsNullOrEmpty(MkBtchSchAsUser))
                                                     {
                                                         query_showdetails = query_showdetails.Replace(MkBtchSchAsUser, "********").Replace(MkBtchSchAsPasw, "********");
                                                     }
@@ -407,7 +407,7 @@ namespace EvveRo
 
                                                 query_showdetails = Start_schtasks.FileName + " " + Start_schtasks.Arguments;
 
-                                                if (!string.IsNullOrEmpty(MkBtchSchAsPasw))
+                                                if (!string.IsNullOrEmpty(MkBtchSchAsPasw) && !string.IsNullOrEmpty(MkBtchSchAsUser))
                                                 {
                                                     query_showdetails = query_showdetails.Replace(MkBtchSchAsUser, "********").Replace(MkBtchSchAsPasw, "********");
                                                 }
