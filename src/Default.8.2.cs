@@ -258,9 +258,9 @@ namespace EvveRo
                                             ///Duratioon
                                             if (int.Parse(vDSC_JobFrqDuration[i].ToString()) > 0)
                                             {
-                                                // The duration is zero-padded to four digits, so 130
-                                                // becomes "0130" and 5 becomes "0005".
-                                                vSchTime = vSchTime + " /DU " + int.Parse(vDSC_JobFrqDuration[i].ToString()).ToString("0000");
+                                                // The duration in hours is written as HHHH:MM, so 12
+                                                // becomes "0012:00" and 5 becomes "0005:00".
+                                                vSchTime = vSchTime + " /DU " + int.Parse(vDSC_JobFrqDuration[i].ToString()).ToString("0000") + ":00";
                                                 ///Stop Running
                                                 if (int.Parse(vDSC_JobFrqStopRun[i].ToString()) > 0)
                                                 { vSchTime += " /K "; }
