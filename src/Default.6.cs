@@ -374,7 +374,8 @@ namespace EvveRo
         {
             try
             {
-                if (DSInstanceControl.CTL_UI_WDogEnabled)
+                bool watchDogWasEnabled = DSInstanceControl.CTL_UI_WDogEnabled;
+                if (watchDogWasEnabled)
                 {
                     DSTimers.AsyncUICntrlUserWatchDog_Off();
                 }
@@ -394,7 +395,7 @@ namespace EvveRo
                                 true, true, parameters);
 
                 DSUtilLog(String.Format("{0},DataSource Key({1}) - change the default device to {2}.{3}", DSSecurity.User_UserName, dsKey, vDS_DeviceFullName, vAgentDevice_Key), "", gAppCnstETLProdNam, 100, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
-                if (!DSInstanceControl.CTL_UI_WDogEnabled)
+                if (watchDogWasEnabled)
                 {
                     DSTimers.AsyncUICntrlUserWatchDog_On();
                 }
@@ -406,9 +407,10 @@ namespace EvveRo
 
         public static void SetAgent(String deviceName)
         {
+            bool watchDogWasEnabled = DSInstanceControl.CTL_UI_WDogEnabled;
             try
             {
-                if (DSInstanceControl.CTL_UI_WDogEnabled)
+                if (watchDogWasEnabled)
                 {
                     DSTimers.AsyncUICntrlUserWatchDog_Off();
                 }
@@ -423,14 +425,17 @@ namespace EvveRo
                 If Not Exists(Select 1 from [Agent] WITH (NOLOCK) where [Entity_Key] = @Entity_Key and [DeviceName] = @DeviceName) 
                    INSERT INTO [Agent] ([Entity_Key],[EntityID],[DeviceName],[RemoteAccess],[Status],[Enabled])  VALUES(@Entity_Key, @EntityID, @DeviceName, 1, 1, 1)",
                                                               100, false, true, parameters);
-                if (!DSInstanceControl.CTL_UI_WDogEnabled)
-                {
-                    DSTimers.AsyncUICntrlUserWatchDog_On();
-                }
             }
             catch
             {
                 DSUtilLog(String.Format(" [DS ERROR : {0} ] SetAgent - Error when try to insert Agent.", DSToolkitBase.LineNumber()), "", gAppCnstETLProdNam, 1, false, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true);
+            }
+            finally
+            {
+                if (watchDogWasEnabled)
+                {
+                    DSTimers.AsyncUICntrlUserWatchDog_On();
+                }
             }
         }
 
