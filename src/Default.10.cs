@@ -701,9 +701,12 @@ namespace EvveRo
                 {
                     // Only digits, commas and semicolons survive, and semicolons become commas, so
                     // the list drops straight into IN (...); "12; 15,x7" becomes "12,15,7".
-                    string AssociatesList = Regex.Replace(TablesAssociates, "[^0-9;,]", "").Replace(";", ",");
-                    SQLCommand1 = $"Statement_Key NOT IN ({Statement_Key},{AssociatesList}) ";
-                    SQLCommand2 = $"Statement_Key IN ({Statement_Key},{AssociatesList}) ";
+                    string AssociatesList = string.Join(",", Regex.Replace(TablesAssociates, "[^0-9;,]", "").Replace(";", ",").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
+                    if (AssociatesList.Length > 0)
+                    {
+                        SQLCommand1 = $"Statement_Key NOT IN ({Statement_Key},{AssociatesList}) ";
+                        SQLCommand2 = $"Statement_Key IN ({Statement_Key},{AssociatesList}) ";
+                    }
                 }
 
                 bool SomethingStrange = true;
@@ -752,7 +755,7 @@ namespace EvveRo
                                                 Else 2
                                                 End , 
                                                 [ObjectName] = CASE WHEN COALESCE([Step],0) > 3
-                                                THEN '{DSQuotMarks(dicStatement[DatabaseObjects.LoadControl.RefreshControl.ObjectId.Value].vStatement_Name_Statement.Trim())}, Awaiting access release...' 
+                                                THEN {(dicStatement.ContainsKey(ObjectId) ? $"'{DSQuotMarks(dicStatement[ObjectId].vStatement_Name_Statement.Trim())}, Awaiting access release...'" : "[ObjectName]")} 
                                                 Else [ObjectName]
                                                 End , 
                                                 [DTSPrepare] = COALESCE([DTSPrepare],@RightNow) ,
