@@ -361,7 +361,7 @@ Opening...";
                             // TablesAssociates holds keys separated by semicolons, so key 7 with
                             // "12;15" gives Statement_Key IN (7,12,15).
                             cCommand += $@"
-                                        Statement_Key IN ({Statement_Key},{TablesAssociates.Replace(";", ",")})";
+                                        Statement_Key IN ({string.Join(",", (Statement_Key + ";" + TablesAssociates).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))})";
                         }
                         // With a device key, only rows that are unlocked or locked by this device
                         // and process match. Without one, only rows with no device and no PID
