@@ -294,5 +294,30 @@ namespace EvveRo.Tests
             Assert.True(asked.Wait(120000), "ExecuteRemoteScalar still waits");
             Assert.Equal(42, asked.Result);
         }
+
+        // -ei <entity key> of a user the entity is not assigned to (ValidUserInEntity, as SRVCommand asks it): no access.
+        [Fact]
+        public void Ei_RefusesAnEntityNotAssignedToTheUser()
+        {
+            StandIn.Connect();
+            LoadTests.Exec("EvveRoMetadata", @"IF NOT EXISTS (SELECT 1 FROM [User] WHERE UserName = 'commandlinetests.clerk')
+                INSERT INTO [User] (UserName, UserToken, UserType, Enabled, Entity_Default, DataWarehouse_Key, IsDesktopUser)
+                    VALUES ('commandlinetests.clerk', 'commandlinetests-token', 1, 1, 1, 1, 1);");
+            var saved = (DSSecurity.User_UserName, Default.vUser_Key, Default.DSADMMODE);
+            try
+            {
+                DSSecurity.User_UserName = "commandlinetests.clerk";
+                Default.vUser_Key = "";
+                Default.DSADMMODE = false;
+                string key = "1", id = "";
+                Assert.False(Default.ValidUserInEntity(DSSecurity.User_UserName, ref key, ref id));
+            }
+            finally
+            {
+                (DSSecurity.User_UserName, Default.vUser_Key, Default.DSADMMODE) = saved;
+                string key = "1", id = "";
+                Default.ValidUserInEntity(DSSecurity.User_UserName, ref key, ref id);
+            }
+        }
     }
 }
