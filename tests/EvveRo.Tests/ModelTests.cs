@@ -765,5 +765,53 @@ namespace EvveRo.Tests
             Pump();
             Assert.True(opened, string.Join("\n", dialogs));
         }
+
+        /// <summary>Close with the new table unsaved, "Leave without saving ?" answered No: the window stays and goes on as it was (its poll, the shared token).</summary>
+        [Fact]
+        public void Close_AnsweredNo_LeavesTheWindowRunning()
+        {
+            Main();
+            Table();
+            var poll = Field<Timer>("tNotificationandAccessControl");
+            poll.Start();   // as the start leaves it
+            if (Default.cancelToken.IsCancellationRequested) Default.cancelToken = new System.Threading.CancellationTokenSource();   // as the next refresh renews a cancelled one
+            answers.Clear();   // Table()'s answer when no edit was left
+            answers.Enqueue(DialogResult.No);   // "Leave without saving ?"
+            Call("Form_Close_Click", main, EventArgs.Empty);
+            Pump();
+            Assert.False(main.IsDisposed, string.Join("\n", dialogs));
+            Assert.Contains(dialogs, d => d.Contains("Leave without saving"));
+            Assert.True(poll.Enabled);
+            Assert.False(Default.cancelToken.IsCancellationRequested);
+        }
+
+        /// <summary>Import Structure of a file with two scripts naming a table each (type 5): each gets its table's statement id.</summary>
+        [Fact]
+        public void Import_GivesEachScriptItsTablesStatementId()
+        {
+            Main();
+            int orders = PgTable("orders");
+            Call("ConfirmMain");
+            int customers = PgTable("customers");
+            Call("ConfirmMain");
+            SaveAll();
+            int key = Convert.ToInt32(Md("SELECT COALESCE(MAX(Script_Key), 0) + 1 FROM [Script] WHERE Entity_Key = 1 AND [Type] = 5", 0));
+            string file = Path.Combine(Path.GetTempPath(), $"mt_import_{key}.sql");
+            File.WriteAllText(file, $@"INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[Desc],[SPParameters],[Enabled],[Status],[timeout]) VALUES (1, {key}, 5, N'Mt orders', 'SP_5', '', N'{Default.dicStatement[orders].vStatement_Name_Statement},a', 0, 0, 0);
+INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[Desc],[SPParameters],[Enabled],[Status],[timeout]) VALUES (1, {key + 1}, 5, N'Mt customers', 'SP_5', '', N'{Default.dicStatement[customers].vStatement_Name_Statement},b', 0, 0, 0);");
+            try
+            {
+                fileToOpen = file;
+                Call("importStructureToolStripMenuItem_Click", main, EventArgs.Empty);
+                Pump();
+                Assert.Equal($"1{orders},a", Md($"SELECT SPParameters FROM [Script] WHERE Entity_Key = 1 AND [Type] = 5 AND Script_Key = {key}", 0));
+                Assert.Equal($"1{customers},b", Md($"SELECT SPParameters FROM [Script] WHERE Entity_Key = 1 AND [Type] = 5 AND Script_Key = {key + 1}", 0));
+            }
+            finally
+            {
+                Md($"DELETE FROM [Script] WHERE Entity_Key = 1 AND [Type] = 5 AND Script_Key >= {key}", 0);
+                main.Dispose();   // the import ran the window's start again: the next test opens entity 1 in a window of its own
+            }
+        }
     }
 }
