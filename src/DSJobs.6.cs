@@ -304,7 +304,7 @@ namespace EvveRo
                             tProjectParent.Text = Param[2].ToString();
                             tProjectStart.Text = Param[3].ToString();
 
-                            if (Default.vEntity_AnalyticsSettings_PowerBI < 3)
+                            if (Default.vEntity_AnalyticsSettings_Tableau < 3)
                                 Tableau_Click(sender, e);
                             else
                                 WTableau_Click(sender, e);
@@ -404,7 +404,7 @@ namespace EvveRo
                 {
                     case DSObjectType.Tableau:
                         tTableauDS.Text = CtrlTVNodes.SelectedNode.Text.ToString();
-                        if (Default.vEntity_AnalyticsSettings_PowerBI < 3)
+                        if (Default.vEntity_AnalyticsSettings_Tableau < 3)
                             Tableau_Click(sender, e);
                         else
                             WTableau_Click(sender, e);
