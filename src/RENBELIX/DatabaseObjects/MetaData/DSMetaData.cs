@@ -645,7 +645,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                     , ""
                                     , "Administrator login PelvoTor", 80, true, DSLog.bDebug_on, false, false);
 
-            if (!DSInstanceControl.CTL_UI_WDogEnabled) DSTimers.AsyncUICntrlUserWatchDog_On();
+            if (DSInstanceControl.CTL_UI_WDogEnabled) DSTimers.AsyncUICntrlUserWatchDog_On();
         }
 
         public static string BuildDataSourceUpdateScript(DSDatasource datasource, string sDWCommit_DataTypename, string sDWCommit_DsSourceName)
