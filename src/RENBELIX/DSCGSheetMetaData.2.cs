@@ -197,11 +197,15 @@ namespace EvveRo.RENBELIX
             {
                 AssembleSpredsheetIdAndRange(GSpredsheetID, out string spredsheetId, out string rangesId);
                 // Without a range containing ":", the preview covers the first 100 rows of the
-                // tab. A configured range is used as given.
+                // tab. A configured range without a tab name is applied to the named tab.
                 if (!rangesId.Contains(":"))
                 {
                     rangesId = tableName + "!A1:100";
 
+                }
+                else if (!rangesId.Contains("!"))
+                {
+                    rangesId = tableName + "!" + rangesId;
                 }
                 SheetsService service = GetGServiceWithGCredentials();
                 SpreadsheetsResource.GetRequest request = null;
@@ -235,6 +239,10 @@ namespace EvveRo.RENBELIX
                     // Without a range containing ":", metadata is read from the first 10 rows of
                     // the named tab.
                     rangesId = tablename + "!A1:10";
+                }
+                else if (!rangesId.Contains("!"))
+                {
+                    rangesId = tablename + "!" + rangesId;
                 }
                 SpreadsheetsResource.GetRequest request = GetGServiceWithGCredentials().Spreadsheets.Get(spredsheetId);
                 request.Service.HttpClient.Timeout = TimeSpan.FromMinutes(30);
@@ -856,6 +864,14 @@ namespace EvveRo.RENBELIX
                                                 {
                                                     CultureInfo culture = CultureInfo.CreateSpecificCulture(gsheet.Properties.Locale);
                                                     r[columnname] = DateTime.Parse(value.FormattedValue.Trim(), culture);
+                                                }
+                                                else if (data.Columns[columnname].DataType == typeof(int))
+                                                {
+                                                    r[columnname] = int.Parse(value.FormattedValue.Trim(), NumberStyles.Number | NumberStyles.AllowCurrencySymbol, new CultureInfo("en-US"));
+                                                }
+                                                else if (data.Columns[columnname].DataType == typeof(decimal))
+                                                {
+                                                    r[columnname] = decimal.Parse(value.FormattedValue.Trim(), NumberStyles.Number | NumberStyles.AllowCurrencySymbol, new CultureInfo("en-US"));
                                                 }
                                                 else
                                                 {
