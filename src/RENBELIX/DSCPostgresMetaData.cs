@@ -166,13 +166,14 @@ namespace EvveRo.RENBELIX
                                 var pschemaTable = new NpgsqlParameter { ParameterName = "@tableshowname", DbType = DbType.String, Value = DSUnBracket(table.showName).ToLower() };
                                 cmd2.Parameters.Add(pschemaTable);
                                 var readerfields = cmd2.ExecuteReader();
-                                // Declared outside the loop, so a value not set for a row keeps
-                                // the previous row's value.
+                                // Declared outside the loop; clen is cleared for each row, so a
+                                // column with no size (e.g. float8: precision, no scale) takes none.
                                 string clen = string.Empty, cPrecision = "", cScale = string.Empty, result = string.Empty;
 
                                 while (readerfields.Read())
                                 {
                                     result = readerfields["column_name"].ToString().Trim();
+                                    clen = string.Empty;
                                     try
                                     {
                                         cPrecision = readerfields["precision"].ToString().Trim();
