@@ -1084,7 +1084,7 @@ namespace EvveRo.RENBELIX
                 Default.metadataObj[dsd.vDataSource_Key].tables.Count > 0)
             {
                 root = Default.metadataObj[dsd.vDataSource_Key];
-                root.user = string.IsNullOrEmpty(root.user) ? dsd.vDataSource_Username : "";
+                root.user = string.IsNullOrEmpty(root.user) ? dsd.vDataSource_Username : root.user;
             }
             else
             {
