@@ -338,7 +338,7 @@ namespace EvveRo.RENBELIX
                                 case DataSource_Type.ODATA:
                                     string _userNamePassword =
                                         string.IsNullOrEmpty(dsd.vDataSource_Username) ? "" :
-                                        dsd.vDataSource_Username.Trim() + ":" + dsd.vDataSource_Password.Trim();
+                                        dsd.vDataSource_Username.Trim() + ":" + (dsd.vDataSource_Password ?? "").Trim();
 
                                     string _ownerOfOject = dsd.vDataSource_OSchema;
 
