@@ -271,11 +271,13 @@ namespace EvveRo.RENBELIX
             DSInstanceControl.CTL_UI_WDogEnabled = false;
             string DisplayMessageAction = string.Empty;
 
-            // Returns before the try, so the finally is skipped and the watchdog stays stopped
-            // until AsyncUICntrlUserWatchDog_On or the _Clock method is called again.
+            // Returns before the try, so the finally is skipped. The timer is started here
+            // directly, keeping the longer interval, because AsyncUICntrlUserWatchDog_On would
+            // put the interval back to 500 ms.
             if (DSInstanceControl.CTL_UI_Refresh_On || !DSConstantArea.UIAtive || string.IsNullOrEmpty(Default.vEntity_Key))
             {
                 AsyncUICntrlUserWatchDog.Interval = DSInstanceControl.CTL_UI_TimeMXIntervl;
+                AsyncUICntrlUserWatchDog.Start();
                 return;
             }
 
