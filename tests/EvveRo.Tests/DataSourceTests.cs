@@ -152,6 +152,25 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void PostgresColumns_OfAMixedCaseTable_AreReadWithTheirKey()
+        {
+            PgSource();
+            string conn = $"Host=127.0.0.1;Port={PgPort};Username=postgres;Database={PgDb}";
+            using (var c = new NpgsqlConnection(conn))
+            {
+                c.Open();
+                new NpgsqlCommand("CREATE TABLE IF NOT EXISTS \"Region\" (region_id int PRIMARY KEY, label varchar(20))", c).ExecuteNonQuery();
+            }
+            StandIn.Connect();
+            RENBELIX.DatabaseObjects.LoadControl.RefreshControl.ClearResult();
+
+            var root = DSCPostgresMetaData.GetPostgresMetaData(new GenericRoot { ConnString = conn, PK = 2 }, "region");
+
+            var fields = root.tables.Values.Single(t => t.name == "Region").fields.ToDictionary(f => f.name);
+            Assert.True(fields["region_id"].isPk && !fields["label"].isPk);
+        }
+
+        [Fact]
         public void OracleSource_SaveWritesTheSourceRow_AndItsTablesAreRead()
         {
             PgSource();
@@ -194,6 +213,23 @@ namespace EvveRo.Tests
             // The tabs read are saved: the source keeps them after a restart (job 18).
             string saved = Md($"SELECT [MetadataDictionary] FROM [DataSource] WHERE DataSource_Key = {key}") ?? "";
             Assert.True(saved.Contains("Orders") && saved.Contains("Returns"), "saved dictionary: " + saved);
+        }
+
+        [Fact]
+        public void GoogleSheetLoad_BlankHeaderCell_LaterCellsStayInTheirColumns()
+        {
+            string dir = Environment.GetEnvironmentVariable("EVVERO_GSHEETS_DIR");
+            if (string.IsNullOrEmpty(dir))
+                Environment.SetEnvironmentVariable("EVVERO_GSHEETS_DIR", dir = Path.Combine(Path.GetTempPath(), "evvero-gsheets"));
+            string sheetId = "blank" + Tag;
+            Directory.CreateDirectory(Path.Combine(dir, sheetId));
+            File.WriteAllText(Path.Combine(dir, sheetId, "Items.csv"), "item_id,,name,qty\n1,x,Bolt,5\n2,y,Nut,7\n");
+
+            var dt = DSCGSheetMetaData.GetGSheetLoad(sheetId, "Items", new DSStatement { Work_CtrlColumnSList = "item_id,name,qty" });
+
+            Assert.Equal(2, dt.Rows.Count);
+            Assert.Equal("Bolt", dt.Rows[0]["name"]);
+            Assert.Equal(5, dt.Rows[0]["qty"]);
         }
 
         [Fact]

@@ -452,6 +452,28 @@ namespace EvveRo.Tests
             }
         }
 
+        // Job 9: a disabled user with no password yet is not taken for a new user at the login.
+        [Fact]
+        public void Login_DisabledNewUser_IsNotRecognised()
+        {
+            StandIn.Connect();
+            Execute(@"IF NOT EXISTS (SELECT 1 FROM [User] WHERE UserName = 'entitytests.disabled')
+                          INSERT INTO [User] (UserName, UserToken, UserType, Enabled, Entity_Default, DataWarehouse_Key, IsDesktopUser)
+                              VALUES ('entitytests.disabled', 'entitytests-disabled', 1, 0, 1, 1, 1);");
+            string userKey = Default.vUser_Key, token = DSSecurity.User_UserToken;
+            try
+            {
+                DSSecurity.Valid_UserNow("entitytests.disabled", "");
+                Assert.False(Default.DSinfoNewUser);
+            }
+            finally
+            {
+                Default.vUser_Key = userKey;
+                DSSecurity.User_UserToken = token;
+                Default.DSinfoNewUser = false;
+            }
+        }
+
         // Job 10: closing the entity's main window releases the entity the user holds.
         [Fact]
         public void CloseEntity_ReleasesTheEntityLock()
