@@ -83,7 +83,7 @@ namespace EvveRo
                                 string svcCredentials = string.Empty;
                                 if (Default.dicDataSource[_DSStatement.vStatement_DataSource_Key].vDataSource_Username.Trim() != string.Empty)
                                 {
-                                    svcCredentials = Default.dicDataSource[_DSStatement.vStatement_DataSource_Key].vDataSource_Username.Trim() + ":" + Default.dicDataSource[_DSStatement.vStatement_DataSource_Key].vDataSource_Password.Trim();
+                                    svcCredentials = Default.dicDataSource[_DSStatement.vStatement_DataSource_Key].vDataSource_Username.Trim() + ":" + (Default.dicDataSource[_DSStatement.vStatement_DataSource_Key].vDataSource_Password ?? "").Trim();
                                     svcCredentials = Convert.ToBase64String(ASCIIEncoding.Default.GetBytes(svcCredentials));
                                 }
                                 var httpRequest = (HttpWebRequest)WebRequest.Create(urlodata);
