@@ -217,6 +217,7 @@ namespace EvveRo
                     proc.StartInfo.Arguments = execparam;
                 }
                 proc.Start();
+                proc.BeginOutputReadLine();
                 try
                 {
                     if (!string.IsNullOrEmpty(AlternateAliasName))
