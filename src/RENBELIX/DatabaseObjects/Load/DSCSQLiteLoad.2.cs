@@ -683,14 +683,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
             if (sMpgColumnDWTempType.Contains("("))
             {
 
-                if (sMpgColumnDWTempType.Contains(" "))
+                if (sMpgColumnDWTempType.Split('(')[0].Contains(" "))
                 {
                     sMpgColumn_Lgth = sMpgColumnDWTempType.Split(' ')[1].Replace("(", "").Replace(")", "");
                     sMpgColumnDWTempType = sMpgColumnDWTempType.Split(' ')[0];
                 }
                 else
                 {
-                    sMpgColumn_Lgth = sMpgColumnDWTempType.Split('(')[1].Replace(")", "");
+                    sMpgColumn_Lgth = sMpgColumnDWTempType.Split('(')[1].Replace(")", "").Replace(" ", "");
                     sMpgColumnDWTempType = sMpgColumnDWTempType.Split('(')[0];
                 }
 
