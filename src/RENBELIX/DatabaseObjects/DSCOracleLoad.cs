@@ -396,17 +396,19 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                     Default.DSUtilLog(string.Format("Command successfully! {0} rows loaded.", intTotalRecords), "_", ETLExecutableName, 50);
                                 }
                             }
-                            catch (InvalidOperationException)
+                            catch (InvalidOperationException ioe)
                             {
                                 // When the column counts did not match, the statement's mapping is
                                 // rebuilt and the exception is rethrown, leaving the loop for the
-                                // outer catch. When they matched, the exception is dropped and the
+                                // outer catch. When they matched, the exception is reported and the
                                 // result stays 0.
                                 if (!mappingConforms)
                                 {
                                     DSCMapping.Rebuild_Remapping(stmCurr);
                                     throw;
                                 }
+                                LocalComandResult = $@"[DS ERROR ORACLE: 0311.{LineNumber()}] {Default.DSinfo_TableName} - {ioe.Message}" + gAppCstLineSkip;
+                                RefreshControl.MergeMessageResult(LocalComandResult);
                             }
                             catch (Exception Err)
                             {
