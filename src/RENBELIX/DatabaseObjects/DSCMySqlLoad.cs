@@ -484,6 +484,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                         DSCMapping.Rebuild_Remapping(stmCurr);
                                         throw;
                                     }
+                                    LocalComandResult = string.Format("[DS ERROR {0}: 0311.{1}] {2} - {3}{4}", dbms, DSToolkitBase.LineNumber(), Default.DSinfo_TableName, ex.Message, DSConstantArea.gAppCstLineSkip);
+                                    DataWarehouse.MergeMessageResult(LocalComandResult, false, "");
                                 }
                                 catch (Exception ex2)
                                 {
