@@ -475,17 +475,19 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                                                                ETLExecutableName, 50, false, DSLog.bDebug_on);
                                     }
                                 }
-                                catch (InvalidOperationException)
+                                catch (InvalidOperationException ioe)
                                 {
                                     // When the column counts disagree, the remapping is rebuilt
                                     // and the error goes to the outer catch, which does not retry.
-                                    // When the counts agree, the error is swallowed and the retry
+                                    // When the counts agree, the error is reported and the retry
                                     // test after the finally decides.
                                     if (!isConsistentMapping)
                                     {
                                         Rebuild_Remapping(stmCurr);
                                         throw;
                                     }
+                                    LocalComandResult = string.Format("[DS ERROR SQLite: 0311.{2}] {0} - {1}" + DSConstantArea.gAppCstLineSkip, Default.DSinfo_TableName, ioe.Message, LineNumber());
+                                    MergeMessageResult(LocalComandResult, false);
                                 }
                                 catch (System.Exception ex)
                                 {
