@@ -258,6 +258,14 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void SQLiteColumns_NumericWithASpaceAfterItsCommaKeepsPrecisionAndScale()
+        {
+            // PRAGMA table_info gives the declared type as it was written.
+            string length = "", precision = "", scale = "";
+            Assert.Equal("numeric(10,2)", RENBELIX.DatabaseObjects.Load.DSCSQLiteLoad.SetTypeToDW(ref length, ref precision, ref scale, out _, "NUMERIC(10, 2)"));
+        }
+
+        [Fact]
         public void TextSource_SaveWritesTheSourceRow()
         {
             string dir = Path.Combine(Path.GetTempPath(), "csv" + Tag);

@@ -164,6 +164,30 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void RunJob_ASQLiteSourceThatCannotBeReadLeavesTheTableAsItWas()
+        {
+            string t = T("ld_sqlite_gone"), file = Path.Combine(Path.GetTempPath(), t + ".db");
+            File.Delete(file);
+            SQLite(file, $"CREATE TABLE {t} (id int NOT NULL, name varchar(40), amount int); INSERT INTO {t} VALUES (1, 'one', 10), (2, 'two', 20);");
+            Model(t, 1, dataSource: "(1,'SQLite', 11 , 1, '','',N'LoadSQLiteSrc" + Job + "','','','',getdate(),getdate(), '', -1,1,'','')", from: "");
+            Exec("EvveRoMetadata", $"UPDATE [DataSource] SET [AccessFilePath] = N'{file}' WHERE Entity_Key = 1 AND [Name] = N'LoadSQLiteSrc{Job}';");
+            RunJob();
+            // The source table is renamed, so the next run's read of it fails.
+            SQLite(file, $"ALTER TABLE {t} RENAME TO {t}_old;");
+            CommandLine.Run($"-e 1 -j {Job}");
+            Assert.Equal("1:one:10,2:two:20", Rows(t));
+        }
+
+        static void SQLite(string file, string sql)
+        {
+            using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + file))
+            {
+                c.Open();
+                using (var cmd = c.CreateCommand()) { cmd.CommandText = sql; cmd.ExecuteNonQuery(); }
+            }
+        }
+
+        [Fact]
         public void RunJob_LeavesAFrozenTableAsItIs()
         {
             PgSource(T("ld_frozen"), "(1, 'one', 10)");
@@ -241,6 +265,16 @@ namespace EvveRo.Tests
                 UPDATE [JobStep] SET [Type] = 10, [Script_Key] = {Stm} WHERE Entity_Key = 1 AND Job_Key = {Job};");
             CommandLine.Run($"-e 1 -j {Job}");
             Assert.Equal(-1, Convert.ToInt32(Scalar("EvveRoMetadata", $"SELECT TOP 1 [Status] FROM [zLog_ObjectStats] WHERE ObjectType = 10 AND ObjectID = {Stm} ORDER BY zLog_ObjectStats_Key DESC")));
+        }
+
+        [Fact]
+        public void StarStatementRemap_WithoutAColumnListLeavesTheStatement()
+        {
+            // As the load does after a failed copy of a "*" statement (RefreshControl's finally), here with no column list yet.
+            var stm = new EvveRo.RENBELIX.Model.DSStatement { Work_LoadStatement = "SELECT id,* FROM t", Work_CtrlColumnSList = "" };
+            var remap = System.Threading.Tasks.Task.Run(() => EvveRo.RENBELIX.DatabaseObjects.DSCMapping.ColumnListExpandingExplicitly(stm, true));
+            Assert.True(remap.Wait(20000), "the remap did not return");
+            Assert.Equal("SELECT id,* FROM t", stm.Work_LoadStatement);
         }
 
         [Fact]
