@@ -366,18 +366,20 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                         }
 
                                     }
-                                    catch (InvalidOperationException)
+                                    catch (InvalidOperationException ioe)
                                     {
                                         // Here the rethrow leaves through the finally below and
                                         // then the outer catch, which returns. So the single retry
                                         // at the bottom of the loop is skipped. When vErrorMapping
-                                        // is true the exception is swallowed and the retry check
+                                        // is true the exception is reported and the retry check
                                         // still runs.
                                         if (!vErrorMapping)
                                         {
                                             DSCMapping.Rebuild_Remapping(stmCurr);
                                             throw;
                                         }
+                                        LocalComandResult = $"[DS ERROR Postgres: 0311.{DSToolkitBase.LineNumber()}] {Default.DSinfo_TableName} - {ioe.Message}{DSConstantArea.gAppCstLineSkip}";
+                                        RefreshControl.MergeMessageResult(LocalComandResult);
                                     }
                                     catch (Exception e)
                                     {
