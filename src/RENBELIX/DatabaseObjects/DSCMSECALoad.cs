@@ -498,13 +498,15 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                         DSBulkCopyConfirm = 1;
                                         Default.DSUtilLog(string.Format("Command successfully!"), "_", DSConstantArea.ETLExecutableName);
                                     }
-                                    catch (InvalidOperationException)
+                                    catch (InvalidOperationException ioe)
                                     {
                                         if (!ColumnConsistencyOn)
                                         {
                                             DSCMapping.Rebuild_Remapping(stmCurr);
                                             throw;
                                         }
+                                        LocalComandResult = string.Format("[DS ERROR MSECA: 0314.{2}] {0} - {1}{3}", Default.DSinfo_TableName, ioe.Message, DSToolkitBase.LineNumber(), DSConstantArea.gAppCstLineSkip);
+                                        RefreshControl.ComandResult += LocalComandResult;
                                     }
                                     catch (Exception ex)
                                     {
@@ -690,13 +692,15 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                         }
 
                                                     }
-                                                    catch (InvalidOperationException)
+                                                    catch (InvalidOperationException ioe)
                                                     {
                                                         if (!ColumnConsistencyOn)
                                                         {
                                                             DSCMapping.Rebuild_Remapping(stmCurr);
                                                             throw;
                                                         }
+                                                        LocalComandResult = string.Format("[DS ERROR MSECA: 0312.{2}] {0} - {1}{3}", Default.DSinfo_TableName, ioe.Message, DSToolkitBase.LineNumber(), DSConstantArea.gAppCstLineSkip);
+                                                        RefreshControl.MergeMessageResult(LocalComandResult, false, ioe.Message);
                                                     }
                                                     catch (Exception ex)
                                                     {
