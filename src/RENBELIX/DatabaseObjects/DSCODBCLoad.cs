@@ -1179,7 +1179,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                                     }
 
                                                     }
-                                                    catch (InvalidOperationException)
+                                                    catch (InvalidOperationException ioe)
                                                     {
                                                         // Only when the column-count test failed is the
                                                         // mapping rebuilt and the exception rethrown to the
@@ -1191,6 +1191,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                                             DSCMapping.Rebuild_Remapping(stmCurr);
                                                             throw;
                                                         }
+                                                        Default.DSUtilLog(string.Format("[DS ERROR ODBC {0} 0366.{1}] {2} {3}", strOdbcDriver.Trim(), DSToolkitBase.LineNumber(), Default.DSinfo_TableName, ioe.Message), ioe.Message, DSConstantArea.ETLExecutableName, 50, false, DSLog.bDebug_on);
                                                     }
                                                     catch (Exception Ex_bulkCopyColumnList)
                                                 {
