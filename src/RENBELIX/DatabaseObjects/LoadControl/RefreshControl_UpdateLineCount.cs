@@ -210,9 +210,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                         Statement_key = {0}", Statement_Key);
                         else
                             SQLCmd += string.Format(@"
-                                        Statement_Key IN ({0},{1})",
-                                        Statement_Key,
-                                        TablesAssociates.Replace(";", ","));
+                                        Statement_Key IN ({0})",
+                                        string.Join(",", (Statement_Key + ";" + TablesAssociates).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries)));
                         // On an agent device, only rows that are unowned or owned by this device
                         // and process ID are released. Without a device key, only rows with no
                         // device and no PID qualify.
