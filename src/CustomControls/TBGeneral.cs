@@ -374,6 +374,9 @@ namespace EvveRo.CustomControls {
                 MessageBox.Show("The Client e-mail field has too many caracters", this.Text.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
                 bSave.Enabled = false;
             } else {
+                if (Default.gAppFlagLockedmode) {
+                    bSave.Enabled = true;
+                }
                 //
                 // Initial run
                 //
