@@ -520,10 +520,11 @@ namespace EvveRo.RENBELIX
 
 
                             // Target List
-                            int idx = 0;
+                            int idx = 0, colPos = 0;
                             // Runs over the row's cells until every column of the list is reached;
-                            // removed header cells do not count towards it.
-                            while (idx - removeColumnIndex.Count(r => r < idx) < originalColumns.Length)
+                            // colPos is the cell's column among them, as removed header cells do
+                            // not count towards it.
+                            while (colPos < originalColumns.Length)
                             {
                                 if (removeColumnIndex.Contains(idx) == false && rowData.Count> idx) //skip the columns that should not be included
                                 {
@@ -580,7 +581,7 @@ namespace EvveRo.RENBELIX
                                             propertyType = typeof(string);
                                             break;
                                     }
-                                    var colName = RetrieveColName(HeaderRow, idx - removeColumnIndex.Count(r => r < idx));
+                                    var colName = RetrieveColName(HeaderRow, colPos);
                                     try
                                     {
                                         if (dataTable.Columns[colName] != null)
@@ -611,6 +612,7 @@ namespace EvveRo.RENBELIX
                                     catch { }
                                 }
                                 idx++;
+                                colPos = idx - removeColumnIndex.Count(r => r < idx);
                             }
                         }
                         // Stops after row 21, so types come from at most 21 data rows. Later rows
@@ -637,15 +639,17 @@ namespace EvveRo.RENBELIX
 
                             for (int colIndex = 0; colIndex < rowData.Count; colIndex++)
                             {
-                                // Cells beyond the number of DataTable columns are dropped.
-                                if (colIndex - removeColumnIndex.Count(r => r < colIndex) >= dataTable.Columns.Count)
+                                // Cells beyond the number of DataTable columns are dropped;
+                                // removed header cells do not count towards them.
+                                int colPos = colIndex - removeColumnIndex.Count(r => r < colIndex);
+                                if (colPos >= dataTable.Columns.Count)
                                 {
                                     break;
                                 }
                                 if (removeColumnIndex.Contains(colIndex) == false && rowData.Count > colIndex) //skip the columns that should not be included
                                 {
                                     var value = rowData[colIndex]?.ToString();
-                                    var colName = RetrieveColName(HeaderRow, colIndex - removeColumnIndex.Count(r => r < colIndex));
+                                    var colName = RetrieveColName(HeaderRow, colPos);
                                     try
                                     {
                                         switch (dataTable.Columns[colName].DataType.Name)
