@@ -319,12 +319,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                 // The text up to the first "]" is the message key. Once an abort is recorded, a
                 // message whose key is already in ComandResult is not appended again. Without an
-                // abort, every message is appended. ComandAbort takes the flag of the latest
-                // appended message, so a later message without an abort clears it.
+                // abort, every message is appended. Once set, ComandAbort stays set when a later
+                // message without an abort is appended.
                 if (!ComandAbort || !ComandResult.Contains(OperatorRecorded.Replace("||", "")))
                 {
                     ComandResult += (string.IsNullOrEmpty(ComandResult) ? string.Empty : DSConstantArea.gAppCstLineSkip) + Message;
-                    ComandAbort = AbortProcess;
+                    ComandAbort = ComandAbort || AbortProcess;
                 }
 
                 if (!string.IsNullOrEmpty(ComandSourceError) && !string.IsNullOrEmpty(sSourceError))
