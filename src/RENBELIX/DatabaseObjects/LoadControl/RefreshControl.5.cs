@@ -110,6 +110,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                     MainConnector.MetaDataSystem.ExecuteNonQuery(SqlUpd, DSConstantArea.DefaultCommandTimeout, true, true, null, false);
                     return;
                 }
+                else if (string.IsNullOrEmpty(Job_Key_Active) && AgentProtocolKey <= 0)
+                {
+                    return;
+                }
                 else if (MainConnector.MetaDataSystem.ExecuteScalar(
                     string.Format(@"
                     -- Start of Refresh
@@ -325,6 +329,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             else
             {
                 SetDeviceStep(ref Steps);
+                a_DeviceKey = Steps.DeviceKey;
+                Device = Steps.Device;
+                Obj_Name = Steps.ObjectName;
             }
 
             Steps.ObjectName = Obj_Name;
@@ -392,7 +399,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                     new SqlParameter("@RequestFind", SqlDbType.NVarChar, 200) { Value = "%" + Parameters + "%"},
                     new SqlParameter("@Enabled", SqlDbType.Int) { Value = 1 },
                     new SqlParameter("@Status", SqlDbType.Int) { Value = 0 },//InQUEUE
-                    new SqlParameter("@RequestCommand", SqlDbType.NVarChar) { Value = "-e " + Default.vEntity_EntityID + Parameters}
+                    new SqlParameter("@RequestCommand", SqlDbType.NVarChar) { Value = "-e " + Default.vEntity_EntityID + " " + Parameters.TrimStart()}
                 });
 
                 MainConnector.MetaDataSystem.ExecuteNonQuery(sqlAgent, DSConstantArea.DefaultCommandTimeout, true, true, slqParam);
