@@ -389,9 +389,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             SqlDataReader readCmdReader = readCmd.ExecuteReader();
                             while (readCmdReader.Read())
                             {
-                                // A null Lock_PID reads as an empty string, which Convert.ToInt32
-                                // rejects; the exception then ends the whole scan through the
-                                // outer catch.
+                                // A null Lock_PID has no process to check, so the row is left to
+                                // the stale-row pass below.
+                                if (readCmdReader["Lock_PID"] is DBNull)
+                                    continue;
                                 int ProcessID = Convert.ToInt32(readCmdReader["Lock_PID"].ToString());
 
                                 // A lock is cleared only when its process ID is neither a known
