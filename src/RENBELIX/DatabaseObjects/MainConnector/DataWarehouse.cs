@@ -292,6 +292,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                             if (sqlParameters != null)
                             {
                                 SqlParameter[] parameters = SqlParameterHelper.ConvertToSqlParameterArray(sqlParameters);
+                                MDS_SqlCommand.Parameters.Clear();
                                 MDS_SqlCommand.Parameters.AddRange(parameters);
                             }
                             MDS_SqlCommand.ExecuteNonQuery();
@@ -873,7 +874,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                                 strQueryDebug = MetadataSystemBase.DecodeSqlCommand(strMDS_SqlCommand, paramCollection);
                                             }
                                             else strQueryDebug = sNonMDS_SqlCommand;
-                                            if (Retrytabled && nRetrytabif < 3)
+                                            if (Retrytabled && nRetrytabif < 2)
                                             {
                                                 continue;
                                             }
@@ -1602,7 +1603,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                         if (strMDS_SqlCommand.ToString().Trim() != "")
                         {
                             int iReturnValue = ExecuteScalar(strMDS_SqlCommand.ToString(), DSConstantArea.DefaultCommandTimeoutMinutes);
-                            if (iReturnValue >= 0)
+                            if (iReturnValue >= 0 && string.IsNullOrEmpty(ExceptionMessage))
                             {
                                 cmdExec += $"{(cmdExec == "" ? "" : DSConstantArea.gAppCstLineSkip)}{iReturnValue}";
                             }
