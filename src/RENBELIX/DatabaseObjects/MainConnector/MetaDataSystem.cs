@@ -75,7 +75,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                             try
                             {
                                 sqlCommand.CommandText = (sql_);
-                                sqlCommand.ExecuteNonQueryAsync();
+                                sqlCommand.ExecuteNonQuery();
                             }
                             catch (SqlException) { }
                             catch (Exception e)
@@ -214,10 +214,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                     catch (SqlException sqlEx)
                                     {
                                         // -2 is the client-side timeout number and 102 is SQL
-                                        // Server's syntax error. A SqlException is not logged and
-                                        // does not set ExceptionMessage. The loop goes on to its
-                                        // second attempt, and disposing the uncommitted
-                                        // transaction rolls it back.
+                                        // Server's syntax error. A SqlException is not logged, but
+                                        // it sets ExceptionMessage and clears the result. The loop
+                                        // goes on to its second attempt, and disposing the
+                                        // uncommitted transaction rolls it back.
+                                        ExceptionMessage = sqlEx.Message;
+                                        result = false;
                                         switch (sqlEx.Number)
                                         {
                                             case -2:
@@ -227,7 +229,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                                 }
                                             case 102:
                                                 {
-                                                    result = true;
+                                                    result = false;
                                                     break;
                                                 }
                                         }
@@ -656,7 +658,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                SELECT[PK_User_Owner],[Name_Entity] ,[EntityID],[URL],[SourceSystem] ,[EntityEmailUsername],[EmailNotificationSubject],[Enabled],[Version],[PK_DataWarehouse],[Phone],[EmailNotification],[RefreshingCpuID],[chargespeed],[DebugLevel],[PK_User_lock],[PK_EditingUser],[PK_User],[0_EntityID],  '" + Default.gAppCnstETLVersion.Replace("v","")+ @"' FROM [aa_metadata_dw3].[dbo].[Entity] where pk = @DS_EtryOld_PK
                         SELECT @DS_EtryNEW_Key = SCOPE_IDENTITY()
                         SELECT @DS_DSOld_Count = count(*) FROM [aa_metadata_dw3].[dbo].[DataSource] WITH (NOLOCK) where PK_Entity = @DS_EtryOld_PK and[Enabled] = 1
-                        INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])
+                        INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])
                                   SELECT @DS_EtryNEW_Key as [PK_Entity],1 as [PK_DataSource], 0 as [StructuralModification],[Enabled],0 as [Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[Version],[LoadCtrlColumn],[LoadCtrlColumn],[LoadCtrlColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[PK_User_Lock],[PK_EditingUser],[PK_User],[SourceTargetColumns],[SourceTableName],[SourceSchemaName]FROM [aa_metadata_dw3].[dbo].[Statement] where PK_Entity = @DS_EtryOld_PK and[PK_DataSource] = 1  and[version] = @DS_DSOld_Vesion order by StatementID
                       DECLARE DSDWExcute CURSOR FOR SELECT[PK] FROM [aa_metadata_dw3].[dbo].[DataSource]  where PK_Entity = @DS_EtryOld_PK  and[Enabled] = 1
                         OPEN DSDWExcute
@@ -668,12 +670,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                            SELECT @DS_DSNEW_PK = SCOPE_IDENTITY()
                            IF @DS_DSOld_Count > 1
                            Begin
-                               INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])            
+                               INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])            
                                  SELECT @DS_EtryNEW_Key as [PK_Entity],@DS_DSNEW_PK as [PK_DataSource], 0 as [StructuralModification],[Enabled],0 as [Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[Version],[LoadCtrlColumn],[LoadCtrlColumn],[LoadCtrlColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[PK_User_Lock],[PK_EditingUser],[PK_User],[SourceTargetColumns],[SourceTableName],[SourceSchemaName]FROM [aa_metadata_dw3].[dbo].[Statement] where PK_Entity = @DS_EtryOld_PK and[PK_DataSource] = @DS_DSOld_Key  and[version] = @DS_DSOld_Vesion order by StatementID
                          End
                            Else
                            Begin
-                               INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])
+                               INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])
                                   SELECT @DS_EtryNEW_Key as [PK_Entity],@DS_DSNEW_PK as [PK_DataSource], 0 as [StructuralModification],[Enabled],0 as [Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[Version],[LoadCtrlColumn],[LoadCtrlColumn],[LoadCtrlColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[PK_User_Lock],[PK_EditingUser],[PK_User],[SourceTargetColumns],[SourceTableName],[SourceSchemaName]FROM [aa_metadata_dw3].[dbo].[Statement] where PK_Entity = @DS_EtryOld_PK and[PK_DataSource] > 1 and[version] = @DS_DSOld_Vesion order by StatementID
                          End
                            FETCH NEXT FROM DSDWExcute INTO @DS_DSOld_Key
@@ -708,7 +710,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                         SET IDENTITY_INSERT[dbo].[DataWarehouse] OFF
 
                         Insert into [zEntityAttribute] ([EntityID],[Entity_Key],[PnLType] ,[FYrStart_Int2],[CYE_Value],[ReportingDateSelection])
-                                  SELECT [EntityID],@DS_DSNEW_PK,[PnLType] ,[FYrStart_Int2] ,[CYE_Value] ,[ReportingDateSelection]
+                                  SELECT [EntityID],@DS_EtryNEW_Key,[PnLType] ,[FYrStart_Int2] ,[CYE_Value] ,[ReportingDateSelection]
                                     FROM [aa_metadata_dw3].[zPelvoTor].[zEntityAttribute] WHERE PK_Entity = @DS_EtryOld_PK
                       
                         SET IDENTITY_INSERT[dbo].[User] ON
@@ -795,7 +797,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                 try
                 {
                     // Initialize connection if not already open
-                    if (Scalar_SqlConnection == null)
+                    if (Scalar_SqlConnection == null || Scalar_SqlConnection.State != ConnectionState.Open)
                     {
                         OpenConnectionScalar();
                     }
