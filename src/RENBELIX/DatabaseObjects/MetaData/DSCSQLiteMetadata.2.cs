@@ -98,10 +98,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                         // Look for Columns
                         foreach (var tb in root.tables)
                         {
-                            // Only an empty string, not null, gives every table its columns. With
-                            // null, only the table whose name the first loop left in tableName is
+                            // A null or empty string gives every table its columns. With a filter,
+                            // only the table whose name the first loop left in tableName is
                             // read.
-                            if (_tableName == string.Empty)
+                            if (string.IsNullOrEmpty(_tableName))
                                 tableName = DSToolkitBase.DSUnBracket(tb.Value.showName);
 
                             if (tableName == DSToolkitBase.DSUnBracket(tb.Value.showName))
@@ -157,7 +157,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                         type = DSCSQLiteLoad.SetTypeToDW(ref length, ref precision, ref scale, out bool isTypeOk, columntype),
 
                                         isPk = string.IsNullOrEmpty(readertb["column_key"].ToString()) ? false
-                                            : readertb["column_key"].ToString() == "1" ? true : false,
+                                            : readertb["column_key"].ToString() != "0" ? true : false,
 
                                         sourceType = readertb["data_type"].ToString()
                                     };
