@@ -117,7 +117,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                             // With an empty _tableName, nameTable follows each table so every
                             // table passes the check below. With a name, only that table's columns
                             // are read.
-                            if (_tableName == string.Empty)
+                            if (String.IsNullOrEmpty(_tableName))
                                 nameTable = DSToolkitBase.DSUnBracket(item.Value.showName, false);
 
                             if (nameTable == DSToolkitBase.DSUnBracket(item.Value.showName, false))
@@ -162,14 +162,17 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                 var columnReader = cmd.ExecuteReader();
 
                                 // These are declared once per table and passed by ref to
-                                // SetTypeToDW, so their values can carry from one column to the
-                                // next.
+                                // SetTypeToDW; size, precision and scale are cleared for each
+                                // column.
                                 string _vardscSpatialObjTyp = string.Empty, _vardscSpatialObjPnt = "", _vardscSpatialObjDim = string.Empty, _vardscSpatialObjSrid = string.Empty;
                                 // Key columns are numbered 1, 2, 3 in the order they are read.
                                 int _varPkOrder = 0;
                                 while (columnReader.Read())
                                 {
                                     _vardscSpatialObjDim = columnReader["column_name"].ToString().Trim();
+                                    _vardscSpatialObjTyp = string.Empty;
+                                    _vardscSpatialObjPnt = "";
+                                    _vardscSpatialObjSrid = string.Empty;
                                     // Normalises "DECIMAL(10, 2)" to "DECIMAL(10,2)" before the
                                     // size is parsed.
                                     var type = columnReader["data_type"].ToString().Trim().Replace(", ", ",");
@@ -178,15 +181,15 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                     {
                                         name = Default.DSValidColumn(_vardscSpatialObjDim),
                                         type = DSCSQLiteLoad.SetTypeToDW(ref _vardscSpatialObjTyp, ref _vardscSpatialObjPnt, ref _vardscSpatialObjSrid, out bool brackets, type),
-                                        isPk = !string.IsNullOrEmpty(columnReader["column_key"].ToString()) && columnReader["column_key"].ToString() == "1",
-                                        PkOrder = columnReader["column_key"].ToString() == "1" ? ++_varPkOrder : 0,
+                                        isPk = !string.IsNullOrEmpty(columnReader["column_key"].ToString()) && columnReader["column_key"].ToString() != "0",
+                                        PkOrder = !string.IsNullOrEmpty(columnReader["column_key"].ToString()) && columnReader["column_key"].ToString() != "0" ? ++_varPkOrder : 0,
                                         sourceType = columnReader["data_type"].ToString()
                                     };
 
                                     // "DECIMAL(10,2)" gives size "10,2", sourceType "DECIMAL",
                                     // precision "10" and scale "2". "NUMERIC (8,3)" is split on
                                     // the space instead and gives size "8,3". "VARCHAR(50)" gives
-                                    // size "50" and leaves precision and scale as they were.
+                                    // size "50" and sets no precision or scale here.
                                     if (field.sourceType.Contains("("))
                                     {
                                         if(type.Contains(" "))
