@@ -456,7 +456,7 @@ String.Format($@"
 
                         if (!String.IsNullOrEmpty(ArgStatementId) || !String.IsNullOrEmpty(ArgDataSourceId))
                         {
-                            if (!DSMetaData.LstStatementId.Contains(dsStatement.vStatement_ID.ToString()))
+                            if (!DSMetaData.LstStatementId.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries).Any(s => s.Trim() == dsStatement.vStatement_ID.ToString()))
                             {
                                 DSMetaData.LstStatementId = DSMetaData.LstStatementId + (String.IsNullOrEmpty(DSMetaData.LstStatementId) ? String.Format("{0}", dsStatement.vStatement_ID) : String.Format(",{0}", dsStatement.vStatement_ID));
                             }
