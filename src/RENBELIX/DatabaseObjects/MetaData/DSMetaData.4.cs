@@ -222,8 +222,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                 catch (Exception exRecover)
                 {
                     // .. a specific "timeout" message.
-                    if (exRecover.Message.ToLower().Contains("time")
-                        || exRecover.Message.ToLower().Contains("tempo")) { continue; }
+                    if ((exRecover.Message.ToLower().Contains("time")
+                        || exRecover.Message.ToLower().Contains("tempo")) && ciBy < ciTotalAttempts - 1) { continue; }
 
                     // Caso o usuário tenha pressionado o Stop
                     if (string.IsNullOrEmpty(Default.vEntity_Key)) break;
@@ -232,16 +232,15 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                     // Logs de Debug
                     if (ciBy >= 2)
                     {
-                        // Only the third attempt logs. An attempt whose message contains "time" or
-                        // "tempo" continues before reaching this point, so three such failures end
-                        // the method without any log entry. A stop request also leaves without
+                        // Only the third attempt logs, including one whose message contains "time"
+                        // or "tempo". A stop request also leaves without
                         // logging.
                         Default.DSUtilLog("[DS ERROR: MD10581] " + (MainConnector.MetaDataSystem.Message_Unable_Connect
                             + " " + DSConstantArea.gAppCstLineSkip
                             + " " + exRecover.Message
                             + " " + DSConstantArea.gAppCstLineSkip
                             + coSql)
-                            , (Default.GetExceptionInformation(exRecover) + MainConnector.MetaDataSystem.ConnectionStrings), DSConstantArea.ETLExecutableName
+                            , (Default.GetExceptionInformation(exRecover) + MaskConnectionString(MainConnector.MetaDataSystem.ConnectionStrings)), DSConstantArea.ETLExecutableName
                             , 50, true, false, false, false, 0, 0);
 
 
@@ -252,7 +251,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                             // it to false once a connection succeeds.
                             Default.DSUtilLog("[DS ERROR: MD10582]"
                                                 + MainConnector.MetaDataSystem.Message_Unable_Connect
-                                                , (Default.GetExceptionInformation(exRecover) + MainConnector.MetaDataSystem.ConnectionStrings), DSConstantArea.ETLExecutableName
+                                                , (Default.GetExceptionInformation(exRecover) + MaskConnectionString(MainConnector.MetaDataSystem.ConnectionStrings)), DSConstantArea.ETLExecutableName
                                                 , 1, false, ds.tools.lib.DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true, 0, 0);
                         }
                     } // fim do if
@@ -264,5 +263,17 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                 break;
             } // Fim do loop de tentativas
         } // Fim da rotina
+
+        // Connection string for logs, without the password
+        private static string MaskConnectionString(string coConnectionString)
+        {
+            try
+            {
+                SqlConnectionStringBuilder coBuilder = new SqlConnectionStringBuilder(coConnectionString);
+                if (!string.IsNullOrEmpty(coBuilder.Password)) coBuilder.Password = "*****";
+                return coBuilder.ConnectionString;
+            }
+            catch (Exception) { return ""; }
+        }
     } // fim da classe
 } // fim do Namespace
