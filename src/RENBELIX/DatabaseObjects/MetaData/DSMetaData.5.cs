@@ -193,7 +193,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 												{
 													while (dr.Read())
 													{
-														DSObjNameList += string.Format("{0}{1}", DSObjSeparator, dr.GetValue(2));
+														DSObjNameList += string.Format("{0}{1}", DSObjSeparator, dr.GetValue(2).ToString().Replace(";", "&#59"));
 														// For scripts, the key is Type followed by
 														// Script_Key, so type 3 and key 42 give "342".
 														SDObjsType += string.Format("{0}{1}{2}", DSObjSeparator, dr.GetValue(1), dr.GetValue(0));
@@ -214,7 +214,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 
 														// Parameters are cut to at most 1000 characters.
 														if (sParameters.Length > 1000) { sParameters = sParameters.Substring(0, 1000); }
-														Objs_ParameterList += DSObjSeparator + sParameters;
+														Objs_ParameterList += DSObjSeparator + sParameters.Replace(";", "&#59");
 
 														Params_NullFlag += DSObjSeparator + "0";
 														Objs_KeyList += string.Format("{0}{1}", DSObjSeparator, nContItem);
@@ -233,7 +233,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 												Thread.Sleep(700);
 												Default.DSUtilLog("[DS ERROR : Job 9185.1] Job not found or inactive at the moment.", Default.GetExceptionInformation(ex),
 													DSConstantArea.ETLExecutableName, 1, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
-												break;
+												if (iRetryConn >= 3) { return false; }
+												DSObjNameList = SDObjsType = Objs_KeyList = Objs_TypeList = Objs_ParameterList = Params_NullFlag = vJobTimeOut = DSObjSeparator = string.Empty;
+												continue;
 											}
 										}
 										catch (Exception ex)
@@ -530,8 +532,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 									DSRefeshsteps vDSRefeshsteps = new DSRefeshsteps();
 									vDSRefeshsteps.ObjectID = int.Parse(DSObjsTypeList[i].Substring(1));
                                     vDSRefeshsteps.ObjectType = int.Parse(lstObjs_TypeList[i]);
-                                    vDSRefeshsteps.ObjectName = lstObjNameList[i];
-									vDSRefeshsteps.Obj_Parameter = lstObjs_ParameterList[i];
+                                    vDSRefeshsteps.ObjectName = lstObjNameList[i].Replace("&#59", ";");
+									vDSRefeshsteps.Obj_Parameter = lstObjs_ParameterList[i].Replace("&#59", ";");
 									vDSRefeshsteps.Obj_Checkd = lstParams_NullFlag[i] == "1";
 									vDSRefeshsteps.Obj_LoadType = "0";
 									vDSRefeshsteps.Ret_MSNError = "";
@@ -613,7 +615,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 			catch (Exception ex)
             {
 				RefreshUIDisplay.DSTskDispPerc = " ";
-				Default.DSUtilLog("[DS ERROR : Job 9270] - " + ex.Message + ex.ToString().Substring(ex.ToString().IndexOf("line")).Substring(0, ex.ToString().Substring(ex.ToString().IndexOf("line")).ToString().IndexOf(DSConstantArea.gAppCstLineSkip)).Replace("line ", ""), Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
+				string sExText = ex.ToString();
+				int iLinePos = sExText.IndexOf("line");
+				string sLineInfo = iLinePos < 0 ? string.Empty : sExText.Substring(iLinePos);
+				int iSkipPos = sLineInfo.IndexOf(DSConstantArea.gAppCstLineSkip);
+				if (iSkipPos >= 0) { sLineInfo = sLineInfo.Substring(0, iSkipPos); }
+				Default.DSUtilLog("[DS ERROR : Job 9270] - " + ex.Message + sLineInfo.Replace("line ", ""), Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive);
                 return false;
             }
 
