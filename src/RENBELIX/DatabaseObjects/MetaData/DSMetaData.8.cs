@@ -29,15 +29,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
             // runs and an empty string is returned.
             if (MetaDataVersion < currETLplusVersion | ForceAll)
             {
-                // Every later step sits inside this gate. Once dbo.Script has a Timeout column, a
-                // run without ForceAll skips the whole upgrade. The probe counts as found only
-                // when it returns 1.
-                if (ForceAll ||  MainConnector.MetaDataSystem.  ExecuteScalar("SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WITH (NOLOCK)  WHERE " +
+                // Every later step sits inside this gate. It opens whenever the metadata version
+                // is below the program version, under ForceAll, or while dbo.Script lacks a
+                // Timeout column. The probe counts as found only when it returns 1.
+                if (ForceAll || MetaDataVersion < currETLplusVersion ||  MainConnector.MetaDataSystem.  ExecuteScalar("SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WITH (NOLOCK)  WHERE " +
                                        @"table_name = N'Script' AND TABLE_SCHEMA = N'dbo' AND column_name = N'Timeout'") != 1)
                 {
-                    // This column is added first, so the gate above is closed for every later run
-                    // even if a step below fails. After that, only ForceAll reaches the remaining
-                    // steps again.
+                    // This column is added first. A later version upgrade or ForceAll reaches the
+                    // remaining steps again, even after a step below fails.
                     MainConnector.MetaDataSystem.ExecuteNonQuery (@"ALTER TABLE[Script] ADD[Timeout] int NULL;");
 
                     // Guards the batch that adds AnalyticsSettings.RefreshToken, creates Tag and
@@ -591,8 +590,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                         // converts NEWID() to text, 36 characters, which fits
                                         // nvarchar(40). Entity.LocalExecution, added here, closes
                                         // the probe on the timestamp batch above. Every user row
-                                        // gets IsDesktopUser, IsWebUser and IsExcelUser set to 1,
-                                        // with no WHERE, each time this batch runs. JobStep
+                                        // gets 1 in whichever of IsDesktopUser, IsWebUser and
+                                        // IsExcelUser is NULL, each time this batch runs. JobStep
                                         // Statement_ID and Statement_Key are copied into each
                                         // other wherever one side is NULL. The AnalyticsSettings
                                         // alias uses STR, which right-aligns in 10 characters: key
@@ -668,14 +667,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                         ALTER TABLE [User] ADD CONSTRAINT[DF_User_IsDesktopUser]  DEFAULT(1) FOR[IsDesktopUser];GO;
                         ALTER TABLE [User] ADD CONSTRAINT[DF_User_IsWebUser]  DEFAULT(1) FOR[IsWebUser];GO;
                         ALTER TABLE [User] ADD CONSTRAINT[DF_User_IsExcelUser]  DEFAULT(1) FOR[IsExcelUser];GO; 
-										UPDATE [User] SET [IsDesktopUser] = 1 ,[IsWebUser] = 1 ,[IsExcelUser] = 1;GO;
+										UPDATE [User] SET [IsDesktopUser] = ISNULL([IsDesktopUser], 1) ,[IsWebUser] = ISNULL([IsWebUser], 1) ,[IsExcelUser] = ISNULL([IsExcelUser], 1);GO;
                         UPDATE [JobStep] Set [Statement_Key] = [Statement_ID]  where [Statement_key] is NULL and Statement_ID is not NULL;GO;
                         ALTER TABLE [Settings] ADD [Metadata_Key][int] NULL,[Name][varchar](15) NULL;GO;
                         ALTER TABLE [AnalyticsSettings] ADD [Type][int] NULL;GO;
                         
                         EXEC sp_rename 'DataSource.DeviceName', 'DeviceFullName', 'COLUMN';GO;
                         EXEC sp_rename 'DataWarehouse.DeviceName', 'DeviceFullName', 'COLUMN';GO;
-                        ALTER TABLE [Script] ADD [DeviceName][nvarchar](200) NULLL;GO;
+                        ALTER TABLE [Script] ADD [DeviceName][nvarchar](200) NULL;GO;
                         CREATE TABLE [AnalyticsType] ([Name][varchar](30) NULL,[Description][varchar](300) NULL,[Type][int] NULL, [UpdatedAt][datetime] NULL,[CreatedAt][datetime] NULL );GO;
 										INSERT [AnalyticsType] ([Type], [Name], [Description], [UpdatedAt], [CreatedAt]) VALUES (1, N'Tableau', NULL, NULL, NULL);GO;
 										INSERT [AnalyticsType] ([Type], [Name], [Description], [UpdatedAt], [CreatedAt]) VALUES (2, N'Power BI', NULL, NULL, NULL);GO;
@@ -746,7 +745,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 		                        ALTER TABLE [DealingRequest] ADD [ObjectID][int] NULL;GO;
 		                        ALTER TABLE [DataSource] ADD [CsvFlatFile] [bit] NULL;GO;
 
-		                        EXEC sp_rename '[Mail]','[Email]';GO;
+		                        EXEC sp_rename 'Mail','Email';GO;
 		                        CREATE TABLE [Email](
 			                        [Mail_Key] [int] IDENTITY(1,1) NOT NULL,
 			                        [Entity_Key] [int] NOT NULL,
@@ -997,9 +996,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 	                            GO;
 	                            UPDATE [Script] SET [AgentDevice_Key] = [Agent_key];
 	                            GO;
-	                            UPDATE [DealingRequest] SET [Agent_KeyExecutor] = [AgentDevice_KeyExecutor]; 
+	                            UPDATE [DealingRequest] SET [AgentDevice_KeyExecutor] = [Agent_KeyExecutor]; 
 	                            GO;
-	                            UPDATE [DealingRequest] SET [Agent_KeyRequest] = [AgentDevice_KeyRequest];
+	                            UPDATE [DealingRequest] SET [AgentDevice_KeyRequest] = [Agent_KeyRequest];
 	                            GO;
 	                            UPDATE [DealingProtocol] SET [AgentDevice_Key] = [Agent_key];  
 	                            GO;
@@ -1214,7 +1213,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                 // recreate if changes
                                 MainConnector.MetaDataSystem.ExecuteNonQuery(@"
                                             IF OBJECT_ID(N'dbo.zLog_ETL_LoadDetail', N'V') IS NULL
-                                            CREATE VIEW[zLog_ETL_LoadDetail]
+                                            EXEC('CREATE VIEW[zLog_ETL_LoadDetail]
                                             AS
                                             SELECT TOP(5000) zLog_ETL.zLog_ETL_Key, zLog_ETL.Entity_Key, zLog_ETL.EntityID, zLog_ETL.Job_Key, zLog_ETL.User_Key, zLog_ETL.DateTime, zLog_ETL.DateTime_UI,
                                                                 zLog_ETL.[Desc], zLog_ETL.ResultType, zLog_ETL.SourceError, zLog_ETL.ProcessRunID, zLog_ETL.ObjectType, zLog_ETL.ObjectID, 
@@ -1225,7 +1224,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                                                 zLog_ObjectStats.RowsKept, zLog_ObjectStats.RowsInserted, zLog_ObjectStats.RowsAfter, zLog_ObjectStats.RefreshCriteria
                                             FROM     [zLog_ETL] LEFT OUTER JOIN
                                                                 [zLog_ObjectStats] ON zLog_ETL.ObjectStats_Key = zLog_ObjectStats.zLog_ObjectStats_Key
-                                            ORDER BY zLog_ETL.ProcessRunID DESC, zLog_ETL.zLog_ETL_Key", 0, true, true, null, false);
+                                            ORDER BY zLog_ETL.ProcessRunID DESC, zLog_ETL.zLog_ETL_Key')", 0, true, true, null, false);
 
                                 // UPDATE
                                 if (ForceAll || MainConnector.MetaDataSystem.ExecuteScalar(@"SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WITH (NOLOCK) 
