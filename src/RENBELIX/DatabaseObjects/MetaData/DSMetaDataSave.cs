@@ -581,7 +581,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                             lstList += string.IsNullOrEmpty(lstList) ? n : "," + n;
                                         }
                                     }
-                                    catch { }
+                                    catch (Exception exRefresh)
+                                    {
+                                        Default.DSUtilLog("Refresh request failure: " + exRefresh.Message + DSConstantArea.gAppCstLineSkip + vLstStatementId,
+                                                          Default.GetExceptionInformation(exRefresh), DSConstantArea.ETLExecutableName, 50, false);
+                                    }
                                     finally
                                     {
                                         if (!string.IsNullOrEmpty(lstList))
