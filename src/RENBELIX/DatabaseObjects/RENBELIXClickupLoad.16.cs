@@ -28,7 +28,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 {
                     foreach (var x in item.Value)
                     {
-                        ProcessListToDataTable(x);
+                        _tableData = ProcessListToDataTable(x);
                     }
                 }
             }
