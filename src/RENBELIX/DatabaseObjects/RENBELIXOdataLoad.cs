@@ -941,6 +941,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                                 {
                                                                     if (Odata_Loadtype.ToLower() == "false") Odata_Loadtype = "0";
                                                                 }
+                                                                if (!double.TryParse(Odata_Loadtype, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _)) Odata_Loadtype = "'" + Odata_Loadtype + "'";
                                                                 break;
                                                             case "L":
                                                                 if (Odata_Loadtype.ToLower() == "true") Odata_Loadtype = "1";
@@ -1351,6 +1352,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                             }
                                         }
                                     }
+                                    finally
+                                    {
+                                        writer.Close();
+                                        objResponse.Close();
+                                    }
                                 }
                                 else
                                 {
@@ -1477,6 +1483,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                                                         if (Odata_Loadtype.ToLower() == "false") Odata_Loadtype = "0";
                                                                                     }
                                                                                     Odata_Loadtype = Odata_Loadtype.Replace(",", ".");
+                                                                                    if (!double.TryParse(Odata_Loadtype, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _)) Odata_Loadtype = "'" + Odata_Loadtype + "'";
                                                                                     break;
                                                                                 case "L":
                                                                                     if (Odata_Loadtype.ToLower() == "true") Odata_Loadtype = "1";
@@ -2037,7 +2044,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 orderby = true;
             }
 
-            if (RefreshControl.Data_Source_Statement.ToLower().Contains("$orderby=") || RefreshControl.Data_Source_Statement.ToUpper().Contains("$filter="))
+            if (RefreshControl.Data_Source_Statement.ToLower().Contains("$orderby=") || RefreshControl.Data_Source_Statement.ToLower().Contains("$filter="))
             {
                 if (RefreshControl.Data_Source_Statement.ToLower().Contains("$orderby="))
                 {
@@ -2053,9 +2060,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     str = "&$orderby=" + DSConstantArea.DeltaColumnCntrl;
                 }
 
-                if (RefreshControl.Data_Source_Statement.ToUpper().Contains("$filter="))
+                if (RefreshControl.Data_Source_Statement.ToLower().Contains("$filter="))
                 {
-                    RefreshControl.Data_Source_Statement = RefreshControl.Data_Source_Statement.Substring(0, RefreshControl.Data_Source_Statement.ToLower().IndexOf("$filter=")) + "$filter = (" + WhereControl + ") and (" + stmCurr.Work_CtrlColumnSList.Substring(stmCurr.Work_CtrlColumnSList.ToLower().ToUpper().IndexOf("$filter=") + 8) + ")";
+                    RefreshControl.Data_Source_Statement = RefreshControl.Data_Source_Statement.Substring(0, RefreshControl.Data_Source_Statement.ToLower().IndexOf("$filter=")) + "$filter=(" + WhereControl + ") and (" + RefreshControl.Data_Source_Statement.Substring(RefreshControl.Data_Source_Statement.ToLower().IndexOf("$filter=") + 8) + ")";
                 }
                 else
                 {
@@ -2085,7 +2092,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     {
                         if (RefreshControl.Data_Source_Statement.ToUpper().Contains(" WHERE "))
                         {
-                            RefreshControl.Data_Source_Statement = RefreshControl.Data_Source_Statement.Substring(0, RefreshControl.Data_Source_Statement.ToUpper().IndexOf(" WHERE ")) + " WHERE (" + WhereControl + ") and (" + stmCurr.Work_CtrlColumnSList.Substring(RefreshControl.Data_Source_Statement.ToUpper().IndexOf(" WHERE ") + 6) + ")";
+                            RefreshControl.Data_Source_Statement = RefreshControl.Data_Source_Statement.Substring(0, RefreshControl.Data_Source_Statement.ToUpper().IndexOf(" WHERE ")) + " WHERE (" + WhereControl + ") and (" + RefreshControl.Data_Source_Statement.Substring(RefreshControl.Data_Source_Statement.ToUpper().IndexOf(" WHERE ") + 6) + ")";
                         }
                         else
                         {
@@ -2117,7 +2124,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 {
                     if (RefreshControl.ComTablename.Contains("$filter="))
                     {
-                        RefreshControl.ComTablename = RefreshControl.ComTablename.Substring(0, RefreshControl.ComTablename.ToLower().IndexOf("$filter=")) + "$filter=(" + WhereControl + ") and (" + stmCurr.Work_CtrlColumnSList.Substring(RefreshControl.ComTablename.ToLower().IndexOf("$filter=") + 8) + ")";
+                        RefreshControl.ComTablename = RefreshControl.ComTablename.Substring(0, RefreshControl.ComTablename.ToLower().IndexOf("$filter=")) + "$filter=(" + WhereControl + ") and (" + RefreshControl.ComTablename.Substring(RefreshControl.ComTablename.ToLower().IndexOf("$filter=") + 8) + ")";
                     }
                     else
                     {
