@@ -241,6 +241,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             catch (Exception e)
             {
                 Default.DSUtilLog("[DS ERROR ERL 137 - Npgsql] " + Default.DSinfo_TableName + " - " + e.Message + DSConstantArea.gAppCstLineSkip + DSConstantArea.gAppCstLineSkip + statemnt + DSConstantArea.gAppCstLineSkip, "", DSConstantArea.ETLExecutableName, 40, true, false);
+                throw;
             }
         }
 
