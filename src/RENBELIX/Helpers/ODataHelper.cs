@@ -27,9 +27,9 @@ namespace EvveRo.RENBELIX.Helpers
                 }
             }
 
-            // With no path segment this returns just scheme and host. A trailing slash on the
+            // With no path segment this returns just scheme, host and any non-default port. A trailing slash on the
             // segment is removed.
-            var baseUrl = $"{uri.Scheme}://{uri.Host}{firstSegment.TrimEnd('/')}";
+            var baseUrl = $"{uri.Scheme}://{uri.Authority}{firstSegment.TrimEnd('/')}";
             return baseUrl;
         }
     }
