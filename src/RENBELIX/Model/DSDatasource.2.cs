@@ -408,7 +408,7 @@ namespace EvveRo.RENBELIX.Model
                                      DealingProtocol_Key = {RefreshControl.DealingProtocolKey}"
                                             : $@"
                                          [RequestCode] = {(int)Add_Activity_Code.AddRefreshDataSourceLista} AND 
-                                     [RequestCommand] LIKE @RequestCommand")};
+                                     ([RequestCommand] LIKE @RequestCommand OR [RequestCommand] LIKE @RequestCommand + '[^0-9]%')")};
 
                      UPDATE DataWarehouseDictionary
                         SET 
@@ -440,11 +440,11 @@ namespace EvveRo.RENBELIX.Model
 
                     SET NOCOUNT OFF;";
 
-                    // With key 7, @RequestCommand becomes "%-rd 7%". This matches the "-rd 7"
-                    // command written by RefreshDataSourceFull.
+                    // With key 7, @RequestCommand becomes "%-rd 7". It matches the "-rd 7" command
+                    // written by RefreshDataSourceFull, at the end or followed by a non-digit.
                     var parameters = new[] {
                             new SqlParameter("@Return", SqlDbType.VarChar) { Value = this.vDataSource_DictionaryMetadada },
-                            new SqlParameter("@RequestCommand", SqlDbType.VarChar) { Value = string.Format("%-rd {0}%", this.vDataSource_Key) },
+                            new SqlParameter("@RequestCommand", SqlDbType.VarChar) { Value = string.Format("%-rd {0}", this.vDataSource_Key) },
                             new SqlParameter("@Entity_Key", SqlDbType.Int) { Value = string.IsNullOrEmpty(Default.vEntity_Key) ? -1 : int.Parse(Default.vEntity_Key) },
                             new SqlParameter("@MetadataDictionary", SqlDbType.VarChar) { Value = this.vDataSource_DictionaryMetadada },
                             new SqlParameter("@DataWarehouse_Key", SqlDbType.Int) { Value = DSDataWarehouse.Key }
