@@ -458,12 +458,12 @@ namespace EvveRo.RENBELIX.Model
                                     VALUES(@DataWarehouse_Key, @Entity_Key, @MetadataDictionary, GETDATE(), GETDATE(), GETDATE());
                     SET NOCOUNT OFF;", 1, 7);
 
-                    // For key 12 the command pattern is "%-rd 12%". An empty vEntity_Key is sent
+                    // For key 12 the command pattern is "%-rd 12 %". An empty vEntity_Key is sent
                     // as -1, and non-numeric text makes int.Parse throw FormatException.
                     SqlParameter[] wrkParams = new[]
                         {
                new SqlParameter("@Return", SqlDbType.VarChar) { Value = this.vDataSource_DictionaryMetadada },
-                new SqlParameter("@RequestCommand", SqlDbType.VarChar) { Value = string.Format("%-rd {0}%", this.vDataSource_Key) },
+                new SqlParameter("@RequestCommand", SqlDbType.VarChar) { Value = string.Format("%-rd {0} %", this.vDataSource_Key) },
                  new SqlParameter("@Entity_Key", SqlDbType.Int) { Value = (string.IsNullOrEmpty(Default.vEntity_Key) ? -1 : int.Parse(Default.vEntity_Key)) },
                 new SqlParameter("@MetadataDictionary", SqlDbType.VarChar) { Value = this.vDataSource_DictionaryMetadada },
                 new SqlParameter("@DataWarehouse_Key", SqlDbType.Int) { Value = DSDataWarehouse.Key }
@@ -932,7 +932,7 @@ namespace EvveRo.RENBELIX.Model
                 new SqlParameter("@RequestCode", SqlDbType.Int) { Value =  (int)ReqCode.ReqCodeDsRefresh },
                 new SqlParameter("@Enabled", SqlDbType.Int) { Value = 1 },
                 new SqlParameter("@Status", SqlDbType.Int) { Value = 0 },
-                new SqlParameter("@RequestFind", SqlDbType.NVarChar, 200) { Value = string.Format("%-rd {0}%", dsKey) },
+                new SqlParameter("@RequestFind", SqlDbType.NVarChar, 200) { Value = string.Format("%-rd {0} %", dsKey) },
                 new SqlParameter("@RequestCommand", SqlDbType.NVarChar) { Value = string.Format("-e {0}{1} -rd {2} {3}", Default.vEntity_EntityID, (DSLog.bWriteLocalTXT ? $" -dk {agentDevice} R{DSToolkitBase.LineNumber()}" : "") ,dsKey, commandParms) }
             };
             MetaDataSystem.ExecuteNonQuery(wsSql, DSConstantArea.DefaultCommandTimeout, true, true, wrkParams);
