@@ -243,9 +243,9 @@ namespace EvveRo.RENBELIX.Model
                 if (tableName.Contains("."))
                 {
                     string[] arrTable = DSToolkitBase.DSUnBracket(tableName, false).Split('.');
-                    // The stored schema and table are replaced only when both differ from the
+                    // The stored schema and table are replaced when either differs from the
                     // parsed ones.
-                    if (DSToolkitBase.DSUnBracket(stmCurr.vStatement_DsSchemaName, false) != DSToolkitBase.DSUnBracket(arrTable[0], false) &&
+                    if (DSToolkitBase.DSUnBracket(stmCurr.vStatement_DsSchemaName, false) != DSToolkitBase.DSUnBracket(arrTable[0], false) ||
                             DSToolkitBase.DSUnBracket(stmCurr.vStatement_DsTableName, false) != DSToolkitBase.DSUnBracket(arrTable[1], false))
                     {
                         stmCurr.vStatement_DsSchemaName = arrTable[0];
@@ -341,14 +341,17 @@ namespace EvveRo.RENBELIX.Model
                 // Adiciona as Colunas básicas do Mapping
                 foreach (var col in vStamentColumnsList)
                 {
+                    size = "";
+                    precision = "";
+                    scale = string.Empty;
                     // The part after '(' is the size. "nvarchar(max)" gives "max", and a source
                     // type "nvarchar()" is then reported as "nvarchar(-1)". For nchar and varchar
                     // the length is parsed as an int and kept only when it is above zero.
                     typArray = col.TargetType.ToLower().Split('(');
                     if (!(typArray[0].ToLower().Equals("nchar") || typArray[0].ToString().ToLower().Equals("varchar")))
                         size = typArray.Length>1 ? typArray[1].TrimEnd(')').Trim() == string.Empty ? "0" : typArray[1].TrimEnd(')').Trim() : "0";
-                    else if (typArray.Length > 1 && int.Parse(typArray[1].TrimEnd(')').ToString()) > 0)
-                        size = int.Parse(typArray[1].TrimEnd(')').ToString()).ToString();
+                    else if (typArray.Length > 1 && int.TryParse(typArray[1].TrimEnd(')'), out int parsedSize) && parsedSize > 0)
+                        size = parsedSize.ToString();
                     if (string.IsNullOrEmpty(size))
                         size = "0";
                     // A comma or a dot separates precision from scale, so "decimal(18,2)" and
