@@ -254,13 +254,14 @@ namespace EvveRo.RENBELIX.Model {
             {
                 if (origTable.Contains("."))
                 {
-                    // With three parts, such as db.sales.orders, only the first two are read, as
+                    // With three parts, such as db.sales.orders, only the last two are read, as
                     // schema and table.
                     string[] tableSplited = DSToolkitBase.DSUnBracket(origTable).Split('.');
-                    // The stored names are replaced only when both schema and table differ. With
+                    if (tableSplited.Length > 2) { tableSplited = tableSplited.Skip(tableSplited.Length - 2).ToArray(); }
+                    // The stored names are replaced when either schema or table differs. With
                     // stored "sales"/"orders" and a parsed "sales.customers", the stored names are
-                    // kept.
-                    if ((DSToolkitBase.DSUnBracket(stmCurr.vStatement_DsSchemaName) != DSToolkitBase.DSUnBracket(tableSplited[0]) && DSToolkitBase.DSUnBracket(stmCurr.vStatement_DsTableName) != DSToolkitBase.DSUnBracket(tableSplited[1])))
+                    // replaced.
+                    if ((DSToolkitBase.DSUnBracket(stmCurr.vStatement_DsSchemaName) != DSToolkitBase.DSUnBracket(tableSplited[0]) || DSToolkitBase.DSUnBracket(stmCurr.vStatement_DsTableName) != DSToolkitBase.DSUnBracket(tableSplited[1])))
                     {
                         // This writes to the statement passed in, so PolishingName also changes
                         // stmCurr's schema and table names.
@@ -341,6 +342,7 @@ namespace EvveRo.RENBELIX.Model {
                 string colScale = string.Empty;
                 foreach (DSStatementColumns stc in vStamentColumnsList)
                 {
+                    colSize = ""; colPrecision = ""; colScale = string.Empty;
                     // TargetType must be non-null. "decimal(18,2)" splits into "decimal" and
                     // "18,2)".
                     typeParts = stc.TargetType.ToLower().Split('(');
@@ -471,7 +473,7 @@ namespace EvveRo.RENBELIX.Model {
                                 SourcePKSequence = field.PkOrder,
                                 Entity_Key = int.Parse(Default.vEntity_Key),
                                 StatementID = vStatement_ID,
-                                ColumnID = table.fields.Count + 1,
+                                ColumnID = vStamentColumnsList.Count + 1,
 
 
                                 SourceTypeMirrored = tempRegisterValue,
@@ -494,9 +496,9 @@ namespace EvveRo.RENBELIX.Model {
                                 Ctrl_Exist = true,
                                 Ctrl_SortMapping = colSort,
                             };
-                            // PK columns are ordered by PkOrder. Two PK fields with the same
-                            // PkOrder make SortedList.Add throw ArgumentException.
-                            if (stmCol.SourcePK) { stlPkCols.Add(stmCol.SourcePKSequence, stmCol.SourceColumnName); }
+                            // PK columns are ordered by PkOrder. A PK field whose PkOrder is
+                            // already taken is placed at the next free position.
+                            if (stmCol.SourcePK) { int pkKey = stmCol.SourcePKSequence; while (stlPkCols.ContainsKey(pkKey)) { pkKey++; } stlPkCols.Add(pkKey, stmCol.SourceColumnName); }
 
                             vStamentColumnsList.Add(stmCol);
 
