@@ -776,7 +776,7 @@ namespace EvveRo.RENBELIX.Model
             {
                 Default.DSUtilLog(string.Format("[DS ERROR: ERL 476 {0}] - {1}", DSToolkitBase.LineNumber(609), ex.Message), Default.GetExceptionInformation(ex).ToString(), Default.gAppCnstETLProdNam, 39, gAppFlagDebugO_on, bDebug_on, false, false, 0, 0);
             }
-            Default.DSUtilLog("             Establishing a Data Source connection string", sConnectionStrings ?? "", Default.gAppCnstETLProdNam, 39, gAppFlagDebugO_on, false, false, false, 0, 0);
+            Default.DSUtilLog("             Establishing a Data Source connection string", Default.DSinfo_SRVNAME ?? "", Default.gAppCnstETLProdNam, 39, gAppFlagDebugO_on, false, false, false, 0, 0);
             return sConnectionStrings;
         }
 
