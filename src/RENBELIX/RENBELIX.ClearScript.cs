@@ -156,10 +156,10 @@ namespace EvveRo.RENBELIX
                             RecoveryModel = dr["RecoveryModel"].ToString().Trim();
                             CompatibilityLevel = 0;
                             UserAccess = dr["UserAccess"].ToString().Trim();
-                            ReadOnly = (dr["ReadOnly"].ToString().Trim() == "1");
-                            AutoShrink = (dr["AutoShrink"].ToString().Trim() == "1");
-                            AutoClose = (dr["AutoClose"].ToString().Trim() == "1");
-                            Encrypted = (dr["Encrypted"].ToString().Trim() == "1");
+                            ReadOnly = !(dr["ReadOnly"] is DBNull) && Convert.ToBoolean(dr["ReadOnly"]);
+                            AutoShrink = !(dr["AutoShrink"] is DBNull) && Convert.ToBoolean(dr["AutoShrink"]);
+                            AutoClose = !(dr["AutoClose"] is DBNull) && Convert.ToBoolean(dr["AutoClose"]);
+                            Encrypted = !(dr["Encrypted"] is DBNull) && Convert.ToBoolean(dr["Encrypted"]);
                             DBCreate_date = Convert.ToDateTime(dr["DBCreate_date"].ToString());
                             DBSizeMB = Convert.ToDecimal(dr["DBSizeMB"].ToString());
                             DBUsedMB = Convert.ToDecimal(dr["DBUsedMB"].ToString());
@@ -253,10 +253,10 @@ namespace EvveRo.RENBELIX
                             NewRecoveryModel = dr["RecoveryModel"].ToString().Trim();
                             NewCompatibilityLevel = Convert.ToInt32(dr["CompatibilityLevel"].ToString());
                             NewUserAccess = dr["UserAccess"].ToString().Trim();
-                            NewReadOnly = (dr["ReadOnly"].ToString().Trim() == "1");
-                            NewAutoShrink = (dr["AutoShrink"].ToString().Trim() == "1");
-                            NewAutoClose = (dr["AutoClose"].ToString().Trim() == "1");
-                            NewEncrypted = (dr["Encrypted"].ToString().Trim() == "1");
+                            NewReadOnly = Convert.ToBoolean(dr["ReadOnly"]);
+                            NewAutoShrink = Convert.ToBoolean(dr["AutoShrink"]);
+                            NewAutoClose = Convert.ToBoolean(dr["AutoClose"]);
+                            NewEncrypted = Convert.ToBoolean(dr["Encrypted"]);
                             NewDBCreate_date = Convert.ToDateTime(dr["Create_date"].ToString());
 
                             break;
@@ -446,10 +446,10 @@ namespace EvveRo.RENBELIX
         public static void SaveInfo()
         {
             // MERGE inserts or updates the single row for DataWarehouse_Key, with the values
-            // spliced into the text. Sizes use the invariant culture, because a comma decimal
-            // separator would turn "12,50" into two columns. Flags go in as 1 or 0. When GetDWInfo
-            // did not run, the database fields still hold what LoadInfo read and are written back
-            // as they came.
+            // spliced into the text and the database's creation date as a parameter. Sizes use
+            // the invariant culture, because a comma decimal separator would turn "12,50" into two
+            // columns. Flags go in as 1 or 0. When GetDWInfo did not run, the database fields
+            // still hold what LoadInfo read and are written back as they came.
             DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(string.Format(@"
                             MERGE INTO [DataWarehouse_Info] AS target
                             USING(SELECT
@@ -463,7 +463,7 @@ namespace EvveRo.RENBELIX
                                        {7}AS AutoShrink,
                                        {8} AS AutoClose,
                                        {9} AS Encrypted,
-                                       GETDATE() AS DBCreate_date,
+                                       @DBCreate_date AS DBCreate_date,
                                        {10} AS DBSizeMB,
                                        {11} AS DBUsedMB,
                                        {12} AS DBFreeMB,
@@ -538,7 +538,7 @@ namespace EvveRo.RENBELIX
                                         DBUsedMB.ToString(System.Globalization.CultureInfo.InvariantCulture),
                                         DBFreeMB.ToString(System.Globalization.CultureInfo.InvariantCulture),
                                         LogSizeMB.ToString(System.Globalization.CultureInfo.InvariantCulture)
-                                        ));
+                                        ), paramCollection: new[] { new SqlParameter("@DBCreate_date", System.Data.SqlDbType.DateTime) { Value = DBCreate_date } });
 
             // UPDATE only: if no AgentDevice row has this key, nothing is stored and the next
             // LoadInfo again finds no row. Single quotes in the path and drive are doubled so they
