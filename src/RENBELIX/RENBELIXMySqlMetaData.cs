@@ -145,6 +145,7 @@ namespace EvveRo.RENBELIX
                                 while (rdrCol.Read())
                                 {
                                     _fname = rdrCol["column_name"].ToString().Trim();
+                                    _fsize = String.Empty;
                                     _fprecision = rdrCol["precision"].ToString().Trim();
                                     _fscale = rdrCol["scale"].ToString().Trim();
 
