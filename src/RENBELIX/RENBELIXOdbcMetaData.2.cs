@@ -368,7 +368,7 @@ namespace EvveRo.RENBELIX
                                             // case-insensitively.
                                             if (dbSchemas.Columns.Contains("TABLE_NAME") && !string.Equals(drTable["TABLE_NAME"].ToString().ToLower(), mySection.ToLower()))
                                                 continue;
-                                            if (dbSchemas.Columns.Contains("SCHEMA_NAME") && !string.Equals(drTable["SCHEMA_NAME"].ToString().ToLower(), mySection.ToLower()))
+                                            if (dbSchemas.Columns.Contains("SCHEMA_NAME") && !string.IsNullOrEmpty(sTable.Value.schema) && !string.Equals(drTable["SCHEMA_NAME"].ToString().ToLower(), sTable.Value.schema.ToLower()))
                                                 continue;
 
                                             // Each value falls back through driver-specific column
@@ -573,9 +573,9 @@ namespace EvveRo.RENBELIX
                 {
                     sbCmdLine.Append ("          " + delimiterLeft);
                     string tblsch = table.schema + "." + table.name;
-                    // "schema.name" becomes "schema].[name" between the delimiters, e.g.
+                    // "schema.name" is split by the configured delimiters, e.g.
                     // "[sales].[orders]" with the default brackets.
-                    sbCmdLine.Append(string.IsNullOrEmpty(table.schema) ? table.name : tblsch.Replace(table.schema + ".", table.schema + "]." + "["));
+                    sbCmdLine.Append(string.IsNullOrEmpty(table.schema) ? table.name : tblsch.Replace(table.schema + ".", table.schema + delimiterRight + "." + delimiterLeft));
 
                     sbCmdLine.AppendLine(delimiterRight);
                 }
