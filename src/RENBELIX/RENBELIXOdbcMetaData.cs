@@ -475,7 +475,7 @@ namespace EvveRo.RENBELIX
                     string tblName =table.schema + "." + table.name;
                     // For example, schema "sales" and name "orders" with "[" and "]" give
                     // "[sales].[orders]".
-                    sbCmdLine.Append(string.IsNullOrEmpty(table.schema) ? table.name : tblName.Replace(table.schema + ".", table.schema + "].["));
+                    sbCmdLine.Append(string.IsNullOrEmpty(table.schema) ? table.name : tblName.Replace(table.schema + ".", table.schema + delimiterRight + "." + delimiterLeft));
                     sbCmdLine.AppendLine(delimiterRight == null ? "" : delimiterRight);
                 }
                 else
