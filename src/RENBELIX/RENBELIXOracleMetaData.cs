@@ -42,13 +42,13 @@ namespace EvveRo.RENBELIX
                     // "HR.EMP".
                     if (tableObj.Length > 1)
                     {
-                        qry += " AND UPPER(t.OWNER) ||'.'|| UPPER(t.TABLE_NAME)=@tableName";
-                        qry2 += " AND UPPER(v.OWNER) ||'.'|| UPPER(v.VIEW_NAME)=@tableName";
+                        qry += " AND UPPER(t.OWNER) ||'.'|| UPPER(t.TABLE_NAME)=:tableName";
+                        qry2 += " AND UPPER(v.OWNER) ||'.'|| UPPER(v.VIEW_NAME)=:tableName";
                     }
                     else
                     {
-                        qry += " AND UPPER(t.TABLE_NAME)=@schematable";
-                        qry2 += " AND UPPER(v.VIEW_NAME)=@schematable";
+                        qry += " AND UPPER(t.TABLE_NAME)=:schematable";
+                        qry2 += " AND UPPER(v.VIEW_NAME)=:schematable";
                     }
                 }
                 var sqlCommand = qry + qry2;
@@ -71,14 +71,16 @@ namespace EvveRo.RENBELIX
                         return root;
                     }
 
-                    var sqlCmd = new Oracle.ManagedDataAccess.Client.OracleCommand(sqlCommand, sqlconn);
-                    // The value is upper-cased to match the UPPER() comparisons in the filter.
-                    sqlCmd.Parameters.Add("@tableName", Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2).Value = _tableName.ToUpper();
+                    var sqlCmd = new Oracle.ManagedDataAccess.Client.OracleCommand(sqlCommand, sqlconn) { BindByName = true };
                     if (tableObj != null)
                     {
-                        // This parameter is bound only when a filter was given. For a name without
-                        // a dot, tableObj[0] is the whole name.
-                        sqlCmd.Parameters.Add("@schematable", Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2).Value = tableObj[0].ToUpper();
+                        // The value is upper-cased to match the UPPER() comparisons in the filter.
+                        if (tableObj.Length > 1)
+                            sqlCmd.Parameters.Add("tableName", Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2).Value = _tableName.ToUpper();
+                        else
+                            // This parameter is bound only when a filter was given. For a name without
+                            // a dot, tableObj[0] is the whole name.
+                            sqlCmd.Parameters.Add("schematable", Oracle.ManagedDataAccess.Client.OracleDbType.Varchar2).Value = tableObj[0].ToUpper();
                     }
 
                     var dataReader = sqlCmd.ExecuteReader();
@@ -140,7 +142,7 @@ namespace EvveRo.RENBELIX
                                     cc.column_name as PK,
                                     cc.position
                                 FROM ALL_TAB_COLS c 
-                                LEFT JOIN user_constraints i ON 
+                                LEFT JOIN all_constraints i ON 
                                 UPPER(i.OWNER) ||'.'|| UPPER(i.TABLE_NAME) = :tablekey AND 
                                 i.CONSTRAINT_TYPE = 'P' 
                                 LEFT JOIN all_cons_columns cc ON cc.constraint_name = i.constraint_name AND UPPER(c.column_name) = UPPER(cc.column_name)
