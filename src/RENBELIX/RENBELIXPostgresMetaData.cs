@@ -145,7 +145,7 @@ namespace EvveRo.RENBELIX
                                     COALESCE(c.character_maximum_length,c.character_octet_length) as max_length,
                                     c.numeric_precision as precision, c.numeric_scale as scale,c.is_nullable, 
                                     c.ordinal_position as column_id 
-								,(SELECT kcu.column_name = c.column_name 
+								,(SELECT bool_or(kcu.column_name = c.column_name) 
 									FROM information_schema.table_constraints tco  
                                 JOIN information_schema.key_column_usage kcu on 
                                     kcu.constraint_name = tco.constraint_name 
@@ -153,7 +153,7 @@ namespace EvveRo.RENBELIX
                                     and kcu.constraint_name = tco.constraint_name
 									WHERE tco.table_catalog = c.table_catalog 
 										AND tco.table_name = c.table_name 
-										AND tco.constraint_type = 'Primary Key') as primary_key
+										AND tco.constraint_type = 'PRIMARY KEY') as primary_key
 	                            FROM INFORMATION_SCHEMA.columns c
                                 WHERE 
 	                                LOWER(c.table_schema) <> 'information_schema'
