@@ -136,9 +136,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                     };
                                 cmdc.Parameters.Add(par);
                                 SQLiteDataReader readertb = cmdc.ExecuteReader();
-                                // Shared by all columns of this table. SetTypeToDW takes them by
-                                // ref, and the size parsing below may overwrite precision and
-                                // scale.
+                                // SetTypeToDW takes them by ref, and the size parsing below may
+                                // overwrite precision and scale; they are cleared for each column.
                                 string length = "";
                                 string precision = "";
                                 string scale = "";
@@ -148,6 +147,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                 while (readertb.Read())
                                 {
                                     fName = readertb["column_name"].ToString();
+                                    length = precision = scale = "";
                                     // Drops the space after commas, so "DECIMAL(10, 2)" becomes
                                     // "DECIMAL(10,2)" and the size splits cleanly.
                                     string columntype = readertb["data_type"].ToString().Replace(", ", ",");
