@@ -122,7 +122,7 @@ namespace EvveRo.RENBELIX
                                     COALESCE(c.character_maximum_length,c.character_octet_length) as max_length,
                                     c.numeric_precision as precision, c.numeric_scale as scale,c.is_nullable, 
                                     c.ordinal_position as column_id 
-												,(SELECT kcu.column_name = c.column_name 
+												,(SELECT bool_or(kcu.column_name = c.column_name) 
 												FROM information_schema.table_constraints tco  
                                 JOIN information_schema.key_column_usage kcu on 
                                     kcu.constraint_name = tco.constraint_name 
