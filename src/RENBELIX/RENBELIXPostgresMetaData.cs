@@ -195,6 +195,7 @@ namespace EvveRo.RENBELIX
                                 while (dataReaderTb.Read())
                                 {
                                     name = dataReaderTb["column_name"].ToString();
+                                    columnMaxLen = string.Empty;
                                     // An error on one column is logged and that column is skipped,
                                     // while the remaining columns are still read.
                                     try
