@@ -247,6 +247,33 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void SQLiteSource_EveryTableIsRead_WithItsWholeKeyAndEachColumnsOwnSize()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "litekeys" + Tag + ".db");
+            using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + file))
+            {
+                c.Open();
+                new System.Data.SQLite.SQLiteCommand(@"CREATE TABLE order_line (order_id INTEGER, line_no INTEGER, price DECIMAL(10,2), qty INTEGER,
+                    code VARCHAR(8), note TEXT, PRIMARY KEY (order_id, line_no));
+                    CREATE TABLE product (product_id INTEGER PRIMARY KEY, label TEXT);", c).ExecuteNonQuery();
+            }
+            NewSource(11, "SQLite", d => { d.vDataSource_AccessFilePath = ""; d.vDataSource_FileHeader = 0; });
+            int key = Save(new CTDataSQLite(), f =>
+            {
+                Ctl<TextBox>(f, "FilePath").Text = file;
+                Ctl<TextBox>(f, "tDNS").Text = "LiteKeys" + Tag;
+            });
+
+            var root = Read(key);
+            var line = root.tables.Values.Single(t => t.name == "order_line").fields.ToDictionary(f => f.name);
+            Assert.True(line["order_id"].isPk && line["line_no"].isPk && !line["qty"].isPk, "key columns");
+            Assert.Equal(new[] { "10", "2" }, new[] { line["price"].precision, line["price"].scale });
+            Assert.Equal(new[] { "", "" }, new[] { line["qty"].precision, line["qty"].scale });
+            Assert.Equal("varchar(max)", line["note"].type);
+            Assert.Equal(new[] { "label", "product_id" }, root.tables.Values.Single(t => t.name == "product").fields.Select(f => f.name).OrderBy(n => n).ToArray());
+        }
+
+        [Fact]
         public void SQLiteColumns_PlainTextIsMappedNotRejected()
         {
             // The SQLite reader maps each column's declared type; TEXT usually has no length.
