@@ -171,6 +171,26 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void PostgresColumns_OfACompositeKey_AreReadWithTheirKey()
+        {
+            PgSource();
+            string conn = $"Host=127.0.0.1;Port={PgPort};Username=postgres;Database={PgDb}";
+            using (var c = new NpgsqlConnection(conn))
+            {
+                c.Open();
+                new NpgsqlCommand("CREATE TABLE IF NOT EXISTS order_line (order_id int, line_no int, qty int, PRIMARY KEY (order_id, line_no))", c).ExecuteNonQuery();
+            }
+            StandIn.Connect();
+            RENBELIX.DatabaseObjects.LoadControl.RefreshControl.ClearResult();
+
+            var root = DSCPostgresMetaData.GetPostgresMetaData(new GenericRoot { ConnString = conn, PK = 2 }, "order_line");
+
+            var fields = root.tables.Values.Single(t => t.name == "order_line").fields.ToDictionary(f => f.name);
+            Assert.Equal(3, fields.Count);
+            Assert.True(fields["order_id"].isPk && fields["line_no"].isPk && !fields["qty"].isPk);
+        }
+
+        [Fact]
         public void OracleSource_SaveWritesTheSourceRow_AndItsTablesAreRead()
         {
             PgSource();
