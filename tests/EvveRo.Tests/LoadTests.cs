@@ -178,6 +178,20 @@ namespace EvveRo.Tests
             Assert.Equal("1:one:10,2:two:20", Rows(t));
         }
 
+        [Fact]
+        public void RunJob_APostgresSourceWhoseReadFailsLeavesTheTableAsItWas()
+        {
+            PgSource(T("ld_pg_fail"), "(2, 'two', 20), (3, 'three', 30)");
+            Model(T("ld_pg_fail"), 1);
+            Exec("EvveRoMetadata", $"UPDATE [Statement] SET [SQLStatement] = N'SELECT id, name, amount FROM public.{T("ld_pg_fail")} WHERE 100 / (amount - 10) > 0' WHERE Entity_Key = 1 AND StatementID = {Stm};");
+            RunJob();
+            // A row the statement cannot compute, read after a good one, so the read fails part way through.
+            PgExec($"INSERT INTO {T("ld_pg_fail")} VALUES (1, 'one', 10); UPDATE {T("ld_pg_fail")} SET name = 'TWO' WHERE id = 2;");
+            CommandLine.Run($"-e 1 -j {Job}");
+            Assert.Equal("2:two:20,3:three:30", Rows(T("ld_pg_fail")));
+            Assert.Equal(-1, Convert.ToInt32(Scalar("EvveRoMetadata", $"SELECT TOP 1 [Status] FROM [zLog_ObjectStats] WHERE ObjectType = 1 AND ObjectID = {Stm} ORDER BY zLog_ObjectStats_Key DESC")));
+        }
+
         static void SQLite(string file, string sql)
         {
             using (var c = new System.Data.SQLite.SQLiteConnection("Data Source=" + file))
