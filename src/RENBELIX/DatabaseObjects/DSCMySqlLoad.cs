@@ -268,7 +268,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     catch (Exception e)
                     {
                         // A failed open is reported but does not return. The fill below is still
-                        // attempted, and anything it throws lands in the outer catch.
+                        // attempted, and anything it throws is logged and rethrown by the outer catch.
                         DataWarehouse.MergeMessageResult(string.Format("[DS ERROR : 0306.{0},{1}] {2} - {3}", DSToolkitBase.LineNumber(188), dbms, Default.DSinfo_TableName, e.Message), false, "");
                     }
 
@@ -295,6 +295,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             {
                 ComandResult = "[DS ERROR ERL 137 - " + dbms + "] " + Default.DSinfo_TableName + "  - " + ex.Message + DSConstantArea.gAppCstLineSkip + statemnt;
                 Default.DSUtilLog(ComandResult, "", DSConstantArea.ETLExecutableName, 40, true);
+                throw;
             }
         }
         /// <summary>
