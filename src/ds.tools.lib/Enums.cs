@@ -15,7 +15,7 @@ namespace ds.tools.lib
     public enum License { PelvoTor, RalviTo, Calreno, JalteNo, MivoFen, AlriLin, DsLightTrial, RuleBased }
     public enum ProcessCode { Job_Processing, User_Activity, Error }
     public enum DSControlStructureType { ETLSubsystemName, ETLDataObjects, ETLHistory }
-    public enum DSLoadTablesStatus { LoadCompleted, DataCopyFail, AbortBMCProcess }
+    public enum DSLoadTablesStatus { AbortBMCProcess = -1, DataCopyFail = 0, LoadCompleted = 1 }   // the loaders' BulkCopyStatus: 0 until copied, only 1 counts as done, -1 skips the commit
     public enum StatusConfirm { UNCONFIRMED, POSITIVELY_CONFIRMED, SYSTEM_ERROR }
     public enum DSEnumDealingRequestCode { DwProccess, desktoplnvoke, Closeconnection }
     public enum DSEnumObjectsSteps { Finalization = 10 }   // the step DSSocket.Update's "Step(10)" branch names
