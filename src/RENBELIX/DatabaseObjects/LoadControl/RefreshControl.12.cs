@@ -538,7 +538,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
 
             // Example: ObjectType 3, ObjectID 42 and run id R1 give the marker "-fi R1 -lo 3.42".
-            // RequestCommand is then "-e " plus EntityID followed by that marker.
+            // RequestCommand is then "-e " plus EntityID, a space and that marker.
             var ClockSQLStatement = string.Format(@"
                 
                 IF NOT EXISTS(Select 1 FROM [AgentProtocol] WITH (NOLOCK) where [RequestCode] = @RequestCode and 
@@ -585,7 +585,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                 new SqlParameter("@RequestFind", SqlDbType.NVarChar, 200) {Value = "%" + sR + "%"},
                 new SqlParameter("@Enabled", SqlDbType.Int) {Value = 1},
                 new SqlParameter("@Status", SqlDbType.Int) {Value = (int) EndStatus.Null},
-                new SqlParameter("@RequestCommand", SqlDbType.NVarChar) {Value = "-e " + Default.vEntity_EntityID + sR},
+                new SqlParameter("@RequestCommand", SqlDbType.NVarChar) {Value = "-e " + Default.vEntity_EntityID + " " + sR.TrimStart()},
                 new SqlParameter("@User_Key", SqlDbType.NVarChar, 200)
                 {
                     Value = string.IsNullOrEmpty(Default.vUser_Key) ? "0" : Default.vUser_Key
