@@ -519,6 +519,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         };
 
                         int vTentativas = 0;
+                        RefreshTypeLoadJob = 0;
                         while (true)
                         {
                             try
@@ -614,7 +615,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                             var drs = command.ExecuteReader();
                                             while (drs.Read())
                                             {
-                                                vTaskNameList += vEndTaskIDPrefix + drs.GetValue(2);
+                                                vTaskNameList += vEndTaskIDPrefix + drs.GetValue(2).ToString().Replace(";", "&#59");
                                                 vTaskNameOrderList += vEndTaskIDPrefix + drs.GetValue(1) + drs.GetValue(0);
                                                 vTaskTypeList += vEndTaskIDPrefix + drs.GetValue(1);
 
@@ -629,7 +630,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                                 {
                                                     vSPParameters = CheckParameters(drs.GetValue(5).ToString());
                                                 }
-                                                vTaskParameterList += vEndTaskIDPrefix + vSPParameters;
+                                                vTaskParameterList += vEndTaskIDPrefix + vSPParameters.Replace(";", "&#59");
                                                 vTaskCheckdList += vEndTaskIDPrefix + "0";
                                                 vTaskNumberList += vEndTaskIDPrefix + vFullTaskList.ToString();
                                                 vFullTaskList += 1;
@@ -913,8 +914,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                     DSRefeshsteps dSRefe = new DSRefeshsteps();
                                     dSRefe.ObjectID = int.Parse(vTaskNameOrderList2[taskCount].Substring(1));
                                     dSRefe.ObjectType = int.Parse(vTaskTypeList2[taskCount]);
-                                    dSRefe.ObjectName = vTaskNameList2[taskCount];
-                                    dSRefe.Obj_Parameter = vTaskParameterList2[taskCount];
+                                    dSRefe.ObjectName = vTaskNameList2[taskCount].Replace("&#59", ";");
+                                    dSRefe.Obj_Parameter = vTaskParameterList2[taskCount].Replace("&#59", ";");
                                     dSRefe.Obj_Checkd = vTaskCheckdList2[taskCount] == "1";
                                     dSRefe.Obj_LoadType = "0";
                                     dSRefe.Ret_MSNError = "";
@@ -980,7 +981,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             catch (Exception ex)
             {
                 RefreshUIDisplay.DSTskDispPerc = " ";
-                Default.DSUtilLog("[DS ERROR : Job 9270] - " + ex.Message + ex.ToString().Substring(ex.ToString().IndexOf("line")).Substring(0, ex.ToString().Substring(ex.ToString().IndexOf("line")).ToString().IndexOf(DSConstantArea.gAppCstLineSkip)).Replace("line ", ""), Default.GetExceptionInformation(ex).ToString(), Default.gAppCnstETLProdNam, 1, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true, 0, 0);
+                Default.DSUtilLog("[DS ERROR : Job 9270] - " + ex.Message + (ex.ToString().IndexOf("line") < 0 ? "" : ex.ToString().Substring(ex.ToString().IndexOf("line")).Substring(0, ex.ToString().Substring(ex.ToString().IndexOf("line")).ToString().IndexOf(DSConstantArea.gAppCstLineSkip)).Replace("line ", "")), Default.GetExceptionInformation(ex).ToString(), Default.gAppCnstETLProdNam, 1, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true, 0, 0);
                 return false;
             }
 
