@@ -62,6 +62,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 
 			#endregion
 			int iRetryConn = 0;
+			RefreshControl.RefreshTypeLoadJob = 0;
 			try
 			{
 				while (iRetryConn < 3)
