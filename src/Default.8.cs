@@ -445,6 +445,10 @@ Opening...";
                                 SqlDataReader cReader = cQuery.ExecuteReader();
                                 while (cReader.Read())
                                 {
+                                    // A null Lock_PID has no process to check; the stale-row pass below
+                                    // handles that row.
+                                    if (cReader["Lock_PID"] is DBNull)
+                                        continue;
                                     int vLockPidCompare = Convert.ToInt32(cReader["Lock_PID"].ToString());
                                     // A lock is cleared only when its PID is neither a tracked
                                     // dependent process nor a process still running, so live
