@@ -281,6 +281,29 @@ namespace EvveRo.Tests
             Assert.Equal(-1, Convert.ToInt32(Scalar("EvveRoMetadata", $"SELECT TOP 1 [Status] FROM [zLog_ObjectStats] WHERE ObjectType = 10 AND ObjectID = {Stm} ORDER BY zLog_ObjectStats_Key DESC")));
         }
 
+        // Label steps (Script.Type 8) after the table step, the first with a ';' in its name: each step's row of the run
+        // (zLog_ObjectStats, which the monitor lists) carries its own name.
+        [Fact]
+        public void LabelSteps_ALabelNameWithASemicolonKeepsEachStepsName()
+        {
+            PgSource(T("ld_label"), "(1, 'one', 10)");
+            Model(T("ld_label"), 1);
+            string first = "Ld label " + Job + ";nightly", second = "Ld label " + Job + " after";
+            Exec("EvveRoMetadata", $@"DELETE FROM [Script] WHERE Entity_Key = 1 AND [Type] = 8 AND Script_Key IN ({Job}, {Job + 1});
+                INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[SPParameters],[Enabled],[Status],[Timeout])
+                    VALUES (1, {Job}, 8, N'{first}', N'', N'', 1, 0, 0), (1, {Job + 1}, 8, N'{second}', N'', N'', 1, 0, 0);
+                INSERT INTO [JobStep] ([Entity_Key],[Job_Key],[Statement_ID],[Script_Key],[LineID],[Type],[Enabled],[Status])
+                    VALUES (1, {Job}, 0, {Job}, 2, 8, 1, 0), (1, {Job}, 0, {Job + 1}, 3, 8, 1, 0);");
+            try
+            {
+                RunJob();
+                Func<int, object> name = key => Scalar("EvveRoMetadata", $"SELECT TOP 1 [ObjectName] FROM [zLog_ObjectStats] WHERE ObjectType = 8 AND ObjectID = {key} ORDER BY zLog_ObjectStats_Key DESC");
+                Assert.Equal(first, name(Job));
+                Assert.Equal(second, name(Job + 1));
+            }
+            finally { Exec("EvveRoMetadata", $"DELETE FROM [Script] WHERE Entity_Key = 1 AND [Type] = 8 AND Script_Key IN ({Job}, {Job + 1});"); }
+        }
+
         [Fact]
         public void StarStatementRemap_WithoutAColumnListLeavesTheStatement()
         {
