@@ -304,6 +304,27 @@ namespace EvveRo.Tests
             finally { Exec("EvveRoMetadata", $"DELETE FROM [Script] WHERE Entity_Key = 1 AND [Type] = 8 AND Script_Key IN ({Job}, {Job + 1});"); }
         }
 
+        // The release of the entity's locks at the end of a run (RefreshControl.ReleaseAccess_Allowed) frees a table that a
+        // process of this device no longer running holds, also when another started table of the device has no process id.
+        [Fact]
+        public void ReleaseLocks_FreesATableOfAnEndedProcessBesideOneWithoutAProcessId()
+        {
+            StandIn.OpenEntity();
+            int noPid = Stm + 300, ended = Stm + 301;
+            Exec("EvveRoMetadata", $@"DELETE FROM [Statement] WHERE Entity_Key = 1 AND StatementID IN ({noPid}, {ended});
+                INSERT INTO [Statement] ([Entity_Key],[StatementID],[Name_Statement],[DataSource_Key],[Enabled],[Status],[VersionSequential],[ObjectType],[TagIn],[SQLStatement],[LastRefreshBg],[AgentDevice_Key],[Lock_PID])
+                    VALUES (1, {noPid}, N'ld_lock_a_{Job}', 1, 1, 0, 0, 1, 1, N'SELECT 1', GETDATE(), {DSConstantArea.EnvrmDeviceKey}, NULL);
+                INSERT INTO [Statement] ([Entity_Key],[StatementID],[Name_Statement],[DataSource_Key],[Enabled],[Status],[VersionSequential],[ObjectType],[TagIn],[SQLStatement],[LastRefreshBg],[AgentDevice_Key],[Lock_PID])
+                    VALUES (1, {ended}, N'ld_lock_b_{Job}', 1, 1, 0, 0, 1, 1, N'SELECT 1', GETDATE(), {DSConstantArea.EnvrmDeviceKey}, 4194305);");
+            try
+            {
+                RefreshControl.LockStatement_Key = 0;
+                RefreshControl.ReleaseAccess_Allowed();
+                Assert.Equal(1, Convert.ToInt32(Scalar("EvveRoMetadata", $"SELECT COUNT(*) FROM [Statement] WHERE Entity_Key = 1 AND StatementID = {ended} AND [LastRefreshBg] IS NULL AND [Lock_PID] IS NULL")));
+            }
+            finally { Exec("EvveRoMetadata", $"DELETE FROM [Statement] WHERE Entity_Key = 1 AND StatementID IN ({noPid}, {ended});"); }
+        }
+
         [Fact]
         public void StarStatementRemap_WithoutAColumnListLeavesTheStatement()
         {
