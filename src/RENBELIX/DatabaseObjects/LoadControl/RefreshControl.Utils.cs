@@ -391,9 +391,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                 // While an abort is set, a message whose key already appears in ComandResult is
                 // not added again. Without an abort, every message is appended.
                 if (!ComandAbort || !ComandResult.Contains(MessagePrev.Replace("||","")) )ComandResult += (string.IsNullOrEmpty(ComandResult) ? "" : DSConstantArea.gAppCstLineSkip) + Message;
-                // The flag is overwritten rather than combined, so a later non-abort message
-                // clears an earlier abort.
-                ComandAbort = AbortProcess;
+                // Once set, the flag stays set when a later non-abort message arrives.
+                ComandAbort = ComandAbort || AbortProcess;
                 Default.DSUtilLog("    -      " + ComandResult, "MergeMessage", Default.gAppCnstETLProdNam, 40, true, false, false, false);
             }
         }
