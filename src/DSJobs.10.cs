@@ -166,9 +166,10 @@ namespace EvveRo
                         // Position is derived from the ';' count in the key list, so script rows
                         // keep numbering on after the statement rows.
                         int Position = DSToolkitBase.DSCharOccur(vJobStep_KeyItem, ';') + 1;
-                        sJobStep_Name_Item += (String.IsNullOrEmpty(sJobStep_Name_Item) ? "" : ";") + reader.GetValue(2).ToString().Trim();
+                        // A ';' in a script's name or parameters is escaped as in the statement names.
+                        sJobStep_Name_Item += (String.IsNullOrEmpty(sJobStep_Name_Item) ? "" : ";") + reader.GetValue(2).ToString().Trim().Replace(";", "&#59");
                         sRJobStep_Type += (String.IsNullOrEmpty(vJobStep_KeyItem) ? "" : ";") + FunctionObjectType(reader.GetValue(1).ToString().Trim());
-                        sJobStep_Parameters += (String.IsNullOrEmpty(vJobStep_KeyItem) ? "" : ";") + RefreshControl.CheckParameters(reader.GetValue(5).ToString().Trim());
+                        sJobStep_Parameters += (String.IsNullOrEmpty(vJobStep_KeyItem) ? "" : ";") + RefreshControl.CheckParameters(reader.GetValue(5).ToString().Trim()).Replace(";", "&#59");
                         sJobStep_Line += (String.IsNullOrEmpty(vJobStep_KeyItem) ? "" : ";") + Position;
                         sJobStep_Checkd += (String.IsNullOrEmpty(vJobStep_KeyItem) ? "" : ";") + "0";
                         sJobStep_FCheckd += (String.IsNullOrEmpty(vJobStep_KeyItem) ? "" : ";") + "0";
