@@ -324,6 +324,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                                 // already ended the transaction. That would replace
                                                 // the original error.
                                                 try { transaction.Rollback(); } catch { }
+                                                ExceptionMessage = ex.Message;
+                                                result = false;
 
                                                 #region Log
                                                 // Decode
@@ -344,7 +346,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                                 switch (ex.Number)
                                                 {
                                                     case -2: result = false; break;//Timeout
-                                                    case 102: result = true; break;//Syntax error in a FK constraint.
+                                                    case 102: result = false; break;//Syntax error in a FK constraint.
                                                     default: break;
                                                 }
                                             }
@@ -1063,7 +1065,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                       SELECT[PK_User_Owner],[Name_Entity] ,[EntityID],[URL],[SourceSystem] ,[EntityEmailUsername],[EmailNotificationSubject],[Enabled],[Version],[PK_DataWarehouse],[Phone],[EmailNotification],[RefreshingCpuID],[chargespeed],[DebugLevel],[PK_User_lock],[PK_EditingUser],[PK_User],[0_EntityID],  '" + Default.gAppCnstETLVersion.Replace("v", "") + @"' FROM [aa_metadata_dw3].[dbo].[Entity] where pk = @DS_EtryOld_PK
                SELECT @DS_EtryNEW_Key = SCOPE_IDENTITY()
                SELECT @DS_DSOld_Count = count(*) FROM [aa_metadata_dw3].[dbo].[DataSource] WITH (NOLOCK) where PK_Entity = @DS_EtryOld_PK and[Enabled] = 1
-               INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])
+               INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])
                          SELECT @DS_EtryNEW_Key as [PK_Entity],1 as [PK_DataSource], 0 as [StructuralModification],[Enabled],0 as [Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[Version],[LoadCtrlColumn],[LoadCtrlColumn],[LoadCtrlColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[PK_User_Lock],[PK_EditingUser],[PK_User],[SourceTargetColumns],[SourceTableName],[SourceSchemaName]FROM [aa_metadata_dw3].[dbo].[Statement] where PK_Entity = @DS_EtryOld_PK and[PK_DataSource] = 1  and[version] = @DS_DSOld_Vesion order by StatementID
              DECLARE DSDWExcute CURSOR FOR SELECT[PK] FROM [aa_metadata_dw3].[dbo].[DataSource]  where PK_Entity = @DS_EtryOld_PK  and[Enabled] = 1
                OPEN DSDWExcute
@@ -1075,12 +1077,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                   SELECT @DS_DSNEW_PK = SCOPE_IDENTITY()
                   IF @DS_DSOld_Count > 1
                   Begin
-                      INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])            
+                      INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])            
                         SELECT @DS_EtryNEW_Key as [PK_Entity],@DS_DSNEW_PK as [PK_DataSource], 0 as [StructuralModification],[Enabled],0 as [Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[Version],[LoadCtrlColumn],[LoadCtrlColumn],[LoadCtrlColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[PK_User_Lock],[PK_EditingUser],[PK_User],[SourceTargetColumns],[SourceTableName],[SourceSchemaName]FROM [aa_metadata_dw3].[dbo].[Statement] where PK_Entity = @DS_EtryOld_PK and[PK_DataSource] = @DS_DSOld_Key  and[version] = @DS_DSOld_Vesion order by StatementID
                 End
                   Else
                   Begin
-                      INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])
+                      INSERT INTO [Statement]([Entity_Key],[DataSource_Key],[StructuralModification],[Enabled],[Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[StatementDate],[LoadCtrlColumn],[Load_ReplaceColumn],[Load_UpsertColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[User_lock_Key],[EditingUser_Key],[User_Key],[SourceTargetColumns],[SourceTableName],[SourceSchemaName])
                          SELECT @DS_EtryNEW_Key as [PK_Entity],@DS_DSNEW_PK as [PK_DataSource], 0 as [StructuralModification],[Enabled],0 as [Status],[StatementID],[Name_Statement],[SQLStatement],[LoadPKColumns],[Version],[LoadCtrlColumn],[LoadCtrlColumn],[LoadCtrlColumn],[LoadFunction],[LoadOperator],[LoadConstant],[LoadType],[SourceName],[SourceName_ID],[StatementType],[PK_User_Lock],[PK_EditingUser],[PK_User],[SourceTargetColumns],[SourceTableName],[SourceSchemaName]FROM [aa_metadata_dw3].[dbo].[Statement] where PK_Entity = @DS_EtryOld_PK and[PK_DataSource] > 1 and[version] = @DS_DSOld_Vesion order by StatementID
                 End
                   FETCH NEXT FROM DSDWExcute INTO @DS_DSOld_Key
@@ -1115,7 +1117,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                SET IDENTITY_INSERT[dbo].[DataWarehouse] OFF
 
                Insert into [zEntityAttribute] ([EntityID],[Entity_Key],[PnLType] ,[FYrStart_Int2],[CYE_Value],[ReportingDateSelection])
-                         SELECT [EntityID],@DS_DSNEW_PK,[PnLType] ,[FYrStart_Int2] ,[CYE_Value] ,[ReportingDateSelection]
+                         SELECT [EntityID],@DS_EtryNEW_Key,[PnLType] ,[FYrStart_Int2] ,[CYE_Value] ,[ReportingDateSelection]
                            FROM [aa_metadata_dw3].[zPelvoTor].[zEntityAttribute] WHERE PK_Entity = @DS_EtryOld_PK
              
                SET IDENTITY_INSERT[dbo].[User] ON
@@ -1203,7 +1205,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                 try
                 {
                     // Initialize connection if not already open
-                    if (Scalar_SqlConnection == null)
+                    if (Scalar_SqlConnection == null || Scalar_SqlConnection.State != ConnectionState.Open)
                     {
                         OpenConnectionScalar();
                     }
