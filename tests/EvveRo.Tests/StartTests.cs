@@ -45,5 +45,35 @@ namespace EvveRo.Tests
                 LoadTests.Exec("EvveRoMetadata", "DELETE FROM [AgentDevice] WHERE DeviceFullName = 'STARTTESTS.NEWDEVICE'");
             }
         }
+
+        // The metadata upgrade (DSMetaData.BuildFunctionalEtlMetada, run as Maintenance_Interface runs it before a new
+        // entity) on a database an earlier upgrade left with dbo.Script.Timeout but without a column a later step adds:
+        // the step adds it, and the metadata already there stays as it was; a second run changes nothing.
+        [Fact]
+        public void Upgrade_AddsALaterStepsColumnAndKeepsTheMetadata()
+        {
+            StandIn.Connect();
+            const string column = "SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = N'Script' AND COLUMN_NAME = N'PyRequirements'";
+            const string metadata = @"SELECT CONCAT((SELECT COUNT(*) FROM [Entity]), '/', (SELECT COUNT(*) FROM [User]), '/', (SELECT COUNT(*) FROM [DataSource]),
+                '/', (SELECT COUNT(*) FROM [Statement]), '/', (SELECT COUNT(*) FROM [StatementColumn]), '/', (SELECT COUNT(*) FROM [Job]),
+                '/', (SELECT COUNT(*) FROM [PublicKey]), '/', (SELECT COUNT(*) FROM [Email]), '/', (SELECT COUNT(*) FROM [User] WHERE IsDesktopUser = 1))";
+            LoadTests.Exec("EvveRoMetadata", "ALTER TABLE [Script] DROP COLUMN [PyRequirements]");
+            try
+            {
+                string before = (string)CommandLine.Scalar(metadata);
+                long version = long.Parse(Default.gAppCnstETLVersion.Replace(".", "").Replace("v", ""));
+                EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.BuildFunctionalEtlMetada(version, 0);
+                Assert.Equal(1, Convert.ToInt32(CommandLine.Scalar(column)));
+                Assert.Equal(before, (string)CommandLine.Scalar(metadata));
+
+                EvveRo.RENBELIX.DatabaseObjects.MetaData.DSMetaData.BuildFunctionalEtlMetada(version, 0);
+                Assert.Equal(before, (string)CommandLine.Scalar(metadata));
+            }
+            finally
+            {
+                if (Convert.ToInt32(CommandLine.Scalar(column)) == 0)
+                    LoadTests.Exec("EvveRoMetadata", "ALTER TABLE [Script] ADD [PyRequirements] [varchar](max) NULL");
+            }
+        }
     }
 }
