@@ -439,8 +439,8 @@ namespace EvveRo
                 catch (Exception ex)
                 {
                     // Errors whose message contains "time" or "tempo", in any case, are retried
-                    // without logging.
-                    if (ex.Message.ToLower().Contains("time") || ex.Message.ToLower().Contains("tempo"))
+                    // without logging; on the last attempt they are logged like any other.
+                    if ((ex.Message.ToLower().Contains("time") || ex.Message.ToLower().Contains("tempo")) && MIA_t < MIA_tr - 1)
                     {
                         continue;
                     }
