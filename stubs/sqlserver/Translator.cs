@@ -167,6 +167,19 @@ class Translator : TSqlFragmentVisitor
         }
     }
 
+    // A T-SQL LIKE pattern may hold character classes ('%-rd 7[^0-9]%'), which PostgreSQL's LIKE reads as plain
+    // text: such a pattern is matched with SIMILAR TO, which takes % and _ as LIKE does and the classes as SQL Server.
+    public override void ExplicitVisit(LikePredicate l)
+    {
+        base.ExplicitVisit(l);
+        Edit(l, () =>
+        {
+            var p = R(l.SecondExpression);
+            if (!p.Contains('[')) return R(l);
+            return R(l.FirstExpression) + (l.NotDefined ? " NOT" : "") + " SIMILAR TO (" + p + ")" + (l.EscapeExpression != null ? " ESCAPE " + R(l.EscapeExpression) : "") + " ";
+        });
+    }
+
     public override void ExplicitVisit(NextValueForExpression n) { Edit(n, () => "nextval(" + Lit(Name(n.SequenceName)) + ")"); }
 
     public override void ExplicitVisit(ParameterlessCall p)
