@@ -160,6 +160,23 @@ namespace EvveRo.Tests
             RunRequest($"-rd {ds}");
             Assert.Contains(T("cl_rd"), (string)CommandLine.Scalar($"SELECT COALESCE(MetadataDictionary, '') FROM [DataSource] WHERE DataSource_Key = {ds}"));
         }
+
+        // -rd 1 from a shortcut (no request row of its own): the warehouse's dictionary is written to its own refresh
+        // requests only; a pending refresh request of source 10 keeps its empty return.
+        [Fact]
+        public void Rd_OfTheWarehouse_LeavesTheRequestOfSource10Alone()
+        {
+            CommandLine.Scalar("IF OBJECT_ID('dbo.ClRdWarehouse') IS NULL EXEC('CREATE TABLE dbo.ClRdWarehouse (Id int)'); SELECT 1", "EvveRoDW");   // a table in the warehouse
+            StandIn.OpenEntity();
+            long run = DSInstanceControl.DSProcessRunID = DSInstanceControl.DSProcessRunID_Force = DSInstanceControl.CreateInstance(true);
+            // source 10's refresh request, as DSDatasource.RefreshDataSourceFull writes it
+            long other = DSSocket.StartProtocol(run, true, 1, (int)Add_Activity_Code.Monitor, (int)Add_Activity_Code.AddRefreshDataSourceLista, 0,
+                (int)GenericStatus.Waiting, 10, DSUtil.MasterDevicePK, "", "-rd 10", "-e 1");
+            Assert.True(other > 0);
+            Assert.Equal(0, CommandLine.Run("-e 1 -rd 1"));
+            Assert.Contains("ClRdWarehouse", (string)CommandLine.Scalar("SELECT COALESCE(MAX(MetadataDictionary), '') FROM [DataWarehouseDictionary] WHERE Entity_Key = 1"));
+            Assert.Equal("", (string)CommandLine.Scalar($"SELECT COALESCE([Return], '') FROM [DealingProtocol] WHERE DealingProtocol_Key = {other}"));
+        }
         // -ps <statement> -i <run>: the preview service that the main window's Preview (RemotePreview) asks the agent for
         // writes the statement's rows into the request row, and the preview window of the run (-pm <run>) shows them.
         [Fact]
