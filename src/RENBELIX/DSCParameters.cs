@@ -294,7 +294,7 @@ namespace EvveRo.RENBELIX
                 DSCP_User_UserPassword = DSSecurity.User_UserPassword,
                 DSCP_WTS_User = DSSecurity.WTS_User,
                 DSCP_WTS_Password = DSSecurity.WTS_Password,
-                DSCP_Login_WaitTime = DSSecurity.savepLogin_WaitTime.ToString("yyyy-MM-dd HH:mm:ss.fff"),
+                DSCP_Login_WaitTime = DSSecurity.savepLogin_WaitTime.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
                 DSCP_Login_Count = DSSecurity.iLogin_Count.ToString(),
                 DSCP_OnDemand_StartP = DSSecurity.iOnDemand_StartP.ToString(),
                 DSCP_pOnDemand_StartC = DSSecurity.iOnDemand_StartC.ToString(),
