@@ -243,6 +243,9 @@ namespace EvveRo.RENBELIX.Model
                 if (tableName.Contains("."))
                 {
                     string[] arrTable = DSToolkitBase.DSUnBracket(tableName, false).Split('.');
+                    // With three parts, such as db.sales.orders, only the last two are read, as
+                    // schema and table.
+                    if (arrTable.Length > 2) { arrTable = arrTable.Skip(arrTable.Length - 2).ToArray(); }
                     // The stored schema and table are replaced when either differs from the
                     // parsed ones.
                     if (DSToolkitBase.DSUnBracket(stmCurr.vStatement_DsSchemaName, false) != DSToolkitBase.DSUnBracket(arrTable[0], false) ||
@@ -474,7 +477,7 @@ namespace EvveRo.RENBELIX.Model
                                 SourcePKSequence = field.PkOrder,
                                 Entity_Key = int.Parse(Default.vEntity_Key),
                                 StatementID = vStatement_ID,
-                                ColumnID = table.fields.Count + 1,
+                                ColumnID = vStamentColumnsList.Count + 1,
 
                                 Temp_Tbl_Type = newColType,
                                 Temp_Tbl_ForceVMax = isSpecialOrigin,
@@ -495,9 +498,9 @@ namespace EvveRo.RENBELIX.Model
                                 Ctrl_SortMapping = sortMap
                             };
 
-                            // SortedList.Add throws ArgumentException if two new key columns share
-                            // a PK sequence. Sequences 2:"B" and 1:"A" give "A,B".
-                            if (newCol.SourcePK) sortPK.Add(newCol.SourcePKSequence, newCol.SourceColumnName);
+                            // Key columns are ordered by PK sequence: 2:"B" and 1:"A" give "A,B". A
+                            // key column whose sequence is already taken is placed at the next free one.
+                            if (newCol.SourcePK) { int pkKey = newCol.SourcePKSequence; while (sortPK.ContainsKey(pkKey)) { pkKey++; } sortPK.Add(pkKey, newCol.SourceColumnName); }
 
                             vStamentColumnsList.Add(newCol);
                         }
