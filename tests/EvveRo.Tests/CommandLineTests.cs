@@ -223,12 +223,13 @@ namespace EvveRo.Tests
 
         // The monitor of a running load closed with Yes ("complete the execution of this task"): the load, run as the agent
         // runs it, stops; its stats row ends aborted (Status -1), its log says so, the kill requests name the entity and
-        // no _Temp table of the load is left in the warehouse.
+        // no _Temp table of the load is left in the warehouse. Two million source rows keep a slow first run still copying
+        // when the Yes comes.
         [Fact]
         public void Om_YesOnARunningLoadAbortsIt()
         {
             string table = T("cl_cancel");
-            LoadTests.PgSource(table, $"(1, 'one', 10); INSERT INTO {table} SELECT g, 'row ' || g, g FROM generate_series(2, 1000000) g");
+            LoadTests.PgSource(table, $"(1, 'one', 10); INSERT INTO {table} SELECT g, 'row ' || g, g FROM generate_series(2, 2000000) g");
             LoadTests.Model(table, 1);
             StandIn.OpenEntity();
             long run = DSInstanceControl.DSProcessRunID = DSInstanceControl.DSProcessRunID_Force = DSInstanceControl.CreateInstance(true);
