@@ -181,7 +181,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
             return iReturn;
         }
 
-        private static string HideConnectionSecrets(string connectionString)
+        internal static string HideConnectionSecrets(string connectionString)
         {
             try
             {

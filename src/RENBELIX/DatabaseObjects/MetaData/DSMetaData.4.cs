@@ -240,7 +240,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                             + " " + exRecover.Message
                             + " " + DSConstantArea.gAppCstLineSkip
                             + coSql)
-                            , (Default.GetExceptionInformation(exRecover) + MaskConnectionString(MainConnector.MetaDataSystem.ConnectionStrings)), DSConstantArea.ETLExecutableName
+                            , (Default.GetExceptionInformation(exRecover) + MainConnector.DataWarehouse.HideConnectionSecrets(MainConnector.MetaDataSystem.ConnectionStrings)), DSConstantArea.ETLExecutableName
                             , 50, true, false, false, false, 0, 0);
 
 
@@ -251,7 +251,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                             // it to false once a connection succeeds.
                             Default.DSUtilLog("[DS ERROR: MD10582]"
                                                 + MainConnector.MetaDataSystem.Message_Unable_Connect
-                                                , (Default.GetExceptionInformation(exRecover) + MaskConnectionString(MainConnector.MetaDataSystem.ConnectionStrings)), DSConstantArea.ETLExecutableName
+                                                , (Default.GetExceptionInformation(exRecover) + MainConnector.DataWarehouse.HideConnectionSecrets(MainConnector.MetaDataSystem.ConnectionStrings)), DSConstantArea.ETLExecutableName
                                                 , 1, false, ds.tools.lib.DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true, 0, 0);
                         }
                     } // fim do if
@@ -263,17 +263,5 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                 break;
             } // Fim do loop de tentativas
         } // Fim da rotina
-
-        // Connection string for logs, without the password
-        private static string MaskConnectionString(string coConnectionString)
-        {
-            try
-            {
-                SqlConnectionStringBuilder coBuilder = new SqlConnectionStringBuilder(coConnectionString);
-                if (!string.IsNullOrEmpty(coBuilder.Password)) coBuilder.Password = "*****";
-                return coBuilder.ConnectionString;
-            }
-            catch (Exception) { return ""; }
-        }
     } // fim da classe
 } // fim do Namespace
