@@ -32,7 +32,7 @@ namespace EvveRo.Tests
                 opened = true;
             }
             StandIn.Connect();
-            Default.vUser_Key = "1";   // the seeded admin, as the login (Default.3.2.cs) sets it
+            Default.vUser_Key = "1";   // the seeded admin, as the login (Default.Maintenance.cs) sets it
             Default.ArgUICode = "";
             DataWarehouse.ThisDeviceWork();
             Default.GetAgentDevice();
