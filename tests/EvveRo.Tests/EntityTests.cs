@@ -685,7 +685,7 @@ namespace EvveRo.Tests
             }
             // -e E -j J: a job run, dispatched (ArgProcType 0 with a job) to RefreshControl.SRVCommand.
             Assert.Equal(new[] { "1", "1", "0" }, Parse("-e", "1", "-j", "1"));
-            // -ui agent (the Agent Monitor of DSJobs.12.cs): the window mode 2, no exit.
+            // -ui agent (the Agent Monitor of DSJobs.AgentMonitor.cs): the window mode 2, no exit.
             Assert.Equal("2", Parse("-e", "1", "-ui", "agent")[2]);
             Assert.Equal("agent", Default.ArgUICode);
             Default.ArgUICode = "";
