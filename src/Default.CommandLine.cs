@@ -666,7 +666,7 @@ namespace EvveRo
 
             if (vCompartableEtlVersion.StartsWith("202"))
                 vCompartableEtlVersion = vCompartableEtlVersion.Substring(2);
-            long vClEntKey = long.Parse(vCompartableEtlVersion);
+            long vEtlVersionNumber = long.Parse(vCompartableEtlVersion);
 
             // Get ETL Metadata Version   
             string vEtlMetadataVersion;
@@ -719,7 +719,7 @@ namespace EvveRo
             // The rebuild receives the compact tool version and the stored version with its dots
             // removed, both as numbers.
             if (CompareCurrentVersion(vEtlMetadataVersion, vEtlPlusSourceVersion) <= 0)
-                DSMetaData.BuildFunctionalEtlMetada(vClEntKey, long.Parse(vEtlMetadataVersion.Replace(".", "")), false);
+                DSMetaData.BuildFunctionalEtlMetada(vEtlVersionNumber, long.Parse(vEtlMetadataVersion.Replace(".", "")), false);
         }
 
         #endregion

@@ -173,7 +173,7 @@ namespace EvveRo
                 CommandChk = @"SELECT Distinct Entity.Name_Entity, Entity.EntityID, Entity.Entity_Key,[User].Entity_Default,[user].UserType FROM [User] INNER JOIN EntityUser ON [User].User_Key = EntityUser.User_Key 
                                     INNER JOIN Entity ON EntityUser.Entity_Key = Entity.Entity_Key WHERE (Entity.Enabled = 1 and " + (string.IsNullOrEmpty(vUser_Key) ? "[User].UserName = '" + sqlUserName + "'" : "[User].User_Key = " + vUser_Key) + ") order by Entity.Name_Entity";
 
-            for(int klAttempts=0; klAttempts < 3;klAttempts++)
+            for(int attempt=0; attempt < 3;attempt++)
             {
                 using (SqlConnection SQLconn = new SqlConnection(MainConnector.MetaDataSystem.ConnectionStrings))
                 {

@@ -298,17 +298,17 @@ namespace EvveRo
             string MDS_SQLQuery2 = "";
             // Up to three attempts. Any failure moves to the next attempt, and after the third the
             // method returns without raising.
-            int MIA_tr = 3;
-            System.Collections.Generic.List<DSStatementColumns> MIA_added = new System.Collections.Generic.List<DSStatementColumns>();
-            for (int MIA_t = 0; MIA_t < MIA_tr; MIA_t++)
+            int maxAttempts = 3;
+            System.Collections.Generic.List<DSStatementColumns> addedColumns = new System.Collections.Generic.List<DSStatementColumns>();
+            for (int attempt = 0; attempt < maxAttempts; attempt++)
             {
                 try
                 {
-                    foreach (DSStatementColumns MIA_c in MIA_added)
+                    foreach (DSStatementColumns addedColumn in addedColumns)
                     {
-                        dicStatement[MIA_c.StatementID].vStamentColumnsList.Remove(MIA_c);
+                        dicStatement[addedColumn.StatementID].vStamentColumnsList.Remove(addedColumn);
                     }
-                    MIA_added.Clear();
+                    addedColumns.Clear();
                     using (SqlConnection MDA_SqlConnection = new SqlConnection(MainConnector.MetaDataSystem.ConnectionStrings))
                     {
                         MDA_SqlConnection.Open();
@@ -423,7 +423,7 @@ namespace EvveRo
                                             };
                                             MDS_DataTableStatementColumns.RowMetadata = MDS_SqlDataReader2["RowMetadata"].ToString();
                                             dicStatement[StatementId].vStamentColumnsList.Add(MDS_DataTableStatementColumns);
-                                            MIA_added.Add(MDS_DataTableStatementColumns);
+                                            addedColumns.Add(MDS_DataTableStatementColumns);
                                         }
                                      
                                     }
@@ -440,7 +440,7 @@ namespace EvveRo
                 {
                     // Errors whose message contains "time" or "tempo", in any case, are retried
                     // without logging; on the last attempt they are logged like any other.
-                    if ((ex.Message.ToLower().Contains("time") || ex.Message.ToLower().Contains("tempo")) && MIA_t < MIA_tr - 1)
+                    if ((ex.Message.ToLower().Contains("time") || ex.Message.ToLower().Contains("tempo")) && attempt < maxAttempts - 1)
                     {
                         continue;
                     }

@@ -332,8 +332,8 @@ namespace EvveRo {
                             var uri = new System.Uri(dwfile);
                             WebClient.DownloadFile(uri, DSFileDownload);
                         }
-                        catch (Exception lidown) {
-                            DSUtilLog(String.Format("[DS ERROR: ERL 19,{0}] - {1}", DSToolkitBase.LineNumber(), lidown.Message), "_", AppCst.ETLExecutableName, 1, true, DSLog.bDebug_on, AppCst.ComandLineAtive, false, 0, 0);
+                        catch (Exception exDownload) {
+                            DSUtilLog(String.Format("[DS ERROR: ERL 19,{0}] - {1}", DSToolkitBase.LineNumber(), exDownload.Message), "_", AppCst.ETLExecutableName, 1, true, DSLog.bDebug_on, AppCst.ComandLineAtive, false, 0, 0);
                             return false;
                         }
                         finally {
@@ -360,16 +360,16 @@ namespace EvveRo {
                                     throw new Exception("Unable to copy file in: " + DSFileDownload);
                                 }
                             }
-                            catch (Exception fie) {
+                            catch (Exception exCopy) {
                                 Mserror = string.Format("[DS ERROR : 0933.{0}] {1} file is in use by another application or instance, try again later.",
-                                                                    DSToolkitBase.LineNumber(), DSFileDownload.ToString().Trim()) + AppCst.gAppCstLineSkip + fie.Message;
+                                                                    DSToolkitBase.LineNumber(), DSFileDownload.ToString().Trim()) + AppCst.gAppCstLineSkip + exCopy.Message;
                             }
                         }
                     }
                 }
             }
-            catch (Exception lier) {
-                DSUtilLog(String.Format("[DS ERROR: ERL 20,{0}] - {1} {2}", DSToolkitBase.LineNumber(), lier.Message, PathAndFileCopy), "_", AppCst.ETLExecutableName, 1, true, DSLog.bDebug_on, AppCst.ComandLineAtive, false, 0, 0);
+            catch (Exception ex) {
+                DSUtilLog(String.Format("[DS ERROR: ERL 20,{0}] - {1} {2}", DSToolkitBase.LineNumber(), ex.Message, PathAndFileCopy), "_", AppCst.ETLExecutableName, 1, true, DSLog.bDebug_on, AppCst.ComandLineAtive, false, 0, 0);
                 return false;
             }
 
