@@ -417,7 +417,7 @@ namespace EvveRo {
 
         // carried from Default.12.cs (left out of the build)
         public static List<bool> DebugOptionsList { get; set; } = new List<bool>();
-        // [Entity].[DebugOptions] as DSMetaData reads it: one '1'/'0' per entry of DebugOptionsList. (added by #13)
+        // [Entity].[DebugOptions] as DSMetaData reads it: one '1'/'0' per entry of DebugOptionsList.
         public static string vEntity_DebugOptions { get; set; } = string.Empty;
 
         /// <summary>
