@@ -29,7 +29,7 @@ namespace ds.tools.lib
     public enum GenericStatus { Waiting, Active }
     public enum SocketRequestCode { Job, Schedule = 2 }   // Schedule: the RequestCode of a job's schedule row (JobScheduleNextStart)
     public enum SourceEngine { SQLServer }
-    // ControlUIBlockUse: BasicShare is the read-only tier 8 ("ru", and the watchdog block DSMain_11/DSJobs set);
+    // ControlUIBlockUse: BasicShare is the read-only tier 8 ("ru", and the watchdog block DSMain.EditConfirm.cs/DSJobs set);
     // AccessShare is given no value by the code: 9, which neither the trial (0) nor a licence tier (1-8) uses.
     public enum CurrentLicense { BasicShare = 8, AccessShare = 9 }
     public enum JobType { Full_Refresh, Differential, Tableau }
@@ -48,7 +48,7 @@ namespace ds.tools.lib
     public enum DSStatementState { Viewing, SavingTheChanges }
     public enum DataSource_AutenticationType { UsernameAndPassword }
     public enum DortaVikStructureTable { ETLMetaDataSetup }
-    public enum EntityLicense { Blocked = 8 }   // the watchdog's Main block: the read-only tier DSMain_11 and DSJobs test for
+    public enum EntityLicense { Blocked = 8 }   // the watchdog's Main block: the read-only tier DSMain.EditConfirm.cs and DSJobs test for
     public enum ExecProcStat { idle, Running = 2 }   // Running: the [Status] the run's closing leaves on its DealingProtocol row, what the window takes as a finished reply (UpdateStatus.ToDo); 1 is the -rd worker's "mapping started" report
     public enum ExitCode { Failed00_Stop }
     public enum JobRequestType { Remote = 1 }   // behaviour 1 (AgentProtocol) and activity 1 (monitor) of DSSocket.StartProtocol
