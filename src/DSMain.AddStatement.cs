@@ -145,7 +145,7 @@ namespace EvveRo
 
                 // An empty TargetSchemaName makes the schema lookup below fall back to the data
                 // source output schema.
-                DSStatement newStatetement = new DSStatement()
+                DSStatement newStatement = new DSStatement()
                 {
                     vStatement_Entity_Key = int.Parse(Default.vEntity_Key),
                     vStatement_ID = nNodeKeyId,
@@ -168,7 +168,7 @@ namespace EvveRo
 
                 // Dictionary.Add throws if the generated id is already a key. The outer catch then
                 // logs it after the tree node has been added.
-                Default.dicStatement.Add(nNodeKeyId, newStatetement);
+                Default.dicStatement.Add(nNodeKeyId, newStatement);
 
                 Editmode = 2;
 
@@ -290,10 +290,10 @@ namespace EvveRo
 
 
             }
-            catch (System.Exception eswitch)
+            catch (System.Exception ex)
             {
                 // Every failure in the add is logged here and swallowed.
-                Default.DSUtilLog("DS Error [1140," + DSToolkitBase.LineNumber(1812) + "] An unexpected behavior happened! Contact support@vendor.example for assistance.", Default.GetExceptionInformation(eswitch), DSConstantArea.ETLExecutableName, 1, true, DSLog.bDebug_on, false, true);
+                Default.DSUtilLog("DS Error [1140," + DSToolkitBase.LineNumber(1812) + "] An unexpected behavior happened! Contact support@vendor.example for assistance.", Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, true, DSLog.bDebug_on, false, true);
                 return;
             }
         }       
@@ -344,13 +344,13 @@ namespace EvveRo
                     LastSelectedStatementID = GetStatementIDfromTvwDW(1);
                 }
 
-                int variableconr;
+                int nameInUse;
 
-                variableconr = -1;
+                nameInUse = -1;
 
-                int mCopyCont;
+                int copyCount;
 
-                mCopyCont = 0;
+                copyCount = 0;
 
                 if (Editmode != 1 && LastSelectedStatementID >= 0)
                 {
@@ -368,22 +368,22 @@ namespace EvveRo
                     this.StatementStatus = 1;
                     lTurnOffBuildColumnsList();
 
-                    string virgin;
+                    string originalName;
 
                     //Create by copy name for no contains scheme
                     string[] schemaAndTable = Default.dicStatement[LastSelectedStatementID].vStatement_Name_Statement.Trim().Split('.');
 
                     if (schemaAndTable.Length > 1)
                     {
-                        virgin = schemaAndTable[schemaAndTable.Length - 1];
+                        originalName = schemaAndTable[schemaAndTable.Length - 1];
                     }
                     else
                     {
-                        virgin = Default.dicStatement[LastSelectedStatementID].vStatement_Name_Statement.Trim();
+                        originalName = Default.dicStatement[LastSelectedStatementID].vStatement_Name_Statement.Trim();
                     }
 
-                    teditname.Text = virgin;
-                    string copyBase = virgin;
+                    teditname.Text = originalName;
+                    string copyBase = originalName;
 
                     // Retries until no statement in any data source uses the name. The schema
                     // prefix, when present, is part of the comparison. For example, if
@@ -393,22 +393,22 @@ namespace EvveRo
                     {
                         if (schemaAndTable.Length > 1)
                         {
-                            variableconr =
+                            nameInUse =
                                 Default.dicStatement
                                 .Values.Any(s => s.vStatement_Name_Statement == schemaAndTable[0] + "." + teditname.Text) ? 1 : -1;
                         }
                         else
                         {
-                            variableconr =
+                            nameInUse =
                                 Default.dicStatement.Values.Any(s => s.vStatement_Name_Statement == teditname.Text) ? 1 : -1;
                         }
 
-                        if (variableconr < 0)
+                        if (nameInUse < 0)
                         {
                             break;
                         }
 
-                        mCopyCont = mCopyCont + 1;
+                        copyCount = copyCount + 1;
 
                         // If a "- Copy" pattern already exists, remove the copy segment
                         if (CopyPatternRegex.IsMatch(copyBase))
@@ -417,12 +417,12 @@ namespace EvveRo
                             // counter, so the new suffix replaces the old one instead of stacking.
                             // For example, "Orders - Copy (1)" with a counter of 1 becomes
                             // "Orders".
-                            copyBase = copyBase.Remove(copyBase.IndexOf(" - Copy"), (" - Copy (" + mCopyCont.ToString() +
+                            copyBase = copyBase.Remove(copyBase.IndexOf(" - Copy"), (" - Copy (" + copyCount.ToString() +
                                                                                     ")").Length);
                         }
 
 
-                        teditname.Text = copyBase + " - Copy (" + mCopyCont.ToString() + ")";
+                        teditname.Text = copyBase + " - Copy (" + copyCount.ToString() + ")";
                     }
 
 
@@ -459,28 +459,28 @@ namespace EvveRo
                         // is made.
                         if (!Default.dicStatement.ContainsKey(tNewStatementKey))
                         {
-                            DSStatement newStatetement = Default.dicStatement[LastSelectedStatementID].DeepCopy();
+                            DSStatement newStatement = Default.dicStatement[LastSelectedStatementID].DeepCopy();
 
                             //Set the attributes for the new key statement
-                            newStatetement.vStatement_ID = tNewStatementKey;
-                            newStatetement.vStatement_Name_Statement = teditname.Text.Trim();
-                            newStatetement.Work_UI_IsEditing = true;
+                            newStatement.vStatement_ID = tNewStatementKey;
+                            newStatement.vStatement_Name_Statement = teditname.Text.Trim();
+                            newStatement.Work_UI_IsEditing = true;
                             // Flags the copy for remapping, and clears delta and sort settings so
                             // it does not inherit them from the source.
-                            newStatetement.Work_Ctrl_Remapping = true;
-                            newStatetement.Work_Ctrl_RemapReset = true;
-                            newStatetement.LoadOperatorDelta = string.Empty;
-                            newStatetement.ExtractionSortExpression = string.Empty;
-                            newStatetement.ExtractionSortType = 0;
+                            newStatement.Work_Ctrl_Remapping = true;
+                            newStatement.Work_Ctrl_RemapReset = true;
+                            newStatement.LoadOperatorDelta = string.Empty;
+                            newStatement.ExtractionSortExpression = string.Empty;
+                            newStatement.ExtractionSortType = 0;
 
-                            foreach (DSStatementColumns sSC in newStatetement.vStamentColumnsList)
+                            foreach (DSStatementColumns sSC in newStatement.vStamentColumnsList)
                             {
                                 // Repoints every copied column at the new statement id so the
                                 // columns belong to the copy.
                                 sSC.StatementID = tNewStatementKey;
                             }
 
-                            Default.dicStatement.Add(tNewStatementKey, newStatetement);
+                            Default.dicStatement.Add(tNewStatementKey, newStatement);
                         }
 
 
@@ -515,7 +515,7 @@ namespace EvveRo
                         if (string.IsNullOrEmpty(schemaName)) { schemaName = "dbo"; }
 
                         schemaName = schemaName.DSUnBracket();
-                        virgin = virgin.DSUnBracket();
+                        originalName = originalName.DSUnBracket();
 
                         // Unlike the add path, this filter also requires type = 1 at the top
                         // level, so only type 1 job steps are removed, whichever column holds the
@@ -546,14 +546,14 @@ namespace EvveRo
                         if (MainConnector.DataWarehouse.ExecuteRemoteNonQuery(
                                                                        @"
                                     IF EXISTS(SELECT 1 FROM sys.objects WITH (NOLOCK) WHERE 
-                                            name = N'" + Default.DSQuotMarks(virgin) +
+                                            name = N'" + Default.DSQuotMarks(originalName) +
                                                     @"' and schema_Name(schema_id) = N'" + Default.DSQuotMarks(schemaName) +
                                                     @"') 
                                           SELECT * into " + Default.DSBracket(schemaName) + "." +
                                                                 Default.DSBracket(teditname.Text.Trim()) +
                                                     @" 
                                                     FROM " + Default.DSBracket(schemaName) + "." +
-                                                                Default.DSBracket(virgin) +
+                                                                Default.DSBracket(originalName) +
                                                     @" WITH (NOLOCK) ;",
                                                                     MainConnector.DataWarehouse.SQLCommandTimeoutSeconds,
                                                                     MainConnector.DataWarehouse.NewInstance_On,
@@ -590,10 +590,10 @@ namespace EvveRo
                     }
                 }
             }
-            catch (System.Exception eswitch)
+            catch (System.Exception ex)
             {
                 // Every failure in the duplicate is logged here and swallowed.
-                Default.DSUtilLog("DS Error [ 1078," + DSToolkitBase.LineNumber(1980) + "] An unexpected behavior happened! Contact support@vendor.example for assistance.", Default.GetExceptionInformation(eswitch), DSConstantArea.ETLExecutableName, 1, true, DSLog.bDebug_on, false, true);
+                Default.DSUtilLog("DS Error [ 1078," + DSToolkitBase.LineNumber(1980) + "] An unexpected behavior happened! Contact support@vendor.example for assistance.", Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName, 1, true, DSLog.bDebug_on, false, true);
                 return;
             }
 

@@ -451,9 +451,9 @@ namespace EvveRo
                             foreach (TreeNode cnode in node.Nodes)
                             {
                                 if (cnode.Level == 1)
-                                    if (int.TryParse(cnode.Name, out int Work_IntTryParse))
+                                    if (int.TryParse(cnode.Name, out int statementKey))
                                     {
-                                        if (Work_IntTryParse > 0)
+                                        if (statementKey > 0)
                                         {
                                             cnode.ImageIndex =
                                             cnode.SelectedImageIndex =

@@ -166,11 +166,11 @@ namespace EvveRo
                 FootPanel.Location = new Point(FootPanel.Location.X, iSize_Height - 58);
 
                 // x axis tables and tSQL
-                int percent006 = (iSize_Width * 47) / 100;
-                int newSizeCol = iSize_Width - (percent006 + 12);
+                int queryWidth = (iSize_Width * 47) / 100;
+                int newSizeCol = iSize_Width - (queryWidth + 12);
 
                 // adjust table sizes and locations for this.size
-                tvwSourceTables.Size = new Size(percent006 / 2, iSize_Height + 104 - 260);
+                tvwSourceTables.Size = new Size(queryWidth / 2, iSize_Height + 104 - 260);
                 pBtsDSource.Size = new Size(tvwSourceTables.Size.Width - 1, pBtsDSource.Size.Height);
                 pBtsDSource.Location = new Point(tvwSourceTables.Location.X, pBtsDSource.Location.Y);
 
@@ -182,7 +182,7 @@ namespace EvveRo
                 {
                     int offSet = cMinWidth - tvwDWTables.Size.Width;
                     tvwDWTables.Size = new Size(cMinWidth, tvwDWTables.Size.Height);
-                    percent006 -= offSet;
+                    queryWidth -= offSet;
                     newSizeCol += offSet;
                 }
 
@@ -194,10 +194,10 @@ namespace EvveRo
                 GetLoadtypeGeometry(iSize_Height, out int pLtypeTop, out int loadtypeHeight);
 
                 // x axis tSQL
-                int newSizeLoadtype = percent006 + 1;
+                int newSizeLoadtype = queryWidth + 1;
 
                 // resize TQuery
-                TQuery.SetBounds(newSizeCol, TQuery.Top, percent006, tvwDWTables.Size.Height - 5 - loadtypeHeight);
+                TQuery.SetBounds(newSizeCol, TQuery.Top, queryWidth, tvwDWTables.Size.Height - 5 - loadtypeHeight);
                 pLtype.SetBounds(newSizeCol, pLtypeTop, newSizeLoadtype, pLtype.Height);
                 pLoadtypeM.Size = new Size(newSizeLoadtype - 2, loadtypeHeight);
 
@@ -247,7 +247,7 @@ namespace EvveRo
 
                 // Changing this.Size raises Resize again and re-enters this method, so the form
                 // grows in 10-pixel steps until pLtype is at least 466 wide. For example, a width
-                // of 1000 gives iSize_Width 988, percent006 464 and pLtype width 465, so one step
+                // of 1000 gives iSize_Width 988, queryWidth 464 and pLtype width 465, so one step
                 // to 1010 gives 470 and stops.
                 if (pLtype.Size.Width < 466)
                     this.Size = new Size(this.Size.Width + 10, this.Size.Height);

@@ -304,12 +304,12 @@ namespace EvveRo
 
                 stm.Work_Ctrl_RemapReset = reCalc;
 
-                var parseStatementXX =
+                var queryWithoutComments =
                     DSCMapping.RemoveSqlComments(TQuery.Text);
 
                 // Both texts are compared with SQL comments removed, so an edit that only changes
                 // comments keeps the existing work statement.
-                if (DSCMapping.RemoveSqlComments(stm.vStatement_SQLStatement) != parseStatementXX)
+                if (DSCMapping.RemoveSqlComments(stm.vStatement_SQLStatement) != queryWithoutComments)
                     DSCMapping.Work_Statement_Clear(stm);
 
                 stm.vStatement_SQLStatement = TQuery.Text;
@@ -480,16 +480,16 @@ namespace EvveRo
             }
         }
 
-        private void TransferRename(int iTR, string Name)
+        private void TransferRename(int stmId, string Name)
         {
             // Renaming keeps the target table equal to the statement name and marks the statement
             // as being edited.
-            Default.dicStatement[iTR].TargetTableName = Default.dicStatement[iTR].vStatement_Name_Statement = Name;
-            Default.dicStatement[iTR].Work_UI_IsEditing = true;
+            Default.dicStatement[stmId].TargetTableName = Default.dicStatement[stmId].vStatement_Name_Statement = Name;
+            Default.dicStatement[stmId].Work_UI_IsEditing = true;
             tQname.Text = Name;
         }
 
-        private void LoadUpdatedate_SelectedIndex(int iLUd)
+        private void LoadUpdatedate_SelectedIndex(int stmId)
         {
             // Maintain the filter column combo value and don't erase it when the tables menu is refreshed.
 
@@ -506,11 +506,11 @@ namespace EvveRo
                 // gets items only when IsParse is set.
                 if (IsParse)
                 {
-                    if (!QlStatement_ExtractFields.ContainsKey(iLUd) ||
-                        (QlStatement_ExtractFields.ContainsKey(iLUd) && QlStatement_ExtractFields[iLUd] == null))
+                    if (!QlStatement_ExtractFields.ContainsKey(stmId) ||
+                        (QlStatement_ExtractFields.ContainsKey(stmId) && QlStatement_ExtractFields[stmId] == null))
                     {
-                        var lStatement_ExtractFields = ExtractFieldsFromQuery(iLUd, IsParse);
-                        QlStatement_ExtractFields[iLUd] = lStatement_ExtractFields;
+                        var lStatement_ExtractFields = ExtractFieldsFromQuery(stmId, IsParse);
+                        QlStatement_ExtractFields[stmId] = lStatement_ExtractFields;
 
                         foreach (var field in lStatement_ExtractFields)
                             if (!string.IsNullOrEmpty(DSToolkitBase.DSUnBracket(field.Trim())))
@@ -518,10 +518,10 @@ namespace EvveRo
                     }
                     else
                     {
-                        var lStatement_ExtractFields = ExtractFieldsFromQuery(iLUd, IsParse);
-                        QlStatement_ExtractFields[iLUd] = lStatement_ExtractFields;
+                        var lStatement_ExtractFields = ExtractFieldsFromQuery(stmId, IsParse);
+                        QlStatement_ExtractFields[stmId] = lStatement_ExtractFields;
 
-                        foreach (var field in QlStatement_ExtractFields[iLUd])
+                        foreach (var field in QlStatement_ExtractFields[stmId])
                             if (!string.IsNullOrEmpty(DSToolkitBase.DSUnBracket(field.Trim())))
                                 cUpdatedate.Items.Add(DSToolkitBase.DSUnBracket(field.Trim()));
                     }
@@ -553,9 +553,9 @@ namespace EvveRo
             EnableCOptionSelectedIndexChangedRun();
         }
 
-        private void RemoveStatementFromQLs(int iRSF)
+        private void RemoveStatementFromQLs(int stmId)
         {
-            Default.dicStatement.Remove(iRSF);
+            Default.dicStatement.Remove(stmId);
         }
 
         private void ShowTootTipInDisabledButton(object sender, MouseEventArgs e)

@@ -141,11 +141,11 @@ namespace EvveRo
                 {
                     // Only the exact type "varchar(max)" on a key column is shown as varchar(50);
                     // nvarchar(max) is left as it is.
-                    string vartextvalue = field.isPk && field.type.ToLower() == "varchar(max)" ? "varchar(50)" : field.type.ToLower();
+                    string typeText = field.isPk && field.type.ToLower() == "varchar(max)" ? "varchar(50)" : field.type.ToLower();
                     string t = string.Empty;
                     // A type of "0" is shown with no suffix.
-                    if (vartextvalue != "0")
-                        t = "(" + vartextvalue + ")";
+                    if (typeText != "0")
+                        t = "(" + typeText + ")";
 
                     fldNode = new TreeNode(DSToolkitBase.DSUnBracket(field.name) + " " + t, iconNumber, iconNumber) { Name = field.name };
 
@@ -251,7 +251,7 @@ namespace EvveRo
 
         }
 
-        private void UpdatedateSelected(int iTM2UI, string sFilterColumns)
+        private void UpdatedateSelected(int stmId, string sFilterColumns)
         {
             // The combo items are reloaded when the list is empty, its first item is blank, or the
             // filter column is not in it.
@@ -264,7 +264,7 @@ namespace EvveRo
                     if ((cUpdatedate.Items.Count > 0) || (cUpdatedate.Items.IndexOf(DSToolkitBase.DSUnBracket(sFilterColumns.Trim())) == -1))
                         cUpdatedate.Items.Clear();
 
-                    LoadUpdatedate_SelectedIndex(iTM2UI);
+                    LoadUpdatedate_SelectedIndex(stmId);
 
                     // If loading added nothing, the filter column becomes the only item.
                     if (cUpdatedate.Items.Count == 0)
@@ -284,8 +284,8 @@ namespace EvveRo
                 cUpdatedate.SelectedIndex = cUpdatedate.Items.IndexOf(DSToolkitBase.DSUnBracket(sFilterColumns.Trim()));
             }
             EnableCOptionSelectedIndexChangedRun();
-            // iTM2UI must be a key of dicStatement; a missing key throws here.
-            Default.DSUtilLog("   " + Default.dicStatement[iTM2UI].vStatement_Name_Statement + ", Load Control with (" + DSToolkitBase.DSUnBracket(sFilterColumns.Trim()) + ")", "_", DSConstantArea.ETLExecutableName, IconCode_append);
+            // stmId must be a key of dicStatement; a missing key throws here.
+            Default.DSUtilLog("   " + Default.dicStatement[stmId].vStatement_Name_Statement + ", Load Control with (" + DSToolkitBase.DSUnBracket(sFilterColumns.Trim()) + ")", "_", DSConstantArea.ETLExecutableName, IconCode_append);
         }
 
         private void PrepareDefaultToAddTableInDw()
