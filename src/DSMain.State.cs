@@ -204,11 +204,11 @@ namespace EvveRo
                 {
                     // From here, sb holds only the warehouse DROP statements.
                     sb.Clear();
-                    using (SqlConnection oMyConnection00 = new SqlConnection(DatabaseObjects.MainConnector.MetaDataSystem.ConnectionStrings))
+                    using (SqlConnection oMyConnection = new SqlConnection(DatabaseObjects.MainConnector.MetaDataSystem.ConnectionStrings))
                     {
                         try
                         {
-                            oMyConnection00.Open();
+                            oMyConnection.Open();
                             // Falls back to the statement name when no target table is set, and to
                             // the default output schema when no target schema is set. DISTINCT
                             // stops two statements that share a table from emitting the same drops
@@ -222,20 +222,20 @@ namespace EvveRo
                             string RunIDInstance_Old = DSInstanceControl.RunIDInstance_Old;
                             DSInstanceControl.RunIDInstance_Old = DSInstanceControl.NewInstance(false);
 
-                            SqlCommand oCommand00 = new SqlCommand(vSelectCommand, oMyConnection00);
-                            oCommand00.CommandTimeout = DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds;
+                            SqlCommand oCommand = new SqlCommand(vSelectCommand, oMyConnection);
+                            oCommand.CommandTimeout = DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds;
                             // The null guard gives the parameter an empty string instead of null,
                             // which SqlClient would otherwise report as not supplied.
-                            oCommand00.Parameters.AddWithValue("@DefaultSchema", DSDataWarehouse.DefaultSchemaName_Out ?? "");
-                            oCommand00.Parameters.AddWithValue("@DSkey", DSkey);
+                            oCommand.Parameters.AddWithValue("@DefaultSchema", DSDataWarehouse.DefaultSchemaName_Out ?? "");
+                            oCommand.Parameters.AddWithValue("@DSkey", DSkey);
                             // With SequentialAccess, columns must be read in ordinal order, so
                             // column 0 has to be read before column 1.
-                            using (SqlDataReader rdr00 = oCommand00.ExecuteReader(CommandBehavior.SequentialAccess))
+                            using (SqlDataReader rdr = oCommand.ExecuteReader(CommandBehavior.SequentialAccess))
                             {
-                                while (rdr00.Read())
+                                while (rdr.Read())
                                 {
-                                    string tblName = rdr00.GetValue(0).ToString().Trim();
-                                    schemaName = rdr00.GetValue(1).ToString().Trim();
+                                    string tblName = rdr.GetValue(0).ToString().Trim();
+                                    schemaName = rdr.GetValue(1).ToString().Trim();
 
                                     // Unbracketed, with any trailing dot removed and quotes
                                     // escaped, so it can sit inside the N'...' literal compared

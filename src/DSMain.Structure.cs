@@ -396,7 +396,7 @@ namespace EvveRo
                 bool complete = bringJobs.Checked;
                 bool nodeSelected = AllChkCheckedInTreeview(clonedTreeView);
 
-                EntityStructure ets = ConvertTreeviewChoicesToJson(clonedTreeView, ds_key, entityId, vUser_Name, vUser_Key);
+                EntityStructure entityStructure = ConvertTreeviewChoicesToJson(clonedTreeView, ds_key, entityId, vUser_Name, vUser_Key);
 
                 // Datasources in dicDataSource that the tree lacks are appended as checked with no
                 // object list.
@@ -404,19 +404,19 @@ namespace EvveRo
                 {
                     foreach (var ds in Default.dicDataSource)
                     {
-                        if (!ets.DatasourceStructures.Any(d => d.datasource_key == ds.Key))
+                        if (!entityStructure.DatasourceStructures.Any(d => d.datasource_key == ds.Key))
                         {
                             var dsStruct = new DatasourceStructure
                             {
                                 datasource_key = ds.Key,
                                 ischecked = true
                             };
-                            ets.DatasourceStructures.Add(dsStruct);
+                            entityStructure.DatasourceStructures.Add(dsStruct);
                         }
                     }
                 }
 
-                string fileExported = DSExport.Export(Newtonsoft.Json.JsonConvert.SerializeObject(ets), complete, nodeSelected);
+                string fileExported = DSExport.Export(Newtonsoft.Json.JsonConvert.SerializeObject(entityStructure), complete, nodeSelected);
 
                 MessageBox.Show($"Structure exported to :{fileExported}", "Export Structure Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
@@ -478,7 +478,7 @@ namespace EvveRo
         private EntityStructure ConvertTreeviewChoicesToJson(TreeViewFast tvw, int entKey, string entityId, string userName, int UserId)
         {
             // The entity-level ischecked is always false.
-            EntityStructure ets = new EntityStructure
+            EntityStructure entityStructure = new EntityStructure
             {
                 entity_key = entKey,
                 entity_id = entityId,
@@ -519,13 +519,13 @@ namespace EvveRo
                         }
                     }
 
-                    ets.DatasourceStructures.Add(ds);
+                    entityStructure.DatasourceStructures.Add(ds);
 
                 }
 
             }
 
-            return ets;
+            return entityStructure;
 
         }
 

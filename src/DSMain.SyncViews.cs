@@ -36,10 +36,10 @@ namespace EvveRo
         {
             try
             {
-                var looDesign = new DSDesign();
+                var designForm = new DSDesign();
                 // A failure while setting the key or the node is ignored. The node check below
                 // then treats a missing node as nothing to expand.
-                try { looDesign.tPK = tPK.Text; if (node != null) { looDesign.CurrentTreeNode = node; } }
+                try { designForm.tPK = tPK.Text; if (node != null) { designForm.CurrentTreeNode = node; } }
                 catch { }
                 // Comments are stripped before the query text is stored in the static property
                 // that DSDesign reads.
@@ -48,16 +48,16 @@ namespace EvveRo
 
                 // The primary-key warning shows only in control mode 3 when no key has been
                 // entered.
-                PKRequired.Visible = LlControl == 3 && string.IsNullOrEmpty(looDesign.tPK);
-                if (looDesign.CurrentTreeNode != null && looDesign.CurrentTreeNode.Level == 1)
+                PKRequired.Visible = LlControl == 3 && string.IsNullOrEmpty(designForm.tPK);
+                if (designForm.CurrentTreeNode != null && designForm.CurrentTreeNode.Level == 1)
                 {
                     // Statement nodes at level 1 are keyed by their numeric statement id.
-                    var liStatId = int.Parse(looDesign.CurrentTreeNode.Name);
+                    var liStatId = int.Parse(designForm.CurrentTreeNode.Name);
                     if (IsParse)   // Parsing procedures.
                     {
                         RecoverDwSourceColumn(liStatId);
                         var savedNode = node;
-                        ExpandTableDWfromStatement(node, looDesign.keysOrder);
+                        ExpandTableDWfromStatement(node, designForm.keysOrder);
                         tvwDWTables.SelectedNode = savedNode;              // Return the focus to the DW Item.
                     }
                 }
@@ -402,7 +402,7 @@ namespace EvveRo
             {
                 if (Default.dicETL.ContainsKey(table.Value.name) && !listViewsWithError.Contains(table.Value.name))
                 {
-                    var statemnt_id = MainConnector.MetaDataSystem.ExecuteScalar($@"
+                    var statementId = MainConnector.MetaDataSystem.ExecuteScalar($@"
                                         UPDATE [Statement] 
                                             SET [CreatedAtDW] = '{EscapeSqlText(table.Value.create_date)}', [UpdatedAtDW] = '{EscapeSqlText(table.Value.modify_date)}' 
                                         WHERE 
@@ -410,10 +410,10 @@ namespace EvveRo
 										SELECT [StatementID] FROM [Statement] 
 										WHERE [Name_Statement] = '{EscapeSqlText(table.Value.name)}' AND [VersionSequential] = 0 AND Entity_Key = {Default.vEntity_Key}");
 
-                    if (statemnt_id > 0)
+                    if (statementId > 0)
                     {
-                        Default.dicStatement[statemnt_id].vStatement_UpdatedAtDW = table.Value.modify_date;
-                        Default.dicStatement[statemnt_id].Work_UI_IsEditing = true;
+                        Default.dicStatement[statementId].vStatement_UpdatedAtDW = table.Value.modify_date;
+                        Default.dicStatement[statementId].Work_UI_IsEditing = true;
                     }
                 }
             }

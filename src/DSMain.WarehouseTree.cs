@@ -111,15 +111,15 @@ namespace EvveRo
                                 tooltip = "SQL Scripts: " + item.Value.vStatement_Name_Statement;
                                 break;
                         }
-                        TreeNode tvd = new TreeNode(tableName, iconCodeTable, iconCodeTable)
+                        TreeNode tableNode = new TreeNode(tableName, iconCodeTable, iconCodeTable)
                         {
                             Name = item.Value.vStatement_ID.ToString(),
                             ToolTipText = string.Format("ID: {0}{1}{2}", item.Key, DSConstantArea.gAppCstLineSkip, tooltip)
                         };
                         // The placeholder child gives the node an expand glyph before any columns
                         // are listed.
-                        if (showColumns) tvd.Nodes.Add(new TreeNode(LOADING_TEXT_NODE, 1, 1) { Name = LOADING_TEXT_NODE });
-                        tvwMain.Nodes.Add(tvd);
+                        if (showColumns) tableNode.Nodes.Add(new TreeNode(LOADING_TEXT_NODE, 1, 1) { Name = LOADING_TEXT_NODE });
+                        tvwMain.Nodes.Add(tableNode);
                     }  
                 }
             }
@@ -453,14 +453,14 @@ namespace EvveRo
 
             // Level 1 nodes match the text case-insensitively. A level 0 node is searched only
             // when the part after its first '-' equals the schema exactly.
-            bool founded = false;
+            bool found = false;
             foreach (TreeNode node in nodes)
             {
-                if (node.Level == 1) founded = node.Text.ToLower().Equals(textToFind.ToLower());
-                else if (node.Level == 0 && node.Nodes.Count > 0 && node.Text.Split(new char[] { '-' })[1].Trim().Equals(schema)) founded = FindNodeText(node.Nodes, textToFind, schema);
-                if (founded) break;
+                if (node.Level == 1) found = node.Text.ToLower().Equals(textToFind.ToLower());
+                else if (node.Level == 0 && node.Nodes.Count > 0 && node.Text.Split(new char[] { '-' })[1].Trim().Equals(schema)) found = FindNodeText(node.Nodes, textToFind, schema);
+                if (found) break;
             }
-            return founded;
+            return found;
         }
 
         /// <summary>

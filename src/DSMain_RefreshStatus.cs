@@ -418,17 +418,17 @@ namespace EvveRo
 
                         if (selectedNode.Parent != null)
                         {
-                            var xDesign1 = new DSDesign();
+                            var designForm = new DSDesign();
 
-                            xDesign1.CurrentTreeNode = tvwDWTables.SelectedNode.Level == 1 ? tvwDWTables.SelectedNode : tvwDWTables.SelectedNode.Parent;
-                            xDesign1.tPK = tPK.Text;
+                            designForm.CurrentTreeNode = tvwDWTables.SelectedNode.Level == 1 ? tvwDWTables.SelectedNode : tvwDWTables.SelectedNode.Parent;
+                            designForm.tPK = tPK.Text;
 
                             DSDesign.tQueryProp = TQuery.Text;
                             DSDesign.SourceTableForDW = tvwSourceTables;
 
                             // The primary key warning shows only when LlControl is 3 and the
                             // design has no primary key text.
-                            PKRequired.Visible = (LlControl == 3) && string.IsNullOrEmpty(xDesign1.tPK);
+                            PKRequired.Visible = (LlControl == 3) && string.IsNullOrEmpty(designForm.tPK);
                         }
 
                         b_Upload.Enabled = true;
@@ -508,8 +508,8 @@ namespace EvveRo
                 }
 
                 // With no metadata for this data source, the card shows zero tables.
-                var anzDt = Default.metadataObj != null && Default.metadataObj.ContainsKey(selectedDSkey) ? Default.metadataObj[selectedDSkey].tables.Count : 0;
-                var dsCard = DSToolkit.GetDsCard(dt, anzDt);
+                var tableCount = Default.metadataObj != null && Default.metadataObj.ContainsKey(selectedDSkey) ? Default.metadataObj[selectedDSkey].tables.Count : 0;
+                var dsCard = DSToolkit.GetDsCard(dt, tableCount);
 
                 tvwSourceTables.SelectedNode.ToolTipText = dsCard;
                 tvwSourceTables.SelectedNode.Text = dt.vDataSource_Alias;
