@@ -184,10 +184,9 @@ namespace EvveRo
                     {
                         if (((TreeNode)ctn).ImageIndex == DSMain.IconCode_Refresh)
                         {
-                            int iconre;
                             ((TreeNode)ctn).SelectedImageIndex =
                             ((TreeNode)ctn).ImageIndex =
-                                iconre = DSMain.ChooseDWIconTableCode(Default.dicStatement[int.Parse(((TreeNode)ctn).Name)], false);
+                                DSMain.ChooseDWIconTableCode(Default.dicStatement[int.Parse(((TreeNode)ctn).Name)], false);
                         }
                     }
                 }

@@ -72,7 +72,6 @@ namespace EvveRo
                                 if (!sInputOData.EndsWith(@"/"))
                                     sInputOData = sInputOData.Trim() + @"/";
                                 //
-                                string teste = string.Empty;
                                 _sTableName = qOdata;
                                 if (!(_sTableName).Contains(@"$top"))
                                 {
