@@ -35,7 +35,7 @@ namespace EvveRo
                     return;
                 }
                 /// Check for the editing condition
-                if (Editmode == 1 || StatementModify)
+                if (Editmode == Edition || StatementModify)
                 {
                     // Yes saves the current statement. If it is still in edit mode 1 after saving,
                     // the add stops there. No cancels the add.
@@ -46,7 +46,7 @@ namespace EvveRo
                         // The node name holds the statement id. A non-numeric name makes int.Parse
                         // throw, and the outer catch logs it.
                         this.SaveInMemory(int.Parse(this.tvwDWTables.SelectedNode.Name));
-                        if (Editmode == 1)
+                        if (Editmode == Edition)
                         {
                             return;
                         }
@@ -108,7 +108,7 @@ namespace EvveRo
                 int nIconCode;
                 // Icon 1 means a table. The object type becomes 1 for icon 1 and 7 for any other
                 // icon.
-                nIconCode = 1;
+                nIconCode = Iconcode_DS_Table;
                 
 
                 if (obj == "view")
@@ -159,7 +159,7 @@ namespace EvveRo
                     vStatement_SourceTargetColumns = string.Empty,
                     vStatement_StatementType = QlStatementTypeMode,
                     vStatement_DataSource_Key = Default.CurrentDataSourceKeyDW,
-                    vStatement_ObjectType = (nIconCode == 1) ? 1 : 7,
+                    vStatement_ObjectType = (nIconCode == Iconcode_DS_Table) ? 1 : 7,
                     TargetTableName = teditname.Text,
                     TargetSchemaName = string.Empty,
                     Work_UI_IsEditing = true,
@@ -170,7 +170,7 @@ namespace EvveRo
                 // logs it after the tree node has been added.
                 Default.dicStatement.Add(nNodeKeyId, newStatement);
 
-                Editmode = 2;
+                Editmode = EditSaved;
 
                 // A failure to find the node clears the selection instead of aborting the add.
                 try
@@ -185,7 +185,7 @@ namespace EvveRo
 
                 // The reselect below looks up the root keyed by the current DW data source. If the
                 // node was added elsewhere, the lookup yields null and the outer catch handles it.
-                Editmode = 2;
+                Editmode = EditSaved;
                 
                 /// Forca para selecionar o node novo para evitar conseucencias futuras
                 tvwDWTables.SelectedNode =
@@ -283,7 +283,7 @@ namespace EvveRo
 
                 // Leaves the form in edit mode 1 with changes pending. The next add or duplicate
                 // therefore asks for confirmation first.
-                Editmode = 1;
+                Editmode = Edition;
                 this.StatementModify = true;
                 Edit_display();
                 IsCreated = tTableNamebyISCreate;
@@ -316,7 +316,7 @@ namespace EvveRo
 
             try
             {
-                if (Editmode == 1 || this.StatementModify)
+                if (Editmode == Edition || this.StatementModify)
                 {
                     // Same confirmation as in AddObject. Yes saves, and the duplicate only
                     // continues if edit mode is no longer 1.
@@ -325,7 +325,7 @@ namespace EvveRo
                                                         MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                     {
                         this.SaveInMemory(int.Parse(this.tvwDWTables.SelectedNode.Name));
-                        if (Editmode == 1)
+                        if (Editmode == Edition)
                         {
                             return;
                         }
@@ -352,7 +352,7 @@ namespace EvveRo
 
                 copyCount = 0;
 
-                if (Editmode != 1 && LastSelectedStatementID >= 0)
+                if (Editmode != Edition && LastSelectedStatementID >= 0)
                 {
                     /// Check for the exclusive lock for the statement 
                     if (Default.gAppFlagLockedmode && !Default.User_Lock(Default.vEntity_Key, Default.gAppFlagLockAtivate))
@@ -485,7 +485,7 @@ namespace EvveRo
 
 
                         //Save the current environment
-                        Editmode = 2;
+                        Editmode = EditSaved;
                         // LastSelectedStatementID now points at the copy. The schema lookup below
                         // therefore reads the TargetSchemaName copied from the source statement.
                         SelectedStatementID = tNewStatementKey;

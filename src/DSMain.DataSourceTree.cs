@@ -65,7 +65,7 @@ namespace EvveRo
                     if (DSVariableArea.HasDataSourceChange)
                     {
                         ReloadMetadataTablesDisplay(0);
-                        Editmode = 2;
+                        Editmode = EditSaved;
                     }
                     switch (dealingprotocol.RequestCode)
                     {
@@ -157,7 +157,7 @@ namespace EvveRo
             try
             {
                 ReprintDWNode(dealingProtocol.ObjectType, dealingProtocol.ObjectID);
-                Editmode = 2;
+                Editmode = EditSaved;
                 fixLoadingIconDW();
             }
             catch (Exception ex)
@@ -228,7 +228,7 @@ namespace EvveRo
                 AddDataSourceNodesUsingDicDatasource();
                 DSMetaData.Save();
             }
-            Editmode = 0;
+            Editmode = unedited;
             Edit_display();
         }
         /// <summary>

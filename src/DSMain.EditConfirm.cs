@@ -424,7 +424,7 @@ public partial class DSMain : Form
 			Default.dicStatement[stmId].vStamentColumnsList.Clear();
 			Default.dicStatement[stmId].Work_UI_IsStructModify = (Default.dicStatement[stmId].Work_UI_IsEditing = StatementModify);
 		}
-		Editmode = 2;
+		Editmode = EditSaved;
 		if (LastSelectedStatementID == -1)
 		{
 			LastSelectedStatementID = ((tvwDWTables.SelectedNode != null) ? int.Parse(tvwDWTables.SelectedNode.Name) : (-1));
@@ -480,7 +480,7 @@ public partial class DSMain : Form
 				TreeNode selectedNode = tvwDWTables.SelectedNode;
 				tvwDWTables.SelectedNode = selectedNode;
 			}
-			Editmode = 2;
+			Editmode = EditSaved;
 			StatementStatus = 1;
 			Edit_display();
 			if (IsParse)
@@ -628,7 +628,7 @@ public partial class DSMain : Form
 				}
 				Default.ConvetColumn.Clear();
 				Default.ChangLstColumn.Clear();
-				Editmode = 0;
+				Editmode = unedited;
 				lSchemaname.Text = string.Empty;
 				int parentDsKey = int.Parse(node.Parent.Name);
 				if (Default.metadataObj.ContainsKey(parentDsKey) && Default.metadataObj[parentDsKey].tables.ContainsKey(node.Name) && Default.metadataObj[parentDsKey].tables[node.Name].fields.Count == 0)
@@ -637,7 +637,7 @@ public partial class DSMain : Form
 					return;
 				}
 				// Only a sync from a node showing the view icon (50) adds the table as a viewer.
-				bool setAsViewer = _isSync && node.ImageIndex == 50;
+				bool setAsViewer = _isSync && node.ImageIndex == Iconcode_DS_View;
 				int newStmId = AddDataSourceTableToDataWarehouse(node, setAsViewer, updatedAtDW);
 				if (newStmId <= 0)
 				{
@@ -669,7 +669,7 @@ public partial class DSMain : Form
 						}
 						// Only columns with icon 7 go into the mapping and the key list. All other
 						// columns are skipped.
-						if (columnNode.ImageIndex != 7)
+						if (columnNode.ImageIndex != IconCode_ColumnPKBs)
 						{
 							continue;
 						}
@@ -679,12 +679,12 @@ public partial class DSMain : Form
 							// Notes becomes "Notes|varchar(50)|CAST(Notes AS varchar(50))|1|0;".
 							// Other columns leave type and expression empty.
 							stringBuilder.Append(columnName + "|varchar(50)|CAST(" + columnName + " AS varchar(50))|1|0;");
-							columnNode.SelectedImageIndex = (columnNode.ImageIndex = 8);
+							columnNode.SelectedImageIndex = (columnNode.ImageIndex = IconCode_ColumnPKMd);
 							columnNode.Text = columnNode.Text.Replace("char(max)", "char(50)");
 						}
 						else
 						{
-							columnNode.SelectedImageIndex = (columnNode.ImageIndex = 7);
+							columnNode.SelectedImageIndex = (columnNode.ImageIndex = IconCode_ColumnPKBs);
 							stringBuilder.Append(columnName + "|||1|0;");
 						}
 						if (stmId < 0)

@@ -524,7 +524,7 @@ namespace EvveRo
 
             // Edit tracking runs only with an item selected and outside edit mode 1. The other
             // cOptionValue handlers use the same guard.
-            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != 1)
+            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != Edition)
             {
                 this.EditStatementChecked(); 
             }
@@ -532,7 +532,7 @@ namespace EvveRo
 
         private void cOptionValue_Leave(object sender, EventArgs e)
         {
-            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != 1)
+            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != Edition)
             {
                 this.EditStatementChecked(); 
             }
@@ -650,7 +650,7 @@ namespace EvveRo
                 sUICTUpsert = cUpdatedate.Text;
             }
 
-            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != 1)
+            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != Edition)
             {
                 this.EditStatementChecked(); 
             }
@@ -660,7 +660,7 @@ namespace EvveRo
 
         private void cOptionValue_ValueMemberChanged(object sender, EventArgs e)
         {
-            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != 1)
+            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != Edition)
             {
                 this.EditStatementChecked();
             }
@@ -668,7 +668,7 @@ namespace EvveRo
 
         private void cOptionValue_Validated(object sender, EventArgs e)
         {
-            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != 1)
+            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != Edition)
             {
                 this.EditStatementChecked();
             }
@@ -679,7 +679,7 @@ namespace EvveRo
 
             // KeyPress fires before the typed character reaches the box, so the check sees the
             // selection as it was before the key.
-            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != 1)
+            if (cOptionValue.SelectedIndex >= 0 && this.Editmode != Edition)
             {                
                 this.EditStatementChecked();
             }
@@ -805,7 +805,7 @@ namespace EvveRo
 
             try
             {
-                if (this.Editmode != 30)
+                if (this.Editmode != EditCommited)
                 {
                     // Pending changes are saved before settings open, unless Editmode is 30.
                     PSaveAll();
@@ -862,7 +862,7 @@ namespace EvveRo
 
             // A pending edit must be confirmed before a table is added. Answering No cancels the
             // add.
-            if (this.Editmode == 1 || this.StatementModify)
+            if (this.Editmode == Edition || this.StatementModify)
             {
                 if (MessageBox.Show("Confirm changes and Add Table?", this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == System.Windows.Forms.DialogResult.Yes)
                 {
@@ -870,7 +870,7 @@ namespace EvveRo
                     // after saving, the add stops.
                     SaveInMemory(int.Parse(tvwDWTables.SelectedNode.Name));
 
-                    if (this.Editmode == 1)
+                    if (this.Editmode == Edition)
                     {
                         return;
                     }
@@ -958,7 +958,7 @@ namespace EvveRo
 
         private void TQuery_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Control && this.Editmode == 1)
+            if (e.Control && this.Editmode == Edition)
             {
                 // KeyData must equal Ctrl+O exactly, so Ctrl+Shift+O does not confirm. Other Ctrl
                 // keys in edit mode 1 are ignored here.

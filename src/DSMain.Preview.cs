@@ -328,7 +328,7 @@ namespace EvveRo
                     Default.DSUtilLog(MainConnector.MetaDataSystem.Message_Unable_Connect, "", DSC.DSConstantArea.ETLExecutableName, IconCode_append, false, false, false, true);
                     return;
                 }
-                if (StatementStatus > 0 || Editmode != 30)
+                if (StatementStatus > 0 || Editmode != EditCommited)
                 {
                     bSaveAllAsync();
                 }
@@ -473,14 +473,14 @@ namespace EvveRo
                 EditStatementChecked();
                 if (int.Parse(Default.dicStatement[LastSelectedStatementID].vStatement_LoadType) == 2 || int.Parse(Default.dicStatement[LastSelectedStatementID].vStatement_LoadType) == 3)
                 {
-                    if ((Editmode != 0)
+                    if ((Editmode != unedited)
                         && (LastSelectedStatementID > -1)
                         && ((DSToolkitBase.DSLowerUnBracket(Default.dicStatement[LastSelectedStatementID].vStatement_LoadUKColumns.Trim()) != DSToolkitBase.DSLowerUnBracket(tPK.Text.ToString().Trim()))
                         || (DSToolkitBase.DSLowerUnBracket(sUICTReplace.Trim()) != DSToolkitBase.DSLowerUnBracket(cUpdatedate.Text.ToString().Trim()))
                         || (cUpdatedate.Text.ToString().Trim() == "")))
                     {
                         MessageBox.Show("Please enter the control fields, this load format needs this information.", this.Text.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                        Editmode = 1;
+                        Editmode = Edition;
                     }
                 }
 

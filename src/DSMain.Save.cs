@@ -37,7 +37,7 @@ namespace EvveRo
 
         private void Form_Close_Click(object sender, EventArgs e)
         {
-            if (!bBack.Visible && Default.gAppFlagLockedmode && Editmode != 30 && (StatementStatus > 0 || Editmode == 1))
+            if (!bBack.Visible && Default.gAppFlagLockedmode && Editmode != EditCommited && (StatementStatus > 0 || Editmode == Edition))
             {
                 if (MessageBox.Show("Leave without saving ?", Text.ToString(), MessageBoxButtons.YesNo,
                         MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.No)
@@ -111,9 +111,9 @@ namespace EvveRo
             }
 
             // Editmode 30 is the value set after a save, so a just-saved form skips the prompt.
-            if (Default.gAppFlagLockedmode && Editmode != 30 && !_leaveConfirmed)
+            if (Default.gAppFlagLockedmode && Editmode != EditCommited && !_leaveConfirmed)
             {
-                if (StatementStatus > 0 || Editmode == 1)
+                if (StatementStatus > 0 || Editmode == Edition)
                 {
 
                     if (MessageBox.Show("Leave without saving ?", Text.ToString(), MessageBoxButtons.YesNo,
@@ -162,7 +162,7 @@ namespace EvveRo
             try
             {
                 _saveAborted = false;
-                if ((Editmode == 1) || StatementModify)
+                if ((Editmode == Edition) || StatementModify)
                 {
 
                     if (MessageBox.Show("Do you want to confirm the changes to Table " +
@@ -175,7 +175,7 @@ namespace EvveRo
                     }
 
                     Confirm();
-                    if (Editmode == 1)
+                    if (Editmode == Edition)
                         return;
                 }
 
@@ -244,7 +244,7 @@ namespace EvveRo
                     {
                         if (Default.User_Lock(Default.vEntity_Key, Default.gAppFlagLockAtivate))
                         {
-                            if ((Default.gAppFlagLockedmode) && ((StatementStatus > 0) || (Editmode == 1)))
+                            if ((Default.gAppFlagLockedmode) && ((StatementStatus > 0) || (Editmode == Edition)))
                             {
                                 lTurnOffBuildColumnsList();
 
@@ -268,7 +268,7 @@ namespace EvveRo
                 // Reset even when no structural change was found, so the form leaves edit state
                 // after every completed pass.
                 StatementStatus = 0;
-                Editmode = 30;
+                Editmode = EditCommited;
             }
             catch (Exception ex)
             {
@@ -345,7 +345,7 @@ namespace EvveRo
 
                 if (!CanProceedWithSave())
                 {
-                    if (StatementStatus > 0 || Editmode == 1) Default.gAppFlagLockedmode = false;
+                    if (StatementStatus > 0 || Editmode == Edition) Default.gAppFlagLockedmode = false;
                     return false;
                 }
 
@@ -392,7 +392,7 @@ namespace EvveRo
             {
                 // The connection failure is only logged when there are unsaved changes, but the
                 // save is refused in every case.
-                if (StatementStatus > 0 || Editmode == 1)
+                if (StatementStatus > 0 || Editmode == Edition)
                     Default.DSUtilLog(MainConnector.MetaDataSystem.Message_Unable_Connect,
                         "",
                         DSConstantArea.ETLExecutableName, IconCode_append);                
@@ -408,7 +408,7 @@ namespace EvveRo
             // pending-change test, so the lock is taken even when nothing is pending.
             return Default.gAppFlagLockedmode &&
                    Default.User_Lock(Default.vEntity_Key, Default.gAppFlagLockAtivate) &&
-                   (StatementStatus > 0 || Editmode == 1);
+                   (StatementStatus > 0 || Editmode == Edition);
         }
 
         private void PerformSaveOperations()
@@ -583,7 +583,7 @@ namespace EvveRo
 
         private void UpdateUIAfterSave()
         {
-            Editmode = 30;
+            Editmode = EditCommited;
             Edit_display();
             tNotificationandAccessControl.Start();
 
@@ -796,7 +796,7 @@ namespace EvveRo
 
 
                 // Verifica se a instrução foi modificada e permite confirmar ou cancelar a alteração da instrução
-                if ((Editmode == 1) || StatementModify)
+                if ((Editmode == Edition) || StatementModify)
                 {
                     if (MessageBox.Show("Do you want to confirm the changes to Table " +
                                         (Default.dicStatement.TryGetValue(LastSelectedStatementID, out var lastStatement) ? lastStatement.vStatement_Name_Statement : tQname.Text.Trim()) +
@@ -804,9 +804,9 @@ namespace EvveRo
                             MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                     {
                         Confirm();
-                        if (Editmode == 1)
+                        if (Editmode == Edition)
                         {
-                            Editmode = 0;
+                            Editmode = unedited;
                             SelectedStatementID = LastSelectedStatementID;
 
                         }
@@ -815,7 +815,7 @@ namespace EvveRo
                     {
                         // Editmode 0 makes TransferMemo2UI run for the previously selected
                         // statement below.
-                        Editmode = 0;
+                        Editmode = unedited;
                     }
 
 
@@ -824,7 +824,7 @@ namespace EvveRo
                     // Change handlers are suppressed so that setting SelectedNode does not
                     // re-enter this method.
                     tvwDWTables.SelectedNode = GetTreeNodeStatement(SelectedStatementID);
-                    if (Editmode == 0)
+                    if (Editmode == unedited)
                         TransferMemo2UI(LastSelectedStatementID);
 
                     if (tvwDWTables.SelectedNode != null)

@@ -102,7 +102,7 @@ namespace EvveRo
         private void SetLastSelectedIndex()
         {
             // Only records a statement when none is stored yet (-1); an existing value is kept.
-            if ((Editmode == 0) && (LastSelectedStatementID == -1))
+            if ((Editmode == unedited) && (LastSelectedStatementID == -1))
             {
                 if (tvwDWTables.SelectedNode != null)
                     LastSelectedStatementID = GetStatementIDfromTvwDW((int)TreeLevel.TableLevel);

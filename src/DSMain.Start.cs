@@ -275,16 +275,16 @@ namespace EvveRo
             tvwDWTables.ImageList = TreeViewFastImageList;
 
             tSearch.Visible = false;
-            Editmode = 2;
+            Editmode = EditSaved;
             RedrawMain();
             TQuery.Text = lSchemaname.Text = String.Empty;
             ClearUpdatedate_SelectedIndex();
             cOptionValue.Items.Clear();
             sWTitle = lCentral.Text;
             AllClearNodes();
-            Editmode = 0;
+            Editmode = unedited;
             Edit_display();
-            Editmode = 0;
+            Editmode = unedited;
             if (tvwSourceTables.SelectedNode == null)
             {
                 SetDSButtonsState(false, false, false, false, false);
@@ -814,7 +814,7 @@ namespace EvveRo
                 return;
             }
 
-            if ((Editmode == 1) || (StatementModify == true))
+            if ((Editmode == Edition) || (StatementModify == true))
             {
                 if (MessageBox.Show("Confirm changes and Add Table?", this.Text.ToString(), MessageBoxButtons.YesNo,
                 MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
@@ -822,7 +822,7 @@ namespace EvveRo
                     // The selected warehouse node's Name must parse as an int. If edit mode stays
                     // 1 after saving, the table is not added.
                     SaveInMemory(int.Parse(tvwDWTables.SelectedNode.Name));
-                    if (Editmode == 1)
+                    if (Editmode == Edition)
                     {
                         return;
                     }

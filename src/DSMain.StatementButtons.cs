@@ -44,12 +44,12 @@ namespace EvveRo
                 {
 					// Pending edits must be confirmed before deleting. If SaveInMemory leaves the
 					// form in mode 1, the delete stops there.
-					if (this.Editmode == 1 || StatementModify)
+					if (this.Editmode == Edition || StatementModify)
 					{
 						if (MessageBox.Show(@"Confirm changes and Delete Object?", this.Text.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
 						{
 							SaveInMemory(Int32.Parse(nodeToDelete.Name));
-							if (this.Editmode == 1)
+							if (this.Editmode == Edition)
                             {
 								return;
                             }
@@ -214,7 +214,7 @@ namespace EvveRo
 			// Runs for every selected node, header or child, and leaves the form in mode 2.
 			bSaveall.Enabled = true;
 			this.StatementStatus = 1;
-			this.Editmode = 2; Edit_display(); // Change mode 2
+			this.Editmode = EditSaved; Edit_display(); // Change mode 2
 		}
 
 		
@@ -300,7 +300,7 @@ namespace EvveRo
             // Acts only outside edit mode 1, once a statement has been selected, and while a table
             // node is selected (Mono validates this box on closing the window even when it never had
             // focus, whatever node is selected then).
-            if (this.Editmode != 1 && LastSelectedStatementID >= 0 && tvwDWTables.SelectedNode?.Level == 1)
+            if (this.Editmode != Edition && LastSelectedStatementID >= 0 && tvwDWTables.SelectedNode?.Level == 1)
             {
                 if (String.IsNullOrEmpty(teditname.Text.ToString().Trim()))
                 {
@@ -322,7 +322,7 @@ namespace EvveRo
                 {
                     this.StatementStatus = 1;
                     TransferRename(LastSelectedStatementID, teditname.Text.ToString().Trim());
-                    this.Editmode = 2;
+                    this.Editmode = EditSaved;
                     // The ID is read again from the tree after the rename, and both IDs are synced
                     // to it.
                     SelectedStatementID = GetStatementIDfromTvwDW(this.StatementStatus);
@@ -342,7 +342,7 @@ namespace EvveRo
 			if (e.KeyData == Keys.Escape)
 			{
 				// Escape leaves the rename box without applying the name.
-				this.Editmode = 2; teditname.Visible = false; Edit_display(); // Change mode 2
+				this.Editmode = EditSaved; teditname.Visible = false; Edit_display(); // Change mode 2
 			}
 
 		}
@@ -385,12 +385,12 @@ namespace EvveRo
 			
 			// Same confirm-and-save rule as Delete_Click. Staying in mode 1 after the save cancels
 			// the preview.
-			if (this.Editmode == 1 || StatementModify)
+			if (this.Editmode == Edition || StatementModify)
 			{
 				if (MessageBox.Show("Confirm changes and open Preview ?", this.Text.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
 				{
 					SaveInMemory(_selectedIndex);
-					if (this.Editmode == 1)
+					if (this.Editmode == Edition)
                     {
 						return;
                     }

@@ -168,12 +168,12 @@ namespace EvveRo
             {
                 // With unsaved edits, Yes saves the selected DW node, which must not be null. If
                 // Editmode is still 1 afterwards, the form is not opened.
-                if (Editmode == 1 || StatementModify)
+                if (Editmode == Edition || StatementModify)
                 {
                     if (MessageBox.Show("Confirm changes and open Export Structure Form?", this.Text.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                     {
                         SaveInMemory(int.Parse(tvwDWTables.SelectedNode.Name));
-                        if (Editmode == 1) return;
+                        if (Editmode == Edition) return;
                     }
                     else
                         return;
@@ -579,12 +579,12 @@ namespace EvveRo
         /// </summary>
         private void importStructureToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            if (Editmode == 1 || StatementModify)
+            if (Editmode == Edition || StatementModify)
             {
                 if (MessageBox.Show("Confirm changes and open Import Structure Form?", this.Text.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                 {
                     SaveInMemory(int.Parse(tvwDWTables.SelectedNode.Name));
-                    if (Editmode == 1) return;
+                    if (Editmode == Edition) return;
                 }
                 else
                     return;

@@ -145,7 +145,7 @@ namespace EvveRo
 
             // Ctrl+S saves only when a statement is pending or the edit mode is anything other
             // than 30.
-            if (StatementStatus > 0 || Editmode != 30)
+            if (StatementStatus > 0 || Editmode != EditCommited)
             {
                 if (e.KeyData == (Keys.Control | Keys.S))
                 {
@@ -354,7 +354,7 @@ namespace EvveRo
                         // The selected node name is parsed as the statement key that SaveInMemory
                         // saves.
                         SaveInMemory(int.Parse(statementNode.Name));
-                        if (Editmode == 1 )
+                        if (Editmode == Edition )
                         {
                             return;
                         }
@@ -365,7 +365,7 @@ namespace EvveRo
                     }
                     // Editmode is set to 1 before the toggle, so the following steps treat the
                     // table as being edited.
-                    Editmode = 1;
+                    Editmode = Edition;
                     if (bFreeze == false)
                     {
                         bFreeze = true;
@@ -382,13 +382,13 @@ namespace EvveRo
                         // Editmode was set to 1 just above, so Confirm runs every time the freeze
                         // flag changes. The check below only matches if Confirm has set Editmode
                         // back to 0.
-                        if (Editmode == 1)
+                        if (Editmode == Edition)
                         {
                             Confirm();
                         }
-                        if (Editmode == 0)
+                        if (Editmode == unedited)
                         {
-                            Editmode = 2;
+                            Editmode = EditSaved;
                             StatementStatus = 1;
                         }
                         Edit_display();
@@ -439,12 +439,12 @@ namespace EvveRo
         }
         void Collapse_Click(object sender, EventArgs e)
         {
-            if (Editmode == 1 || StatementModify == true)
+            if (Editmode == Edition || StatementModify == true)
             {
                 if (MessageBox.Show("Confirm changes and Collapse Tree?", this.Text.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                 {
                     SaveInMemory(int.Parse(tvwDWTables.SelectedNode.Name));
-                    if (Editmode == 1 )
+                    if (Editmode == Edition )
                     {
                         return;
                     }
@@ -459,12 +459,12 @@ namespace EvveRo
         }
         void Expand_Click(object sender, EventArgs e)
         {
-            if (Editmode == 1 || StatementModify == true)
+            if (Editmode == Edition || StatementModify == true)
             {
                 if (MessageBox.Show("Confirm changes and Expand Tree?", this.Text.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                 {
                     SaveInMemory(int.Parse(tvwDWTables.SelectedNode.Name));
-                    if (Editmode == 1 )
+                    if (Editmode == Edition )
                     {
                         return;
                     }
@@ -520,14 +520,14 @@ namespace EvveRo
                 }
 
 
-                if (Editmode == 1 || StatementModify == true)
+                if (Editmode == Edition || StatementModify == true)
                 {
                     if (MessageBox.Show("Confirm changes and open Design ?", this.Text.ToString(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                     {
                         SaveInMemory(int.Parse(currentTreeNode.Name));
                         // SaveInMemory may leave Editmode at 1. When it does, Design is not
                         // opened, and the same check guards Collapse, Expand and Freeze.
-                        if (Editmode == 1 )
+                        if (Editmode == Edition )
                         {
                             return;
                         }
@@ -637,7 +637,7 @@ namespace EvveRo
 
                 // The save runs with parsing forced off, and the user's parse setting is put back
                 // afterwards.
-                if (Editmode != 30)
+                if (Editmode != EditCommited)
                 {
                     // no parser for this
                     bool IsParse_Backup = IsParse;

@@ -322,23 +322,23 @@ namespace EvveRo
                         // leaves Editmode at 1 the save did not finish, so the add stops.
                         // Answering No reloads the last selected statement and drops the edits.
                         if (IsSync()) Confirm();
-                        else if (Editmode == 1 || StatementModify)
+                        else if (Editmode == Edition || StatementModify)
                         {
                             if (MessageBox.Show("Do you want to confirm the changes to Table " + tQname.Text.ToString().Trim() + "?", this.Text.ToString(), MessageBoxButtons.YesNo,
                                   MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                             {
                                 Confirm();// Will save the change in the edit tabpage and set Editmode as zero
-                                if (Editmode == 1) return 0;
+                                if (Editmode == Edition) return 0;
                             }
                             else
                             {
-                                if (LastSelectedStatementID > -1) { Editmode = 0; TransferMemo2UI(LastSelectedStatementID); }
+                                if (LastSelectedStatementID > -1) { Editmode = unedited; TransferMemo2UI(LastSelectedStatementID); }
                             }
                         }
 
                         // #Statement - new instance for the statement dictonary - transfer the source table (code) to the statement definitions dictonary
                         #region TQuery
-                        Editmode = 0; ClearUpdatedate_SelectedIndex();
+                        Editmode = unedited; ClearUpdatedate_SelectedIndex();
                         DisableCOptionSelectedIndexChangedRun();// Supress delegates when it's necessary 
                         cOptionValue.Text = tPK.Text = string.Empty; rLTRPC.Enabled = rLTRWC.Enabled = rLTUPD.Enabled = rLTAPP.Enabled = cUpdatedate.Enabled = TQuery.Enabled = true;
                         EnableCOptionSelectedIndexChangedRun();// Sets back the delegates
@@ -419,7 +419,7 @@ namespace EvveRo
                 }
                 // The flag makes the rLTRPC change handler skip this programmatic check.
                 _suppressRLTRPCCheckedChanged = true; rLTRPC.Checked = true; _suppressRLTRPCCheckedChanged = false;
-                Editmode = 0; tQname.Text = tableLocalisedName;
+                Editmode = unedited; tQname.Text = tableLocalisedName;
             }
             else if (DatabaseObjects.MainConnector.MetaDataSystem.ConnectionFailure) Default.DSUtilLog(DatabaseObjects.MainConnector.MetaDataSystem.Message_Unable_Connect, "",
              DSConstantArea.ETLExecutableName, IconCode_append, false, false, false, true);

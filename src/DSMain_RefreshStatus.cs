@@ -109,12 +109,12 @@ namespace EvveRo
 
                 // && binds tighter than ||. This saves when StatementStatus > 0, or when Editmode
                 // is neither 30 nor 0.
-                if (StatementStatus > 0 || Editmode != 30 && Editmode != 0) bSaveAllAsync();
+                if (StatementStatus > 0 || Editmode != EditCommited && Editmode != unedited) bSaveAllAsync();
 
                 try
                 {
                     DSInstanceControl.StartInstance();
-                    if (Editmode != 30) PSaveAll();
+                    if (Editmode != EditCommited) PSaveAll();
 
                     RefreshControl.Job_Key_Active = string.Empty;
                     Default.vRefreshSchedule_Job_Key.Clear();
@@ -126,7 +126,7 @@ namespace EvveRo
 
                     // Refresh steps are built and dispatched only in edit mode 30. In any other
                     // mode this call only saves.
-                    if (Editmode == 30)
+                    if (Editmode == EditCommited)
                     {
                         RefreshControl.RFSH121Name.Clear();
                         RefreshControl.RFSH121Type.Clear();
