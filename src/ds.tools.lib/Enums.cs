@@ -70,7 +70,7 @@ namespace ds.tools.lib
     public enum DSRefreshStatus { Scheduled }
     public enum DSTreeNodeCategory { Section }
     public enum DataWarehouse_ObjectType { API }
-    public enum DsClientRead { FINSECTION_READ = 10 }   // the closing DSSocket.Update of a load (RefreshControl.10.cs): Step 10 closes every row of the run, as ExportProcessSteps.EndOfRun
+    public enum DsClientRead { FINSECTION_READ = 10 }   // the closing DSSocket.Update of a load (RefreshControl.LoadSteps.cs): Step 10 closes every row of the run, as ExportProcessSteps.EndOfRun
     public enum General { UINonLiteMode }
     public enum InstructionType { JobRefreshStep }
     public enum ObjectReturnCat { ReturnOk }
