@@ -21,10 +21,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             {
                 string toutField = string.Empty;
                 string toutType = string.Empty;
-                string hexVarcharsldf = string.Empty;
-                int hexRenbelix_size = 0;
-                int hexRenbelix_precision = 0;
-                int hexRenbelix_scale = 0;
+                string sMpgColumnNativeType = string.Empty;
+                int DSColumnSizeNative = 0;
+                int DSColumnNumericPrecisionNative = 0;
+                int DSColumnNumericScaleNative = 0;
                 string mapFieldName = string.Empty;
                 string mapFieldType = string.Empty;
                 string mapFieldsize = string.Empty;
@@ -152,20 +152,20 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                         // renbelixCountColumns.
                                         if (!stmCurr.Work_LoadFinalStructureinDW.Contains(DSToolkitBase.DSBracket(tMapping["ColumnName"].ToString())))
                                         {
-                                            hexRenbelix_precision = hexRenbelix_size = hexRenbelix_scale = 0;
+                                            DSColumnNumericPrecisionNative = DSColumnSizeNative = DSColumnNumericScaleNative = 0;
                                             mapForignFieldscale = mapForignFieldprecision = mapFieldsize = string.Empty;
                                             toutField = tMapping["ColumnName"].ToString();
                                             // A DBNull in ColumnSize, NumericPrecision or
                                             // NumericScale turns into "" through ToString.
                                             // int.Parse then throws FormatException, which the
                                             // catch below reports as 03041.
-                                            hexRenbelix_size = int.Parse(tMapping["ColumnSize"].ToString());
-                                            hexRenbelix_precision = int.Parse(tMapping["NumericPrecision"].ToString());
-                                            hexRenbelix_scale = int.Parse(tMapping["NumericScale"].ToString());
-                                            hexVarcharsldf = tMapping["DataType"].ToString().ToLower();
+                                            DSColumnSizeNative = int.Parse(tMapping["ColumnSize"].ToString());
+                                            DSColumnNumericPrecisionNative = int.Parse(tMapping["NumericPrecision"].ToString());
+                                            DSColumnNumericScaleNative = int.Parse(tMapping["NumericScale"].ToString());
+                                            sMpgColumnNativeType = tMapping["DataType"].ToString().ToLower();
                                             toutType = string.Empty;
 
-                                            switch (hexVarcharsldf)
+                                            switch (sMpgColumnNativeType)
                                             {
                                                 case "system.string":
                                                 case "system.char":
@@ -174,17 +174,17 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                     // becomes VARCHAR(50) with size 50. A size above
                                                     // 255, or a precision below 1, becomes VARCHAR(MAX)
                                                     // with size -1.
-                                                    if (hexRenbelix_size > 255 || hexRenbelix_precision < 1)
+                                                    if (DSColumnSizeNative > 255 || DSColumnNumericPrecisionNative < 1)
                                                     {
                                                         toutType = "varchar(max)";
-                                                        hexRenbelix_precision = hexRenbelix_scale = 0;
-                                                        hexRenbelix_size = -1;
+                                                        DSColumnNumericPrecisionNative = DSColumnNumericScaleNative = 0;
+                                                        DSColumnSizeNative = -1;
                                                     }
                                                     else
                                                     {
-                                                        toutType = "varchar(" + hexRenbelix_precision + ")";
-                                                        hexRenbelix_size = hexRenbelix_precision;
-                                                        hexRenbelix_precision = hexRenbelix_scale = 0;
+                                                        toutType = "varchar(" + DSColumnNumericPrecisionNative + ")";
+                                                        DSColumnSizeNative = DSColumnNumericPrecisionNative;
+                                                        DSColumnNumericPrecisionNative = DSColumnNumericScaleNative = 0;
                                                     }
                                                     break;
                                                 case "system.date":
@@ -196,11 +196,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                     break;
                                                 case "system.byte[]":
                                                     toutType = "image";
-                                                    hexRenbelix_size = 0;
+                                                    DSColumnSizeNative = 0;
                                                     break;
                                                 case "system.byte":
                                                     toutType = "tinyint";
-                                                    hexRenbelix_size = 0;
+                                                    DSColumnSizeNative = 0;
                                                     break;
                                                 case "system.int16":
                                                     toutType = "smallint";
@@ -224,29 +224,29 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                 // becomes NUMERIC(18, 6). Precision 18 with scale 0
                                                 // becomes NUMERIC(18).
                                                 case "system.numeric":
-                                                    if (hexRenbelix_scale > 0)
+                                                    if (DSColumnNumericScaleNative > 0)
                                                     {
-                                                        hexRenbelix_size = hexRenbelix_scale = 6;
-                                                        toutType = "numeric(" + hexRenbelix_precision + ", " + hexRenbelix_size + ")";
+                                                        DSColumnSizeNative = DSColumnNumericScaleNative = 6;
+                                                        toutType = "numeric(" + DSColumnNumericPrecisionNative + ", " + DSColumnSizeNative + ")";
                                                     }
                                                     else
-                                                        toutType = "numeric(" + hexRenbelix_precision + ")";
+                                                        toutType = "numeric(" + DSColumnNumericPrecisionNative + ")";
                                                     break;
                                                 // This follows the numeric rule: precision 18 with
                                                 // scale 2 becomes DECIMAL(18,6), with size and scale
                                                 // set to 6.
                                                 case "system.decimal":
-                                                    if (hexRenbelix_scale > 0)
+                                                    if (DSColumnNumericScaleNative > 0)
                                                     {
-                                                        toutType = "decimal(" + hexRenbelix_precision + ",6)";
-                                                        hexRenbelix_size = hexRenbelix_scale = 6;
+                                                        toutType = "decimal(" + DSColumnNumericPrecisionNative + ",6)";
+                                                        DSColumnSizeNative = DSColumnNumericScaleNative = 6;
                                                     }
                                                     else
-                                                        toutType = "decimal(" + hexRenbelix_precision + ")";
+                                                        toutType = "decimal(" + DSColumnNumericPrecisionNative + ")";
                                                     break;
                                                 case "system.guid":
                                                     toutType = "uniqueidentifier";
-                                                    hexRenbelix_precision = 0;
+                                                    DSColumnNumericPrecisionNative = 0;
                                                     break;
                                                 // Unrecognised types are logged as a warning and
                                                 // mapped to VARCHAR(255). They end with size -1 and
@@ -254,12 +254,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                 // below override the earlier ones.
                                                 default:
                                                     toutType = "varchar(255)";
-                                                    hexRenbelix_size = hexRenbelix_precision;
-                                                    hexRenbelix_precision = hexRenbelix_scale = 0;
+                                                    DSColumnSizeNative = DSColumnNumericPrecisionNative;
+                                                    DSColumnNumericPrecisionNative = DSColumnNumericScaleNative = 0;
                                                     Default.DSUtilLog(string.Format("[DS Warning : 01056,Excel,{0}] Failed during the table mapping column {1} in table {2}, unexpected format({3}).",
-                                                        DSToolkitBase.LineNumber(255), toutField, Default.DSinfo_TableName, hexVarcharsldf), "", DSConstantArea.ETLExecutableName, 1, true);
-                                                    hexRenbelix_precision = hexRenbelix_scale = 0;
-                                                    hexRenbelix_size = -1;
+                                                        DSToolkitBase.LineNumber(255), toutField, Default.DSinfo_TableName, sMpgColumnNativeType), "", DSConstantArea.ETLExecutableName, 1, true);
+                                                    DSColumnNumericPrecisionNative = DSColumnNumericScaleNative = 0;
+                                                    DSColumnSizeNative = -1;
                                                     break;
                                             }
                                             if (toutType != "")
@@ -280,16 +280,16 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                                                 mapFieldName = toutField.ToString();
                                                 mapFieldType = toutType.ToString();
-                                                mapFieldsize = hexRenbelix_size.ToString();
-                                                mapForignFieldprecision = hexRenbelix_precision.ToString();
-                                                mapForignFieldscale = hexRenbelix_scale.ToString();
+                                                mapFieldsize = DSColumnSizeNative.ToString();
+                                                mapForignFieldprecision = DSColumnNumericPrecisionNative.ToString();
+                                                mapForignFieldscale = DSColumnNumericScaleNative.ToString();
                                                 mapForignFieldKey = Default.DSColumnIsKey;
                                                 // Builds the source type label from the CLR type
                                                 // name. For example, "system.string" with size 50
                                                 // becomes "string(50)", a VARCHAR(MAX) string
                                                 // becomes "string(-1)", and "system.int32" becomes
                                                 // "int32".
-                                                hexVarcharsldf = hexVarcharsldf.ToLower().Replace("system.", "").ToLower() + (hexVarcharsldf.ToLower().Contains("string") && !hexVarcharsldf.ToLower().Contains("(") ? $"({hexRenbelix_size})" : "");
+                                                sMpgColumnNativeType = sMpgColumnNativeType.ToLower().Replace("system.", "").ToLower() + (sMpgColumnNativeType.ToLower().Contains("string") && !sMpgColumnNativeType.ToLower().Contains("(") ? $"({DSColumnSizeNative})" : "");
 
                                                 // The ordinal passed to MappingColumns starts at 1
                                                 // and counts only the columns mapped in this call.
@@ -299,12 +299,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                 // one as integer text.
                                                 DSCMapping.NormalizeLengthPrecisionScale(ref mapForignFieldscale, ref mapForignFieldprecision, ref mapFieldsize);
 
-                                                DSCMapping.MappingColumns(ref stmCurr, renbelixCountColumns, mapFieldName, hexVarcharsldf
+                                                DSCMapping.MappingColumns(ref stmCurr, renbelixCountColumns, mapFieldName, sMpgColumnNativeType
                                                                             , mapFieldType, int.Parse(mapFieldsize), int.Parse(mapForignFieldprecision), int.Parse(mapForignFieldscale), mapForignFieldKey, 0);
                                             }
                                             else
                                                 RefreshControl.MergeMessageResult(string.Format("[DS ERROR : 01056,11,{0}] Failed during the table mapping column {1} in table {2}, unexpected format({3}).",
-                                                    DSToolkitBase.LineNumber(284), mapFieldName, Default.DSinfo_TableName, hexVarcharsldf), false, "");
+                                                    DSToolkitBase.LineNumber(284), mapFieldName, Default.DSinfo_TableName, sMpgColumnNativeType), false, "");
                                         }
                                     }
                                 }
