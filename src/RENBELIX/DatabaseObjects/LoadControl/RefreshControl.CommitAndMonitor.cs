@@ -55,7 +55,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
         /// (AddIndexControl). The union, entity and transformed-id columns lead both column lists.
         /// </summary>
         private static string CommitTemptoTarget(DSDatasource dsd, DSStatement stmCurr, string Load_Definition_ColumnCID, string Load_Name_ColumnCID, string Load_Content_ColumnCID,
-                                                 string Load_Name_Column_TransformedID, string Load_Validate_Column_TransformedID, string Col_Load, string MkUnionIDC1, string Content_Column_UnionIDC2, bool bStandardTable)
+                                                 string Load_Name_Column_TransformedID, string Load_Validate_Column_TransformedID, string Col_Load, string Name_Column_UnionIDC2, string Content_Column_UnionIDC2, bool bStandardTable)
         {
             string ret = (@"[" + DSToolkitBase.DSUnBracket(DSDataWarehouse.TableSchemaName_Out) + @"].[" + DSToolkitBase.DSUnBracket(DSDataWarehouse.TableName_Out) + @"]").Replace("'", "´");
             string sTarget = "[<@CTSCHEMANAME@>].[<@CTTBLNAME@>]";
@@ -63,7 +63,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
             if (Work_JobType == (int)LoadCtrlStrategy.Upsert || Work_JobType == (int)LoadCtrlStrategy.FullKeyRefresh)
             {
-                sMove = MergeTemporaryData(Content_Column_UnionIDC2, MkUnionIDC1, GetUpsert_Conditional(stmCurr), Output_TableName, sTarget, false, stmCurr);
+                sMove = MergeTemporaryData(Content_Column_UnionIDC2, Name_Column_UnionIDC2, GetUpsert_Conditional(stmCurr), Output_TableName, sTarget, false, stmCurr);
             }
             // Without key columns there is nothing to match on, and the rows are inserted: a
             // Replace (2) after its first load replaces the target's rows from the lowest control
@@ -74,7 +74,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                          Work_JobType == (int)LoadCtrlStrategy.Upsert && !Load_Initial && !string.IsNullOrEmpty(stmCurr.Work_DeltaColumnCntrl) ? @"
                                 DELETE FROM " + sTarget + " WHERE " + DSToolkitBase.DSBracket(stmCurr.Work_DeltaColumnCntrl) + " >= (SELECT MIN(" + DSToolkitBase.DSBracket(stmCurr.Work_DeltaColumnCntrl) + ") FROM " + Output_TableName + ");" : @"
                                 TRUNCATE TABLE " + sTarget + ";") + @"
-                                INSERT INTO " + sTarget + @" (" + MkUnionIDC1 + @"<@CTLS_LOAD@>)
+                                INSERT INTO " + sTarget + @" (" + Name_Column_UnionIDC2 + @"<@CTLS_LOAD@>)
                                     SELECT " + Content_Column_UnionIDC2 + @"<@CTCMDMOVE@> FROM " + Output_TableName + @" WITH (NOLOCK);";
             }
 

@@ -51,7 +51,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             string Delta_Conditional_Source_Value_Temp = string.Empty; //Odata Control
             string CheckUK = string.Empty;
             int NChars;
-            int Rgsr = 0;
+            int Attempt = 0;
 
             DSStatement leStatement = Default.dicStatement[StmId];
             DSDatasource lecDT = Default.dicDataSource[leStatement.vStatement_DataSource_Key];
@@ -308,10 +308,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                 }
                 if (IsAbortProcess()) return false;
 
-                // Up to four mapping attempts, with Rgsr running from 0 to 3. A cancellation
+                // Up to four mapping attempts, with Attempt running from 0 to 3. A cancellation
                 // breaks out with MappingIsOk false, which leads to ClearWork and a false return
                 // after the loop.
-                for (Rgsr = 0; Rgsr < 4; Rgsr++)
+                for (Attempt = 0; Attempt < 4; Attempt++)
                 {
                     try
                     {
@@ -330,10 +330,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                     // Retries only. ComandResult is tested before the ClearResult call further
                     // down, so it still holds what the previous pass left.
-                    if (Rgsr > 0)
+                    if (Attempt > 0)
                     {
-                        Default.DSUtilLog(Default.DSinfo_TableName + " Retry #" + Rgsr.ToString().Trim() + " (M).", "_", DSConstantArea.ETLExecutableName, 40, DSLog.bDebug_on, DSLog.bDebug_on);
-                        RefreshUIDisplay.DSTskEvCpLine = "         Retry #" + Rgsr.ToString().Trim() + " - " + Default.DSinfo_TableName;
+                        Default.DSUtilLog(Default.DSinfo_TableName + " Retry #" + Attempt.ToString().Trim() + " (M).", "_", DSConstantArea.ETLExecutableName, 40, DSLog.bDebug_on, DSLog.bDebug_on);
+                        RefreshUIDisplay.DSTskEvCpLine = "         Retry #" + Attempt.ToString().Trim() + " - " + Default.DSinfo_TableName;
                         Thread.Sleep(DSConstantArea.DefaultTimeThreadSleep);
 
                         // After a pass that left a message, the load start is recorded again and
@@ -358,8 +358,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                     ClearResult();
                     // Mapping may overwrite these display lines; they are put back after it so the
                     // caption stays that of the table.
-                    string Linet = RefreshUIDisplay.DSTskEvTbLine;
-                    string TitE = RefreshUIDisplay.DSTskTitleInf;
+                    string SavedEvTbLine = RefreshUIDisplay.DSTskEvTbLine;
+                    string SavedTitleInf = RefreshUIDisplay.DSTskTitleInf;
 
                     if (string.IsNullOrEmpty(leStatement.Work_LoadTempStructure.ToString().Trim()))
                     {
@@ -380,21 +380,21 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         MappingIsOk = true;
                     }
 
-                    RefreshUIDisplay.DSTskEvTbLine = Linet;
-                    RefreshUIDisplay.DSTskTitleInf = TitE;
+                    RefreshUIDisplay.DSTskEvTbLine = SavedEvTbLine;
+                    RefreshUIDisplay.DSTskTitleInf = SavedTitleInf;
 
                     if (MappingIsOk)
                         break;
 
-                    // Any failed pass with Rgsr above 2 sets the abort state, with or without the
-                    // 01052 text. Setting Rgsr to 10 then ends the loop.
-                    if ((Rgsr > 2) && (ComandResult.ToString().Contains("01052")) &&
+                    // Any failed pass with Attempt above 2 sets the abort state, with or without the
+                    // 01052 text. Setting Attempt to 10 then ends the loop.
+                    if ((Attempt > 2) && (ComandResult.ToString().Contains("01052")) &&
                         !IsAbortProcess())
                     {
                         SetAbortProcess();
                     }
 
-                    if (Rgsr > 2 && !IsAbortProcess())
+                    if (Attempt > 2 && !IsAbortProcess())
                     {
                         SetAbortProcess();
                     }
@@ -402,7 +402,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                     if (IsAbortProcess())
                     {
-                        Rgsr = 10;
+                        Attempt = 10;
                     }
                     else
                     {
@@ -691,14 +691,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                     string Load_Definition_Column_UnionIDC = string.Empty;
                     string Load_Name_Column_UnionIDC = string.Empty;
                     string Load_Content_Column_UnionIDC = string.Empty;
-                    string LschemaQ = string.Empty;
+                    string CreateSchemaScript = string.Empty;
 
                     // dbo and an empty name are never created, and the name is compared with its
                     // quotes doubled. The second block runs only when the table schema differs
                     // from the default one.
                     if (!string.IsNullOrEmpty(DSDataWarehouse.DefaultSchemaName_Out) && !DSDataWarehouse.DefaultSchemaName_Out.ToLower().Equals("dbo"))
                     {
-                        LschemaQ = LschemaQ + @"
+                        CreateSchemaScript = CreateSchemaScript + @"
                                     IF NOT EXISTS (SELECT 1 FROM sys.schemas WITH (UPDLOCK, HOLDLOCK) WHERE name = N'" + DSToolkitBase.DSUnBracket(DSToolkitBase.DSQuotMarks(DSDataWarehouse.DefaultSchemaName_Out), false) + @"') 
                                         EXECUTE('CREATE SCHEMA[" + DSToolkitBase.DSUnBracket(DSDataWarehouse.DefaultSchemaName_Out, false) + @"] AUTHORIZATION[dbo]');GO;";
 
@@ -708,14 +708,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                                     !DSDataWarehouse.TableSchemaName_Out.ToLower().Equals("dbo") &&
                                                     DSDataWarehouse.TableSchemaName_Out != DSDataWarehouse.DefaultSchemaName_Out)
                     {
-                        LschemaQ = LschemaQ + @"
+                        CreateSchemaScript = CreateSchemaScript + @"
                                     IF NOT EXISTS (SELECT 1 FROM sys.schemas WITH (UPDLOCK, HOLDLOCK) WHERE name = N'" + DSToolkitBase.DSUnBracket(DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableSchemaName_Out), false) + @"') 
                                         EXECUTE('CREATE SCHEMA[" + DSToolkitBase.DSUnBracket(DSDataWarehouse.TableSchemaName_Out, false) + @"] AUTHORIZATION[dbo]');GO;";
                     }
 
-                    if (!string.IsNullOrEmpty(LschemaQ))
+                    if (!string.IsNullOrEmpty(CreateSchemaScript))
                     {
-                        MainConnector.DataWarehouse.ExecuteNonQuery(LschemaQ, MainConnector.DataWarehouse.SQLCommandTimeoutSeconds,
+                        MainConnector.DataWarehouse.ExecuteNonQuery(CreateSchemaScript, MainConnector.DataWarehouse.SQLCommandTimeoutSeconds,
                                             MainConnector.DataWarehouse.LogOn, MainConnector.DataWarehouse.RetryCommand_On,
                                             MainConnector.DataWarehouse.ProcessWait_Off);
                     }
@@ -928,7 +928,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                     MountControls(lecDT, leStatement);
 
                     // For a standard table the conversion checks below are skipped, which leaves
-                    // CTCT1s empty.
+                    // Load_Content_Column_TransformedIDS empty.
                     bool ImHere = IsStandardTable(lecDT, leStatement);
                     // Builds the prefixes placed before the column lists: the union column first,
                     // then the entity id, each followed by a comma. Worked example: names
@@ -946,13 +946,13 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         Load_Content_Column_UnionIDC = Load_Content_Column_UnionIDC + Load_Content_Column_EntityID + ",";
                     }
 
-                    // Tscr1s names the transformed-id column. It is a nullable bit that holds 1
+                    // Load_Name_Column_TransformedIDS names the transformed-id column. It is a nullable bit that holds 1
                     // for a row in which any forced-text column fails to convert to its target
                     // type.
-                    string Tscr1s = Load_Name_Column_TransformedID;
-                    string Load_Definition_Column_TransformedIDS = Tscr1s + " [bit] NULL";
-                    string CTCT1s = "";
-                    string CTCTA = "";
+                    string Load_Name_Column_TransformedIDS = Load_Name_Column_TransformedID;
+                    string Load_Definition_Column_TransformedIDS = Load_Name_Column_TransformedIDS + " [bit] NULL";
+                    string Load_Content_Column_TransformedIDS = "";
+                    string Load_Validate_Column_TransformedIDS = "";
 
                     int LstIdx = leStatement.vStamentColumnsList.FindIndex(x => (DSToolkitBase.DSBracket(x.SourceColumnName)).Equals(DSToolkitBase.DSBracket(Load_Name_Column_TransformedID.TrimEnd(new char[] { ',' }))
                                                             , StringComparison.CurrentCultureIgnoreCase));
@@ -987,31 +987,31 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                         switch (column.TargetType.ToUpper())
                                         {
                                             case string a when a.Contains("DATETIME2"):
-                                                CTCT1s = CTCT1s + " " + ((string.IsNullOrEmpty(CTCT1s)) ? "" : " AND ") +
+                                                Load_Content_Column_TransformedIDS = Load_Content_Column_TransformedIDS + " " + ((string.IsNullOrEmpty(Load_Content_Column_TransformedIDS)) ? "" : " AND ") +
                                                          "(" + DSToolkitBase.DSBracket(column.TargetColumnName) + " is null or TRY_CAST(" +
                                                          DSToolkitBase.DSBracket(column.TargetColumnName) + " AS DATETIME2) IS NOT NULL)";
                                                 break;
 
                                             case string a when a.Contains("DATETIME"):
-                                                CTCT1s = CTCT1s + " " + ((string.IsNullOrEmpty(CTCT1s)) ? "" : " AND ") +
+                                                Load_Content_Column_TransformedIDS = Load_Content_Column_TransformedIDS + " " + ((string.IsNullOrEmpty(Load_Content_Column_TransformedIDS)) ? "" : " AND ") +
                                                     "(" + DSToolkitBase.DSBracket(column.TargetColumnName) + " is null or ISDATE(" +
                                                     DSToolkitBase.DSBracket(column.TargetColumnName) + ") = 1) ";
                                                 break;
 
                                             case string a when a.Contains("DATE"):
-                                                CTCT1s = CTCT1s + " " + ((string.IsNullOrEmpty(CTCT1s)) ? "" : " AND ") +
+                                                Load_Content_Column_TransformedIDS = Load_Content_Column_TransformedIDS + " " + ((string.IsNullOrEmpty(Load_Content_Column_TransformedIDS)) ? "" : " AND ") +
                                                     "(" + DSToolkitBase.DSBracket(column.TargetColumnName) + " is null or TRY_CAST(" +
                                                     DSToolkitBase.DSBracket(column.TargetColumnName) + " AS DATE) IS NOT NULL) ";
                                                 break;
 
                                             case string a when a.Contains("TIME"):
-                                                CTCT1s = CTCT1s + " " + ((string.IsNullOrEmpty(CTCT1s)) ? "" : " AND ") +
+                                                Load_Content_Column_TransformedIDS = Load_Content_Column_TransformedIDS + " " + ((string.IsNullOrEmpty(Load_Content_Column_TransformedIDS)) ? "" : " AND ") +
                                                     "(" + DSToolkitBase.DSBracket(column.TargetColumnName) + " is null or TRY_CAST(" +
                                                     DSToolkitBase.DSBracket(column.TargetColumnName) + " AS TIME) IS NOT NULL) ";
                                                 break;
 
                                             case string a when a.Contains("BIT") || a.Contains("FLOAT") || a.Contains("MONEY") || a.Contains("DECIMAL") || a.Contains("INT"):
-                                                CTCT1s = CTCT1s + " " + ((string.IsNullOrEmpty(CTCT1s)) ? "" : " AND ") +
+                                                Load_Content_Column_TransformedIDS = Load_Content_Column_TransformedIDS + " " + ((string.IsNullOrEmpty(Load_Content_Column_TransformedIDS)) ? "" : " AND ") +
                                                     "(" + DSToolkitBase.DSBracket(column.TargetColumnName) + " is null or ISNUMERIC(" +
                                                     DSToolkitBase.DSBracket(column.TargetColumnName) + ") = 1) ";
                                                 break;
@@ -1023,20 +1023,20 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             }
                             // No check was built, so the column definition and its name are
                             // blanked, and the lists below leave the column out.
-                            if (string.IsNullOrEmpty(CTCT1s))
+                            if (string.IsNullOrEmpty(Load_Content_Column_TransformedIDS))
                             {
-                                Tscr1s = Load_Definition_Column_TransformedIDS = string.Empty;
+                                Load_Name_Column_TransformedIDS = Load_Definition_Column_TransformedIDS = string.Empty;
                             }
                             else
                             {
-                                // Worked example with a DATE column D and an INT column N. CTCT1s
+                                // Worked example with a DATE column D and an INT column N. Load_Content_Column_TransformedIDS
                                 // reads roughly "([D] is null or TRY_CAST([D] AS DATE) IS NOT
-                                // NULL) AND ([N] is null or ISNUMERIC([N]) = 1)". CTCTA is true
-                                // only for rows where that test fails. CTCT1s then becomes a
+                                // NULL) AND ([N] is null or ISNUMERIC([N]) = 1)". Load_Validate_Column_TransformedIDS is true
+                                // only for rows where that test fails. Load_Content_Column_TransformedIDS then becomes a
                                 // select expression that gives 0 for rows that convert and 1 for
                                 // any row that does not.
-                                CTCTA = @"(CASE WHEN " + CTCT1s + @" THEN 0 else 1 END) = 1";
-                                CTCT1s = @"CASE WHEN " + CTCT1s + @" THEN 0 else 1 END AS " + Tscr1s;
+                                Load_Validate_Column_TransformedIDS = @"(CASE WHEN " + Load_Content_Column_TransformedIDS + @" THEN 0 else 1 END) = 1";
+                                Load_Content_Column_TransformedIDS = @"CASE WHEN " + Load_Content_Column_TransformedIDS + @" THEN 0 else 1 END AS " + Load_Name_Column_TransformedIDS;
 
                                 // Adds the transformed-id column only when the target exists and
                                 // lacks it; errors are raised again as 51009.
@@ -1067,9 +1067,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                     DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableName_Out),
                                     DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableSchemaName_Out),
                                     DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableName_Out),
-                                    DSToolkitBase.DSUnBracket(Tscr1s, false),
+                                    DSToolkitBase.DSUnBracket(Load_Name_Column_TransformedIDS, false),
                                     DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableSchemaName_Out),
-                                    DSToolkitBase.DSUnBracket(Tscr1s, false),
+                                    DSToolkitBase.DSUnBracket(Load_Name_Column_TransformedIDS, false),
                                     DSToolkitBase.DSBracket(DSDataWarehouse.TableSchemaName_Out),
                                     DSToolkitBase.DSBracket(DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableName_Out)),
                                     DSDataWarehouse.TableSchemaName_Out,
@@ -1115,22 +1115,22 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                         Load_Name_Column_TransformedID, DSToolkitBase.LineNumber(), DSToolkitBase.DSBracket(DSDataWarehouse.TableSchemaName_Out),
                                         DSToolkitBase.DSBracket(DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableName_Out))).Replace("<@RunIDInstance@>", "'" + DSInstanceControl.RunIDInstance_Old + "'");
 
-                            Tscr1s = Load_Definition_Column_TransformedIDS = string.Empty;
+                            Load_Name_Column_TransformedIDS = Load_Definition_Column_TransformedIDS = string.Empty;
                         }
                         MainConnector.DataWarehouse.Execute(DSDataWarehouse.Master_SqlCommand, DSToolkitBase.LineNumber(), 1600);
                     }
 
                     // The transformed-id column takes part only when the feature is on and its
                     // definition survived the steps above.
-                    bool CtILTs1 = DSConstantArea.Activate_ColumnTransformedId && !string.IsNullOrEmpty(Load_Definition_Column_TransformedIDS);
+                    bool WithTransformedId = DSConstantArea.Activate_ColumnTransformedId && !string.IsNullOrEmpty(Load_Definition_Column_TransformedIDS);
 
                     // Three lists are built in the same order: union, entity id, then transformed
-                    // id. Col_Load holds the definitions, MkUnionIDC1 the names and
+                    // id. Col_Load holds the definitions, Name_Column_UnionIDC2 the names and
                     // Content_Column_UnionIDC2 the value expressions. They must stay aligned so
                     // that each name meets its value.
-                    string Col_Load = Load_Definition_Column_UnionIDC + (CtILTs1 ? Load_Definition_Column_TransformedIDS + "," : "");
-                    string MkUnionIDC1 = Load_Name_Column_UnionIDC + (CtILTs1 ? Tscr1s + "," : "");
-                    string Content_Column_UnionIDC2 = Load_Content_Column_UnionIDC + (CtILTs1 ? CTCT1s + "," : "");
+                    string Col_Load = Load_Definition_Column_UnionIDC + (WithTransformedId ? Load_Definition_Column_TransformedIDS + "," : "");
+                    string Name_Column_UnionIDC2 = Load_Name_Column_UnionIDC + (WithTransformedId ? Load_Name_Column_TransformedIDS + "," : "");
+                    string Content_Column_UnionIDC2 = Load_Content_Column_UnionIDC + (WithTransformedId ? Load_Content_Column_TransformedIDS + "," : "");
 
                     // Check-and-create mode only creates the target if it is missing and then
                     // returns; no data is read.
@@ -1581,7 +1581,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 if (!string.IsNullOrEmpty(Load_Name_Column_UnionIDC) && !Load_Name_Column_UnionIDC.Trim().EndsWith(",")) Load_Name_Column_UnionIDC = Load_Name_Column_UnionIDC + ",";
                                 if (!string.IsNullOrEmpty(Load_Definition_Column_UnionIDC) && !Load_Definition_Column_UnionIDC.Trim().EndsWith(",")) Load_Definition_Column_UnionIDC = Load_Definition_Column_UnionIDC + ",";
                                 if (!string.IsNullOrEmpty(Load_Content_Column_UnionIDC) && !Load_Content_Column_UnionIDC.Trim().EndsWith(",")) Load_Content_Column_UnionIDC = Load_Content_Column_UnionIDC + ",";
-                                if (!string.IsNullOrEmpty(Tscr1s) && !Tscr1s.Trim().EndsWith(",")) Tscr1s = Tscr1s + ",";
+                                if (!string.IsNullOrEmpty(Load_Name_Column_TransformedIDS) && !Load_Name_Column_TransformedIDS.Trim().EndsWith(",")) Load_Name_Column_TransformedIDS = Load_Name_Column_TransformedIDS + ",";
 
                                 CheckAllowed_access(leStatement.vStatement_Key, leStatement.vStatement_Name_Statement, leStatement.TablesAssociates, "6");
                                 Default.DSUtilLog(string.Format("            SQL Statement to Bulk Copy ID({0}) {1} : {2}",
@@ -1876,8 +1876,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             DSBulkCopy_RowCount = MainConnector.DataWarehouse.DSCount(tsqlcmdRows, tsqlcmdRowsSch, true); //Count records included in temporary receptor table.
                         }
 
-                        MainConnector.DataWarehouse.Direct_Command = CommitTemptoTarget(lecDT, leStatement, Load_Definition_Column_UnionIDC, Load_Name_Column_UnionIDC, Load_Content_Column_UnionIDC, Tscr1s, CTCTA,
-                        Col_Load, MkUnionIDC1, Content_Column_UnionIDC2, ImHere);
+                        MainConnector.DataWarehouse.Direct_Command = CommitTemptoTarget(lecDT, leStatement, Load_Definition_Column_UnionIDC, Load_Name_Column_UnionIDC, Load_Content_Column_UnionIDC, Load_Name_Column_TransformedIDS, Load_Validate_Column_TransformedIDS,
+                        Col_Load, Name_Column_UnionIDC2, Content_Column_UnionIDC2, ImHere);
 
                         // With entity id active, the column control script runs after the commit;
                         // otherwise it runs before it. The batch marker keeps the two in separate
@@ -1970,7 +1970,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                         Default.DSUtilLog((string.Format("{0}. Recording data and transformations in the Data Warehouse. \r\n                                            {1} {2} Rows.", DSToolkitBase.DSUnQuotMarks(Load_TitleControl), Default.DSinfo_TableName, DSBulkCopy_RowCount)), MainConnector.DataWarehouse.Direct_Command, DSConstantArea.ETLExecutableName, 40, true, DSLog.bDebug_Mapping);
 
-                        var TitIn = DateTime.Now;
+                        var CommitStart = DateTime.Now;
                         if (!MainConnector.DataWarehouse.ConnectionFailure)
                         {
                             // Each piece between batch markers is sent on its own, prefixed with
@@ -2016,7 +2016,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         }
 
                         DSSocket.LineTracker(string.Format("       Direct Command in DW from Transfer Temp to Target \r\n                                                                        {0}ms",
-                                                                        DateTime.Now.Subtract(TitIn).Milliseconds), DSToolkitBase.LineNumber(), false);
+                                                                        DateTime.Now.Subtract(CommitStart).Milliseconds), DSToolkitBase.LineNumber(), false);
 
                         MainConnector.DataWarehouse.Direct_Command = string.Empty;
 
@@ -2127,14 +2127,14 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             {
 
                 string Scriptlg = string.Empty;
-                string ControlRTQTBK = string.Empty;
+                string LogRowValues = string.Empty;
                 try
                 {
-                    using (SqlConnection DWRfcttlc = new SqlConnection(MainConnector.DataWarehouse.ConnectionStrings))
+                    using (SqlConnection DWLogConnection = new SqlConnection(MainConnector.DataWarehouse.ConnectionStrings))
                     {
                         try
                         {
-                            DWRfcttlc.Open();
+                            DWLogConnection.Open();
                         }
                         catch (Microsoft.Data.SqlClient.SqlException exc)
                         {
@@ -2160,67 +2160,67 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             // Style 126 gives ISO 8601 "yyyy-mm-ddThh:mi:ss.mmm" in 23 characters.
                             // Replacing the T with a space gives the form written to the logs
                             // below.
-                            SqlCommand DWrfcmdq = new SqlCommand(@"
+                            SqlCommand DWLogCommand = new SqlCommand(@"
                                 " + DSConstantArea.SQLDATEFORMAT + @"
                                 SELECT Replace(convert(char(23), [DateTime], 126), 'T', ' '), [Desc] 
                                     FROM " + Default.vDataWarehouse_zLog_ETLName + @" 
                                         Where RefreshRunID = @RefreshRunID and [MT] = 1 
-                                    Order by RefreshRunID,zLog_ETL_key", DWRfcttlc)
+                                    Order by RefreshRunID,zLog_ETL_key", DWLogConnection)
                             {
                                 CommandTimeout = 0
 
                             };
-                            DWrfcmdq.Parameters.Add(new SqlParameter("@RefreshRunID", SqlDbType.NVarChar, 200) { Value = DSInstanceControl.RunIDInstance_Old ?? string.Empty });
+                            DWLogCommand.Parameters.Add(new SqlParameter("@RefreshRunID", SqlDbType.NVarChar, 200) { Value = DSInstanceControl.RunIDInstance_Old ?? string.Empty });
 
-                            using (DWrfcmdq)
+                            using (DWLogCommand)
                             {
                                 MainConnector.DataWarehouse.Direct_Command = string.Empty;
-                                using (SqlDataReader DWRfdrfRd = DWrfcmdq.ExecuteReader())
+                                using (SqlDataReader DWLogReader = DWLogCommand.ExecuteReader())
                                 {
-                                    while (DWRfdrfRd.Read())
+                                    while (DWLogReader.Read())
                                     {
                                         // Rows whose text already appears in ComandResult are
                                         // skipped, so the same message is not written twice.
-                                        if (ComandResult.Contains(DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(1).ToString())) == false)
+                                        if (ComandResult.Contains(DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(1).ToString())) == false)
                                         {
                                             // Positional values for Entity_Key, EntityID, Job_Key,
                                             // User_Key, RefreshRunID, Desc, ResultType,
                                             // DeviceUserName and DateTime. ResultType is always 1,
                                             // missing ids become NULL, and text has its quotes
                                             // doubled.
-                                            ControlRTQTBK = string.Format(@"{0},{1},
+                                            LogRowValues = string.Format(@"{0},{1},
                                         {2},{3},
                                         <@RunIDInstance@>, '{4}', 1,'{5}','{6}'",
                                                                 Default.vEntity_Key.Trim(),
                                                                 (string.IsNullOrEmpty(Default.vEntity_EntityID.ToString()) ? "NULL" : "'" + DSToolkitBase.DSQuotMarks(Default.vEntity_EntityID.ToString()) + "'"),
                                                                 (string.IsNullOrEmpty(Job_Key_Active) ? "NULL" : Job_Key_Active.ToString()),
                                                                 (string.IsNullOrEmpty(Default.vUser_Key) ? "NULL" : Default.vUser_Key.ToString()),
-                                                                DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(1).ToString()),
+                                                                DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(1).ToString()),
                                                                 DSToolkitBase.DSQuotMarks(Convert.ToString(Default.gAppEnv_DeviceUserName) ?? string.Empty),
-                                                                DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(0).ToString()));
+                                                                DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(0).ToString()));
 
                                             // DateTime_UI is the log time shifted by
                                             // vEntity_TimeZone minutes, so an offset of -180 turns
                                             // 10:00 into 07:00.
                                             Scriptlg = Scriptlg +
                                                         $@"INSERT INTO {Default.vMetaDataSystem_zLog_ETLName} ([Entity_Key],[EntityID],[Job_Key],User_Key,[RefreshRunID],[Desc],
-                                                        [ResultType],[DeviceUserName],[DateTime],ProcessRunID, [DateTime_UI]) VALUES({ControlRTQTBK},{DSInstanceControl.DSProcessRunID}, DATEADD(MINUTE,{Default.vEntity_TimeZone}, '{DWRfdrfRd.GetValue(0)}'));";
+                                                        [ResultType],[DeviceUserName],[DateTime],ProcessRunID, [DateTime_UI]) VALUES({LogRowValues},{DSInstanceControl.DSProcessRunID}, DATEADD(MINUTE,{Default.vEntity_TimeZone}, '{DWLogReader.GetValue(0)}'));";
 
                                             MainConnector.DataWarehouse.Direct_Command = MainConnector.DataWarehouse.Direct_Command +  "INSERT INTO " + Default.vDataWarehouse_zLog_ETLName + "(" +
                                                                                         @"[Entity_Key],[EntityID],[Job_Key],User_Key,[RefreshRunID],[Desc],
-                                                        [ResultType],[DeviceUserName],[DateTime]) VALUES (" + ControlRTQTBK + ");";
+                                                        [ResultType],[DeviceUserName],[DateTime]) VALUES (" + LogRowValues + ");";
 
                                             // A logged DS ERROR row makes the run fail even after
                                             // a good commit. The status is set here, before the
                                             // StructuralModification reset below reads it.
-                                            if (DWRfdrfRd.GetValue(1).ToString().Contains("DS ERROR"))
+                                            if (DWLogReader.GetValue(1).ToString().Contains("DS ERROR"))
                                             {
                                                 BulkCopyStatus = -1;
 
-                                                TMPErrorValida = DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(1).ToString()).Trim() + "||";
+                                                TMPErrorValida = DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(1).ToString()).Trim() + "||";
                                             }
                                         }
-                                    } // while (DWRfdrfRd.Read())
+                                    } // while (DWLogReader.Read())
                                 }
 
                                 // First deletes the marked rows of this run, then any warehouse
@@ -2252,11 +2252,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 // schema, or with dbo when that is empty.
                                 if (MainConnector.MetaDataSystem.ControlTableCreate == true)
                                 {
-                                    string CttschmS = (string.IsNullOrEmpty(DSDataWarehouse.DefaultSchemaName_Out) ? "dbo" : DSDataWarehouse.DefaultSchemaName_Out);
+                                    string DefaultSchemaOut = (string.IsNullOrEmpty(DSDataWarehouse.DefaultSchemaName_Out) ? "dbo" : DSDataWarehouse.DefaultSchemaName_Out);
                                     MainConnector.MetaDataSystem.ExecuteNonQuery((@"
                                     " + DSDataWarehouse.Statement_TableStats + @"
                                     " + DSDataWarehouse.Statement_Log_ETL + @" 
-                                    " + DSDataWarehouse.Statement_EntityAttribute).Replace("zPelvoTor", CttschmS), MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
+                                    " + DSDataWarehouse.Statement_EntityAttribute).Replace("zPelvoTor", DefaultSchemaOut), MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
                                     MainConnector.MetaDataSystem.LogOn, MainConnector.MetaDataSystem.RetryCommand_On, null, false);
                                     MainConnector.MetaDataSystem.ControlTableCreate = false;
                                 }
@@ -2266,7 +2266,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 // one open reader at a time. ObjectTID is split into a one-digit
                                 // ObjectType and the rest as ObjectId, so 1234 gives 1 and 234.
                                 // This matches the key joined for DicRefreshSteps.
-                                DWrfcmdq.CommandText = DSConstantArea.SQLDATEFORMAT + @"
+                                DWLogCommand.CommandText = DSConstantArea.SQLDATEFORMAT + @"
                                 SELECT [TableName],[RefreshRunID],[EntityID],Convert(varchar(20), DTBegin, 120),Convert(varchar(20), DTEnd, 120),[RowsBefore],[RowsDeleted],[RowsUpdated],
                                 [RowsKept],[RowsInserted],[RowsAfter],[RefreshCriteria],[ObjectTID], 
                                 SUBSTRING(CAST([ObjectTID] AS CHAR(10)),1,1) as ObjectType, 
@@ -2276,13 +2276,13 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                         DTBegin >= CONVERT(DATETIME, '" + DSToolkitBase.DSQuotMarks(Default.DTBSDateSTART) + @"') 
                                             Order by RefreshRunID,zLog_TableStats_Key";
 
-                                DWrfcmdq.CommandTimeout = MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds;
+                                DWLogCommand.CommandTimeout = MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds;
 
-                                using (SqlDataReader DWRfdrfRd = DWrfcmdq.ExecuteReader())
+                                using (SqlDataReader DWLogReader = DWLogCommand.ExecuteReader())
                                 {
-                                    while (DWRfdrfRd.Read())
+                                    while (DWLogReader.Read())
                                     {
-                                        if (ComandResult.Contains(DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(1).ToString())) == false)
+                                        if (ComandResult.Contains(DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(1).ToString())) == false)
                                         {
                                             // Fifteen positional values matching the warehouse
                                             // insert's column list, from Entity_Key to
@@ -2290,22 +2290,22 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                             // become NULL, and text is quoted with its quotes
                                             // doubled. The metadata insert appends ProcessRunID
                                             // after them.
-                                            ControlRTQTBK = Default.vEntity_Key.Trim() + "," +
-                                                "'" + DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(0).ToString()) +
-                                                "','" + DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(1).ToString()) + "','" +
-                                                DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(2).ToString()) + "'," +
+                                            LogRowValues = Default.vEntity_Key.Trim() + "," +
+                                                "'" + DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(0).ToString()) +
+                                                "','" + DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(1).ToString()) + "','" +
+                                                DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(2).ToString()) + "'," +
 
-                                                "'" + DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(3).ToString()) + "'," +
-                                                "'" + DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(4).ToString()) + "'," +
-                                                (string.IsNullOrEmpty(DWRfdrfRd.GetValue(5).ToString()) ? "NULL" : DWRfdrfRd.GetValue(5).ToString()) + "," +
-                                                (string.IsNullOrEmpty(DWRfdrfRd.GetValue(6).ToString()) ? "NULL" : DWRfdrfRd.GetValue(6).ToString()) + "," +
-                                                (string.IsNullOrEmpty(DWRfdrfRd.GetValue(7).ToString()) ? "NULL" : DWRfdrfRd.GetValue(7).ToString()) + "," +
-                                                (string.IsNullOrEmpty(DWRfdrfRd.GetValue(8).ToString()) ? "NULL" : DWRfdrfRd.GetValue(8).ToString()) + "," +
-                                                (string.IsNullOrEmpty(DWRfdrfRd.GetValue(9).ToString()) ? "NULL" : DWRfdrfRd.GetValue(9).ToString()) + "," +
-                                                (string.IsNullOrEmpty(DWRfdrfRd.GetValue(10).ToString()) ? "NULL" : DWRfdrfRd.GetValue(10).ToString()) + "," +
-                                                "'" + DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(11).ToString()) + "'," +
-                                                (string.IsNullOrEmpty(DWRfdrfRd.GetValue(12).ToString()) ? "NULL" : DWRfdrfRd.GetValue(12).ToString()) + "," +
-                                                (string.IsNullOrEmpty(DWRfdrfRd.GetValue(12).ToString()) ? "NULL" : DWRfdrfRd.GetValue(14).ToString());
+                                                "'" + DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(3).ToString()) + "'," +
+                                                "'" + DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(4).ToString()) + "'," +
+                                                (string.IsNullOrEmpty(DWLogReader.GetValue(5).ToString()) ? "NULL" : DWLogReader.GetValue(5).ToString()) + "," +
+                                                (string.IsNullOrEmpty(DWLogReader.GetValue(6).ToString()) ? "NULL" : DWLogReader.GetValue(6).ToString()) + "," +
+                                                (string.IsNullOrEmpty(DWLogReader.GetValue(7).ToString()) ? "NULL" : DWLogReader.GetValue(7).ToString()) + "," +
+                                                (string.IsNullOrEmpty(DWLogReader.GetValue(8).ToString()) ? "NULL" : DWLogReader.GetValue(8).ToString()) + "," +
+                                                (string.IsNullOrEmpty(DWLogReader.GetValue(9).ToString()) ? "NULL" : DWLogReader.GetValue(9).ToString()) + "," +
+                                                (string.IsNullOrEmpty(DWLogReader.GetValue(10).ToString()) ? "NULL" : DWLogReader.GetValue(10).ToString()) + "," +
+                                                "'" + DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(11).ToString()) + "'," +
+                                                (string.IsNullOrEmpty(DWLogReader.GetValue(12).ToString()) ? "NULL" : DWLogReader.GetValue(12).ToString()) + "," +
+                                                (string.IsNullOrEmpty(DWLogReader.GetValue(12).ToString()) ? "NULL" : DWLogReader.GetValue(14).ToString());
 
                                             // The metadata row is inserted only once per entity,
                                             // run id and ObjectTID. The object stats row of this
@@ -2317,22 +2317,22 @@ $@"
                                         WHERE [Entity_Key] = {Default.vEntity_Key.Trim()} and 
 -- ProcessRunID = {DSInstanceControl.DSProcessRunID} and 
                                               [RefreshRunID] = <@RunIDInstance@> and 
-                                              [ObjectTID] = {(string.IsNullOrEmpty(DWRfdrfRd.GetValue(12).ToString()) ? "NULL" : DWRfdrfRd.GetValue(12).ToString())} )
+                                              [ObjectTID] = {(string.IsNullOrEmpty(DWLogReader.GetValue(12).ToString()) ? "NULL" : DWLogReader.GetValue(12).ToString())} )
                                     INSERT INTO {Default.vMetaDataSystem_zLog_TableStatsName} 
                                             ([Entity_Key],[TableName],[RefreshRunID],[EntityID],[DTBegin],[DTEnd],[RowsBefore],[RowsDeleted],[RowsUpdated],
                                             [RowsKept],[RowsInserted],[RowsAfter],[RefreshCriteria],ObjectTID,[StatementID],ProcessRunID) 
-                                       VALUES ({ControlRTQTBK},{DSInstanceControl.DSProcessRunID});
+                                       VALUES ({LogRowValues},{DSInstanceControl.DSProcessRunID});
                                     
                                     UPDATE [zLog_ObjectStats] WITH (ROWLOCK, UPDLOCK) 
-                                        SET [RowsBefore] = {(string.IsNullOrEmpty(DWRfdrfRd.GetValue(5).ToString()) ? "NULL" : DWRfdrfRd.GetValue(5).ToString())},
-                                        [RowsDeleted] = {(string.IsNullOrEmpty(DWRfdrfRd.GetValue(6).ToString()) ? "NULL" : DWRfdrfRd.GetValue(6).ToString())},
-                                        [RowsUpdated] = {(string.IsNullOrEmpty(DWRfdrfRd.GetValue(7).ToString()) ? "NULL" : DWRfdrfRd.GetValue(7).ToString())},
-                                        [RowsKept] = {(string.IsNullOrEmpty(DWRfdrfRd.GetValue(8).ToString()) ? "NULL" : DWRfdrfRd.GetValue(8).ToString())},
-                                        [RowsInserted] = {(string.IsNullOrEmpty(DWRfdrfRd.GetValue(9).ToString()) ? "NULL" : DWRfdrfRd.GetValue(9).ToString())},
-                                        [RowsAfter] = {(string.IsNullOrEmpty(DWRfdrfRd.GetValue(10).ToString()) ? "NULL" : DWRfdrfRd.GetValue(10).ToString())},
-                                        [RefreshCriteria] = '{DSToolkitBase.DSQuotMarks(DWRfdrfRd.GetValue(11).ToString())}'
+                                        SET [RowsBefore] = {(string.IsNullOrEmpty(DWLogReader.GetValue(5).ToString()) ? "NULL" : DWLogReader.GetValue(5).ToString())},
+                                        [RowsDeleted] = {(string.IsNullOrEmpty(DWLogReader.GetValue(6).ToString()) ? "NULL" : DWLogReader.GetValue(6).ToString())},
+                                        [RowsUpdated] = {(string.IsNullOrEmpty(DWLogReader.GetValue(7).ToString()) ? "NULL" : DWLogReader.GetValue(7).ToString())},
+                                        [RowsKept] = {(string.IsNullOrEmpty(DWLogReader.GetValue(8).ToString()) ? "NULL" : DWLogReader.GetValue(8).ToString())},
+                                        [RowsInserted] = {(string.IsNullOrEmpty(DWLogReader.GetValue(9).ToString()) ? "NULL" : DWLogReader.GetValue(9).ToString())},
+                                        [RowsAfter] = {(string.IsNullOrEmpty(DWLogReader.GetValue(10).ToString()) ? "NULL" : DWLogReader.GetValue(10).ToString())},
+                                        [RefreshCriteria] = '{DSToolkitBase.DSQuotMarks(DWLogReader.GetValue(11).ToString())}'
                                             From [zLog_ObjectStats]  WHERE ProcessRunID = {DSInstanceControl.DSProcessRunID}
-                                                    {(string.IsNullOrEmpty(DWRfdrfRd.GetValue(12).ToString()) ? "" : (" And ObjectType = " + DWRfdrfRd.GetValue(13).ToString() + " And " + "\r\n                                                           " + "ObjectID = " + DWRfdrfRd.GetValue(14).ToString()))}   ";
+                                                    {(string.IsNullOrEmpty(DWLogReader.GetValue(12).ToString()) ? "" : (" And ObjectType = " + DWLogReader.GetValue(13).ToString() + " And " + "\r\n                                                           " + "ObjectID = " + DWLogReader.GetValue(14).ToString()))}   ";
 
                                             // The warehouse copy is guarded by run id and
                                             // RowsBefore instead of ObjectTID.
@@ -2342,11 +2342,11 @@ $@"
                                             [Entity_Key] = {Default.vEntity_Key.Trim()} and 
 -- ProcessRunID = {DSInstanceControl.DSProcessRunID} and 
                                             [RefreshRunID] = <@RunIDInstance@> and 
-                                            [RowsBefore] = {(string.IsNullOrEmpty(DWRfdrfRd.GetValue(5).ToString()) ? "NULL" : DWRfdrfRd.GetValue(5).ToString())} )
+                                            [RowsBefore] = {(string.IsNullOrEmpty(DWLogReader.GetValue(5).ToString()) ? "NULL" : DWLogReader.GetValue(5).ToString())} )
                                         INSERT INTO {Default.vDataWarehouse_zLog_TableStatsName} 
                                             ([Entity_Key],[TableName],[RefreshRunID],[EntityID],[DTBegin],[DTEnd],[RowsBefore],[RowsDeleted],[RowsUpdated],
                                             [RowsKept],[RowsInserted],[RowsAfter],[RefreshCriteria],ObjectTID,[StatementID]) 
-                                       VALUES ({ControlRTQTBK});";
+                                       VALUES ({LogRowValues});";
                                         }
 
 
@@ -2354,7 +2354,7 @@ $@"
                                 }
 
 
-                            } // using (SqlCommand DWrfcmdq )
+                            } // using (SqlCommand DWLogCommand )
 
 
                         }
@@ -2429,7 +2429,7 @@ $@"
                     // than the rows of this run.
                     long vRtrn_DW_Expt = MainConnector.DataWarehouse.DSCount(DSDataWarehouse.TableName_Out ?? "",
                                         DSDataWarehouse.TableSchemaName_Out ?? "", false);
-                    string ControlTrTTFFML = $@"
+                    string UpdateStatementSql = $@"
                             UPDATE [Statement] WITH (ROWLOCK, UPDLOCK)  
                                    SET LastDataRefreshAt = getdate(), UpdatedAt = getdate(),TotalRowCount = @TotalRowCount 
                                     From [Statement]  
@@ -2445,7 +2445,7 @@ $@"
                                 new SqlParameter("@TotalRowCount", SqlDbType.Int) { Value = (int)vRtrn_DW_Expt }
                     };
 
-                    MainConnector.MetaDataSystem.ExecuteNonQuery(ControlTrTTFFML, MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
+                    MainConnector.MetaDataSystem.ExecuteNonQuery(UpdateStatementSql, MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
                                         MainConnector.MetaDataSystem.LogOn, MainConnector.MetaDataSystem.RetryCommand_On,
                                         parameters, false);
                 }
