@@ -1962,8 +1962,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 
                         // Step 4: the commit to the target begins.
                         leStatement.Work_RefreshStep = 4;
-                        var qlts = leStatement.Work_RefreshStep;
-                        DSSocket.Update(qlts, 0,
+                        DSSocket.Update(leStatement.Work_RefreshStep, 0,
                                         leStatement.vStatement_ID.ToString(),
                                         leStatement.vStatement_ObjectType.ToString(),
                                         leStatement.vStatement_Name_Statement);
@@ -2032,9 +2031,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             leStatement.Work_RefreshStep = 3;
                         }
 
-                        var qlstex = leStatement.Work_RefreshStep;
-
-                        DSSocket.Update(qlstex, 0,
+                        DSSocket.Update(leStatement.Work_RefreshStep, 0,
                                         leStatement.vStatement_ID.ToString(),
                                         leStatement.vStatement_ObjectType.ToString(),
                                         leStatement.vStatement_Name_Statement);
