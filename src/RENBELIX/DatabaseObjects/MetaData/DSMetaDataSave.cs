@@ -416,18 +416,18 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                     if (Committype == 0)
                     {
                         vSQLStatementSt.Append(@"                                 DELETE FROM [EntityUser] WITH (ROWLOCK) WHERE Entity_Key = @Entity_Key" + DSConstantArea.gAppCstLineSkip);
-                        foreach (var vstrruserl in vseparatedlist)
+                        foreach (var vUserName in vseparatedlist)
                         {
-                            if (!string.IsNullOrEmpty(vstrruserl.ToString()))
+                            if (!string.IsNullOrEmpty(vUserName.ToString()))
                             {
                                 vSQLStatementSt.Append($@"
                                          Set @DS_IDUSE = 0 
-                                         SELECT @DS_IDUSE = [User_key] FROM [User] WHERE [UserName] =  '{vstrruserl.ToString().Trim().Replace("'", "''")}'
+                                         SELECT @DS_IDUSE = [User_key] FROM [User] WHERE [UserName] =  '{vUserName.ToString().Trim().Replace("'", "''")}'
                                          If @DS_IDUSE = 0
                                          Begin
                                             INSERT INTO [User] ([UserName],[UserType],[Enabled],[DataWarehouse_Key],[Entity_Default])
-                                               VALUES('{vstrruserl.ToString().Trim().Replace("'", "''")}',0,1,{Default.vUser_DataWarehouse_Key.ToString().Trim()},@Entity_Key)
-                                            SELECT @DS_IDUSE = [User_key] FROM [User] WHERE [UserName] = '{vstrruserl.ToString().Trim().Replace("'", "''")}'
+                                               VALUES('{vUserName.ToString().Trim().Replace("'", "''")}',0,1,{Default.vUser_DataWarehouse_Key.ToString().Trim()},@Entity_Key)
+                                            SELECT @DS_IDUSE = [User_key] FROM [User] WHERE [UserName] = '{vUserName.ToString().Trim().Replace("'", "''")}'
                                          End
                                          Else
                                             UPDATE [User] WITH (ROWLOCK, UPDLOCK)
