@@ -23,7 +23,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 
             if (!string.IsNullOrEmpty(DSInstanceControl.CTL_UI_WDogMkBlock)) return;
 
-            string sQKL = string.Empty;
+            string sDataSourceScript = string.Empty;
 
             Default.DSUtilLog("   Save Metadata (" + Default.vEntity_Name_Entity.ToString().Trim() + ")"
                         , "Instance : " + DSInstanceControl.RunIDInstance_Old.Trim() + " PID :" + DSConstantArea.EnvrmProcessID, Default.gAppCnstETLProdNam, 39, false, DSLog.bDebug_on, false, false);
@@ -164,12 +164,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                 if (datasource.vDataSource_isDW == false)
                                 {
                                     // Update Datasource
-                                    sQKL = BuildDataSourceUpdateScript(datasource, sDWCommit_DataTypename, sDWCommit_DsSourceName);                                
-                                    sbSQL.Append(sQKL + DSConstantArea.gAppCstLineSkip);
+                                    sDataSourceScript = BuildDataSourceUpdateScript(datasource, sDWCommit_DataTypename, sDWCommit_DsSourceName);                                
+                                    sbSQL.Append(sDataSourceScript + DSConstantArea.gAppCstLineSkip);
                                 }
                             }
 
-                            sQKL = string.Empty;
+                            sDataSourceScript = string.Empty;
 
                             Default.gAppFlagSndReg = true;
                             if (Default.dicStatement.Count > 0)
@@ -650,7 +650,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
 
         public static string BuildDataSourceUpdateScript(DSDatasource datasource, string sDWCommit_DataTypename, string sDWCommit_DsSourceName)
         {
-            string sQLSCrp = $@"
+            string sInitScript = $@"
                     UPDATE [DataSource] WITH (ROWLOCK, UPDLOCK) SET [Name] = '" + DSToolkitBase.DSQuotMarks(sDWCommit_DsSourceName) + @"', 
                         TypeDesc = '" + SqlText(sDWCommit_DataTypename) + @"',[TypeID] =" + datasource.vDataSource_TypeID.ToString().Trim() + @",[Enabled] = 1, [Username] ='" + DSToolkitBase.DSQuotMarks(datasource.vDataSource_Username.ToString().Trim()) + @"'";
 
@@ -661,45 +661,45 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                 case DataSource_Type.MYSQL:
                 case DataSource_Type.ORACLE:
                 case DataSource_Type.MARIADB:
-                    sQLSCrp += @",[ServerName] = '" + DSToolkitBase.DSQuotMarks(datasource.vDataSource_ServerName.ToString().Trim()) + @"',
+                    sInitScript += @",[ServerName] = '" + DSToolkitBase.DSQuotMarks(datasource.vDataSource_ServerName.ToString().Trim()) + @"',
                         [DBName] = '" + DSToolkitBase.DSQuotMarks(datasource.vDataSource_DBName.ToString().Trim()) + @"'";
                     break;
                 case DataSource_Type.ODBC:
-                    sQLSCrp += @",[DNS]  ='" + DSToolkitBase.DSQuotMarks(datasource.vDataSource_ODBC_DNS.ToString().Trim()) + @"'";
+                    sInitScript += @",[DNS]  ='" + DSToolkitBase.DSQuotMarks(datasource.vDataSource_ODBC_DNS.ToString().Trim()) + @"'";
                     break;
                 case DataSource_Type.ODATA:
-                    sQLSCrp += @",[OURL] = '" + DSToolkitBase.DSQuotMarks(datasource.vDataSource_OURL.ToString().Trim()) + @"',
+                    sInitScript += @",[OURL] = '" + DSToolkitBase.DSQuotMarks(datasource.vDataSource_OURL.ToString().Trim()) + @"',
                         [OSchema] =  '" + datasource.vDataSource_OSchema.ToString().Trim().Replace("'", "''") + @"',
                         [ORead] = " + datasource.vDataSource_ORead.ToString().Trim() + @",
                         [OPause] = " + datasource.vDataSource_OPause.ToString().Trim() + @"";
                     break;
                 case DataSource_Type.EXCEL:
-                    sQLSCrp += $@",[ExcelFilePath]= '{DSToolkitBase.DSQuotMarks(datasource.vDataSource_ExcelFilePath.ToString().Trim())}',
+                    sInitScript += $@",[ExcelFilePath]= '{DSToolkitBase.DSQuotMarks(datasource.vDataSource_ExcelFilePath.ToString().Trim())}',
                         [ExcelFileVersion] = {datasource.vDataSource_ExcelFileVersion.ToString().Trim()},
                         [FileHeader] = {datasource.vDataSource_FileHeader}";
                     break;
                 case DataSource_Type.CSV:
-                    sQLSCrp += $@",[FileHeader] = {datasource.vDataSource_FileHeader},
+                    sInitScript += $@",[FileHeader] = {datasource.vDataSource_FileHeader},
                         [CsvFilePath] = '{DSToolkitBase.DSQuotMarks(datasource.vDataSource_CsvFilePath.ToString().Trim())}',
                         [CsvFileType] = {datasource.vDataSource_CsvFileType.ToString().Trim()},
                         [CsvFileDelimiter] = '{datasource.vDataSource_CsvFileDelimiter.ToString().Trim().Replace("'", "''")}'";
                     break;
                 case DataSource_Type.ACCESS:
                 case DataSource_Type.SQLITE:
-                    sQLSCrp += $@",[AccessFilePath] = '{DSToolkitBase.DSQuotMarks(datasource.vDataSource_AccessFilePath.Trim())}',
+                    sInitScript += $@",[AccessFilePath] = '{DSToolkitBase.DSQuotMarks(datasource.vDataSource_AccessFilePath.Trim())}',
                         [AccessFileVersion] = {datasource.vDataSource_AccessFileVersion}";
                     break;
                 case DataSource_Type.GSHEET:
-                    sQLSCrp += @",[GSpredsheetID] = '" + DSToolkitBase.DSQuotMarks(datasource.vDataSource_GSpredsheetID.Trim()) + @"'";
+                    sInitScript += @",[GSpredsheetID] = '" + DSToolkitBase.DSQuotMarks(datasource.vDataSource_GSpredsheetID.Trim()) + @"'";
                     break;
             }
 
-            sQLSCrp += $@", UpdatedAt = getdate(), [AuthenticationType] = {datasource.vDataSource_AutenticationType}, 
+            sInitScript += $@", UpdatedAt = getdate(), [AuthenticationType] = {datasource.vDataSource_AutenticationType}, 
                     [DeviceFullName] = '{DSToolkitBase.DSQuotMarks(datasource.vDataSource_DeviceFullName)}', AgentDevice_Key = {datasource.vDataSource_AgentDevice_Key},
                     [AllowUnsafeDownload] = {(datasource.vDataSource_AllowUnsafeDownload ? 1 : 0)}
                         WHERE DataSource_Key = {datasource.vDataSource_Key}";
 
-            return sQLSCrp;
+            return sInitScript;
         }
 
         public static void ListStatements(out string modifiedStatements, out string unmodifiedStatements, out string unmodifiedStatementsPK)
