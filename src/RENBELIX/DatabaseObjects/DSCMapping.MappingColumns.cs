@@ -310,9 +310,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 // The target type starts as the adjusted warehouse type and may be replaced by an
                 // override below.
                 sTransformType = sMpgColumnDWDefaut;
-                var iCristal = -1;
+                var iColumnIndex = -1;
                 if (stmCurr.vStamentColumnsList.Count > 0)
-                    iCristal = stmCurr.vStamentColumnsList.FindIndex(x => 
+                    iColumnIndex = stmCurr.vStamentColumnsList.FindIndex(x => 
                     DSToolkitBase.DSBracket(x.SourceColumnName).Equals(DSToolkitBase.DSBracket(MPColumn_Name), StringComparison.CurrentCultureIgnoreCase));
 
                 var SourceTypeMirrored = string.Empty;
@@ -350,11 +350,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                 bMpgColumnSourceIsPK = iSrcPKSequence > 0;
 
-                if (iCristal > -1)
+                if (iColumnIndex > -1)
                 {
-                    if (!string.IsNullOrEmpty(stmCurr.vStamentColumnsList[iCristal].SourceTypeMirrored))
+                    if (!string.IsNullOrEmpty(stmCurr.vStamentColumnsList[iColumnIndex].SourceTypeMirrored))
                     {
-                        SourceTypeMirrored = stmCurr.vStamentColumnsList[iCristal].SourceTypeMirrored;
+                        SourceTypeMirrored = stmCurr.vStamentColumnsList[iColumnIndex].SourceTypeMirrored;
                     }
                     else
                     {
@@ -376,9 +376,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     + (string.Format("{0};{1}.{2}", iMpgColumn_Lgth, iMpgColumn_Prcs, iMpgColumn_Scle) + string.Concat(Enumerable.Repeat(" ", 20))).Substring(0, 20) + "  |  ");
 
                 // Columns already stored are updated in place; new ones are appended below.
-                if (iCristal > -1)
+                if (iColumnIndex > -1)
                 {
-                    AdjustingColumn(ref stmCurr, MPColumn_Name, iCristal, sMpgColumnDWDefaut, sMpgColumnNativeType, SourceTypeMirrored,
+                    AdjustingColumn(ref stmCurr, MPColumn_Name, iColumnIndex, sMpgColumnDWDefaut, sMpgColumnNativeType, SourceTypeMirrored,
                         iMpgColumn_Lgth,
                         iMpgColumn_Prcs, iMpgColumn_Scle, bMpgColumnSourceIsPK ? iSrcPKSequence : 0,
                         iMpgFisicalOrder,

@@ -948,17 +948,17 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                             {
                                                                 try
                                                                 {
-                                                                    int IIamax;
+                                                                    int iMaxLength;
                                                                     switch (stmCurr.vStamentColumnsList[idx2].TargetType.ToLower())
                                                                     {
                                                                         case string t when (t != null && !t.Contains("max") && !t.Contains("text")):
                                                                             string _TargetType = stmCurr.vStamentColumnsList[idx2].TargetType.ToLower();
                                                                             if (_TargetType.Contains("char"))
                                                                             {
-                                                                                IIamax = int.Parse(_TargetType.Substring(_TargetType.LastIndexOf("(") + 1).Replace(")", ""));
-                                                                                if (tmpColV.Length > IIamax)
+                                                                                iMaxLength = int.Parse(_TargetType.Substring(_TargetType.LastIndexOf("(") + 1).Replace(")", ""));
+                                                                                if (tmpColV.Length > iMaxLength)
                                                                                 {
-                                                                                    tmpColV = tmpColV.Substring(0, IIamax);
+                                                                                    tmpColV = tmpColV.Substring(0, iMaxLength);
                                                                                 }
                                                                             }
                                                                             break;
@@ -1471,17 +1471,17 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                                 if (tmpColV.Length > 250)
                                                                 {
                                                                     try {
-                                                                        int IIamax;
+                                                                        int iMaxLength;
                                                                         switch (stmCurr.vStamentColumnsList[intTemp].TargetType.ToLower())
                                                                         {
                                                                             case string t when (t != null && !t.Contains("max") && !t.Contains("text")):
                                                                                 string _TargetType = stmCurr.vStamentColumnsList[intTemp].TargetType.ToLower();
                                                                                 if (_TargetType.Contains("char"))
                                                                                 {
-                                                                                    IIamax = int.Parse(_TargetType.Substring(_TargetType.LastIndexOf("(") + 1).Replace(")", ""));
-                                                                                    if (tmpColV.Length > IIamax)
+                                                                                    iMaxLength = int.Parse(_TargetType.Substring(_TargetType.LastIndexOf("(") + 1).Replace(")", ""));
+                                                                                    if (tmpColV.Length > iMaxLength)
                                                                                     {
-                                                                                        tmpColV = tmpColV.Substring(0, IIamax);
+                                                                                        tmpColV = tmpColV.Substring(0, iMaxLength);
                                                                                     }
                                                                                 }
                                                                                 break;

@@ -20,7 +20,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
             if (!data.ContainsKey(member.user.id.ToString()))
             {
                 // A member with no invited_by gets Invited_By 0 rather than null.
-                var whatevet = new Clickup.Model.Member()
+                var newMember = new Clickup.Model.Member()
                 {
                     Member_Key = (long)member.user.id,
                     Username = member.user.username,
@@ -37,7 +37,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
 
                 };
                 // Add throws on a duplicate key, which the check above prevents.
-                data.Add(member.user.id.ToString(), whatevet);
+                data.Add(member.user.id.ToString(), newMember);
             }
         }
     }

@@ -912,8 +912,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                                                 default:
                                                                                     if (stmCurr.vStamentColumnsList[position].TargetType.ToLower().Contains("char"))
                                                                                     {
-                                                                                        int iorkr = int.Parse(stmCurr.vStamentColumnsList[position].TargetType.ToLower().Substring(stmCurr.vStamentColumnsList[position].TargetType.ToLower().LastIndexOf("(") + 1).Replace(")", ""));
-                                                                                        if (tempValue.Length > iorkr) tempValue = tempValue.Substring(0, iorkr);
+                                                                                        int iMaxLength = int.Parse(stmCurr.vStamentColumnsList[position].TargetType.ToLower().Substring(stmCurr.vStamentColumnsList[position].TargetType.ToLower().LastIndexOf("(") + 1).Replace(")", ""));
+                                                                                        if (tempValue.Length > iMaxLength) tempValue = tempValue.Substring(0, iMaxLength);
                                                                                     }
                                                                                     break;
                                                                             }
@@ -1453,8 +1453,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                                                                     default:
                                                                                                         if (stmCurr.vStamentColumnsList[position].TargetType.ToLower().Contains("char"))
                                                                                                         {
-                                                                                                            int iorkr = int.Parse(stmCurr.vStamentColumnsList[position].TargetType.ToLower().Substring(stmCurr.vStamentColumnsList[position].TargetType.ToLower().LastIndexOf("(") + 1).Replace(")", ""));
-                                                                                                            if (tempValue.Length > iorkr) tempValue = tempValue.Substring(0, iorkr);
+                                                                                                            int iMaxLength = int.Parse(stmCurr.vStamentColumnsList[position].TargetType.ToLower().Substring(stmCurr.vStamentColumnsList[position].TargetType.ToLower().LastIndexOf("(") + 1).Replace(")", ""));
+                                                                                                            if (tempValue.Length > iMaxLength) tempValue = tempValue.Substring(0, iMaxLength);
                                                                                                         }
                                                                                                         break;
                                                                                                 }

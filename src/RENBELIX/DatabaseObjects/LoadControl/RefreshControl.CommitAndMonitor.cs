@@ -35,11 +35,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             // commas are skipped. With no columns the result is empty. Work_LoadUKColumns must not
             // be null, or Split throws.
             string ret = "";
-            foreach (string cOBcust in stmCurr.Work_LoadUKColumns.Split(',').ToList())
+            foreach (string ukColumn in stmCurr.Work_LoadUKColumns.Split(',').ToList())
             {
-                if (cOBcust.ToString() != "")
+                if (ukColumn.ToString() != "")
                 {
-                    ret += ((string.IsNullOrEmpty(ret)) ? "" : " AND") + @" TARGET_Data." + DSToolkitBase.DSBracket(cOBcust.ToString()) + @" = SOURCE_Data." + DSToolkitBase.DSBracket(cOBcust.ToString());
+                    ret += ((string.IsNullOrEmpty(ret)) ? "" : " AND") + @" TARGET_Data." + DSToolkitBase.DSBracket(ukColumn.ToString()) + @" = SOURCE_Data." + DSToolkitBase.DSBracket(ukColumn.ToString());
                 }
             }
             return ret;

@@ -27,7 +27,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
         {
             // Start time for the "Setting Table properties" trace. It is taken before any check,
             // so that figure covers mapping and delta work too.
-            DateTime Tidi = DateTime.Now;
+            DateTime PropertiesStart = DateTime.Now;
             Load_TitleControl = string.Empty;
 
             // Only Load_TitleControl has been reset when an unknown statement id returns here.
@@ -1596,7 +1596,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 DSTimers.LoadPingTableON();
 
                                 DSSocket.LineTracker(string.Format("Setting Table properties\r\n                                                       {0}ms",
-                                                        DateTime.Now.Subtract(Tidi).Milliseconds), DSToolkitBase.LineNumber(), false);
+                                                        DateTime.Now.Subtract(PropertiesStart).Milliseconds), DSToolkitBase.LineNumber(), false);
                                 {
                                     DateTime TiBulkCopy = DateTime.Now;
 
@@ -1977,10 +1977,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             // the remaining pieces still run.
                             if (MainConnector.DataWarehouse.Direct_Command.Contains(DSConstantArea.MarksEndBatchBlocks))
                             {
-                                foreach (string dstct in DSToolkitBase.DSSplitKeyword(MainConnector.DataWarehouse.Direct_Command, DSConstantArea.MarksEndBatchBlocks))
+                                foreach (string batchBlock in DSToolkitBase.DSSplitKeyword(MainConnector.DataWarehouse.Direct_Command, DSConstantArea.MarksEndBatchBlocks))
                                 {
                                     DSDataWarehouse.Master_SqlCommand.CommandText = "" +
-                            "                            " + DSConstantArea.SQLDATEFORMAT + " " + DSConstantArea.gAppCstLineSkip + dstct;
+                            "                            " + DSConstantArea.SQLDATEFORMAT + " " + DSConstantArea.gAppCstLineSkip + batchBlock;
 
                                     if (DSLog.TrackerDet) DSSocket.LineTracker(DSDataWarehouse.Master_SqlCommand.CommandText, DSToolkitBase.LineNumber(), false);
                                     if (!MainConnector.DataWarehouse.Execute(DSDataWarehouse.Master_SqlCommand, DSToolkitBase.LineNumber()))

@@ -555,25 +555,25 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                 string DSlogtext;
                 if (string.IsNullOrEmpty(Job_Key_Active))
                 {
-                    int timerdsr = (int)AgentProtocol.ResultType.Critic;
+                    int logType = (int)AgentProtocol.ResultType.Critic;
 
                     if (string.IsNullOrEmpty(Job_ID_Step))
                     {
                         DSlogtext = "             Upload Now" + " Total Refresh Time: " + Totaltime;
-                        timerdsr = (int)AgentProtocol.ResultType.Critic;
+                        logType = (int)AgentProtocol.ResultType.Critic;
                     }
                     else if (DSLog.bDebug_on)
                     {
                         DSlogtext = "             Partial Load" + " Total Update Time: " + Totaltime;
-                        timerdsr = (int)AgentProtocol.ResultType.Progress;
+                        logType = (int)AgentProtocol.ResultType.Progress;
                         DSlogtext = "";
                     }
                     else
                     {
                         DSlogtext = "";
-                        timerdsr = (int)AgentProtocol.ResultType.Critic;
+                        logType = (int)AgentProtocol.ResultType.Critic;
                     }
-                    if (!string.IsNullOrEmpty(DSlogtext)) Default.DSUtilLog(DSlogtext.Replace("[00", "[").Replace("000]", "]"), "_", DSConstantArea.ETLExecutableName, timerdsr, true, DSLog.bDebug_on, false, false, 0, 0);
+                    if (!string.IsNullOrEmpty(DSlogtext)) Default.DSUtilLog(DSlogtext.Replace("[00", "[").Replace("000]", "]"), "_", DSConstantArea.ETLExecutableName, logType, true, DSLog.bDebug_on, false, false, 0, 0);
 
 
                 }

@@ -112,7 +112,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                             var DevicePK = DSUtil.MasterDevicePK;
                             while (dr.Read())
                             {
-                                bool ispur = false;
+                                bool pwdLocked = false;
                                 var ds = new DSDatasource()
                                 {
                                     vDataSource_ServerName = dr.IsDBNull(0) ? null : dr.GetString(0)?.Trim() ?? string.Empty,
@@ -161,12 +161,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                 ds.vDataSource_Timeout = string.IsNullOrEmpty(sTimeout) || int.Parse(sTimeout) == -1 ? DSDatasource.Timeout : int.Parse(sTimeout);
                                 ds.vDataSource_ToolTip = dr["ToolTip"].ToString();
                                 //Password
-                                ispur = ds.vDataSource_PwdLocked;
+                                pwdLocked = ds.vDataSource_PwdLocked;
                                 // The decrypted value comes from PasswordE (ordinal 29). The
                                 // locked flag taken from the Password column is passed by ref and
                                 // may be replaced by the decryptor.
-                                string vDataSource_Password = new RENBELIXCrypto().PSDecrypt(ds.vDataSource_Password, ref ispur);
-                                ds.vDataSource_PwdLocked = ispur;
+                                string vDataSource_Password = new RENBELIXCrypto().PSDecrypt(ds.vDataSource_Password, ref pwdLocked);
+                                ds.vDataSource_PwdLocked = pwdLocked;
                                 ds.vDataSource_Password = string.IsNullOrEmpty(vDataSource_Password) ? "" : vDataSource_Password;
                                //Fields Not Use on Framework
                                 string _ConnectionStrings = string.Empty;
