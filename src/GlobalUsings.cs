@@ -22,5 +22,5 @@ global using DSWindowsServiceControl = EvveRo.RENBELIX.DSAgentServiceControl;
 // Members of Default (DSUtilLog, dicDataSource, ...) that other classes call unqualified.
 global using static EvveRo.Default;
 
-// Resources and Settings, which the forms name without Properties. (added by #4)
+// Resources and Settings, which the forms name without Properties.
 global using EvveRo.Properties;

@@ -1,4 +1,4 @@
-// The command-line switches (jobs.md §4; parsed by Default.SetCommandLineService, joined in Default.Main and
+// The command-line switches (parsed by Default.SetCommandLineService, joined in Default.Main and
 // RefreshControl.SRVCommand): each ends through Default.ETLExit (Environment.Exit), so EvveRo.exe runs as a child
 // process, as the agent or a user's shortcut starts it. The child reads its metadata connection from the saved,
 // encrypted config, which the fixture saves through the Metadata Server dialog's Advanced > Save in this process.

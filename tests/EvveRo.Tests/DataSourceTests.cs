@@ -1,4 +1,4 @@
-// Data-source jobs (jobs.md §4, 11-30): a source of each kind defined through its form's Save/Connect
+// Data sources: a source of each kind defined through its form's Save/Connect
 // as DSMain's Add Source menu opens it, edited, read (tables and columns), browsed, and given its agent.
 using System;
 using System.IO;
@@ -359,7 +359,7 @@ namespace EvveRo.Tests
             Assert.Equal($"Maria{Tag}|db.example:3308|shop|12", Row(key, "Name, ServerName, DBName, TypeID"));
         }
 
-        // Job 12: the ODBC form keeps the source it saved, whose key Connect hands to the agent (-rd) and DSMain accepts.
+        // The ODBC form keeps the source it saved, whose key Connect hands to the agent (-rd) and DSMain accepts.
         [Fact]
         public void OdbcSource_SaveWritesTheSourceRow()
         {
@@ -679,7 +679,7 @@ namespace EvveRo.Tests
                 Assert.Equal("1", Md($"SELECT COUNT(*) FROM [AgentProtocol] WHERE [AgentDevice_Key] = {device} AND [Status] = 0 AND [RequestCommand] LIKE '%-rd {key}'"));
                 Assert.Equal(DataSourceStatus.Busy, Default.dicDataSource[key].vDataSource_Status);
 
-                // Job 26 in the main window: Add Source accepts the connected source and asks nothing more; the reply is
+                // In the main window: Add Source accepts the connected source and asks nothing more; the reply is
                 // taken once the agent has written it, not at its report that the read has begun, and the tables show.
                 Default.ArgUICode = "";
                 DSConstantArea.IsActiveInterface = false;

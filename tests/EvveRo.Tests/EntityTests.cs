@@ -1,4 +1,4 @@
-// Entity and start jobs (jobs.md §4, 2-10, 67-70, 74; the start switches): new entity, entity info,
+// Entities and the start switches: new entity, entity info,
 // debug level, the entity's data warehouse, the metadata connection, login, close, the switches.
 using System;
 using System.Linq;
@@ -81,7 +81,7 @@ namespace EvveRo.Tests
             return form;
         }
 
-        // Job 2: the administrator's entity list (DSADMClientLs, filled by GetAdmList with Maintenance_Interface's
+        // The administrator's entity list (DSADMClientLs, filled by GetAdmList with Maintenance_Interface's
         // list of enabled entities) hands the entity chosen for editing on, and Maintenance_Interface's Edit branch loads it.
         [Fact]
         public void AdminEntityList_EditChosenEntity_LoadsIt()
@@ -118,7 +118,7 @@ namespace EvveRo.Tests
             }
         }
 
-        // Job 3: a new entity (Maintenance_Interface's New branch, Default.NewEntityOption) — reserved, given the warehouse
+        // A new entity (Maintenance_Interface's New branch, Default.NewEntityOption) — reserved, given the warehouse
         // entered in its New Data Warehouse dialog (CTDataWSQL) and its client info (DSInformation) — is an enabled entity
         // with that name and ID, and its registration mail, sent when its main window closes (DSMail.Register), reaches the
         // mail server of the [EMail] row, here a listener of this test's own on 127.0.0.1.
@@ -153,7 +153,7 @@ namespace EvveRo.Tests
             }
         }
 
-        // Job 3 with the New Data Warehouse dialog's Schema box left empty: the new entity's main window opens, right
+        // A new entity with the New Data Warehouse dialog's Schema box left empty: the new entity's main window opens, right
         // after its client info is saved and again when the entity is opened from the list, with the one schema its
         // zLog tables were made in (dbo) as its only Target Schema.
         [Fact]
@@ -192,7 +192,7 @@ namespace EvveRo.Tests
             }
         }
 
-        // Job 3 after another entity was opened in the same session: the new entity gets this device's [EntityAgentDevice]
+        // A new entity made after another entity was opened in the same session: the new entity gets this device's [EntityAgentDevice]
         // link when its client info is saved, and Settings > Devices' Master and Save make this device its master.
         [Fact]
         public void NewEntity_AfterAnotherEntity_ThisDeviceIsMadeItsMaster()
@@ -322,7 +322,7 @@ namespace EvveRo.Tests
             Assert.DoesNotContain(key, Default.vCtlLstADM_EKey.Cast<object>().Select(k => k.ToString()));
         }
 
-        // Job 4: duplicating an entity (Maintenance_Interface's Duplicate branch, Default.DuplicateEntityOption) saves the
+        // Duplicating an entity (Maintenance_Interface's Duplicate branch, Default.DuplicateEntityOption) saves the
         // chosen entity's tables under a new entity with the name and ID entered in the DSInformation window it runs.
         [Fact]
         public void DuplicateEntity_SavesItsTablesUnderTheNewEntity()
@@ -378,7 +378,7 @@ namespace EvveRo.Tests
             }
         }
 
-        // Jobs 70 and 69: "Create now" in CTDataWSQL creates the warehouse database on the server and saves it as
+        // "Create now" in CTDataWSQL creates the warehouse database on the server and saves it as
         // the entity's new data warehouse; Save in CTDataWarehouse then gives the entity the seeded warehouse again.
         [Fact]
         public void DataWarehouse_CreateNowThenChooseAnother_AssignsEachToTheEntity()
@@ -410,7 +410,7 @@ namespace EvveRo.Tests
         static void Execute(string sql) =>
             typeof(MetaDataSystem).GetMethod("ExecuteNonQuery").Invoke(null, new object[] { sql, 0, true, false, null, false });
 
-        // Job 9: a user issued with a token and no password yet logs in as a new user: DSLoginId recognises the
+        // A user issued with a token and no password yet logs in as a new user: DSLoginId recognises the
         // user, takes the new password (twice) and hands the credentials on for the metadata check.
         [Fact]
         public void Login_NewUserWithToken_HandsOnTheCredentials()
@@ -452,7 +452,7 @@ namespace EvveRo.Tests
             }
         }
 
-        // Job 9: a disabled user with no password yet is not taken for a new user at the login.
+        // A disabled user with no password yet is not taken for a new user at the login.
         [Fact]
         public void Login_DisabledNewUser_IsNotRecognised()
         {
@@ -474,7 +474,7 @@ namespace EvveRo.Tests
             }
         }
 
-        // Job 10: closing the entity's main window releases the entity the user holds.
+        // Closing the entity's main window releases the entity the user holds.
         [Fact]
         public void CloseEntity_ReleasesTheEntityLock()
         {
@@ -496,7 +496,7 @@ namespace EvveRo.Tests
             Assert.Equal("0", Scalar($"SELECT COALESCE(User_lock_Key, 0) FROM [Entity] WHERE Entity_Key = {key}"));
         }
 
-        // Jobs 6 and 68: in Settings > General the entity's client name, notification type and list are edited and
+        // In Settings > General the entity's client name, notification type and list are edited and
         // a work folder below the current one is picked; Save stores them on the entity.
         [Fact]
         public void General_EditInfoNotificationAndWorkFolder_AreSaved()
@@ -533,7 +533,7 @@ namespace EvveRo.Tests
             }
         }
 
-        // Job 6: a new site ID that begins with the old one, saved while a table's SQL names the old ID (its
+        // A new site ID that begins with the old one, saved while a table's SQL names the old ID (its
         // "0_" column and a quoted value), is written into that SQL once and the save ends.
         [Fact]
         public void General_NewSiteIdStartingWithTheOld_RewritesTheSqlAndSaves()
@@ -562,7 +562,7 @@ namespace EvveRo.Tests
             Assert.Equal("ES" + key + "B", Scalar($"SELECT EntityID FROM [Entity] WHERE Entity_Key = {key}"));
         }
 
-        // Job 6: more than 200 characters in the client e-mail box are refused (the box's warning) and not stored.
+        // More than 200 characters in the client e-mail box are refused (the box's warning) and not stored.
         [Fact, DialogGuard]
         public void General_ClientEmailOver200Characters_IsNotSaved()
         {
@@ -599,7 +599,7 @@ namespace EvveRo.Tests
             Assert.Equal("1", Scalar($"SELECT DataWarehouse_Key FROM [Entity] WHERE Entity_Key = {key}"));
         }
 
-        // Job 67: the debug level chosen in Settings > General is stored on the entity.
+        // The debug level chosen in Settings > General is stored on the entity.
         [Fact]
         public void DebugLevel_ChosenInGeneral_IsStoredOnTheEntity()
         {
@@ -613,7 +613,7 @@ namespace EvveRo.Tests
             DSConstantArea.Active_Debug_Level = 0;
         }
 
-        // Job 74: the metadata server given in DSAdvancedMetadata becomes the metadata connection and is saved
+        // The metadata server given in DSAdvancedMetadata becomes the metadata connection and is saved
         // with the program's parameters, where the next start reads it.
         [Fact]
         public void AdvancedMetadata_Save_IsTheSavedMetadataConnection()
@@ -645,7 +645,7 @@ namespace EvveRo.Tests
             }
         }
 
-        // Job 74 (the token form): a connection token pasted in DSTokenMetaConn is the metadata connection once saved.
+        // The token form: a connection token pasted in DSTokenMetaConn is the metadata connection once saved.
         [Fact]
         public void TokenMetaConn_Save_SetsTheMetadataConnection()
         {

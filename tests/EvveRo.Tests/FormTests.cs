@@ -159,7 +159,7 @@ namespace EvveRo.Tests
             }, new Dictionary<Type, Action<Form>> { [typeof(DSAdvancedMetadata)] = null });
         }
 
-        // Job 9: an e-mail that is no user, entered in the login form on a device with no remembered login, is handed
+        // An e-mail that is no user, entered in the login form on a device with no remembered login, is handed
         // on (the entity box holds only "default" then) and the metadata check refuses it with the program's own message.
         [Fact]
         public void Login_UnknownEmail_IsRefusedWithTheProgramsMessage()
@@ -364,7 +364,7 @@ namespace EvveRo.Tests
             }
         }
 
-        // Jobs 13-20, 23: a kind's form opened from Add Source refuses an empty alias, and the MS Excel and Text/CSV
+        // A kind's form opened from Add Source refuses an empty alias, and the MS Excel and Text/CSV
         // forms an empty path, with a message, and stay open with what was typed.
         [Fact]
         public void AddSource_AFormStaysOpenAfterARefusedField()

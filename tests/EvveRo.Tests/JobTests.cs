@@ -1,4 +1,4 @@
-// Jobs 51-66 and 85 (jobs.md §4): the job manager (DSJobs), its steps, scheduling, shortcuts, agents and
+// The job manager (DSJobs), its steps, scheduling, shortcuts, agents and
 // the ETL log, each driven through the handler its button, menu or switch calls.
 using System;
 using System.Data;

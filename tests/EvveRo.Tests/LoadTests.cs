@@ -1,4 +1,4 @@
-// Loads (jobs.md §4: 78 a job from the command line, 49 download to CSV, and the load modes): a source table, its
+// Loads (a job from the command line, download to CSV, and the load modes): a source table, its
 // statement and a one-step job are written to the metadata DB as the program's forms write them, then the job runs as
 // `EvveRo.exe -e 1 -j <job>` (CommandLine): Default.Main -> SRVCommand's entity open -> the refresh -> the source's
 // loader -> bulk copy -> CommitTemptoTarget, into the schema of the entity's warehouse (dbo), which Preview reads.

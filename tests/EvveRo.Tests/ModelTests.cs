@@ -1,4 +1,4 @@
-// The warehouse model (jobs.md §4 jobs 31-43, 48, 76-77): DSMain opened headless on entity 1 as the
+// The warehouse model: DSMain opened headless on entity 1 as the
 // start opens it, its target-tree handlers run as the buttons run them, then saved to the stand-in.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Start job (jobs.md §4, 1): `EvveRo.exe -e 1 -j 1`, as a shortcut or the agent starts it: Default.Main reads the
+// Starting a job: `EvveRo.exe -e 1 -j 1`, as a shortcut or the agent starts it: Default.Main reads the
 // saved metadata connection, SetCommandLineService the switches, and RefreshControl.SRVCommand opens the entity (the
 // user in the entity, its data warehouse, its metadata) and runs the job.
 using System;
