@@ -695,8 +695,8 @@ The connection failed. Please check the MS Excel File: {dtsObj.vDataSource_Excel
                         case DataSource_Type.MARIADB:
                             // MySQL and MariaDB share this format and both report "MySQL" as the
                             // server name.
-                            string[] ServerNamePosMySQLtgres = dtsObj.vDataSource_ServerName.Split(new char[] { ':' });
-                            sReturns = "Server=" + ServerNamePosMySQLtgres[0] + ";Port=" + ServerNamePosMySQLtgres[1] + ";Uid=" +
+                            string[] ServerNameMySQL = dtsObj.vDataSource_ServerName.Split(new char[] { ':' });
+                            sReturns = "Server=" + ServerNameMySQL[0] + ";Port=" + ServerNameMySQL[1] + ";Uid=" +
                                 dtsObj.vDataSource_Username + ";Pwd=" + dtsObj.vDataSource_Password + ";Database=" + dtsObj.vDataSource_DBName + ";";
                             Default.DSinfo_SRVNAME = "MySQL";
                             break;
