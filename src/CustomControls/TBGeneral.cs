@@ -622,9 +622,8 @@ namespace EvveRo.CustomControls {
             // The stored licence number is the 1-based position in the list, so "DIY" at index 2
             // gives 3.
             Default.vEntity_License = cLicense.SelectedIndex + 1;
-            bool awv = true;
-            MainConnector.MetaDataSystem.ControlTableCreate = awv;
-            MainConnector.DataWarehouse.ControlTableCreate = awv;
+            MainConnector.MetaDataSystem.ControlTableCreate = true;
+            MainConnector.DataWarehouse.ControlTableCreate = true;
             Default.EnvironmentTablesBuilder();
             Default.DSUtilLog($"{DSSecurity.User_UserName},Client Info saved", "", Default.gAppCnstETLProdNam, 100, true, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, false);
             AsyncUICntrlUserWatchDog_On();
