@@ -282,7 +282,7 @@ namespace ds.tools.lib
             else if (builder.TryGetValue("Authentication", out authentication) && authentication != null)
             {
                 string text = authentication.ToString().Replace(" ", "").ToLower();
-                for (int i = 2; i < AuthenticationKeyword.Length; i++)
+                for (int i = (int)SqlServerAutentication.EntraMFA; i < AuthenticationKeyword.Length; i++)
                 {
                     if (AuthenticationKeyword[i].Replace(" ", "").ToLower() == text)
                         autenticationType = i;
