@@ -156,7 +156,7 @@ namespace EvveRo.CustomControls
 
                 // On a failed update the method logs and returns before the in-memory settings are
                 // touched.
-                if (!(bool)DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(sql_, DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds, DatabaseObjects.MainConnector.MetaDataSystem.LogOn, DatabaseObjects.MainConnector.MetaDataSystem.RetryCommand_On, spa_))
+                if (!DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(sql_, DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds, DatabaseObjects.MainConnector.MetaDataSystem.LogOn, DatabaseObjects.MainConnector.MetaDataSystem.RetryCommand_On, spa_))
                 {
                     Default.DSUtilLog("[DS ERROR: DW501] Data Warehouse (" + DWlist[selectedDW].DBName + ") exchange failed.", "", DSConstantArea.ETLExecutableName, 1, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true, 0, 0);
                     return;

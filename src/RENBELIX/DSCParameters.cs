@@ -374,7 +374,7 @@ namespace EvveRo.RENBELIX
                     // mismatched value throws. The catch below then resets conf, but values
                     // already assigned to DSSecurity stay set.
                     DSSecurity.savepLogin_WaitTime = DateTime.ParseExact(
-                        (string)conf.DSCP_Login_WaitTime,
+                        conf.DSCP_Login_WaitTime,
                         "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
                     // int.Parse throws on null or non-numeric text, and that also ends in the
                     // catch below.

@@ -1050,8 +1050,8 @@ namespace EvveRo.RENBELIX
 									 From [DealingRequest] 
 										WHERE TRIM([RequestRunID])=TRIM(@RefreshRunID) AND	
 											  RequestCode = {9};",
-                (int)dsd.vDataSource_Key, 0, -1, 1, 0, -1, 1,
-                1, (int)dsd.vDataSource_Key,
+                dsd.vDataSource_Key, 0, -1, 1, 0, -1, 1,
+                1, dsd.vDataSource_Key,
                 20
             );
             // int.Parse throws FormatException when the entity key or process id is not a whole
@@ -1065,7 +1065,7 @@ namespace EvveRo.RENBELIX
                 new SqlParameter("@RefreshRunID", SqlDbType.NVarChar, 200) { Value = wNewInstanceMapping_RootI},
                 new SqlParameter("@ProcessRunID", SqlDbType.BigInt) { Value = processRunID},
                 new SqlParameter("@RequestCode", SqlDbType.Int) { Value = 7},
-                new SqlParameter("@DataSource_Key", SqlDbType.Int) { Value = (int)dsd.vDataSource_Key},
+                new SqlParameter("@DataSource_Key", SqlDbType.Int) { Value = dsd.vDataSource_Key},
                 new SqlParameter("@Enabled", SqlDbType.Int)  { Value = 1},
                 new SqlParameter("@Status", SqlDbType.Int)  { Value = 1},
             };

@@ -1118,7 +1118,7 @@ namespace EvveRo.RENBELIX.Model
             // Every exception is swallowed here.
             try
             {
-                DSDatasource ds = Default.dicDataSource.ContainsKey(dataSourceKey) ? Default.dicDataSource[(int)dataSourceKey] : null;
+                DSDatasource ds = Default.dicDataSource.ContainsKey(dataSourceKey) ? Default.dicDataSource[dataSourceKey] : null;
 
                 DSInstanceControl.CTL_UI_Refresh_On = true;
                 
