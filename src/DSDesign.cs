@@ -540,9 +540,8 @@ namespace EvveRo
         {
             if (row.Cells["dwCol"].FormattedValue.ToString().ToLower().Contains("varchar(max)"))
             {
-                // DialogResult.OK is 1. OK narrows the type to varchar(50); Cancel takes the key
-                // check back off.
-                if (1 == (int)MessageBox.Show(@"PK cannot use varchar(max). Format changed to varchar(50). We recommend reviewing the varchar size."
+                // OK narrows the type to varchar(50); Cancel takes the key check back off.
+                if (DialogResult.OK == MessageBox.Show(@"PK cannot use varchar(max). Format changed to varchar(50). We recommend reviewing the varchar size."
                     , @"Info for Column " + row.Cells["fieldCol"].FormattedValue?.ToString(), MessageBoxButtons.OKCancel))
                 {
                     SetComboToVarchar(row, "50");
