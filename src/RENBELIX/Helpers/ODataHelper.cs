@@ -29,8 +29,7 @@ namespace EvveRo.RENBELIX.Helpers
 
             // With no path segment this returns just scheme, host and any non-default port. A trailing slash on the
             // segment is removed.
-            var baseUrl = $"{uri.Scheme}://{uri.Authority}{firstSegment.TrimEnd('/')}";
-            return baseUrl;
+            return $"{uri.Scheme}://{uri.Authority}{firstSegment.TrimEnd('/')}";
         }
     }
 }

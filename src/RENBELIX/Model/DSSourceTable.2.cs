@@ -61,9 +61,7 @@ namespace EvveRo.RENBELIX.Model
             DSMetaData.Load(true);
 
             // Load Fields metadata for table
-            JavaScriptSerializer oSerializer = new JavaScriptSerializer();
-
-            return oSerializer;
+            return new JavaScriptSerializer();
         }
     }
 }
