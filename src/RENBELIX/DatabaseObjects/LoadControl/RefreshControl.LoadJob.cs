@@ -33,7 +33,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
         {
             //Based on SELECT source
             if (stmCurr.Work_LoadStatement.ToString().ToUpper().Contains("SELECT"))
-                Data_Source_Statement = stmCurr.Work_LoadStatement.ToString().ToString();
+                Data_Source_Statement = stmCurr.Work_LoadStatement.ToString();
             else
                 Data_Source_Statement = "SELECT <@CTCMDMOVE@> From [<@CTTBLNAME@>]";
 
