@@ -215,10 +215,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 							if (DSConstantArea.DefaultAsyncThreadLimit == pendingSteps.Count || stepIndex == DicRefreshSteps.Count - 1 || !sameGroup)
 							{
 								int pendingCount = pendingSteps.Count;
-								// Blocks until MonitorStackControl changes the pending count,
-								// which keeps at most DefaultAsyncThreadLimit workers running at
-								// once.
-								while (pendingSteps.Count == pendingCount)
+								// While any worker is pending, blocks until MonitorStackControl
+								// changes the pending count, which keeps at most
+								// DefaultAsyncThreadLimit workers running at once.
+								while (pendingCount > 0 && pendingSteps.Count == pendingCount)
 									DSTaskbarItem = MonitorStackControl(ref pendingSteps, ref step, deviceKey, deviceName, agentProtocolKey);
 								if (!sameGroup)
 									break;
