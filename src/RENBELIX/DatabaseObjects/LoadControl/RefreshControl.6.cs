@@ -56,6 +56,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
             // Setting default output
             Output_TableName = "[<@CTSCHEMANAME@>].[<@CTTBLNAME@>_Temp]";
 
+            // Control Delta Column WorkArea: loaded before the scripts below use it
+            if (String.IsNullOrEmpty(Delta_Value_NullOrEmpty))
+                DSCMapping.GetDeltaControl(stmCurr);
+
             // Script loading 
             switch (Work_JobType)
             {
@@ -192,10 +196,6 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                         Select @DVC_LMDT,@DV_LMDT,0";
                     break;
             }
-
-            // Control Delta Column WorkArea
-            if (String.IsNullOrEmpty(Delta_Value_NullOrEmpty))
-                DSCMapping.GetDeltaControl(stmCurr);
 
             // EntityID
             if (!String.IsNullOrEmpty(Load_Script_Add_Column_Control))
