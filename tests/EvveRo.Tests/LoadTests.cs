@@ -336,6 +336,13 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void TruncateAfterWord_AWordBetweenABracketAndAParenthesisLeavesTheParenthesis()
+        {
+            // As the loaders cut a statement after its FROM: "] FROM (" with no earlier form of the word.
+            Assert.Equal("(SELECT 1) t", EvveRo.RENBELIX.DatabaseObjects.DSCMapping.TruncateAfterWord("SELECT [a] FROM (SELECT 1) t", "FROM"));
+        }
+
+        [Fact]
         public void DownloadToCsv_WritesTheWarehouseTable()
         {
             Exec("EvveRoDW", @"IF OBJECT_ID(N'dbo.LdExport', 'U') IS NOT NULL DROP TABLE dbo.LdExport;

@@ -244,7 +244,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                 else if (wStatement.Contains("] " + sWord + " ("))
                 {
                     sStatement = sStatement.Substring(
-                        wStatement.LastIndexOf("] " + sWord + " (") + sWord.Length + 1);
+                        wStatement.LastIndexOf("] " + sWord + " (") + sWord.Length + 2);
                 }
                 else if (sWord.Contains("=") && wStatement.Contains(sWord))
                 {
