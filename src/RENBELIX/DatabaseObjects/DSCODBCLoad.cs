@@ -23,7 +23,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
         /// <summary>
         /// Reads only the result schema of Work_StatementTemp and registers each column not yet
         /// present in the final warehouse structure, with its mapped warehouse type, key flag and
-        /// order. Any failure sets bDSMappedTable to false.
+        /// order. The schema query is tried up to four times, rewritten between tries; any failure
+        /// left after that sets bDSMappedTable to false.
         /// </summary>
         public static void MappingNativeColumns(ref DSStatement stmCurr)
         {
@@ -283,7 +284,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                         catch (Exception Ex)
                         {
                             iTry++;
-                            if (iTry > 0)
+                            if (iTry > 3)
                             {
                                 RefreshControl.MergeMessageResult(string.Format("[DS ERROR : 01052.{3}] The query failed during table mapping. :{0}.\r\n" +
                                    "Invalid syntax or components: {1}\r\n'{2}'", Default.DSinfo_TableName, Ex.Message, stmCurr.Work_LoadStatement,
