@@ -561,7 +561,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                                 DSConstantArea.ETLExecutableName, 40, true, DSUL_Debug: DSLog.bDebug_on);
                                     }
 
-                                    if (DSBulkCopyConfirm != 1 && RETRYBulkCopyColumnMappingsCont > 1)
+                                    if (DSBulkCopyConfirm != 1 && RETRYBulkCopyColumnMappingsCont <= 1)
                                     {
                                         if (!BulkCopyColumnMappings)
                                             BulkCopyColumnMappings = true;
@@ -752,7 +752,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                                                                     DSConstantArea.ETLExecutableName, 40, true, DSUL_Debug: DSLog.bDebug_on);
                                                     }
 
-                                                    if (DSBulkCopyConfirm != 1 && RETRYBulkCopyColumnMappingsCont > 1)
+                                                    if (DSBulkCopyConfirm != 1 && RETRYBulkCopyColumnMappingsCont <= 1)
                                                     {
                                                         if (!BulkCopyColumnMappings)
                                                             BulkCopyColumnMappings = true;
