@@ -331,7 +331,7 @@ namespace EvveRo
 						, new SqlParameter("@sCryptoPassword", System.Data.SqlDbType.VarChar) { Value = encryptedPassword }
 						, new SqlParameter("@DeviceName", System.Data.SqlDbType.VarChar, 200) { Value = ds.tools.lib.DSUtil.DSWSFullName(dsAgentKey) }
 						, new SqlParameter("@AgentKey", System.Data.SqlDbType.Int) { Value = this.cbAgent.SelectedValue }
-                        , new SqlParameter("@SqlConnString", System.Data.SqlDbType.VarChar) { Value = this.tStringConn.Text }
+                        , new SqlParameter("@SqlConnString", System.Data.SqlDbType.VarChar) { Value = DSToolkit.WithoutPassword(this.tStringConn.Text, this.loginComponent.Password) }
                         , new SqlParameter("@RunID", System.Data.SqlDbType.VarChar) { Value = string.Empty + DSC.DSConstantArea.EnvrmProcessID }
                         , new SqlParameter("@EditingUser", System.Data.SqlDbType.VarChar) { Value = Default.vUser_Key.Trim() }
                         , new SqlParameter("@OwnerId", System.Data.SqlDbType.VarChar) { Value = string.Empty + DSC.DSConstantArea.OwnerId }

@@ -151,6 +151,32 @@ namespace EvveRo.Tests
             Assert.Equal(new[] { "customer_id", "customer_name", "since" }, table.fields.Select(c => c.name).ToArray());
         }
 
+        // The Connection String tab fills the string from the fields, password included; Save keeps the password
+        // only in its encrypted column, and the source reloaded from the metadata still reads its tables.
+        [Fact]
+        public void OracleSource_ConnectionStringTab_SavesTheStringWithoutThePassword()
+        {
+            PgSource();
+            NewSource(9, "Oracle", d => d.vDataSource_ServerName = "localhost:1521");
+            int key = Save(new CTDataSOracle(), f =>
+            {
+                Ctl<TextBox>(f, "tAlias").Text = "OraCs" + Tag;
+                Ctl<RadioButton>(f, "rdbDefault").Checked = true;
+                Ctl<TextBox>(f, "tServerName").Text = "127.0.0.1";
+                Ctl<TextBox>(f, "tPort").Text = PgPort;
+                Ctl<TextBox>(f, "tServiceName").Text = PgDb;
+                Ctl<StandardLogin>(f, "loginComponent").Username = "postgres";
+                Ctl<StandardLogin>(f, "loginComponent").Password = "Ora#Secret" + Tag;
+                Ctl<TabControl>(f, "tabProp").SelectedIndex = 1;
+            });
+
+            string saved = Row(key, "SqlConnString");
+            Assert.Contains("/" + PgDb, saved);
+            Assert.DoesNotContain("Ora#Secret" + Tag, saved);
+            RENBELIX.DatabaseObjects.MetaData.DSMetaData.FillDictionaryDatasource(key);
+            Assert.Contains(Read(key).tables.Values, t => t.name.Equals("customer", StringComparison.OrdinalIgnoreCase));
+        }
+
         [Fact]
         public void PostgresColumns_OfAMixedCaseTable_AreReadWithTheirKey()
         {

@@ -535,6 +535,13 @@ namespace EvveRo.RENBELIX.Model
                 if (dtsObj.vDataSource_SqlConString.Trim() != string.Empty)
                 {
                     sReturns = dtsObj.vDataSource_SqlConString.Trim();
+                    // The Oracle and PostgreSQL forms save the string without the password, which
+                    // is kept encrypted in its own column; it is put back here.
+                    if ((dtsObj.vDataSource_TypeID == (int)DataSource_Type.ORACLE || dtsObj.vDataSource_TypeID == (int)DataSource_Type.POSTGRES)
+                        && !string.IsNullOrEmpty(dtsObj.vDataSource_Password) && !Regex.IsMatch(sReturns, @"\b(Password|Pwd)\s*=", RegexOptions.IgnoreCase))
+                    {
+                        sReturns = sReturns.TrimEnd(';') + ";Password='" + dtsObj.vDataSource_Password + "';";
+                    }
                 }
                 else
                 {
@@ -767,6 +774,18 @@ The connection failed. Please check the MS Excel File: {dtsObj.vDataSource_Excel
             // "Password='a;b'" becomes "Password=*****". Spaces around '=' are dropped in the
             // result.
             return Regex.Replace(connection, @"(Password|Pwd)\s*=\s*('[^']*'|[^;]*)", "$1=*****", RegexOptions.IgnoreCase);
+        }
+
+        /// <summary>
+        /// The connection string without the Password or Pwd pair that holds the given password,
+        /// which the source saves encrypted in its own column. "Server=h;Password='p';Database=d;"
+        /// with "p" gives "Server=h;Database=d;"; a pair with another value stays.
+        /// </summary>
+        public static string WithoutPassword(string connection, string password)
+        {
+            if (string.IsNullOrEmpty(connection) || string.IsNullOrEmpty(password)) return connection ?? "";
+            return Regex.Replace(connection, @"\b(Password|Pwd)\s*=\s*('[^']*'|[^;]*);?",
+                m => m.Groups[2].Value.Trim().Trim('\'') == password.Trim() ? "" : m.Value, RegexOptions.IgnoreCase);
         }
 
         /// <summary> Generic Map Column Type Adjustment for specific Provider, please call individually for each life. </summary>
