@@ -259,7 +259,7 @@ namespace EvveRo
                     new SqlParameter("@sCryptoPassword", SqlDbType.VarChar){Value = sCryptoPassword},
                     new SqlParameter("@DeviceName", SqlDbType.VarChar, 200){Value = DSUtil.DSWSFullName(dsAgentKey)},
                     new SqlParameter("@AgentKey", SqlDbType.Int){Value = dsAgentKey},
-                    new SqlParameter("@SqlConnString", SqlDbType.VarChar){Value = tStringConn.Text},
+                    new SqlParameter("@SqlConnString", SqlDbType.VarChar){Value = DSToolkit.WithoutPassword(tStringConn.Text, loginComponent.Password)},
                     new SqlParameter("@RunID", SqlDbType.VarChar){Value = Convert.ToString(DSConstantArea.EnvrmProcessID)},
                     new SqlParameter("@EditingUser", SqlDbType.VarChar){Value = Default.vUser_Key.Trim()},
                     new SqlParameter("@OwnerId", SqlDbType.VarChar){Value = Convert.ToString(DSConstantArea.OwnerId)}

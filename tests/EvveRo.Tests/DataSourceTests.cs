@@ -154,6 +154,29 @@ namespace EvveRo.Tests
         // The Connection String tab fills the string from the fields, password included; Save keeps the password
         // only in its encrypted column, and the source reloaded from the metadata still reads its tables.
         [Fact]
+        public void PostgresSource_ConnectionStringTab_SavesTheStringWithoutThePassword()
+        {
+            PgSource();
+            NewSource((int)eDataSource.Postgres, "Postgres", d => d.vDataSource_ServerName = "localhost:5432");
+            int key = Save(new CTDataSPostgres(), f =>
+            {
+                Ctl<TextBox>(f, "tAlias").Text = "PgCs" + Tag;
+                Ctl<TextBox>(f, "tServerName").Text = "127.0.0.1";
+                Ctl<TextBox>(f, "tPort").Text = PgPort;
+                Ctl<TextBox>(f, "Database").Text = PgDb;
+                Ctl<StandardLogin>(f, "loginComponent").Username = "postgres";
+                Ctl<StandardLogin>(f, "loginComponent").Password = "Pg#Secret" + Tag;
+                Ctl<TabControl>(f, "tabProp").SelectedIndex = 1;
+            });
+
+            string saved = Row(key, "SqlConnString");
+            Assert.Contains("Database=" + PgDb, saved);
+            Assert.DoesNotContain("Pg#Secret" + Tag, saved);
+            RENBELIX.DatabaseObjects.MetaData.DSMetaData.FillDictionaryDatasource(key);
+            Assert.Contains(Read(key).tables.Values, t => t.name == "customer");
+        }
+
+        [Fact]
         public void OracleSource_ConnectionStringTab_SavesTheStringWithoutThePassword()
         {
             PgSource();
