@@ -51,9 +51,9 @@ namespace EvveRo
             }
 
             var totlprocess = Process.GetProcesses();
-            bool a_equals_b = false;
             for (int i = 0; i < totlprocess.Length; i++)
             {
+                bool a_equals_b = false;
                 if (totlprocess[i].ProcessName.ToLower() == Application.ProductName.ToLower()
                     || totlprocess[i].ProcessName.ToLower().StartsWith(Application.ProductName.ToLower()))
                 {
