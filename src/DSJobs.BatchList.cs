@@ -430,7 +430,7 @@ namespace EvveRo
 								ORDER BY [ProcessRunID] DESC;
 						END
 
-						IF @ProcessRunID IS NOT NULL
+						IF ISNULL(@ProcessRunID, 0) <> 0
 						BEGIN
 							UPDATE [AgentProtocol] WITH (ROWLOCK, UPDLOCK) SET [End_This_PID] = [PID],End_All_PID = {1},  
                                                     [Comment] = NULL, [Return] = 'Killed',

@@ -552,6 +552,30 @@ namespace EvveRo.Tests
             }
         }
 
+        // End Job on a job with no live run leaves alone the requests of other work that carry no run id (ProcessRunID 0),
+        // such as the update request that Settings > Devices queues for an agent.
+        [Fact]
+        public void EndJob_WithNoLiveRun_LeavesRequestsWithoutARunIdAlone()
+        {
+            Open();
+            try
+            {
+                using (var f = OpenJobs())
+                {
+                    int job = AddJob(f, "JT kill idle");
+                    Sql($@"INSERT INTO [AgentProtocol] ([Entity_Key],[EntityID],Job_Key,[LastRun_DT],[NextRun_DT],[RequestCode],[RequestCommand],[AgentDevice_Key],[Status],[Enabled],ProcessRunID,[PID])
+                           VALUES (1, N'{Default.vEntity_EntityID}', 0, GETDATE(), GETDATE(), 9, '-u JT', {DSConstantArea.EnvrmDeviceKey}, 0, 1, 0, 4242)");
+                    Select(f, RowOf(job));
+                    Call(f, "mKill_Click", f, EventArgs.Empty);
+                }
+                Assert.Equal("|", Scalar("SELECT CONCAT(RTRIM([Return]), '|', End_This_PID) FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = 0 AND RequestCommand = '-u JT'").ToString());
+            }
+            finally
+            {
+                Sql("DELETE FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = 0 AND RequestCommand = '-u JT'");
+            }
+        }
+
         [Fact]
         public void AgentMonitor_SwitchesTheJobListToAgentMode()
         {
