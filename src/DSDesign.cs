@@ -548,7 +548,7 @@ namespace EvveRo
                 }
                 else
                 {
-                    cbxCell.Value = "0";
+                    cbxCell.Value = false;
                 }
             }
         }

@@ -708,6 +708,59 @@ namespace EvveRo.Tests
                 ("@t", Default.dicStatement[id].vStatement_Name_Statement)));   // and Save built the warehouse table with it
         }
 
+        /// <summary>Key+ ticked on a varchar(max) column and its "PK cannot use varchar(max)" prompt answered Cancel, then Key+ on Id: the key saved is Id alone.</summary>
+        [Fact]
+        public void Design_KeyOnAVarcharMaxColumnCancelled_KeepsTheOtherKey()
+        {
+            Main();
+            Scalar(StandIn.Connection("EvveRoDW"), "IF OBJECT_ID('dbo.MtWide') IS NULL EXEC('CREATE TABLE dbo.MtWide (Id int, Note nvarchar(max))'); SELECT 1");
+            RefreshWarehouseSource("MtWide", false);
+            var src = Field<TreeViewFast>("tvwSourceTables");
+            src.Nodes["1"].Expand();
+            Pump();
+            DwTree.Nodes["1"].Expand();   // the warehouse model in view
+            src.SelectedNode = src.Nodes["1"].Nodes["MtWide"];
+            Pump();
+            int before = Default.dicStatement.Keys.DefaultIfEmpty(0).Max();
+            answers.Enqueue(DialogResult.OK);    // "... already exists. Add it as ...(n)?" when the model holds one
+            Call("bDsAddTable_Click", main, EventArgs.Empty);
+            Pump();
+            answers.Clear();
+            int id = Default.dicStatement.Values.Single(st => st.vStatement_ID > before && st.vStatement_Name_Statement.StartsWith("MtWide")).vStatement_ID;
+            Call("ConfirmMain");
+            Select(id);
+            bool stayedOpen = false;
+            onDialog = f =>
+            {
+                if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
+                f.Tag = "edited";
+                var grid = (DataGridView)f.Controls.Find("dgvFields", true).Single();
+                var click = typeof(DSDesign).GetMethod("dgvFields_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance);
+                Action<string> tick = name =>
+                {
+                    var row = grid.Rows.Cast<DataGridViewRow>().Single(r => name.Equals(r.Cells["fieldCol"].Value));
+                    grid.CurrentCell = row.Cells["PKSeqTarget"];
+                    row.Cells["PKSeqTarget"].Value = true;   // the box ticked, then its content-click handler
+                    click.Invoke(f, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["PKSeqTarget"].Index, row.Index) });
+                };
+                f.BeginInvoke(new Action(() =>
+                {
+                    answers.Enqueue(DialogResult.Cancel);   // "PK cannot use varchar(max). ..." answered Cancel
+                    tick("Note");
+                    tick("Id");
+                    ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick();
+                    if (f.Visible) { stayedOpen = true; ((Button)f.Controls.Find("btnCancelEdit", true).Single()).PerformClick(); }
+                }));
+                return true;
+            };
+            Call("Design_Click", main, EventArgs.Empty);
+            onDialog = null;
+            Pump();
+            Assert.False(stayedOpen, "Design's confirm failed");
+            SaveAll();
+            Assert.Equal("Id", Md("SELECT LoadPKColumns FROM [Statement] WHERE Entity_Key = 1 AND StatementID = @id AND VersionSequential = 0", id)?.ToString().Replace("[", "").Replace("]", ""));
+        }
+
         [Fact]
         public void Design_KeepsTheTypeOfADecimalColumn()
         {
