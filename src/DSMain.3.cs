@@ -867,7 +867,8 @@ namespace EvveRo
                     _ = wCTDataSOracle.ShowDialog();
                     break;
                 case DataSource_Type.CLICKUP:
-                    CTDataSQLite gDataClickUp = new CTDataSQLite(dsKey);
+                    CTDataClickup gDataClickUp = new CTDataClickup(dsKey);
+                    _ = gDataClickUp.ShowDialog();
                     break;
                 case DataSource_Type.SQLITE:
                     CTDataSQLite gDataSQLite = new CTDataSQLite(dsKey);
@@ -876,6 +877,10 @@ namespace EvveRo
                 case DataSource_Type.MARIADB:
                     CTDataSMariaDb gDataSMariaDb = new CTDataSMariaDb(dsKey);
                     _ = gDataSMariaDb.ShowDialog();
+                    break;
+                case DataSource_Type.GSHEET:
+                    CTDataSGSheet gDataSGSheet = new CTDataSGSheet(dsKey);
+                    _ = gDataSGSheet.ShowDialog();
                     break;
             }
 

@@ -640,15 +640,23 @@ namespace EvveRo
                         break;
 
                     case DataSource_Type.CLICKUP:
-                        var dsSQLiteClick = new CTDataSQLite(dsKey);
+                        var dsClickUp = new CTDataClickup(dsKey);
+                        dsClickUp.ShowDialog();
                         break;
 
                     case DataSource_Type.SQLITE:
                         var dsSQLite = new CTDataSQLite(dsKey);
+                        dsSQLite.ShowDialog();
                         break;
                     
                     case DataSource_Type.MARIADB:
                         var dsMariaDb = new CTDataSMariaDb(dsKey);
+                        dsMariaDb.ShowDialog();
+                        break;
+
+                    case DataSource_Type.GSHEET:
+                        var dsGSheet = new CTDataSGSheet(dsKey);
+                        dsGSheet.ShowDialog();
                         break;
                 }
 

@@ -652,6 +652,49 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void ChangeType_ToSQLite_OpensItsDialog_AndItsSaveRewritesTheRow()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "chglite" + Tag + ".db");
+            int key = SqlServerSource("ChgLite" + Tag, "EvveRoMetadata");
+            StandIn.OpenEntity();
+            Default.ArgUICode = "";
+            DSConstantArea.IsActiveInterface = false;
+            var main = new DSMain();
+            NoBox(main.Show);
+            var tree = Ctl<TreeViewFast>(main, "tvwSourceTables");
+            tree.SelectedNode = tree.Nodes[key.ToString()];
+            var seen = new System.Collections.Generic.List<string>();
+            var dialogs = new System.Collections.Generic.List<string>();
+            using (var t = new Timer { Interval = 300 })
+            {
+                t.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                    {
+                        if (f is CTDataSSQL || f is CTDataSQLite) { if (seen.Contains(f.GetType().Name)) { f.DialogResult = DialogResult.Cancel; continue; } }
+                        else dialogs.Add(f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) as string ?? f.Text);
+                        seen.Add(f.GetType().Name);
+                        if (f is CTDataSSQL)   // the source's own dialog: Change > SQLite
+                            f.BeginInvoke(new Action(() => typeof(ChangeDsButton).GetMethod("MSqlite_Click", BindingFlags.Instance | BindingFlags.NonPublic)
+                                .Invoke(Ctl<ChangeDsButton>(f, "changeDsButton1"), new object[] { null, EventArgs.Empty })));
+                        else if (f is CTDataSQLite)
+                        {
+                            Ctl<TextBox>(f, "tDNS").Text = "ChgLite" + Tag;
+                            Ctl<TextBox>(f, "FilePath").Text = file;
+                            f.BeginInvoke(new Action(() => f.GetType().GetMethod("Save_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty })));
+                        }
+                        else f.DialogResult = DialogResult.Cancel;
+                    }
+                };
+                t.Start();
+                typeof(DSMain).GetMethod("bDsProperties_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { null, EventArgs.Empty });
+            }
+            main.Close();
+            Assert.True(seen.Contains("CTDataSQLite"), string.Join("\n", seen.Concat(dialogs)));
+            Assert.Equal($"ChgLite{Tag}|{file}|11", Row(key, "Name, AccessFilePath, TypeID"));
+        }
+
+        [Fact]
         public void SourceTables_BrowsedFromTheSavedDictionary()
         {
             int key = SqlServerSource("Browse" + Tag, "EvveRoMetadata");
