@@ -305,7 +305,7 @@ namespace EvveRo
                                     if (Default.metadataObj.ContainsKey(ii))
                                     {
                                         var elementToFind = Default.metadataObj[ii].tables.FirstOrDefault(t => t.Key == tableTextFinal);
-                                        if (elementToFind.Value.fields.Count > 0)
+                                        if (elementToFind.Value?.fields.Count > 0)
                                             break;
                                     }
                                     DSControlMetaData.LoadGSheetMetadataObject(false, tableTextFinal, new int[] { ii });

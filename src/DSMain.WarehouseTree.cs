@@ -228,7 +228,7 @@ namespace EvveRo
                                                 var sheetTable = Default.metadataObj[dskey].tables.FirstOrDefault(t => t.Key == tableTextFinal);
                                                 // Fields already filled by the connection make the
                                                 // second metadata load unnecessary.
-                                                if (sheetTable.Value.fields.Count > 0) break;
+                                                if (sheetTable.Value?.fields.Count > 0) break;
                                             }
                                             DSControlMetaData.LoadGSheetMetadataObject(false, tableTextFinal, dskey);
                                             break;
