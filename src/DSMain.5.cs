@@ -226,7 +226,7 @@ namespace EvveRo {
 
         /// <summary>
         /// LlControl picks the height of the load-type options panel: 2 gives 90, 3 gives 105, 6
-        /// gives 136, and any other value gives IconCode_Postg. The panel is raised so its lower
+        /// gives 136, and any other value gives 23. The panel is raised so its lower
         /// part stays in the same place. iSize_Height is expected to match wY from DSMain_Resize,
         /// which is Size.Height minus 12.
         /// </summary>
@@ -246,7 +246,7 @@ namespace EvveRo {
                     break;
                 default:
                     pLtype.Location = new System.Drawing.Point(this.TQuery.Location.X, iSize_Height - 95);
-                    pLoadtypeM.Size = new System.Drawing.Size(pLtype.Size.Width - 3, this.IconCode_Postg);
+                    pLoadtypeM.Size = new System.Drawing.Size(pLtype.Size.Width - 3, 23);
                     break;
             }
             // The query box shrinks to leave room for the options panel. For example, a tree

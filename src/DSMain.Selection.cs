@@ -301,7 +301,7 @@ namespace EvveRo
                 default:
                 {
                     pLtypeTop = iSize_Height - 95;
-                    loadtypeHeight = IconCode_Postg;
+                    loadtypeHeight = 23;
                 }
                 break;
             }
