@@ -243,7 +243,7 @@ namespace EvveRo
             DSCInitialFile.StoreLoginInfo(new LoginModel
             {
                 Login = Username.Text,
-                Password = tTPassword.Text,
+                Password = cRemember.Checked ? tTPassword.Text : string.Empty,
                 Token = tToken.Text
             });
 

@@ -199,6 +199,44 @@ namespace EvveRo.Tests
             }
         }
 
+        // A login with Remember unchecked keeps the e-mail in the login file for the next start, but not the password.
+        [Fact]
+        public void Login_RememberUnchecked_KeepsNoPasswordInTheLoginFile()
+        {
+            StandIn.Connect();
+            bool admin = DSConstantArea.UIADM_on;
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder, "DsUser2023.ds"));
+            DSSecurity.User_UserPassword = null;
+            DSSecurity.User_UserName = DSSecurity.User_UserToken = DSSecurity.User_Select_Entity_Key = "";
+            DSSecurity.savepLogin_WaitTime = new DateTime();
+            DSSecurity.iLogin_Count = 0;
+            try
+            {
+                using (var login = new DSLoginId())
+                {
+                    login.Show();
+                    Field<TextBox>(login, "Username").Text = "remember@formtests.test";
+                    Field<TextBox>(login, "tTPassword").Text = "Remember#Pass2026x";
+                    Field<CheckBox>(login, "cRemember").Checked = false;
+                    Click(login, "bLogin");
+                    Assert.Equal(DialogResult.OK, login.OperationResult);
+                }
+                var stored = DSCInitialFile.RecoverLoginInfo();
+                Assert.Equal("remember@formtests.test", stored.Login);
+                Assert.Equal("", stored.Password);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder, "DsUser2023.ds"));
+                StandIn.Connect();
+                DSConstantArea.UIADM_on = admin;
+                DSConstantArea.IsActiveInterface = false;
+                DSSecurity.User_UserName = DSSecurity.User_UserToken = "admin";     // the seeded user the other tests run as
+                DSSecurity.User_UserPassword = null;
+                Default.vUser_Key = "1";
+            }
+        }
+
         // Maintenance_Interface for an administrator: the entity list of the metadata DB.
         [Fact]
         public void ADMClientLs_ListsTheEntities()
