@@ -213,6 +213,24 @@ namespace EvveRo.Tests
             Assert.Equal("1:one:10", Rows(T("ld_frozen")));
         }
 
+        // The entity's Entity ID column (Entity.SetColumnEntityId) turned on after a first load: the next run adds the
+        // [0_<EntityID>] column to the existing target table.
+        [Fact]
+        public void RunJob_WithTheEntityIdColumnOnAddsItToAnExistingTable()
+        {
+            PgSource(T("ld_entityid"), "(1, 'one', 10)");
+            Model(T("ld_entityid"), 1);
+            RunJob();
+            try
+            {
+                Exec("EvveRoMetadata", "UPDATE [Entity] SET [SetColumnEntityId] = 1 WHERE Entity_Key = 1;");
+                RunJob();
+            }
+            finally { Exec("EvveRoMetadata", "UPDATE [Entity] SET [SetColumnEntityId] = NULL WHERE Entity_Key = 1;"); }
+            string entityId = Convert.ToString(Scalar("EvveRoMetadata", "SELECT [EntityID] FROM [Entity] WHERE Entity_Key = 1"));
+            Assert.Equal(1, Convert.ToInt32(Scalar("EvveRoDW", $"SELECT COUNT(*) FROM sys.columns WHERE object_id = OBJECT_ID(N'dbo.[{T("ld_entityid")}]') AND name = N'0_{entityId}'")));
+        }
+
         // The load modes (DSMain's load-type radios, Statement.LoadType): what a second run does to the rows of the first.
         [Fact]
         public void RunJobFromCommandLine_LoadAllLoadsTheTable_ASecondRunLeavesOnlyTheSourceRows()

@@ -605,8 +605,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             END CATCH;
                                      ",
                         IF_Exist_Object_Table(
-                                "{DSDataWarehouse.TableSchemaName_Out.DSQuotMarks()}",
-                                "{DSDataWarehouse.TableName_Out.DSQuotMarks()}"),
+                                $"{DSDataWarehouse.TableSchemaName_Out.DSQuotMarks()}",
+                                $"{DSDataWarehouse.TableName_Out.DSQuotMarks()}"),
                         string.IsNullOrEmpty(Load_Definition_Column_EntityID) ? " -- without Entity ID column" : @"    
                                     IF EXISTS (SELECT 1 FROM sys.columns c
                                                         INNER JOIN sys.tables t ON c.object_id = t.object_id
@@ -652,7 +652,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                             ",
                                     IF_Exist_Object_Table(
                                         DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableSchemaName_Out) ?? "",
-                                        "{DSDataWarehouse.TableName_Out.DSQuotMarks()}"
+                                        $"{DSDataWarehouse.TableName_Out.DSQuotMarks()}"
                                     ),
                                 DSConstantArea.Activate_ColumnEntityId && !string.IsNullOrEmpty(Load_Definition_Column_EntityID) ? @"
                                             IF NOT EXISTS (SELECT 1 FROM sys.columns c
