@@ -63,7 +63,7 @@ namespace EvveRo.RENBELIX
                     }
                 }
             }
-            catch { }
+            catch { throw; } // DSControlMetaData logs and reports the failure
 
             return root;
         }
