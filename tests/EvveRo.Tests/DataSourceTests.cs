@@ -690,6 +690,7 @@ namespace EvveRo.Tests
                 typeof(DSMain).GetMethod("bDsProperties_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { null, EventArgs.Empty });
             }
             main.Close();
+            if (Default.cancelToken.IsCancellationRequested) Default.cancelToken = new System.Threading.CancellationTokenSource();   // as the next refresh renews a cancelled one
             Assert.True(seen.Contains("CTDataSQLite"), string.Join("\n", seen.Concat(dialogs)));
             Assert.Equal($"ChgLite{Tag}|{file}|11", Row(key, "Name, AccessFilePath, TypeID"));
         }
