@@ -605,11 +605,13 @@ namespace EvveRo.Tests
             Assert.Equal("EvveRoDW", Default.dicDataSource[key].vDataSource_DBName);
         }
 
-        [Fact]
-        public void ChangeType_PropertiesOpenTheNewTypesDialog_AndItsSaveRewritesTheRow()
+        /// <summary>
+        /// Properties on the source's node opens its SQL Server dialog; its Change menu item (changeHandler of the
+        /// ChangeDsButton) opens the new type's dialog, which fill fills and Save saves. Returns the type names of the
+        /// dialogs seen, and the texts of any other modal window.
+        /// </summary>
+        static (System.Collections.Generic.List<string> seen, System.Collections.Generic.List<string> dialogs) ChangeType(int key, string changeHandler, Type newDialog, Action<Form> fill)
         {
-            PgSource();
-            int key = SqlServerSource("Chg" + Tag, "EvveRoMetadata");
             StandIn.OpenEntity();
             Default.ArgUICode = "";
             DSConstantArea.IsActiveInterface = false;
@@ -625,19 +627,15 @@ namespace EvveRo.Tests
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
                     {
-                        if (f is CTDataSSQL || f is CTDataSPostgres) { if (seen.Contains(f.GetType().Name)) { f.DialogResult = DialogResult.Cancel; continue; } }
+                        if (f is CTDataSSQL || newDialog.IsInstanceOfType(f)) { if (seen.Contains(f.GetType().Name)) { f.DialogResult = DialogResult.Cancel; continue; } }
                         else dialogs.Add(f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) as string ?? f.Text);
                         seen.Add(f.GetType().Name);
-                        if (f is CTDataSSQL)   // the source's own dialog: Change > PostgreSQL
-                            f.BeginInvoke(new Action(() => typeof(ChangeDsButton).GetMethod("MPostgres_Click", BindingFlags.Instance | BindingFlags.NonPublic)
+                        if (f is CTDataSSQL)   // the source's own dialog: Change > the new type
+                            f.BeginInvoke(new Action(() => typeof(ChangeDsButton).GetMethod(changeHandler, BindingFlags.Instance | BindingFlags.NonPublic)
                                 .Invoke(Ctl<ChangeDsButton>(f, "changeDsButton1"), new object[] { null, EventArgs.Empty })));
-                        else if (f is CTDataSPostgres)
+                        else if (newDialog.IsInstanceOfType(f))
                         {
-                            Ctl<TextBox>(f, "tAlias").Text = "Chg" + Tag;
-                            Ctl<TextBox>(f, "tServerName").Text = "127.0.0.1";
-                            Ctl<TextBox>(f, "tPort").Text = PgPort;
-                            Ctl<TextBox>(f, "Database").Text = PgDb;
-                            Ctl<StandardLogin>(f, "loginComponent").Username = "postgres";
+                            fill(f);
                             f.BeginInvoke(new Action(() => f.GetType().GetMethod("Save_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty })));
                         }
                         else f.DialogResult = DialogResult.Cancel;
@@ -647,6 +645,22 @@ namespace EvveRo.Tests
                 typeof(DSMain).GetMethod("bDsProperties_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { null, EventArgs.Empty });
             }
             main.Close();
+            return (seen, dialogs);
+        }
+
+        [Fact]
+        public void ChangeType_PropertiesOpenTheNewTypesDialog_AndItsSaveRewritesTheRow()
+        {
+            PgSource();
+            int key = SqlServerSource("Chg" + Tag, "EvveRoMetadata");
+            var (seen, dialogs) = ChangeType(key, "MPostgres_Click", typeof(CTDataSPostgres), f =>
+            {
+                Ctl<TextBox>(f, "tAlias").Text = "Chg" + Tag;
+                Ctl<TextBox>(f, "tServerName").Text = "127.0.0.1";
+                Ctl<TextBox>(f, "tPort").Text = PgPort;
+                Ctl<TextBox>(f, "Database").Text = PgDb;
+                Ctl<StandardLogin>(f, "loginComponent").Username = "postgres";
+            });
             Assert.True(seen.Contains("CTDataSPostgres"), string.Join("\n", seen.Concat(dialogs)));
             Assert.Equal($"Chg{Tag}|{PgDb}|6", Row(key, "Name, DBName, TypeID"));
         }
@@ -656,40 +670,11 @@ namespace EvveRo.Tests
         {
             string file = Path.Combine(Path.GetTempPath(), "chglite" + Tag + ".db");
             int key = SqlServerSource("ChgLite" + Tag, "EvveRoMetadata");
-            StandIn.OpenEntity();
-            Default.ArgUICode = "";
-            DSConstantArea.IsActiveInterface = false;
-            var main = new DSMain();
-            NoBox(main.Show);
-            var tree = Ctl<TreeViewFast>(main, "tvwSourceTables");
-            tree.SelectedNode = tree.Nodes[key.ToString()];
-            var seen = new System.Collections.Generic.List<string>();
-            var dialogs = new System.Collections.Generic.List<string>();
-            using (var t = new Timer { Interval = 300 })
+            var (seen, dialogs) = ChangeType(key, "MSqlite_Click", typeof(CTDataSQLite), f =>
             {
-                t.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
-                    {
-                        if (f is CTDataSSQL || f is CTDataSQLite) { if (seen.Contains(f.GetType().Name)) { f.DialogResult = DialogResult.Cancel; continue; } }
-                        else dialogs.Add(f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) as string ?? f.Text);
-                        seen.Add(f.GetType().Name);
-                        if (f is CTDataSSQL)   // the source's own dialog: Change > SQLite
-                            f.BeginInvoke(new Action(() => typeof(ChangeDsButton).GetMethod("MSqlite_Click", BindingFlags.Instance | BindingFlags.NonPublic)
-                                .Invoke(Ctl<ChangeDsButton>(f, "changeDsButton1"), new object[] { null, EventArgs.Empty })));
-                        else if (f is CTDataSQLite)
-                        {
-                            Ctl<TextBox>(f, "tDNS").Text = "ChgLite" + Tag;
-                            Ctl<TextBox>(f, "FilePath").Text = file;
-                            f.BeginInvoke(new Action(() => f.GetType().GetMethod("Save_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { null, EventArgs.Empty })));
-                        }
-                        else f.DialogResult = DialogResult.Cancel;
-                    }
-                };
-                t.Start();
-                typeof(DSMain).GetMethod("bDsProperties_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(main, new object[] { null, EventArgs.Empty });
-            }
-            main.Close();
+                Ctl<TextBox>(f, "tDNS").Text = "ChgLite" + Tag;
+                Ctl<TextBox>(f, "FilePath").Text = file;
+            });
             if (Default.cancelToken.IsCancellationRequested) Default.cancelToken = new System.Threading.CancellationTokenSource();   // as the next refresh renews a cancelled one
             Assert.True(seen.Contains("CTDataSQLite"), string.Join("\n", seen.Concat(dialogs)));
             Assert.Equal($"ChgLite{Tag}|{file}|11", Row(key, "Name, AccessFilePath, TypeID"));

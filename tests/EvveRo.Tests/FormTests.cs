@@ -164,15 +164,8 @@ namespace EvveRo.Tests
         [Fact]
         public void Login_UnknownEmail_IsRefusedWithTheProgramsMessage()
         {
-            StandIn.Connect();
-            bool admin = DSConstantArea.UIADM_on;
-            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder, "DsUser2023.ds"));
-            DSSecurity.User_UserPassword = null;
-            DSSecurity.User_UserName = DSSecurity.User_UserToken = DSSecurity.User_Select_Entity_Key = "";
-            DSSecurity.savepLogin_WaitTime = new DateTime();
-            DSSecurity.iLogin_Count = 0;
             var shown = new List<string>();
-            try
+            WithNoRememberedLogin(() =>
             {
                 using (var login = new DSLoginId())
                 {
@@ -187,9 +180,29 @@ namespace EvveRo.Tests
                 JobTests.Answering(() => Default.Maintenance_Interface("", ref key, ref id),
                     box => shown.Add(box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(box) as string));
                 Assert.Contains(shown, m => m != null && m.StartsWith("[DS ERROR : 0002] The user does not exist"));
+            });
+        }
+
+        /// <summary>
+        /// Runs body on a device with no remembered login and no user signed in, then deletes the login file it left
+        /// and signs the seeded admin back in, as the other tests run.
+        /// </summary>
+        static void WithNoRememberedLogin(Action body)
+        {
+            StandIn.Connect();
+            bool admin = DSConstantArea.UIADM_on;
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder, "DsUser2023.ds"));
+            DSSecurity.User_UserPassword = null;
+            DSSecurity.User_UserName = DSSecurity.User_UserToken = DSSecurity.User_Select_Entity_Key = "";
+            DSSecurity.savepLogin_WaitTime = new DateTime();
+            DSSecurity.iLogin_Count = 0;
+            try
+            {
+                body();
             }
             finally
             {
+                File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder, "DsUser2023.ds"));
                 StandIn.Connect();
                 DSConstantArea.UIADM_on = admin;
                 DSConstantArea.IsActiveInterface = false;
@@ -203,14 +216,7 @@ namespace EvveRo.Tests
         [Fact]
         public void Login_RememberUnchecked_KeepsNoPasswordInTheLoginFile()
         {
-            StandIn.Connect();
-            bool admin = DSConstantArea.UIADM_on;
-            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder, "DsUser2023.ds"));
-            DSSecurity.User_UserPassword = null;
-            DSSecurity.User_UserName = DSSecurity.User_UserToken = DSSecurity.User_Select_Entity_Key = "";
-            DSSecurity.savepLogin_WaitTime = new DateTime();
-            DSSecurity.iLogin_Count = 0;
-            try
+            WithNoRememberedLogin(() =>
             {
                 using (var login = new DSLoginId())
                 {
@@ -224,17 +230,7 @@ namespace EvveRo.Tests
                 var stored = DSCInitialFile.RecoverLoginInfo();
                 Assert.Equal("remember@formtests.test", stored.Login);
                 Assert.Equal("", stored.Password);
-            }
-            finally
-            {
-                File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Default.Companyfolder, "DsUser2023.ds"));
-                StandIn.Connect();
-                DSConstantArea.UIADM_on = admin;
-                DSConstantArea.IsActiveInterface = false;
-                DSSecurity.User_UserName = DSSecurity.User_UserToken = "admin";     // the seeded user the other tests run as
-                DSSecurity.User_UserPassword = null;
-                Default.vUser_Key = "1";
-            }
+            });
         }
 
         // Maintenance_Interface for an administrator: the entity list of the metadata DB.
