@@ -118,6 +118,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
 											break;
 										stepArguments += string.Format(";{0}", (object)nextStep.ObjectID);
 										groupedSteps.Add(string.Format("{0}", (object)nextStep.ObjectID), DateTime.Now);
+										nextStep.SenseMarker = 2;
 										stepIndex = nextIndex;
 									}
 									stepArguments = "-fi " + DSInstanceControl.RunIDInstance_Old.Trim() + stepArguments;
