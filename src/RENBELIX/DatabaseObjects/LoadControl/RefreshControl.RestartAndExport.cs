@@ -608,7 +608,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                 $"{DSDataWarehouse.TableSchemaName_Out.DSQuotMarks()}",
                                 $"{DSDataWarehouse.TableName_Out.DSQuotMarks()}"),
                         string.IsNullOrEmpty(Load_Definition_Column_EntityID) ? " -- without Entity ID column" : @"    
-                                    IF EXISTS (SELECT 1 FROM sys.columns c
+                                    IF NOT EXISTS (SELECT 1 FROM sys.columns c
                                                         INNER JOIN sys.tables t ON c.object_id = t.object_id
                                                         INNER JOIN sys.schemas s ON t.schema_id = s.schema_id
                                                             WHERE t.name = N'" + DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableName_Out) + @"'

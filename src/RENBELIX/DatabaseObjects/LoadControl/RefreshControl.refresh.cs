@@ -142,7 +142,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                                     " + (string.IsNullOrEmpty(Load_Definition_Column_EntityID) ? @" -- without Entity ID column" :
                     @"    
                                 --IF NOT EXISTS(SELECT 1 FROM INFORMATION_SCHEMA.COLUMNS WITH (NOLOCK) WHERE column_name = N'" + DSToolkitBase.DSUnBracket(Load_Name_Column_EntityID, false) + @"' AND table_name = N'<@CTTBLNAME_QUOTE@>' AND TABLE_SCHEMA = N'<@CTSCHEMANAME@>')
-                                IF EXISTS (SELECT 1 FROM sys.columns c
+                                IF NOT EXISTS (SELECT 1 FROM sys.columns c
                                                     INNER JOIN sys.tables t ON c.object_id = t.object_id
                                                     INNER JOIN sys.schemas s ON t.schema_id = s.schema_id
                                                         WHERE t.name = N'<@CTTBLNAME_QUOTE@>'
