@@ -834,13 +834,17 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         }
 
         /// <summary>
-        /// Replace removes every occurrence of the marker. With an active interface the reset flag
-        /// is always set; otherwise only when the control names are unusable.
+        /// Replace removes every occurrence of the marker. Without a statement nothing else is done.
+        /// With an active interface the reset flag is always set; otherwise only when the control
+        /// names are unusable.
         /// </summary>
         private static void Remove_List_stack(RENBELIX.Model.DSStatement stmCurr, string Control)
         {
             GetColumnList_stack = GetColumnList_stack.Replace(
                 Control, String.Empty);
+
+            if (stmCurr == null)
+                return;
 
             if (!DSConstantArea.IsActiveInterface)
             {
