@@ -396,9 +396,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                             SqlDataAdapter ADAPTER = new SqlDataAdapter(new SqlCommand(commandTargetStructure, sConn) { CommandTimeout = 0 });
 
                             ADAPTER.Fill(data);
+                            data.Clear();
 
                             // The warehouse SELECT filled data first, so it carries the target's
-                            // column names and types. The adapter then appends the SQLite rows
+                            // column names and types; any rows it read there are cleared, so they
+                            // are not copied in again. The adapter then appends the SQLite rows
                             // into those columns by name. Source columns with no match are added
                             // as extra columns, and ColumnConsistencyTest compares that count
                             // against the statement's column list.

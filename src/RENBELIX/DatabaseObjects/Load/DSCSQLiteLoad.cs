@@ -327,11 +327,13 @@ namespace EvveRo.RENBELIX.DatabaseObjects.Load
                             Default.DSUtilLog("Command -> " + LoadControl.RefreshControl.Data_Source_Statement.ToString(), "_", Default.gAppCnstETLProdNam, 39, ds.tools.lib.DSLog.gAppFlagDebugO_on, ds.tools.lib.DSLog.bDebug_on);
 
                             // Filling from the output table gives dt the warehouse column names
-                            // and types, plus any rows the table already holds. The SQLite rows
-                            // are then appended into those typed columns.
+                            // and types; any rows the table already holds are cleared, so they are
+                            // not copied in again. The SQLite rows are then appended into those
+                            // typed columns.
                             string localStatement = "SELECT " + stmCurr.Work_LoadInsertColumns + " FROM " + LoadControl.RefreshControl.Output_TableName;
                             var dataAdapter = new Microsoft.Data.SqlClient.SqlDataAdapter(new Microsoft.Data.SqlClient.SqlCommand(localStatement, LoadDbConn2Multi) { CommandTimeout = 0 });
                             dataAdapter.Fill(dt);
+                            dt.Clear();
 
                             //Data_Source_Statement is formatted to SQLite
                             FillTargetTableSQLiteData(LoadControl.RefreshControl.Data_Source_Statement.Replace("[", "`").Replace("]", "`")
