@@ -503,7 +503,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                     MainConnector.DataWarehouse.ExecuteNonQuery(@"
                      " + RefreshControl.IF_Exist_Object_Table(DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableSchemaName_Out), DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableName_Out) + "_Temp") + @" 
                             DROP TABLE[" + DSDataWarehouse.TableSchemaName_Out + "].[" + DSDataWarehouse.TableName_Out + @"_Temp]
-                     " + RefreshControl.IF_NOT_Exist_Object_Table(DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableSchemaName_Out), DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableName_Out)) + @"
+                     " + RefreshControl.IF_NOT_Exist_Object_Table(DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableSchemaName_Out), DSToolkitBase.DSQuotMarks(DSDataWarehouse.TableName_Out) + "_Temp") + @"
                             CREATE TABLE[" + DSDataWarehouse.TableSchemaName_Out + "].[" + DSDataWarehouse.TableName_Out + @"_Temp] 
                                 (" + Load_Definition_ColumnCID + stmCurr.Work_LoadTempStructure + ");");
                                 }
