@@ -1321,7 +1321,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                                     {
                                                         BulkCopyColumnMappings = false;
                                                     }
-                                                    iTry = 4;
+                                                    // The next attempt, the last, copies without the mappings.
+                                                    iTry = 2;
 
                                                     Default.DSUtilLog("Set Inactive nominal column mapping",
                                                         "_", DSConstantArea.ETLExecutableName, 50, false, DSLog.bDebug_on);
@@ -1404,9 +1405,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
 
                             // The for loop only goes round again when column-match mode was active
                             // and the load was not confirmed. Otherwise the first attempt that
-                            // gets this far ends the loop. Connection retries and the
-                            // out-of-memory fallback reach the next attempt through their own
-                            // continue statements.
+                            // gets this far ends the loop. Connection retries, the out-of-memory
+                            // fallback and the retry without column mappings reach the next
+                            // attempt through their own continue statements.
                             if ((!(DSBulkCopyConfirm == 1)) && bColumnMatch)
                             {
                                 LocalComandResult = "";
