@@ -417,6 +417,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                         true,
                                         "");
                                     Default.bDSMappedTable = false;
+                                    DSBulkCopyConfirm = -1;
                                     return;
                                 }
                                 // A successful open clears an earlier Unavailable status left by a
