@@ -73,7 +73,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
         /// <summary>
         /// Columns come from whichever non-null value appears first. Every later value must use the
         /// same keys or properties, or the row assignment throws. Both branches share columnsAdded,
-        /// so mixing the two value kinds reuses the first schema.
+        /// so mixing the two value kinds reuses the first schema. A null value gives a row with
+        /// only its key and an empty value, in Key and Value columns.
         /// </summary>
         private void ProcessDictToDataTable<T>(Dictionary<string, T> item, string tableName) where T : class
         {
@@ -172,7 +173,10 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                     }
                     else
                     {
-                        // Handle null values
+                        // Handle null values: the key and an empty value go in Key and Value
+                        // columns, added the first time a null value needs them.
+                        if (!table.Columns.Contains("Key")) table.Columns.Add("Key");
+                        if (!table.Columns.Contains("Value")) table.Columns.Add("Value");
                         var dr = table.NewRow();
                         dr["Key"] = kvp.Key;
                         dr["Value"] = kvp.Value?.ToString() ?? DBNull.Value.ToString();
