@@ -2154,7 +2154,7 @@ DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
             string url = $@"
                            Declare @Entity_Key Int = {Default.vEntity_Key}, @ProcessRunID BigInt = {DSInstanceControl.DSProcessRunID},  @Protocol_Key BigInt = 0, 
                                @Enabled  Int = {1},@PID Int = {DSConstantArea.EnvrmProcessID},@AgentDevice_Key int = {iAKey}, @StatusCode int = {Status_Code},
-                               @RequestCode Int = {Request_Code};
+                               @RequestCode Int = {Request_Code}, @SCodeWait Int = {DSReturnCode.WAIT};
                             
                             WHILE (1 = 1)
                             BEGIN
@@ -2190,7 +2190,7 @@ DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
             {
                 url += @"
                             IF NOT EXISTS(Select 1 FROM [AgentProtocol] WITH (NOLOCK) where [RequestCode] = @RequestCode and 
-                                                   [AgentDevice_Key] = @AgentDevice_Key and [RequestCommand] like @RequestFind and Status = @SCodeWait) 
+                                                   [AgentDevice_Key] = @AgentDevice_Key and [RequestCommand] like @FParameter and Status = @SCodeWait) 
             	            INSERT INTO [AgentProtocol]
 						                ([Entity_Key],[EntityID],Job_Key,[LastRun_DT],[NextRun_DT],[RequestCode],[RequestCommand],[DeviceName],
                                                 [AgentDevice_Key],[Status],[Enabled],RefreshRunID,ProcessRunID,[LineOwnerID],[User_Key]) values

@@ -1448,7 +1448,7 @@ namespace EvveRo.RENBELIX
             string SQLf = string.Format(@"
                            Declare @Entity_Key Int = {0}, @ProcessRunID BigInt = {1},  @Protocol_Key BigInt = 0, 
                                @Enabled  Int = {2},@PID Int = {3},@AgentDevice_Key int = {4}, @StatusCode int = {5},
-                               @RequestCode Int = {6};
+                               @RequestCode Int = {6}, @SCodeWait Int = {11}, @RCodeProcessing Int = {12};
 
                             WHILE (1 = 1)
                             BEGIN
@@ -1475,7 +1475,9 @@ namespace EvveRo.RENBELIX
                                RefreshControl.SQLBlockSize1K,
                                Default.vUser_Key,
                                iObjectType,
-                               iObjectID);
+                               iObjectID,
+                               (int)DSEnumDealingRequestCodeStatus.Wait,
+                               (int)DSEnumDealingRequestCodeStatus.Proccessing);
             SqlParameter[] SQLParms = {
                          new SqlParameter("@EntityID", SqlDbType.NVarChar){Value = Default.vEntity_EntityID},
                          new SqlParameter("@DDeviceName", SqlDbType.NVarChar){Value = DSConstantArea.EnvrmFullNam},
@@ -1488,7 +1490,7 @@ namespace EvveRo.RENBELIX
             if (iBehavior_Code == (int)DSEnumDealingRequestAiBehavior.Single)
                 SQLf += string.Format(@"
                             IF NOT EXISTS(Select 1 FROM [AgentProtocol] WITH (NOLOCK) where [RequestCode] = @RequestCode and 
-                                                   [AgentDevice_Key] = @AgentDevice_Key and [RequestCommand] like @RequestFind and Status = @SCodeWait) 
+                                                   [AgentDevice_Key] = @AgentDevice_Key and [RequestCommand] like @FParameter and Status = @SCodeWait) 
             	            INSERT INTO [AgentProtocol]
             		               ([Entity_Key],[EntityID],Job_Key,[LastRun_DT],[NextRun_DT],[RequestCode],[RequestCommand],[DeviceName],[AgentDevice_Key],[Status],[Enabled],[ReturnCode],RefreshRunID,ProcessRunID) values
             		               (@Entity_Key,@EntityID,0,Getdate(),Getdate(),@RequestCode,@RequestCommand,@DeviceName,@AgentDevice_Key,@SCodeWait,@Enabled,@RCodeProcessing,@RefreshRunID,@ProcessRunID) "

@@ -337,5 +337,20 @@ namespace EvveRo.Tests
                 Default.ValidUserInEntity(DSSecurity.User_UserName, ref key, ref id);
             }
         }
+
+        // -tk <PID>: the talk request a run sends the agent of a remote device (SocketTalkProcessIsOn's AddProtocol,
+        // behaviour 1): the agent's request row is saved.
+        [Fact]
+        public void Tk_TheTalkRequestReachesTheAgent()
+        {
+            StandIn.OpenEntity();
+            string command = $"-e {Default.vEntity_EntityID} -tk 7000001";
+            try
+            {
+                DSSocket.AddProtocol(1, 14, DSReturnCode.WAIT, 0, 0, DSUtil.MasterDevicePK, DSUtil.DSWSFullName(DSUtil.MasterDevicePK), "talk7000001", "% 7000001%", command);
+                Assert.Equal(1, Convert.ToInt32(CommandLine.Scalar($"SELECT COUNT(*) FROM [AgentProtocol] WHERE TRIM([RequestCommand]) = N'{command}'")));
+            }
+            finally { CommandLine.Scalar("DELETE FROM [AgentProtocol] WHERE [RequestCommand] LIKE N'% -tk 7000001'; DELETE FROM [DealingProtocol] WHERE [RequestCommand] LIKE N'% -tk 7000001'; SELECT 0"); }
+        }
     }
 }
