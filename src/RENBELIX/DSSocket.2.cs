@@ -2174,6 +2174,7 @@ DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
                                      @RequestCode,@RequestCommand,@AgentDevice_Key, @DeviceName,@StatusCode,@PID,@DDeviceName,
                                      @RefreshRunID,@ProcessRunID,'{DSConstantArea.OwnerId}');
                             SET @Protocol_Key = SCOPE_IDENTITY() 
+                            SELECT @Protocol_Key;
                             ";
 
             // ParametersOut use to discovery Protocol_Key
@@ -2198,7 +2199,7 @@ DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds,
                                                 @AgentDevice_Key,@StatusCode,@Enabled,@RefreshRunID,@ProcessRunID,'" + DSConstantArea.OwnerId + "'," + (string.IsNullOrEmpty(Default.vUser_Key) ? "0" : Default.vUser_Key) + "); ";
             }
 
-            DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(url, DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutSeconds, DatabaseObjects.MainConnector.MetaDataSystem.LogOn, DatabaseObjects.MainConnector.MetaDataSystem.RetryCommand_On, parameters);
+            Protocol = DatabaseObjects.MainConnector.MetaDataSystem.ExecuteScalar(url, parameters);
 
             if (iBehavior_Code == 3)
             {

@@ -352,5 +352,20 @@ namespace EvveRo.Tests
             }
             finally { CommandLine.Scalar("DELETE FROM [AgentProtocol] WHERE [RequestCommand] LIKE N'% -tk 7000001'; DELETE FROM [DealingProtocol] WHERE [RequestCommand] LIKE N'% -tk 7000001'; SELECT 0"); }
         }
+
+        // The talk request's key, which SocketTalkProcessIsOn waits on: the key of the protocol row it saved.
+        [Fact]
+        public void Tk_TheTalkRequestGivesItsProtocolKey()
+        {
+            StandIn.OpenEntity();
+            string command = $"-e {Default.vEntity_EntityID} -tk 7000002";
+            try
+            {
+                long key = DSSocket.AddProtocol(1, 14, DSReturnCode.WAIT, 0, 0, DSUtil.MasterDevicePK, DSUtil.DSWSFullName(DSUtil.MasterDevicePK), "talk7000002", "% 7000002%", command);
+                Assert.Equal(Convert.ToInt64(CommandLine.Scalar($"SELECT COALESCE(MAX(DealingProtocol_Key), 0) FROM [DealingProtocol] WHERE TRIM([RequestCommand]) = N'{command}'")), key);
+                Assert.True(key > 0);
+            }
+            finally { CommandLine.Scalar("DELETE FROM [AgentProtocol] WHERE [RequestCommand] LIKE N'% -tk 7000002'; DELETE FROM [DealingProtocol] WHERE [RequestCommand] LIKE N'% -tk 7000002'; SELECT 0"); }
+        }
     }
 }
