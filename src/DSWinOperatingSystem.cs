@@ -119,7 +119,7 @@ namespace EvveRo
                                         continue;
                                     }
                                     if (CloseDependent == false)
-                                        if (string.IsNullOrEmpty(DSInstanceControl.RunIDInstance_Old) || DSInstanceControl.RunIDInstance_Old != "0")
+                                        if (!string.IsNullOrEmpty(DSInstanceControl.RunIDInstance_Old) && DSInstanceControl.RunIDInstance_Old.Trim() != "0")
                                         {//old instance
                                             // Compared with the instance id created at the top of
                                             // this method when a run id is set.

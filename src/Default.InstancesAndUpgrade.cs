@@ -86,7 +86,7 @@ namespace EvveRo
                                 {
                                     if (!a_equals_b)// From Service Only
                                     {
-                                        if (string.IsNullOrEmpty(DSInstanceControl.RunIDInstance_Old) || DSInstanceControl.RunIDInstance_Old.ToString() != "0")
+                                        if (!string.IsNullOrEmpty(DSInstanceControl.RunIDInstance_Old) && DSInstanceControl.RunIDInstance_Old.Trim() != "0")
                                         {
                                             if (commandLine.Contains(" " + DSInstanceControl.RunIDInstance_Old.Trim()))
                                                 a_equals_b = true;
