@@ -128,7 +128,7 @@ namespace EvveRo.RENBELIX
                 else
                     if (DSProcessRunID == 0)
                 {
-                    _NowRunIDInstance = GetInstance();
+                    _NowRunIDInstance = _NowRunIDInstance_Old = GetInstance();
                     _NowInstance = true;
                 }
                 
@@ -150,8 +150,8 @@ namespace EvveRo.RENBELIX
                     MetaDataSystem.ControlTableCreate = false;
                 }
 
-                // When a new number was drawn and a previous identifier is known, the previous
-                // identifier is returned.
+                // A newly drawn number is returned. When the draw gave nothing, another is
+                // drawn unless the previous identifier is empty too.
                 if (_NowInstance)
                 {
                     if (!String.IsNullOrEmpty(_NowRunIDInstance_Old))

@@ -3,6 +3,7 @@
 // user in the entity, its data warehouse, its metadata) and runs the job.
 using System;
 using System.Reflection;
+using EvveRo.RENBELIX;
 using Xunit;
 
 namespace EvveRo.Tests
@@ -75,5 +76,28 @@ namespace EvveRo.Tests
                     LoadTests.Exec("EvveRoMetadata", "ALTER TABLE [Script] ADD [PyRequirements] [varchar](max) NULL");
             }
         }
+
+        // A first start of a run (StartInstance, as the main window's Connect calls it) before any process run, the
+        // previous run identifier still the start-up stamp: the run takes a new identifier, and its log lines carry it.
+        [Fact]
+        public void Connect_StartsTheRunUnderANewIdentifier()
+        {
+            StandIn.Connect();
+            var saved = (DSInstanceControl.RunIDInstance_Old, DSInstanceControl.RunIDInstance_Force, DSInstanceControl.DSProcessRunID, DSInstanceControl.DSProcessRunID_Force);
+            string stamp = DateTime.Now.ToString("yyMMddHHmmssfffffff");
+            try
+            {
+                (DSInstanceControl.RunIDInstance_Old, DSInstanceControl.RunIDInstance_Force, DSInstanceControl.DSProcessRunID, DSInstanceControl.DSProcessRunID_Force) = (stamp, "", 0, 0);
+                DSInstanceControl.StartInstance();
+                Default.DSUtilLog("StartTests: the run of Connect");
+                Assert.NotEqual(stamp, (string)CommandLine.Scalar($@"SELECT MAX(TRIM(RefreshRunID)) FROM [zLog_ETL]
+                    WHERE ProcessRunID = {DSInstanceControl.DSProcessRunID} AND [Desc] = 'StartTests: the run of Connect'"));
+            }
+            finally
+            {
+                (DSInstanceControl.RunIDInstance_Old, DSInstanceControl.RunIDInstance_Force, DSInstanceControl.DSProcessRunID, DSInstanceControl.DSProcessRunID_Force) = saved;
+            }
+        }
+
     }
 }
