@@ -162,14 +162,10 @@ namespace EvveRo
                         }
 
                         // After a metadata connection failure, nothing reaches the database or
-                        // ETLStopRefresh. The local file gets the line only when DSUL_Write is
-                        // false.
+                        // ETLStopRefresh. The local file still gets the line.
                         if (MainConnector.MetaDataSystem.ConnectionFailure)
                         {
-                            if (!DSUL_Write)
-                            {
-                                DSlogNow(dtLogNow + "  " + DSUL_MSN, bForceWriteLocalFile);
-                            }
+                            DSlogNow(dtLogNow + "  " + DSUL_MSN, bForceWriteLocalFile);
                             return;
                         }
 

@@ -99,5 +99,26 @@ namespace EvveRo.Tests
             }
         }
 
+        // A line the program writes to its local log file (DSUL_Write) after its metadata connection failed: it is in the file.
+        [Fact]
+        public void Log_KeepsTheLocalLineWhenTheMetadataConnectionFailed()
+        {
+            StandIn.Connect();
+            var saved = (ds.tools.lib.DSLog.bForceWriteLocalFile, EvveRo.RENBELIX.DatabaseObjects.MainConnector.MetaDataSystem.ConnectionFailure, Default.FileNmAttLOG);
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "StartTestsLog.txt");
+            System.IO.File.Delete(file);
+            try
+            {
+                ds.tools.lib.DSLog.bForceWriteLocalFile = true;
+                EvveRo.RENBELIX.DatabaseObjects.MainConnector.MetaDataSystem.ConnectionFailure = true;
+                Default.FileNmAttLOG = file;
+                Default.DSUtilLogRun("StartTests: a local line", "_", "EvveRo", 1, false, false, true, false);
+                Assert.True(System.IO.File.Exists(Default.FileNmAttLOG) && System.IO.File.ReadAllText(Default.FileNmAttLOG).Contains("StartTests: a local line"));
+            }
+            finally
+            {
+                (ds.tools.lib.DSLog.bForceWriteLocalFile, EvveRo.RENBELIX.DatabaseObjects.MainConnector.MetaDataSystem.ConnectionFailure, Default.FileNmAttLOG) = saved;
+            }
+        }
     }
 }
