@@ -498,13 +498,14 @@ namespace EvveRo.RENBELIX
                     DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(c3, DatabaseObjects.MainConnector.MetaDataSystem.SQLCommandTimeoutShortSeconds, DatabaseObjects.MainConnector.MetaDataSystem.LogOn, DatabaseObjects.MainConnector.MetaDataSystem.RetryCommand_On, parametersx.ToArray());
                 }
 
-                // && short-circuits, so this UPDATE runs only when the websocket is active. A
-                // progress message is sent only when @@ROWCOUNT shows that the filter matched at
-                // least one row.
+                // && short-circuits, so this UPDATE runs only when the websocket is active. Like
+                // the update above, it never moves Step backwards from step 2 on. A progress
+                // message is sent only when @@ROWCOUNT shows that the filter matched at least one
+                // row.
                 if (DSConstantArea.webSocketActive && DatabaseObjects.MainConnector.MetaDataSystem.ExecuteScalar(
                     $@" -- DSSocket.Update Step({Step}) Count() 
                                 UPDATE [zLog_ObjectStats] WITH (ROWLOCK, UPDLOCK) 
-                                        Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"{Step}")} {c1},
+                                        {(Step < 2 ? $@"Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"{Step}")}" : $@"Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"CASE WHEN ISNULL([Step],{0}) > {Step} THEN ISNULL([Step],{0}) else {Step} end")}")} {c1},
                                             [UpdatedAt] = Getdate()
                                     From [zLog_ObjectStats]  
                                 WHERE {SqlUpdate}; 
@@ -558,7 +559,7 @@ namespace EvveRo.RENBELIX
                                 {c2}
                                 {c3}
                                 UPDATE [zLog_ObjectStats] WITH (ROWLOCK, UPDLOCK) 
-                                        Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"{Step}")} {c1},
+                                        {(Step < 2 ? $@"Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"{Step}")}" : $@"Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"CASE WHEN ISNULL([Step],{0}) > {Step} THEN ISNULL([Step],{0}) else {Step} end")}")} {c1},
                                             [UpdatedAt] = Getdate()
                                     From [zLog_ObjectStats]  
                                 WHERE {SqlUpdate}; 
@@ -2982,13 +2983,13 @@ Arguments : {Instance},{processRunID},{ForceRunId},{iBehavior_Code},
                                                                  true, 
                                                                  sqlParameters.ToArray());
                 }
-                // Runs only when the monitor is active. This statement writes [Step] directly,
-                // without the forward-only CASE of the previous update. It reuses the same SET and
-                // WHERE fragments. A snapshot is pushed only if at least one row matched.
+                // Runs only when the monitor is active. This statement keeps [Step] forward-only
+                // with the same CASE as the previous update. It reuses the same SET and WHERE
+                // fragments. A snapshot is pushed only if at least one row matched.
                 if (DSConstantArea.webSocketActive && MainConnector.MetaDataSystem.ExecuteScalar(
                     string.Format(@" -- DSSocket.Update Step({0}) Count() 
                                 UPDATE [zLog_ObjectStats] WITH (ROWLOCK, UPDLOCK) 
-                                        Set [Step] = {1} {2},[UpdatedAt] = Getdate()
+                                        Set [Step] = CASE WHEN COALESCE([Step],0) > {1} THEN COALESCE([Step],0) else {1} end {2},[UpdatedAt] = Getdate()
                                     From [zLog_ObjectStats]  
                                 WHERE {3}; SELECT @@ROWCOUNT;",
                     Step, Step, sWhxUpd, sWhereUpd), null) > 0)

@@ -355,13 +355,13 @@ namespace EvveRo.RENBELIX
                                                                  true, 
                                                                  sqlParameters.ToArray());
                 }
-                // Runs only when the monitor is active. This statement writes [Step] directly,
-                // without the forward-only CASE of the previous update. It reuses the same SET and
-                // WHERE fragments. A snapshot is pushed only if at least one row matched.
+                // Runs only when the monitor is active. This statement keeps [Step] forward-only
+                // with the same CASE as the previous update. It reuses the same SET and WHERE
+                // fragments. A snapshot is pushed only if at least one row matched.
                 if (DSConstantArea.webSocketActive && MainConnector.MetaDataSystem.ExecuteScalar(
                     string.Format(@" -- DSSocket.Update Step({0}) Count() 
                                 UPDATE [zLog_ObjectStats] WITH (ROWLOCK, UPDLOCK) 
-                                        Set [Step] = {1} {2},[UpdatedAt] = Getdate()
+                                        Set [Step] = CASE WHEN COALESCE([Step],0) > {1} THEN COALESCE([Step],0) else {1} end {2},[UpdatedAt] = Getdate()
                                     From [zLog_ObjectStats]  
                                 WHERE {3}; SELECT @@ROWCOUNT;",
                     Step, Step, sWhxUpd, sWhereUpd), sqlParameters.ConvertAll(p => (SqlParameter)((ICloneable)p).Clone()).ToArray()) > 0)
