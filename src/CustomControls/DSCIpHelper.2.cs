@@ -41,8 +41,7 @@ namespace EvveRo.CustomControls
                     using (var client = new System.Net.WebClient()) {
                         externalIP = client.DownloadString(MyIpApiUrl_1).ToString();
                     }
-                } catch (Exception e) {
-                    throw;
+                } catch {
                 }
 
                 try {

@@ -52,17 +52,14 @@ namespace EvveRo.CustomControls
             {
                 try
                 {
-                    // If this request throws, the exception goes to the caller and the second
-                    // service is never tried.
+                    // If this request throws, the second service below is still tried.
                     using (WebClient client = new WebClient())
                     {
                         publicIp = client.DownloadString(MyIpApiUrl_1).ToString();
                     }
                 }
-                catch (Exception)
-                {
-                    throw;
-                }
+                catch
+                {/* The second service is tried */}
                 // This runs even after the first service succeeded. A successful reply overwrites
                 // that result, while any failure here keeps the earlier value.
                 try
