@@ -296,9 +296,8 @@ namespace EvveRo.CustomControls
 
 
 
-                    // Runs after this row's Job update, so the subquery already sees this row's
-                    // new key. It moves every AgentProtocol row of the entity whose job is at -1
-                    // to this row's device, not just this job's rows.
+                    // Runs after this row's Job update. It moves this job's AgentProtocol rows
+                    // to this row's device.
                     int MasterAgentKey = DSUtil.MasterDevicePK;
 
                     if (AgentDevice_Key != MasterAgentKey)
@@ -308,12 +307,13 @@ namespace EvveRo.CustomControls
 						UPDATE [AgentProtocol] WITH (ROWLOCK, UPDLOCK)
                             SET AgentDevice_Key = @AgentDevice_Key, 
                                 DeviceName = @DeviceFullName  
-							 From [AgentProtocol] WHERE [Entity_Key] = @Entity_Key And Job_Key IN (SELECT Job_Key FROM [Job] WHERE [AgentDevice_Key] = -1 and [Entity_Key] = @Entity_Key)";
+							 From [AgentProtocol] WHERE [Entity_Key] = @Entity_Key And Job_Key = @Job_Key";
 
                         SqlParameter[] parameters_sqlAgentsByJob2 = {
                                                 new SqlParameter("@DeviceFullName", SqlDbType.NVarChar, 200){Value = DeviceName},
                                                 new SqlParameter("@AgentDevice_Key", SqlDbType.Int){Value = AgentDevice_Key},
                                                 new SqlParameter("@Entity_Key", SqlDbType.Int){Value = string.IsNullOrEmpty(Default.vEntity_Key)? -1  : int.Parse(Default.vEntity_Key)},
+                                                new SqlParameter("@Job_Key", SqlDbType.Int){Value = Job_Key}
                                                                          };
 
                         DSC.DatabaseObjects.MainConnector.MetaDataSystem.ExecuteNonQuery(sqlAgentsByJob2, DSConstantArea.DefaultCommandTimeout, true, true, parameters_sqlAgentsByJob2);
