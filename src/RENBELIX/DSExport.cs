@@ -422,9 +422,9 @@ namespace EvveRo.RENBELIX
                                                         string.IsNullOrEmpty(file_statements.TargetSchemaName) ? "NULL" : "'" +  DSToolkitBase.DSQuotMarks(DSToolkitBase.DSUnBracket(file_statements.TargetSchemaName, false)) + "'",
                                                         file_statements.LastDataRefreshAt,
                                                         file_statements.Work_TotalRowCount,
-                                                        file_statements.vStatement_Tag,
+                                                        file_statements.vStatement_Tag?.Replace("'", "''"),
                                                         file_statements.vStatement_TagIn == false ? 0 : 1,
-                                                        file_statements.vStatement_RowMetadata,
+                                                        file_statements.vStatement_RowMetadata?.Replace("'", "''"),
                                                         file_statements.vStatement_ObjectType,
 														DSToolkitBase.DSQuotMarks(file_statements.vStatement_SQLStatement.Trim()).Replace(Default.vEntity_EntityID, "#script_entityID")
                                                         ]);

@@ -866,5 +866,47 @@ INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[De
                 main.Dispose();   // the import ran the window's start again: the next test opens entity 1 in a window of its own
             }
         }
+        /// <summary>
+        /// Export Structure of entity 1 in the export mode ("Export all entity structures" ticked: the tables and the jobs), then
+        /// Import Structure of its file into a new entity (reserved as the entity list's New does, given its ID and opened): that entity's key.
+        /// </summary>
+        static string ExportedIntoANewEntity()
+        {
+            Call("exportStructureToolStripMenuItem_Click", main, EventArgs.Empty);
+            Pump();
+            ((CheckBox)typeof(DSMain).GetProperty("bringJobs", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main)).Checked = true;
+            Call("ExportStructure_Click", main, EventArgs.Empty);
+            Pump();
+            string shown = dialogs.FirstOrDefault(d => d.Contains("Structure exported to :")) ?? string.Join("\n", dialogs);
+            string file = shown.Substring(shown.IndexOf("Structure exported to :") + 23).Split('|', '\n')[0].Split(' ')[0].Trim();
+            Assert.True(File.Exists(file), shown);
+            string key = Default.NewEntityKey();
+            Md($@"UPDATE [Entity] SET EntityID = N'MT{key}', Enabled = 1 WHERE Entity_Key = {key};
+                INSERT INTO [EntityUser] ([Entity_Key],[EntityID],[User_Key],[ActiveAt]) VALUES ({key}, N'MT{key}', 1, getdate());", 0);
+            StandIn.OpenEntity(key);
+            fileToOpen = file;
+            Call("importStructureToolStripMenuItem_Click", main, EventArgs.Empty);
+            Pump();
+            return key;
+        }
+
+        /// <summary>A table whose tag and row metadata hold an apostrophe, exported and imported: the imported table keeps both texts.</summary>
+        [Fact]
+        public void ExportAndImport_KeepsATableTagWithAnApostrophe()
+        {
+            Main();
+            int id = Table();
+            string name = Default.dicStatement[id].vStatement_Name_Statement;
+            Default.dicStatement[id].vStatement_Tag = "Sales's";   // the table's tag and row metadata texts, which Save All writes with it
+            Default.dicStatement[id].vStatement_RowMetadata = "owner's note";
+            SaveAll();
+            try
+            {
+                string key = ExportedIntoANewEntity();
+                Assert.Equal("Sales's|owner's note", Md($"SELECT CONCAT([Tag], '|', [RowMetadata]) FROM [Statement] WHERE Entity_Key = {key} AND Name_Statement = N'{name}' AND VersionSequential = 0", id)?.ToString());
+            }
+            finally { main.Dispose(); }   // the window now shows the new entity: the next test opens entity 1 in a window of its own
+        }
+
     }
 }
