@@ -598,7 +598,7 @@ namespace EvveRo.RENBELIX
 							{job.LoadType},{SafeDate(job.LatestDateTimeStart)},{SafeDate(job.LatestDateTimeEnd)},{SafeDate(job.NowDateTimeUpdate)},{SafeDate(job.NextDateTimeStart)},
 							{job.DSAgent},{SafeStr(job.DeviceName)},{SafeStr(job.DeviceID)},{job.Status},{job.Enabled},
 							{SafeStr(job.FrequencyDays)},{SafeDate(job.UpdatedAt)},{SafeDate(job.CreatedAt)},{SafeStr(job.WDAlert)},
-							{SafeDate(job.WDLastNotification)},{SafeDate(job.WDLastRunChecked)},{job.AgentDeviceKey},{SafeDate(job.NextRunDtUi)},{SafeStr(job.LineOwnerID)},{job.EnableSchedule},{job.RunMissedJobs}){sufix}");
+							{SafeDate(job.WDLastNotification)},{SafeDate(job.WDLastRunChecked)},{(string.IsNullOrEmpty(job.AgentDeviceKey) ? "NULL" : job.AgentDeviceKey)},{SafeDate(job.NextRunDtUi)},{SafeStr(job.LineOwnerID)},{job.EnableSchedule},{job.RunMissedJobs}){sufix}");
                         }
 
                         // Keeps the steps of exported tables plus any steps with no Statement_ID.

@@ -908,5 +908,24 @@ INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[De
             finally { main.Dispose(); }   // the window now shows the new entity: the next test opens entity 1 in a window of its own
         }
 
+        /// <summary>A job with no agent device, exported and imported: the imported entity has the job, still with no device.</summary>
+        [Fact]
+        public void ExportAndImport_KeepsAJobWithNoAgentDevice()
+        {
+            Main();
+            int job = LoadTests.Job + 3;
+            Md($"INSERT INTO [Job] ([Entity_Key],[Job_Key],[Name_Job],[Enabled],[EntityID],[AllTables],[AgentDevice_Key]) VALUES (1, {job}, N'Export job D', 1, N'1', 0, NULL);", 0);
+            try
+            {
+                string key = ExportedIntoANewEntity();
+                Assert.Equal("1|", Md($"SELECT CONCAT(count(*), '|', MAX(AgentDevice_Key)) FROM [Job] WHERE Entity_Key = {key} AND Name_Job = N'Export job D'", 0)?.ToString());
+            }
+            finally
+            {
+                Md($"DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {job};", 0);
+                main.Dispose();   // the window now shows the new entity: the next test opens entity 1 in a window of its own
+            }
+        }
+
     }
 }
