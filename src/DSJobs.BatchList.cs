@@ -384,6 +384,10 @@ namespace EvveRo
                 DSC.DSTimers.AsyncUICntrlUserWatchDog_On();
                 this.RefreshCount = 11;
             }
+            else
+            {
+                DSC.DSTimers.AsyncUICntrlUserWatchDog_On();
+            }
         }
 
         private void mKill_Click(object sender, EventArgs e)

@@ -650,6 +650,32 @@ namespace EvveRo.Tests
             });
             Assert.True(shown, string.Join(" | ", DialogGuardAttribute.Shown));
         }
+        /// <summary>Run via Agent on a disabled job: no request is written, and the session watchdog runs again afterwards.</summary>
+        [Fact]
+        public void RunViaAgent_OnADisabledJob_TurnsTheWatchdogBackOn()
+        {
+            Open();
+            bool local = Default.vEntity_LocalExecution, was = DSTimers.AsyncUICntrlUserWatchDog.Enabled;
+            Default.vEntity_LocalExecution = false;   // the entity's work runs on its agents
+            try
+            {
+                using (var f = OpenJobs())
+                {
+                    int key = AddJob(f, "JT disabled run");
+                    Select(f, RowOf(key));
+                    DSTimers.AsyncUICntrlUserWatchDog_On();   // as the window runs it
+                    Call(f, "bRunAgentRemote_Click", f, EventArgs.Empty);
+                    Assert.Equal("0", Scalar($"SELECT count(*) FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND RequestCode = 0"));
+                    Assert.True(DSTimers.AsyncUICntrlUserWatchDog.Enabled);
+                }
+            }
+            finally
+            {
+                Default.vEntity_LocalExecution = local;
+                if (!was) DSTimers.AsyncUICntrlUserWatchDog_Off();
+            }
+        }
+
         /// <summary>Settings > Jobs: one job moved to another device and saved; the requests of the jobs left on Master stay theirs.</summary>
         [Fact]
         public void AssignAgentDevice_MovesOnlyThatJobsRequests()
