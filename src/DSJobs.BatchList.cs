@@ -350,7 +350,7 @@ namespace EvveRo
                                         {(int)RequestCode.AgentExecutedByUser},@RequestCommand,@RefreshRunID ,
                                         @DeviceName,{deviceKey},{0}, {1},@LineOwnerID);
                                     Select AgentProtocol_Key FROM [AgentProtocol]  WITH (NOLOCK) Where Entity_Key = @Entity_Key and 
-                                        Job_Key = @Job_Key and RequestCode = {(int)RequestCode.AgentExecutedByUser}",
+                                        Job_Key = @Job_Key and RequestCode = {(int)RequestCode.AgentExecutedByUser} ORDER BY AgentProtocol_Key DESC",
                     remoteParameters);
 
                 Default.DSUtilLog(

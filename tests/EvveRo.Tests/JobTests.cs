@@ -676,6 +676,32 @@ namespace EvveRo.Tests
             }
         }
 
+        /// <summary>Run via Agent on a job with an earlier user request: the run follows the new request row.</summary>
+        [Fact]
+        public void RunViaAgent_FollowsTheNewRequest()
+        {
+            Open();
+            bool local = Default.vEntity_LocalExecution;
+            try
+            {
+                using (var f = OpenJobs())
+                {
+                    int key = AddJob(f, "JT rerun");
+                    Select(f, RowOf(key));
+                    Call(f, "mEnabled_Click", f, EventArgs.Empty);
+                    Ctl<CheckBox>(f, "cMarkServer").Checked = true;   // the job marked to run on the master device's agent
+                    Sql($@"INSERT INTO [AgentProtocol] ([Entity_Key], [EntityID], [Job_Key], [LastRun_DT], [NextRun_DT], [RequestCode], [RequestCommand], [AgentDevice_Key], [Status], [Enabled])
+                          VALUES (1, N'1', {key}, GETDATE(), GETDATE(), 0, N'-e 1 -j {key}', {DSUtil.MasterDevicePK}, 1, 1)");   // an earlier Run via Agent of the job
+                    Default.vEntity_LocalExecution = false;   // the entity's work runs on its agents
+                    Call(f, "bRunAgentRemote_Click", f, EventArgs.Empty);
+                    Assert.Equal("2", Scalar($"SELECT count(*) FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND RequestCode = 0"));
+                    Assert.Equal(Scalar($"SELECT MAX(AgentProtocol_Key) FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = {key} AND RequestCode = 0"),
+                        Ctl<System.Collections.ArrayList>(f, "vRefreshSchedule_RunnigControl")[RowOf(key)].ToString());
+                }
+            }
+            finally { Default.vEntity_LocalExecution = local; }
+        }
+
         /// <summary>Settings > Jobs: one job moved to another device and saved; the requests of the jobs left on Master stay theirs.</summary>
         [Fact]
         public void AssignAgentDevice_MovesOnlyThatJobsRequests()
