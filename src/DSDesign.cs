@@ -564,7 +564,7 @@ namespace EvveRo
                     ((DataGridViewComboBoxCell)row.Cells["typeCol"]).Value = "varchar(" + size + ")";
                 }
                 if (changeXpress)
-                    SetXpressColumnToChar(((DataGridViewTextBoxCell)row.Cells["fieldCol"]).Value.ToString(), size);
+                    ((DataGridViewTextBoxCell)row.Cells["xpressCol"]).Value = SetXpressColumnToChar(((DataGridViewTextBoxCell)row.Cells["fieldCol"]).Value.ToString(), size);
                 dgvFields.DataBindingComplete += dgvFields_DataBindingComplete;
             }
             catch (Exception ex)

@@ -927,5 +927,35 @@ INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[De
             }
         }
 
+        /// <summary>Design: Force ticked on a text column: its expression becomes the varchar(max) cast, and Save All writes it.</summary>
+        [Fact]
+        public void Design_ForceSetsTheVarcharMaxCast()
+        {
+            Main();
+            int id = PgTable("customers");
+            Call("ConfirmMain");
+            Select(id);
+            onDialog = f =>
+            {
+                if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
+                f.Tag = "edited";
+                var grid = (DataGridView)f.Controls.Find("dgvFields", true).Single();
+                var row = grid.Rows.Cast<DataGridViewRow>().Single(r => "name".Equals(r.Cells["fieldCol"].Value));
+                f.BeginInvoke(new Action(() =>
+                {
+                    grid.CurrentCell = row.Cells["Force"];
+                    row.Cells["Force"].Value = "1";   // the box ticked, then its content-click handler
+                    typeof(DSDesign).GetMethod("dgvFields_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(f, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["Force"].Index, row.Index) });
+                    ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick();
+                }));
+                return true;
+            };
+            Call("Design_Click", main, EventArgs.Empty);
+            onDialog = null;
+            Pump();
+            SaveAll();
+            Assert.Equal("TRY_CAST([name] AS varchar(max))", Md("SELECT TransformSQL FROM [StatementColumn] WHERE Entity_Key = 1 AND StatementID = @id AND SourceColumnName = 'name'", id)?.ToString());
+        }
     }
 }
