@@ -474,8 +474,8 @@ namespace EvveRo.RENBELIX
                 // Check if data exists (response.Values is the key property)
                 var values = response.Values;
 
-                // The DataTable columns come from columnList, not from the sheet header. In the
-                // typing pass, a header with no matching column is skipped by the null check.
+                // The DataTable columns come from columnList, not from the sheet header. In both
+                // passes, a header with no matching column is skipped by the null check.
                 string[] originalColumns = columnList.Split(',');
 
                 foreach (var header in originalColumns)
@@ -521,10 +521,10 @@ namespace EvveRo.RENBELIX
 
                             // Target List
                             int idx = 0, colPos = 0;
-                            // Runs over the row's cells until every column of the list is reached;
+                            // Runs over the row's cells until every kept header column is reached;
                             // colPos is the cell's column among them, as removed header cells do
                             // not count towards it.
-                            while (colPos < originalColumns.Length)
+                            while (colPos < HeaderRow.Count)
                             {
                                 if (removeColumnIndex.Contains(idx) == false && rowData.Count> idx) //skip the columns that should not be included
                                 {
@@ -639,10 +639,10 @@ namespace EvveRo.RENBELIX
 
                             for (int colIndex = 0; colIndex < rowData.Count; colIndex++)
                             {
-                                // Cells beyond the number of DataTable columns are dropped;
-                                // removed header cells do not count towards them.
+                                // Cells beyond the kept header columns are dropped; removed
+                                // header cells do not count towards them.
                                 int colPos = colIndex - removeColumnIndex.Count(r => r < colIndex);
-                                if (colPos >= dataTable.Columns.Count)
+                                if (colPos >= HeaderRow.Count)
                                 {
                                     break;
                                 }
@@ -652,6 +652,10 @@ namespace EvveRo.RENBELIX
                                     var colName = RetrieveColName(HeaderRow, colPos);
                                     try
                                     {
+                                        // A header that is not in columnList has no DataColumn,
+                                        // so its cell is skipped, as in the typing pass.
+                                        if (dataTable.Columns[colName] == null)
+                                            continue;
                                         switch (dataTable.Columns[colName].DataType.Name)
                                         {
                                             case "Int32":

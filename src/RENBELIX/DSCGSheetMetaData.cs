@@ -462,9 +462,9 @@ namespace EvveRo.RENBELIX
                         {
                             var rowDefinition = values[i];
                             int j = 0;
-                            // Runs until every column of the list is reached; ignored header cells
+                            // Runs until every kept header column is reached; ignored header cells
                             // do not count towards it.
-                            while (j - ignoreCols.Count(c => c < j) < cols.Length)
+                            while (j - ignoreCols.Count(c => c < j) < HeaderRow.Count)
                             {
                                 if ((!ignoreCols.Contains(j)) && (rowDefinition.Count > j))
                                 {
@@ -569,8 +569,8 @@ namespace EvveRo.RENBELIX
                             for (int j = 0; j < rowDefinition.Count; j++)
                             {
 
-                                // Cells past the declared column count are dropped.
-                                if (j - ignoreCols.Count(c => c < j) >= dt.Columns.Count)
+                                // Cells past the kept header columns are dropped.
+                                if (j - ignoreCols.Count(c => c < j) >= HeaderRow.Count)
                                 {
                                     break;
                                 }
@@ -582,6 +582,10 @@ namespace EvveRo.RENBELIX
 
                                     try
                                     {
+                                        // Headers that are not in columnList have no DataColumn,
+                                        // and their cells are skipped, as in the typing pass.
+                                        if (dt.Columns[colname] == null)
+                                            continue;
                                         switch (dt.Columns[colname].DataType.Name)
                                         {
                                             // Unparseable int and decimal values load as 0, and

@@ -302,6 +302,23 @@ namespace EvveRo.Tests
         }
 
         [Fact]
+        public void GoogleSheetLoad_HeaderNotInTheColumnList_IsSkippedAndTheListedColumnsLoad()
+        {
+            string dir = Environment.GetEnvironmentVariable("EVVERO_GSHEETS_DIR");
+            if (string.IsNullOrEmpty(dir))
+                Environment.SetEnvironmentVariable("EVVERO_GSHEETS_DIR", dir = Path.Combine(Path.GetTempPath(), "evvero-gsheets"));
+            string sheetId = "extra" + Tag;
+            Directory.CreateDirectory(Path.Combine(dir, sheetId));
+            File.WriteAllText(Path.Combine(dir, sheetId, "Items.csv"), "item_id,note,name,qty\n1,x,Bolt,5\n2,y,Nut,7\n");
+
+            var dt = DSCGSheetMetaData.GetGSheetLoad(sheetId, "Items", new DSStatement { Work_CtrlColumnSList = "item_id,name,qty" });
+
+            Assert.Equal(2, dt.Rows.Count);
+            Assert.Equal("Bolt", dt.Rows[0]["name"]);
+            Assert.Equal(7, dt.Rows[1]["qty"]);
+        }
+
+        [Fact]
         public void SQLiteSource_SaveWritesTheSourceRow()
         {
             string file = Path.Combine(Path.GetTempPath(), "lite" + Tag + ".db");
