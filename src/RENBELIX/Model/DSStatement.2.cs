@@ -505,10 +505,12 @@ namespace EvveRo.RENBELIX.Model
                             vStamentColumnsList.Add(newCol);
                         }
                     }
+                    // An already mapped key column keeps its place in the key list.
+                    else if (stmCurr.vStamentColumnsList[idxNewCol].SourcePK) { int pkKey = stmCurr.vStamentColumnsList[idxNewCol].SourcePKSequence; while (sortPK.ContainsKey(pkKey)) { pkKey++; } sortPK.Add(pkKey, stmCurr.vStamentColumnsList[idxNewCol].SourceColumnName); }
 
                 }
-                // Holds only the key columns added in this call, in PK sequence order. It is empty
-                // when none were added.
+                // Holds the key columns added in this call and those already mapped, in PK
+                // sequence order. It is empty when the table's fields give none.
                 vStatement_LoadUKColumns = string.Join(",", sortPK.Values).TrimEnd(',');
             }
         }

@@ -503,11 +503,13 @@ namespace EvveRo.RENBELIX.Model {
                             vStamentColumnsList.Add(stmCol);
 
                         }
+                        // An already mapped PK column keeps its place in the PK list.
+                        else if (stmCurr.vStamentColumnsList[rowindex].SourcePK) { int pkKey = stmCurr.vStamentColumnsList[rowindex].SourcePKSequence; while (stlPkCols.ContainsKey(pkKey)) { pkKey++; } stlPkCols.Add(pkKey, stmCurr.vStamentColumnsList[rowindex].SourceColumnName); }
                     }
                 }
 
-                // Only the PK columns added in this call are listed, for example "Id,LineNo".
-                // Columns that were already mapped are not included.
+                // The PK columns added in this call and those already mapped are listed, for
+                // example "Id,LineNo".
                 vStatement_LoadPKColumns = string.Join(",", stlPkCols.Values).TrimEnd(',');
             }
 
