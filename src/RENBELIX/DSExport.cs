@@ -199,9 +199,9 @@ namespace EvveRo.RENBELIX
                     // used instead.
                     values.Append($"(@MScript)");
                 }
-                else if (columnName.ToLower() == "spparameters" && typeScript == (int)DSFormScript.PageType.SubClass)
+                else if (columnName.ToLower() == "spparameters" && typeScript == (int)ds.tools.lib.DSObjectType.Export2CSV)
                 {
-                    // For SubClass scripts, the first comma-separated item carries a statement key
+                    // For Export to CSV scripts, the first comma-separated item carries a statement key
                     // after a one-character prefix. "x15,a,b" parses as 15 and becomes
                     // "dbo.Orders,a,b" once the schema and table name are swapped in. A
                     // non-numeric key makes int.Parse throw, which aborts the whole export.
@@ -540,6 +540,16 @@ namespace EvveRo.RENBELIX
                     sectionBuilderScriptAndJobs.AppendLine(ExportScripts((int)DSFormScript.PageType.CreateSchema));
                     sectionBuilderScriptAndJobs.AppendLine($@"			SELECT @MScript = (COALESCE(MAX(Script_Key), 0)) FROM [Script] WHERE Entity_Key = @DS_Entity_Key AND [Type] = {(int)DSFormScript.PageType.PowerShell}");
                     sectionBuilderScriptAndJobs.AppendLine(ExportScripts((int)DSFormScript.PageType.PowerShell));
+                    // [Script].[Type] is the job step's type (ds.tools.lib.DSObjectType, 2 to 10): the
+                    // page types above reach 2 to 5, and these are the other script steps' types.
+                    sectionBuilderScriptAndJobs.AppendLine($@"			SELECT @MScript = (COALESCE(MAX(Script_Key), 0)) FROM [Script] WHERE Entity_Key = @DS_Entity_Key AND [Type] = {(int)ds.tools.lib.DSObjectType.PowerBI}");
+                    sectionBuilderScriptAndJobs.AppendLine(ExportScripts((int)ds.tools.lib.DSObjectType.PowerBI));
+                    sectionBuilderScriptAndJobs.AppendLine($@"			SELECT @MScript = (COALESCE(MAX(Script_Key), 0)) FROM [Script] WHERE Entity_Key = @DS_Entity_Key AND [Type] = {(int)ds.tools.lib.DSObjectType.Label}");
+                    sectionBuilderScriptAndJobs.AppendLine(ExportScripts((int)ds.tools.lib.DSObjectType.Label));
+                    sectionBuilderScriptAndJobs.AppendLine($@"			SELECT @MScript = (COALESCE(MAX(Script_Key), 0)) FROM [Script] WHERE Entity_Key = @DS_Entity_Key AND [Type] = {(int)ds.tools.lib.DSObjectType.Python}");
+                    sectionBuilderScriptAndJobs.AppendLine(ExportScripts((int)ds.tools.lib.DSObjectType.Python));
+                    sectionBuilderScriptAndJobs.AppendLine($@"			SELECT @MScript = (COALESCE(MAX(Script_Key), 0)) FROM [Script] WHERE Entity_Key = @DS_Entity_Key AND [Type] = {(int)ds.tools.lib.DSObjectType.TSQLScript}");
+                    sectionBuilderScriptAndJobs.AppendLine(ExportScripts((int)ds.tools.lib.DSObjectType.TSQLScript));
 
                     // Style 126 with 'T' replaced gives 'yyyy-mm-dd hh:mi:ss.mmm'. A NULL date is
                     // first coalesced to '', which SQL Server converts to 1900-01-01, so it comes
