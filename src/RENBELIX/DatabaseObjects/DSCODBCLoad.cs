@@ -1073,8 +1073,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                                 {
                                                     MergeMessageResult("[DS ERROR : 0909] " + strOdbcDriver + "DataWarehouse.gAppCnstMessIPv4DataWarehouse", false, "");
                                                     MainConnector.DataWarehouse.ConnectionFailure = true;
-                                                    DSBulkCopyConfirm = -1;
                                                 }
+                                                DSBulkCopyConfirm = -1;
                                                 if (!LocalComandResult.Contains(MainConnector.DataWarehouse.Message_Unable_Connect))
                                                 {
                                                     LocalComandResult += "[DS ERROR : 0909] " + strOdbcDriver + MainConnector.DataWarehouse.Message_Unable_Connect + DSConstantArea.gAppCstLineSkip;
