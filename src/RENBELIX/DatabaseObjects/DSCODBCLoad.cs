@@ -1193,7 +1193,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                                             DSCMapping.Rebuild_Remapping(stmCurr);
                                                             throw;
                                                         }
-                                                        Default.DSUtilLog(string.Format("[DS ERROR ODBC {0} 0366.{1}] {2} {3}", strOdbcDriver.Trim(), DSToolkitBase.LineNumber(), Default.DSinfo_TableName, ioe.Message), ioe.Message, DSConstantArea.ETLExecutableName, 50, false, DSLog.bDebug_on);
+                                                        LocalComandResult = string.Format("[DS ERROR ODBC {0} 0366.{1}] {2} {3}{4}", strOdbcDriver.Trim(), DSToolkitBase.LineNumber(), Default.DSinfo_TableName, ioe.Message, DSConstantArea.gAppCstLineSkip);
+                                                        DSBulkCopyConfirm = -1;
+                                                        Default.DSUtilLog(LocalComandResult, ioe.Message, DSConstantArea.ETLExecutableName, 50, false, DSLog.bDebug_on);
                                                     }
                                                     catch (Exception Ex_bulkCopyColumnList)
                                                 {
