@@ -1340,6 +1340,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                                     {
                                         LocalComandResult = "[DS ERROR : 0311.7600] " + strOdbcDriver + Default.DSinfo_TableName + " - " +
                                             Ex_bulkCopy.Message + DSConstantArea.gAppCstLineSkip;
+                                        DSBulkCopyConfirm = -1;
                                         if (!MainConnector.DataWarehouse.ConnectionFailure)
                                         {
                                             MergeMessageResult(LocalComandResult, false, "");
@@ -1422,6 +1423,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects {
                     }
                     catch (Exception Ex_odbc)
                     {
+                        DSBulkCopyConfirm = -1;
                         Default.DSUtilLog("[DS ERROR: ODBC5566] General failure while loading data from table" + Default.DSinfo_TableName + ", check data sources!", Default.GetExceptionInformation(Ex_odbc), DSConstantArea.ETLExecutableName, 1, true, DSLog.bDebug_on);
 
                     }
