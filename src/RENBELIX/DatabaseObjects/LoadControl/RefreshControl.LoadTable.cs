@@ -23,7 +23,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
         /// <summary>
         /// Loads one table step. It hands a run of like steps to a remote agent or to parallel
         /// local instances and waits for them, or else loads the table here with up to four
-        /// attempts per page block. The ref status always leaves as 2 or -1.
+        /// attempts per page block. The ref status leaves as 2 or -1, except for a handed-off
+        /// step, which keeps the status it came in with.
         /// </summary>
         private static bool ToDoLoadTable(int IndxDicStep, ref int RefreshReturnStatus, ref string DSTaskbarItem)
         {
@@ -321,8 +322,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                     {
                         ReleaseAccess_Allowed(Statement.vStatement_Key, DSInstanceControl.DSProcessRunID, Statement.TablesAssociates);
                         // The bool is RefreshReturnStatus as it stands on entry, since nothing on
-                        // this path changes it. RefreshStepResult is still false, so finally then
-                        // sets the ref argument to -1 and SenseMarker to 1.
+                        // this path changes it. finally keeps that status for the handed-off step
+                        // and sets SenseMarker to 1.
                         return RefreshReturnStatus > 0;
                     }
                 }
@@ -1054,9 +1055,12 @@ namespace EvveRo.RENBELIX.DatabaseObjects.LoadControl
                 Clear_Garbage_Collector();
                 // This overrides every status set earlier in the method, including the 2 and -1
                 // set in the result block and the -1 set when an abort is already flagged: the ref
-                // argument always leaves as 2 on success and -1 otherwise. The early returns above
-                // have already computed their bool from the value as it was before this line.
-                RefreshReturnStatus = RefreshStepResult ? 2 : -1;
+                // argument leaves as 2 on success and -1 otherwise. A step handed off to a remote
+                // agent or async instance (SenseMarker still 2) keeps the status it came in with,
+                // since the agent reports its own result. The early returns above have already
+                // computed their bool from the value as it was before this line.
+                if (Refeshstep.SenseMarker != 2)
+                    RefreshReturnStatus = RefreshStepResult ? 2 : -1;
                 // The failure status is written only when a stats row is known for the step.
                 if (Refeshstep.ObjectStats_Key > 0 && RefreshReturnStatus < 0)
                 {
