@@ -287,6 +287,18 @@ namespace EvveRo.Tests
             Assert.Equal("1:one:10,2:two:20", Rows(T("ld_macro")));
         }
 
+        // A statement's string literal with square brackets is sent to PostgreSQL as written; the brackets around
+        // identifiers still become double quotes.
+        [Fact]
+        public void RunJob_KeepsTheBracketsOfAStringLiteralInAPostgresStatement()
+        {
+            PgSource(T("ld_pg_brackets"), "(1, 'one', 10), (2, '[none]', 20)");
+            Model(T("ld_pg_brackets"), 1);
+            Exec("EvveRoMetadata", $"UPDATE [Statement] SET [SQLStatement] = N'SELECT [id], [name], [amount] FROM public.{T("ld_pg_brackets")} WHERE name <> ''[none]''' WHERE Entity_Key = 1 AND StatementID = {Stm};");
+            RunJob();
+            Assert.Equal("1:one:10", Rows(T("ld_pg_brackets")));
+        }
+
         // A T-SQL script step (Statement.ObjectType 10) runs its SQL on the warehouse; one that fails ends its row in error.
         [Fact]
         public void TSqlScriptStep_AFailingScriptIsRecordedAsAnError()

@@ -312,7 +312,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects
                                 // MountControls quotes the delta column as [name] in SQL Server
                                 // style. Turning brackets into double quotes gives PostgreSQL
                                 // identifier quoting before the statement is sent through Npgsql.
-                                FillTargetTablePotgresData(RefreshControl.Data_Source_Statement.Replace("[", "\"").Replace("]", "\"").DSUnBracket(), ref myDWDataSet, stmCurr.vStatement_DataSource_Key);
+                                // Brackets inside string literals and comments stay as written.
+                                FillTargetTablePotgresData(System.Text.RegularExpressions.Regex.Replace(RefreshControl.Data_Source_Statement, @"'(?:[^']|'')*'|--[^\r\n]*|/\*[\s\S]*?\*/|[\[\]]", m => m.Value.Length > 1 ? m.Value : "\"").Trim(), ref myDWDataSet, stmCurr.vStatement_DataSource_Key);
 
                                 try
                                 {
