@@ -4,6 +4,7 @@
 using System;
 using System.Reflection;
 using EvveRo.RENBELIX;
+using EvveRo.RENBELIX.DatabaseObjects.MainConnector;
 using Xunit;
 
 namespace EvveRo.Tests
@@ -120,5 +121,25 @@ namespace EvveRo.Tests
                 (ds.tools.lib.DSLog.bForceWriteLocalFile, EvveRo.RENBELIX.DatabaseObjects.MainConnector.MetaDataSystem.ConnectionFailure, Default.FileNmAttLOG) = saved;
             }
         }
+
+        // A metadata command of several batches (;GO;) whose middle batch fails, as a caller of
+        // MetaDataSystem.ExecuteNonQuery sends it: the call reports the failure, though the batches around it commit.
+        [Fact]
+        public void Metadata_ReportsAFailedBatchAmongSeveral()
+        {
+            StandIn.Connect();
+            try
+            {
+                Assert.False((bool)Metadata("ExecuteNonQuery", "INSERT INTO [Tag] ([TagID], [TagDesc]) VALUES (N'ST1', N'StartTests');GO;" +
+                    "INSERT INTO [Tag] ([TagID], [TagDesc]) VALUES (N'ST1', N'StartTests');GO;UPDATE [Tag] SET [TagDesc] = N'StartTests 2' WHERE [TagID] = N'ST1';GO;", 0, true, true, null, false));
+                Assert.Equal("StartTests 2", (string)CommandLine.Scalar("SELECT [TagDesc] FROM [Tag] WHERE [TagID] = N'ST1'"));
+            }
+            finally
+            {
+                LoadTests.Exec("EvveRoMetadata", "DELETE FROM [Tag] WHERE [TagID] = N'ST1'");
+            }
+        }
+
+        static object Metadata(string method, params object[] args) => typeof(MetaDataSystem).GetMethod(method).Invoke(null, args);
     }
 }

@@ -193,7 +193,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
             ExceptionMessage = string.Empty;
 
             string strComandResult = string.Empty, sqlCommand;
-            bool result = false;
+            bool result = false, batchFailed = false;
 
             try
             {
@@ -278,6 +278,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                 sqlCommand = "/****** DORTAVIK+ Dsktp " + Default.gAppCnstETLVersion + " DV: '" + DSConstantArea.EnvrmFullNam + "', PID[" + DSConstantArea.EnvrmProcessID + "]  ******/" + "\r\n" + sqlCommand;
                                 #endregion
 
+                                // Each batch starts as failed, so a batch that no attempt commits
+                                // does not keep the result of the batch before it.
+                                result = false;
                                 for (int iRetry = 1; iRetry <= 3; iRetry++)
                                 {
                                     if (iRetry > 1) System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleep);
@@ -349,6 +352,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                                     case 102: result = false; break;//Syntax error in a FK constraint.
                                                     default: break;
                                                 }
+                                                // A deadlock rolls the batch back whole, so it runs
+                                                // again while attempts remain.
+                                                if (ex.Number == 1205 && bIsRetryCommand && iRetry < 3) continue;
                                             }
                                             catch (Exception ex)
                                             {
@@ -366,10 +372,11 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                             }
                                         }
                                         // Reached after a SqlException from the batch was handled
-                                        // above. That batch is not retried, and the next batch
-                                        // runs. The deadlock and timeout clauses below see only
-                                        // errors thrown outside that inner handler, such as from
-                                        // BeginTransaction or the rethrow.
+                                        // above. That batch is not retried, unless it was a
+                                        // deadlock, and the next batch runs. The deadlock and
+                                        // timeout clauses below see only errors thrown outside
+                                        // that inner handler, such as from BeginTransaction or the
+                                        // rethrow.
                                         break; // Exit retry loop
                                     }
                                     #region catch
@@ -482,6 +489,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                     }
                                     #endregion
                                 }
+                                batchFailed |= !result;
                             }
                         }
                         // Reached once every batch has been handled, whether or not each one
@@ -561,9 +569,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
             }
             #endregion
 
-            // With several batches, true means at least one batch committed and no later path set
-            // the result back to false.
-            return result;
+            // With several batches, true means every batch committed.
+            return result && !batchFailed;
         }
 
         /// <summary>

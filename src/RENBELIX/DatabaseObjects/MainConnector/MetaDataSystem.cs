@@ -106,7 +106,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                 return false;
             }
             ExceptionMessage = string.Empty;
-            bool result = false;
+            bool result = false, batchFailed = false;
             // This is skipped whenever the text mentions [Statement], in any case, so such
             // commands keep their 'NULL' and '' literals as written. ConvertVersion's script falls
             // under this.
@@ -171,6 +171,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                     sql_ = (DSConstantArea.SQLDATEFORMAT + DSConstantArea.gAppCstLineSkip + sql);
                 }
 
+                // Each batch starts as failed, so a batch that no attempt commits does not keep the
+                // result of the batch before it.
+                result = false;
                 // There are at most two attempts per batch, with retry taking the values 1 and 2.
                 for (int retry = 1; retry < 3; retry++)
                 {
@@ -341,6 +344,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                         if (!ConnectionFailure) { Default.DSUtilLog("[DS ERROR: MD404]" + Default.gAppCnstMessIPv4Metadata, Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip + oComandText, Default.gAppCnstETLProdNam, 1, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true); ConnectionFailure = true; }
                     }
                 }
+                batchFailed |= !result;
             }
             if (DSLog.gAppFlagDebugO_on)
             {
@@ -349,7 +353,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                     Default.DSUtilLog(DSConstantArea.gAppCstLineSkip + new string('+', 50), oComandText, Default.gAppCnstETLProdNam, 1000, false, DSLog.gAppFlagDebugO_on, DSLog.gAppFlagDebugO_on, false, 0, 0);
                 }
             }
-            return result;
+            // With several batches, true means every batch committed.
+            return result && !batchFailed;
         }
 
         
