@@ -140,6 +140,22 @@ namespace EvveRo.Tests
             }
         }
 
+        // A metadata query that fails on both attempts (a table the metadata does not hold), as callers of
+        // MetaDataSystem.ExecuteScalar, ExecuteScalar_String and ExecuteScalar_Obj send one: each call leaves the
+        // error in ExceptionMessage, so its caller can tell the failure from a real 0, "" or value.
+        [Fact]
+        public void Metadata_ReportsAFailedQuery()
+        {
+            StandIn.Connect();
+            const string query = "SELECT COUNT(*) FROM [StartTestsNoSuchTable]";
+            Assert.Equal(0, (int)Metadata("ExecuteScalar", query, null));
+            Assert.NotEqual("", MetaDataSystem.ExceptionMessage);
+            Assert.Equal("", (string)Metadata("ExecuteScalar_String", query, true, null));
+            Assert.NotEqual("", MetaDataSystem.ExceptionMessage);
+            Assert.Null(Metadata("ExecuteScalar_Obj", query, 0, null));
+            Assert.NotEqual("", MetaDataSystem.ExceptionMessage);
+        }
+
         static object Metadata(string method, params object[] args) => typeof(MetaDataSystem).GetMethod(method).Invoke(null, args);
     }
 }

@@ -613,7 +613,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
             #endregion
 
             // At most two attempts: iRecov takes 1 and 2, so every "iRecov < 3" test below is
-            // true. A failure on the second attempt ends the loop through continue.
+            // true. A failure on the second attempt ends the loop through continue, except a SQL
+            // error, which the general handler records.
             for (int iRecov = 1; iRecov < 3; iRecov++)
             {
                 try
@@ -648,21 +649,22 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                         }
                         break; // Success, exit retry loop
                     }
-                    catch (SqlException ex) when (ex.Number == 1205 && iRecov < 3)
+                    catch (SqlException ex) when (ex.Number == 1205 && iRecov < 2)
                     {
                         // Deadlock - retry after delay
                         System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleepLong);
                         continue;
                     }
-                    catch (SqlException ex) when (ex.Number == -2 && iRecov < 3)
+                    catch (SqlException ex) when (ex.Number == -2 && iRecov < 2)
                     {
                         // Timeout - retry with delay
                         System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleepLong);
                         continue;
                     }
-                    catch (SqlException)
+                    catch (SqlException) when (iRecov < 2)
                     {
-                        // Other SQL errors - retry with delay
+                        // Other SQL errors - retry with delay. On the last attempt every SQL error
+                        // goes to the general handler below, which records it.
                         if (iRecov < 3) { System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleepLong); continue; }
                     }
                     catch (InvalidOperationException)
@@ -692,6 +694,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                             }
                             else { Default.DSUtilLog("[DS ERROR: MD10601 - " + SqlComandText, Default.GetExceptionInformation(ex) + DSConstantArea.gAppCstLineSkip + strComandResult, DSConstantArea.ETLExecutableName); }
                         }
+                        // Set again because writing the log above runs ExecuteNonQuery, which
+                        // clears ExceptionMessage.
+                        ExceptionMessage = ex.Message;
                         #endregion
                     }
                 }
@@ -793,7 +798,8 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
             }
             #endregion
 
-            // At most two attempts, so every "iRecov < 3" test inside the loop is true.
+            // At most two attempts, so every "iRecov < 3" test inside the loop is true. A SQL error
+            // on the second attempt goes to the general handler, which records it.
             for (int iRecov = 1; iRecov < 3; iRecov++)
             {
                 try
@@ -829,21 +835,22 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                         break; // Success, exit retry loop
                         #endregion
                     }
-                    catch (SqlException ex) when (ex.Number == 1205 && iRecov < 3)
+                    catch (SqlException ex) when (ex.Number == 1205 && iRecov < 2)
                     {
                         // Deadlock - retry after delay
                         System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleepLong);
                         continue;
                     }
-                    catch (SqlException ex) when (ex.Number == -2 && iRecov < 3)
+                    catch (SqlException ex) when (ex.Number == -2 && iRecov < 2)
                     {
                         // Timeout - retry with delay
                         System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleepLong);
                         continue;
                     }
-                    catch (SqlException)
+                    catch (SqlException) when (iRecov < 2)
                     {
-                        // Other SQL errors - retry with delay
+                        // Other SQL errors - retry with delay. On the last attempt every SQL error
+                        // goes to the general handler below, which records it.
                         if (iRecov < 3) { System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleepLong); continue; }
                     }
                     catch (InvalidOperationException)
@@ -891,6 +898,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                                 if (logable && (!(ex.Message.ToLower().Contains("login") && ex.Message.ToLower().Contains("failed")) || DSLog.bDebug_on)) Default.DSUtilLog("[DS ERROR: MD10603]" + Message_Unable_Connect + DSConstantArea.gAppCstLineSkip + ex.Message, Default.GetExceptionInformation(ex) + DSConstantArea.gAppCstLineSkip + strComandResult, DSConstantArea.ETLExecutableName);
                             }
                         }
+                        // Set again because writing the log above runs ExecuteNonQuery, which
+                        // clears ExceptionMessage.
+                        ExceptionMessage = ex.Message;
                         #endregion
                     }
                 }
@@ -994,21 +1004,22 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
 
                             break; // Success, exit retry loop
                         }
-                        catch (SqlException ex) when (ex.Number == 1205 && iRecov < 3)
+                        catch (SqlException ex) when (ex.Number == 1205 && iRecov < 2)
                         {
                             // Deadlock - retry after delay
                             System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleepLong);
                             continue;
                         }
-                        catch (SqlException ex) when (ex.Number == -2 && iRecov < 3)
+                        catch (SqlException ex) when (ex.Number == -2 && iRecov < 2)
                         {
                             // Timeout - retry with delay
                             System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleepLong);
                             continue;
                         }
-                        catch (SqlException)
+                        catch (SqlException) when (iRecov < 2)
                         {
-                            // Other SQL errors - retry with delay
+                            // Other SQL errors - retry with delay. On the last attempt every SQL
+                            // error goes to the general handler below, which records it.
                             if (iRecov < 3) { System.Threading.Thread.Sleep(DSConstantArea.DefaultTimeThreadSleepLong); continue; }
                         }
                         catch (InvalidOperationException)
@@ -1021,6 +1032,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                             if (paramCollection != null) strComandResult = MetadataSystemBase.DecodeSqlCommand(SqlComandText, paramCollection);
                             ExceptionMessage = ex.Message;
                             Default.DSUtilLog("[DS ERROR: DW104744]" + ex.Message, Default.GetExceptionInformation(ex) + DSConstantArea.gAppCstLineSkip + strComandResult, DSConstantArea.ETLExecutableName);
+                            // Set again because writing the log above runs ExecuteNonQuery, which
+                            // clears ExceptionMessage.
+                            ExceptionMessage = ex.Message;
                         }
                         // A general error is logged once and not retried.
                         break;

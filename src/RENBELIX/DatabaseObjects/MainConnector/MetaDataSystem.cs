@@ -439,6 +439,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                             }
                             else Default.DSUtilLog("[DS ERROR: MD10601 - " + SqlComandText, Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip + oComandText, Default.gAppCnstETLProdNam, 40, true);
                         }
+                        // Set again because writing the log above runs ExecuteNonQuery, which
+                        // clears ExceptionMessage.
+                        ExceptionMessage = ee.Message;
                     }
                 }
                 catch (Exception ee) { ExceptionMessage = ee.Message; Default.DSUtilLog("[DS ERROR: MD404]" + Default.gAppCnstMessIPv4Metadata + DSConstantArea.gAppCstLineSkip + ee.Message, Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip + oComandText, Default.gAppCnstETLProdNam, 40, true); if (!ConnectionFailure) { Default.DSUtilLog("[DS ERROR: MD404]" + Default.gAppCnstMessIPv4Metadata, Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip + oComandText, Default.gAppCnstETLProdNam, 1, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true); ConnectionFailure = true; } }
@@ -558,6 +561,9 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
 
                             }
                         }
+                        // Set again because writing the log above runs ExecuteNonQuery, which
+                        // clears ExceptionMessage.
+                        ExceptionMessage = ee.Message;
                     }
                 }
                 catch (Exception ee) { Default.DSUtilLog("[DS ERROR: MD404]" + Default.gAppCnstMessIPv4Metadata + DSConstantArea.gAppCstLineSkip + ee.Message, Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip + oComandText, Default.gAppCnstETLProdNam, 40, true); if (!ConnectionFailure) { Default.DSUtilLog("[DS ERROR: MD404]" + Default.gAppCnstMessIPv4Metadata, Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip + oComandText, Default.gAppCnstETLProdNam, 1, DSLog.gAppFlagDebugO_on, DSLog.bDebug_on, DSConstantArea.ComandLineAtive, true); ConnectionFailure = true; } }
@@ -624,7 +630,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MainConnector
                     break;
                 }
                 catch (InvalidOperationException invEx) { if (retry < 3) { System.Threading.Thread.Sleep((retry + 1) * DSConstantArea.DefaultTimeThreadSleep); continue; } }
-                catch (Exception ee) { if (paramCollection != null) { oComandText = MetadataSystemBase.DecodeSqlCommand(SqlComandText, paramCollection); }; ExceptionMessage = ee.Message; Default.DSUtilLog("[DS ERROR: DW104744]" + ee.Message, Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip + oComandText, Default.gAppCnstETLProdNam, 40, true); }
+                catch (Exception ee) { if (paramCollection != null) { oComandText = MetadataSystemBase.DecodeSqlCommand(SqlComandText, paramCollection); }; ExceptionMessage = ee.Message; Default.DSUtilLog("[DS ERROR: DW104744]" + ee.Message, Default.GetExceptionInformation(ee) + DSConstantArea.gAppCstLineSkip + oComandText, Default.gAppCnstETLProdNam, 40, true); ExceptionMessage = ee.Message; }
             }
             if (DSLog.gAppFlagDebugO_on)
             {
