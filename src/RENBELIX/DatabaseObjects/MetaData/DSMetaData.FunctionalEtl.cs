@@ -397,7 +397,7 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                         // UPDATEs set 1 on existing ones.
                                         MainConnector.MetaDataSystem.ExecuteCore(Command);
 
-                                        // Any failure in the encryption step is swallowed and the
+                                        // Any failure in the encryption step is logged and the
                                         // upgrade carries on. Rows already encrypted keep their
                                         // values. Rows whose encrypted column is still NULL are
                                         // picked up by the same queries on a later run that
@@ -522,16 +522,16 @@ namespace EvveRo.RENBELIX.DatabaseObjects.MetaData
                                                     // cn.
                                                     sr.Close();
                                                 }
-                                                catch
+                                                catch (Exception ex)
                                                 {
+                                                    Default.DSUtilLog("[DS ERROR: " + DSToolkitBase.LineNumber() + "] Encrypting the stored passwords - " + ex.Message, Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName);
                                                 }
                                             }
                                         }
 
-                                        catch
+                                        catch (Exception ex)
                                         {
-
-
+                                            Default.DSUtilLog("[DS ERROR: " + DSToolkitBase.LineNumber() + "] Encrypting the stored passwords - " + ex.Message, Default.GetExceptionInformation(ex), DSConstantArea.ETLExecutableName);
                                         }
 
                                         // Must run after the encryption step. Rows that now have
