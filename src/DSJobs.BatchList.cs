@@ -204,13 +204,14 @@ namespace EvveRo
                     };
                     // The row holds one value more than the grid has columns: WinForms drops the extra
                     // value, Mono would add a cell for it without a column, so only the columns' count is given.
-                    BatchList.Rows.Add(_theRow.GetRange(0, Math.Min(_theRow.Count, BatchList.ColumnCount)).ToArray());
-                }
-                // A row turns green when the third character of its status is 'E'.
-                if (vRefreshSchedule_StatusRunning[z].ToString().Substring(2, 1) == "E")
-                {
-                    BatchList.Rows[z].DefaultCellStyle.ForeColor = System.Drawing.Color.Green;
-                    BatchList.Rows[z].DefaultCellStyle.SelectionForeColor = System.Drawing.Color.Yellow;
+                    int iRow = BatchList.Rows.Add(_theRow.GetRange(0, Math.Min(_theRow.Count, BatchList.ColumnCount)).ToArray());
+                    // A row turns green when the third character of its status is 'E'. Only a
+                    // schedule entry with a name has a row, so the row added for it is colored.
+                    if (vRefreshSchedule_StatusRunning[z].ToString().Substring(2, 1) == "E")
+                    {
+                        BatchList.Rows[iRow].DefaultCellStyle.ForeColor = System.Drawing.Color.Green;
+                        BatchList.Rows[iRow].DefaultCellStyle.SelectionForeColor = System.Drawing.Color.Yellow;
+                    }
                 }
             }
 

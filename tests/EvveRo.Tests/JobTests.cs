@@ -400,6 +400,35 @@ namespace EvveRo.Tests
             }
         }
 
+        /// <summary>
+        /// A job saved without a name gets no row in the job list: the enabled job after it still opens green on its own row.
+        /// </summary>
+        [Fact]
+        public void OpenJobManager_AfterAJobWithoutAName_ColoursTheJobsOwnRow()
+        {
+            Open();
+            Sql("DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key = 9091");
+            foreach (var job in new[] { "9091, N'', 0", "9092, N'JT after unnamed', 1" })
+                Sql($@"INSERT INTO [Job] ([Entity_Key], [Job_Key], [Name_Job], [Enabled], [LoadType], [EntityID], [JobType], [Frequency_Type], [Frequency_BgDate], [Frequency_BgTime],
+                    [Frequency_Interval], [Frequency_Repeat_Every], [Frequency_Monthly_Day], [Frequency_Weekly], [Frequency_Monthly], [Frequency_Daily], [Frequency_Recur_Every],
+                    [Frequency_Duration], [Frequency_Stop_Running], [AllTables], [Status])
+                  VALUES (1, {job}, 0, N'1', N'F', N'R', N'2026-01-01', N'03:30:00', N'D', N'1', N'DFI-Sun', N'0000000', N'000000000000',
+                    N'0000000000000000000000000000000', 0, 0, 0, 1, 0)");
+            try
+            {
+                using (var f = OpenJobs())
+                {
+                    var rows = Grid(f).Rows.Cast<DataGridViewRow>().ToList();
+                    Assert.Equal(System.Drawing.Color.Green, rows.Single(r => "JT after unnamed".Equals(r.Cells["Batch_Name"].Value?.ToString().Trim())).DefaultCellStyle.ForeColor);
+                    Assert.DoesNotContain(rows, r => r.DefaultCellStyle.ForeColor == System.Drawing.Color.Green && r.Cells["Status"].Value.ToString().Substring(2, 1) != "E");
+                }
+            }
+            finally
+            {
+                Sql("DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key = 9091");
+            }
+        }
+
         [Fact]
         public void EnableAndDisableJob_SetsJobAndAgentRows()
         {
