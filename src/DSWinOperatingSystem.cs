@@ -534,8 +534,8 @@ _SQLWhere.Replace("RefreshRunID", "RequestRunID")), true, null
                     if (!string.IsNullOrEmpty(AlternateAliasName))
                     {
                         // SpinUntil has no timeout, so this returns only once the child shows a
-                        // main window. Give an alias only for executables that open one.
-                        SpinWait.SpinUntil(() => proc.MainWindowHandle != IntPtr.Zero);
+                        // main window or has exited without one.
+                        SpinWait.SpinUntil(() => proc.HasExited || proc.MainWindowHandle != IntPtr.Zero);
 
                         // The child may have exited after its window appeared, so the title is set
                         // only while it still runs.

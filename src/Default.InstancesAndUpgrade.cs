@@ -222,7 +222,7 @@ namespace EvveRo
                 {
                     if (!string.IsNullOrEmpty(AlternateAliasName))
                     {
-                        SpinWait.SpinUntil(() => proc.MainWindowHandle != IntPtr.Zero);
+                        SpinWait.SpinUntil(() => proc.HasExited || proc.MainWindowHandle != IntPtr.Zero);
                         if (!proc.HasExited)
                             SetWindowText(proc.MainWindowHandle, AlternateAliasName);
 

@@ -100,6 +100,16 @@ namespace EvveRo.Tests
             }
         }
 
+        // An instance started with an alias for its window (as an upgrade starts "-uc" with one), the child ending without
+        // a window: the start returns.
+        [Fact]
+        public void StartInstance_WithAnAlias_ReturnsWhenTheChildEndsWithoutAWindow()
+        {
+            StandIn.Connect();
+            var start = System.Threading.Tasks.Task.Run(() => DSWinOperatingSystem.StartDsInstance("-uc", "/bin/true", "EvveRo"));
+            Assert.True(start.Wait(60000), "the start still waits for a window of a child that has ended");
+        }
+
         // A line the program writes to its local log file (DSUL_Write) after its metadata connection failed: it is in the file.
         [Fact]
         public void Log_KeepsTheLocalLineWhenTheMetadataConnectionFailed()
