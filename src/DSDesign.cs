@@ -38,10 +38,12 @@ namespace EvveRo
         public int DsKeyNode { get; set; }
         /// <summary>
         /// This is keyed by tree node name, '_' and field name, as are dicSourceTarget and
-        /// targetUpdate. It is static, so entries outlive the form, and the node-name prefix keeps
+        /// targetUpdate. It is static, so a confirmed dialog's entries outlive the form, and the node-name prefix keeps
         /// statements apart.
         /// </summary>
         public static Dictionary<string, string> editedTypeColumns { get; set; } = new Dictionary<string, string>();
+        // editedTypeColumns as it was when the dialog opened, put back when the dialog closes unconfirmed.
+        private Dictionary<string, string> editedTypeColumnsAtOpen;
         public TreeNodeCollection tnColumns { get; set; }
         // Dictionary to store columns XPress, if pk (0 and idx), varchar(max)
         public static Dictionary<string, SourceTargetNew> dicSourceTarget = new Dictionary<string, SourceTargetNew>();
@@ -244,6 +246,7 @@ namespace EvveRo
 
         private void DSDesign_Load(object sender, EventArgs e)
         {
+            editedTypeColumnsAtOpen = new Dictionary<string, string>(editedTypeColumns);
             try
             {
                 lVersion.Text = Default.gAppCnstETLTopVrsn;
@@ -923,6 +926,12 @@ namespace EvveRo
         {
             Close();
         }
+        private void DSDesign_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            // Cancel, Esc or the window's close discard the types picked in this dialog.
+            if (DialogResult != DialogResult.Yes)
+                editedTypeColumns = editedTypeColumnsAtOpen;
+        }
         // Help Design
         private void bhelp_Click(object sender, EventArgs e)
         {
@@ -1426,6 +1435,7 @@ namespace EvveRo
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "PelvoTor ETL Plus - Design Dw Columns";
             this.Load += new EventHandler(this.DSDesign_Load);
+            this.FormClosed += new FormClosedEventHandler(this.DSDesign_FormClosed);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.tableLayoutPanel1.ResumeLayout(false);
             this.tableLayoutPanel1.PerformLayout();

@@ -708,6 +708,44 @@ namespace EvveRo.Tests
                 ("@t", Default.dicStatement[id].vStatement_Name_Statement)));   // and Save built the warehouse table with it
         }
 
+        /// <summary>bigint picked for Id in Design and the dialog cancelled; Design opened again and confirmed as it shows: Id keeps its type.</summary>
+        [Fact]
+        public void Design_TypeCancelledThenConfirmed_KeepsTheColumnsType()
+        {
+            Main();
+            int id = AddTable();
+            Call("ConfirmMain");
+            Select(id);
+            onDialog = f =>
+            {
+                if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
+                f.Tag = "cancelled";
+                var grid = (DataGridView)f.Controls.Find("dgvFields", true).Single();
+                grid.CurrentCell = grid.Rows[0].Cells["typeCol"];   // bigint picked in its Dw Data Type drop-down, another cell clicked, then Cancel
+                grid.BeginEdit(true);
+                ((ComboBox)grid.EditingControl).SelectedItem = "bigint";
+                grid.CurrentCell = grid.Rows[0].Cells["xpressCol"];
+                f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("btnCancelEdit", true).Single()).PerformClick()));
+                return true;
+            };
+            Call("Design_Click", main, EventArgs.Empty);
+            object shown = null;
+            onDialog = f =>
+            {
+                if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
+                f.Tag = "confirmed";
+                shown = ((DataGridView)f.Controls.Find("dgvFields", true).Single()).Rows[0].Cells["typeCol"].Value;
+                f.BeginInvoke(new Action(() => ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick()));
+                return true;
+            };
+            Call("Design_Click", main, EventArgs.Empty);
+            onDialog = null;
+            Pump();
+            Assert.Equal("int", shown);
+            SaveAll();
+            Assert.Equal("int", Md("SELECT TargetType FROM [StatementColumn] WHERE Entity_Key = 1 AND StatementID = @id AND SourceColumnName = 'Id'", id)?.ToString());
+        }
+
         /// <summary>Key+ ticked on a varchar(max) column and its "PK cannot use varchar(max)" prompt answered Cancel, then Key+ on Id: the key saved is Id alone.</summary>
         [Fact]
         public void Design_KeyOnAVarcharMaxColumnCancelled_KeepsTheOtherKey()
