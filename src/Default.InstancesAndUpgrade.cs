@@ -484,7 +484,7 @@ namespace EvveRo
                 // re-open current instance  
                 StartDsInstance(
                     (string.IsNullOrEmpty(DSSecurity.User_Select_Entity_Id) ? "" : "-e " + DSSecurity.User_Select_Entity_Id + " ")
-                    + "-uc " + gAppEnv_DeviceUserName, AlternateName);
+                    + "-uc " + gAppEnv_DeviceUserName, AgPath + AlternateName + ".exe");
             }
             catch (Exception ex4)
             {
