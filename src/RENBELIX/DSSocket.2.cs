@@ -75,6 +75,9 @@ namespace EvveRo.RENBELIX
             // Gerais
             string c2 = "";
             string c3 = "";
+            // The SET of [Step] that the notify UPDATE and its trace share with the ObjectStats
+            // update: from step 2 on, the CASE keeps the larger of the stored and the new value.
+            string setStep = Step < 2 ? $@"Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"{Step}")}" : $@"Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"CASE WHEN ISNULL([Step],{0}) > {Step} THEN ISNULL([Step],{0}) else {Step} end")}";
             // When ObjectID is empty, ObjectType and ObjectName fall back to -1 and "", and
             // ObjectType is not parsed. @RequestCommand is a LIKE pattern: an Instance of "R42"
             // becomes "% R42%", which requires a space before the run id.
@@ -505,7 +508,7 @@ namespace EvveRo.RENBELIX
                 if (DSConstantArea.webSocketActive && DatabaseObjects.MainConnector.MetaDataSystem.ExecuteScalar(
                     $@" -- DSSocket.Update Step({Step}) Count() 
                                 UPDATE [zLog_ObjectStats] WITH (ROWLOCK, UPDLOCK) 
-                                        {(Step < 2 ? $@"Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"{Step}")}" : $@"Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"CASE WHEN ISNULL([Step],{0}) > {Step} THEN ISNULL([Step],{0}) else {Step} end")}")} {c1},
+                                        {setStep} {c1},
                                             [UpdatedAt] = Getdate()
                                     From [zLog_ObjectStats]  
                                 WHERE {SqlUpdate}; 
@@ -559,7 +562,7 @@ namespace EvveRo.RENBELIX
                                 {c2}
                                 {c3}
                                 UPDATE [zLog_ObjectStats] WITH (ROWLOCK, UPDLOCK) 
-                                        {(Step < 2 ? $@"Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"{Step}")}" : $@"Set [Step] = {DatabaseObjects.LoadControl.RefreshControl.KeepErrorStep($@"CASE WHEN ISNULL([Step],{0}) > {Step} THEN ISNULL([Step],{0}) else {Step} end")}")} {c1},
+                                        {setStep} {c1},
                                             [UpdatedAt] = Getdate()
                                     From [zLog_ObjectStats]  
                                 WHERE {SqlUpdate}; 

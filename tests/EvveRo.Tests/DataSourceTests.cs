@@ -262,13 +262,7 @@ namespace EvveRo.Tests
         [Fact]
         public void GoogleSheetSource_SaveWritesTheSourceRow_AndItsTabsAreRead()
         {
-            string dir = Environment.GetEnvironmentVariable("EVVERO_GSHEETS_DIR");
-            if (string.IsNullOrEmpty(dir))
-                Environment.SetEnvironmentVariable("EVVERO_GSHEETS_DIR", dir = Path.Combine(Path.GetTempPath(), "evvero-gsheets"));
-            string sheetId = "sheet" + Tag;
-            Directory.CreateDirectory(Path.Combine(dir, sheetId));
-            File.WriteAllText(Path.Combine(dir, sheetId, "Orders.csv"), "order_id,amount\n1,10.5\n2,7\n");
-            File.WriteAllText(Path.Combine(dir, sheetId, "Returns.csv"), "return_id,order_id\n1,2\n");
+            string sheetId = Sheet("sheet" + Tag, ("Orders", "order_id,amount\n1,10.5\n2,7\n"), ("Returns", "return_id,order_id\n1,2\n"));
             NewSource((int)eDataSource.GSheet, "GSheet", d => d.vDataSource_ServerName = "(Local)");
             int key = Save(new CTDataSGSheet(), f =>
             {
@@ -287,12 +281,7 @@ namespace EvveRo.Tests
         [Fact]
         public void GoogleSheetLoad_BlankHeaderCell_LaterCellsStayInTheirColumns()
         {
-            string dir = Environment.GetEnvironmentVariable("EVVERO_GSHEETS_DIR");
-            if (string.IsNullOrEmpty(dir))
-                Environment.SetEnvironmentVariable("EVVERO_GSHEETS_DIR", dir = Path.Combine(Path.GetTempPath(), "evvero-gsheets"));
-            string sheetId = "blank" + Tag;
-            Directory.CreateDirectory(Path.Combine(dir, sheetId));
-            File.WriteAllText(Path.Combine(dir, sheetId, "Items.csv"), "item_id,,name,qty\n1,x,Bolt,5\n2,y,Nut,7\n");
+            string sheetId = Sheet("blank" + Tag, ("Items", "item_id,,name,qty\n1,x,Bolt,5\n2,y,Nut,7\n"));
 
             var dt = DSCGSheetMetaData.GetGSheetLoad(sheetId, "Items", new DSStatement { Work_CtrlColumnSList = "item_id,name,qty" });
 
@@ -304,18 +293,25 @@ namespace EvveRo.Tests
         [Fact]
         public void GoogleSheetLoad_HeaderNotInTheColumnList_IsSkippedAndTheListedColumnsLoad()
         {
-            string dir = Environment.GetEnvironmentVariable("EVVERO_GSHEETS_DIR");
-            if (string.IsNullOrEmpty(dir))
-                Environment.SetEnvironmentVariable("EVVERO_GSHEETS_DIR", dir = Path.Combine(Path.GetTempPath(), "evvero-gsheets"));
-            string sheetId = "extra" + Tag;
-            Directory.CreateDirectory(Path.Combine(dir, sheetId));
-            File.WriteAllText(Path.Combine(dir, sheetId, "Items.csv"), "item_id,note,name,qty\n1,x,Bolt,5\n2,y,Nut,7\n");
+            string sheetId = Sheet("extra" + Tag, ("Items", "item_id,note,name,qty\n1,x,Bolt,5\n2,y,Nut,7\n"));
 
             var dt = DSCGSheetMetaData.GetGSheetLoad(sheetId, "Items", new DSStatement { Work_CtrlColumnSList = "item_id,name,qty" });
 
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal("Bolt", dt.Rows[0]["name"]);
             Assert.Equal(7, dt.Rows[1]["qty"]);
+        }
+
+        // A spreadsheet of the Google Sheets stand-in, each tab a CSV file in its folder: gives its id.
+        static string Sheet(string sheetId, params (string tab, string csv)[] tabs)
+        {
+            string dir = Environment.GetEnvironmentVariable("EVVERO_GSHEETS_DIR");
+            if (string.IsNullOrEmpty(dir))
+                Environment.SetEnvironmentVariable("EVVERO_GSHEETS_DIR", dir = Path.Combine(Path.GetTempPath(), "evvero-gsheets"));
+            Directory.CreateDirectory(Path.Combine(dir, sheetId));
+            foreach (var (tab, csv) in tabs)
+                File.WriteAllText(Path.Combine(dir, sheetId, tab + ".csv"), csv);
+            return sheetId;
         }
 
         [Fact]

@@ -642,25 +642,7 @@ namespace EvveRo.Tests
             Sql(@"INSERT INTO [Job] ([Entity_Key], [Job_Key], [Name_Job], [Enabled], [LoadType], [EntityID], [JobType], [Frequency_BgDate], [Status], [AgentDevice_Key])
                   VALUES (1, 9064, N'JT device', 1, 0, N'1', N'F', N'2026-01-01', 0, -1)");
             // Settings > Jobs: the job's device chosen in the grid, then Save.
-            using (var host = new Form())
-            {
-                var tab = new EvveRo.CustomControls.TBJobs();
-                host.Controls.Add(tab);
-                host.Show();
-                Application.DoEvents();
-                var grid = Ctl<DataGridView>(tab, "dgvJobs");
-                var row = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["Job_Key"].Value?.ToString() == "9064");
-                // Command Line (key 0) picked in the row's Device Name combo, as the user picks it.
-                var list = (DataTable)((DataGridViewComboBoxColumn)grid.Columns["AgentDevice_Key"]).DataSource;
-                string alias = list.Select("AgentDevice_Key = 0")[0]["Alias"].ToString();
-                grid.CurrentCell = row.Cells["AgentDevice_Key"];
-                grid.BeginEdit(true);
-                var combo = (ComboBox)grid.EditingControl;
-                combo.SelectedIndex = combo.FindStringExact(alias);
-                grid.EndEdit();
-                Assert.Equal(alias, row.Cells["AgentDevice_Key"].FormattedValue);
-                Call(tab, "bSave_Click", tab, EventArgs.Empty);
-            }
+            SaveJobOnTheCommandLineDevice(9064);
             Assert.Equal("0", Scalar("SELECT AgentDevice_Key FROM [Job] WHERE Entity_Key = 1 AND Job_Key = 9064"));
         }
 
@@ -740,6 +722,14 @@ namespace EvveRo.Tests
                   VALUES (1, 9068, N'JT stays', 1, 0, N'1', N'F', N'2026-01-01', 0, -1), (1, 9069, N'JT moves', 1, 0, N'1', N'F', N'2026-01-01', 0, -1);
                   INSERT INTO [AgentProtocol] ([Entity_Key], [EntityID], [Job_Key], [LastRun_DT], [NextRun_DT], [RequestCode], [RequestCommand], [AgentDevice_Key], [DeviceName], [Status], [Enabled])
                   VALUES (1, N'1', 9068, GETDATE(), GETDATE(), 2, N'-e 1 -j 9068', -1, N'Master', 0, 1), (1, N'1', 9069, GETDATE(), GETDATE(), 2, N'-e 1 -j 9069', -1, N'Master', 0, 1)");
+            SaveJobOnTheCommandLineDevice(9069);
+            Assert.Equal("0", Scalar("SELECT AgentDevice_Key FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = 9069"));
+            Assert.Equal("-1", Scalar("SELECT AgentDevice_Key FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = 9068"));
+        }
+
+        // Settings > Jobs: Command Line (key 0) picked in the job's Device Name combo, as the user picks it, then Save.
+        void SaveJobOnTheCommandLineDevice(int job)
+        {
             using (var host = new Form())
             {
                 var tab = new EvveRo.CustomControls.TBJobs();
@@ -747,8 +737,7 @@ namespace EvveRo.Tests
                 host.Show();
                 Application.DoEvents();
                 var grid = Ctl<DataGridView>(tab, "dgvJobs");
-                var row = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["Job_Key"].Value?.ToString() == "9069");
-                // Command Line (key 0) picked in the row's Device Name combo, as the user picks it.
+                var row = grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells["Job_Key"].Value?.ToString() == job.ToString());
                 var list = (DataTable)((DataGridViewComboBoxColumn)grid.Columns["AgentDevice_Key"]).DataSource;
                 string alias = list.Select("AgentDevice_Key = 0")[0]["Alias"].ToString();
                 grid.CurrentCell = row.Cells["AgentDevice_Key"];
@@ -756,10 +745,9 @@ namespace EvveRo.Tests
                 var combo = (ComboBox)grid.EditingControl;
                 combo.SelectedIndex = combo.FindStringExact(alias);
                 grid.EndEdit();
+                Assert.Equal(alias, row.Cells["AgentDevice_Key"].FormattedValue);
                 Call(tab, "bSave_Click", tab, EventArgs.Empty);
             }
-            Assert.Equal("0", Scalar("SELECT AgentDevice_Key FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = 9069"));
-            Assert.Equal("-1", Scalar("SELECT AgentDevice_Key FROM [AgentProtocol] WHERE Entity_Key = 1 AND Job_Key = 9068"));
         }
     }
 }

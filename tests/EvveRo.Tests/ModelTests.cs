@@ -802,32 +802,15 @@ namespace EvveRo.Tests
         [Fact]
         public void Design_KeepsTheTypeOfADecimalColumn()
         {
-            Main();
-            int id = PgTable("orders");
-            Call("ConfirmMain");
-            Select(id);
             // The Design dialog: decimal(18,0) picked in amount's Dw Data Type drop-down (numeric(10,2) from the source), another cell clicked, then its Save.
-            onDialog = f =>
+            int id = DesignColumn("orders", "amount", (f, grid, row) =>
             {
-                if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
-                f.Tag = "edited";
-                var grid = (DataGridView)f.Controls.Find("dgvFields", true).Single();
-                var row = grid.Rows.Cast<DataGridViewRow>().Single(r => "amount".Equals(r.Cells["fieldCol"].Value));
-                f.BeginInvoke(new Action(() =>
-                {
-                    grid.CurrentCell = row.Cells["typeCol"];
-                    grid.BeginEdit(true);
-                    ((ComboBox)grid.EditingControl).SelectedItem = "decimal(18,0)";
-                    answers.Enqueue(DialogResult.Yes);   // "Changed data type ... Overwrite T-SQL to: TRY_CONVERT(...)?" as the other cell is clicked
-                    grid.CurrentCell = row.Cells["xpressCol"];
-                    ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick();
-                }));
-                return true;
-            };
-            Call("Design_Click", main, EventArgs.Empty);
-            onDialog = null;
-            Pump();
-            SaveAll();
+                grid.CurrentCell = row.Cells["typeCol"];
+                grid.BeginEdit(true);
+                ((ComboBox)grid.EditingControl).SelectedItem = "decimal(18,0)";
+                answers.Enqueue(DialogResult.Yes);   // "Changed data type ... Overwrite T-SQL to: TRY_CONVERT(...)?" as the other cell is clicked
+                grid.CurrentCell = row.Cells["xpressCol"];
+            });
             Assert.Equal("decimal(18,0)", Md("SELECT TargetType FROM [StatementColumn] WHERE Entity_Key = 1 AND StatementID = @id AND SourceColumnName = 'amount'", id));
             Assert.Equal("18,0", Scalar(StandIn.Connection("EvveRoDW"), "SELECT CONCAT(NUMERIC_PRECISION, ',', NUMERIC_SCALE) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @t AND COLUMN_NAME = 'amount'",
                 ("@t", Default.dicStatement[id].vStatement_Name_Statement)));   // and Save built the warehouse column with it
@@ -1000,8 +983,22 @@ INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[De
         [Fact]
         public void Design_ForceSetsTheVarcharMaxCast()
         {
+            int id = DesignColumn("customers", "name", (f, grid, row) =>
+            {
+                grid.CurrentCell = row.Cells["Force"];
+                row.Cells["Force"].Value = "1";   // the box ticked, then its content-click handler
+                typeof(DSDesign).GetMethod("dgvFields_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(f, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["Force"].Index, row.Index) });
+            });
+            Assert.Equal("TRY_CAST([name] AS varchar(max))", Md("SELECT TransformSQL FROM [StatementColumn] WHERE Entity_Key = 1 AND StatementID = @id AND SourceColumnName = 'name'", id)?.ToString());
+        }
+
+        // A PostgreSQL source table put into the model and Design opened on it: edit changes the column's row, then the
+        // dialog's Save, then Save All. Gives the statement's id.
+        int DesignColumn(string table, string column, Action<Form, DataGridView, DataGridViewRow> edit)
+        {
             Main();
-            int id = PgTable("customers");
+            int id = PgTable(table);
             Call("ConfirmMain");
             Select(id);
             onDialog = f =>
@@ -1009,13 +1006,10 @@ INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[De
                 if (!(f is DSDesign) || f.Tag != null) return f is DSDesign;
                 f.Tag = "edited";
                 var grid = (DataGridView)f.Controls.Find("dgvFields", true).Single();
-                var row = grid.Rows.Cast<DataGridViewRow>().Single(r => "name".Equals(r.Cells["fieldCol"].Value));
+                var row = grid.Rows.Cast<DataGridViewRow>().Single(r => column.Equals(r.Cells["fieldCol"].Value));
                 f.BeginInvoke(new Action(() =>
                 {
-                    grid.CurrentCell = row.Cells["Force"];
-                    row.Cells["Force"].Value = "1";   // the box ticked, then its content-click handler
-                    typeof(DSDesign).GetMethod("dgvFields_CellContentClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(f, new object[] { grid, new DataGridViewCellEventArgs(grid.Columns["Force"].Index, row.Index) });
+                    edit(f, grid, row);
                     ((Button)f.Controls.Find("btnConfirmEdit", true).Single()).PerformClick();
                 }));
                 return true;
@@ -1024,7 +1018,7 @@ INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[De
             onDialog = null;
             Pump();
             SaveAll();
-            Assert.Equal("TRY_CAST([name] AS varchar(max))", Md("SELECT TransformSQL FROM [StatementColumn] WHERE Entity_Key = 1 AND StatementID = @id AND SourceColumnName = 'name'", id)?.ToString());
+            return id;
         }
     }
 }
