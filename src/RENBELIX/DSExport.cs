@@ -199,9 +199,9 @@ namespace EvveRo.RENBELIX
                     // used instead.
                     values.Append($"(@MScript)");
                 }
-                else if (columnName.ToLower() == "spparameters" && typeScript == (int)ds.tools.lib.DSObjectType.Export2CSV)
+                else if (columnName.ToLower() == "spparameters" && typeScript == (int)DSFormScript.PageType.SubClass)
                 {
-                    // For Export to CSV scripts, the first comma-separated item carries a statement key
+                    // For SubClass scripts, the first comma-separated item carries a statement key
                     // after a one-character prefix. "x15,a,b" parses as 15 and becomes
                     // "dbo.Orders,a,b" once the schema and table name are swapped in. A
                     // non-numeric key makes int.Parse throw, which aborts the whole export.

@@ -948,33 +948,24 @@ INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[De
             }
         }
 
-        /// <summary>
-        /// A job with a Python step and an Export to CSV step of a source's table, exported and imported: each imported step names
-        /// its imported script, and the Export to CSV script names the imported table.
-        /// </summary>
+        /// <summary>A job with a Python step (its script's Type is the step's, 9), exported and imported: the imported step names its imported script.</summary>
         [Fact]
-        public void ExportAndImport_KeepsAPythonStepAndACsvStepsTable()
+        public void ExportAndImport_KeepsAPythonStepsScript()
         {
             Main();
-            int id = PgTable("orders");
-            Call("ConfirmMain");
-            string name = Default.dicStatement[id].vStatement_Name_Statement;
-            SaveAll();
             int job = LoadTests.Job + 4;
             Md($@"INSERT INTO [Job] ([Entity_Key],[Job_Key],[Name_Job],[Enabled],[EntityID],[AllTables],[AgentDevice_Key]) VALUES (1, {job}, N'Export job E', 1, N'1', 0, -1);
-                INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[Desc],[SPParameters],[Enabled],[Status],[timeout]) VALUES (1, {job}, 9, N'Export py', 'SP_9', '', N'print(1)', 0, 0, 0), (1, {job}, 5, N'Export csv', 'SP_5', '', N'1{id},a', 0, 0, 0);
-                INSERT INTO [JobStep] ([Entity_Key],[Job_Key],[Statement_ID],[Script_Key],[LineID],[Type],[Enabled],[Status]) VALUES (1, {job}, NULL, {job}, 1, 9, 1, 0), (1, {job}, NULL, {job}, 2, 5, 1, 0);", id);
+                INSERT INTO [Script] ([Entity_Key],[Script_Key],[Type],[ScriptName],[SPName],[Desc],[SPParameters],[Enabled],[Status],[timeout]) VALUES (1, {job}, 9, N'Export py', 'SP_9', '', N'print(1)', 0, 0, 0);
+                INSERT INTO [JobStep] ([Entity_Key],[Job_Key],[Statement_ID],[Script_Key],[LineID],[Type],[Enabled],[Status]) VALUES (1, {job}, NULL, {job}, 1, 9, 1, 0);", 0);
             try
             {
                 string key = ExportedIntoANewEntity();
-                Assert.Equal("Export py,Export csv", Md($@"SELECT STRING_AGG(c.ScriptName, ',') WITHIN GROUP (ORDER BY s.LineID) FROM [JobStep] s INNER JOIN [Job] j ON j.Entity_Key = s.Entity_Key AND j.Job_Key = s.Job_Key
-                    LEFT JOIN [Script] c ON c.Entity_Key = s.Entity_Key AND c.Script_Key = s.Script_Key AND c.[Type] = s.[Type] WHERE j.Entity_Key = {key} AND j.Name_Job = N'Export job E'", id)?.ToString());
-                object table = Md($"SELECT StatementID FROM [Statement] WHERE Entity_Key = {key} AND Name_Statement = N'{name}' AND VersionSequential = 0", id);
-                Assert.Equal($"1{table},a", Md($"SELECT SPParameters FROM [Script] WHERE Entity_Key = {key} AND [Type] = 5 AND ScriptName = N'Export csv'", id)?.ToString());
+                Assert.Equal("Export py", Md($@"SELECT STRING_AGG(c.ScriptName, ',') FROM [JobStep] s INNER JOIN [Job] j ON j.Entity_Key = s.Entity_Key AND j.Job_Key = s.Job_Key
+                    LEFT JOIN [Script] c ON c.Entity_Key = s.Entity_Key AND c.Script_Key = s.Script_Key AND c.[Type] = s.[Type] WHERE j.Entity_Key = {key} AND j.Name_Job = N'Export job E'", 0)?.ToString());
             }
             finally
             {
-                Md($"DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {job}; DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {job}; DELETE FROM [Script] WHERE Entity_Key = 1 AND Script_Key = {job} AND [Type] IN (5, 9);", id);
+                Md($"DELETE FROM [JobStep] WHERE Entity_Key = 1 AND Job_Key = {job}; DELETE FROM [Job] WHERE Entity_Key = 1 AND Job_Key = {job}; DELETE FROM [Script] WHERE Entity_Key = 1 AND Script_Key = {job} AND [Type] = 9;", 0);
                 main.Dispose();   // the window now shows the new entity: the next test opens entity 1 in a window of its own
             }
         }
